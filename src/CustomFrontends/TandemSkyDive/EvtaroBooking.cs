@@ -1,0 +1,98 @@
+using AngleSharp.Dom;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ACL.MUI;
+using ACL.MUI.DOM;
+using ACL.Sys;
+using ACL.UI.React;
+using BC.Organization.Department;
+using BC.Products;
+using ACL.ES;
+using ACL.MUI.PriceDiscountItemsWithVouchers;
+using BC.Billing.PartyBundle;
+using SmsEngine;
+using ACL.ES.Client;
+using ACL.MUI.Components;
+using BC.Webshop.FormItems;
+using ACL.MUI.Form;
+using BC.Webshop.OrderItems;
+using FrontendForms;
+using MainApp.Webshop.Controller.CustomFrontends.TakeOff;
+using ACL.Utilities;
+using BC.Billing.Order;
+using MainApp.Webshop.Controller.CustomFrontends;
+using ACL.ES.Notification;
+using ACL.TemplateEngine;
+using BC.Webshop;
+using BC.Billing.ProductCatalog;
+using BC.Webshop.DiscountCodes;
+using BC.Webshop.DiscountCodes.CouponCodes;
+using BC.Webshop.Config;
+using BC.Package.PackageGroup;
+using ACL.ES.Manager.Orders;
+using BC.Email.CustomerRegistration;
+using NetTopologySuite.Geometries;
+using BC.WebshopFeatures;
+using Person = BC.Customers.Person;
+using ACL.ES.Shop;
+using SearchableEntityMap = BC.Webshop.SearchableEntityMap;
+using Extensions = BC.Webshop.Extensions;
+using BC.Location;
+using BC.TemporalData;
+using NetTopologySuite.Utilities;
+using BC.Location.TextResources;
+using ACL.ES.DocumentRequest;
+using ACL.Units;
+using ACL.MUI.Components.CalendarComponent;
+using BC.Billing.PaymentMethods.PaymentInstruments;
+using Newtonsoft.Json.Linq;
+using BC.PartyRoles;
+using BC.Webshop.Controller;
+using BC.Package;
+using PhoneNumbers;
+using BC.Webshop.Controller.ShopModes;
+using Event = ACL.ES.Notification.Event;
+using OrderItem = BC.Billing.Order.OrderItem;
+using BC.Webshop.Customers;
+using DateTime = ACL.Sys.BaseTypes.DateTime;
+using ACL.Permission;
+using BC.CardTerminal;
+
+namespace MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;
+
+public class EvtaroBooking : BaseBooking
+{
+    public EvtaroBooking(VoucherType ticketType) : base(ShopType.Tandem, ticketType)
+    {
+    }
+    
+    protected override VNode RenderTicketsWithSelection()
+    {
+        return DOM.Div(
+            DOM.Fragment(
+                Tickets.Select((s, index) => s.Render(ci => Tickets.Remove(ci),
+                    Tickets.Count <= 1 ? 0 : index + 1))
+            )).WithKey(CartKey);
+    }
+
+    protected override CartItemBase GetSelection(LocalDateTime dateTime){
+        return Type switch
+        {
+            ShopType.Tandem => new EVTAROTandemCartItem(PriceAdjustingItemsForm,dateTime, Tickets.Remove,
+                SelectedLocation.Value, TicketType),
+
+            _ => throw new NotImplementedException()
+        };
+    }
+
+    public override bool ShowPaymentRender => Tickets.Any();
+    
+    public override bool ShowCustomerRender => Tickets.Any();
+
+    public static VNode ChangeIcon(Action onclick) => 
+        DOM.IconButton(Icon.EDIT, onclick, CartStyles.DeleteButton,null, true);
+    
+    public static VNode TrashIcon(Action onclick) => 
+        DOM.IconButton(Icon.DELETE, onclick, CartStyles.DeleteButton,null, true);
+}

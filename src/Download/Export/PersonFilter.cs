@@ -1,0 +1,29 @@
+using ACL.ES;
+using BC.Manifest.Person;
+using MainApp.Manifest.Controller.Backend;
+using static MainApp.Manifest.Styles;
+using static ACL.MUI.DOM;
+using MainApp.Components;
+using ACL.MUI.Components;
+using ACL.UI.React;
+using Projection = BC.Manifest.Person.PersonProjection;
+
+namespace MainApp.Manifest.Export;
+
+internal class PersonFilter
+{
+    public Projection.PersonEntry? Person { get; private set; }
+
+    public VNode Render()
+    {
+        return Div(
+            DropdownSearchComponent<Projection.PersonEntry?>.Use(
+                BC.Tr.SelectPerson,
+                Projection<PersonProjection>.Instance,
+                e => Person = e,
+                () => Person is null ? null : Text(Person.NickLastNameOrganization),
+                e => Div(
+                    DropdownSearchResult,
+                    ManifestView.ManifestController.RenderPerson(e))));
+    }
+}

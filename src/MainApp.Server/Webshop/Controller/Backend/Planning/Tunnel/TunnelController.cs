@@ -1,0 +1,38 @@
+namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
+
+using BC.Location;
+using global::BC.Webshop;
+using MUI;
+using UI.React;
+using Location = BC.Location.Location;
+using Sys;
+
+#nullable enable
+
+/// <summary>
+/// Controller for managing tunnel schedules in the planning admin page.
+/// Handles calendar navigation and day-level forms.
+/// </summary>
+public class TunnelController : PlanningController<TunnelDayForm>
+{
+    /// <summary>
+    /// Location selection.
+    /// </summary>
+    public override LocationSelectionModule Locations { get; } = new LocationSelectionModule(ScheduleType.Tunnel);
+
+    protected override TunnelDayForm CreateDayForm(System.DateOnly date)
+    {
+        var info = this.Locations.SingleLocationOrDefault?[date];
+        return new TunnelDayForm(default, null);
+    }
+
+    protected override VNode? RenderCalendarDayContent(System.DateOnly date)
+    {
+        var info = this.Locations.SingleLocationOrDefault?[date];
+        return info?.Info == null
+            ? null
+            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan()), null, null), DOM.Text(
+                $"F: {GetSlotOpeningTimes<FirstTimerSlot>(info)}"),
+                DOM.Text($"P: {GetSlotOpeningTimes<ProflyerSlot>(info)}"));
+    }
+}

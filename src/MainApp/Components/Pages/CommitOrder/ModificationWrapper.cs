@@ -1,0 +1,5 @@
+using ACL.Sys;
+
+namespace MainApp;
+
+public record ModificationWrapper(LocalizableString Name, string ModificationAmount);

@@ -1,0 +1,7 @@
+namespace MainApp.Webshop.Controller.Backend.Planning
+{
+    public abstract class BaseDayCopySouce
+    {
+        public abstract DateOnly StartDate { get; }
+    }
+}

@@ -1,0 +1,28 @@
+using ACL.MUI.Form;
+using BC;
+using BC.Webshop;
+using ACL.MUI.DOM;
+using BC.Location;
+using ACL.UI.React;
+using static ACL.UI.React.DOM;
+
+namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
+
+public class OnPeakSlotForm : Form<OnPeakSlot>
+{
+    readonly TimeEditField Start;
+    readonly TimeEditField End;
+
+    public OnPeakSlotForm(OnPeakSlot entry) : base(entry)
+    {
+        Start = new(() => entry.StartTime);
+        End = new(() => TimeOnly.FromTimeSpan(entry.Duration), end => end > Start.Value ? ErroneousState.False : ErroneousState.True);
+    }
+
+    public VNode Render()
+    {
+        return Row(
+            Start.Render(Translation.OnPeakStart, TunnelStyles.TimeInput),
+            End.Render(Translation.OnPeakEnd, TunnelStyles.TimeInput));
+    }
+}
