@@ -1,0 +1,112 @@
+// Stand-in for the maker's UI framework (ACL.MUI.Form): forms that edit an entry through fields.
+using System.Collections;
+using System.Reflection;
+using ACL.UI.React;
+
+namespace ACL.MUI.Form;
+
+/// <summary>A part of a form: a field, a form or a list of them.</summary>
+public interface IFormPart
+{
+	bool HasChanged { get; }
+	bool HasErrors { get; }
+	IEnumerable<string> Errors { get; }
+	int NumberOfChanges { get; }
+	void Reset();
+}
+
+/// <summary>A form: its fields are found among its members; <see cref="RegisterForms"/> adds others.</summary>
+public abstract class Form : IFormPart
+{
+	readonly List<IFormPart> Registered = new();
+	protected bool SendFeedbackEvery { get; }
+	protected bool AutoValidate { get; }
+
+	protected Form(bool sendFeedbackEvery = false, bool autoValidate = false)
+	{
+		SendFeedbackEvery = sendFeedbackEvery;
+		AutoValidate = autoValidate;
+	}
+
+	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
+
+	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
+	protected IEnumerable<IFormPart> Parts
+	{
+		get
+		{
+			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
+			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return p;
+			foreach (var p in Registered)
+				if (seen.Add(p)) yield return p;
+		}
+	}
+
+	public virtual bool HasChanged => Parts.Any(p => p.HasChanged);
+	public virtual bool HasErrors => Parts.Any(p => p.HasErrors);
+	public virtual IEnumerable<string> Errors => Parts.SelectMany(p => p.Errors);
+	public int NumberOfErrors => Errors.Count();
+	public virtual int NumberOfChanges => Parts.Sum(p => p.NumberOfChanges);
+	public virtual void Reset() { foreach (var p in Parts) p.Reset(); }
+}
+
+/// <summary>A form over an entry of type <typeparamref name="T"/>.</summary>
+public abstract class Form<T> : Form
+{
+	public T Entry { get; protected set; }
+
+	protected Form(T entry, bool sendFeedbackEvery = false, bool autoValidate = false) : base(sendFeedbackEvery, autoValidate) => Entry = entry;
+
+	/// <summary>The entry as the fields now have it.</summary>
+	protected virtual T GetCurrentEntry() => Entry;
+	public T CurrentEntry => GetCurrentEntry();
+}
+
+/// <summary>A list of forms that the user can add to and remove from.</summary>
+public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
+{
+	readonly Func<IEnumerable<T>?> Getter;
+	readonly List<T> List = new();
+	bool Modified;
+	public event EventHandler? Changed;
+
+	public FormList(Func<IEnumerable<T>?> getter)
+	{
+		Getter = getter;
+		List.AddRange(Get());
+	}
+
+	/// <summary>The forms the getter gives; a getter that reaches through a missing entry gives none.</summary>
+	IEnumerable<T> Get()
+	{
+		try { return Getter()?.ToArray() ?? []; }
+		catch (NullReferenceException) { return []; }
+	}
+
+	public FormList() : this(() => []) { }
+
+	public int Count => List.Count;
+	public IReadOnlyList<T> Items => List;
+	public T this[int index] => List[index];
+	public void Add(T item) { List.Add(item); OnChanged(); }
+	public bool Remove(T item) { var removed = List.Remove(item); if (removed) OnChanged(); return removed; }
+	public void Clear() { List.Clear(); OnChanged(); }
+	void OnChanged() { Modified = true; Changed?.Invoke(this, EventArgs.Empty); }
+
+	public bool HasChanged => Modified || List.Any(i => i.HasChanged);
+	public bool HasErrors => List.Any(i => i.HasErrors);
+	public IEnumerable<string> Errors => List.SelectMany(i => i.Errors);
+	public int NumberOfChanges => (Modified ? 1 : 0) + List.Sum(i => i.NumberOfChanges);
+
+	public void Reset()
+	{
+		List.Clear();
+		List.AddRange(Get());
+		Modified = false;
+	}
+
+	public IEnumerator<T> GetEnumerator() => List.GetEnumerator();
+	IEnumerator IEnumerable.GetEnumerator() => List.GetEnumerator();
+}

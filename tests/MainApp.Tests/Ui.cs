@@ -1,0 +1,48 @@
+using ACL.ES;
+using ACL.MQ;
+using ACL.UI.React;
+
+namespace MainApp.Tests;
+
+/// <summary>Drives a rendered tree as a user would: clicks on labelled elements, types into labelled fields.</summary>
+static class Ui
+{
+	public static IEnumerable<VNode> All(VNode? node) =>
+		node == null ? [] : new[] { node }.Concat(node.Children.SelectMany(All));
+
+	public static VNode Clickable(VNode root, string text, bool evenDisabled = false) =>
+		All(root).Last(n => n.Click != null && n.InnerText.Contains(text) && (evenDisabled || !n.Attributes.ContainsKey("disabled")));
+
+	public static void Click(Func<VNode> render, string text) => Clickable(render(), text).Click!();
+
+	/// <summary>The input of the field whose label is <paramref name="label"/> (the <paramref name="index"/>-th such field).</summary>
+	public static VNode Field(VNode root, string label, int index = 0) =>
+		All(root).Where(n => n.Children.Any(c => c.InnerText.Trim() == label) && All(n).Count(c => c.Change != null) == 1)
+			.Select(n => All(n).First(c => c.Change != null)).Distinct().ElementAt(index);
+
+	public static void Type(Func<VNode> render, string label, string text, int index = 0) => Field(render(), label, index).Change!(text);
+
+	public static bool Shows(VNode root, string text) => root.InnerText.Contains(text);
+}
+
+/// <summary>A store in a temporary folder, joined as the program joins it: store, bus, subscriptions over BC's and MainApp's types.</summary>
+sealed class TestStore : IDisposable
+{
+	public string Folder { get; } = Directory.CreateTempSubdirectory("mainapp-tests").FullName;
+	public MessageBus Bus { get; private set; } = null!;
+
+	public TestStore() => Open();
+
+	/// <summary>Opens the store file again, as a restart does: the projections are built anew from the stored events.</summary>
+	public void Open()
+	{
+		var types = typeof(BC.Tr).Assembly.GetTypes().Concat(typeof(MainApp.Billing.Controller.TaxRateController).Assembly.GetTypes()).ToArray();
+		var (path, allTypes) = StoreHelper.InitStore(Path.Combine(Folder, "manifest.events"), false, false, types);
+		var store = new JSONFileStore(path, allTypes, RecordMemberArrayConverterFactory.GetConverter);
+		Bus = new MessageBus();
+		new SubscriptionManager(new Repository(store), Bus).Run(store, types);
+		ACL.UI.Manager.Application.Bus = Bus;
+	}
+
+	public void Dispose() => Directory.Delete(Folder, true);
+}
