@@ -1,4 +1,6 @@
 // Stand-in for the maker's framework (ACL.Sys): the error log.
+using System.Runtime.CompilerServices;
+
 namespace ACL.Sys;
 
 public static class Log
@@ -10,6 +12,13 @@ public static class Log
 	{
 		Write("error", message);
 		return fallback;
+	}
+
+	/// <summary>Logs that a value has no translation (at the caller) and gives a placeholder text.</summary>
+	public static InternationalString MissingTranslation([CallerMemberName] string member = "", [CallerFilePath] string file = "", [CallerLineNumber] int line = 0)
+	{
+		Write("error", $"missing translation in {member} ({Path.GetFileName(file)}:{line})");
+		return InternationalString.T("(missing translation)", "(fehlende Übersetzung)");
 	}
 
 	static void Write(string level, string text) => Console.Error.WriteLine($"{DateTime.Now:O} {level}: {text}");
