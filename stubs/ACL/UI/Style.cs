@@ -39,10 +39,122 @@ namespace ACL.CSS
 	/// <summary>A CSS rule: a selector and its declarations (or a raw block such as keyframes).</summary>
 	public record Rule(string Selector, Declaration[] Declarations, string? Raw = null)
 	{
-		public override string ToString() => Raw ?? $"{Selector}{{{string.Join(';', Declarations.Select(d => d.ToString()))}}}";
+		/// <summary>Styles whose declarations this rule takes over (a mixin), and rules nested under it.</summary>
+		public Style[] Includes { get; init; } = [];
+		public Rule[] Children { get; init; } = [];
+
+		public override string ToString()
+		{
+			if (Raw != null) return Raw;
+			var decls = StyleRegistry.Expand(this, 0).Select(d => d.ToString()).ToArray();
+			var own = decls.Length == 0 ? "" : $"{Selector}{{{string.Join(';', decls)}}}";
+			return string.Join("\n", Children.Select(c => c.ToString()).Prepend(own).Where(x => x.Length > 0));
+		}
 		public static string ToCSS(IEnumerable<Rule> rules) => string.Join("\n", rules.Select(r => r.ToString()));
 	}
 
+	/// <summary>A <c>@media</c> block around rules.</summary>
+	public record MediaQuery(string Media, Rule[] Rules) : Rule("@media " + Media, [])
+	{
+		public override string ToString() => $"@media {Media}{{{ToCSS(Rules)}}}";
+	}
+
+	/// <summary>The contents of a CSS file on disk (nothing when it is missing and not required).</summary>
+	public record IncludeFile(string Path, bool Required) : Rule(Path, [])
+	{
+		public override string ToString() => File.Exists(Path) ? File.ReadAllText(Path) : Required ? throw new FileNotFoundException(Path) : "";
+	}
+
+	/// <summary>Values some callers pass to CSS property functions instead of strings.</summary>
+	public enum Position { @static, relative, absolute, @fixed, sticky }
+	public enum Overflow { visible, hidden, auto, scroll }
+	public enum AlignItemsType { Center, Start, End, FlexStart, FlexEnd, Baseline, Stretch }
+	public enum DisplayType { Flex, None, Block, Inline, InlineBlock, InlineFlex, Grid }
+
+	/// <summary>Fills the static <see cref="Style"/> fields of style classes and keeps their rules for the page.</summary>
+	public static class StyleRegistry
+	{
+		static readonly Dictionary<Type, Rule[]> Registered = new();
+
+		static readonly HashSet<Type> Filled = new();
+
+		public static void Register(Type type, bool withRules = true)
+		{
+			lock (Registered)
+			{
+				if (Filled.Add(type))
+					foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+						if (f.FieldType == typeof(Style) && f.GetValue(null) == null && !f.IsInitOnly)
+							f.SetValue(null, new Style(ClassName(type, f.Name)));
+				if (!withRules || Registered.ContainsKey(type)) return;
+				Registered[type] = [];
+			}
+			Rule[] rules = [];
+			try
+			{
+				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null)
+					rules = RulesOf(Activator.CreateInstance(type, true)!);
+			}
+			catch (Exception e) { Sys.Log.Error(e); }
+			lock (Registered) Registered[type] = rules;
+		}
+
+		/// <summary>The framework's class naming: namespace with dashes, type, member (<c>ACL-MUI_Styles_DropBtn</c>).</summary>
+		public static string ClassName(Type type, string member) => $"{type.Namespace?.Replace('.', '-')}_{type.Name}_{member}";
+
+		/// <summary>Registers every class with static <see cref="Style"/> fields in the loaded assemblies.</summary>
+		public static void RegisterAll()
+		{
+			foreach (var a in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && !(a.FullName ?? "").StartsWith("System") && !(a.FullName ?? "").StartsWith("Microsoft")))
+			{
+				Type[] types;
+				try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray()!; }
+				foreach (var t in types.Where(t => !t.IsGenericTypeDefinition && t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(f => f.FieldType == typeof(Style))))
+					Register(t, false);
+			}
+		}
+
+		/// <summary>The rules an instance of a style class gives through its <c>Rules</c> member.</summary>
+		public static Rule[] RulesOf(object instance)
+		{
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			var type = instance.GetType();
+			return type.GetProperties(all).Where(p => typeof(IEnumerable<Rule>).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0).Select(p => p.GetValue(instance))
+				.Concat(type.GetFields(all).Where(f => typeof(IEnumerable<Rule>).IsAssignableFrom(f.FieldType)).Select(f => f.GetValue(instance)))
+				.OfType<IEnumerable<Rule>>().SelectMany(r => r).ToArray();
+		}
+
+		static readonly Dictionary<string, List<Rule>> Defined = new();
+
+		/// <summary>Remembers a rule by its selector so that rules that include its style can take over its declarations.</summary>
+		public static Rule Define(Rule rule)
+		{
+			lock (Defined) { if (!Defined.TryGetValue(rule.Selector, out var l)) Defined[rule.Selector] = l = []; l.Add(rule); }
+			return rule;
+		}
+
+		/// <summary>A rule's declarations with those of the styles it includes (the utility classes of <c>ACL.NUI.Styles</c> by their names).</summary>
+		public static IEnumerable<Declaration> Expand(Rule rule, int depth)
+		{
+			foreach (var style in depth > 8 ? [] : rule.Includes)
+			{
+				List<Rule>? rules;
+				lock (Defined) rules = Defined.TryGetValue(style.Selector, out var l) ? l.ToList() : null;
+				if (rules == null) foreach (var d in NUI.Styles.Utility(style.Name)) yield return d;
+				else foreach (var r in rules) foreach (var d in Expand(r, depth + 1)) yield return d;
+			}
+			foreach (var d in rule.Declarations) yield return d;
+		}
+
+		public static Rule[] All
+		{
+			get { lock (Registered) return Registered.Values.SelectMany(r => r).ToArray(); }
+		}
+	}
+}
+
+namespace ACL.MUI
+{
 	/// <summary>The colours of a look; <c>with</c> makes a variant.</summary>
 	public record Theme
 	{
@@ -62,51 +174,6 @@ namespace ACL.CSS
 		public string NavSBActiveBackgroundColor { get; init; } = "#0d6efd";
 		public string NavSBLinkHoverColor { get; init; } = "#ffffff52";
 		public string ModalHeaderBackgroundColor { get; init; } = "#f8f9fa";
-	}
-
-	/// <summary>Fills the static <see cref="Style"/> fields of style classes and keeps their rules for the page.</summary>
-	public static class StyleRegistry
-	{
-		static readonly Dictionary<Type, Rule[]> Registered = new();
-
-		public static void Register(Type type)
-		{
-			lock (Registered)
-			{
-				if (Registered.ContainsKey(type)) return;
-				Registered[type] = [];
-				foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-					if (f.FieldType == typeof(Style) && f.GetValue(null) == null && !f.IsInitOnly)
-						f.SetValue(null, new Style(type.Name + "-" + f.Name));
-			}
-			Rule[] rules = [];
-			try
-			{
-				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null)
-					rules = RulesOf(Activator.CreateInstance(type, true)!);
-			}
-			catch (Exception e) { Sys.Log.Error(e); }
-			lock (Registered) Registered[type] = rules;
-		}
-
-		/// <summary>The rules an instance of a style class gives through its <c>Rules</c> member.</summary>
-		public static Rule[] RulesOf(object instance)
-		{
-			var type = instance.GetType();
-			var member = (MemberInfo?)type.GetProperty("Rules", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-				?? type.GetField("Rules", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			var value = member switch
-			{
-				PropertyInfo p => p.GetValue(instance),
-				FieldInfo f => f.GetValue(instance),
-				_ => null
-			};
-			return (value as IEnumerable<Rule>)?.ToArray() ?? [];
-		}
-
-		public static Rule[] All
-		{
-			get { lock (Registered) return Registered.Values.SelectMany(r => r).ToArray(); }
-		}
+		public string AttentionColor { get; init; } = "#fd7e14";
 	}
 }
