@@ -6,35 +6,33 @@ namespace ACL.MUI;
 
 public static partial class DOM
 {
-	public enum ButtonType { Primary, Secondary, Delete, Danger, Success, Warning, Info, Light, Dark, Link, Default, Outline }
-	public enum IconButtonType { Delete, Edit, Add, Close, Save, Cancel, Up, Down, Left, Right, Search, Info, Print, Copy, Refresh, Download, Upload, Check, Minus, Plus }
+	public enum ButtonType { Primary, Secondary, Tertiary, Ternary, Default, Normal, Danger, Delete, Destructive, Red, Error, NegativeButton, Negative, AddDanger, DisabledDelete, RemoveRed,
+		Success, Sucess, Positive, Confirm, Agreed, DarkGreen, Accept, Warning, Orange, OrangeFilled, Info, Light, LightNeutral, Neutral, Grey, Gray, Dark, Link, Text, Outline, Outlined,
+		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown }
+	public enum IconButtonType { Delete, DeleteOutline, Trash, Remove, RemoveRed, @RemoveXmark, Cross, Clear, Close, CloseSubChild, Cancel, EscapeKey, Edit, Modify, Add, AddBlankPage, Create, NewSubChild, Plus, Minus,
+		Duplicate, Copy, ContentCopy, Apply, Ok, Save, Check, Reset, Refresh, Up, Down, Left, Right, ChevronLeft, ChevronRight, IconGoLeft, IconGoRight, Forward, Search, Info, Print, Download, Upload }
+	public enum Size { Normal, Mini, Small, Medium, Large, small = Small }
+	public enum ModalSize { Small, Medium, Large, ExtraLarge }
+	public enum TimeDisplayModes { Minutes, MinutesFirst, ExactDuration, RelativeDaysHoursMinutes }
+
+	static DOM() => StyleRegistry.RegisterAll();
 
 	public static VNode Element(string tag, params object?[] content) => new(tag, content);
-
 	public static VNode Div(params object?[] content) => new("div", content);
 	public static VNode Row(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Row);
+	public static VNode WrappingRow(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.WrapRow);
 	public static VNode Col(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Col);
 	public static VNode Fragment(params object?[] content) => VNode.Fragment(content);
-	public static VNode Text(string? text, params Style?[] styles) => new VNode("span", [text]).WithStyle(styles);
-	public static VNode Text(object? text, params Style?[] styles) => Text(text?.ToString(), styles);
 
-	public static VNode Button(string? text, Action? action, params Style?[] styles) => Button(text, ButtonType.Primary, action, styles);
-	public static VNode Button(string? text, ButtonType type, Action? action, params Style?[] styles) =>
-		new VNode("button", [text]).WithStyle(BasicStyles.Button).WithStyle(BasicStyles.ButtonOf(type)).WithStyle(styles).OnClick(action);
-	public static VNode IconButton(IconButtonType type, Action? action, params Style?[] styles) =>
-		new VNode("button", [IconText(type)]).WithAttribute("title", type.ToString()).WithStyle(BasicStyles.IconButton).WithStyle(styles).OnClick(action);
-
-	static string IconText(IconButtonType type) => type switch
-	{
-		IconButtonType.Delete => "🗑", IconButtonType.Edit => "✎", IconButtonType.Add or IconButtonType.Plus => "+", IconButtonType.Close or IconButtonType.Cancel => "✕",
-		IconButtonType.Save or IconButtonType.Check => "✓", IconButtonType.Up => "▲", IconButtonType.Down => "▼", IconButtonType.Left => "◀", IconButtonType.Right => "▶",
-		IconButtonType.Minus => "−", _ => type.ToString()
-	};
+	/// <summary>The text a reader sees for a value (translated strings give their current language through ToString).</summary>
+	internal static string? Str(object? text) => text?.ToString();
+	public static VNode Text(object? text, Style? style = null, Action? onClick = null) => new VNode("span", [Str(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode Text(object? text, params Style?[] styles) => new VNode("span", [Str(text)]).WithStyle(styles);
 
 	/// <summary>A text input; <paramref name="onChange"/> gets the new text when the user leaves the field.</summary>
 	public static VNode Input(string? value, Action<string>? onChange, string type = "text")
 	{
-		var node = new VNode("input").WithAttribute("type", type).WithAttribute("value", value ?? "");
+		var node = new VNode("input").WithAttribute("type", type).WithAttribute("value", value ?? "").WithStyle(BasicStyles.Input);
 		node.Change = onChange;
 		return node;
 	}
@@ -49,24 +47,51 @@ public static partial class DOM
 
 	// ---- styles ----
 
-	/// <summary>Fills the static <see cref="Style"/> fields of <typeparamref name="T"/> and keeps its rules for the page.</summary>
-	public static void RegisterStyles<T>() => StyleRegistry.Register(typeof(T));
+	/// <summary>Fills the static <see cref="Style"/> fields of <typeparamref name="T"/> and keeps its rules for the page (<paramref name="instance"/> gives them when T has no plain constructor).</summary>
+	public static void RegisterStyles<T>(object? instance = null)
+	{
+		StyleRegistry.Register(typeof(T));
+		if (instance != null) StyleRegistry.RulesOf(instance);
+	}
 	public static Rule[] RuleSet(params object?[] rules) => Flatten(rules).ToArray();
-	public static Rule[] GetRulesOfType(object styles) => StyleRegistry.RulesOf(styles);
+	public static Rule[] GetRulesOfType(object styles) => styles is StylesBase sb ? sb.GetRules() : StyleRegistry.RulesOf(styles);
 
 	static IEnumerable<Rule> Flatten(IEnumerable<object?> items)
 	{
 		foreach (var item in items)
 			if (item is Rule r) yield return r;
-			else if (item is IEnumerable<Rule> many) foreach (var m in many) yield return m;
 			else if (item is System.Collections.IEnumerable e and not string) foreach (var m in Flatten(e.Cast<object?>())) yield return m;
 	}
 
-	public static Rule Def(Style style, params Declaration?[] declarations) => Def(style.Selector, declarations);
-	public static Rule Def(string selector, params Declaration?[] declarations) => new(selector, declarations.Where(d => d != null).ToArray()!);
-
-	public static Declaration Css(string property, object? value) => new(property, value?.ToString() ?? "");
-	public static Declaration Width(string value) => Css("width", value);
-	public static Declaration Height(string value) => Css("height", value);
-	public static Declaration TextAlign(string value) => Css("text-align", value);
+	/// <summary>A rule: declarations, styles to take over and nested rules (<c>&amp;</c> stands for this selector).</summary>
+	public static Rule Def(Style style, params object?[] items) => Def(style.Selector, items);
+	public static Rule Def(string selector, params object?[] items)
+	{
+		var flat = Items(items).ToList();
+		return StyleRegistry.Define(new(selector, flat.OfType<Declaration>().ToArray())
+		{
+			Includes = flat.OfType<Style>().ToArray(),
+			Children = flat.OfType<Rule>().Select(c => Nest(selector, c)).ToArray()
+		});
+	}
+	static IEnumerable<object> Items(IEnumerable<object?> items)
+	{
+		foreach (var item in items)
+			if (item is Declaration or Style or Rule) yield return item;
+			else if (item is System.Collections.IEnumerable e and not string) foreach (var m in Items(e.Cast<object?>())) yield return m;
+	}
+	static Rule Nest(string parent, Rule child)
+	{
+		var sel = string.Join(",", parent.Split(',').Select(p => child.Selector.Contains('&') ? child.Selector.Replace("&", p.Trim()) : p.Trim() + " " + child.Selector));
+		return StyleRegistry.Define(child with { Selector = sel, Children = child.Children.Select(c => Nest(sel, c with { Selector = c.Selector.Replace(child.Selector, "&") })).ToArray() });
+	}
+	/// <summary>A rule for this element when it also matches <paramref name="selector"/> (<c>:hover</c>, a marker style…).</summary>
+	public static Rule AndDef(string selector, params object?[] items) => Def("&" + selector, items);
+	public static Rule AndDef(Style style, params object?[] items) => Def("&" + style.Selector, items);
+	public static Rule DirectChildDef(string selector, params object?[] items) => Def("&>" + selector, items);
+	public static Rule DirectChildDef(Style style, params object?[] items) => Def("&>" + style.Selector, items);
+	public static Rule ChildDef(string selector, params object?[] items) => Def("& " + selector, items);
+	public static Rule ChildDef(Style style, params object?[] items) => Def("& " + style.Selector, items);
+	/// <summary>An <c>@keyframes</c> block named after <paramref name="name"/>, made of rules such as <c>Def("50%", …)</c>.</summary>
+	public static Rule Keyframes(object name, params Rule[] frames) => new("@keyframes " + name, [], $"@keyframes {name}{{{Rule.ToCSS(frames)}}}");
 }

@@ -159,6 +159,8 @@ namespace ACL.MUI
 	public record Theme
 	{
 		public static Theme LightTheme { get; } = new();
+		/// <summary>The theme of a session's theme name (one look for now).</summary>
+		public static Theme Named(string? name) => LightTheme;
 		public string PrimaryColor { get; init; } = "#0d6efd";
 		public string SecondaryColor { get; init; } = "#6c757d";
 		public string DangerColor { get; init; } = "#dc3545";

@@ -17,6 +17,10 @@ namespace ACL.UI.React
 		public Action? Click { get; private set; }
 		public Action<string>? Change { get; internal set; }
 		public Action<byte[], string>? Upload { get; internal set; }
+		public Action? FocusIn { get; private set; }
+		public Action? FocusOut { get; private set; }
+		/// <summary>Markup written as it is (RawCode, SVG icons).</summary>
+		public string? RawHtml { get; private set; }
 
 		public VNode(string? tag, IEnumerable<object?>? content = null)
 		{
@@ -38,6 +42,7 @@ namespace ACL.UI.React
 					case Style style: Styles.Add(style); break;
 					case string text: Children.Add(FromText(text)); break;
 					case Action click: Click = click; break;
+					case Delegate d when d.Method.GetParameters().Length == 0: Click = () => Result(d.DynamicInvoke()); break;
 					case System.Collections.IEnumerable many: Add(many.Cast<object?>()); break;
 					default: Children.Add(FromText(item.ToString())); break;
 				}
@@ -49,6 +54,21 @@ namespace ACL.UI.React
 		public VNode WithStyle(params Style?[] styles) { foreach (var s in styles) WithStyle(s); return this; }
 		public VNode OnClick(Action? click) { Click = click; return this; }
 		public VNode WithOnClick(Action? click) => OnClick(click);
+		/// <summary>A click whose result, when it is a command action, is executed.</summary>
+		public VNode WithOnClick(Func<object?>? click) => OnClick(click == null ? null : () => Result(click()));
+		static void Result(object? result) { if (result is ACL.MUI.CommandAction c) c.Execute(); }
+		public VNode WithOnFocusIn(Action? action) { FocusIn = action; return this; }
+		public VNode WithOnFocusOut(Action? action) { FocusOut = action; return this; }
+		public VNode WithTooltip(object? text) => WithAttribute("title", text?.ToString());
+		/// <summary>An input that reports every keystroke, not only when the user leaves it.</summary>
+		public VNode WithNotify() => WithAttribute("data-notify");
+		public VNode WithPassword() => WithAttribute("type", "password");
+		public VNode WithRawHtml(string? html) { RawHtml = html; return this; }
+		public VNode WithCustomAttributes(params string[] names)
+		{
+			foreach (var name in names) Attributes[name] = "";
+			return this;
+		}
 		public VNode WithKey(object? key) { Key = key?.ToString(); return this; }
 		public VNode WithCustomStyle(string? css) { CustomStyle = CustomStyle == null ? css : CustomStyle + ";" + css; return this; }
 		public VNode WithAttribute(string name, string? value = "") { Attributes[name] = value; return this; }
@@ -106,9 +126,12 @@ namespace ACL.UI.React
 			if (node.Click != null) Attribute("data-click", Register(node.Click));
 			if (node.Change != null) Attribute("data-change", Register(node.Change));
 			if (node.Upload != null) Attribute("data-upload", Register(node.Upload));
+			if (node.FocusIn != null) Attribute("data-focusin", Register(node.FocusIn));
+			if (node.FocusOut != null) Attribute("data-focusout", Register(node.FocusOut));
 			Html.Append('>');
 			if (node.Tag is "input" or "img" or "br" or "hr") return;
 			if (node.Text != null) Html.Append(WebUtility.HtmlEncode(node.Text));
+			if (node.RawHtml != null) Html.Append(node.RawHtml);
 			foreach (var c in node.Children) Write(c);
 			Html.Append("</").Append(node.Tag).Append('>');
 		}
