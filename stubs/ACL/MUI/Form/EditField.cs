@@ -11,28 +11,65 @@ public class ValueChangedEventArgs<T>(T oldValue, T newValue) : EventArgs
 	public T NewValue { get; } = newValue;
 }
 
+public delegate void ValueChangedEventHandler<T>(BaseEditField<T> sender, ValueChangedEventArgs<T> e);
+
+/// <summary>Any field of a form: whether it changed, whether it is wrong, and going back to its start.</summary>
+public abstract class BaseEditField : IFormPart
+{
+	public abstract bool HasChanged { get; }
+	public abstract bool IsErroneous { get; }
+	public abstract string? ErrorText { get; }
+	public abstract void Reset();
+	public virtual bool HasErrors => IsErroneous;
+	public IEnumerable<string> Errors => IsErroneous ? [ErrorText ?? MUI.T.InvalidValue] : [];
+	public int NumberOfChanges => HasChanged ? 1 : 0;
+	/// <summary>Set when the user typed into the field or the form was applied: the field then shows its error even if unchanged.</summary>
+	public bool ShowFeedback { get; set; }
+	protected bool ShowsError => IsErroneous && (ShowFeedback || HasChanged);
+}
+
+/// <summary>A field over a value of type <typeparamref name="T"/>.</summary>
+public abstract class BaseEditField<T> : BaseEditField
+{
+	public event ValueChangedEventHandler<T>? ValueChanged;
+	protected void OnValueChanged(T old, T value) => ValueChanged?.Invoke(this, new(old, value));
+	public abstract T Value { get; set; }
+}
+
 /// <summary>
-/// A field over a value: <paramref name="getter"/> gives the value to start from, <paramref name="parser"/> reads the user's text,
-/// <paramref name="validator"/> tells whether a value is wrong.
+/// A field over a value: <c>getter</c> gives the value to start from, <c>parser</c> reads the user's text,
+/// <c>validator</c> tells whether a value is wrong.
 /// </summary>
-public class EditField<T> : IFormPart
+public class EditField<T> : BaseEditField<T>
 {
 	readonly Func<T> Getter;
 	readonly Func<string, T>? Parser;
 	readonly Func<T, ErroneousState>? Validator;
 	T value;
-	string? Text;
+	protected string? Text;
 	string? ParseError;
-
-	public event EventHandler<ValueChangedEventArgs<T>>? ValueChanged;
 
 	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? validator = null)
 	{
-		Getter = getter;
+		Getter = getter ?? (() => default!);
 		Parser = parser;
 		Validator = validator;
 		value = SafeGet();
 	}
+	public EditField(Func<T> getter, Func<T, ErroneousState>? validator) : this(getter, null, validator) { }
+	/// <summary>A field that starts from a fixed value.</summary>
+	public EditField(T initialValue, Func<T, ErroneousState>? validator = null) : this(() => initialValue, null, validator) { }
+	public EditField() : this(() => default!) { }
+	// The same under the other parameter names callers use (the trailing empty params only tell the overloads apart).
+	public EditField(Func<T> getInitialValue, Func<string, T>? convertToValue, params byte[] _) : this(getInitialValue, convertToValue, (Func<T, ErroneousState>?)null) { }
+	public EditField(Func<T> getter, Func<string, T>? setter, params sbyte[] _) : this(getter, setter, (Func<T, ErroneousState>?)null) { }
+	public EditField(Func<T> getter, Func<string, T>? fromString, Func<T, ErroneousState>? validator, params byte[] _) : this(getter, fromString, validator) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? checker, params byte[] _) : this(getter, null, checker) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? errorState, params sbyte[] _) : this(getter, null, errorState) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? erroneousStateFunc, params short[] _) : this(getter, null, erroneousStateFunc) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? v, params ushort[] _) : this(getter, null, v) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? Validator, params int[] _) : this(getter, null, Validator) { }
+	public EditField(Func<T> getter, Func<T, ErroneousState>? validationRule, params uint[] _) : this(getter, null, validationRule) { }
 
 	T SafeGet()
 	{
@@ -42,7 +79,7 @@ public class EditField<T> : IFormPart
 
 	public T OriginalValue => SafeGet();
 
-	public T Value
+	public override T Value
 	{
 		get => value;
 		set
@@ -52,18 +89,19 @@ public class EditField<T> : IFormPart
 			if (EqualityComparer<T>.Default.Equals(this.value, value)) return;
 			var old = this.value;
 			this.value = value;
-			ValueChanged?.Invoke(this, new(old, value));
+			OnValueChanged(old, value);
 		}
 	}
 
-	/// <summary>Takes the user's text: parsed into the value, or kept with a parse error.</summary>
+	/// <summary>Takes the user's text: parsed into the value, or kept with a parse error; from now on the field shows its error.</summary>
 	public void SetText(string text)
 	{
+		ShowFeedback = true;
 		try
 		{
 			Value = Parse(text);
 		}
-		catch (Exception e) when (e is FormatException or OverflowException or ArgumentException)
+		catch (Exception e) when (e is FormatException or OverflowException or ArgumentException or InvalidCastException)
 		{
 			Text = text;
 			ParseError = MUI.T.InvalidValue;
@@ -77,6 +115,7 @@ public class EditField<T> : IFormPart
 		if (text == "" && (Nullable.GetUnderlyingType(typeof(T)) != null || !type.IsValueType)) return default!;
 		if (type == typeof(string)) return (T)(object)text;
 		if (type.IsEnum) return (T)Enum.Parse(type, text);
+		if (type == typeof(Guid)) return (T)(object)Guid.Parse(text);
 		return (T)Convert.ChangeType(text, type, CultureInfo.CurrentCulture);
 	}
 
@@ -87,25 +126,27 @@ public class EditField<T> : IFormPart
 		_ => v.ToString() ?? ""
 	};
 
-	public ErroneousState State => ParseError != null ? new(true, ParseError) : Validator?.Invoke(value) ?? ErroneousState.False;
-	public bool IsErroneous => State.IsErroneous;
-	public string? ErrorText => State.IsErroneous ? State.ErrorText : null;
-	public bool HasChanged => ParseError != null || !EqualityComparer<T>.Default.Equals(value, OriginalValue);
-	public bool HasErrors => IsErroneous;
-	public IEnumerable<string> Errors => IsErroneous ? [ErrorText ?? MUI.T.InvalidValue] : [];
-	public int NumberOfChanges => HasChanged ? 1 : 0;
+	/// <summary>The text the input shows: what the user typed if it did not parse, else the value.</summary>
+	public string DisplayText => Text ?? Format(value);
 
-	public void Reset()
+	public ErroneousState State => ParseError != null ? new(true, ParseError) : Validator?.Invoke(value) ?? ErroneousState.False;
+	public override bool IsErroneous => State.IsErroneous;
+	public override string? ErrorText => State.IsErroneous ? State.ErrorText : null;
+	public override bool HasChanged => ParseError != null || !EqualityComparer<T>.Default.Equals(value, OriginalValue);
+
+	public override void Reset()
 	{
+		ShowFeedback = false;
 		ParseError = null;
 		Text = null;
 		Value = SafeGet();
 	}
 
-	/// <summary>The field with its label: a text input, a select for enums.</summary>
-	public virtual VNode Render(string? label = null) => Labeled(label, RenderInput());
+	/// <summary>The field with its label (and style): a text input, a select for enums; <paramref name="format"/> formats the value.</summary>
+	public virtual VNode Render(string? label = null, Style? style = null, string? format = null, Style? inputStyle = null) =>
+		Labeled(label, RenderInput(format).WithStyle(inputStyle)).WithStyle(style);
 
-	protected virtual VNode RenderInput()
+	protected virtual VNode RenderInput(string? format = null)
 	{
 		var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
 		if (type.IsEnum && Parser == null)
@@ -118,24 +159,23 @@ public class EditField<T> : IFormPart
 			select.Change = SetText;
 			return select;
 		}
-		return Input(Text ?? Format(value), SetText);
+		return Input(Text ?? (format != null && value is IFormattable f ? f.ToString(format, CultureInfo.CurrentCulture) : Format(value)), SetText);
 	}
 
-	public VNode RenderTextArea(string? label = null)
+	/// <summary>A multi-line input; <paramref name="size"/> (Small, Normal, Large…) gives its height.</summary>
+	public VNode RenderTextArea(string? label = null, Style? style = null, Enum? size = null)
 	{
-		var area = Element("textarea", Text ?? Format(value));
+		var area = Element("textarea", DisplayText).WithAttribute("rows", size?.ToString() switch { "Small" => "2", "Large" => "10", "Normal" => "5", _ => "4" });
 		area.Change = SetText;
-		return Labeled(label, area);
+		return Labeled(label, area).WithStyle(style);
 	}
+
+	/// <summary>The field, and under it the value it started from once the user changed it.</summary>
+	public VNode RenderWithOldValue(string? label = null, Style? style = null) => Div(style, Render(label),
+		HasChanged ? Text($"{MUI.T.Tr("Before", "Vorher")}: {Format(OriginalValue)}", BasicStyles.Label) : null);
 
 	protected VNode Labeled(string? label, VNode input) => Div(BasicStyles.Field,
-		label == null ? null : Text(label, BasicStyles.Label),
+		string.IsNullOrEmpty(label) ? null : Text(label, BasicStyles.Label),
 		input,
-		IsErroneous ? Text(ErrorText, BasicStyles.ErrorText) : null);
-}
-
-/// <summary>A check box field.</summary>
-public class BoolEditField(Func<bool> getter) : EditField<bool>(getter)
-{
-	public override VNode Render(string? label = null) => Div(BasicStyles.Field, CheckBox(Value, v => Value = v, label));
+		ShowsError ? Text(ErrorText, BasicStyles.ErrorText) : null);
 }

@@ -47,9 +47,21 @@ public abstract class Form : IFormPart
 	public virtual bool HasChanged => Parts.Any(p => p.HasChanged);
 	public virtual bool HasErrors => Parts.Any(p => p.HasErrors);
 	public virtual IEnumerable<string> Errors => Parts.SelectMany(p => p.Errors);
-	public int NumberOfErrors => Errors.Count();
+	public virtual int NumberOfErrors => Errors.Count();
 	public virtual int NumberOfChanges => Parts.Sum(p => p.NumberOfChanges);
-	public virtual void Reset() { foreach (var p in Parts) p.Reset(); }
+	public virtual void Reset() { foreach (var p in Parts) p.Reset(); OnReset(); }
+
+	/// <summary>The user applies the form: every field shows its error from now on, also where it is unchanged.</summary>
+	public void ApplyForm() => Apply(Parts);
+	internal static void Apply(IEnumerable<IFormPart> parts)
+	{
+		foreach (var p in parts)
+			if (p is BaseEditField f) f.ShowFeedback = true;
+			else if (p is Form form) form.ApplyForm();
+			else if (p is IEnumerable<IFormPart> many) Apply(many);
+	}
+	/// <summary>Called after the parts are reset.</summary>
+	protected virtual void OnReset() { }
 }
 
 /// <summary>A form over an entry of type <typeparamref name="T"/>.</summary>
@@ -67,21 +79,21 @@ public abstract class Form<T> : Form
 /// <summary>A list of forms that the user can add to and remove from.</summary>
 public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
 {
-	readonly Func<IEnumerable<T>?> Getter;
+	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
 	bool Modified;
 	public event EventHandler? Changed;
 
-	public FormList(Func<IEnumerable<T>?> getter)
+	public FormList(Func<IEnumerable<T>?> getItems)
 	{
-		Getter = getter;
+		GetItems = getItems;
 		List.AddRange(Get());
 	}
 
 	/// <summary>The forms the getter gives; a getter that reaches through a missing entry gives none.</summary>
 	IEnumerable<T> Get()
 	{
-		try { return Getter()?.ToArray() ?? []; }
+		try { return GetItems()?.ToArray() ?? []; }
 		catch (NullReferenceException) { return []; }
 	}
 
@@ -93,6 +105,25 @@ public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
 	public void Add(T item) { List.Add(item); OnChanged(); }
 	public bool Remove(T item) { var removed = List.Remove(item); if (removed) OnChanged(); return removed; }
 	public void Clear() { List.Clear(); OnChanged(); }
+	/// <summary>Moves <paramref name="item"/> by <paramref name="by"/> places (negative: towards the start).</summary>
+	public void Move(T item, int by)
+	{
+		var i = List.IndexOf(item);
+		var j = Math.Clamp(i + by, 0, List.Count - 1);
+		if (i < 0 || i == j) return;
+		List.RemoveAt(i);
+		List.Insert(j, item);
+		OnChanged();
+	}
+
+	/// <summary>Buttons that move <paramref name="item"/> one place left/up or right/down; missing at the ends.</summary>
+	public VNode RenderUpDownHorizontal(T item)
+	{
+		var i = List.IndexOf(item);
+		return DOM.Row(i > 0 ? DOM.IconButton(DOM.IconButtonType.Left, () => Move(item, -1)) : null,
+			i >= 0 && i < List.Count - 1 ? DOM.IconButton(DOM.IconButtonType.Right, () => Move(item, 1)) : null);
+	}
+
 	void OnChanged() { Modified = true; Changed?.Invoke(this, EventArgs.Empty); }
 
 	public bool HasChanged => Modified || List.Any(i => i.HasChanged);
@@ -109,4 +140,16 @@ public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
 
 	public IEnumerator<T> GetEnumerator() => List.GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => List.GetEnumerator();
+}
+
+/// <summary>A list of fields that the user can add to and remove from.</summary>
+public class EditFieldList<T>(Func<IEnumerable<T>?> getItems) : FormList<T>(getItems) where T : IFormPart;
+
+/// <summary>A check of the whole form: wrong while <c>check</c> says so.</summary>
+public class FormStateChecker(Func<ErroneousState> check) : BaseEditField
+{
+	public override bool HasChanged => false;
+	public override bool IsErroneous => check().IsErroneous;
+	public override string? ErrorText => check() is { IsErroneous: true } s ? s.ErrorText : null;
+	public override void Reset() { }
 }
