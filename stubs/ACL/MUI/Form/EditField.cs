@@ -61,15 +61,15 @@ public class EditField<T> : BaseEditField<T>
 	public EditField(T initialValue, Func<T, ErroneousState>? validator = null) : this(() => initialValue, null, validator) { }
 	public EditField() : this(() => default!) { }
 	// The same under the other parameter names callers use (the trailing empty params only tell the overloads apart).
-	public EditField(Func<T> getInitialValue, Func<string, T>? convertToValue, params byte[] _) : this(getInitialValue, convertToValue, (Func<T, ErroneousState>?)null) { }
-	public EditField(Func<T> getter, Func<string, T>? setter, params sbyte[] _) : this(getter, setter, (Func<T, ErroneousState>?)null) { }
-	public EditField(Func<T> getter, Func<string, T>? fromString, Func<T, ErroneousState>? validator, params byte[] _) : this(getter, fromString, validator) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? checker, params byte[] _) : this(getter, null, checker) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? errorState, params sbyte[] _) : this(getter, null, errorState) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? erroneousStateFunc, params short[] _) : this(getter, null, erroneousStateFunc) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? v, params ushort[] _) : this(getter, null, v) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? Validator, params int[] _) : this(getter, null, Validator) { }
-	public EditField(Func<T> getter, Func<T, ErroneousState>? validationRule, params uint[] _) : this(getter, null, validationRule) { }
+	public EditField(Func<T> getInitialValue, Func<string, T>? convertToValue = null, Func<T, ErroneousState>? validator = null, params byte[] _) : this(getInitialValue, convertToValue, validator) { }
+	public EditField(Func<T> getter, Func<string, T>? setter = null, Func<T, ErroneousState>? validator = null, params sbyte[] _) : this(getter, setter, validator) { }
+	public EditField(Func<T> getter, Func<string, T>? fromString = null, Func<T, ErroneousState>? validator = null, params short[] _) : this(getter, fromString, validator) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? checker = null, params ushort[] _) : this(getter, parser, checker) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? errorState = null, params int[] _) : this(getter, parser, errorState) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? erroneousStateFunc = null, params uint[] _) : this(getter, parser, erroneousStateFunc) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? v = null, params long[] _) : this(getter, parser, v) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? Validator = null, params ulong[] _) : this(getter, parser, Validator) { }
+	public EditField(Func<T> getter, Func<string, T>? parser = null, Func<T, ErroneousState>? validationRule = null, params char[] _) : this(getter, parser, validationRule) { }
 
 	T SafeGet()
 	{

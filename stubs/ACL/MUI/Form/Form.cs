@@ -52,14 +52,7 @@ public abstract class Form : IFormPart
 	public virtual void Reset() { foreach (var p in Parts) p.Reset(); OnReset(); }
 
 	/// <summary>The user applies the form: every field shows its error from now on, also where it is unchanged.</summary>
-	public void ApplyForm() => Apply(Parts);
-	internal static void Apply(IEnumerable<IFormPart> parts)
-	{
-		foreach (var p in parts)
-			if (p is BaseEditField f) f.ShowFeedback = true;
-			else if (p is Form form) form.ApplyForm();
-			else if (p is IEnumerable<IFormPart> many) Apply(many);
-	}
+	public void ApplyForm() => Implementation.FormParts.Apply(Parts);
 	/// <summary>Called after the parts are reset.</summary>
 	protected virtual void OnReset() { }
 }
