@@ -25,6 +25,13 @@ namespace ACL.UI.Manager
 
 	public record ResizeInformation(Rectangle Rect);
 
+	/// <summary>The session whose request is being handled, whatever its type; null outside a request.</summary>
+	public static class SessionContext
+	{
+		internal static readonly AsyncLocal<ISimpleSession?> current = new();
+		public static ISimpleSession? Current => current.Value;
+	}
+
 	public interface ISimpleSession
 	{
 		string ID { get; }
@@ -69,7 +76,9 @@ namespace ACL.UI.Manager
 			lock (Gate)
 			{
 				var previous = current.Value;
+				var previousAny = SessionContext.current.Value;
 				current.Value = (T)this;
+				SessionContext.current.Value = this;
 				var culture = CultureInfo.CurrentCulture;
 				CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture;
 				try
@@ -84,6 +93,7 @@ namespace ACL.UI.Manager
 				finally
 				{
 					current.Value = previous;
+					SessionContext.current.Value = previousAny;
 					CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
 				}
 			}
