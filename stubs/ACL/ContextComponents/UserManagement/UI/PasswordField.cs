@@ -7,5 +7,5 @@ namespace ACL.ContextComponents.UserManagement.UI;
 /// <summary>A text field shown as a password input; starts empty.</summary>
 public class PasswordField(Func<string?, ErroneousState>? validator = null) : EditField<string?>(() => null, s => s.Length == 0 ? null : s, validator)
 {
-	protected override VNode RenderInput() => MUI.DOM.Input(Value, SetText, "password");
+	protected override VNode RenderInput(string? format = null) => MUI.DOM.Input(Value, SetText, "password");
 }
