@@ -201,7 +201,7 @@ namespace ACL.UI.Manager
 		protected Application(string[] args) : base(args) { }
 	}
 
-	/// <summary>The HTML page around a session's tree, and the small script that posts clicks and changes back.</summary>
+	/// <summary>The HTML page around a session's tree, and the small script that posts clicks and changes back (and asks for a new render every second while a timer shows).</summary>
 	public static class Page
 	{
 		public static string Html(string title, string theme, string sessionID, string body, float remPixel) => $$"""
@@ -231,6 +231,10 @@ namespace ACL.UI.Manager
 					reader.readAsDataURL(f);
 				} else if (el.dataset.change) post(el.dataset.change, el.type === "checkbox" ? String(el.checked) : el.value);
 			});
+			setInterval(() => {
+				const a = document.activeElement;
+				if (document.querySelector("[data-refresh]") && !document.querySelector("details[open]") && !(a && /^(INPUT|TEXTAREA|SELECT)$/.test(a.tagName))) post("refresh", null);
+			}, 1000);
 			</script></head>
 			<body><div id="root">{{body}}</div></body></html>
 			""";

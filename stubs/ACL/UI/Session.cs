@@ -33,6 +33,16 @@ namespace ACL.UI.Manager
 		HttpResponse? GetDownload(string id);
 		string? TakeGotoUrl();
 		string? Theme { get; }
+		/// <summary>How many renders the session has begun (components that keep state per place in the tree count from each render).</summary>
+		int RenderCount { get; }
+		void Download(byte[] content, string contentType, string fileName);
+	}
+
+	/// <summary>The session whose request runs now, whatever its type (null outside a session).</summary>
+	public static class CurrentSession
+	{
+		internal static readonly AsyncLocal<ISimpleSession?> current = new();
+		public static ISimpleSession? Instance => current.Value;
 	}
 
 	/// <summary>A session: its tree is rendered anew after each event that the page posts back.</summary>
@@ -55,6 +65,7 @@ namespace ACL.UI.Manager
 		public string? AppName { get; set; }
 		public string? GotoUrl { get; set; }
 		public string? Hash { get; set; }
+		public int RenderCount { get; private set; }
 
 		protected BaseSession(SessionStartupInfo info) => StartupInfo = info;
 
@@ -69,7 +80,9 @@ namespace ACL.UI.Manager
 			lock (Gate)
 			{
 				var previous = current.Value;
+				var previousAny = CurrentSession.current.Value;
 				current.Value = (T)this;
+				CurrentSession.current.Value = this;
 				var culture = CultureInfo.CurrentCulture;
 				CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture;
 				try
@@ -84,12 +97,17 @@ namespace ACL.UI.Manager
 				finally
 				{
 					current.Value = previous;
+					CurrentSession.current.Value = previousAny;
 					CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
 				}
 			}
 		}
 
-		public string RenderBody() => Run(() => Renderer.Render(Render()));
+		public string RenderBody() => Run(() =>
+		{
+			RenderCount++;
+			return Renderer.Render(Render());
+		});
 
 		public string RenderPage()
 		{

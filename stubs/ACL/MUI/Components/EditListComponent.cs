@@ -31,7 +31,13 @@ public static class EditListComponent<TEntry, TForm, TID> where TForm : Form.For
 		public Func<TForm, ICommand?>? ApplyChanges { get; set; }
 		public DisableParams? Disable { get; set; }
 		public DeleteParams? Delete { get; set; }
-		public CreateParams? Create { get; set; }
+		/// <summary>Setting it with <c>openAtStart</c> opens a new entry's form at once.</summary>
+		public CreateParams? Create
+		{
+			get => create;
+			set { if ((create = value)?.openAtStart == true && State.Form == null) State.Open(value!.initial(), default); }
+		}
+		CreateParams? create;
 		public bool IsClosable { get; set; }
 
 		internal readonly State State = new();
@@ -47,11 +53,14 @@ public static class EditListComponent<TEntry, TForm, TID> where TForm : Form.For
 			ApplyChanges = applyCommand;
 			Disable = disable;
 			Delete = delete;
-			Create = create;
 			FormInit = formInit;
 			Columns = columns;
-			if (create?.openAtStart == true) State.Open(create.initial(), default);
+			Create = create;
 		}
+
+		/// <summary>The short form: the rest (search, save, create, disable, delete) is set by the object initializer.</summary>
+		public Args(Func<int> entryCount, Func<IEnumerable<TEntry>> entries, Func<RenderArgs, VNode?> list, Func<TEntry, TForm> createForm, TableComponent<TEntry>.BaseColumn[] columns)
+			: this(entryCount, entries, list, null, null, null, null, null, createForm, columns) { }
 	}
 
 	internal class State
