@@ -1,6 +1,8 @@
-// Stand-in for the maker's UI framework (ACL.MUI.Components, .MenuClasses, ACL.MUI.Controller): a side menu that picks the page's content.
+// Stand-in for the maker's UI framework (ACL.MUI.Components.SidebarModule, .MenuClasses, ACL.MUI.Controller): a side menu that picks the page's content.
 using ACL.MUI.Components;
 using ACL.MUI.Components.MenuClasses;
+using ACL.MUI.Components.SidebarModule;
+using SideBar = ACL.MUI.Components.SidebarModule.SidebarModule;
 using ACL.UI.React;
 using static ACL.MUI.DOM;
 
@@ -10,14 +12,14 @@ namespace ACL.MUI.Components.MenuClasses
 	public interface IMenuElement
 	{
 		bool IsVisible { get; }
-		VNode? Render(SidebarModule sidebar);
+		VNode? Render(SideBar sidebar);
 	}
 
 	/// <summary>A heading in the menu.</summary>
 	public class TitleEntry(string title) : IMenuElement
 	{
 		public bool IsVisible => true;
-		public VNode? Render(SidebarModule sidebar) => Div(ComponentStyles.MenuTitle, title);
+		public VNode? Render(SideBar sidebar) => Div(ComponentStyles.MenuTitle, title);
 	}
 
 	/// <summary>An entry that shows a page: either it sets <c>render</c> as the content (selected while it is the content),
@@ -25,8 +27,8 @@ namespace ACL.MUI.Components.MenuClasses
 	public class MenuEntry : IMenuElement
 	{
 		readonly string Label, Icon;
-		readonly Func<SidebarModule, bool> IsSelected;
-		readonly Action<SidebarModule> OnClick;
+		readonly Func<SideBar, bool> IsSelected;
+		readonly Action<SideBar> OnClick;
 		readonly Func<bool>? Visible;
 		readonly Func<int>? BadgeCount;
 
@@ -45,11 +47,11 @@ namespace ACL.MUI.Components.MenuClasses
 		}
 
 		public bool IsVisible => Visible?.Invoke() ?? true;
-		public bool Selected(SidebarModule sidebar) => IsSelected(sidebar);
-		public VNode? Render(SidebarModule sidebar) => Render(sidebar, true);
+		public bool Selected(SideBar sidebar) => IsSelected(sidebar);
+		public VNode? Render(SideBar sidebar) => Render(sidebar, true);
 
-		internal VNode Render(SidebarModule sidebar, bool showIcon) =>
-			Div(ComponentStyles.MenuItem, IsSelected(sidebar) ? ComponentStyles.MenuSelected : null, showIcon ? SidebarModule.Icon(Icon) : null, Text(Label),
+		internal VNode Render(SideBar sidebar, bool showIcon) =>
+			Div(ComponentStyles.MenuItem, IsSelected(sidebar) ? ComponentStyles.MenuSelected : null, showIcon ? SideBar.Icon(Icon) : null, Text(Label),
 				BadgeCount?.Invoke() is > 0 and var n ? Text(n, ComponentStyles.Badge) : null).OnClick(() => { OnClick(sidebar); sidebar.OnEntryClicked(); });
 	}
 
@@ -62,19 +64,19 @@ namespace ACL.MUI.Components.MenuClasses
 
 		public bool IsVisible => (isVisible?.Invoke() ?? true) && Children.Any(c => c.IsVisible);
 
-		public VNode? Render(SidebarModule sidebar)
+		public VNode? Render(SideBar sidebar)
 		{
 			var visible = Children.Where(c => c.IsVisible).ToArray();
 			var open = IsOpen || visible.OfType<MenuEntry>().Any(e => e.Selected(sidebar));
 			var icons = showSubItems?.Invoke() ?? true;
 			return Div(
-				Div(ComponentStyles.MenuItem, SidebarModule.Icon(icon), Text(label), Text(open ? " ▾" : " ▸")).OnClick(() => IsOpen = !open),
+				Div(ComponentStyles.MenuItem, SideBar.Icon(icon), Text(label), Text(open ? " ▾" : " ▸")).OnClick(() => IsOpen = !open),
 				open ? Div(ComponentStyles.MenuSub, visible.Select(c => c is MenuEntry e ? e.Render(sidebar, icons) : c.Render(sidebar))) : null);
 		}
 	}
 }
 
-namespace ACL.MUI.Components
+namespace ACL.MUI.Components.SidebarModule
 {
 	/// <summary>The side menu: its entries and the content they choose (read by <c>getContent</c>, set by <c>setContent</c>).</summary>
 	public class SidebarModule(IEnumerable<IMenuElement> entries, Func<Func<VNode>?> getContent, Action<Func<VNode>> setContent)
@@ -89,15 +91,15 @@ namespace ACL.MUI.Components
 		public VNode Render() => Element("nav", Entries.Where(e => e.IsVisible).Select(e => e.Render(this)));
 
 		internal static VNode? Icon(string? icon) => string.IsNullOrEmpty(icon) ? null : Element("i").WithAttribute("class", icon);
+	}
 
-		/// <summary>The user's name (a click shows <paramref name="renderUser"/>) and a button that logs out.</summary>
-		public class UserAndLogoutEntry(Func<string?> userName, string logoutIcon, Func<VNode?> renderUser, Action logout) : IMenuElement
-		{
-			public bool IsVisible => true;
-			public VNode? Render(SidebarModule sidebar) => Row(ComponentStyles.MenuItem,
-				Text(userName()).OnClick(() => { sidebar.SetContent(renderUser!); sidebar.OnEntryClicked(); }),
-				Element("span", Icon(logoutIcon) ?? Text("⏻")).WithAttribute("title", T.Tr("Log out", "Abmelden")).WithCustomStyle("margin-left:auto").OnClick(logout));
-		}
+	/// <summary>The user's name (a click shows <paramref name="renderUser"/>) and a button that logs out.</summary>
+	public class UserAndLogoutEntry(Func<string?> userName, string logoutIcon, Func<VNode?> renderUser, Action logout) : IMenuElement
+	{
+		public bool IsVisible => true;
+		public VNode? Render(SidebarModule sidebar) => Row(ComponentStyles.MenuItem,
+			Text(userName()).OnClick(() => { sidebar.SetContent(renderUser!); sidebar.OnEntryClicked(); }),
+			Element("span", SidebarModule.Icon(logoutIcon) ?? Text("⏻")).WithAttribute("title", T.Tr("Log out", "Abmelden")).WithCustomStyle("margin-left:auto").OnClick(logout));
 	}
 }
 
