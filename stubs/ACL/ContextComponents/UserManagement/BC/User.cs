@@ -186,12 +186,12 @@ namespace ACL.ContextComponents.UserManagement.BC.User
 		{
 			get
 			{
-				var user = SessionContext.Current is { } s ? SessionUsers.TryGetValue(s, out var box) ? box.Value : null : OutsideSession.Value;
+				var user = CurrentSession.Instance is { } s ? SessionUsers.TryGetValue(s, out var box) ? box.Value : null : OutsideSession.Value;
 				return user is DebugAdminEntry || user == null ? user : Instance[user.UserID] is { } fresh ? fresh.IsDisabled ? null : fresh : user;
 			}
 			set
 			{
-				if (SessionContext.Current is { } s) SessionUsers.AddOrUpdate(s, new(value));
+				if (CurrentSession.Instance is { } s) SessionUsers.AddOrUpdate(s, new(value));
 				else OutsideSession.Value = value;
 			}
 		}

@@ -103,34 +103,3 @@ namespace ACL.ContextComponents.UserManagement.UI.Controllers
 		}
 	}
 }
-
-namespace ACL.MUI.Components
-{
-	public partial class SidebarModule
-	{
-		/// <summary>
-		/// The sidebar's entry for the logged-in user: the name (a click shows or hides the user's page) and a logout button.
-		/// After the merge with the sidebar it implements <c>IMenuElement</c>.
-		/// </summary>
-		public class UserAndLogoutEntry(Func<string> name, string icon, Func<VNode> renderUser, Action logout)
-		{
-			public string Name => name();
-			public string Icon => icon;
-			public bool ShowUser { get; set; }
-			public VNode RenderUser() => renderUser();
-
-			public void Logout()
-			{
-				ShowUser = false;
-				logout();
-			}
-
-			public VNode Render() => Div(
-				Div(ContextComponents.UserManagement.UI.Styles.UserEntry,
-					Text(Name, ContextComponents.UserManagement.UI.Styles.UserName).OnClick(() => ShowUser = !ShowUser),
-					Element("button", BasicStyles.IconButton, new VNode("i").WithAttribute("class", icon), " " + T.Tr("Logout", "Abmelden"))
-						.WithAttribute("title", T.Tr("Logout", "Abmelden")).OnClick(Logout)),
-				ShowUser ? RenderUser() : null);
-		}
-	}
-}
