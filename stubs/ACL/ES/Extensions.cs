@@ -1,11 +1,11 @@
-// Stand-in for the maker's event-sourcing framework (ACL.ES): small helpers its callers use on values.
+// Stand-in for the maker's event-sourcing framework (ACL.ES): small sequence helpers its callers use on values.
 namespace ACL.ES;
 
 public static class Extensions
 {
 	/// <summary>The value as a sequence of one.</summary>
-	public static IEnumerable<T> Yield<T>(this T value)
-	{
-		yield return value;
-	}
+	public static IEnumerable<T> Yield<T>(this T value) => MUI.Tools.Yield(value);
+	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : class => MUI.Tools.WhereNotNull(items);
+	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct => items.Where(i => i.HasValue).Select(i => i!.Value);
+	public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T>? items) => MUI.Tools.EmptyIfNull(items);
 }

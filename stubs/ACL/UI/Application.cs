@@ -44,6 +44,9 @@ namespace ACL.UI.Manager
 				else if (i + 1 < args.Length && !args[i + 1].StartsWith("--")) Settings[arg] = args[++i];
 				else Settings[arg] = "";
 			}
+			if (ArgumentOrSetting("StartDay") is { Length: > 0 } startDay)
+				Sys.Time.StartDay = DateOnly.FromDateTime(DateTime.Parse(startDay, System.Globalization.CultureInfo.InvariantCulture));
+			StyleRegistry.RegisterAll();
 		}
 
 		/// <summary>The command-line value of <paramref name="name"/>, else the environment variable of that name, else null.</summary>
