@@ -28,7 +28,6 @@ using CreatePackage = BC.Package.Package.Command.CreatePackage;
 using CreatePackageGroup = BC.Package.PackageGroup.Command.CreatePackageGroup;
 using DisablePackage = BC.Package.Package.Command.DisablePackage;
 using DisablePackageGroup = BC.Package.PackageGroup.Command.DisablePackageGroup;
-using DOM = ACL.MUI.DOM;
 using EnablePackage = BC.Package.Package.Command.EnablePackage;
 using EnablePackageGroup = BC.Package.PackageGroup.Command.EnablePackageGroup;
 using PackageInfo = BC.Package.Package.PackageInfo;

@@ -6,6 +6,7 @@ using BC.Billing.Modification;
 using BC.Billing.TaxRate;
 using BC.Manifest.Person;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 using ACL.Sys;
 using ACL.MUI;
 using ACL.MUI.Form;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using ACL.MUI;
 using ACL.NUI;
 using ACL.MUI.Components;
-using ACL.MUI.Contexts;
 using System.Numerics;
 using static ACL.MUI.DOM;
 

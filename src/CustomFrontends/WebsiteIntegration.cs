@@ -9,7 +9,6 @@ using BC.Organization;
 using BC.Webshop;
 using MainApp.Webshop.Controller.CustomFrontends.TakeOff;
 using ACL.TemplateEngine;
-using ACL.TemplateEngine.FilterAndTphotoPreparation;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

@@ -11,7 +11,6 @@ using ACL.MUI;
 using ACL.Net;
 using ACL.UI.Manager;
 using ACL.Sys;
-using ACL.UI.Web;
 using ACL.ContextComponents.UserManagement.BC.User;
 using GarreMex.Waiver.Api;
 using GarreMex.SMS;

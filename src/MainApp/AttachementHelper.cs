@@ -9,7 +9,6 @@ using BC.Message.Attachment.File;
 using BC.Models.WaiverManagement.WaiverFlow;
 using BC.Webshop.Event;
 using MainApp.Controller;
-using static ACL.UI.React.Elements;
 using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
 using static ACL.MUI.Icons;

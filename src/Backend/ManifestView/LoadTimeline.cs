@@ -15,7 +15,7 @@ using SunTimes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ACL.UI.React.DOM;
+using static ACL.MUI.DOM;
 using static ACL.MUI.DOM;
 using System.Data;
 

@@ -1,6 +1,5 @@
 using ACL.ES;
 using ACL.MUI.Form;
-using ACL.MUI.Models;
 using ACL.NUI;
 using ACL.UI.React;
 using BC.Billing.Invoice;

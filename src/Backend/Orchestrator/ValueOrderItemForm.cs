@@ -1,6 +1,5 @@
 using ACL.ES;
 using ACL.MUI.Form;
-using ACL.MUI.UI.ContextComponents;
 using ACL.NUI;
 using ACL.UI.React;
 using BC.Billing.Invoice;
@@ -10,7 +9,6 @@ using BC.Webshop;
 using System;
 using System.Linq;
 using static ACL.MUI.DOM;
-using static ACL.MUI.Styler;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator
     {

@@ -5,7 +5,6 @@ using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Form;
-using ACL.Sys.Remote.Context;
 using ACL.UI.React;
 using BC;
 using BC.Billing.Account;

@@ -17,7 +17,7 @@ using static ACL.MUI.Components.ModalComponent;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.Sys.Local;
+using static ACL.Sys.Local;
 
 namespace MainApp.Billing.Controller
 {

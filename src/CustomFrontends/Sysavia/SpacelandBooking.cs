@@ -7,8 +7,7 @@ using BC.Webshop;
 using BC.Webshop.FormItems;
 using ACL.MUI.Form;
 using ACL.MUI;
-using ACL.MUI.DOM;
-using ACL.MUI.Templating;
+using static ACL.MUI.DOM;
 using BC.Webshop.Config;
 using ACL.UI.React;
 using BC.Webshop.OrderItems;
@@ -23,7 +22,6 @@ using BC.Webshop.Manager;
 using FrontendForms;
 using MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;
 using MainApp.Webshop.Controller.CustomFrontends;
-using ACL.Utilities;
 using ACL.MUI.Components;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Sysavia;

@@ -1,4 +1,4 @@
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.UI.React;
 using BC.Organization.Department;
 using System;
@@ -22,7 +22,7 @@ using ACL.MUI;
 using ACL.Units;
 using System.Linq;
 using MainApp.Webshop.Controller.CustomFrontends.Sysavia;
-using ACL.MUI.Components.CalendarComponent;
+using static ACL.MUI.Components.CalendarComponent;
 using BC.Webshop.Out.JSONCalls;
 using ACL.MUI.Components;
 using BC.Webshop.Manager;
@@ -38,7 +38,6 @@ using BC.Billing.Discounts;
 using BC.Billing.ProductCatalog;
 using BC.Company;
 using BC.Customers;
-using ACL.Utilities;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.TakeOff;
 

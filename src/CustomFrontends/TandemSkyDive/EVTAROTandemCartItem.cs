@@ -4,7 +4,7 @@ using BC.Products;
 using ACL.ES;
 using BC.Billing.ProductCatalog;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using BC.Webshop.Config;
 using ACL.UI.React;
 using BC.Webshop.OrderItems;

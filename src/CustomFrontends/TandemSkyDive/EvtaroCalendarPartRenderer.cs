@@ -1,7 +1,7 @@
 using System;
 using BC.Webshop;
 using ACL.MUI;
-using ACL.MUI.Components.CalendarComponent;
+using static ACL.MUI.Components.CalendarComponent;
 using ACL.UI.React;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;

@@ -1,8 +1,8 @@
 namespace MainApp.Manifest.Controller.Backend.ConfigView;
 using ACL;
 using ACL.MUI;
-using ACL.MUI.DOM;
-using ACL.MUI.Components.TabComponent;
+using static ACL.MUI.DOM;
+using static ACL.MUI.Components.TabComponent;
 using BC;
 using BC.Config;
 using BC.Config.Command;
@@ -10,23 +10,17 @@ using BC.Manifest.Config;
 using BC.Webshop.Ticket;
 using ACL.UI.React;
 using ACL.NUI;
-using ACL.MediaEngine;
 using ACL.ES;
 using ACL.MQ;
 using System.Linq;
 using System;
 using BC.Money;
 using ACL.Sys;
-using ACL.MUI.T;
 using Tr = BC.Tr;
 using BC.Manifest.Rig;
 using ACL.MUI.Form;
-using ACL.Sys.Config.File.Custom;
-using static ACL.MUI.Components.TabComponent.TabComponent;
 using WaiverApi;
 using BC.Webshop.Permit;
-using ACL.Printer.Driver;
-using ACL.AssemblyExtensions;
 
 internal class ConfigController
 {

@@ -2,9 +2,9 @@ namespace MainApp.Manifest.Controller.Backend.HalfSheetView;
 using GarreMex.Waiver.Api;
 using ACL;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
-using ACL.MUI.Components.PopperComponent;
+using static ACL.MUI.Components.PopperComponent;
 using BC.Config;
 using BC.Manifest.Config;
 using BC.Manifest.SchoolTandem;
@@ -12,13 +12,11 @@ using BC.Manifest.SchoolTandem.Command;
 using BC.Webshop;
 using ACL.UI.React;
 using ACL.NUI;
-using ACL.MediaEngine;
 using BC;
 using ACL.MQ;
 using ACL.ES;
 using ACL.Sys;
 using ACL.Units;
-using ACL.MediaEngine.Source;
 
 internal class ManualWaiverForm : Form<WaiverEntry<AggregateID<SchoolTandem>>>
 {

@@ -2,10 +2,8 @@ using ACL.MUI;
 using BC;
 using ACL.ES;
 using ACL.MUI.Components;
-using ACL.MUI.DOM.Components;
 using ACL.UI.React;
 
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Manifest;
 

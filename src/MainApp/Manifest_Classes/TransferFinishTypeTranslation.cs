@@ -1,4 +1,3 @@
-using ACL.UI.TranslationsHelpers;
 using BC;
 using BC.Manifest.Transfer;
 

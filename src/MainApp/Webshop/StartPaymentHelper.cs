@@ -5,7 +5,6 @@ using BC.Billing.Payment;
 using Payment;
 
 using P = BC.Billing.Payment;
-using ACL.ES.SubscriptionSearch;
 
 namespace MainApp.Webshop;
 

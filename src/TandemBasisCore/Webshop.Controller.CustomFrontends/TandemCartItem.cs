@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using ACL.ES;
-using ACL.ES.Projection;
 using ACL.MUI;
-using DOM = ACL.MUI.DOM;
 using ACL.Sys;
-using ACL.Sys.Port;
 using ACL.Units;
 using ACL.UI.Manager;
 using ACL.UI.React;

@@ -15,7 +15,6 @@ using ACL.ES;
 using ACL.UI.React;
 using static ACL.MUI.DOM;
 using ACL.Sys;
-using ACL.Sys.UserManagement;
 using BC.Billing.Order;
 using ACL.UI.Manager;
 

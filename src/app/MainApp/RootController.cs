@@ -14,7 +14,6 @@ using ACL.Sys;
 using ACL.UI;
 using ACL.UI.React;
 using ACL.UI.Manager;
-using ACL.UI.IO.Request;
 using ACL.ContextComponents.UserManagement.UI.Controllers;
 using ACL.MUI.Components.SidebarModule;
 using ACL.ContextComponents.UserManagement.BC.Role;

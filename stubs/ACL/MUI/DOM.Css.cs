@@ -5,7 +5,7 @@ using ACL.CSS;
 
 namespace ACL.MUI;
 
-public static partial class DOM
+public partial class DOM
 {
 	/// <summary>A declaration; enum values are written in kebab case (<c>FlexStart</c> -> <c>flex-start</c>).</summary>
 	public static Declaration Css(string property, object? value) => new(property, value switch

@@ -4,7 +4,7 @@ using ACL.UI.React;
 
 namespace ACL.MUI;
 
-public static partial class DOM
+public partial class DOM
 {
 	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Str(text)]).WithStyle(style).OnClick(onClick);
 	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Str(text)]).WithStyle(style).OnClick(onClick);

@@ -4,7 +4,7 @@ using ACL.UI.React;
 
 namespace ACL.MUI;
 
-public static partial class DOM
+public partial class DOM
 {
 	public static VNode Upload(FileUploadManager manager) => manager.Render();
 }

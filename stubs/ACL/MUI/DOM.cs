@@ -4,8 +4,11 @@ using ACL.UI.React;
 
 namespace ACL.MUI;
 
-public static partial class DOM
+/// <summary>The element and CSS builders; <c>ACL.CSS.DOM</c> and <c>ACL.UI.React.DOM</c> reach the same members.</summary>
+public partial class DOM
 {
+	protected DOM() { }
+
 	public enum ButtonType { Primary, Secondary, Tertiary, Ternary, Default, Normal, Danger, Delete, Destructive, Red, Error, NegativeButton, Negative, AddDanger, DisabledDelete, RemoveRed,
 		Success, Sucess, Positive, Confirm, Agreed, DarkGreen, Accept, Warning, Orange, OrangeFilled, Info, Light, LightNeutral, Neutral, Grey, Gray, Dark, Link, Text, Outline, Outlined,
 		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown }
@@ -95,3 +98,4 @@ public static partial class DOM
 	/// <summary>An <c>@keyframes</c> block named after <paramref name="name"/>, made of rules such as <c>Def("50%", …)</c>.</summary>
 	public static Rule Keyframes(object name, params Rule[] frames) => new("@keyframes " + name, [], $"@keyframes {name}{{{Rule.ToCSS(frames)}}}");
 }
+

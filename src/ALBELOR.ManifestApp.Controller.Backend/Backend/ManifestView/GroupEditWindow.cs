@@ -1,14 +1,13 @@
-using ALBELOR.ES;
-using ALBELOR.MQ;
-using ALBELOR.MUI;
-using ALBELOR.MUI.Components;
-using ALBELOR.UI.React;
+using ACL.ES;
+using ACL.MQ;
+using ACL.MUI;
+using ACL.MUI.Components;
+using ACL.UI.React;
 using BC.Manifest.LoadSheet.Command;
 using BC.Manifest.Person;
 using BC.Manifest.System;
 using BC.Users;
 using System.Linq;
-using ALBELOR.MUI.ManifestView;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView;
 

@@ -1,4 +1,4 @@
-using ALBELOR.ES;
+using ACL.ES;
 using BC.License;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;

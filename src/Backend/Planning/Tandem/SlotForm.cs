@@ -6,7 +6,6 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC.Location;
 using BC.Webshop;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Tandem;
 

@@ -1,11 +1,7 @@
 using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components;
-using ACL.MUI.DataView;
 using ACL.MUI.Form;
-using ACL.MUI.Projection;
-using ACL.MUI.Projection.DataView;
-using ACL.MUI.Selection;
 using ACL.UI.React;
 using BC.Location;
 using MainApp.Controller.ProductView.Webshop;

@@ -1,7 +1,7 @@
 using ACL.CSS;
 using ACL.MUI;
 using ACL.UI.React;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView
 {

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using ACL.ContextComponents.UserManagement.BC.User;
 using ACL.ContextComponents.UserManagement.BC.User.Command;
-using ACL.ContextComponents.UserManagement.UI.Controllers.UserController;
+using ACL.ContextComponents.UserManagement.UI.Controllers;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
@@ -10,7 +10,6 @@ using BC;
 using BC.Manifest.Person;
 using BC.Manifest.Person.PersonProjection;
 using BC.Person.Command;
-using static ACL.MUI.Bootstrap;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView;

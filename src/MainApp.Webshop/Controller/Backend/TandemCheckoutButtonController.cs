@@ -6,7 +6,6 @@ using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.MUI.Components.Search;
 using ACL.MUI.Form;
-using ACL.MUI.Manifest;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

@@ -13,7 +13,7 @@ using ACL.ES;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
-using ACL.UI.React.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop2.Controller;
 

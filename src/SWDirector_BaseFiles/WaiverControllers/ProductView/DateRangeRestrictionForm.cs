@@ -1,7 +1,6 @@
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.NUI.Base;
 using ACL.Sys;
 using ACL.UI.React;
 using BC.Billing;

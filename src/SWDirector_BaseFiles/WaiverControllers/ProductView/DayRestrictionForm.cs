@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ACL.MUI;
 using ACL.NUI;
-using ACL.NUI.Base;
 using ACL.UI.React;
 using BC.Billing;
 using BC.Billing.Order;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 using ACL.MUI;
 using ACL.Sys;
 using Controller.Backend.Orchestrator;

@@ -3,7 +3,7 @@ using ACL.CSS;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
 

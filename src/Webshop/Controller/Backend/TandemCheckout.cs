@@ -1,9 +1,8 @@
 using ACL.CSS;
 using ACL.ES;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
-using ACL.MUI.Search;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.Manager;
@@ -15,7 +14,6 @@ using BC.Manifest.LoadSheet;
 using BC.Manifest.Ticket;
 using BC.OrderItems;
 using BC.Webshop;
-using static ACL.CSS.DOM;
 using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
 using OrderLoadInfoGroup = MainApp.Webshop.Controller.Backend.TandemCheckout.OrderLoadInfoGroup;

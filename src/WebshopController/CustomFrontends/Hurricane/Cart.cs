@@ -8,7 +8,7 @@ using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static MainApp.Webshop.Controller.CustomFrontends.Hurricane.HurricaneStyles;
-using static ACL.UI.React.DOM;
+using static ACL.MUI.DOM;
 using static ACL.MUI.DOM;
 using static ACL.ES.Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>;
 using Session = ACL.UI.React.Session;

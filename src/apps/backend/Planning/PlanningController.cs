@@ -9,14 +9,13 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using ACL.ES;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using System.Globalization;
-using static ACL.UI.React.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning {
 

@@ -4,11 +4,10 @@ using MainApp.Webshop.Controller.Backend.Planning.Tandem;
 using MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using BC.Webshop;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.NUI;
 using ACL.UI.Manager;
 using ACL.UI.React;
-using static ACL.UI.React.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning
 {

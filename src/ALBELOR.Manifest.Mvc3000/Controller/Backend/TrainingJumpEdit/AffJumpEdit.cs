@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ALBELOR.ES;
-using ALBELOR.MQ;
-using ALBELOR.MUI;
-using ALBELOR.MUI.Form;
-using ALBELOR.Sys;
-using ALBELOR.UI.React;
+using ACL.ES;
+using ACL.MQ;
+using ACL.MUI;
+using ACL.MUI.Form;
+using ACL.Sys;
+using ACL.UI.React;
 using BC;
 using BC.Manifest;
 using BC.Manifest.Config;
@@ -16,7 +16,7 @@ using BC.PersonAttendance;
 using BC.Permit;
 using static MainApp.Manifest.Controller.Backend.ManifestView.EditWindowWithPersons;
 using static MainApp.Manifest.Controller.Backend.ManifestView.JumpEditWindow;
-using ALBELOR.Units;
+using ACL.Units;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
 {

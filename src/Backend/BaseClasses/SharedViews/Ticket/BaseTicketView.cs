@@ -4,8 +4,6 @@ using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.MUI.Components.Search;
 using ACL.MUI.Form;
-using ACL.MUI.Modal;
-using ACL.MUI.Project;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

@@ -8,20 +8,17 @@ using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
 using BC.Permit.PermitProjection;
 using ACL;
-using ACL.Base;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using ACL.Units;
-using ACL.Utilities;
 using ACL.MUI;
 using ACL.MUI.Components;
 using BC.OrderItems;
 using BC.Permit;
 using MainApp.Webshop.Controller.CustomFrontends;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView
 {

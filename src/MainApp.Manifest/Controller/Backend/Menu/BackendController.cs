@@ -8,7 +8,6 @@ using ACL.MUI.Components.MenuClasses;
 using ACL.MUI.Components.SidebarModule;
 using ACL.MUI.Controller;
 using ACL.Sys;
-using ACL.Sys.Local;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using BC;

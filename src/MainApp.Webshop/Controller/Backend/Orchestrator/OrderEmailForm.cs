@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ACL.Access;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI.Components;
 using ACL.MUI.Form;
-using ACL.MUI.Icons;
+using static ACL.MUI.Icons;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

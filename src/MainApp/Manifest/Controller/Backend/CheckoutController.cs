@@ -1,7 +1,7 @@
 using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;

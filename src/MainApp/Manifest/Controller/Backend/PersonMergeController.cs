@@ -5,7 +5,6 @@ using ACL.UI.React;
 using BC.Manifest.Person;
 using BC.Person.Command;
 using static ACL.MUI.DOM;
-using static ACL.MUI.GuiHelper;
 using static ACL.NUI.Styles;
 
 namespace MainApp.Manifest.Controller.Backend;

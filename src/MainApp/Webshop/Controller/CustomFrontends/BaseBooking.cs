@@ -1,4 +1,3 @@
-using ACL.Base;
 
 using ACL.ES;
 
@@ -7,13 +6,10 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.Sys;
-using ACL.Sys.SearchQuery;
-using ACL.MUI.DOM;
+using static ACL.Sys.SearchQuery;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.NUI.Commands.Traverse;
-using ACL.NUI.Components;
-using ACL.Sys.Execute;
 using MainApp.Webshop.Commands;
 using MainApp.Webshop.Commands.Data;
 using MainApp.Webshop.Controller.CustomFrontends.AlvaTro;

@@ -8,27 +8,21 @@ using BC.Webshop.Email;
 using BC.Webshop.Email.Command;
 using BC.Webshop.Config;
 using BC.Location;
-using ACL.Accounting.UI.Project;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.Obsolete.ProduktVerkaufenFrontend;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using ACL.ES;
 using ACL.MQ;
-using ACL.Obsolete._Code.Store;
-using ACL.Payment;
 using ACL.Sys;
 using ACL.Units;
-using ACL.Util;
 using MainApp.Payment;
 using MainApp.Store;
 using MainApp.Webshop.View;
 using BC.Billing.ProductCatalog;
 using BC.Message.Template;
 using BC.Products;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

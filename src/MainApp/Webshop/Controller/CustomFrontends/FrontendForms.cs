@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ACL.ClientEnvironment;
 using ACL.ContextComponents.UserManagement.BC;
 using ACL.ContextComponents.UserManagement.BC.User;
 using ACL.ContextComponents.UserManagement.BC.User.Command;

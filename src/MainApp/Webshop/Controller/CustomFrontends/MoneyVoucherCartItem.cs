@@ -13,7 +13,6 @@ using BC.Billing.ProductCatalog;
 using BC.Message.Template;
 using BC.Products;
 using BC.Webshop.Config;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

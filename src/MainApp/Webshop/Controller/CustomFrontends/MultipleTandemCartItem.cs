@@ -11,12 +11,10 @@ using BC.Webshop.Config;
 using BC.Location;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.Util;
 using ACL.MUI;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using ACL.ES;
-using ACL.Obsolete._Code.Store;
 using ACL.Sys;
 using ACL.Units;
 using ACL.MQ;
@@ -27,7 +25,6 @@ using BC.Message.Template;
 using BC.Products;
 using BC.Voucher.Payment.ExternalPayer;
 using MainApp.Calculator;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

@@ -1,7 +1,5 @@
 using ACL;
-using ACL.Billing.Payment.UI;
 using ACL.ES;
-using ACL.Permissions;
 using ACL.Sys;
 using ACL.UI;
 using BC;

@@ -4,7 +4,6 @@ using ACL.MUI;
 using ACL.UI.React;
 using BC;
 using BC.Billing.Order;
-using DOM = ACL.CSS.DOM;
 
 namespace MainApp.Webshop.Static;
 

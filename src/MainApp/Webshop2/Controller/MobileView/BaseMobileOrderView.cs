@@ -12,8 +12,6 @@ using BC.Stores;
 using BC.Webshop;
 using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using ACL.ES;
-using ACL.EventStore;
-using ACL.Font.FontAwesome;
 using ACL.MQ;
 using ACL.MUI;
 using static ACL.MUI.DOM;

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using BC.Products;
 using BC.Webshop;
 using MainApp.Webshop.Controller.CustomFrontends;
-using ACL.Font.FontAwesome;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.UI.React;

@@ -1,7 +1,6 @@
 using ACL.CSS;
 using ACL.MUI;
 using ACL.UI.React;
-using DOM = ACL.CSS.DOM;
 // ReSharper disable UnassignedReadonlyField
 
 namespace MainApp.Webshop2.Controller.MobileView;

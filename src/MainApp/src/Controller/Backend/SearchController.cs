@@ -3,7 +3,6 @@ using ACL.MUI;
 using ACL.NUI;
 using ACL.UI.React;
 using MainApp.Webshop.Controller.Backend;   
-using DOM = ACL.CSS.DOM;
 
 namespace MainApp.Webshop.Controller.Backend
 {

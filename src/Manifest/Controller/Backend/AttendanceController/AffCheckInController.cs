@@ -2,7 +2,7 @@ using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
 using static ACL.MUI.DOM;
-using ACL.MUI.Components.PopperComponent;
+using static ACL.MUI.Components.PopperComponent;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;

@@ -11,7 +11,6 @@ using System.Linq;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.NUI.Components.ClickToEdit;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

@@ -1,7 +1,6 @@
 using ACL.UI.React;
 using ACL.CSS;
-using ACL.MUI.SelectLibrary;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView

@@ -1,13 +1,10 @@
 using ACL.ES;
-using ACL.Local;
 using ACL.MQ;
-using ACL.MQ.Command;
 using ACL.MUI;
 using ACL.MUI.Components.Search;
-using ACL.MUI.DataTypes;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
-using ACL.MUI.Tools;
+using static ACL.MUI.Tools;
 using ACL.NUI;
 using ACL.UI.React;
 using BC;

@@ -12,7 +12,6 @@ using ACL.ES;
 using static BC.Webshop.TandemBookingView;
 using static ACL.NUI.Styles;
 using static ACL.MUI.DOM;
-using static ACL.UI.React.DOM;
 using static ACL.MUI.DOM.IconButtonType;
 
 using static ACL.MUI.BasicStyles;

@@ -2,7 +2,6 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.UI.React;
-using ACL.UI.Resources;
 using BC.Billing;
 using BC.Billing.ProductCatalog;
 using BC.Config.Webshop;

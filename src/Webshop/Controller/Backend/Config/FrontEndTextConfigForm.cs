@@ -2,7 +2,6 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.UI.React;
-using ACL.UI.Resources;
 using BC.Webshop.Config;
 using ACL.ES;
 

@@ -7,7 +7,6 @@ using ACL.MUI.Form;
 using ACL.MQ;
 using ACL.UI.Manager;
 using ACL.UI.React;
-using ACL.UI.Unit;
 using static ACL.MUI.DOM;
 using ACL.ES;
 

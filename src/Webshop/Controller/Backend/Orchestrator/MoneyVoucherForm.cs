@@ -9,7 +9,6 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.UI.Manager;
 using ACL.UI.React;
-using ACL.UI.Unit;
 using static ACL.MUI.DOM;
 using ACL.ES;
 using Array = System.Array;

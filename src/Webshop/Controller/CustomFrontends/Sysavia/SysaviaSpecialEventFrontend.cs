@@ -2,7 +2,6 @@ using System.Linq;
 using ACL.ES;
 using ACL.MQ;
 using ACL.Sys;
-using ACL.UI.DropIn;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using BC.BalloonBooking.Controller;

@@ -2,7 +2,6 @@ using System.Linq;
 using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Form;
-using ACL.MUI.Style;
 using ACL.Sys;
 using ACL.UI.React;
 using ACL.Units;

@@ -1,10 +1,9 @@
 using ACL.MUI.Form;
 using BC;
 using BC.Webshop;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using BC.Location;
 using ACL.UI.React;
-using static ACL.UI.React.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 

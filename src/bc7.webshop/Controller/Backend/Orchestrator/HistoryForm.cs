@@ -32,7 +32,6 @@ using BC.Webshop.Sms;
 using BC.Webshop.Sms.Event;
 using BC.Manifest;
 using BC.TransferSystem;
-using ACL.Sys.Validation;
 using MainApp.Manifest.TranslationExtensions;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator

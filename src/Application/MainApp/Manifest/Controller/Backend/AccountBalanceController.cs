@@ -16,7 +16,6 @@ using ACL.Sys;
 using static MainApp.Manifest.Controller.Backend.CheckoutController;
 using static ACL.MUI.DOM;
 using static BC.Billing.BillingExtensions;
-using static ACL.MUI.ElementsInModal;
 using static BC.Tr;
 
 class AccountBalanceController : MainApp.Billing.Controller.BaseAccountBalanceController

@@ -1,6 +1,6 @@
 using ACL.CSS;
 using static ACL.MUI.Tools;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI;
 using ACL.UI.React;
 using MainApp.Webshop;

@@ -17,7 +17,6 @@ using BC.WaiverApi.Customer.Web;
 using BC.Webshop;
 using MainApp.Webshop;
 using static ACL.MUI.DOM;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class ManualPaymentForm : Form, ISidebarContent {

@@ -8,7 +8,6 @@ using ACL.UI.React;
 using BC.Billing.Modification;
 using BC.Billing.Order;
 using BC.WaiverApi.ContractManagement;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class ModificationForm : Form {

@@ -2,10 +2,9 @@ using ACL.CSS;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.NUI.Components;
 using ACL.UI.React;
 using BC.Location;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Tandem;
 

@@ -1,9 +1,9 @@
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
-using ACL.MUI.Components.PopperComponent;
+using static ACL.MUI.Components.PopperComponent;
 using ACL.MUI.Components.Search;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI;

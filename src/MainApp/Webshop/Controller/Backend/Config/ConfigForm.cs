@@ -6,7 +6,7 @@ using BC.Config.Command;
 using BC.Webshop.Config;
 using ACL.ES;
 using ACL.UI.React;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MQ;
 using ACL.MUI;
 

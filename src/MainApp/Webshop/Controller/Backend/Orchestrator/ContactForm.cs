@@ -8,7 +8,6 @@ using BC.Manifest.Person;
 using BC.Person;
 using BC.Webshop;
 using BC.Webshop.Email;
-using ACL.UI.Components;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using MainApp.Webshop.Controller.CustomFrontends;
@@ -17,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static ACL.MUI.DOM;
 using static ACL.MUI.Tools;
-using static ACL.UI.React.DOM;
 using PopperPlacement = ACL.MUI.Components.PopperComponent.Placement;
 using NeoStyles = ACL.NUI.Styles;
 // ReSharper disable ConvertIfStatementToSwitchStatement

@@ -9,8 +9,7 @@ using ACL.ES;
 using ACL.Sys;
 using ACL.Units;
 using ACL.UI.React;
-using static ACL.UI.React.DOM;
-using DOM = ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
 

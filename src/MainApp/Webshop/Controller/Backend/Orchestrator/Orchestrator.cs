@@ -5,7 +5,7 @@ using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Components;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.Manager;

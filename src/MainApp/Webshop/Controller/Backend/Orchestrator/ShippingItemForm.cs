@@ -5,6 +5,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 
 using BC.Billing.Invoice;
 using BC.Billing.Order;

@@ -9,6 +9,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 using MainApp.Controller;
 using MainApp.Manifest;
 

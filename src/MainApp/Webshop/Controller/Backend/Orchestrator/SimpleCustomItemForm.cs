@@ -9,6 +9,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 
 public class SimpleCustomItemForm : ValueOrderItemForm
 {

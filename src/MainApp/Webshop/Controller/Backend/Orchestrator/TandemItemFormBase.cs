@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ACL.Base;
 using ACL.ES;
 using ACL.MQ;
 using ACL.NUI;

@@ -1,7 +1,7 @@
 using ACL.CSS;
 using ACL.Units;
 using System.Runtime.CompilerServices;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 using ACL.UI.React;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;

@@ -1,7 +1,7 @@
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI.Form;
-using ACL.Sys.Local;
+using static ACL.Sys.Local;
 using BC.Location;
 using BC.Webshop;
 using BC.Webshop.Course.Command;

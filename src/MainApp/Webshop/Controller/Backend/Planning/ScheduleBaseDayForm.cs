@@ -5,7 +5,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.UI.React;
 using ACL.Sys;
-using ACL.Sys.Local;
+using static ACL.Sys.Local;
 using BC.Location;
 using BC.Location.Command;
 using BC.Webshop;
@@ -15,7 +15,6 @@ using static ACL.MUI.DOM.ButtonType;
 using static ACL.MUI.DOM.Size;
 using static ACL.MUI.Form.ErroneousState;
 using static ACL.NUI.Styles;
-using static ACL.UI.React.DOM;
 using static BC.Webshop.Translation;
 using static MainApp.Webshop.Controller.Backend.Planning.Tunnel.TunnelStyles;
 

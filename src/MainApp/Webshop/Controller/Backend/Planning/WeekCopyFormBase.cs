@@ -1,7 +1,7 @@
 using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Form;
-using ACL.Sys.Local;
+using static ACL.Sys.Local;
 using ACL.UI.React;
 using BC.Location;
 using BC.Webshop;

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
-using ACL.MUI.Components.CalendarComponent;
+using static ACL.MUI.Components.CalendarComponent;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;

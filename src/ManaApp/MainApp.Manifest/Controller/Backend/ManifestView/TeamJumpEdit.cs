@@ -9,6 +9,7 @@ using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.MUI.Form;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 using ACL.Units;
 using BC;
 using BC.Manifest.Config;

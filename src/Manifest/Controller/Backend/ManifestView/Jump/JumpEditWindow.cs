@@ -3,7 +3,6 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
-using ACL.Sys.Web;
 using ACL.Units;
 using ACL.UI;
 using ACL.UI.React;

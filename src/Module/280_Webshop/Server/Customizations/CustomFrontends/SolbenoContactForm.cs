@@ -1,6 +1,6 @@
 using ACL.MUI;
 using ACL.MUI.Form;
-using ACL.Sys.Local;
+using static ACL.Sys.Local;
 using ACL.UI.React;
 using BC.Billing.Order;
 using BC.Webshop;

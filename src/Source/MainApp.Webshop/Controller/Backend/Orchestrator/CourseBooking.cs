@@ -3,7 +3,6 @@ using ACL.Sys;
 using ACL.CSS;
 using ACL.ES;
 using ACL.MUI;
-using ACL.Sys.IO;
 using ACL.UI.React;
 using BC.Location;
 using BC.Webshop.Course;

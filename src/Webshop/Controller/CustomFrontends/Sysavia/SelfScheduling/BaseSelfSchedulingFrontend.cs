@@ -1,8 +1,7 @@
 using ACL.ES;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
-using ACL.MUI.Style;
 using ACL.Sys;
 using ACL.UI.React;
 using BC.BookAndPayController;

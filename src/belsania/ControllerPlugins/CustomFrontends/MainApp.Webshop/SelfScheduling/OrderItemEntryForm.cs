@@ -18,7 +18,6 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
-using ACL.NUI.Dialog;
 using ACL.Sys;
 using ACL.UI;
 using static ACL.MUI.DOM;

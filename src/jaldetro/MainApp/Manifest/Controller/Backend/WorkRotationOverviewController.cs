@@ -14,7 +14,6 @@ using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.React;
-using DOM = ACL.MUI.DOM;
 using CssDom = ACL.CSS.DOM;
 
 namespace MainApp.Manifest.Controller.Backend;

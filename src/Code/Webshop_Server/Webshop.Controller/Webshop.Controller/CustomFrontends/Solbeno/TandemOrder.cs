@@ -4,7 +4,7 @@ using System.Linq;
 using ACL.ES;
 using ACL.MUI;
 using ACL.Sys;
-using ACL.Sys.Log;
+using static ACL.Sys.Log;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using BC.Location;

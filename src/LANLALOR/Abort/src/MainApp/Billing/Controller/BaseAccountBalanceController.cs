@@ -5,7 +5,6 @@ using ACL.CSS;
 using ACL.UI.React;
 using BC;
 using BC.Billing.Account;
-using ACL.UI.Prop;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.ES;
@@ -19,11 +18,8 @@ using BC.Billing.Admin.Management.OrderStatistic;
 using MainApp.Billing.Style;
 using ACL.MQ;
 using ACL.MUI.Form;
-using ACL.Sys.Reflection;
 using BC.Billing.ProductCatalog;
-using ACL.MUI.Component;
 using ACL.MUI.Components;
-using DOM = ACL.MUI.DOM;
 
 namespace MainApp.Billing.Controller
 {

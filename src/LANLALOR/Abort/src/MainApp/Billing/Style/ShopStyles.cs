@@ -4,7 +4,6 @@ using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
 using ACL.NUI;
-using ACL.NUI.Shortcut;
 
 namespace MainApp.Billing.Style
 {

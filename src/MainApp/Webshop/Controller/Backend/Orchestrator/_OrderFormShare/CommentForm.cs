@@ -7,7 +7,6 @@ using ACL.MUI.Components;
 using ACL.MUI.Form;
 using ACL.Net;
 using ACL.Sys;
-using ACL.Sys.Language;
 using ACL.UI;
 using ACL.UI.React;
 using BC.Billing.Order;
@@ -21,7 +20,6 @@ using BC.Webshop.EmailManualTemplate.Command;
 using BC.Webshop.Sms;
 using BC.Webshop.Sms.Command;
 using MainApp.Webshop.Controller.Backend.Orchestrator.Components;
-using static ACL.MUI.MUI;
 using Translation = BC.Webshop.Translation;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;

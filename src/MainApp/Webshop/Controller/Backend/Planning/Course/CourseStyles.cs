@@ -1,5 +1,5 @@
 using ACL.CSS;
-using static ACL.CSS.DOM;
+using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;
 using static ACL.NUI.Styles;
 using static MainApp.Webshop.Controller.Backend.Planning.Tunnel.TunnelStyles;

@@ -1,9 +1,8 @@
 using ACL.CSS;
 using ACL.UI.React;
 using static System.Environment;
-using static ACL.CSS.DOM;
 using static ACL.MUI.DOM;
-using static ACL.UI.React.DOM;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Hurricane;
 

@@ -10,7 +10,7 @@ using BC.Products;
 using BC.Webshop.Config;
 using BC.Webshop.Style.Components;
 using ACL.ES;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;

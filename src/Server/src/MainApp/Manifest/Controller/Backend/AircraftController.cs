@@ -5,7 +5,6 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.MUI.Form;
-using ACL.MUI.Menu;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

@@ -1,6 +1,5 @@
 using ACL.CSS;
 using ACL.MUI;
-using DOM = ACL.CSS.DOM;
 using Style = ACL.UI.React.Style;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView;

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.Manager;

@@ -3,7 +3,7 @@ using System.Linq;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.UI.React;
 using BC.Billing.CashRegister;

@@ -3,7 +3,7 @@ using System.Linq;
 using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components.Search;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.UI.React;

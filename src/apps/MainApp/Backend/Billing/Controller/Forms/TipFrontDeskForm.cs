@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ACL.ES;
 using ACL.MUI;
-using ACL.MUI.DOM;
+using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.UI.React;
 using BC.Billing.Invoice;

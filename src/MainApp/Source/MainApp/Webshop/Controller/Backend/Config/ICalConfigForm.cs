@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ACL.MUI;
 using ACL.MUI.Form;
-using ACL.MUI.Panels;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.React;

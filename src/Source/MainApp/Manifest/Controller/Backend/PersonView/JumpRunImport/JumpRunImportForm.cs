@@ -2,7 +2,6 @@ using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.NUI;
-using ACL.SysExt;
 using ACL.UI.React;
 using static ACL.MUI.DOM;
 
