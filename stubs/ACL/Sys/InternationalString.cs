@@ -8,12 +8,18 @@ public sealed class InternationalString
 	InternationalString(LocalizableString texts) => Texts = texts;
 
 	/// <summary>A text given in English, German and then further languages in the order of <see cref="Languages"/>.</summary>
-	public static InternationalString T(string english, string? german = null, params string?[] more) => new(LocalizableString.T(english, german, more));
+	public InternationalString(string english, string? german = null, params string?[] more) : this(LocalizableString.T(english, german, more)) { }
+
+	/// <summary>A text given in English, German and then further languages in the order of <see cref="Languages"/>.</summary>
+	public static InternationalString T(string english, string? german = null, params string?[] more) => new(english, german, more);
 
 	/// <summary>The text in <paramref name="language"/>, else in the default language, else in English.</summary>
 	public string GetText(Languages language) => Texts.GetText(language);
 
 	public LocalizableString ToLocalizableString() => Texts;
+
+	/// <summary>The text in the current language.</summary>
+	public string Str => ToString();
 
 	public override string ToString() => GetText(Local.CurrentLanguage);
 

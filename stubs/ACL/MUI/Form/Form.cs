@@ -1,6 +1,7 @@
 // Stand-in for the maker's UI framework (ACL.MUI.Form): forms that edit an entry through fields.
 using System.Collections;
 using System.Reflection;
+using ACL.Sys;
 using ACL.UI.React;
 
 namespace ACL.MUI.Form;
@@ -15,9 +16,16 @@ public interface IFormPart
 	void Reset();
 }
 
-/// <summary>A form: its fields are found among its members; <see cref="RegisterForms"/> adds others.</summary>
-public abstract class Form : IFormPart
+/// <summary>The texts a form names by <c>T</c>: the call <c>T(english, german)</c> here; the property <c>T</c> in <see cref="Form"/> hides it except in calls, so <c>T.Save</c> reaches <see cref="MUI.T"/>.</summary>
+public abstract class FormTexts
 {
+	protected static InternationalString T(string english, string? german = null, params string?[] more) => InternationalString.T(english, german, more);
+}
+
+/// <summary>A form: its fields are found among its members; <see cref="RegisterForms"/> adds others.</summary>
+public abstract class Form : FormTexts, IFormPart
+{
+	protected static MUI.T T => MUI.T.Instance;
 	readonly List<IFormPart> Registered = new();
 	protected bool SendFeedbackEvery { get; }
 	protected bool AutoValidate { get; }
