@@ -1,16 +1,16 @@
-using static ACL.MUI.T;
+using ACL.Sys;
 
 namespace BC;
 
 /// <summary>The domain's strings, in the session's language.</summary>
 public static partial class Tr
 {
-	public static string Tax => Tr("Tax", "Steuer");
-	public static string TaxPercent => Tr("Tax %", "Steuer %");
-	public static string IsPartialTax => Tr("Partial taxes", "Teilsteuern");
-	public static string AddPartialTax => Tr("Add partial tax", "Teilsteuer hinzufügen");
-	public static string TaxRateExists => Tr("The tax rate exists already", "Der Steuersatz existiert bereits");
-	public static string TaxRateUnknown => Tr("Unknown tax rate", "Unbekannter Steuersatz");
-	public static string TaxRateMustBePositive => Tr("A tax rate must be greater than 0", "Ein Steuersatz muss größer als 0 sein");
-	public static string TaxNeedsName => Tr("Each partial tax needs a name", "Jede Teilsteuer braucht einen Namen");
+	public static string Tax => InternationalString.T("Tax", "Steuer");
+	public static string TaxPercent => InternationalString.T("Tax %", "Steuer %");
+	public static string IsPartialTax => InternationalString.T("Partial taxes", "Teilsteuern");
+	public static string AddPartialTax => InternationalString.T("Add partial tax", "Teilsteuer hinzufügen");
+	public static string TaxRateExists => InternationalString.T("The tax rate exists already", "Der Steuersatz existiert bereits");
+	public static string TaxRateUnknown => InternationalString.T("Unknown tax rate", "Unbekannter Steuersatz");
+	public static string TaxRateMustBePositive => InternationalString.T("A tax rate must be greater than 0", "Ein Steuersatz muss größer als 0 sein");
+	public static string TaxNeedsName => InternationalString.T("Each partial tax needs a name", "Jede Teilsteuer braucht einen Namen");
 }

@@ -1,8 +1,7 @@
 // Stand-in for the maker's UI framework (ACL.MUI.T): the framework's own strings, in the session's language.
 using System.Globalization;
 
-// T.Tr serves the domain's strings (BC.Tr) too; internal so that src's `using static ACL.MUI.T;` leaves `Tr` to mean BC.Tr.
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BC")]
+// T.Tr is internal so that src's `using static ACL.MUI.T;` leaves `Tr` to mean BC.Tr.
 
 namespace ACL.MUI;
 
