@@ -9,7 +9,7 @@ public class BasicStyles : NUI.Styles
 {
 	public static Style Row, Col, WrapRow, Button, IconButton, ButtonPrimary, ButtonSecondary, ButtonDelete, ButtonSuccess, ButtonOutline, ButtonSmall, ButtonDisabled,
 		AlignItemsBaseline, AlignItemsCenter, Section, SectionWithoutMargin, ChildContainer, FloatRight, Underline, GoldenRodAlternating,
-		Table, TableHeader, TableRow, TableCell, Selected, ErrorText, Field, Label, Modal, ModalBox, ModalHeader, Card, Input, Scroll, ScrollBody,
+		Table, TableHeader, TableRow, TableCell, ErrorText, Field, Label, Modal, ModalBox, ModalHeader, Card, Input, Scroll, ScrollBody,
 		CardChild, CardSubChild, CardHover, SelectableCardChild, SelectableCardSubChild, DangerText, SuccessText, InfoText, AttentionText, FlowText,
 		TextOverflowEllipsis, TextOverflowMultiLine, W100, W50, W60, WidthFitContent, H1C, H2C, H3C, H6C,
 		W1C, W2C, W3C, W4C, W5C, W6C, W7C, W8C, W9C, W10C, W11C, W12C, W13C, W14C, W15C, W17C, W18C, W20C, W22C, W24C, W28C, W30C, W35C, W45C;
@@ -50,7 +50,6 @@ public class BasicStyles : NUI.Styles
 		Def(Table, Css("width", "100%"), Css("border-collapse", "collapse")),
 		Def(TableRow, Css("cursor", "pointer")),
 		Def(TableCell, Css("padding", "0.25rem 0.5rem"), Css("border-bottom", "1px solid #eee")),
-		Def(Selected, Css("background", "#e7f1ff")),
 		Def(ErrorText, Css("color", "#dc3545"), Css("font-size", "0.85em")),
 		Def(Field, Css("display", "flex"), Css("flex-direction", "column"), Css("margin", "0.25rem")),
 		Def(Label, Css("font-size", "0.85em"), Css("color", "#555")),

@@ -64,7 +64,7 @@ public partial class DOM
 	public static Declaration Right(object? value) => Css("right", value);
 	public static Declaration Bottom(object? value) => Css("bottom", value);
 	public static Declaration Left(object? value) => Css("left", value);
-	public static Declaration ZIndex(object? value) => Css("zindex", value);
+	public static Declaration ZIndex(object? value) => Css("z-index", value);
 	public static Declaration Overflow(object? value) => Css("overflow", value);
 	public static Declaration OverflowX(object? value) => Css("overflow-x", value);
 	public static Declaration OverflowY(object? value) => Css("overflow-y", value);

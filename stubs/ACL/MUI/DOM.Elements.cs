@@ -6,10 +6,10 @@ namespace ACL.MUI;
 
 public partial class DOM
 {
-	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Str(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Str(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H3(object? text, Style? style = null, Action? onClick = null) => new VNode("h3", [Str(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H4(object? text, Style? style = null, Action? onClick = null) => new VNode("h4", [Str(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode H3(object? text, Style? style = null, Action? onClick = null) => new VNode("h3", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode H4(object? text, Style? style = null, Action? onClick = null) => new VNode("h4", [Item(text)]).WithStyle(style).OnClick(onClick);
 	public static VNode FlowText(object? text, Style? style = null) => Text(text, BasicStyles.FlowText & style).WithTooltip(text);
 	public static VNode DangerText(object? text) => Text(text, BasicStyles.DangerText);
 	public static VNode SuccessText(object? text) => Text(text, BasicStyles.SuccessText);
@@ -27,7 +27,8 @@ public partial class DOM
 	}
 	internal static Action? Run(Func<CommandAction?>? func) => func == null ? null : () => func()?.Execute();
 
-	public static VNode Button(object? text, ButtonType type, Action? onClick, bool enabled = true, Size size = Size.Normal, params Style?[] styles) => MakeButton(text, type, onClick, enabled, size, styles);
+	public static VNode Button(object? text, ButtonType type, Action? onClick = null, bool enabled = true, Size size = Size.Normal, params Style?[] styles) => MakeButton(text, type, onClick, enabled, size, styles);
+	public static VNode Button(object? text, Action? onClick, Size style, bool enabled = true, ButtonType type = ButtonType.Primary) => MakeButton(text, type, onClick, enabled, style, []);
 	public static VNode Button(object? text, ButtonType type, Action? onClick, Size size, params Style?[] styles) => MakeButton(text, type, onClick, true, size, styles);
 	public static VNode Button(object? text, ButtonType type, Func<CommandAction?> func, bool enabled = true, Size size = Size.Normal, params Style?[] styles) => MakeButton(text, type, Run(func), enabled, size, styles);
 	public static VNode Button(object? text, Action? onClick = null, bool enabled = true, ButtonType type = ButtonType.Primary, Size variant = Size.Normal, Style? style = null) => MakeButton(text, type, onClick, enabled, variant, [style]);
@@ -41,8 +42,8 @@ public partial class DOM
 	public static VNode IconButton(IconButtonType type, Func<CommandAction?> runCommand, Style? style = null, Style? iconStyle = null, bool styleAbsolute = false, bool right = false, bool enabled = true) =>
 		MakeIconButton(IconText(type), type.ToString(), Run(runCommand), style, iconStyle, styleAbsolute, enabled, true);
 	/// <summary>A button showing a Font Awesome icon such as <c>fas fa-save</c>.</summary>
-	public static VNode IconButton(string icon, Action? onClick = null, Style? style = null, Style? iconStyle = null, bool styleAbsolute = false) =>
-		MakeIconButton(Icon(icon, iconStyle), null, onClick, style, null, styleAbsolute, true, true);
+	public static VNode IconButton(object? icon, Action? onClick = null, Style? style = null, Style? iconStyle = null, bool styleAbsolute = false) =>
+		MakeIconButton(Icon(icon?.ToString(), iconStyle), null, onClick, style, null, styleAbsolute, true, true);
 	public static VNode IconButton(string icon, Func<CommandAction?> onClick, Style? style = null, Style? iconStyle = null, bool styleAbsolute = false) =>
 		MakeIconButton(Icon(icon, iconStyle), null, Run(onClick), style, null, styleAbsolute, true, true);
 
@@ -76,6 +77,8 @@ public partial class DOM
 		if (flip) node.WithCustomStyle("transform:scaleX(-1)");
 		return node;
 	}
+	/// <summary>The icon in the form that <paramref name="render"/> gives it, e.g. <c>Icon("fas fa-exclamation-triangle", DangerText)</c>.</summary>
+	public static VNode Icon(string? icon, Func<object?, VNode> render) => render(Icon(icon));
 	public static VNode Icon(NUI.SVGIcon icon, Style? style = null) => new VNode("span").WithRawHtml(icon.Svg).WithStyle(style).WithAttribute("title", icon.Name);
 
 	// ---- inputs ----
@@ -124,6 +127,7 @@ public partial class DOM
 	/// <summary>A header, a scrolling body and a footer.</summary>
 	public static VNode ScrollContainer(VNode? header = null, VNode? content = null, VNode? footer = null) =>
 		Div(BasicStyles.Scroll, header, Div(BasicStyles.ScrollBody, content), footer);
+	public static VNode ScrollContainer(VNode? body, VNode? children) => ScrollContainer(body, children, null);
 
 	/// <summary>A modal dialog while <paramref name="isOpen"/>: title with a close button, content, error and buttons.</summary>
 	public static VNode? Modal(bool isOpen, object? title, Func<VNode?> content, IEnumerable<VNode?>? buttons = null, string? error = null, Action? onClose = null, ModalSize size = ModalSize.Medium,

@@ -11,9 +11,9 @@ public partial class DOM
 
 	public enum ButtonType { Primary, Secondary, Tertiary, Ternary, Default, Normal, Danger, Delete, Destructive, Red, Error, NegativeButton, Negative, AddDanger, DisabledDelete, RemoveRed,
 		Success, Sucess, Positive, Confirm, Agreed, DarkGreen, Accept, Warning, Orange, OrangeFilled, Info, Light, LightNeutral, Neutral, Grey, Gray, Dark, Link, Text, Outline, Outlined,
-		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown }
+		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown, primary = Primary, secondary = Secondary, success = Success }
 	public enum IconButtonType { Delete, DeleteOutline, Trash, Remove, RemoveRed, @RemoveXmark, Cross, Clear, Close, CloseSubChild, Cancel, EscapeKey, Edit, Modify, Add, AddBlankPage, Create, NewSubChild, Plus, Minus,
-		Duplicate, Copy, ContentCopy, Apply, Ok, Save, Check, Reset, Refresh, Up, Down, Left, Right, ChevronLeft, ChevronRight, IconGoLeft, IconGoRight, Forward, Search, Info, Print, Download, Upload }
+		Duplicate, Copy, ContentCopy, Apply, Ok, Save, Check, Reset, Refresh, Up, Down, Left, Right, ChevronLeft, ChevronRight, IconGoLeft, IconGoRight, Forward, Search, Info, Print, Download, Upload, x = Close }
 	public enum Size { Normal, Mini, Small, Medium, Large, small = Small }
 	public enum ModalSize { Small, Medium, Large, ExtraLarge }
 	public enum TimeDisplayModes { Minutes, MinutesFirst, ExactDuration, RelativeDaysHoursMinutes }
@@ -22,6 +22,7 @@ public partial class DOM
 
 	public static VNode Element(string tag, params object?[] content) => new(tag, content);
 	public static VNode Div(params object?[] content) => new("div", content);
+	public static VNode Div(Style? style, Delegate? onclick, params object?[] content) => new VNode("div", [style, onclick, .. content]);
 	public static VNode Row(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Row);
 	public static VNode WrappingRow(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.WrapRow);
 	public static VNode Col(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Col);
@@ -29,8 +30,13 @@ public partial class DOM
 
 	/// <summary>The text a reader sees for a value (translated strings give their current language through ToString).</summary>
 	internal static string? Str(object? text) => text?.ToString();
-	public static VNode Text(object? text, Style? style = null, Action? onClick = null) => new VNode("span", [Str(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode Text(object? text, params Style?[] styles) => new VNode("span", [Str(text)]).WithStyle(styles);
+	/// <summary>A node stays a child; anything else becomes its text.</summary>
+	internal static object? Item(object? text) => text is VNode ? text : Str(text);
+	public static VNode Text(object? text, Style? style = null, Action? onClick = null) => new VNode("span", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode Text(object? text, Action? onClick, Style? style = null) => Text(text, style, onClick);
+	public static VNode Text(object? text, params Style?[] styles) => new VNode("span", [Item(text)]).WithStyle(styles);
+	/// <summary>The text in the form that <paramref name="render"/> gives it, e.g. <c>Text(error, DangerText)</c>.</summary>
+	public static VNode Text(object? text, Func<object?, VNode> render) => render(text);
 
 	/// <summary>A text input; <paramref name="onChange"/> gets the new text when the user leaves the field.</summary>
 	public static VNode Input(string? value, Action<string>? onChange, string type = "text")
@@ -68,6 +74,8 @@ public partial class DOM
 
 	/// <summary>A rule: declarations, styles to take over and nested rules (<c>&amp;</c> stands for this selector).</summary>
 	public static Rule Def(Style style, params object?[] items) => Def(style.Selector, items);
+	/// <summary>A rule for the selector of the rule it is nested in (or a mixin for <c>Def</c>s that include it).</summary>
+	public static Rule Def(Declaration first, params object?[] items) => Def("&", [first, .. items]);
 	public static Rule Def(string selector, params object?[] items)
 	{
 		var flat = Items(items).ToList();

@@ -12,6 +12,7 @@ public class MarkerStyles
 	static MarkerStyles() => RegisterStyles<MarkerStyles>();
 
 	public Rule[] Rules => RuleSet(
+		Def(Selected, Css("background", "#e7f1ff")),
 		Def(Highlighted, Css("outline", "2px solid #ffc107")),
 		Def(NotInteractable, Css("pointer-events", "none"), Css("opacity", "0.6")),
 		Def(Clickable, Css("cursor", "pointer")));

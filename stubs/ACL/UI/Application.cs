@@ -223,7 +223,12 @@ namespace ACL.UI.Manager
 			}
 			document.addEventListener("click", e => {
 				const el = e.target.closest("[data-click]");
-				if (el) { e.preventDefault(); post(el.dataset.click, null); }
+				if (el) { e.preventDefault(); post(el.dataset.click, [0, e.shiftKey, e.ctrlKey, e.altKey].map(Number).join()); }
+			});
+			document.addEventListener("keydown", e => {
+				const el = e.target.closest("[data-key]");
+				if (!el || !(el.dataset.keyfilter ? new Function("return " + el.dataset.keyfilter)()(e.keyCode, true) : [13, 27, 33, 34, 35, 36, 37, 38, 39, 40].includes(e.keyCode))) return;
+				e.preventDefault(); post(el.dataset.key, [e.keyCode, e.shiftKey, e.ctrlKey, e.altKey].map(Number).join());
 			});
 			document.addEventListener("change", e => {
 				const el = e.target.closest("[data-change],[data-upload]");

@@ -127,6 +127,7 @@ namespace ACL.UI.Manager
 					switch (handler)
 					{
 						case Action click: click(); break;
+						case Action<React.KeyInfo> key: key(React.KeyInfo.Parse(value)); break;
 						case Action<string> change: change(value ?? ""); break;
 						case Action<byte[], string> upload:
 							var i = value?.IndexOf(':') ?? -1;

@@ -24,6 +24,15 @@ namespace ACL.UI.React
 		static string Sanitize(string name) => new(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '_' ? c : '-').ToArray());
 		public override string ToString() => string.Join(' ', ClassNames);
 	}
+
+	/// <summary>The rule forms called on a style: <c>X.Def(…)</c> defines it, <c>X.AndDef(…)</c> nests a rule for when the element also has X.</summary>
+	public static class StyleExtensions
+	{
+		public static CSS.Rule Def(this Style style, params object?[] items) => MUI.DOM.Def(style, items);
+		public static CSS.Rule AndDef(this Style style, params object?[] items) => MUI.DOM.AndDef(style, items);
+		public static CSS.Rule ChildDef(this Style style, params object?[] items) => MUI.DOM.ChildDef(style, items);
+		public static CSS.Rule DirectChildDef(this Style style, params object?[] items) => MUI.DOM.DirectChildDef(style, items);
+	}
 }
 
 namespace ACL.CSS
@@ -42,6 +51,8 @@ namespace ACL.CSS
 		/// <summary>Styles whose declarations this rule takes over (a mixin), and rules nested under it.</summary>
 		public Style[] Includes { get; init; } = [];
 		public Rule[] Children { get; init; } = [];
+		/// <summary>Declarations for the selector of the rule this one is nested in (a mixin).</summary>
+		public Rule(params Declaration[] declarations) : this("&", declarations) { }
 
 		public override string ToString()
 		{

@@ -19,6 +19,10 @@ namespace ACL.UI.React
 		public Action<byte[], string>? Upload { get; internal set; }
 		public Action? FocusIn { get; private set; }
 		public Action? FocusOut { get; private set; }
+		/// <summary>Keys pressed in this element (the page posts those its <see cref="KeyFilter"/> lets through), and a click that wants the modifier keys.</summary>
+		public Action<KeyInfo>? KeyDown { get; private set; }
+		public JSFunc? KeyFilter { get; private set; }
+		public Action<KeyInfo>? ExtendedClick { get; private set; }
 		/// <summary>Markup written as it is (RawCode, SVG icons).</summary>
 		public string? RawHtml { get; private set; }
 
@@ -49,6 +53,19 @@ namespace ACL.UI.React
 			return this;
 		}
 
+		public VNode With(params object?[] content) => Add(content);
+		/// <summary>A click offers the content as a download.</summary>
+		public VNode WithContent(Func<IMimeContent?>? content) => OnClick(content == null ? null : () =>
+		{
+			if (content() is not { } c) return;
+			using var stream = new MemoryStream();
+			c.WriteTo(stream);
+			Manager.CurrentSession.Instance?.Download(stream.ToArray(), c.MimeType, c.FileName);
+		});
+		public VNode WithOnKey(Action<KeyInfo>? onKey) { KeyDown = onKey; return this; }
+		public VNode WithOnKeyFilter(JSFunc? filter) { KeyFilter = filter; return this; }
+		/// <summary>A click whose command depends on the modifier keys held (shift copies instead of moving…).</summary>
+		public VNode WithExtendedClick(Func<KeyInfo, MUI.CommandAction?>? click) { ExtendedClick = click == null ? null : k => click(k)?.Execute(); return this; }
 		public VNode WithStyle(Style? style) { if (style != null) Styles.Add(style); return this; }
 		public VNode AndStyle(Style? style) => WithStyle(style);
 		public VNode WithStyle(params Style?[] styles) { foreach (var s in styles) WithStyle(s); return this; }
@@ -92,6 +109,26 @@ namespace ACL.UI.React
 		public override string ToString() => InnerText;
 	}
 
+	/// <summary>A key the page posts back: its code (<see cref="Keys"/>) and the modifiers; a handler sets <see cref="Handled"/> when it used the key.</summary>
+	public class KeyInfo
+	{
+		public System.Windows.Forms.Keys Key { get; init; }
+		public bool Shift { get; init; }
+		public bool Control { get; init; }
+		public bool Alt { get; init; }
+		public bool Handled { get; set; }
+		/// <summary>From the page's value "keyCode,shift,ctrl,alt" (1/0).</summary>
+		public static KeyInfo Parse(string? value)
+		{
+			var p = (value ?? "").Split(',');
+			bool F(int i) => p.Length > i && p[i] == "1";
+			return new() { Key = (System.Windows.Forms.Keys)(int.TryParse(p[0], out var k) ? k : 0), Shift = F(1), Control = F(2), Alt = F(3) };
+		}
+	}
+
+	/// <summary>A JavaScript function the page runs (a key filter gets keyCode and down, and says whether to post the key).</summary>
+	public record JSFunc(string Code);
+
 	/// <summary>Renders a tree to HTML; every handler gets an id for this render.</summary>
 	public class HtmlRenderer
 	{
@@ -123,7 +160,9 @@ namespace ACL.UI.React
 			if (classes.Length > 0) Html.Append(" class=\"").Append(classes).Append('"');
 			if (node.CustomStyle != null) Attribute("style", node.CustomStyle);
 			foreach (var (name, value) in node.Attributes) Attribute(name, value);
-			if (node.Click != null) Attribute("data-click", Register(node.Click));
+			if (node.Click != null || node.ExtendedClick != null) Attribute("data-click", Register(node.ExtendedClick ?? (Delegate)node.Click!));
+			if (node.KeyDown != null) Attribute("data-key", Register(node.KeyDown));
+			if (node.KeyFilter != null) Attribute("data-keyfilter", node.KeyFilter.Code);
 			if (node.Change != null) Attribute("data-change", Register(node.Change));
 			if (node.Upload != null) Attribute("data-upload", Register(node.Upload));
 			if (node.FocusIn != null) Attribute("data-focusin", Register(node.FocusIn));
@@ -142,4 +181,29 @@ namespace ACL.UI.React
 			if (value != null) Html.Append("=\"").Append(WebUtility.HtmlEncode(value)).Append('"');
 		}
 	}
+}
+
+namespace ACL.UI.React
+{
+	/// <summary>Utility classes put on a node, as in <c>Text(title).W40</c> or <c>Text(name).W3C()</c>.</summary>
+	public static class VNodeStyleExtensions
+	{
+		extension(VNode node)
+		{
+			public VNode W40 => node.WithStyle(NUI.Styles.W40);
+			public VNode ML2 => node.WithStyle(NUI.Styles.ML2);
+			public VNode TextDanger => node.WithStyle(MUI.BasicStyles.DangerText);
+		}
+		public static VNode MR2(this VNode node) => node.WithStyle(NUI.Styles.MR2);
+		public static VNode MRAuto(this VNode node) => node.WithStyle(NUI.Styles.MRAuto);
+		public static VNode PR2(this VNode node) => node.WithStyle(NUI.Styles.PR2);
+		public static VNode W3C(this VNode node) => node.WithStyle(MUI.BasicStyles.W3C);
+		public static VNode W11C(this VNode node) => node.WithStyle(MUI.BasicStyles.W11C);
+	}
+}
+
+namespace System.Windows.Forms
+{
+	/// <summary>Key codes as the browser's keyCode gives them (the values of the Windows key enumeration, which the maker's callers use).</summary>
+	public enum Keys { None = 0, Back = 8, Tab = 9, Enter = 13, Escape = 27, Space = 32, PageUp = 33, PageDown = 34, End = 35, Home = 36, Left = 37, Up = 38, Right = 39, Down = 40, Delete = 46 }
 }

@@ -65,7 +65,7 @@ public static class DropdownPickerComponent<T>
 	static VNode Render(string? title, IEnumerable<T> items, Func<T, VNode?> render, Action<T> select, PopperComponent.Placement placement, bool confirm)
 	{
 		var state = confirm ? ComponentStore.Get<State>(ComponentStore.Site(select, "dropdown")) : null;
-		VNode Item(T item) => Div(ComponentStyles.DropdownItem, state?.HasPending == true && Equals(state.Pending, item) ? BasicStyles.Selected : null, render(item))
+		VNode Item(T item) => Div(ComponentStyles.DropdownItem, state?.HasPending == true && Equals(state.Pending, item) ? MarkerStyles.Selected : null, render(item))
 			.OnClick(state == null ? () => select(item) : () => (state.Pending, state.HasPending) = (item, true));
 		var list = items is DropdownPickerGroupCollection<T> groups
 			? groups.Groups.Select(g => Fragment(Div(ComponentStyles.DropdownGroup, g.Title), g.Items.Select(Item)))
