@@ -3,10 +3,19 @@ using ACL.ES;
 
 namespace ACL.MUI;
 
-/// <summary>Sends <paramref name="command"/> through <c>Application.Bus</c>; a refusal goes to <paramref name="onError"/>, success to <paramref name="onSuccess"/>.</summary>
-public class CommandAction(ICommand? command, Action<Exception>? onError = null, Action? onSuccess = null)
+/// <summary>Sends <see cref="Command"/> through <c>Application.Bus</c>; a refusal goes to <see cref="OnError"/>, success to <see cref="OnSuccess"/>.</summary>
+public record CommandAction
 {
-	public ICommand? Command { get; } = command;
+	public ICommand? Command { get; init; }
+	public Action<Exception>? OnError { get; init; }
+	public Action? OnSuccess { get; init; }
+
+	public CommandAction(ICommand? command = null, Action<Exception>? onError = null, Action? onSuccess = null) => (Command, OnError, OnSuccess) = (command, onError, onSuccess);
+	// The same under the other parameter names callers use (the trailing empty params only tell the overloads apart).
+	public CommandAction(ICommand? command, Action<Exception>? onError = null, Action? OnSuccess = null, params byte[] _) : this(command, onError, OnSuccess) { }
+	public CommandAction(ICommand? command, Action<Exception>? fail = null, Action? success = null, params sbyte[] _) : this(command, fail, success) { }
+	public CommandAction(ICommand? command, Action<Exception>? onError = null, Action? close = null, params short[] _) : this(command, onError, close) { }
+	public CommandAction(ICommand? command, Action<Exception>? onError = null, Action? onApplied = null, params ushort[] _) : this(command, onError, onApplied) { }
 
 	/// <summary>The message of the last refusal, when no error handler took it.</summary>
 	public static string? LastError { get; private set; }
@@ -21,11 +30,11 @@ public class CommandAction(ICommand? command, Action<Exception>? onError = null,
 		}
 		catch (Exception e)
 		{
-			if (onError != null) onError(e);
+			if (OnError != null) OnError(e);
 			else LastError = e.Message;
 			return false;
 		}
-		onSuccess?.Invoke();
+		OnSuccess?.Invoke();
 		return true;
 	}
 }

@@ -173,6 +173,7 @@ namespace ACL.UI.Manager
 				var html = session.HandleEvent((string)o["id"]!, (string?)o["value"]);
 				var reply = new JObject { ["html"] = html };
 				if (session.TakeGotoUrl() is { } url) reply["goto"] = url;
+				reply["ui"] = session.TakeUIRequests().ToJson();
 				return new HttpResponse(reply.ToString(), "application/json");
 			}
 
@@ -207,7 +208,7 @@ namespace ACL.UI.Manager
 	/// <summary>The HTML page around a session's tree, and the small script that posts clicks and changes back (and asks for a new render every second while a timer shows).</summary>
 	public static class Page
 	{
-		public static string Html(string title, string theme, string sessionID, string body, float remPixel) => $$"""
+		public static string Html(string title, string theme, string sessionID, string body, float remPixel, string machineID = "", string ui = "{}") => $$"""
 			<!DOCTYPE html>
 			<html><head><meta charset="utf-8"><title>{{WebUtility.HtmlEncode(title)}}</title>
 			<meta name="viewport" content="width=device-width, initial-scale=1">
@@ -215,12 +216,23 @@ namespace ACL.UI.Manager
 			<style>html{font-size:{{remPixel}}px;font-family:sans-serif}</style>
 			<script>
 			const session = "{{sessionID}}";
+			if (!document.cookie.includes("machine=")) document.cookie = "machine={{machineID}}; max-age=315360000; path=/";
 			async function post(id, value) {
 				const r = await fetch("/event", { method: "POST", body: JSON.stringify({ session, id, value }) });
 				const reply = await r.json();
 				document.getElementById("root").innerHTML = reply.html;
 				if (reply.goto) window.location.href = reply.goto;
+				ui(reply.ui);
 			}
+			let refreshTimer;
+			function ui(u) {
+				if (!u) return;
+				if (u.refresh != null) { clearTimeout(refreshTimer); refreshTimer = setTimeout(() => post("refresh", null), u.refresh); }
+				const s = u.scroll && document.querySelector(u.scroll), f = u.focus && document.querySelector(u.focus);
+				if (s) s.scrollIntoView({ block: "nearest" });
+				if (f) (f.matches("input,select,textarea") ? f : f.querySelector("input,select,textarea") || f).focus();
+			}
+			document.addEventListener("DOMContentLoaded", () => ui({{ui}}));
 			document.addEventListener("click", e => {
 				const el = e.target.closest("[data-click]");
 				if (el) { e.preventDefault(); post(el.dataset.click, null); }

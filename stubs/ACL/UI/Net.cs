@@ -5,7 +5,7 @@ using System.Text;
 namespace ACL.Net
 {
 	/// <summary>Query-string or form values; a missing name gives null, a name without value gives "".</summary>
-	public class Arguments
+	public class Arguments : Sys.IArguments
 	{
 		readonly Dictionary<string, string> Values = new(StringComparer.OrdinalIgnoreCase);
 
@@ -65,5 +65,14 @@ namespace ACL.Net
 		public HttpResponse? Response { get; set; }
 		/// <summary>The path after the handler's prefix.</summary>
 		public string SubPath { get; init; } = "";
+	}
+}
+
+namespace ACL.Sys
+{
+	/// <summary>Named values read by name (a query string, the arguments of an embedding page); a missing name gives null.</summary>
+	public interface IArguments
+	{
+		string? this[string name] { get; }
 	}
 }

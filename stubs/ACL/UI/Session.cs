@@ -25,6 +25,22 @@ namespace ACL.UI.Manager
 
 	public record ResizeInformation(Rectangle Rect);
 
+	/// <summary>The browser of a session: <c>MachineId</c> stays the same across its sessions (a cookie the page keeps).</summary>
+	public record ClientEnvironment(string MachineId, string? UserAgent, string? RemoteIP)
+	{
+		public static ClientEnvironment FromRequest(HttpRequest r) => new(
+			(r.Headers["Cookie"] ?? "").Split(';').Select(c => c.Trim()).FirstOrDefault(c => c.StartsWith("machine="))?[8..] is { Length: > 0 } id ? id : Guid.NewGuid().ToString("N"),
+			r.Headers["User-Agent"], r.RemoteIP);
+	}
+
+	/// <summary>What a module may know of the session it runs in.</summary>
+	public interface ISessionInfo
+	{
+		string ID { get; }
+		ClientEnvironment ClientEnvironment { get; }
+		Sys.Languages Language { get; }
+	}
+
 	/// <summary>The session whose request is being handled, whatever its type; null outside a request.</summary>
 	public interface ISimpleSession
 	{
@@ -37,6 +53,11 @@ namespace ACL.UI.Manager
 		/// <summary>How many renders the session has begun (components that keep state per place in the tree count from each render).</summary>
 		int RenderCount { get; }
 		void Download(byte[] content, string contentType, string fileName);
+		/// <summary>Runs <paramref name="action"/> as a request of this session.</summary>
+		void Invoke(Action action);
+		/// <summary>What the page is to do after this render (refresh, focus, scroll); cleared when taken.</summary>
+		UIContext.Requests UIRequests { get; }
+		UIContext.Requests TakeUIRequests();
 	}
 
 	/// <summary>The session whose request runs now, whatever its type (null outside a session).</summary>
@@ -47,7 +68,7 @@ namespace ACL.UI.Manager
 	}
 
 	/// <summary>A session: its tree is rendered anew after each event that the page posts back.</summary>
-	public abstract class BaseSession<T> : ISimpleSession where T : BaseSession<T>
+	public abstract class BaseSession<T> : ISimpleSession, ISessionInfo where T : BaseSession<T>
 	{
 		static readonly AsyncLocal<T?> current = new();
 		/// <summary>The session whose request is being handled.</summary>
@@ -64,11 +85,29 @@ namespace ACL.UI.Manager
 		public CultureInfo Culture { get; set; } = CultureInfo.InvariantCulture;
 		public string? Theme { get; set; }
 		public string? AppName { get; set; }
-		public string? GotoUrl { get; set; }
+		string? PendingUrl;
 		public string? Hash { get; set; }
+		public ClientEnvironment ClientEnvironment { get; }
+		/// <summary>The language of the session's texts, kept as its culture.</summary>
+		public Sys.Languages Language
+		{
+			get => Sys.LanguageInfo.FromCode(Culture.Name, false) is var l && l != Sys.Languages.None ? l : Sys.Languages.E;
+			set => Culture = CultureInfo.GetCultureInfo(Sys.LanguageInfo.CultureName(value) ?? "en-US");
+		}
+		/// <summary>The root URL of the web server that the browser reached (ends with /).</summary>
+		public string StaticRootURL => $"http://{StartupInfo.Request.Headers["Host"] ?? "127.0.0.1"}/";
+		/// <summary>The URL of the page that holds the session, without query.</summary>
+		public string ParentURL => StaticRootURL + StartupInfo.Request.Path.TrimStart('/');
 		public int RenderCount { get; private set; }
 
-		protected BaseSession(SessionStartupInfo info) => StartupInfo = info;
+		protected BaseSession(SessionStartupInfo info)
+		{
+			StartupInfo = info;
+			ClientEnvironment = ClientEnvironment.FromRequest(info.Request);
+		}
+
+		/// <summary>Sends the browser to <paramref name="url"/> after this render.</summary>
+		public void GotoUrl(string url) => PendingUrl = url;
 
 		protected abstract VNode Render();
 		protected virtual void OnRunApp() { }
@@ -104,6 +143,11 @@ namespace ACL.UI.Manager
 			}
 		}
 
+		public void Invoke(Action action) => Run(() => { action(); return 0; });
+
+		public UIContext.Requests UIRequests { get; private set; } = new();
+		public UIContext.Requests TakeUIRequests() { var r = UIRequests; UIRequests = new(); return r; }
+
 		public string RenderBody() => Run(() =>
 		{
 			RenderCount++;
@@ -113,7 +157,7 @@ namespace ACL.UI.Manager
 		public string RenderPage()
 		{
 			var body = RenderBody();
-			return Page.Html(AppName ?? "App", Theme ?? "app", ID, body, GetREMPixel());
+			return Page.Html(AppName ?? "App", Theme ?? "app", ID, body, GetREMPixel(), ClientEnvironment.MachineId, TakeUIRequests().ToJson().ToString(Newtonsoft.Json.Formatting.None));
 		}
 
 		/// <summary>Calls the handler <paramref name="handlerID"/> of the last render with the browser's value, then renders again.</summary>
@@ -145,13 +189,13 @@ namespace ACL.UI.Manager
 		{
 			var id = Guid.NewGuid().ToString("N");
 			lock (Downloads) Downloads[id] = new HttpResponse(content, contentType, fileName);
-			GotoUrl = $"/download/{ID}/{id}";
+			GotoUrl($"/download/{ID}/{id}");
 		}
 
 		public string? TakeGotoUrl()
 		{
-			var url = GotoUrl;
-			GotoUrl = null;
+			var url = PendingUrl;
+			PendingUrl = null;
 			return url;
 		}
 
@@ -165,4 +209,65 @@ namespace ACL.UI.Manager
 	}
 
 	public abstract class Session<T>(SessionStartupInfo info) : BaseSession<T>(info) where T : Session<T>;
+}
+
+namespace ACL.UI.React
+{
+	using ACL.UI.Manager;
+
+	/// <summary>How <see cref="UIContext.SetFocusTo"/> and <see cref="UIContext.ScrollTo"/> treat their target: <c>Disabled</c> only scrolls it into view, without the keyboard focus.</summary>
+	[Flags] public enum FocusFlags { None = 0, Disabled = 1 }
+
+	/// <summary>Requests of the current session to its page: render again later, focus or scroll to an element.</summary>
+	public static class UIContext
+	{
+		public class Requests
+		{
+			public TimeSpan? RefreshIn;
+			public string? Focus, Scroll;
+			public Newtonsoft.Json.Linq.JObject ToJson() => new()
+			{
+				["refresh"] = RefreshIn is { } t ? (long)Math.Max(t.TotalMilliseconds, 0) : null,
+				["focus"] = Focus,
+				["scroll"] = Scroll
+			};
+		}
+
+		static Requests? Current => CurrentSession.Instance?.UIRequests;
+
+		/// <summary>The page renders again after <paramref name="delay"/> (the shortest request wins).</summary>
+		public static void RefreshIn(TimeSpan delay)
+		{
+			if (Current is { } r && (r.RefreshIn == null || delay < r.RefreshIn)) r.RefreshIn = delay;
+		}
+		/// <summary>The page renders again as soon as it can.</summary>
+		public static void Refresh() => RefreshIn(TimeSpan.Zero);
+
+		/// <summary><paramref name="action"/> bound to the current session: called from any thread, it runs as a request of that session.</summary>
+		public static Action GetThreadSafeAction(Action action)
+		{
+			var session = CurrentSession.Instance;
+			return () => { if (session == null || CurrentSession.Instance == session) action(); else session.Invoke(action); };
+		}
+
+		/// <summary>After this render the page puts the keyboard focus on (and scrolls to) the element marked by <paramref name="target"/>: a style or a key.</summary>
+		public static void SetFocusTo(object? target, FocusFlags flags = FocusFlags.None)
+		{
+			if (Current is not { } r || Selector(target) is not { } sel) return;
+			r.Scroll = sel;
+			if (!flags.HasFlag(FocusFlags.Disabled)) r.Focus = sel;
+		}
+		/// <summary>After this render the page scrolls the element marked by <paramref name="target"/> into view.</summary>
+		public static void ScrollTo(object? target, FocusFlags flags = FocusFlags.None)
+		{
+			if (Current is { } r && Selector(target) is { } sel) r.Scroll = sel;
+		}
+
+		static string? Selector(object? target) => target switch
+		{
+			null => null,
+			Style s => s.ClassNames.FirstOrDefault() is { } c ? "." + c : null,
+			_ => $"[data-key=\"{target.ToString()?.Replace("\"", "\\\"")}\"]"
+		};
+	}
 }

@@ -123,6 +123,7 @@ namespace ACL.UI.React
 			if (classes.Length > 0) Html.Append(" class=\"").Append(classes).Append('"');
 			if (node.CustomStyle != null) Attribute("style", node.CustomStyle);
 			foreach (var (name, value) in node.Attributes) Attribute(name, value);
+			if (node.Key != null) Attribute("data-key", node.Key);
 			if (node.Click != null) Attribute("data-click", Register(node.Click));
 			if (node.Change != null) Attribute("data-change", Register(node.Change));
 			if (node.Upload != null) Attribute("data-upload", Register(node.Upload));

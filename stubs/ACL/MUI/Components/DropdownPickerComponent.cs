@@ -27,14 +27,14 @@ public static class DropdownPickerComponent<T>
 	}
 
 	/// <summary>Runs <paramref name="action"/>; when <paramref name="download"/> is given, offers its content as a download.</summary>
-	public class ActionWrapper(string label, Action? action, Func<IMimeContent?>? download = null) : IOnClick
+	public class ActionWrapper(string label, Action? action, Func<object?>? download = null) : IOnClick
 	{
 		public string Label { get; } = label;
 		public bool IsEnabled => true;
 		public void OnClick()
 		{
 			action?.Invoke();
-			if (download?.Invoke() is not { } content) return;
+			if (download?.Invoke() is not IMimeContent content) return;
 			using var stream = new MemoryStream();
 			content.WriteTo(stream);
 			CurrentSession.Instance?.Download(stream.ToArray(), content.MimeType, content.FileName);

@@ -26,13 +26,16 @@ public abstract class BaseEditField : IFormPart
 	/// <summary>Set when the user typed into the field or the form was applied: the field then shows its error even if unchanged.</summary>
 	public bool ShowFeedback { get; set; }
 	protected bool ShowsError => IsErroneous && (ShowFeedback || HasChanged);
+	/// <summary>Raised when the field takes a new value.</summary>
+	public event Action? Changed;
+	protected void OnChanged() => Changed?.Invoke();
 }
 
 /// <summary>A field over a value of type <typeparamref name="T"/>.</summary>
 public abstract class BaseEditField<T> : BaseEditField
 {
 	public event ValueChangedEventHandler<T>? ValueChanged;
-	protected void OnValueChanged(T old, T value) => ValueChanged?.Invoke(this, new(old, value));
+	protected void OnValueChanged(T old, T value) { ValueChanged?.Invoke(this, new(old, value)); OnChanged(); }
 	public abstract T Value { get; set; }
 }
 

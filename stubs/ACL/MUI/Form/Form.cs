@@ -19,40 +19,71 @@ public interface IFormPart
 public abstract class Form : IFormPart
 {
 	readonly List<IFormPart> Registered = new();
+	readonly HashSet<BaseEditField> Hooked = new(ReferenceEqualityComparer.Instance);
+	readonly bool InitialHideErrors;
+	readonly Action? OnChange;
+	/// <summary>Every field shows its error from the start, not only once changed.</summary>
 	protected bool SendFeedbackEvery { get; }
 	protected bool AutoValidate { get; }
+	/// <summary>The form's checks stay silent until the user applies the form (<see cref="ApplyForm"/>).</summary>
+	protected bool HideErrors { get; set; }
+	/// <summary>The form's errors do not count (<see cref="HasErrors"/> stays false).</summary>
+	protected bool DoNotCheck { get; }
 
-	protected Form(bool sendFeedbackEvery = false, bool autoValidate = false)
+	/// <summary><paramref name="onChange"/> is called whenever a field of the form takes a new value.</summary>
+	protected Form(bool hideErrors = false, bool autoValidate = false, Action? onChange = null, bool sendFeedbackEvery = false, bool doNotCheck = false)
 	{
-		SendFeedbackEvery = sendFeedbackEvery;
+		HideErrors = InitialHideErrors = hideErrors;
 		AutoValidate = autoValidate;
+		OnChange = onChange;
+		SendFeedbackEvery = sendFeedbackEvery;
+		DoNotCheck = doNotCheck;
 	}
+	// The same under the other parameter names callers use (the trailing empty params only tell the overloads apart).
+	protected Form(bool doNotCheck, params byte[] _) : this(false, false, null, false, doNotCheck) { }
+	/// <summary><paramref name="setInitialErrors"/>: every field shows its error from the start.</summary>
+	protected Form(bool setInitialErrors, params sbyte[] _) : this(false, false, null, setInitialErrors) { }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
-	protected IEnumerable<IFormPart> Parts
+	protected virtual IEnumerable<IFormPart> Parts
 	{
 		get
 		{
 			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return p;
+					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return Hook(p);
 			foreach (var p in Registered)
-				if (seen.Add(p)) yield return p;
+				if (seen.Add(p)) yield return Hook(p);
 		}
 	}
 
+	/// <summary>Ties a field to the form: it reports its changes and shows its error at once where the form asks so.</summary>
+	IFormPart Hook(IFormPart p)
+	{
+		if (p is BaseEditField f && Hooked.Add(f))
+		{
+			if (OnChange != null) f.Changed += OnChange;
+			if (SendFeedbackEvery) f.ShowFeedback = true;
+		}
+		return p;
+	}
+
 	public virtual bool HasChanged => Parts.Any(p => p.HasChanged);
-	public virtual bool HasErrors => Parts.Any(p => p.HasErrors);
-	public virtual IEnumerable<string> Errors => Parts.SelectMany(p => p.Errors);
+	public virtual bool HasErrors => !DoNotCheck && Parts.Any(p => p.HasErrors);
+	public virtual IEnumerable<string> Errors => DoNotCheck ? [] : Parts.SelectMany(p => p.Errors);
 	public virtual int NumberOfErrors => Errors.Count();
 	public virtual int NumberOfChanges => Parts.Sum(p => p.NumberOfChanges);
-	public virtual void Reset() { foreach (var p in Parts) p.Reset(); OnReset(); }
+	public virtual void Reset() { foreach (var p in Parts) p.Reset(); HideErrors = InitialHideErrors; OnReset(); }
 
-	/// <summary>The user applies the form: every field shows its error from now on, also where it is unchanged.</summary>
-	public void ApplyForm() => Implementation.FormParts.Apply(Parts);
+	/// <summary>The user applies the form: its checks speak, and every field shows its error from now on, also where it is unchanged.</summary>
+	public void ApplyForm()
+	{
+		HideErrors = false;
+		Implementation.FormParts.Apply(Parts);
+	}
 	/// <summary>Called after the parts are reset.</summary>
 	protected virtual void OnReset() { }
 }
@@ -62,7 +93,7 @@ public abstract class Form<T> : Form
 {
 	public T Entry { get; protected set; }
 
-	protected Form(T entry, bool sendFeedbackEvery = false, bool autoValidate = false) : base(sendFeedbackEvery, autoValidate) => Entry = entry;
+	protected Form(T entry, bool sendFeedbackEvery = false, bool autoValidate = false, Action? onChange = null) : base(false, autoValidate, onChange, sendFeedbackEvery) => Entry = entry;
 
 	/// <summary>The entry as the fields now have it.</summary>
 	protected virtual T GetCurrentEntry() => Entry;
@@ -70,7 +101,7 @@ public abstract class Form<T> : Form
 }
 
 /// <summary>A list of forms that the user can add to and remove from.</summary>
-public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
+public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 {
 	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
@@ -119,12 +150,13 @@ public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
 
 	void OnChanged() { Modified = true; Changed?.Invoke(this, EventArgs.Empty); }
 
-	public bool HasChanged => Modified || List.Any(i => i.HasChanged);
-	public bool HasErrors => List.Any(i => i.HasErrors);
-	public IEnumerable<string> Errors => List.SelectMany(i => i.Errors);
-	public int NumberOfChanges => (Modified ? 1 : 0) + List.Sum(i => i.NumberOfChanges);
+	protected override IEnumerable<IFormPart> Parts => List.Cast<IFormPart>();
+	public override bool HasChanged => Modified || List.Any(i => i.HasChanged);
+	public override bool HasErrors => List.Any(i => i.HasErrors);
+	public override IEnumerable<string> Errors => List.SelectMany(i => i.Errors);
+	public override int NumberOfChanges => (Modified ? 1 : 0) + List.Sum(i => i.NumberOfChanges);
 
-	public void Reset()
+	public override void Reset()
 	{
 		List.Clear();
 		List.AddRange(Get());
@@ -138,11 +170,15 @@ public class FormList<T> : IFormPart, IEnumerable<T> where T : IFormPart
 /// <summary>A list of fields that the user can add to and remove from.</summary>
 public class EditFieldList<T>(Func<IEnumerable<T>?> getItems) : FormList<T>(getItems) where T : IFormPart;
 
-/// <summary>A check of the whole form: wrong while <c>check</c> says so.</summary>
-public class FormStateChecker(Func<ErroneousState> check) : BaseEditField
+/// <summary>A check of the whole form: wrong while <c>check</c> says so; or a marker that the form changed while <c>hasChanged</c> says so.</summary>
+public class FormStateChecker : BaseEditField
 {
-	public override bool HasChanged => false;
-	public override bool IsErroneous => check().IsErroneous;
-	public override string? ErrorText => check() is { IsErroneous: true } s ? s.ErrorText : null;
+	readonly Func<ErroneousState>? Check;
+	readonly Func<bool>? ChangedCheck;
+	public FormStateChecker(Func<ErroneousState> check) => Check = check;
+	public FormStateChecker(Func<bool> hasChanged) => ChangedCheck = hasChanged;
+	public override bool HasChanged => ChangedCheck?.Invoke() == true;
+	public override bool IsErroneous => Check?.Invoke().IsErroneous == true;
+	public override string? ErrorText => Check?.Invoke() is { IsErroneous: true } s ? s.ErrorText : null;
 	public override void Reset() { }
 }

@@ -49,10 +49,11 @@ public class LocalDateTimeEditField(Func<LocalDateTime> getter, Func<LocalDateTi
 }
 
 /// <summary>Picks the language in which the <see cref="LocalizableStringEditField"/>s that share it are edited.</summary>
-public class LanguagePicker(IEnumerable<Languages>? languages)
+/// <summary>Without a list it offers every known language.</summary>
+public class LanguagePicker(IEnumerable<Languages>? languages = null)
 {
-	readonly Languages[] Languages = (languages ?? []).Distinct().DefaultIfEmpty(Local.DefaultLanguage).ToArray();
-	Languages value = (languages ?? []).DefaultIfEmpty(Local.DefaultLanguage).First();
+	readonly Languages[] Languages = (languages ?? Enum.GetValues<Languages>().Where(l => l != Sys.Languages.None)).Distinct().DefaultIfEmpty(Local.DefaultLanguage).ToArray();
+	Languages value = (languages ?? Enum.GetValues<Languages>().Where(l => l != Sys.Languages.None)).DefaultIfEmpty(Local.DefaultLanguage).First();
 	public Action<Languages>? OnLanguageChange { get; set; }
 	public IReadOnlyList<Languages> Offered => Languages;
 
