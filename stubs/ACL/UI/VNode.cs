@@ -163,6 +163,7 @@ namespace ACL.UI.React
 			if (node.Click != null || node.ExtendedClick != null) Attribute("data-click", Register(node.ExtendedClick ?? (Delegate)node.Click!));
 			if (node.KeyDown != null) Attribute("data-key", Register(node.KeyDown));
 			if (node.KeyFilter != null) Attribute("data-keyfilter", node.KeyFilter.Code);
+			if (node.Key != null) Attribute("data-nodekey", node.Key);
 			if (node.Change != null) Attribute("data-change", Register(node.Change));
 			if (node.Upload != null) Attribute("data-upload", Register(node.Upload));
 			if (node.FocusIn != null) Attribute("data-focusin", Register(node.FocusIn));
