@@ -33,7 +33,7 @@ internal class ObserverEdit(DateOnly date, JumperWrapper jumperWrapper) : JumpEd
         public override ObserverInfo GetInfo(AggregateID<IJump> jumpID)
             => ObserverInfo.FromDefinition(jumpID, new(Observer.PersonID.Value), JumpDefinition.Value!);
 
-        protected override IEnumerable<ACL.MQ.ICommand> GetAttendanceCommands()
+        protected override IEnumerable<ACL.ES.ICommand> GetAttendanceCommands()
             => GetCheckInCommand(Observer.PersonID.Value).Yield();
     }
 

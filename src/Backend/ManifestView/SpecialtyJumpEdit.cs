@@ -41,7 +41,7 @@ internal class SpecialtyJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : J
         public override SpecialtyJumpInfo GetInfo(AggregateID<IJump> jumpID)
             => SpecialtyJumpInfo.FromDefinition(jumpID, Jumper.GetInfo(), Altitude.Value, JumpDefinition.Value!);
 
-        protected override IEnumerable<ACL.MQ.ICommand> GetAttendanceCommands()
+        protected override IEnumerable<ACL.ES.ICommand> GetAttendanceCommands()
             => GetCheckInCommand(Jumper.PersonID.Value).Yield();
     }
 

@@ -165,10 +165,10 @@ namespace MainApp.Webshop.Controller {
 			);
 		}
 
-		protected virtual ACL.UI.React.CommandAction? Apply() {
+		protected virtual ACL.MUI.CommandAction? Apply() {
 			if (!this.ShowErroneousState) this.ShowErroneousState = true;
 			if (!this.Login.IsLoginOrContactOK() || !this.TosAccepted) return null;
-			return new ACL.UI.React.CommandAction();
+			return new ACL.MUI.CommandAction();
 		}
 
 		#region common functionality

@@ -63,7 +63,7 @@ sealed class AddressForm : DataForm<AddressEntry, AggregateID<AddressInfo>>
 			)
 		);
 
-	protected override MQ.ICommand Apply()
+	protected override ACL.ES.ICommand Apply()
 	{
 		var addressInfo = new AddressInfo(Entry.ID, Kind.Value, StreetAddress.Value, Company.Value, ZipCode.Value, City.Value, Region.Value, Country.Value, AdditionalDetail.Value, Latitude.Value, Longitude.Value);
 		return Entry.Info == null
@@ -71,5 +71,5 @@ sealed class AddressForm : DataForm<AddressEntry, AggregateID<AddressInfo>>
 			: new ChangeAddress(Entry.PersonID, addressInfo);
 	}
 
-	protected override MQ.ICommand Remove(string reason) => new RemoveAddress(Entry.PersonID, Entry.ID, reason);
+	protected override ACL.ES.ICommand Remove(string reason) => new RemoveAddress(Entry.PersonID, Entry.ID, reason);
 }

@@ -57,8 +57,8 @@ abstract class DataForm<T, TID> : Form<T> where T : DataEntry<TID>
 					: DeletionConfirmationComponent.Use(Remove, null, OnRemove),
 			DOM.Text(Error, BasicStyles.DangerText)
 		);
-	protected abstract MQ.ICommand Apply();
-	protected abstract MQ.ICommand Remove(string reason);
+	protected abstract ACL.ES.ICommand Apply();
+	protected abstract ACL.ES.ICommand Remove(string reason);
 
 	private void OnApply()
 	{

@@ -32,7 +32,7 @@ sealed class EmailAddressForm : DataForm<EmailAddressEntry, AggregateID<EmailAdd
 			)
 		);
 
-	protected override MQ.ICommand Apply()
+	protected override ACL.ES.ICommand Apply()
 	{
 		var info = new EmailAddressInfo(Entry.ID, Kind.Value, Address.Value);
 		return Entry.Info == null
@@ -40,5 +40,5 @@ sealed class EmailAddressForm : DataForm<EmailAddressEntry, AggregateID<EmailAdd
 			: new ChangeEmailAddress(Entry.PersonID, info);
 	}
 
-	protected override MQ.ICommand Remove(string reason) => new RemoveEmailAddress(Entry.PersonID, Entry.ID, reason);
+	protected override ACL.ES.ICommand Remove(string reason) => new RemoveEmailAddress(Entry.PersonID, Entry.ID, reason);
 }

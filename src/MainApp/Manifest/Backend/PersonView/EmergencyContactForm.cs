@@ -31,7 +31,7 @@ sealed class EmergencyContactForm : DataForm<EmergencyContactEntry, AggregateID<
 			)
 		);
 
-	protected override MQ.ICommand Apply()
+	protected override ACL.ES.ICommand Apply()
 	{
 		var info = new EmergencyContactInfo(Entry.ID, Name.Value, PhoneNumber.Value);
 		return Entry.Info == null
@@ -39,5 +39,5 @@ sealed class EmergencyContactForm : DataForm<EmergencyContactEntry, AggregateID<
 			: new ChangeEmergencyContact(Entry.PersonID, info);
 	}
 
-	protected override MQ.ICommand Remove(string reason) => new RemoveEmergencyContact(Entry.PersonID, Entry.ID, reason);
+	protected override ACL.ES.ICommand Remove(string reason) => new RemoveEmergencyContact(Entry.PersonID, Entry.ID, reason);
 }

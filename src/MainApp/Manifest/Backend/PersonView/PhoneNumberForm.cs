@@ -32,7 +32,7 @@ sealed class PhoneNumberForm : DataForm<PhoneNumberEntry, AggregateID<PhoneNumbe
 			)
 		);
 
-	protected override MQ.ICommand Apply()
+	protected override ACL.ES.ICommand Apply()
 	{
 		var info = new PhoneNumberInfo(Entry.ID, Kind.Value, Number.Value);
 		return Entry.Info == null
@@ -40,5 +40,5 @@ sealed class PhoneNumberForm : DataForm<PhoneNumberEntry, AggregateID<PhoneNumbe
 			: new ChangePhoneNumber(Entry.PersonID, info);
 	}
 
-	protected override MQ.ICommand Remove(string reason) => new RemovePhoneNumber(Entry.PersonID, Entry.ID, reason);
+	protected override ACL.ES.ICommand Remove(string reason) => new RemovePhoneNumber(Entry.PersonID, Entry.ID, reason);
 }

@@ -187,7 +187,7 @@ internal class JumpRequestController
 			VNode RenderEarliestStart(int minutes) => ACL.MUI.DOM.Button($"{minutes} min", ACL.MUI.DOM.ButtonType.Primary, () => EarliestStartOffset.Value = TimeSpan.FromMinutes(minutes), EarliestStartOffset.Value != TimeSpan.FromMinutes(minutes));
 		}
 
-		private ACL.MQ.ICommand Apply()
+		private ACL.ES.ICommand Apply()
 		{
 			Error = null;
 			if (HasErrors) return null;

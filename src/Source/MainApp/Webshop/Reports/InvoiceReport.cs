@@ -87,6 +87,6 @@ internal class InvoiceReport : Report
 	public ACL.UI.React.VNode Render()
 	{
 		ACL.UI.React.UIContext.RefreshIn(System.TimeSpan.FromSeconds(1.0));
-		return ACL.MUI.DOM.Row(ACL.NUI.Styles.ItemsBaseline, ACL.MUI.DOM.H4(BC.Webshop.Translation.Invoices, ACL.NUI.Styles.MRAuto), ACL.MUI.DOM.Text($"{CurrentProgress}/{TotalCount}", Styles.ReportNumberCounter), ACL.MUI.DOM.Button(BC.Webshop.Translation.CreateInvoices, ACL.MUI.DOM.ButtonType.Outlined, Start, !IsWorking).AndStyle(ACL.NUI.Styles.MR2), ACL.MUI.DOM.Button(BC.Webshop.Translation.Download, ACL.MUI.DOM.ButtonType.Outlined, (System.Func<ACL.UI.React.CommandAction>)null, HasResult).WithContent(GetMimeContent));
+		return ACL.MUI.DOM.Row(ACL.NUI.Styles.ItemsBaseline, ACL.MUI.DOM.H4(BC.Webshop.Translation.Invoices, ACL.NUI.Styles.MRAuto), ACL.MUI.DOM.Text($"{CurrentProgress}/{TotalCount}", Styles.ReportNumberCounter), ACL.MUI.DOM.Button(BC.Webshop.Translation.CreateInvoices, ACL.MUI.DOM.ButtonType.Outlined, Start, !IsWorking).AndStyle(ACL.NUI.Styles.MR2), ACL.MUI.DOM.Button(BC.Webshop.Translation.Download, ACL.MUI.DOM.ButtonType.Outlined, (System.Func<ACL.MUI.CommandAction>)null, HasResult).WithContent(GetMimeContent));
 	}
 }

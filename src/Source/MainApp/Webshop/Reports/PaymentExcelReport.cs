@@ -25,7 +25,7 @@ internal class PaymentExcelReport : ExcelReport
 
 	public ACL.UI.React.VNode Render()
 	{
-		return ACL.MUI.DOM.Row(ACL.MUI.DOM.H4(BC.Webshop.Translation.Payments, ACL.NUI.Styles.MRAuto), ACL.MUI.DOM.Button(BC.Webshop.Translation.Download, ACL.MUI.DOM.ButtonType.Outlined, (System.Func<ACL.UI.React.CommandAction>)null).WithContent(GetMimeContent));
+		return ACL.MUI.DOM.Row(ACL.MUI.DOM.H4(BC.Webshop.Translation.Payments, ACL.NUI.Styles.MRAuto), ACL.MUI.DOM.Button(BC.Webshop.Translation.Download, ACL.MUI.DOM.ButtonType.Outlined, (System.Func<ACL.MUI.CommandAction>)null).WithContent(GetMimeContent));
 	}
 
 	protected override IWorkbook CreateWorkbook()

@@ -90,7 +90,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
                     Text($"/ {MaxQuantity}")));
         }
         
-        public ACL.MQ.ICommand? CancelOrChangeCommand()
+        public ACL.ES.ICommand? CancelOrChangeCommand()
         {
             if (!IsSelected.Value || HasErrors)
                 return null;
@@ -114,7 +114,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
         public abstract bool CanBeSelected { get; }
         public abstract string Caption { get; }
 
-        public abstract ACL.MQ.ICommand? GetCommand();
+        public abstract ACL.ES.ICommand? GetCommand();
         public virtual VNode? Render() => null;
     }
 
@@ -123,7 +123,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
         public override string Caption => BC.Tr.None;
         public override bool CanBeSelected => true;
 
-        public override ACL.MQ.ICommand? GetCommand() => null;
+        public override ACL.ES.ICommand? GetCommand() => null;
     }
 
     private class CashPayout : BasePayout
@@ -135,7 +135,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
         public override string Caption => BC.Tr.Cash;
         public override bool CanBeSelected => true;
 
-        public override ACL.MQ.ICommand? GetCommand()
+        public override ACL.ES.ICommand? GetCommand()
         {
             var amount = Order.UnpaidAmount;
             return amount < 0
@@ -164,7 +164,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
         public override string Caption => BC.Tr.AccountBalance;
         public override bool CanBeSelected => AccountID != default;
 
-        public override ACL.MQ.ICommand? GetCommand()
+        public override ACL.ES.ICommand? GetCommand()
         {
             var amount = Order.UnpaidAmount;
             return amount < 0

@@ -38,7 +38,7 @@ using MainApp.Manifest.Module.Manifest;
 using MainApp.Webshop.Controller.Outlook;
 using MainApp.Webshop.MUI.Helper;
 using Sys;
-using CommandAction = ACL.UI.React.CommandAction;
+using CommandAction = ACL.MUI.CommandAction;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
 

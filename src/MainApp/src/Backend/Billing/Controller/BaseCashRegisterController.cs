@@ -77,7 +77,7 @@ public abstract class BaseCashRegisterController {
         public CommandAction? Apply() {
             if (HasErrors || !HasChanged) return null;
             CashRegisterInfo info = new CashRegisterInfo(Name.Value, CardReaderIDs.Select(f => f.Value).ToArray());
-            ACL.MQ.ICommand cmd;
+            ACL.ES.ICommand cmd;
             if (CashRegisterID == default)
                 cmd = new RegisterCashRegister(AggregateID<CashRegister>.Create(), info);
             else
