@@ -11,6 +11,9 @@ namespace ACL.TemplateEngine;
 /// <summary>Syntax: <c>${Name}</c>, <c>${A.B}</c>, <c>${List.0.B}</c>, <c>${Method(arg)}</c> give a value; an HTML element with <c>if="Expr"</c>/<c>if="!Expr"</c> stays only when it holds, one with <c>source="Expr"</c> repeats per item (item read first).</summary>
 public static class Renderer
 {
+	/// <summary>Parses an HTML page into a document to query.</summary>
+	public static AngleSharp.Html.Dom.IHtmlDocument HtmlDocFromString(string html) => new AngleSharp.Html.Parser.HtmlParser().ParseDocument(html ?? "");
+
 	/// <summary>Fills an HTML template from <paramref name="data"/>.</summary>
 	public static string RenderHtmlFromString(string template, object data) => new Run(CultureInfo.CurrentCulture, false, true).Fill(template ?? "", new(data, null));
 

@@ -11,6 +11,8 @@ using System.Linq;
 using ACL.MUI.Form;
 using ACL.UI.React;
 using NPOI.SS.UserModel;
+using Style = ACL.ExcelGenerator.Style;
+using Table = ACL.ExcelGenerator.Table;
 
 namespace MainApp.Manifest.Export.Reports.TakeOff;
 
