@@ -85,29 +85,36 @@ namespace ACL.CSS
 	/// <summary>Fills the static <see cref="Style"/> fields of style classes and keeps their rules for the page.</summary>
 	public static class StyleRegistry
 	{
-		static readonly Dictionary<Type, Rule[]> Registered = new();
-
+		static readonly Dictionary<Type, Rule[]?> Registered = new();
 		static readonly HashSet<Type> Filled = new();
 
+		/// <summary>Fills the static Style fields of <paramref name="type"/> and its base types; with <paramref name="withRules"/> its rules go to the page.
+		/// The rules are read when the page asks for them, once every style class is filled.</summary>
 		public static void Register(Type type, bool withRules = true)
 		{
 			lock (Registered)
 			{
-				if (Filled.Add(type))
-					foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-						if (f.FieldType == typeof(Style) && f.GetValue(null) == null && !f.IsInitOnly)
-							f.SetValue(null, new Style(ClassName(type, f.Name)));
-				if (!withRules || Registered.ContainsKey(type)) return;
-				Registered[type] = [];
+				for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+					if (Filled.Add(t))
+						foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+							if (f.FieldType == typeof(Style) && !f.IsInitOnly && f.GetValue(null) == null)
+								f.SetValue(null, new Style(ClassName(t, f.Name)));
+				if (withRules) Registered.TryAdd(type, null);
 			}
-			Rule[] rules = [];
+		}
+
+		static Rule[] RulesOfType(Type type)
+		{
 			try
 			{
-				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null)
-					rules = RulesOf(Activator.CreateInstance(type, true)!);
+				return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+					? RulesOf(Activator.CreateInstance(type, true)!) : [];
 			}
-			catch (Exception e) { Sys.Log.Error(e); }
-			lock (Registered) Registered[type] = rules;
+			catch (Exception e)
+			{
+				Sys.Log.Error(e);
+				return [];
+			}
 		}
 
 		/// <summary>The framework's class naming: namespace with dashes, type, member (<c>ACL-MUI_Styles_DropBtn</c>).</summary>
@@ -159,7 +166,14 @@ namespace ACL.CSS
 
 		public static Rule[] All
 		{
-			get { lock (Registered) return Registered.Values.SelectMany(r => r).ToArray(); }
+			get
+			{
+				lock (Registered)
+				{
+					foreach (var type in Registered.Where(r => r.Value == null).Select(r => r.Key).ToArray()) Registered[type] = RulesOfType(type);
+					return Registered.Values.SelectMany(r => r!).ToArray();
+				}
+			}
 		}
 	}
 }
