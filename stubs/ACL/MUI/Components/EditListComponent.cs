@@ -103,28 +103,29 @@ public static class EditListComponent<TEntry, TForm, TID> where TForm : Form.For
 			args.RenderForm(new RenderArgs(form, s.Entry)),
 			s.Error == null ? null : Text(s.Error, BasicStyles.ErrorText),
 			Row(
-				Button(T.Save, () => Send(args, s, args.ApplyChanges?.Invoke(form), true)).WithAttribute(form.HasErrors || !form.HasChanged ? "disabled" : "data-ready"),
+				Button(T.Save, () => Send(args, s, () => args.ApplyChanges?.Invoke(form), true)).WithAttribute(form.HasErrors || !form.HasChanged ? "disabled" : "data-ready"),
 				Button(T.Cancel, ButtonType.Secondary, () => s.Open(default, default)),
 				!isNew && args.Disable is { } d
-					? d.canDisable(form) ? Button(T.Enable, () => Send(args, s, d.enable(form), false)) : Button(T.Disable, ButtonType.Delete, () => Send(args, s, d.disable(form), false))
+					? d.canDisable(form) ? Button(T.Enable, () => Send(args, s, () => d.enable(form), false)) : Button(T.Disable, ButtonType.Delete, () => Send(args, s, () => d.disable(form), false))
 					: null,
 				!isNew && args.Delete is { closeOrder: { } close } del
 					? del.isClosed?.Invoke(s.Entry) == true
-						? del.reopen == null ? null : Button(T.Enable, () => Send(args, s, del.reopen(form), false))
+						? del.reopen == null ? null : Button(T.Enable, () => Send(args, s, () => del.reopen(form), false))
 						: Fragment(Input(s.CloseReason, r => s.CloseReason = r).WithAttribute("placeholder", T.Reason),
-							Button(T.Delete, ButtonType.Delete, () => Send(args, s, close(form, s.CloseReason), false)))
+							Button(T.Delete, ButtonType.Delete, () => Send(args, s, () => close(form, s.CloseReason), false)))
 					: null));
 	}
 
-	/// <summary>Sends the command; a form with errors is not saved, a refusal is shown, success closes the form.</summary>
-	static void Send(Args args, State s, ICommand? command, bool checkForm)
+	/// <summary>Sends the command; a form with errors is not saved (its errors show), a refusal is shown, success closes the form.</summary>
+	static void Send(Args args, State s, Func<ICommand?> getCommand, bool checkForm)
 	{
 		if (checkForm && s.Form!.HasErrors)
 		{
+			s.Form.ApplyForm();
 			s.Error = string.Join(", ", s.Form.Errors.Distinct());
 			return;
 		}
-		if (command == null) return;
+		if (getCommand() is not { } command) return;
 		new CommandAction(command, e => s.Error = e.Message, () => s.Open(default, default)).Execute();
 	}
 }
