@@ -3,7 +3,7 @@ using ACL.ES;
 
 namespace ACL.MUI;
 
-/// <summary>Sends <see cref="Command"/> through <c>Application.Bus</c>; a refusal goes to <see cref="OnError"/>, success to <see cref="OnSuccess"/>.</summary>
+/// <summary>Sends <see cref="Command"/> through <c>Application.Bus</c>; a refusal goes to <see cref="OnError"/> (else the session shows it), success to <see cref="OnSuccess"/>.</summary>
 public record CommandAction
 {
 	public ICommand? Command { get; init; }
@@ -17,21 +17,17 @@ public record CommandAction
 	public CommandAction(ICommand? command, Action<Exception>? onError = null, Action? close = null, params short[] _) : this(command, onError, close) { }
 	public CommandAction(ICommand? command, Action<Exception>? onError = null, Action? onApplied = null, params ushort[] _) : this(command, onError, onApplied) { }
 
-	/// <summary>The message of the last refusal, when no error handler took it.</summary>
-	public static string? LastError { get; private set; }
-
 	public bool Execute()
 	{
 		if (Command == null) return false;
 		try
 		{
 			UI.Manager.Application.Bus.Send(Command);
-			LastError = null;
 		}
 		catch (Exception e)
 		{
 			if (OnError != null) OnError(e);
-			else LastError = e.Message;
+			else UI.Manager.CurrentSession.Instance?.ShowError(e.Message);
 			return false;
 		}
 		OnSuccess?.Invoke();

@@ -53,6 +53,8 @@ namespace ACL.UI.Manager
 		/// <summary>How many renders the session has begun (components that keep state per place in the tree count from each render).</summary>
 		int RenderCount { get; }
 		void Download(byte[] content, string contentType, string fileName);
+		/// <summary>Shows <paramref name="message"/> above the page at the next render (a refused command nobody else reports).</summary>
+		void ShowError(string message);
 		/// <summary>Runs <paramref name="action"/> as a request of this session.</summary>
 		void Invoke(Action action);
 		/// <summary>What the page is to do after this render (refresh, focus, scroll); cleared when taken.</summary>
@@ -148,10 +150,16 @@ namespace ACL.UI.Manager
 		public UIContext.Requests UIRequests { get; private set; } = new();
 		public UIContext.Requests TakeUIRequests() { var r = UIRequests; UIRequests = new(); return r; }
 
+		string? Error;
+		public void ShowError(string message) => Error = message;
+
 		public string RenderBody() => Run(() =>
 		{
 			RenderCount++;
-			return Renderer.Render(Render());
+			var tree = Render();
+			if (Error != null) tree = new VNode("div", [new VNode("div", [Error]).WithStyle(MUI.BasicStyles.ErrorText).WithAttribute("role", "alert"), tree]);
+			Error = null;
+			return Renderer.Render(tree);
 		});
 
 		public string RenderPage()
@@ -179,7 +187,11 @@ namespace ACL.UI.Manager
 							break;
 					}
 				}
-				catch (Exception e) { Sys.Log.Error(e); }
+				catch (Exception e)
+				{
+					Sys.Log.Error(e);
+					ShowError(e.Message);
+				}
 				return 0;
 			});
 			return RenderBody();
