@@ -32,6 +32,12 @@ public class TaxRateTests
 		entry = Assert.Single(TaxRateProjection.Instance);
 		Assert.Equal(("Sales tax", 0.21m, 2), (entry.TaxRateInfo.Name, entry.TaxRateInfo.TaxRate, entry.TaxRateInfo.Taxes.Length));
 
+		var search = All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Search");
+		search.Change!("vat");
+		Assert.False(Shows(render(), "Sales tax"));
+		search.Change!("sales");
+		Assert.True(Shows(render(), "Sales tax"));
+
 		Click(render, "Sales tax");
 		Click(render, "Disable");
 		Assert.True(Assert.Single(TaxRateProjection.Instance).IsDisabled);
