@@ -63,7 +63,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 			return Div(OrderStyles.TandemEdit,
 				Row(
 					Amount.Render((string)T.Amount, ACL.MUI.BasicStyles.W13C), Comment.Render(Translation.Comment, ACL.MUI.BasicStyles.W13C)),
-				Row(ACL.UI.React.Styles.AlignItemsBaseline,
+				Row(ACL.MUI.BasicStyles.AlignItemsBaseline,
 					EffectivePatmentDate.Render(Translation.EffectivePaymentDate, ACL.MUI.BasicStyles.W10C),
 					Button(Translation.Cancel, ACL.MUI.DOM.ButtonType.Default, Reset),
 					Button(Translation.Register, ACL.MUI.DOM.ButtonType.Primary, () => new CommandAction(new RegisterPayment(AggregateID<Payment>.Create(), new ExternalVoucherPaymentInfo(Comment.Value, Amount.Value, EffectivePatmentDate.Value, VoucherCode)), null, Reset), !HasErrors)));

@@ -82,7 +82,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 					? Fragment(
 						ValueInfoForm.RenderPrice(),
 						Description.Render(Translation.Description))
-					: Row(OrderStyles.OrderItemCardRow & ACL.UI.React.Styles.AlignItemsBaseline,
+					: Row(OrderStyles.OrderItemCardRow & ACL.MUI.BasicStyles.AlignItemsBaseline,
 						Text((T.Price + ": " + ValueInfoForm.GetNewValueInfo().Amount.GrossAmount.ToCurrencyString()), OrderStyles.UnchangablePrice & ACL.MUI.BasicStyles.W8C),
 						Description.Render(Translation.Description))),
 				Contact.RenderOrderItemEdit());
