@@ -42,7 +42,7 @@ namespace MainApp.Manifest.Controller.Backend {
 				var newClass = new ClassForm(id, null);
 				Forms.Add(newClass);
 				
-				return new UI.React.CommandAction(new OpenGroundSchoolClass(id, ACL.Sys.Time.Today));
+				return new MUI.CommandAction(new OpenGroundSchoolClass(id, ACL.Sys.Time.Today));
 			}
 		);
 
@@ -94,7 +94,7 @@ namespace MainApp.Manifest.Controller.Backend {
 					DOM.Button(
 						Tr.Finish,
 						ButtonType.Danger,
-						() => new UI.React.CommandAction(
+						() => new MUI.CommandAction(
 							new FinishGroundSchoolClass(@class.GroundSchoolClassID),
 							e => {
 								var newForm = new ClassForm(@class.GroundSchoolClassID, @class.Info);
@@ -117,7 +117,7 @@ namespace MainApp.Manifest.Controller.Backend {
 					DOM.Button(
 						Translation.Apply,
 						ButtonType.Primary,
-						() => new UI.React.CommandAction(
+						() => new MUI.CommandAction(
 							new SetGroundSchoolClassInfo(form.ID, form.GetInfo()),
 							e => form.Error = e.Message,
 							() => Forms.Remove(form)

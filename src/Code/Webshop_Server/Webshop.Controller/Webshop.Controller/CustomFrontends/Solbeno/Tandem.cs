@@ -10,6 +10,7 @@ using static ACL.Sys.Log;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using ACL.Units;
+using Style = ACL.UI.React.Style;
 using BC.Base.Views;
 using BC.Billing.Accounting;
 using BC.Billing.Accounting.SalesReceipt;
