@@ -32,7 +32,6 @@ using MainApp.Manifest.Controller.Common.PlaneSelect;
 using MainApp.Manifest.Controller.Frontend.CustomerWaiverView;
 using Newtonsoft.Json;
 using System;
-using System.Drawing;
 using System.Linq;
 using ManifestConfig = BC.Manifest.Config;
 
