@@ -14,7 +14,6 @@ using MainApp.Billing.Controller;
 using MainApp.Controller.ProductView.Webshop;
 using MainApp.Settings.Controller;
 using Form = ACL.MUI.Form;
-using NUI = ACL.NUI;
 using Components = ACL.MUI.Components;
 
 using static ACL.MUI.DOM;

@@ -17,7 +17,6 @@ using ACL.MUI.Form;
 
 using static ACL.MUI.DOM;
 
-using NUI = ACL.NUI;
 
 
 namespace MainApp.Webshop.Controller.Backend

@@ -204,3 +204,12 @@ namespace ACL.MUI
 		public string AttentionColor { get; init; } = "#fd7e14";
 	}
 }
+
+namespace ACL.CSS
+{
+	/// <summary>A style class that gives its rules to the page.</summary>
+	public interface IStyleRenderer
+	{
+		Rule[] Rules { get; }
+	}
+}

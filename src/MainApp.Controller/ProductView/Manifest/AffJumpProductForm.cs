@@ -17,7 +17,6 @@ using MainApp.Controller.ProductView.LanguageTandem;
 using MainApp.Controller.ProductView.Webshop;
 using MainApp.Webshop.Controller.Backend;
 using ACL.UI.React;
-using NUI = ACL.NUI;
 
 namespace MainApp.Controller.ProductView.Manifest;
 

@@ -20,7 +20,6 @@ using BC.Package.PackageGroup;
 using BC.Products;
 using BC.Webshop;
 
-using NUI = ACL.NUI;
 using ConfigProjection = BC.Webshop.Config.ConfigProjection;
 using ManifestConfigProjection = BC.Manifest.Config.ConfigProjection;
 using System.Linq;

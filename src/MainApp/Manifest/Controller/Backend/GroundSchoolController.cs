@@ -24,9 +24,6 @@ using ACL.MUI.Components;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.Sys;
-using MUI = ACL.MUI;
-using NUI = ACL.NUI;
-using UI = ACL.UI;
 
 namespace MainApp.Manifest.Controller.Backend {
 	class GroundSchoolController {

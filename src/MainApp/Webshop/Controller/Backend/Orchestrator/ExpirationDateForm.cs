@@ -1,5 +1,4 @@
 using BC.Webshop;
-using MUI = ACL.MUI;
 using static ACL.MUI.Form.FormBuilder;
 using ACL.UI.React;
 
