@@ -5,6 +5,7 @@ using BC.Webshop;
 using MUI;
 using MUI.Form;
 using UI.React;
+using DOM = ACL.MUI.DOM;
 
 #nullable enable
 

@@ -4,6 +4,7 @@ using BC.Location;
 using global::BC.Webshop;
 using MUI;
 using UI.React;
+using DOM = ACL.MUI.DOM;
 using Location = BC.Location.Location;
 using Sys;
 

@@ -6,6 +6,7 @@ using CSS;
 using MUI;
 using MUI.Components;
 using UI.React;
+using DOM = ACL.MUI.DOM;
 using static CSS.DOM;
 
 /// <summary>
