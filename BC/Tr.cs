@@ -5,6 +5,7 @@ namespace BC;
 /// <summary>The domain's strings, in the session's language.</summary>
 public static partial class Tr
 {
+	public static string Search => InternationalString.T("Search", "Suche");
 	public static string Tax => InternationalString.T("Tax", "Steuer");
 	public static string TaxPercent => InternationalString.T("Tax %", "Steuer %");
 	public static string IsPartialTax => InternationalString.T("Partial taxes", "Teilsteuern");

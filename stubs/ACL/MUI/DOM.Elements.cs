@@ -6,10 +6,10 @@ namespace ACL.MUI;
 
 public partial class DOM
 {
-	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Item(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Item(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H3(object? text, Style? style = null, Action? onClick = null) => new VNode("h3", [Item(text)]).WithStyle(style).OnClick(onClick);
-	public static VNode H4(object? text, Style? style = null, Action? onClick = null) => new VNode("h4", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Item(text)]).WithStyle(style).WithOnClick(onClick);
+	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Item(text)]).WithStyle(style).WithOnClick(onClick);
+	public static VNode H3(object? text, Style? style = null, Action? onClick = null) => new VNode("h3", [Item(text)]).WithStyle(style).WithOnClick(onClick);
+	public static VNode H4(object? text, Style? style = null, Action? onClick = null) => new VNode("h4", [Item(text)]).WithStyle(style).WithOnClick(onClick);
 	public static VNode FlowText(object? text, Style? style = null) => Text(text, BasicStyles.FlowText & style).WithTooltip(text);
 	public static VNode DangerText(object? text) => Text(text, BasicStyles.DangerText);
 	public static VNode SuccessText(object? text) => Text(text, BasicStyles.SuccessText);
@@ -23,7 +23,7 @@ public partial class DOM
 	static VNode MakeButton(object? text, ButtonType type, Action? onClick, bool enabled, Size size, Style?[] styles)
 	{
 		var b = new VNode("button", [Str(text)]).WithStyle(BasicStyles.Button, BasicStyles.ButtonOf(type), size is Size.Small or Size.Mini ? BasicStyles.ButtonSmall : null).WithStyle(styles);
-		return enabled ? b.OnClick(onClick) : b.WithAttribute("disabled").WithStyle(BasicStyles.ButtonDisabled);
+		return enabled ? b.WithOnClick(onClick) : b.WithAttribute("disabled").WithStyle(BasicStyles.ButtonDisabled);
 	}
 	internal static Action? Run(Func<CommandAction?>? func) => func == null ? null : () => func()?.Execute();
 
@@ -51,7 +51,7 @@ public partial class DOM
 	{
 		if (!visible) return Fragment();
 		var b = new VNode("button", [icon.WithStyle(iconStyle)]).WithAttribute("title", title).WithStyle(BasicStyles.IconButton, style, absolute ? NUI.Styles.Absolute : null);
-		return enabled ? b.OnClick(onClick) : b.WithAttribute("disabled");
+		return enabled ? b.WithOnClick(onClick) : b.WithAttribute("disabled");
 	}
 
 	static VNode IconText(IconButtonType type) => new VNode("span", [type switch

@@ -32,7 +32,7 @@ public partial class DOM
 	internal static string? Str(object? text) => text?.ToString();
 	/// <summary>A node stays a child; anything else becomes its text.</summary>
 	internal static object? Item(object? text) => text is VNode ? text : Str(text);
-	public static VNode Text(object? text, Style? style = null, Action? onClick = null) => new VNode("span", [Item(text)]).WithStyle(style).OnClick(onClick);
+	public static VNode Text(object? text, Style? style = null, Action? onClick = null) => new VNode("span", [Item(text)]).WithStyle(style).WithOnClick(onClick);
 	public static VNode Text(object? text, Action? onClick, Style? style = null) => Text(text, style, onClick);
 	public static VNode Text(object? text, params Style?[] styles) => new VNode("span", [Item(text)]).WithStyle(styles);
 	/// <summary>The text in the form that <paramref name="render"/> gives it, e.g. <c>Text(error, DangerText)</c>.</summary>

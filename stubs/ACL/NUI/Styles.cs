@@ -15,7 +15,7 @@ public class Styles
 		FontBold, FontLight, FontMedium, FontSemiBold, FontThin, H4, H5, H6, H10, HFit, HFull, MaxH56, MaxH60, MaxH80, MaxW2Xl, MaxW4Xl, MaxWLg, MaxWMd, MaxWProse, MaxWSm, MaxWXl,
 		M0, M2, MAuto, MB1, MB2, MB4, MB6, MBAuto, ML0, ML1, ML2, ML4, ML8, ML10, ML12, MLAuto, MR1, MR2, MR4, MR8, MRAuto, MT0, MT1, MT2, MT4, MT8, MTAuto, MX0, MX2, MX4, MY0, MY2,
 		P0, P1, P1p5, P2, P4, PB1, PB2, PB4, PB8, PL0, PL1, PL2, PL4, PR1, PR2, PT0, PT2, PT4, PT6, PX0, PX1, PX2, PX4, PX8, PY0p5, PY1, PY2,
-		Opacity30, Opacity75, OverflowVisible, OverflowXHidden, OverflowYAuto, Rounded, RoundedR, Rounded2xl, Rounded3xl, RoundedFull, RoundedLg, Shadow, ShadowLg, ShadowMd, ShadowXl,
+		Opacity30, Opacity75, OverflowAuto, OverflowVisible, OverflowXHidden, OverflowYAuto, Rounded, RoundedR, Rounded2xl, Rounded3xl, RoundedFull, RoundedLg, Shadow, ShadowLg, ShadowMd, ShadowXl,
 		Text2Xl, Text4Xl, TextBase, TextLg, TextSm, TextXl, TextXs, TextCenter, TextEnd, TextRight, TextStart, TextEllipsis, Truncate, WhitespacePreWrap,
 		TextBlue600, TextGray300, TextGray400, TextGray500, TextGray600, TextGreen400, TextGreen500, TextGreen600, TextGreen700, TextOrange300, TextRed400, TextRed500, TextRed600, TextWhite,
 		W1, W4, W5, W6, W8, W10, W12, W14, W16, W20, W24, W28, W32, W36, W40, W48, W52, W56, W60, W64, W72, W80, W96, WFit, WFull, InputFieldLabel, InputFieldText, InputFilled;
@@ -76,7 +76,7 @@ public class Styles
 			"FlexWrap" => [D("flex-wrap", "wrap")], "Grow" => [D("flex-grow", "1")], "Shrink0" => [D("flex-shrink", "0")], "SelfCenter" => [D("align-self", "center")],
 			"ItemsBaseline" => [D("align-items", "baseline")], "ItemsCenter" => [D("align-items", "center")],
 			"FontBold" => [D("font-weight", "700")], "FontLight" => [D("font-weight", "300")], "FontMedium" => [D("font-weight", "500")], "FontSemiBold" => [D("font-weight", "600")], "FontThin" => [D("font-weight", "100")],
-			"OverflowVisible" => [D("overflow", "visible")], "OverflowXHidden" => [D("overflow-x", "hidden")], "OverflowYAuto" => [D("overflow-y", "auto")],
+			"OverflowAuto" => [D("overflow", "auto")], "OverflowVisible" => [D("overflow", "visible")], "OverflowXHidden" => [D("overflow-x", "hidden")], "OverflowYAuto" => [D("overflow-y", "auto")],
 			"Rounded" => [D("border-radius", "0.25rem")], "RoundedR" => [D("border-top-right-radius", "0.25rem"), D("border-bottom-right-radius", "0.25rem")], "RoundedLg" => [D("border-radius", "0.5rem")],
 			"Rounded2xl" => [D("border-radius", "1rem")], "Rounded3xl" => [D("border-radius", "1.5rem")], "RoundedFull" => [D("border-radius", "9999px")],
 			"Shadow" => [D("box-shadow", "0 1px 3px rgb(0 0 0 / 0.1)")], "ShadowMd" => [D("box-shadow", "0 4px 6px rgb(0 0 0 / 0.1)")],

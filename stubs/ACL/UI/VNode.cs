@@ -9,7 +9,7 @@ namespace ACL.UI.React
 	{
 		public string? Tag { get; internal set; }
 		public string? Text { get; internal set; }
-		public List<VNode> Children { get; } = new();
+		public IList<VNode> Children { get; } = new List<VNode>();
 		public List<Style> Styles { get; } = new();
 		public Dictionary<string, string?> Attributes { get; } = new();
 		public string? CustomStyle { get; private set; }
@@ -30,6 +30,27 @@ namespace ACL.UI.React
 		{
 			Tag = tag;
 			if (content != null) Add(content);
+		}
+
+		/// <summary>An element of a kind: inputs get their type attribute.</summary>
+		public VNode(VNodeType type) : this(type switch { VNodeType.Text => "span", VNodeType.Input or VNodeType.Search or VNodeType.Password => "input", _ => type.ToString().ToLowerInvariant() })
+		{
+			if (Tag == "input") WithAttribute("type", type == VNodeType.Input ? "text" : type.ToString().ToLowerInvariant());
+		}
+
+		/// <summary>The kind of element, as the builders made it.</summary>
+		public VNodeType NodeType => Tag switch
+		{
+			"input" => Attributes.GetValueOrDefault("type") switch { "search" => VNodeType.Search, "password" => VNodeType.Password, _ => VNodeType.Input },
+			"span" or null => VNodeType.Text,
+			_ => Enum.TryParse<VNodeType>(Tag, true, out var t) ? t : VNodeType.Div
+		};
+
+		/// <summary>How the element takes part in input; clickable ones show so.</summary>
+		public InputMode InputMode
+		{
+			get => Attributes.ContainsKey("role") ? InputMode.IsClickable : InputMode.None;
+			set { if (value == InputMode.IsClickable) WithAttribute("role", "button").WithCustomStyle("cursor:pointer"); else Attributes.Remove("role"); }
 		}
 
 		public static VNode FromText(string? text) => new(null) { Text = text ?? "" };
@@ -55,7 +76,7 @@ namespace ACL.UI.React
 
 		public VNode With(params object?[] content) => Add(content);
 		/// <summary>A click offers the content as a download.</summary>
-		public VNode WithContent(Func<IMimeContent?>? content) => OnClick(content == null ? null : () =>
+		public VNode WithContent(Func<IMimeContent?>? content) => WithOnClick(content == null ? null : () =>
 		{
 			if (content() is not { } c) return;
 			using var stream = new MemoryStream();
@@ -69,12 +90,30 @@ namespace ACL.UI.React
 		public VNode WithStyle(Style? style) { if (style != null) Styles.Add(style); return this; }
 		public VNode AndStyle(Style? style) => WithStyle(style);
 		public VNode WithStyle(params Style?[] styles) { foreach (var s in styles) WithStyle(s); return this; }
-		public VNode OnClick(Action? click) { Click = click; return this; }
-		public VNode WithOnClick(Action? click) => OnClick(click);
-		/// <summary>A click whose result, when it is a command action, is executed.</summary>
-		public VNode WithOnClick(Func<object?>? click) => OnClick(click == null ? null : () => Result(click()));
+		object? onClick;
+		/// <summary>The click handler: an action, or a function whose result, when it is a command action, is executed.</summary>
+		public object? OnClick
+		{
+			get => onClick;
+			set
+			{
+				onClick = value;
+				Click = value switch
+				{
+					null => null,
+					Action a => a,
+					Delegate d when d.Method.GetParameters().Length == 0 => () => Result(d.DynamicInvoke()),
+					_ => throw new ArgumentException("not a click handler: " + value.GetType().Name)
+				};
+			}
+		}
+		public VNode WithOnClick(Action? click) { OnClick = click; return this; }
+		public VNode WithOnClick(Func<object?>? click) { OnClick = click; return this; }
 		static void Result(object? result) { if (result is ACL.MUI.CommandAction c) c.Execute(); }
 		public VNode WithOnFocusIn(Action? action) { FocusIn = action; return this; }
+		public VNode WithOnFocusIn(Func<bool>? action) => WithOnFocusIn(action == null ? null : () => action());
+		/// <summary>Runs the script that <paramref name="js"/> gives in the browser when the element is clicked.</summary>
+		public VNode WithRunJS(Func<string?> js) => WithAttribute("onclick", js());
 		public VNode WithOnFocusOut(Action? action) { FocusOut = action; return this; }
 		public VNode WithTooltip(object? text) => WithAttribute("title", text?.ToString());
 		/// <summary>An input that reports every keystroke, not only when the user leaves it.</summary>
@@ -99,7 +138,6 @@ namespace ACL.UI.React
 			foreach (var (name, value) in attributes) Attributes[name] = value;
 			return this;
 		}
-		public VNode InputMode(string mode) => WithAttribute("inputmode", mode);
 
 		public static implicit operator VNode(string? text) => FromText(text);
 
@@ -128,6 +166,11 @@ namespace ACL.UI.React
 
 	/// <summary>A JavaScript function the page runs (a key filter gets keyCode and down, and says whether to post the key).</summary>
 	public record JSFunc(string Code);
+
+	/// <summary>The kinds of element (the numbers are the maker's: 10 is a text input).</summary>
+	public enum VNodeType { Text, Div, Span, Button, Label, Table, Row, Cell, Image, Link, Input = 10, Search, Password, Select, Option, TextArea }
+
+	public enum InputMode { None, IsClickable }
 
 	/// <summary>Renders a tree to HTML; every handler gets an id for this render.</summary>
 	public class HtmlRenderer

@@ -41,12 +41,12 @@ namespace ACL.MUI.Components
 
 			/// <summary>The month's name with buttons to the previous month (not before this month) and the next one.</summary>
 			public virtual VNode RenderHeader(DateOnly someDayInCurrentMonth, Action<int> addMonths) => Row(CalendarMarkerStyles.CalendarHead,
-				Text("<", CalendarMarkerStyles.CalendarHeadIcon & GetDisabledStyle(someDayInCurrentMonth)).OnClick(() => OnClickBackwardsInTime(someDayInCurrentMonth, addMonths)),
+				Text("<", CalendarMarkerStyles.CalendarHeadIcon & GetDisabledStyle(someDayInCurrentMonth)).WithOnClick(() => OnClickBackwardsInTime(someDayInCurrentMonth, addMonths)),
 				Text(someDayInCurrentMonth.ToString("MMMM yyyy"), CalendarMarkerStyles.CalendarHeadText),
-				Text(">", CalendarMarkerStyles.CalendarHeadIcon).OnClick(() => addMonths(1)));
+				Text(">", CalendarMarkerStyles.CalendarHeadIcon).WithOnClick(() => addMonths(1)));
 
 			public virtual VNode RenderDay(DateOnly date, Style appliedMarkerStyles, Action<DateOnly>? onclick) =>
-				Div(appliedMarkerStyles, date.Day.ToString()).OnClick(onclick == null ? null : () => onclick(date));
+				Div(appliedMarkerStyles, date.Day.ToString()).WithOnClick(onclick == null ? null : () => onclick(date));
 
 			/// <summary>The disabled look of the back button when the month shown is this month or earlier.</summary>
 			protected Style GetDisabledStyle(DateOnly someDayInCurrentMonth) => IsPastOrThisMonth(someDayInCurrentMonth) ? CalendarMarkerStyles.CalendarHeadIconDisabled : null!;

@@ -66,7 +66,7 @@ public static class DropdownPickerComponent<T>
 	{
 		var state = confirm ? ComponentStore.Get<State>(ComponentStore.Site(select, "dropdown")) : null;
 		VNode Item(T item) => Div(ComponentStyles.DropdownItem, state?.HasPending == true && Equals(state.Pending, item) ? MarkerStyles.Selected : null, render(item))
-			.OnClick(state == null ? () => select(item) : () => (state.Pending, state.HasPending) = (item, true));
+			.WithOnClick(state == null ? () => select(item) : () => (state.Pending, state.HasPending) = (item, true));
 		var list = items is DropdownPickerGroupCollection<T> groups
 			? groups.Groups.Select(g => Fragment(Div(ComponentStyles.DropdownGroup, g.Title), g.Items.Select(Item)))
 			: items.Select(Item);
@@ -81,7 +81,7 @@ public static class DropdownPickerComponent<T>
 
 	/// <summary>As <see cref="HamburgerMenu(IOnClick[])"/>, with <paramref name="button"/> in place of ☰ when given.</summary>
 	public static VNode HamburgerMenu(VNode? button, IOnClick[] items) =>
-		Menu(button ?? Text("☰"), items.Select(i => Div(ComponentStyles.DropdownItem, i.IsEnabled ? null : ComponentStyles.Disabled, i.Label).OnClick(i.IsEnabled ? i.OnClick : null)),
+		Menu(button ?? Text("☰"), items.Select(i => Div(ComponentStyles.DropdownItem, i.IsEnabled ? null : ComponentStyles.Disabled, i.Label).WithOnClick(i.IsEnabled ? i.OnClick : null)),
 			PopperComponent.Placement.BottomEnd);
 
 	/// <summary>A details element: the browser opens it; the render after a click closes it again.</summary>

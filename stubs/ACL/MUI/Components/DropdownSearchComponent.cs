@@ -30,9 +30,9 @@ public static class DropdownSearchComponent<T>
 			Input(s.Query, q => s.Query = q.Trim()).WithAttribute("placeholder", label ?? Texts.Search).WithAttribute("title", label ?? Texts.Search),
 			s.Query.Length == 0 ? null : Div(BasicStyles.Card,
 				results.Length == 0 ? Text(Texts.Tr("No matches", "Keine Treffer")) : null,
-				results.Take(MaxResults).Select(r => Div(ComponentStyles.DropdownItem, render(r)).OnClick(() => { s.Query = ""; select(r); })),
+				results.Take(MaxResults).Select(r => Div(ComponentStyles.DropdownItem, render(r)).WithOnClick(() => { s.Query = ""; select(r); })),
 				results.Length > MaxResults ? Text("…") : null,
-				Div(ComponentStyles.DropdownItem, Texts.Cancel).OnClick(() => s.Query = "")).WithCustomStyle("max-height:20rem;overflow:auto"),
+				Div(ComponentStyles.DropdownItem, Texts.Cancel).WithOnClick(() => s.Query = "")).WithCustomStyle("max-height:20rem;overflow:auto"),
 			placement);
 	}
 }

@@ -12,7 +12,7 @@ public static class ExpandableComponent
 	public static VNode Use(VNode title, Func<VNode?> GetChildren)
 	{
 		var s = ComponentStore.Get<State>(ComponentStore.Site(GetChildren, "expandable"));
-		return Div(Div(ComponentStyles.Expander, Text(s.IsOpen ? "▼" : "▶"), title).OnClick(() => s.IsOpen = !s.IsOpen), s.IsOpen ? GetChildren() : null);
+		return Div(Div(ComponentStyles.Expander, Text(s.IsOpen ? "▼" : "▶"), title).WithOnClick(() => s.IsOpen = !s.IsOpen), s.IsOpen ? GetChildren() : null);
 	}
 }
 
@@ -27,6 +27,6 @@ public static class ExpandableTextComponent
 	{
 		if (string.IsNullOrEmpty(text) || text.Length <= ShortLength) return Text(text, style);
 		var s = ComponentStore.Get<State>("expandable-text:" + text);
-		return Text(s.IsOpen ? text + " ▲" : text[..ShortLength] + "… ▼", style).WithAttribute("title", text).OnClick(() => s.IsOpen = !s.IsOpen);
+		return Text(s.IsOpen ? text + " ▲" : text[..ShortLength] + "… ▼", style).WithAttribute("title", text).WithOnClick(() => s.IsOpen = !s.IsOpen);
 	}
 }

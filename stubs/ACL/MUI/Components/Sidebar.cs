@@ -52,7 +52,7 @@ namespace ACL.MUI.Components.MenuClasses
 
 		internal VNode Render(SideBar sidebar, bool showIcon) =>
 			Div(ComponentStyles.MenuItem, IsSelected(sidebar) ? ComponentStyles.MenuSelected : null, showIcon ? SideBar.Icon(Icon) : null, Text(Label),
-				BadgeCount?.Invoke() is > 0 and var n ? Text(n, ComponentStyles.Badge) : null).OnClick(() => { OnClick(sidebar); sidebar.OnEntryClicked(); });
+				BadgeCount?.Invoke() is > 0 and var n ? Text(n, ComponentStyles.Badge) : null).WithOnClick(() => { OnClick(sidebar); sidebar.OnEntryClicked(); });
 	}
 
 	/// <summary>A group of entries that a click opens or closes; it stays open while one of its entries is selected.
@@ -70,7 +70,7 @@ namespace ACL.MUI.Components.MenuClasses
 			var open = IsOpen || visible.OfType<MenuEntry>().Any(e => e.Selected(sidebar));
 			var icons = showSubItems?.Invoke() ?? true;
 			return Div(
-				Div(ComponentStyles.MenuItem, SideBar.Icon(icon), Text(label), Text(open ? " ▾" : " ▸")).OnClick(() => IsOpen = !open),
+				Div(ComponentStyles.MenuItem, SideBar.Icon(icon), Text(label), Text(open ? " ▾" : " ▸")).WithOnClick(() => IsOpen = !open),
 				open ? Div(ComponentStyles.MenuSub, visible.Select(c => c is MenuEntry e ? e.Render(sidebar, icons) : c.Render(sidebar))) : null);
 		}
 	}
@@ -98,8 +98,8 @@ namespace ACL.MUI.Components.SidebarModule
 	{
 		public bool IsVisible => true;
 		public VNode? Render(SidebarModule sidebar) => Row(ComponentStyles.MenuItem,
-			Text(userName()).OnClick(() => { sidebar.SetContent(renderUser!); sidebar.OnEntryClicked(); }),
-			Element("span", SidebarModule.Icon(logoutIcon) ?? Text("⏻")).WithAttribute("title", T.Tr("Log out", "Abmelden")).WithCustomStyle("margin-left:auto").OnClick(logout));
+			Text(userName()).WithOnClick(() => { sidebar.SetContent(renderUser!); sidebar.OnEntryClicked(); }),
+			Element("span", SidebarModule.Icon(logoutIcon) ?? Text("⏻")).WithAttribute("title", T.Tr("Log out", "Abmelden")).WithCustomStyle("margin-left:auto").WithOnClick(logout));
 	}
 }
 

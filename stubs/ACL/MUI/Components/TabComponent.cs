@@ -47,7 +47,7 @@ public static class TabComponent
 		}
 		return Div(
 			Div(ComponentStyles.Tabs, items.Select(i => Div(ComponentStyles.Tab, i == current ? ComponentStyles.TabSelected : null, i.Icon, Text(i.Label),
-				i.Badge?.Invoke() is > 0 and var n ? Text(n, ComponentStyles.Badge) : null).OnClick(() => Select(i)))),
+				i.Badge?.Invoke() is > 0 and var n ? Text(n, ComponentStyles.Badge) : null).WithOnClick(() => Select(i)))),
 			Div(current.Renderer()));
 	}
 }

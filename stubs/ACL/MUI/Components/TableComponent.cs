@@ -47,10 +47,10 @@ public static class TableComponent<T>
 		}
 		return Element("table", BasicStyles.Table,
 			Element("thead", Element("tr", columns.Select((col, i) => Element("th", BasicStyles.TableHeader, col.Name + (sort.Column == i ? sort.Descending ? " ▼" : " ▲" : ""))
-				.WithCustomStyle($"width:{col.FlexGrowFactor}%").OnClick(() => sort.Toggle(i))))),
+				.WithCustomStyle($"width:{col.FlexGrowFactor}%").WithOnClick(() => sort.Toggle(i))))),
 			Element("tbody", rows.Select(e => Element("tr", BasicStyles.TableRow, isSelected?.Invoke(e) == true ? MarkerStyles.Selected : null,
 					columns.Select(col => Element("td", BasicStyles.TableCell, col.RenderCell(e))))
-				.OnClick(onClick == null ? null : () => onClick(e)))));
+				.WithOnClick(onClick == null ? null : () => onClick(e)))));
 	}
 
 	public class SortState

@@ -111,7 +111,7 @@ public class PriceEditField : EditField<decimal>
 {
 	public PriceEditField(Func<decimal> getter, Func<string, decimal>? parser = null, Func<decimal, ErroneousState>? validator = null) : base(getter, parser, validator) { }
 	public override string Format(decimal v) => v.ToString("0.00", CultureInfo.CurrentCulture);
-	protected override VNode RenderInput(string? format = null) => base.RenderInput(format).InputMode("decimal");
+	protected override VNode RenderInput(string? format = null) => base.RenderInput(format).WithAttribute("inputmode", "decimal");
 }
 
 /// <summary>A colour as CSS text (e.g. #ff0000), with a colour picker.</summary>
