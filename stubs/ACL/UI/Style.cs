@@ -29,6 +29,8 @@ namespace ACL.UI.React
 	public static class StyleExtensions
 	{
 		public static CSS.Rule Def(this Style style, params object?[] items) => MUI.DOM.Def(style, items);
+		/// <summary>A rule for a selector written out (<c>&amp;</c> stands for the rule it is nested in).</summary>
+		public static CSS.Rule Def(this string selector, params object?[] items) => MUI.DOM.Def(selector, items);
 		public static CSS.Rule AndDef(this Style style, params object?[] items) => MUI.DOM.AndDef(style, items);
 		public static CSS.Rule ChildDef(this Style style, params object?[] items) => MUI.DOM.ChildDef(style, items);
 		public static CSS.Rule DirectChildDef(this Style style, params object?[] items) => MUI.DOM.DirectChildDef(style, items);
@@ -81,6 +83,7 @@ namespace ACL.CSS
 	public enum Overflow { visible, hidden, auto, scroll }
 	public enum AlignItemsType { Center, Start, End, FlexStart, FlexEnd, Baseline, Stretch }
 	public enum DisplayType { Flex, None, Block, Inline, InlineBlock, InlineFlex, Grid }
+	public enum FlexDirectionType { Row, Column, RowReverse, ColumnReverse }
 
 	/// <summary>Fills the static <see cref="Style"/> fields of style classes and keeps their rules for the page.</summary>
 	public static class StyleRegistry

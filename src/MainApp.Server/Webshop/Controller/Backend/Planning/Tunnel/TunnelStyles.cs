@@ -7,7 +7,7 @@ using MUI;
 using MUI.Components;
 using UI.React;
 using DOM = ACL.MUI.DOM;
-using static CSS.DOM;
+using static ACL.MUI.DOM;
 
 /// <summary>
 /// Renders the styles for the tunnel admin window.

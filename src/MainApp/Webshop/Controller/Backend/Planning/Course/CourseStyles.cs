@@ -1,4 +1,5 @@
 using ACL.CSS;
+using ACL.UI.React;
 using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;
 using static ACL.NUI.Styles;
