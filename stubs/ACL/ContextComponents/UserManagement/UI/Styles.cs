@@ -7,7 +7,7 @@ namespace ACL.ContextComponents.UserManagement.UI;
 
 public class Styles
 {
-	public static Style Screen, Title, LoginBox, PermissionGrid, UserEntry, UserName, Hint;
+	public static Style Screen, Title, LoginBox, PermissionGrid, Hint;
 
 	static Styles() => RegisterStyles<Styles>();
 
@@ -17,7 +17,5 @@ public class Styles
 		Def(LoginBox, Css("max-width", "22rem"), Css("margin", "4rem auto"), Css("padding", "1.5rem"), Css("border", "1px solid #ddd"), Css("border-radius", "8px"),
 			Css("display", "flex"), Css("flex-direction", "column"), Css("gap", "0.5rem")),
 		Def(PermissionGrid, Css("display", "grid"), Css("grid-template-columns", "repeat(auto-fill, minmax(16rem, 1fr))"), Css("gap", "0.25rem 1rem")),
-		Def(UserEntry, Css("display", "flex"), Css("align-items", "center"), Css("gap", "0.5rem"), Css("padding", "0.5rem")),
-		Def(UserName, Css("flex", "1"), Css("cursor", "pointer"), Css("font-weight", "600")),
 		Def(Hint, Css("color", "#555"), Css("font-size", "0.9em")));
 }
