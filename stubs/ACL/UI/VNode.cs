@@ -128,16 +128,6 @@ namespace ACL.UI.React
 		public VNode WithKey(object? key) { Key = key?.ToString(); return this; }
 		public VNode WithCustomStyle(string? css) { CustomStyle = CustomStyle == null ? css : CustomStyle + ";" + css; return this; }
 		public VNode WithAttribute(string name, string? value = "") { Attributes[name] = value; return this; }
-		public VNode WithCustomAttributes(params (string name, string value)[] attributes)
-		{
-			foreach (var (name, value) in attributes) Attributes[name] = value;
-			return this;
-		}
-		public VNode WithCustomAttributes(IDictionary<string, string> attributes)
-		{
-			foreach (var (name, value) in attributes) Attributes[name] = value;
-			return this;
-		}
 
 		public static implicit operator VNode(string? text) => FromText(text);
 
