@@ -190,11 +190,7 @@ namespace ACL.MUI
 		/// <summary>The theme of a session's theme name (one look for now).</summary>
 		public static Theme Named(string? name) => LightTheme;
 		public string PrimaryColor { get; init; } = "#0d6efd";
-		public string SecondaryColor { get; init; } = "#6c757d";
 		public string DangerColor { get; init; } = "#dc3545";
-		public string SuccessColor { get; init; } = "#198754";
-		public string WarningColor { get; init; } = "#ffc107";
-		public string InfoColor { get; init; } = "#0dcaf0";
 		public string TextColor { get; init; } = "#212529";
 		public string BackgroundColor { get; init; } = "#ffffff";
 		public string BorderColor { get; init; } = "#dee2e6";

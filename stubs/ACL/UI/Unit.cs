@@ -6,7 +6,6 @@ namespace ACL.CSS;
 public readonly record struct Unit(decimal Value, string Suffix)
 {
 	public static Unit Rem(decimal value) => new(value, "rem");
-	public static Unit Px(decimal value) => new(value, "px");
 	public static Unit Percent(decimal value) => new(value, "%");
 
 	static string Same(Unit a, Unit b) => a.Suffix == b.Suffix || a.Value == 0 ? b.Suffix : b.Value == 0 ? a.Suffix : throw new InvalidOperationException($"Cannot combine {a} and {b}");

@@ -5,9 +5,8 @@ using static ACL.MUI.DOM;
 
 namespace ACL.MUI.Form;
 
-public class ValueChangedEventArgs<T>(T oldValue, T newValue) : EventArgs
+public class ValueChangedEventArgs<T>(T newValue) : EventArgs
 {
-	public T OldValue { get; } = oldValue;
 	public T NewValue { get; } = newValue;
 }
 
@@ -35,7 +34,7 @@ public abstract class BaseEditField : IFormPart
 public abstract class BaseEditField<T> : BaseEditField
 {
 	public event ValueChangedEventHandler<T>? ValueChanged;
-	protected void OnValueChanged(T old, T value) { ValueChanged?.Invoke(this, new(old, value)); OnChanged(); }
+	protected void OnValueChanged(T value) { ValueChanged?.Invoke(this, new(value)); OnChanged(); }
 	public abstract T Value { get; set; }
 }
 
@@ -90,9 +89,8 @@ public class EditField<T> : BaseEditField<T>
 			ParseError = null;
 			Text = null;
 			if (EqualityComparer<T>.Default.Equals(this.value, value)) return;
-			var old = this.value;
 			this.value = value;
-			OnValueChanged(old, value);
+			OnValueChanged(value);
 		}
 	}
 

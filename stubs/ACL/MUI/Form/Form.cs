@@ -105,7 +105,6 @@ public abstract class Form<T> : Form
 
 	/// <summary>The entry as the fields now have it.</summary>
 	protected virtual T GetCurrentEntry() => Entry;
-	public T CurrentEntry => GetCurrentEntry();
 }
 
 /// <summary>A list of forms that the user can add to and remove from.</summary>
