@@ -20,6 +20,7 @@ using BC.Webshop.Config;
 using BC.Webshop.Controller;
 
 using MainApp.Billing.Controller;
+using static ACL.MUI.DOM;
 
 using BasicStyles = ACL.MUI.BasicStyles;
 using ChangePackage = BC.Package.Package.Command.ChangePackage;

@@ -12,6 +12,7 @@ using BC.Billing.Invoice;
 using BC.Webshop.Config;
 using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;
+using static ACL.NUI.Styles;
 using PRM = BC.Webshop.Config.PackageRenderMode;
 using PPRM = BC.Webshop.Config.PackagePriceRenderMode;
 

@@ -10,6 +10,7 @@ using BC.Webshop;
 using System;
 using System.Linq;
 using static ACL.MUI.DOM;
+using ACL.MUI;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator
     {

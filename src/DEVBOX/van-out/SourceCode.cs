@@ -1,3 +1,9 @@
+using ACL.ES;
+using ACL.MQ;
+using ACL.MUI.Form;
+using ACL.MUI;
+using ACL.UI.React;
+using static ACL.MUI.DOM;
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 {
     public class SelfSchedulingController : Form

@@ -1,5 +1,6 @@
 using BC;
 using System;
+using ACL.Sys;
 
 namespace MainApp.Manifest.Helpers;
 

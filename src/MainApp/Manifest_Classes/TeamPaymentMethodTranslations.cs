@@ -1,5 +1,6 @@
 using BC;
 using BC.Team;
+using ACL.Sys;
 
 namespace MainApp.Manifest.TranslationExtensions
 {

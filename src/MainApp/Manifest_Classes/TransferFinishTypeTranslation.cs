@@ -1,5 +1,6 @@
 using BC;
 using BC.Manifest.Transfer;
+using ACL.Sys;
 
 namespace MainApp.Manifest.TranslationExtensions
 {

@@ -2,6 +2,10 @@ using BC.Billing.Order;
 using BC.Tag;
 using BC.Tag.Command;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
+using ACL.ES;
+using ACL.MUI;
+using ACL.UI.React;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend;
 

@@ -13,7 +13,7 @@ public static class Tools
 
 	/// <summary>A file for the browser to download.</summary>
 	public static IMimeContent GetMimeContent(string fileName, byte[] bytes) =>
-		new Net.MimeContent(bytes, MimeKit.MimeTypes.GetMimeType(fileName), fileName);
+		new Net.MimeContent(bytes, Net.MimeTypeMapper.GetMimeType(fileName), fileName);
 
 	/// <summary>How many days of the week lie before <paramref name="day"/> and after it, for a week starting on <paramref name="firstDay"/>.</summary>
 	public static (int daysBefore, int daysAfter) GetDayIndexInWeek(this DayOfWeek day, DayOfWeek firstDay)

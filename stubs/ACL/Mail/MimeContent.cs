@@ -15,4 +15,10 @@ namespace ACL.Net
 	{
 		public void WriteTo(Stream stream) => stream.Write(Bytes ?? []);
 	}
+
+	/// <summary>The MIME type of a file by its extension.</summary>
+	public static class MimeTypeMapper
+	{
+		public static string GetMimeType(string fileName) => MimeKit.MimeTypes.GetMimeType(fileName);
+	}
 }

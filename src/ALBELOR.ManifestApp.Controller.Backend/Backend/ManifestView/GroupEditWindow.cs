@@ -8,6 +8,7 @@ using BC.Manifest.Person;
 using BC.Manifest.System;
 using BC.Users;
 using System.Linq;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView;
 

@@ -19,6 +19,7 @@ using TunnelProductForm = MainApp.Controller.ProductView.Webshop.TunnelProductFo
 using SimpleProductForm = MainApp.Controller.ProductView.Webshop.SimpleProductForm;
 using SimpleCodeProductForm = MainApp.Controller.ProductView.Webshop.SimpleCodeProductForm;
 using ACL.NUI;
+using ACL.Sys;
 
 namespace MainApp.Controller.ProductView {
     public class ProductController : BaseProductController {

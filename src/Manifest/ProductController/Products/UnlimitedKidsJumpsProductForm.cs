@@ -5,6 +5,7 @@ using BC.Billing.ProductCatalog;
 using BC.Products;
 using MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.ProductView.Webshop;
+using static ACL.MUI.DOM;
 using Tr = BC.Tr;
 using Translation = BC.Webshop.Translation;
 

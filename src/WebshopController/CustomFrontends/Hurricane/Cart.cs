@@ -11,6 +11,7 @@ using static MainApp.Webshop.Controller.CustomFrontends.Hurricane.HurricaneStyle
 using static ACL.MUI.DOM;
 using static ACL.MUI.DOM;
 using static ACL.ES.Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>;
+using ACL.UI.React;
 using Session = ACL.UI.React.Session;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Hurricane;

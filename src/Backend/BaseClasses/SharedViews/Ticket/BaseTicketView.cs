@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static ACL.MUI.DOM;
+using ACL.Units;
 
 namespace MainApp.Manifest.Controller.SharedViews.Ticket;
 

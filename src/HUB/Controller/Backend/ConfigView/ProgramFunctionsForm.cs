@@ -16,6 +16,7 @@ using static ACL.MUI.BasicStyles;
 using static ACL.NUI.Styles;
 using static ACL.MUI.T;
 using static ACL.Sys.InternationalString;
+using ACL.MUI;
 
 namespace MainApp.Manifest.Controller.Backend.ConfigView
 {

@@ -17,6 +17,7 @@ using BC.Webshop;
 using BC.Webshop.Email;
 using BC.Webshop.Email.Command;
 using static ACL.MUI.DOM;
+using ACL.MUI;
 using OrderItem = BC.Billing.Order.OrderItem;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;

@@ -19,6 +19,7 @@ using BC.Billing.TaxRate;
 using BC.Webshop.Config;
 using Microsoft.VisualBasic;
 using static MainApp.Billing.Style.ProductStyles;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Billing.Controller
 {

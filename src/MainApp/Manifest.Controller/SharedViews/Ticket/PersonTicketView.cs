@@ -16,6 +16,7 @@ using static ACL.MUI.Components.PopperComponent;
 using static BC.Manifest.Ticket.TicketProjection;
 using static BC.Tr;
 using static ACL.MUI.T;
+using ACL.MQ;
 
 namespace MainApp.Manifest.Controller.SharedViews.Ticket;
 

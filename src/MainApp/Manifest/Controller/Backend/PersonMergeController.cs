@@ -6,6 +6,7 @@ using BC.Manifest.Person;
 using BC.Person.Command;
 using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
+using ACL.MUI;
 
 namespace MainApp.Manifest.Controller.Backend;
 

@@ -7,6 +7,8 @@ using BC.Manifest.Ticket;
 using BC.OrderItems;
 using BC.Person;
 using MainApp.Manifest.Controller.SharedViews.Ticket;
+using ACL.ES;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend;
 

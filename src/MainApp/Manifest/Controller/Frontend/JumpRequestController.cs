@@ -6,6 +6,10 @@ using MainApp.Manifest.Controller.Backend.ManifestView;
 using MainApp.Manifest.TranslationExtensions;
 
 using ACL.Units;
+using ACL.ContextComponents.UserManagement.BC.User;
+using ACL.MUI;
+using ACL.Sys;
+using ACL.UI.React;
 
 internal class JumpRequestController
 {

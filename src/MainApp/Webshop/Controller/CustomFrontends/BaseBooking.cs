@@ -20,6 +20,7 @@ using MainApp.Webshop.Controller.Student;
 using MainApp.WebShop.Controller.Utils;
 using Newtonsoft.Json;
 using static MainApp.Webshop.Controller.CustomFrontends.SelfScheduling.ScheduleForm;
+using ACL.UI.React;
 
 namespace MainApp.Webshop.Controller.CustomFrontends
 {

@@ -6,6 +6,7 @@ using BC.Billing;
 using BC.Billing.ProductCatalog;
 using BC.Config.Webshop;
 using ACL.ES;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Config;
 

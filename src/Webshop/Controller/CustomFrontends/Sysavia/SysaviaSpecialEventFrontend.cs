@@ -20,6 +20,7 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using BC.WebShop;
 using MainApp.Controller;
+using ACL.MUI;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Sysavia;
 

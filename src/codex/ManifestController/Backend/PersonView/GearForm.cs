@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static BC.Log;
+using ACL.MUI;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView;
 

@@ -17,6 +17,7 @@ using static MainApp.Manifest.Controller.Backend.CheckoutController;
 using static ACL.MUI.DOM;
 using static BC.Billing.BillingExtensions;
 using static BC.Tr;
+using ACL.UI.React;
 
 class AccountBalanceController : MainApp.Billing.Controller.BaseAccountBalanceController
 {

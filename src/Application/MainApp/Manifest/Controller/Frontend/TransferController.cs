@@ -15,6 +15,7 @@ using static BC.Tr;
 using static ACL.MUI.T;
 using static ACL.MUI.BasicStyles;
 using static BC.ProjectionStore;
+using ACL.MUI;
 
 class TransferController
 {

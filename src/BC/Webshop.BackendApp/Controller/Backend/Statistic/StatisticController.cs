@@ -1,5 +1,11 @@
 using System.Linq;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
+using ACL.ES;
+using ACL.MUI.Form;
+using ACL.MUI;
+using ACL.Sys;
+using ACL.UI.React;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend;
 

@@ -1,3 +1,8 @@
+using ACL.ES;
+using ACL.MUI.Form;
+using ACL.MUI;
+using ACL.UI.React;
+using static ACL.MUI.DOM;
 namespace MainApp.Webshop.Controller.Backend;
 
 public class TagController

@@ -7,6 +7,7 @@ using BC.Billing.ProductCatalog;
 using BC.Webshop;
 using BC.Webshop.Config;
 using MainApp.Webshop;
+using ACL.ES;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class ManifestItemForm : ValueOrderItemForm {

@@ -9,6 +9,7 @@ using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.MUI.Form;
 using ACL.UI.React;
+using ACL.Sys;
 
 namespace MainApp.Manifest.Controller.Backend.ConfigView
 {

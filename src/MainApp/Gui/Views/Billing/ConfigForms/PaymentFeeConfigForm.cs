@@ -6,6 +6,7 @@ using BC;
 using BC.Billing.Invoice;
 using BC.Billing.Payment;
 using MainApp.Billing.Style;
+using ACL.Sys;
 
 namespace MainApp.Billing.ConfigForms
 {

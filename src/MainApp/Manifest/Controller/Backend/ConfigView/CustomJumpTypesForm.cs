@@ -8,6 +8,7 @@ using ACL.Units;
 using BC;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.ConfigView;
 

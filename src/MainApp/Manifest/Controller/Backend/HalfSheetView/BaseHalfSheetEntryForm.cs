@@ -19,6 +19,7 @@ using BC.Person.Common;
 using BC.Person.Location;
 using System;
 using System.Collections.Generic;
+using ACL.UI.React;
 using ManifestConfig = BC.Manifest.Config;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView;

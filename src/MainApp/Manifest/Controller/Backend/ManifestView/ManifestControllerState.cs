@@ -1,6 +1,11 @@
 #nullable enable
 using MainApp.Manifest.Helpers;
 using GarreMex.Waiver.Api;
+using ACL.ES;
+using ACL.MQ;
+using ACL.MUI;
+using ACL.Sys;
+using ACL.UI.React;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView;
 

@@ -1,3 +1,8 @@
+using ACL.CSS;
+using ACL.MUI.Form;
+using ACL.MUI;
+using ACL.UI.React;
+using static ACL.MUI.DOM;
 namespace MainApp.Manifest.Controller.SharedViews.Order;
 
 internal class OrderForm : Form<BC.Billing.Order.OrderEntry>

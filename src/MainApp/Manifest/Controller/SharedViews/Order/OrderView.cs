@@ -17,6 +17,7 @@ using BC.Manifest.Person;
 using BC.OrderItems;
 using BC.Person;
 using BC.Team;
+using ACL.Sys;
 
 #nullable enable
 namespace MainApp.Manifest.Controller.SharedViews.Order;

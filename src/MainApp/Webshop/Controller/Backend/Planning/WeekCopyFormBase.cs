@@ -14,6 +14,7 @@ using static ACL.MUI.Components.ModalComponent;
 using static ACL.MUI.BasicStyles;
 using static MainApp.Webshop.Controller.Backend.Planning.Tunnel.TunnelStyles;
 using static BC.Webshop.Translation;
+using ACL.ES;
 
 namespace MainApp.Webshop.Controller.Backend.Planning;
 

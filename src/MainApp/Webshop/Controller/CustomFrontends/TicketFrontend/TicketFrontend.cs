@@ -24,6 +24,7 @@ using BC.Webshop.Config;
 using BC.Billing.Registration;
 using BC.OrderItems;
 using BC.Billing.Invoice;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.TicketFrontend;
 

@@ -7,6 +7,7 @@ using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.UI.React;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Billing.Controller;
 using CashRegisterEntry = CashRegisterProjection.CashRegisterEntry;

@@ -18,6 +18,7 @@ using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.React;
+using static ACL.NUI.Styles;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView;
 

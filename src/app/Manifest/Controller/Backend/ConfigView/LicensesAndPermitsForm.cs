@@ -8,6 +8,7 @@ using MainApp.Manifest;
 using MainApp.Manifest.TranslationExtensions;
 using static ACL.MUI.BasicStyles;
 using static ACL.MUI.DOM;
+using ACL.Sys;
 
 namespace MainApp.Manifest.Controller.Backend.ConfigView;
 

@@ -39,6 +39,7 @@ using BC.Website.ApplicationPage.Form;
 using MainApp.Webshop.Controller.CustomFrontends.DaltaTra;
 using MainApp.Webshop.Controller.Export;
 using MainApp.Webshop.Controller.Views;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Solbeno;
 

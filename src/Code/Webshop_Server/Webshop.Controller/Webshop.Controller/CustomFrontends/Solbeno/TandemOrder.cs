@@ -13,6 +13,7 @@ using BC.Webshop.Config;
 using MainApp.Webshop.Controller.CustomFrontends.DaltaTra;
 using static MainApp.Webshop.Controller.CustomFrontends.DaltaTra.DaltaTraBooking;
 using BC.Billing.ProductCatalog;
+using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Solbeno;
 

@@ -8,6 +8,7 @@ using BC.Location;
 using global::BC.Webshop;
 using MUI;
 using UI.React;
+using ACL.MUI.Form;
 using DOM = ACL.MUI.DOM;
 
 #nullable enable

@@ -20,6 +20,8 @@ using BC.Webshop.EmailManualTemplate.Command;
 using BC.Webshop.Sms;
 using BC.Webshop.Sms.Command;
 using MainApp.Webshop.Controller.Backend.Orchestrator.Components;
+using ACL.MUI;
+using static ACL.MUI.DOM;
 using Translation = BC.Webshop.Translation;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;

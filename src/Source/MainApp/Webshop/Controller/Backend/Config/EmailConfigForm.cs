@@ -29,6 +29,7 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Email;
 using DemoMessages;
+using static ACL.NUI.Styles;
 
 namespace MainApp.Webshop.Controller.Backend.Config;
 
