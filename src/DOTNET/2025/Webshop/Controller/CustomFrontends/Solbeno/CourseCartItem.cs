@@ -7,6 +7,7 @@ using static ACL.MUI.DOM;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.React;
+using DOM = ACL.MUI.DOM;
 
 using BC.Assets;
 using BC.Assets.Player;
