@@ -45,10 +45,8 @@ using BC.Webshop.Controller;
 using BC.Package;
 using PhoneNumbers;
 using BC.Webshop.Controller.ShopModes;
-using Event = ACL.ES.Notification.Event;
 using OrderItem = BC.Billing.Order.OrderItem;
 using BC.Webshop.Customers;
-using DateTime = ACL.Sys.BaseTypes.DateTime;
 using BC.CardTerminal;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;

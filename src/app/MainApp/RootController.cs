@@ -136,7 +136,7 @@ namespace MainApp
             (PaymentReturnController, BookingPlacementController, TelmerioAppointmentBooking, TelmerioVoucherBooking, HurricaneShopController, SolbenoShopController, userAndLogoutEntry) =
                 (new PaymentReturnController(session), new BookingPlacementController(session), new TelmerioBooking(BC.Products.VoucherType.Appointment),
                     new TelmerioBooking(BC.Products.VoucherType.Voucher), new Cart(session), new BookingPage(),
-                    new ACL.MUI.Components.SidebarModule.UserAndLogoutEntry(() => User.UserProjection.CurrentUser?.Name ?? "user", "fas fa-sign-out-alt", () => UserController.Render(), () => LoginController.Value.Logout()));
+                    new ACL.MUI.Components.SidebarModule.UserAndLogoutEntry(() => UserProjection.CurrentUser?.Name ?? "user", "fas fa-sign-out-alt", () => UserController.Render(), () => LoginController.Value.Logout()));
             FrontendController = new FrontendController(userAndLogoutEntry);
             BackendController = new BackendController(userAndLogoutEntry, BackendController.BackendMode.Desktop);
             MobileBackendController = new BackendController(userAndLogoutEntry, BackendController.BackendMode.Mobile);

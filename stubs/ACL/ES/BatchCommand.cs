@@ -1,7 +1,7 @@
-// Stand-in for the maker's event-sourcing framework (ACL.MQ): several commands sent as one.
-using ACL.ES;
+// Stand-in for the maker's event-sourcing framework (ACL.ES): several commands sent as one.
+using ACL.MQ;
 
-namespace ACL.MQ;
+namespace ACL.ES;
 
 /// <summary>Commands the bus sends one after the other; a refused one stops the rest. <see cref="Better"/> marks commands that belong together.</summary>
 public class BatchCommand(bool better, IEnumerable<ICommand?> commands) : ICommandGroup

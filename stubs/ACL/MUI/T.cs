@@ -47,7 +47,7 @@ public sealed class T
 	public static string ApplyChanges => Tr("Apply changes", "Änderungen übernehmen");
 	public static string AutomaticApplications => Tr("Automatic applications", "Automatische Anwendungen");
 	public static string Bookings => Tr("Bookings", "Buchungen");
-	public static string ChangePassword => Tr("Change password", "Passwort ändern");
+	public static Sys.InternationalString ChangePassword => Sys.InternationalString.T("Change password", "Passwort ändern");
 	public static string Change_Money => Tr("Change", "Rückgeld");
 	public static string Checkout => Tr("Checkout", "Zur Kasse");
 	public static string City => Tr("City", "Ort");

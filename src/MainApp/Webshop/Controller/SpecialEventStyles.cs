@@ -1,5 +1,4 @@
 using ACL.CSS;
-using ACl.DB.DataTypes;
 using ACL.MUI;
 using ACL.NUI;
 using static ACL.NUI.Styles;

@@ -16,7 +16,6 @@ using BC.Manifest.Transfer.Command;
 using BC.Person;
 using MainApp.Manifest.Controller.Frontend;
 using MainApp.Manifest.Export;
-using NUI;
 
 namespace MainApp.Manifest.Controller.Backend;
 

@@ -88,7 +88,7 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 
 	protected override bool InvalidProduct(ProductEntry product)
 	{
-		DateOnly dateToCheck = !IsVoucher && Date.Value != default ? Date.Value : Time.Today;
+		DateOnly dateToCheck = !IsVoucher && Date.Value != default ? Date.Value : Sys.Time.Today;
 		return !product.IsValid(dateToCheck, out _);
 	}
 
@@ -156,7 +156,7 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 			ProductEntry? originalProduct = Projection<ProductCatalogProjection>.Instance[ValueInfoForm.ProductID.Value];
 			return originalProduct is not null ? [originalProduct] : [];
 		}
-		LocalDateTime dateToCheck = IsVoucher ? Time.NowLocal : DateAndTime;
+		LocalDateTime dateToCheck = IsVoucher ? Sys.Time.NowLocal : DateAndTime;
 		ProductEntry[] products = Projection<ProductCatalogProjection>.Instance.GetAllProducts()
 			.Where(productEntry => productEntry.Product is AffJumpProduct affProduct &&
 				affProduct.VoucherTypes.Contains(VoucherType) && productEntry.IsNotRestrictedAndValid(dateToCheck))

@@ -37,7 +37,6 @@ using BC.Manifest.LoadSheet.Command;
 using MainApp.Manifest.Module.Manifest;
 using MainApp.Webshop.Controller.Outlook;
 using MainApp.Webshop.MUI.Helper;
-using Sys;
 using CommandAction = ACL.MUI.CommandAction;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;

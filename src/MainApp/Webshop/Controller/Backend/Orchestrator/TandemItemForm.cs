@@ -52,7 +52,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 
         protected override ProductEntry[] GetProducts()
         {
-            var dateTimeToCheck = IsVoucher ? Time.NowLocal : DateAndTime;
+            var dateTimeToCheck = IsVoucher ? Sys.Time.NowLocal : DateAndTime;
             var filteredProducts = Projection<ProductCatalogProjection>.Instance.GetAllProducts().Where(entry =>
             {
                 if (entry.Product is not JumpProductInfo jumpProduct) return false; // Filter all non-specialized jumps

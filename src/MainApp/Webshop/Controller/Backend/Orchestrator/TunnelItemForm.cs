@@ -150,7 +150,7 @@ public class TunnelItemForm : SchedulableOrderItemForm
 
     protected override LocalizableString AlternateTitleString() => IsVoucher ? Translations.TunnelVoucher.ToLocalizableString() : Translations.Tunnel.ToLocalizableString();
 	protected override ProductEntry[] GetProducts() {
-		var dateToCheck = IsVoucher ? Time.Today : Date.Value;
+		var dateToCheck = IsVoucher ? Sys.Time.Today : Date.Value;
 		return Projection<ProductCatalogProjection>.Instance?
 			.SelectMany(sm => sm.Products.Values)?
 			.Where
@@ -165,7 +165,7 @@ public class TunnelItemForm : SchedulableOrderItemForm
     }
 
 	protected override bool InvalidProduct(ProductEntry product) {
-        var dateToCheck = IsVoucher ? Time.Today : Date.Value;
+        var dateToCheck = IsVoucher ? Sys.Time.Today : Date.Value;
 		return !(product.Product is TunnelProductInfo info &&
             product.IsValid(dateToCheck, out _) &&
             info.RoundDuration == FlightDuration.Value.ToTimeSpan() &&

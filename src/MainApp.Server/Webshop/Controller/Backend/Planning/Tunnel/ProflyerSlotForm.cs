@@ -2,7 +2,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 
 using BC.Location;
 using BC.Webshop;
-using MUI;
+using ACL.MUI;
 using MUI.Form;
 using UI.React;
 using DOM = ACL.MUI.DOM;

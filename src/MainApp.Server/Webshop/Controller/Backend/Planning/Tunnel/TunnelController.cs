@@ -2,11 +2,11 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 
 using BC.Location;
 using global::BC.Webshop;
-using MUI;
+using ACL.MUI;
 using UI.React;
 using DOM = ACL.MUI.DOM;
 using Location = BC.Location.Location;
-using Sys;
+using ACL.Sys;
 
 #nullable enable
 

@@ -6,7 +6,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using System.Linq;
 using BC.Location;
 using global::BC.Webshop;
-using MUI;
+using ACL.MUI;
 using UI.React;
 using ACL.MUI.Form;
 using DOM = ACL.MUI.DOM;

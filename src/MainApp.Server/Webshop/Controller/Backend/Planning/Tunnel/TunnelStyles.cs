@@ -2,8 +2,8 @@
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 
-using CSS;
-using MUI;
+using ACL.CSS;
+using ACL.MUI;
 using MUI.Components;
 using UI.React;
 using DOM = ACL.MUI.DOM;
