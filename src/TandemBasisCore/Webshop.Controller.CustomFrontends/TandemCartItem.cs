@@ -25,7 +25,7 @@ using MainApp;
 using MainApp.Webshop.Controller.Backend.Orchestrator.Billing.Restriction;
 using ACL.MUI.Form;
 using MainApp.Webshop.Controller.Frontend.Orchestrator.Payment;
-using Styles = ACL.MUI.Styles;
+using Styles = MainApp.Styles;
 using BC.Webshop.ExternalServices.Entities;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;

@@ -89,3 +89,12 @@ public class Styles
 		};
 	}
 }
+
+public static class StyleUtilities
+{
+	extension(Style style)
+	{
+		/// <summary>The style with <see cref="Styles.Grow"/> added.</summary>
+		public Style Grow => style & Styles.Grow;
+	}
+}

@@ -12,7 +12,6 @@ using static ACL.MUI.DOM;
 using static ACL.MUI.DOM;
 using static ACL.ES.Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>;
 using ACL.UI.React;
-using Session = ACL.UI.React.Session;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Hurricane;
 

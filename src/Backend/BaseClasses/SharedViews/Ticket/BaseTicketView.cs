@@ -641,7 +641,7 @@ abstract class BaseTicketView
 				Button(BC.Tr.Transfer_VERB, ButtonType.Warning,
 				 () => new CommandAction(
 					new BatchCommand(true, TransferCommands()),
-				OnSuccess: _ => Close(), Close)
+				_ => Close(), Close)
 				, Destination != null)
 			};
 			return Modal(true, BC.Tr.Transfer_VERB,
@@ -691,7 +691,7 @@ abstract class BaseTicketView
 			{
 				Button(T.Cancel, ButtonType.LightNeutral, Close),
 				Button(BC.Tr.ChangePrice, ButtonType.Warning,
-					() => new CommandAction(new BatchCommand(true, PriceChangeCommands()), OnSuccess: _ => Close(), Close)
+					() => new CommandAction(new BatchCommand(true, PriceChangeCommands()), _ => Close(), Close)
 				)
 			};
 			return Modal(true, BC.Tr.ChangePrice,

@@ -10,6 +10,7 @@ using BC.Person;
 using BC.Person.Command;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView;
+using UI = ACL.UI.React;
 
 abstract class DataForm<T, TID> : Form<T> where T : DataEntry<TID>
 {
@@ -42,8 +43,8 @@ abstract class DataForm<T, TID> : Form<T> where T : DataEntry<TID>
 				useIcons
 					? HasErrors
 						? null
-						: DOM.IconButton("fas fa-save", () => new UI.CommandAction(Apply(), e => Error = e.Message, OnApply))
-					: DOM.Button(ACL.MUI.T.Apply, () => new UI.CommandAction(Apply(), e => Error = e.Message, OnApply), !HasErrors),
+						: DOM.IconButton("fas fa-save", () => new CommandAction(Apply(), e => Error = e.Message, OnApply))
+					: DOM.Button(ACL.MUI.T.Apply, () => new CommandAction(Apply(), e => Error = e.Message, OnApply), !HasErrors),
 				useIcons
 					? IsNew ? null : DOM.IconButton(DOM.IconButtonType.Reset, Reset)
 					: IsNew ? null : DOM.Button(ACL.MUI.T.Cancel, DOM.ButtonType.Gray, Reset)

@@ -5,6 +5,7 @@ using BC;
 using BC.Person;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView;
+using UI = ACL.UI.React;
 
 sealed class FlagForm : Form
 {

@@ -8,6 +8,7 @@ using BC.Person;
 using BC.Person.Command;
 
 namespace MainApp.Manifest.Controller.Backend.PersonView;
+using UI = ACL.UI.React;
 
 sealed class PhoneNumberForm : DataForm<PhoneNumberEntry, AggregateID<PhoneNumberInfo>>
 {

@@ -2,6 +2,7 @@ using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Components;
 using static ACL.MUI.DOM;
+using static ACL.MUI.Components.PopperComponent;
 using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;

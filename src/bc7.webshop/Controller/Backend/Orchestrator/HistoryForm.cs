@@ -7,6 +7,7 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.MUI.Components;
 using ACL.NUI;
+using Icons = ACL.NUI.Icons;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;

@@ -359,8 +359,8 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         public VNode RenderButtons(Action closeForm)
         {
             return Row(Styles.ItemsBaseline).With(
-                Button(T.Apply).OnClick(() => new CommandAction(GetApplyCommand(), e => Error = e.Message, closeForm)),
-                Button(T.Cancel).OnClick(closeForm),
+                Button(T.Apply).WithOnClick(() => new CommandAction(GetApplyCommand(), e => Error = e.Message, closeForm)),
+                Button(T.Cancel).WithOnClick(closeForm),
                 ID == default || ES.Projection<MessageTemplateProjection>.Instance.Any(t => t.Info.Email.Attachments.Contains(ID))
                 || ES.Projection<PdfTemplateProjection>.Instance.Any(p => p.Info.PdfBackground == ID)
                     ? null : DeletionConfirmationComponent.Use(s => new RemoveAttachmentFile(ID, s), closeForm),
@@ -462,8 +462,8 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         public VNode RenderButtons(Action closeForm)
         {
             return Row().With(
-                Button(T.Apply).OnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
-                Button(T.Cancel).OnClick(closeForm),
+                Button(T.Apply).WithOnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
+                Button(T.Cancel).WithOnClick(closeForm),
                 ID == default || ES.Projection<MessageTemplateProjection>.Instance.Any(t => t.Info.Email.HeaderFooterID == ID)
                     ? null : DeletionConfirmationComponent.Use(s => new RemoveEmailHeaderFooter(ID, s), closeForm)
             );
@@ -514,8 +514,8 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         public VNode RenderButtons(Action closeForm)
         {
             return Row().With(
-                Button(T.Apply).OnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
-                Button(T.Cancel).OnClick(closeForm),
+                Button(T.Apply).WithOnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
+                Button(T.Cancel).WithOnClick(closeForm),
                 ID == default ? null : DeletionConfirmationComponent.Use(s => new RemoveMessageTemplate(ID, s),
                     closeForm)
             );
@@ -745,8 +745,8 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         public VNode RenderButtons(Action closeForm)
         {
             return Row().With(
-                Button(T.Apply).OnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
-                Button(T.Cancel).OnClick(closeForm),
+                Button(T.Apply).WithOnClick(() => new CommandAction(GetApplyCommand(), null, closeForm)),
+                Button(T.Cancel).WithOnClick(closeForm),
                 ID == default || ES.Projection<MessageTemplateProjection>.Instance.Any(t => t.Info.Email.TemplatedAttachments.Contains(ID))
                     ? null : DeletionConfirmationComponent.Use(s => new RemovePdfTemplate(ID, s), closeForm)
             );
