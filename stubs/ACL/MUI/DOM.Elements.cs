@@ -8,7 +8,8 @@ public partial class DOM
 {
 	public static VNode H1(object? text, Style? style = null, Action? onClick = null) => new VNode("h1", [Item(text)]).WithStyle(style).WithOnClick(onClick);
 	public static VNode H2(object? text, Style? style = null, Action? onClick = null) => new VNode("h2", [Item(text)]).WithStyle(style).WithOnClick(onClick);
-	public static VNode H3(object? text, Style? style = null, Action? onClick = null) => new VNode("h3", [Item(text)]).WithStyle(style).WithOnClick(onClick);
+	/// <summary>Its text parameter is named <c>_</c>, as callers name it.</summary>
+	public static VNode H3(object? _, Style? style = null, Action? onClick = null) => new VNode("h3", [Item(_)]).WithStyle(style).WithOnClick(onClick);
 	public static VNode H4(object? text, Style? style = null, Action? onClick = null) => new VNode("h4", [Item(text)]).WithStyle(style).WithOnClick(onClick);
 	public static VNode FlowText(object? text, Style? style = null) => Text(text, BasicStyles.FlowText & style).WithTooltip(text);
 	public static VNode DangerText(object? text) => Text(text, BasicStyles.DangerText);
