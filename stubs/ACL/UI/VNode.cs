@@ -83,6 +83,8 @@ namespace ACL.UI.React
 			c.WriteTo(stream);
 			Manager.CurrentSession.Instance?.Download(stream.ToArray(), c.MimeType, c.FileName);
 		});
+		/// <summary>The same for a getter typed <c>object</c> (reports hand their content on so); it gives an <see cref="IMimeContent"/>.</summary>
+		public VNode WithContent(Func<object?>? content) => WithContent(content == null ? null : () => (IMimeContent?)content());
 		public VNode WithOnKey(Action<KeyInfo>? onKey) { KeyDown = onKey; return this; }
 		public VNode WithOnKeyFilter(JSFunc? filter) { KeyFilter = filter; return this; }
 		/// <summary>A click whose command depends on the modifier keys held (shift copies instead of moving…).</summary>

@@ -134,7 +134,7 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 	public IReadOnlyList<T> Items => List;
 	public T this[int index] => List[index];
 	public void Add(T item) { List.Add(item); OnChanged(); }
-	public bool Remove(T item) { var removed = List.Remove(item); if (removed) OnChanged(); return removed; }
+	public void Remove(T item) { if (List.Remove(item)) OnChanged(); }
 	public void Clear() { List.Clear(); OnChanged(); }
 	/// <summary>Moves <paramref name="item"/> by <paramref name="by"/> places (negative: towards the start).</summary>
 	public void Move(T item, int by)
