@@ -117,6 +117,7 @@ namespace ACL.UI.React
 		/// <summary>Runs the script that <paramref name="js"/> gives in the browser when the element is clicked.</summary>
 		public VNode WithRunJS(Func<string?> js) => WithAttribute("onclick", js());
 		public VNode WithOnFocusOut(Action? action) { FocusOut = action; return this; }
+		public VNode WithOnFocusOut(Func<bool>? action) => WithOnFocusOut(action == null ? null : () => action());
 		public VNode WithTooltip(object? text) => WithAttribute("title", text?.ToString());
 		/// <summary>An input that reports every keystroke, not only when the user leaves it.</summary>
 		public VNode WithNotify() => WithAttribute("data-notify");
