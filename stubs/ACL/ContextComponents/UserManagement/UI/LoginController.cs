@@ -85,13 +85,13 @@ namespace ACL.ContextComponents.UserManagement.UI.Controllers
 				user is UserProjection.DebugAdminEntry ? Text(T.Tr("Runs without login and has every permission.", "Läuft ohne Anmeldung und hat alle Berechtigungen."), Styles.Hint)
 					: Row(Text(Texts.Roles, BasicStyles.Label), Text(string.Join(", ", user.Roles.Where(r => !r.IsClosed).Select(r => r.Name)))),
 				!canChangePassword || user.UserID.IsEmpty ? null : Div(BasicStyles.Card,
-					Element("h3", T.Tr("Change password", "Passwort ändern")),
+					Element("h3", T.ChangePassword),
 					OldPassword.Render(T.Tr("Current password", "Aktuelles Passwort")),
 					NewPassword.Render(T.Tr("New password", "Neues Passwort")),
-					RepeatPassword.Render(T.Tr("Repeat password", "Passwort wiederholen")),
+					RepeatPassword.Render(T.RepeatPassword),
 					Error == null ? null : Text(Error, BasicStyles.ErrorText),
 					Message == null ? null : Text(Message),
-					Button(T.Tr("Change password", "Passwort ändern"), () => ChangePassword(user))));
+					Button(T.ChangePassword, () => ChangePassword(user))));
 		}
 
 		void ChangePassword(UserEntry user)

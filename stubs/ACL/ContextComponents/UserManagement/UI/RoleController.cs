@@ -63,7 +63,7 @@ public class RoleController<TPermission> where TPermission : struct, Enum
 			Name.Render(T.Name),
 			Row(Text(Texts.Permissions, BasicStyles.Label),
 				Button(T.Tr("All", "Alle"), ButtonType.Secondary, () => SetAll(true)),
-				Button(T.Tr("None", "Keine"), ButtonType.Secondary, () => SetAll(false))),
+				Button(T.None, ButtonType.Secondary, () => SetAll(false))),
 			Div(Styles.PermissionGrid, Permissions.Select(p => p.Value.Render(Texts.Label(p.Key)))));
 
 		public ICommand Apply() => Entry.RoleID.IsEmpty

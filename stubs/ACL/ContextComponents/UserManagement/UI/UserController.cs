@@ -61,7 +61,7 @@ public class UserController
 		public VNode Render() => Div(
 			Row(BasicStyles.AlignItemsBaseline, Name.Render(T.Name),
 				Password.Render(IsNew ? T.Tr("Password", "Passwort") : T.Tr("New password", "Neues Passwort")),
-				RepeatPassword.Render(T.Tr("Repeat password", "Passwort wiederholen"))),
+				RepeatPassword.Render(T.RepeatPassword)),
 			Text(Texts.Roles, BasicStyles.Label),
 			Roles.Count == 0 ? Text(T.Tr("No roles yet: create them under Roles.", "Noch keine Rollen: unter Rollen anlegen."), Styles.Hint)
 				: Div(Styles.PermissionGrid, Roles.Select(r => r.Value.Render(RoleProjection.Instance[r.Key]?.Name))));
