@@ -14,4 +14,5 @@ public static partial class Tr
 	public static string TaxRateUnknown => InternationalString.T("Unknown tax rate", "Unbekannter Steuersatz");
 	public static string TaxRateMustBePositive => InternationalString.T("A tax rate must be greater than 0", "Ein Steuersatz muss größer als 0 sein");
 	public static string TaxNeedsName => InternationalString.T("Each partial tax needs a name", "Jede Teilsteuer braucht einen Namen");
+	public static string ConfigMissing => InternationalString.T("No configuration given", "Keine Konfiguration angegeben");
 }
