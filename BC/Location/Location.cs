@@ -1,0 +1,86 @@
+using ACL.ES;
+using BC.Location.Command;
+using BC.Location.Event;
+
+namespace BC.Location
+{
+	/// <summary>What a location is planned for: tandem jumps (the drop zone's main location) or wind-tunnel sessions.</summary>
+	public enum ScheduleType
+	{
+		Tandem,
+		Tunnel,
+		/// <summary>The drop zone's main location, where the tandems jump (the seeded default location).</summary>
+		Main = Tandem
+	}
+
+	/// <summary>
+	/// Name, short name (1 to 3 letters), description and colour of a location. The location screen and the first start
+	/// also give default products and a holiday calendar: they follow as the last two members once those types exist.
+	/// </summary>
+	public record LocationInfo(string Title, string Abbreviation, string Description = null, string Color = null);
+
+	/// <summary>A place where bookings are scheduled: a drop zone or a wind tunnel. Its kind is fixed when it is opened.</summary>
+	public class Location : Aggregate
+	{
+		/// <summary>The location seeded on the first start: the drop zone itself.</summary>
+		public static readonly AggregateID<Location> DefaultLocation = new(new Guid("10ca7101-0000-4000-8000-000000000001"));
+		/// <summary>The wind tunnel seeded on the first start.</summary>
+		public static readonly AggregateID<Location> DefaultTunnel = new(new Guid("10ca7101-0000-4000-8000-000000000002"));
+
+		bool Exists;
+		bool IsDisabled;
+
+		IEnumerable<IAggregateMessage> Handle(OpenLocation c)
+		{
+			Check(!Exists, Tr.LocationExists);
+			Check(Enum.IsDefined(c.Type), Tr.LocationTypeUnknown);
+			Validate(c.Info);
+			yield return new LocationOpened(c.ID, c.Info, c.Type);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ChangeLocation c)
+		{
+			Check(Exists, Tr.LocationUnknown);
+			Validate(c.Info);
+			yield return new LocationChanged(c.ID, c.Info);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(DisableLocation c)
+		{
+			Check(Exists, Tr.LocationUnknown);
+			if (!IsDisabled) yield return new LocationDisabled(c.ID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(EnableLocation c)
+		{
+			Check(Exists, Tr.LocationUnknown);
+			if (IsDisabled) yield return new LocationEnabled(c.ID);
+		}
+
+		static void Validate(LocationInfo info)
+		{
+			Check(info != null && !string.IsNullOrWhiteSpace(info.Title), Tr.LocationNeedsTitle);
+			Check(info.Abbreviation is { Length: >= 1 and <= 3 }, Tr.LocationAbbreviationLength);
+		}
+
+		void On(LocationOpened e) => Exists = true;
+		void On(LocationDisabled e) => IsDisabled = true;
+		void On(LocationEnabled e) => IsDisabled = false;
+	}
+}
+
+namespace BC.Location.Command
+{
+	public record OpenLocation(AggregateID<Location> ID, LocationInfo Info, ScheduleType Type) : AggregateCommand<Location>(ID);
+	public record ChangeLocation(AggregateID<Location> ID, LocationInfo Info) : AggregateCommand<Location>(ID);
+	public record DisableLocation(AggregateID<Location> ID) : AggregateCommand<Location>(ID);
+	public record EnableLocation(AggregateID<Location> ID) : AggregateCommand<Location>(ID);
+}
+
+namespace BC.Location.Event
+{
+	public record LocationOpened(AggregateID<Location> ID, LocationInfo Info, ScheduleType Type) : AggregateEvent<Location>(ID);
+	public record LocationChanged(AggregateID<Location> ID, LocationInfo Info) : AggregateEvent<Location>(ID);
+	public record LocationDisabled(AggregateID<Location> ID) : AggregateEvent<Location>(ID);
+	public record LocationEnabled(AggregateID<Location> ID) : AggregateEvent<Location>(ID);
+}
