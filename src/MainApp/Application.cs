@@ -1,3 +1,4 @@
+extern alias PaymentEngine;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,8 +27,8 @@ using MainApp.Manifest.Helpers;
 using PrintServer;
 using GarreMex.SpacelandClock;
 using Mode = GarreMex.Waiver.Api.WaiverMode;
-using Payment;
-using TransactionInfo = Payment.TransactionInfo;
+using PaymentEngine::Payment;
+using TransactionInfo = PaymentEngine::Payment.TransactionInfo;
 using SchoolTandem = BC.Manifest.SchoolTandem;
 using Webshop = BC.Webshop;
 

@@ -1,8 +1,11 @@
+extern alias PaymentEngine;
 using System;
 using ACL.ES;
 using ACL.UI.Manager;
 using BC.Billing.Payment;
-using Payment;
+using Payment = PaymentEngine::Payment;
+using PaymentInfo = PaymentEngine::Payment.PaymentInfo;
+using PaymentMethod = PaymentEngine::Payment.PaymentMethod;
 
 using P = BC.Billing.Payment;
 

@@ -1,7 +1,6 @@
 namespace MainApp.Manifest.Controller.Backend;
 
 using BC.Billing.Account;
-using Payment;
 using BC.Billing.Order;
 using BC.Billing.PaymentProvider;
 using BC.OrderItems;
