@@ -166,33 +166,15 @@ public class OutsideServicesTests
 		public void Dispose() => Listener.Close();
 	}
 
-	/// <summary>The PDF's text: by poppler's pdftotext where installed, else the hex glyph strings of the content streams mapped through the fonts' ToUnicode tables.</summary>
+	/// <summary>The PDF's text, by poppler's pdftotext (installed by .ci/run).</summary>
 	static string PdfText(byte[] pdf)
 	{
 		var file = Path.GetTempFileName();
 		try
 		{
 			File.WriteAllBytes(file, pdf);
-			var start = new ProcessStartInfo("pdftotext", [file, "-"]) { RedirectStandardOutput = true };
-			using var process = Process.Start(start)!;
+			using var process = Process.Start(new ProcessStartInfo("pdftotext", [file, "-"]) { RedirectStandardOutput = true })!;
 			return process.StandardOutput.ReadToEnd();
-		}
-		catch (System.ComponentModel.Win32Exception)   // no pdftotext
-		{
-			var streams = Regex.Matches(Encoding.Latin1.GetString(pdf), @"stream\r?\n(.*?)endstream", RegexOptions.Singleline).Select(m =>
-			{
-				try { return new StreamReader(new ZLibStream(new MemoryStream(Encoding.Latin1.GetBytes(m.Groups[1].Value)), CompressionMode.Decompress), Encoding.Latin1).ReadToEnd(); }
-				catch (InvalidDataException) { return ""; }
-			}).ToArray();
-			var glyphs = new Dictionary<int, char>();
-			foreach (Match m in Regex.Matches(string.Concat(streams), @"^<(\w{4})> <(\w{4})>(?: <(\w{4})>)?$", RegexOptions.Multiline))   // bfchar or bfrange lines
-			{
-				int Hex(int group) => Convert.ToInt32(m.Groups[group].Value, 16);
-				if (!m.Groups[3].Success) glyphs[Hex(1)] = (char)Hex(2);
-				else for (int g = Hex(1), u = Hex(3); g <= Hex(2); g++, u++) glyphs[g] = (char)u;
-			}
-			return string.Concat(streams.SelectMany(s => Regex.Matches(s, @"<([0-9A-Fa-f]+)>\s*Tj")).SelectMany(m => m.Groups[1].Value.Chunk(4)
-				.Select(h => glyphs.GetValueOrDefault(Convert.ToInt32(new string(h), 16), '?'))));
 		}
 		finally
 		{
