@@ -6,38 +6,9 @@ using ACL.MUI.Form.Implementation;
 using ACL.NUI;
 using ACL.UI.React;
 using BC;
-using BC.Location;
 using BC.TransferSystem;
-using unitTr = BC.Product.Unit.Tr;
-using catTr = BC.Product.UnitCategory.Tr;
-using ACL.MUI;
-using BC.Product.Unit.Command;
-using BC.Product.UnitCategory;
-using ACL.TemplateEngine;
-using ACL.Sys;
 using ACL.ES;
-using BC.Product.Unit;
-using BC.Product.Unit.Event;
-using unitEvent = BC.Product.Unit.Event;
-using catEvent = BC.Product.UnitCategory.Event;
-using BC.Product.UnitCategory.Event;
-using BC.Product.UnitCategory;
-using BC.Product.UnitCategory.Command;
-using BC.Product.Unit.Command;
-using BC.UnitData.UnitFeature;
-using BC.UnitData.UnitFeature.Event;
-using unitFeatureEvent = BC.UnitData.UnitFeature.Event;
-using unitFeature = BC.UnitData.UnitFeature;
 using System;
-using BC.Location;
-using BC.Location.Event;
-using locationEvent = BC.Location.Event;
-using locationTr = BC.Location.Tr;
-using BC.Location.Command;
-using BC.DataTypes;
-using BC.Product.Adjustment.Command;
-using BC.Product.Adjustment;
-using Product = BC.Product;
 namespace MainApp.Controller.Backend.TransferSystem
 {
     class TransferSystemForm : Form
