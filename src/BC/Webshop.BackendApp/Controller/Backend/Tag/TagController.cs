@@ -1,4 +1,6 @@
 using ACL.ES;
+using BC.Tag;
+using BC.Tag.Command;
 using ACL.MUI.Form;
 using ACL.MUI;
 using ACL.UI.React;
@@ -11,7 +13,7 @@ public class TagController
 
     public VNode RenderHeader()
     {
-        return Button(Webshop.Translation.Add, ButtonType.Normal, () => CurrentForm = new TagForm(new TagEntry(default, new TagInfo(null, null)), () => CurrentForm = null));
+        return Button(BC.Webshop.Translation.Add, ButtonType.Normal, () => CurrentForm = new TagForm(new TagEntry(default, new TagInfo(null, null)), () => CurrentForm = null));
     }
 
     public VNode Render()
@@ -31,13 +33,13 @@ public class TagController
 
     private class TagForm(TagEntry entry, Action closeForm) : Form<TagEntry>(entry)
     {
-        private readonly EditField<string> Name;
-        private readonly ColorEditField    Color;
+        private readonly EditField<string> Name = new(() => entry.Info.Name, s => s, ErroneousState.NoWhiteSpaceString);
+        private readonly ColorEditField    Color = new(() => entry.Info.Color);
 
         public VNode Render()
         {
-            return Div(BasicStyles.CardChild & NUI.Styles.P2 & NUI.Styles.ML2 & NUI.Styles.HFit, Name.Render(Webshop.Translation.Name), Color.Render(Webshop.Translation.Color),
-                       Button(Webshop.Translation.Apply, ButtonType.Normal, Apply, HasChanged));
+            return Div(BasicStyles.CardChild & NUI.Styles.P2 & NUI.Styles.ML2 & NUI.Styles.HFit, Name.Render(BC.Webshop.Translation.Name), Color.Render(BC.Webshop.Translation.Color),
+                       Button(BC.Webshop.Translation.Apply, ButtonType.Normal, Apply, HasChanged));
         }
 
         private TagInfo GetCurrentTagInfo() => new TagInfo(Name.Value, Color.Value);
