@@ -9,12 +9,8 @@ using ACL.UI.Manager;
 using BC.Billing.HolidayCalendar;
 using BC.Billing.HolidayCalendar.Command;
 using BC.Webshop.Config;
-using BC.Product.UnitCategory;
-using BC.Product.Unit.Command;
 using BC;
-using BC.Product.Unit;
 using cs = BC.Billing.HolidayCalendar.Command;
-using BC.Product.UnitCategory.Command;
 using BC.Billing;
 using ACL.TemplateEngine;
 using Ical.Net;
@@ -23,14 +19,6 @@ using ACL;
 using ACL.ES;
 using System.Data;
 
-using static MainApp.Component.Backend.CommonUtils;
-using BC.Product.Unit.Event;
-using unitEvent = BC.Product.Unit.Event;
-using catEvent = BC.Product.UnitCategory.Event;
-using BC.Product.UnitCategory.Event;
-using BC.Product.Unit;
-using BC.Product.UnitCategory.Command;
-using BC.Product.Unit.Command;
 namespace MainApp.Controller.Backend
 {
     class HolidayCalendarController
@@ -95,7 +83,7 @@ namespace MainApp.Controller.Backend
             foreach(var e in calendar.Events)
             {
         
-                HolidayInfo holiday = new(DateOnly.FromDateTime(e.Start.Date), ((LocalizableString?)null).SetValue(Local.DefaultLanguage, e.Summary));
+                HolidayInfo holiday = new(e.Start.Date, ((LocalizableString?)null).SetValue(Local.DefaultLanguage, e.Summary));
                 Application.Bus.Send(new BC.Billing.HolidayCalendar.Command.AddHoliday(calendarID, AggregateID<HolidayInfo>.Create(), holiday));
             }
         }
