@@ -120,6 +120,12 @@ namespace MainApp.Manifest.Controller.Backend.ConfigView
 			private readonly ColorEditField Color;
 
 			public OffsetColorForm() : this(new LoadViewStartOffsetColor(Offset: default, Color: "#000000")) { }
+
+			public OffsetColorForm(LoadViewStartOffsetColor info) : base(info)
+			{
+				Offset = new TimeSpanEditField(() => Entry.Offset);
+				Color = new ColorEditField(() => Entry.Color);
+			}
 	
 			public VNode Render()
 			{

@@ -130,4 +130,5 @@ public sealed class T
 	public static string Create2(string? what) => string.Format(Tr("Create {0}", "{0} erstellen"), what);
 	public static string Edit2(string? what) => string.Format(Tr("Edit {0}", "{0} bearbeiten"), what);
 	public static string Select2(string? what) => string.Format(Tr("Select {0}", "{0} auswählen"), what);
+	public static string Enable2(string? what) => string.Format(Tr("Enable {0}", "{0} aktivieren"), what);
 }

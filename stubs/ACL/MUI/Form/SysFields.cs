@@ -25,7 +25,7 @@ public class WeightEditField : UnitEditField<Weight, WeightUnit>
 	protected override decimal NumberIn(Weight value, WeightUnit unit) => value.ConvertUnit(unit).Value;
 	protected override Weight Create(decimal number, WeightUnit unit) => new(number, unit);
 	/// <summary>The same under the parameter names some callers use (the trailing empty params only tell the overloads apart).</summary>
-	public VNode Render(string? _, Style? Class, params byte[] __) => Render(_, Class);
+	public VNode Render(string? _, Style? Class, params byte[] __) => base.Render(_, Class);
 }
 
 public class HeightEditField : UnitEditField<Height, HeightUnit>

@@ -16,7 +16,6 @@ using ACL.UI.React;
 using BC;
 using BC.Manifest;
 using BC.Manifest.Config;
-using BC.Manifest.DataAcquisition;
 using BC.Manifest.LoadSheet;
 using MainApp.Manifest.Helpers;
 using MainApp.Manifest.TranslationExtensions;
@@ -328,8 +327,8 @@ namespace MainApp.Manifest.Controller.Backend.ConfigView
 						DOM.EnumPicker(this.StaffAutoPaymentMode,
 						m => m switch
 						{
-							StaffAutoPaymentMode.None => InternationalString.T("No auto payment", "Keine automatische Bezahlung"),
-							StaffAutoPaymentMode.AfterLanding => InternationalString.T("After confirmed landing", "Nach Bestätigung der Landung"),
+							BC.Manifest.Config.StaffAutoPaymentMode.None => InternationalString.T("No auto payment", "Keine automatische Bezahlung"),
+							BC.Manifest.Config.StaffAutoPaymentMode.AfterLanding => InternationalString.T("After confirmed landing", "Nach Bestätigung der Landung"),
 							_ => BC.Log.MissingTranslation(),
 						}))),
 				DOM.Div(BasicStyles.ChildContainer, this.ReserveExpiration.Render(BC.Tr.ReserveExpiresAfter)),

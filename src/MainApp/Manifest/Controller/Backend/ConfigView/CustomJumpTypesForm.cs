@@ -257,6 +257,23 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
         private readonly BoolEditField PossibleWithoutStudentPermit;
         private readonly BoolEditField CanBeConvertedTo;
 
+        public AffDefinitionForm(AffDefinition info) : base(info)
+        {
+            TicketGroup = new EditField<string>(
+                                                () => info.TicketGroup,
+                                                ParseAndTrim,
+                                                null);
+
+            PossibleWithCoachPermit = new BoolEditField(
+                                                        () => info.PossibleWithCoachPermit);
+
+            PossibleWithoutStudentPermit = new BoolEditField(
+                                                             () => info.PossibleWithoutPermit);
+
+            CanBeConvertedTo = new BoolEditField(
+                                                 () => info.CanBeConvertedTo);
+        }
+
         public VNode Render()
         {
             return DOM.Div(DOM.Row(RenderParts(),
@@ -277,6 +294,15 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
     {
         private readonly BoolEditField UsesTandemParachute;
         private readonly BoolEditField IsNoWorkJump;
+
+        public TandemInstructorTrainingDefinitionForm(TandemInstructorTrainingDefinition info) : base(info)
+        {
+            UsesTandemParachute = new BoolEditField(
+                                                    () => info.ParachuteType == CourseJumpParachuteType.Tandem);
+
+            IsNoWorkJump = new BoolEditField(
+                                             () => info.IsNoWorkJump);
+        }
 
         public VNode Render()
         {

@@ -1,0 +1,72 @@
+using ACL.Sys;
+using BC;
+using BC.Manifest;
+using BC.Manifest.Config;
+using BC.Manifest.LoadSheet;
+
+namespace MainApp.Manifest.TranslationExtensions;
+
+/// <summary>The names of the jumper types and of the sport jumper types.</summary>
+internal static class JumperTypeTranslation
+{
+	public static string T(this JumperType type) => type switch
+	{
+		JumperType.SportJump => Tr.SportJump,
+		JumperType.Observer => Tr.Observer,
+		JumperType.SpecialtyJump => Tr.SpecialtyJump,
+		JumperType.TandemInstructor => Tr.TandemInstructor,
+		JumperType.TandemStudent => Tr.TandemStudent,
+		JumperType.Videographer => Tr.Videographer,
+		JumperType.AffInstructor => Tr.AffInstructor,
+		JumperType.AffStudent => Tr.AffStudent,
+		JumperType.TandemInstructorTrainingInstructor => Tr.TandemInstructorTrainingInstructor,
+		JumperType.TandemInstructorTrainingStudent => Tr.TandemInstructorTrainingStudent,
+		JumperType.Team => Tr.TeamJump,
+		_ => ACL.Sys.Log.MissingTranslation(),
+	};
+
+	public static string T(this SportjumperType type) => type switch
+	{
+		SportjumperType.Discount => Tr.DiscountJumper,
+		SportjumperType.AFF => Tr.AffJumper,
+		SportjumperType.Other => Tr.OtherJumper,
+		_ => ACL.Sys.Log.MissingTranslation(),
+	};
+}
+
+internal static class CustomTimeBarTypeTranslations
+{
+	public static string T(CustomTimeBarType type) => type switch
+	{
+		CustomTimeBarType.BeforeSunrise => Tr.BeforeSunrise,
+		CustomTimeBarType.AfterSunrise => Tr.AfterSunrise,
+		CustomTimeBarType.BeforeCurrentTime => Tr.BeforeCurrentTime,
+		CustomTimeBarType.AfterCurrentTime => Tr.AfterCurrentTime,
+		CustomTimeBarType.BeforeSunset => Tr.BeforeSunset,
+		CustomTimeBarType.AfterSunset => Tr.AfterSunset,
+		_ => ACL.Sys.Log.MissingTranslation(),
+	};
+}
+
+internal static class UsedSlotDisplayModeTranslation
+{
+	public static string T(this UsedSlotDisplayMode mode) => mode switch
+	{
+		UsedSlotDisplayMode.ShowUsedSlots => Tr.ShowUsedSlots,
+		UsedSlotDisplayMode.ShowFreeSlots => Tr.ShowFreeSlots,
+		UsedSlotDisplayMode.ShowUsedAndTotalSlots => Tr.ShowUsedAndTotalSlots,
+		UsedSlotDisplayMode.ShowFreeAndTotalSlots => Tr.ShowFreeAndTotalSlots,
+		_ => ACL.Sys.Log.MissingTranslation(),
+	};
+}
+
+internal static class LoadViewPersonNameDisplayModeTranslation
+{
+	public static string T(this LoadViewPersonNameDisplayMode mode) => mode switch
+	{
+		LoadViewPersonNameDisplayMode.FullName => Tr.FullName,
+		LoadViewPersonNameDisplayMode.FirstLetter => Tr.FirstLetter,
+		LoadViewPersonNameDisplayMode.Hidden => Tr.Hidden,
+		_ => ACL.Sys.Log.MissingTranslation(),
+	};
+}
