@@ -7,6 +7,5 @@ public static partial class Translation
 {
 	public static string Add => InternationalString.T("Add", "Hinzufügen");
 	public static string Name => InternationalString.T("Name", "Name");
-	public static string Color => InternationalString.T("Color", "Farbe");
 	public static string Apply => InternationalString.T("Apply", "Übernehmen");
 }
