@@ -19,7 +19,6 @@ using ACL.Sys;
 using Tr = BC.Tr;
 using BC.Manifest.Rig;
 using ACL.MUI.Form;
-using WaiverApi;
 using BC.Webshop.Permit;
 
 internal class ConfigController

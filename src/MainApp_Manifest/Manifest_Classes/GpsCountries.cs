@@ -1,6 +1,7 @@
 using ACL.UI;
 using NetTopologySuite.Features;
 using NetTopologySuite.IO;
+using NetTopologySuite.IO.Esri;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,9 +27,9 @@ class GpsCountries
             if(File.Exists(file))
                 shpFilePath = file;
                     
-        using var shapeFileDataReader = new ShapefileDataReader(shpFilePath, GeometryFactory.Default);
+        using var shapeFileDataReader = Shapefile.OpenRead(shpFilePath, new() { Factory = GeometryFactory.Default });
 
-        var header = shapeFileDataReader.DbaseHeader;
+        var header = (NumFields: shapeFileDataReader.Fields.Count, NumRecords: shapeFileDataReader.RecordCount);
         var names = new string[header.NumFields];
 
         Features = new(header.NumRecords);
@@ -36,7 +37,7 @@ class GpsCountries
         // Get the field names
         for (var i = 0; i < names.Length; i++)
         {
-            names[i] = shapeFileDataReader.GetName(i + 1); //Index is 1-based
+            names[i] = shapeFileDataReader.Fields[i].Name;
         }
 
         // Read all the data from file, using the field names as keys into
@@ -46,7 +47,7 @@ class GpsCountries
             var attributes = new AttributesTable();
             for (var i = 0; i < names.Length; i++)
             {
-                attributes.Add(names[i], shapeFileDataReader.GetValue(i + 1)); //Index is 1-based
+                attributes.Add(names[i], shapeFileDataReader.Fields[i].Value);
             }
 
             Features.Add(new Feature(shapeFileDataReader.Geometry, attributes));

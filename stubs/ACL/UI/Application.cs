@@ -25,6 +25,12 @@ namespace ACL.UI.Manager
 		public static Application Instance { get; protected set; } = null!;
 		public static string ExeDirectory => AppContext.BaseDirectory;
 
+		/// <summary>The places where the program's data file <paramref name="relativePath"/> may lie: in the working folder,
+		/// beside the program and in the program's parent folder (full paths, whether the file exists or not).</summary>
+		public static IEnumerable<string> GetApplicationRelativePaths(string relativePath)
+			=> new[] { Environment.CurrentDirectory, ExeDirectory, Path.Combine(ExeDirectory, "..") }
+				.Select(folder => Path.GetFullPath(Path.Combine(folder, relativePath))).Distinct();
+
 		readonly List<(string prefix, Func<HttpHandlerArgs, bool> handler)> Handlers = new();
 		readonly Dictionary<string, ISimpleSession> Sessions = new();
 		HttpListener? Listener;
