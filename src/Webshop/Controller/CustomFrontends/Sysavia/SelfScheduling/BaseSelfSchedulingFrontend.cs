@@ -13,7 +13,6 @@ using BC.Surveillance;
 using MainApp.Controller;
 using MainApp.Webshop.Controller.CustomFrontends.BookingWeb;
 using MainApp.Webshop.Controller.CustomFrontends.Sysavia.SelfScheduling;
-using SysaviaClockClient;
 using Granularity = MainApp.Controller.Granularity;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
