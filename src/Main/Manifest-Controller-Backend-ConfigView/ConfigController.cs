@@ -19,7 +19,6 @@ using BC.Money;
 using ACL.Sys;
 using Tr = BC.Tr;
 using ACL.MUI.Form;
-using WaiverApi;
 using BC.Webshop.Permit;
 
 internal class ConfigController
