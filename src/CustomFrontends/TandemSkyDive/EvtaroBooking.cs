@@ -10,7 +10,6 @@ using BC.Organization.Department;
 using BC.Products;
 using ACL.ES;
 using BC.Billing.PartyBundle;
-using SmsEngine;
 using ACL.MUI.Components;
 using BC.Webshop.FormItems;
 using ACL.MUI.Form;
