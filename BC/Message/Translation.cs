@@ -14,12 +14,12 @@ public static partial class Translation
 	public static string Footer => InternationalString.T("Footer", "Fußzeile");
 	public static string Header => InternationalString.T("Header", "Kopfzeile");
 	public static string HeadersAndFooters => InternationalString.T("Headers and footers", "Kopf- und Fußzeilen");
-	public static string Invoice => InternationalString.T("Invoice", "Rechnung");
+	public static InternationalString Invoice => InternationalString.T("Invoice", "Rechnung");
 	public static string LimitProducts => InternationalString.T("Limit to products", "Auf Produkte beschränken");
 	public static string Name => InternationalString.T("Name", "Name");
 	public static string NoBackground => InternationalString.T("No background", "Kein Hintergrund");
 	public static string NoPhoneNumberPrefixSelected => InternationalString.T("No phone number prefix selected", "Keine Telefonvorwahl ausgewählt");
-	public static string NoProductSelected => InternationalString.T("No product selected", "Kein Produkt ausgewählt");
+	public static InternationalString NoProductSelected => InternationalString.T("No product selected", "Kein Produkt ausgewählt");
 	public static string NoSelection => InternationalString.T("No selection", "Keine Auswahl");
 	public static string Search => InternationalString.T("Search", "Suche");
 	public static string SelectAttachment => InternationalString.T("Select attachment", "Anhang auswählen");

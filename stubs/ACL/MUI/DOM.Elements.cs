@@ -109,6 +109,10 @@ public partial class DOM
 		return select;
 	}
 
+	/// <summary>Shows <paramref name="title"/>; a click drops down <paramref name="items"/>, a click on one gives it to <paramref name="select"/> (as <see cref="Components.DropdownPickerComponent{T}"/>).</summary>
+	public static VNode DropdownPicker<T>(object? title, IEnumerable<T> items, Func<T, VNode?> renderItem, Action<T> select, object? key = null) =>
+		Components.DropdownPickerComponent<T>.Use(title, items, renderItem, select, key: key);
+
 	/// <summary>A select of items; the field holds the index of the selected one.</summary>
 	public static VNode IDSelection<TItem>(string? label, Form.EditField<int> field, IEnumerable<TItem> items, Func<int, TItem> getItem, Func<TItem, object?> getName, Func<TItem, int> getIndex, bool enabled = true, Style? style = null, object? placement = null)
 	{

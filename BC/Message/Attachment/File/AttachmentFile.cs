@@ -28,7 +28,7 @@ namespace BC.Message.Attachment.File
 			Check(!Exists, Tr.AttachmentFileExists);
 			Validate(c.Info);
 			Check(c.Bytes is { Length: > 0 }, Tr.AttachmentFileEmpty);
-			yield return new AttachmentFileCreated(c.ID, c.Info, c.FileType ?? "", Save(c.ID, 1, c.FileType, c.Bytes));
+			yield return new AttachmentFileCreated(c.ID, c.Info, FileTypeOf(c.FileType), Save(c.ID, 1, c.FileType, c.Bytes));
 		}
 
 		IEnumerable<IAggregateMessage> Handle(ChangeAttachmentFileInfo c)
@@ -42,7 +42,7 @@ namespace BC.Message.Attachment.File
 		{
 			Check(Exists && !IsRemoved, Tr.AttachmentFileUnknown);
 			Check(c.Bytes is { Length: > 0 }, Tr.AttachmentFileEmpty);
-			yield return new AttachmentFileChanged(c.ID, c.FileType ?? "", Save(c.ID, Uploads + 1, c.FileType, c.Bytes));
+			yield return new AttachmentFileChanged(c.ID, FileTypeOf(c.FileType), Save(c.ID, Uploads + 1, c.FileType, c.Bytes));
 		}
 
 		IEnumerable<IAggregateMessage> Handle(RemoveAttachmentFile c)
@@ -57,10 +57,13 @@ namespace BC.Message.Attachment.File
 			Check(!string.IsNullOrWhiteSpace(info.FileName), Tr.FileNameMissing);
 		}
 
+		/// <summary>The file type as the templates compare it: the extension without dot, in lower case ("pdf").</summary>
+		static string FileTypeOf(string? fileType) => (fileType ?? "").TrimStart('.').ToLowerInvariant();
+
 		/// <summary>Writes the upload and gives its path relative to <see cref="AttachmentsFolder"/>.</summary>
 		static string Save(AggregateID<AttachmentFile> id, int upload, string? fileType, byte[] bytes)
 		{
-			var relativePath = $"{id.ID}_{upload}" + (string.IsNullOrEmpty(fileType) ? "" : "." + fileType);
+			var relativePath = $"{id.ID}_{upload}" + (string.IsNullOrEmpty(FileTypeOf(fileType)) ? "" : "." + FileTypeOf(fileType));
 			Directory.CreateDirectory(AttachmentsFolder);
 			System.IO.File.WriteAllBytes(Path.Combine(AttachmentsFolder, relativePath), bytes);
 			return relativePath;

@@ -447,6 +447,14 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         private readonly LocalizableStringEditField Header;
         private readonly LocalizableStringEditField Footer;
 
+        public EmailHeaderFooterForm(AggregateID<EmailHeaderFooter> id, EmailHeaderFooterInfo entry, LanguagePicker languagePicker) : base(entry, false)
+        {
+            ID = id;
+            Name = new(() => entry.Name, s => s, ErroneousState.NoWhiteSpaceString);
+            Header = new(() => entry.Header, languagePicker);
+            Footer = new(() => entry.Footer, languagePicker);
+        }
+
         public VNode RenderHeader() => null;
 
         public VNode Render()
@@ -689,6 +697,13 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
             private readonly BoolEditField TriggerFromBackend;
             private readonly BoolEditField TriggerFromFrontend;
 
+            public TriggerOptionsForm(TriggerOptions entry) : base(entry, false)
+            {
+                IsEnabled = new(() => !entry.IsDisabled);
+                TriggerFromBackend = new(() => entry.TriggerFromBackend);
+                TriggerFromFrontend = new(() => entry.TriggerFromFrontend);
+            }
+
             public VNode Render(bool showTriggers)
             {
                 return Div().With(
@@ -713,6 +728,16 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         protected readonly LocalizableStringEditField HtmlTemplate;
         protected readonly EditField<AggregateID<AttachmentFile>> Background;
         protected readonly LocationSelectionModule Locations;
+
+        protected TemplatedAttachmentForm(AggregateID<PdfTemplate> id, LanguagePicker language, PdfTemplateInfo entry) : base(entry, false)
+        {
+            ID = id;
+            Name = new(() => entry.Name, s => s, ErroneousState.NoWhiteSpaceString);
+            FileName = new(() => entry.FileName, s => s, ErroneousState.NoWhiteSpaceString);
+            HtmlTemplate = new(() => entry.HtmlTemplate, language);
+            Background = new(() => entry.PdfBackground);
+            Locations = new(null, () => entry.Locations);
+        }
 
         public VNode RenderHeader()
         {
