@@ -2,9 +2,21 @@ using ACL.Sys;
 
 namespace BC.Webshop;
 
-/// <summary>The webshop's strings of the e-mail settings and the message editors.</summary>
+/// <summary>The webshop's strings, in the session's language.</summary>
 public static partial class Translation
 {
+	public static string Locations => InternationalString.T("Locations", "Standorte");
+	public static string AddLocation => InternationalString.T("Add location", "Standort hinzufügen");
+	public static string ShowDisabled => InternationalString.T("Show disabled", "Deaktivierte anzeigen");
+	public static string Abbreviation => InternationalString.T("Abbreviation", "Abkürzung");
+	public static string Color => InternationalString.T("Color", "Farbe");
+	public static string Description => InternationalString.T("Description", "Beschreibung");
+	public static string Type => InternationalString.T("Type", "Typ");
+	public static string ShopProducts => InternationalString.T("Shop products", "Shop-Produkte");
+	public static string NotBetweenNumber1And2(int min, int max) => InternationalString.T($"Must be between {min} and {max} characters", $"Muss zwischen {min} und {max} Zeichen haben");
+	public static string Add => InternationalString.T("Add", "Hinzufügen");
+	public static string Name => InternationalString.T("Name", "Name");
+	public static string Apply => InternationalString.T("Apply", "Übernehmen");
 	public static string Attachments => InternationalString.T("Attachments", "Anhänge");
 	public static string AttachmentsFromTemplateBase => InternationalString.T("Attachments from templates", "Anhänge aus Vorlagen");
 	public static string CurrentSelection => InternationalString.T("Current selection", "Aktuelle Auswahl");
@@ -16,7 +28,6 @@ public static partial class Translation
 	public static string HeadersAndFooters => InternationalString.T("Headers and footers", "Kopf- und Fußzeilen");
 	public static InternationalString Invoice => InternationalString.T("Invoice", "Rechnung");
 	public static string LimitProducts => InternationalString.T("Limit to products", "Auf Produkte beschränken");
-	public static string Name => InternationalString.T("Name", "Name");
 	public static string NoBackground => InternationalString.T("No background", "Kein Hintergrund");
 	public static string NoPhoneNumberPrefixSelected => InternationalString.T("No phone number prefix selected", "Keine Telefonvorwahl ausgewählt");
 	public static InternationalString NoProductSelected => InternationalString.T("No product selected", "Kein Produkt ausgewählt");
