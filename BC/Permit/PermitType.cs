@@ -1,0 +1,28 @@
+namespace BC.Permit
+{
+	/// <summary>The kinds of permit a person can hold: what he may do on a jump (the values that the screens and checks name).</summary>
+	public enum PermitType
+	{
+		None,
+		Skydiver,
+		Student,
+		TandemStudent,
+		JumpAff,
+		Tandem,
+		TandemInstructor,
+		TandemMaster,
+		TandemCoach,
+		IspTandemInstructor,
+		FasNonIaTi,
+		AffInstructor,
+		AFFInstructor,
+		CourseInstructor,
+		Camera,
+		Videographer,
+		Pilot,
+		Rigger,
+		ManifestOwnRequest,
+		SpacelandMember,
+		UspaCurrency
+	}
+}
