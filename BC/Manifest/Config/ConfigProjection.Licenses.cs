@@ -75,7 +75,7 @@ namespace BC.Manifest.Config
 	}
 
 	/// <summary>How many ride-downs of a kind a jump of a kind includes for free; -1 = unlimited.</summary>
-	public record RideDownReimbursement(LoadSheet.JumpType JumpType, LoadSheet.RideDownType RideDownType, int NumberOfAllowedRideDowns);
+	public record RideDownReimbursement(BC.LoadSheet.JumpType JumpType, BC.LoadSheet.RideDownType RideDownType, int NumberOfAllowedRideDowns);
 
 	/// <summary>
 	/// Ticket and rental rules: the free ride-downs in total (-1 = unrestricted) and per kind of jump, and how AFF students'

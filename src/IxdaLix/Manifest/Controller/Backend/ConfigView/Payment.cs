@@ -3,7 +3,6 @@ using BC.Billing;
 using BC.Billing.Invoice;
 using BC.Billing.Payment;
 using BC.Config;
-using BC.Config.Manifest;
 using MainApp.Billing.ConfigForms;
 using ACL.MUI;
 using ACL.MUI.Components;

@@ -24,7 +24,7 @@ namespace MainApp.Billing.ConfigForms
 		private readonly EditField<decimal> TestAmount = new(() => 0, decimal.Parse, null);
 		private decimal TestFee { get => GetInfo().GetFeeAmount(TestAmount.Value); }
 
-		public PaymentFeeConfigForm(IPaymentType feeType) : this(new(feeType, 0, 0, 0, 0)) { }
+		public PaymentFeeConfigForm(IPaymentType feeType) : this(new PaymentFee(feeType, 0, 0, 0, 0)) { }
 
 		public PaymentFeeConfigForm(PaymentFee info) : base(info)
 		{

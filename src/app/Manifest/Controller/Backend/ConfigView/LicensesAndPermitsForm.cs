@@ -105,7 +105,7 @@ class LicensesAndPermitsForm : ConfigForm<LicensesAndPermitsConfigInfo>
         public EditField<ExpirationDefinition> ExpirationDefinition { get; }
 
         public VNode Render() => Row(EnumPicker(Type, t => t.T(), [LicenseType.None, LicenseType.Airships], PopperComponent.Placement.Bottom),
-            EnumPicker(ExpirationDefinition, e => e switch { ExpirationDefinition.Never => Tr.Never, ExpirationDefinition.EndOfYear => Tr.EndOfYear, _ => Log.MissingTranslation() }));
+            EnumPicker(ExpirationDefinition, e => e switch { BC.Manifest.Config.ExpirationDefinition.Never => Tr.Never, BC.Manifest.Config.ExpirationDefinition.EndOfYear => Tr.EndOfYear, _ => Log.MissingTranslation() }));
 
         public DefaultExpiration GetInfo() => new DefaultExpiration(Type.Value, ExpirationDefinition.Value);
     }

@@ -9,9 +9,8 @@ using BC;
 using BC.Manifest;
 using BC.Manifest.Config;
 using ACL.UI.React;
-using MainApp.Manifest.Controller.UIComponents;
 using static ACL.MUI.BasicStyles;
-using static MainApp.Manifest.TranslationExtensions;
+using MainApp.Manifest.TranslationExtensions;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend.ConfigView;
