@@ -40,7 +40,7 @@ namespace MainApp.Webshop.Controller.Backend.Config
 
 		public VNode RenderButtons() {
 			return !HasChanged ? null :
-			Row(Styles.AlignItemsBaseline,
+			Row(BasicStyles.AlignItemsBaseline,
 				Button(T.Apply, ButtonType.Primary, Apply, !HasErrors),
 				Button(T.Cancel, ButtonType.Barebone, Reset),
 				Text(HasErrors ? String.Join(", ", Errors.Distinct()) : Error, BasicStyles.DangerText));

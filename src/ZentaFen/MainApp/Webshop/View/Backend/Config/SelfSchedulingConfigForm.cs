@@ -101,7 +101,7 @@ class SelfSchedulingConfigForm : ConfigForm<SelfSchedulingConfigInfo>
         public VNode Render()
         {
             return Row(CardSubChild & Styles.WFull & Styles.PX2 & Styles.Shadow & Styles.ItemsBaseline,
-                Text(T(Entry.Type)),
+                Text(MyEnumTranslation.T(Entry.Type)),
                 IsAllowed.Render(Translation.Allowed, Styles.FloatRight),
                 Deadline.RenderFormattedTimeSpan(Translation.Deadline));
         }

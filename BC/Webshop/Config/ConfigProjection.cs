@@ -1,0 +1,20 @@
+using BC.Config;
+
+namespace BC.Webshop.Config
+{
+	/// <summary>The webshop's configuration, one section per tab of its config screen; a section never set answers its defaults.</summary>
+	public partial class ConfigProjection : ConfigProjectionBase<ConfigProjection>
+	{
+		public GeneralConfigInfo GeneralConfig => Get(() => new GeneralConfigInfo("EUR", CurrencyDisplayPosition.Suffix,
+			ACL.Units.AltitudeUnit.Meter, 4000, ACL.Units.WeightUnit.kg, TimeSpan.FromMinutes(30), null,
+			[ACL.Sys.Languages.German, ACL.Sys.Languages.English], null, 30, false, false, false, false, false, false, false,
+			new ExpirationSetting(false, false), PackagePriceCalculationType.Sum, new BusinessInvoiceSetting(false, null)));
+
+		public SelfSchedulingConfigInfo SelfSchedulingConfig => Get(() => new SelfSchedulingConfigInfo([], null,
+			TimeSpan.FromDays(7), TimeSpan.FromDays(3), false, false, SelfSchedulingPaymentType.Request, null, null, null));
+
+		public FrontEndTextConfigInfo FrontEndTextConfig => Get(() => FrontEndTextConfigInfo.Default);
+
+		public CommentConfig CommentConfig => Get(() => CommentConfig.Default);
+	}
+}
