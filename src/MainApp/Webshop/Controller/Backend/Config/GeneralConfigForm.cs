@@ -225,6 +225,15 @@ namespace MainApp.Webshop.Controller.Backend.Config
 			private readonly EditField<int> NumberOfDays;
 			private readonly BoolEditField CanBeAfterAppointment;
 
+			public PaymentDueDateForm(Func<PaymentDueDateConfig> getConfig)
+				: base(getConfig.Invoke(), false, false)
+			{
+				IsEnabled = new BoolEditField(() => getConfig.Invoke() != null);
+				NumberOfDays = new EditField<int>(() => getConfig.Invoke()?.NumberOfDays ?? 14, int.Parse,
+					d => IsEnabled.Value ? ErroneousState.NoLower1Number(d) : ErroneousState.False);
+				CanBeAfterAppointment = new BoolEditField(() => getConfig.Invoke()?.CanBeAfterAppointment ?? false);
+			}
+
 			public VNode Render(InternationalString labelOverride = null)
 			{
 				var hideChildForms = IsEnabled.Value ? null : Styles.Invisible;
