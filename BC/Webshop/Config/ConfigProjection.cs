@@ -13,6 +13,8 @@ namespace BC.Webshop.Config
 		public SelfSchedulingConfigInfo SelfSchedulingConfig => Get(() => new SelfSchedulingConfigInfo([], null,
 			TimeSpan.FromDays(7), TimeSpan.FromDays(3), false, false, SelfSchedulingPaymentType.Request, null, null, null));
 
+		public UIFrontendConfigInfo UiFrontendConfig => Get(() => UIFrontendConfigInfo.Default);
+
 		public FrontEndTextConfigInfo FrontEndTextConfig => Get(() => FrontEndTextConfigInfo.Default);
 
 		public CommentConfig CommentConfig => Get(() => CommentConfig.Default);

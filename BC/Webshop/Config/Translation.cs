@@ -55,4 +55,22 @@ public static partial class Translation
 	public static string Location => InternationalString.T("Location", "Ort");
 	public static string Duration => InternationalString.T("Duration", "Dauer");
 	public static string SendICalInvite => InternationalString.T("Send calendar invitation", "Kalendereinladung senden");
+
+	// frontend look
+	public static string Voucher => InternationalString.T("Voucher", "Gutschein");
+	public static string MoneyVoucher => InternationalString.T("Money voucher", "Geldgutschein");
+	public static string SelectLocation => InternationalString.T("Select location", "Ort auswählen");
+	public static string SelectQuantity => InternationalString.T("Select quantity", "Anzahl auswählen");
+	public static string SelectDate => InternationalString.T("Select date", "Datum auswählen");
+	public static string SelectTime => InternationalString.T("Select time", "Uhrzeit auswählen");
+	public static string Shipping => InternationalString.T("Shipping", "Versand");
+	public static string Quantity => InternationalString.T("Quantity", "Anzahl");
+	public static string Company => InternationalString.T("Company", "Firma");
+	public static string FirstName => InternationalString.T("First name", "Vorname");
+	public static string LastName => InternationalString.T("Last name", "Nachname");
+	public static string Email => InternationalString.T("E-mail", "E-Mail");
+	public static string PhoneNumber => InternationalString.T("Phone number", "Telefonnummer");
+	public static string Address => InternationalString.T("Address", "Adresse");
+	public static string ZipCode => InternationalString.T("Zip code", "PLZ");
+	public static string City => InternationalString.T("City", "Stadt");
 }

@@ -8,7 +8,9 @@ using ACL.ES;
 using ACL.MUI.Form;
 using ACL.UI.React;
 
+using BC;
 using BC.Billing.Invoice;
+using BC.Webshop;
 using BC.Webshop.Config;
 using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;

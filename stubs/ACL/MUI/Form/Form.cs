@@ -53,6 +53,7 @@ public abstract class Form : FormTexts, IFormPart
 	protected Form(bool setInitialErrors, params sbyte[] _) : this(false, false, null, setInitialErrors) { }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
+	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
 	protected virtual IEnumerable<IFormPart> Parts
