@@ -51,7 +51,6 @@ public static partial class Translation
 
 	// comments, calendar invitation
 	public static string Title => InternationalString.T("Title", "Titel");
-	public static string Description => InternationalString.T("Description", "Beschreibung");
 	public static string Location => InternationalString.T("Location", "Ort");
 	public static string Duration => InternationalString.T("Duration", "Dauer");
 	public static string SendICalInvite => InternationalString.T("Send calendar invitation", "Kalendereinladung senden");
@@ -68,7 +67,6 @@ public static partial class Translation
 	public static string Company => InternationalString.T("Company", "Firma");
 	public static string FirstName => InternationalString.T("First name", "Vorname");
 	public static string LastName => InternationalString.T("Last name", "Nachname");
-	public static string Email => InternationalString.T("E-mail", "E-Mail");
 	public static string PhoneNumber => InternationalString.T("Phone number", "Telefonnummer");
 	public static string Address => InternationalString.T("Address", "Adresse");
 	public static string ZipCode => InternationalString.T("Zip code", "PLZ");
