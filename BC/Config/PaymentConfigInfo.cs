@@ -12,5 +12,8 @@ namespace BC.Config
 		EnginePaymentHandlingType[]? DisabledEngineTypes,
 		EnginePaymentHandlingType[]? DisabledEngineTypesForBusinessInvoices,
 		decimal TipTax,
-		decimal PaymentFeeTax) : IConfigInfo;
+		decimal PaymentFeeTax) : IConfigInfo
+	{
+		public static PaymentConfigInfo Default { get; } = new([], null, null, null, 0, 0);
+	}
 }

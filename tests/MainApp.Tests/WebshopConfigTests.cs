@@ -83,4 +83,28 @@ public class WebshopConfigTests
 		Assert.True(ApplyIsDisabled(render()));
 		Assert.False(ConfigProjection.Instance.CommentConfig.AllowedSendingNotesToCustomer);
 	}
+
+	[Fact]
+	public void ICal_ChangedThroughTheForm_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		var render = Screen(new ICalConfigForm(() => ConfigProjection.Instance.ICalConfigInfo));
+
+		Type(render, "Send calendar invitation", "true");
+		Type(render, "Title", "Tandem jump");
+		Type(render, "Duration", "2:00");
+		Type(render, "OrderConfirmation", "true");
+		Click(render, "Apply");
+
+		void Check()
+		{
+			var config = ConfigProjection.Instance.ICalConfigInfo;
+			Assert.True(config.SendICalInvite);
+			Assert.Equal(("Tandem jump", TimeSpan.FromHours(2)), (config.Title.GetValue(Languages.German), config.AppointmentDuration));
+			Assert.Equal([BC.Message.Template.MessageKind.OrderConfirmation], config.EMails);
+		}
+		Check();
+		store.Open();
+		Check();
+	}
 }

@@ -11,7 +11,7 @@ namespace BC.Manifest.Config
 	{
 		public PermitConfigInfo PermitConfig => Get(() => new PermitConfigInfo(null));
 		public LicensesAndPermitsConfigInfo LicensesAndPermitsConfig => Get(() => new LicensesAndPermitsConfigInfo(null, null, null, new()));
-		public PaymentConfigInfo PaymentConfig => Get(() => new PaymentConfigInfo([], null, null, null, 0, 0));
+		public PaymentConfigInfo PaymentConfig => Get(() => PaymentConfigInfo.Default);
 		public TicketConfigInfo TicketConfig => Get(() => new TicketConfigInfo(-1, null, false, false, false));
 	}
 

@@ -7,7 +7,7 @@ namespace BC.Webshop.Config
 	{
 		public GeneralConfigInfo GeneralConfig => Get(() => new GeneralConfigInfo("EUR", CurrencyDisplayPosition.Suffix,
 			ACL.Units.AltitudeUnit.Meter, 4000, ACL.Units.WeightUnit.kg, TimeSpan.FromMinutes(30), null,
-			[ACL.Sys.Languages.German, ACL.Sys.Languages.English], null, 30, false, false, false, false, false, false, false,
+			[ACL.Sys.Languages.German, ACL.Sys.Languages.English], null, 30, false, false, false, false, false, false, false, null,
 			new ExpirationSetting(false, false), PackagePriceCalculationType.Sum, new BusinessInvoiceSetting(false, null)));
 
 		public SelfSchedulingConfigInfo SelfSchedulingConfig => Get(() => new SelfSchedulingConfigInfo([], null,
@@ -18,5 +18,9 @@ namespace BC.Webshop.Config
 		public FrontEndTextConfigInfo FrontEndTextConfig => Get(() => FrontEndTextConfigInfo.Default);
 
 		public CommentConfig CommentConfig => Get(() => CommentConfig.Default);
+
+		public ICalConfigInfo ICalConfigInfo => Get(() => ICalConfigInfo.Default);
+
+		public PaymentConfigInfo PaymentConfig => Get(() => PaymentConfigInfo.Default);
 	}
 }

@@ -43,6 +43,7 @@ namespace BC.Webshop.Config
 		bool AutoExpandManualMessageContent,
 		bool RemoveNoShowAppointments,
 		bool CanRevertInvoice,
+		VTurnIt.Waiver.Api.WaiverType[] EnabledWaiverTypesForContactSearch,
 		ExpirationSetting ExpirationSetting,
 		PackagePriceCalculationType PackagePriceCalculationType,
 		BusinessInvoiceSetting BusinessInvoiceSetting) : IConfigInfo
