@@ -7,20 +7,15 @@ using ACL.UI.React;
 using BC.Webshop;
 using BC.Webshop.Client;
 using BC.Billing.Modification;
-using BC.Webshop.Shop;
 using BC.Webshop.Config;
 using static ACL.Sys.Local;
-using BC.Webshop.Query;
 using ACL.MUI.Components;
 using ACL.Units;
-using BC.Parachute.Config;
-using BC.Parachute.Calendar;
-using BC.Parachute.Controller;
 using ACL.MQ;
 using MainApp.Billing.Controller;
 using MainApp.Billing.Style;
 
-namespace MainApp.Webshop.Controller
+namespace MainApp.Webshop.Controller.Backend
 {
     public class DiscountController : MainApp.Billing.Controller.ModificationController
     {

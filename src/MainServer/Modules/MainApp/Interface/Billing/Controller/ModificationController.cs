@@ -980,7 +980,7 @@ public class ModificationController
             /// <summary>
             /// Empty constructor that is used when we want to add a new product to the <see cref="DiscountProductRestriction"/>
             /// </summary>
-            public BaseProductForm(AggregateID<Product> productID) : this(new(productID, []))
+            public BaseProductForm(AggregateID<Product> productID) : this(new DiscountableProduct(productID, []))
             {
             }
 
