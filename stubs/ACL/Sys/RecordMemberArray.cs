@@ -1,8 +1,10 @@
 // Stand-in for the maker's framework (ACL.Sys): an array member of a record that compares by its items.
 using System.Collections;
+using System.Runtime.CompilerServices;
 
 namespace ACL.Sys;
 
+[CollectionBuilder(typeof(RecordMemberArray), nameof(RecordMemberArray.Create))]
 public class RecordMemberArray<T> : IReadOnlyList<T>, IEquatable<RecordMemberArray<T>>
 {
 	readonly T[] Items;
@@ -23,4 +25,10 @@ public class RecordMemberArray<T> : IReadOnlyList<T>, IEquatable<RecordMemberArr
 
 	public static implicit operator RecordMemberArray<T>(T[]? items) => items == null ? null! : new(items);
 	public static implicit operator T[](RecordMemberArray<T>? array) => array?.Items.ToArray()!;
+}
+
+/// <summary>Builds a <see cref="RecordMemberArray{T}"/> from a collection expression (<c>[a, b]</c>, <c>[]</c>).</summary>
+public static class RecordMemberArray
+{
+	public static RecordMemberArray<T> Create<T>(ReadOnlySpan<T> items) => new(items.ToArray());
 }

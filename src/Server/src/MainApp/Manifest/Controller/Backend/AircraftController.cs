@@ -9,7 +9,8 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC;
 using BC.Manifest.Aircraft;
-using BC.Manifest.Aircraft.AircraftProjection;
+using static BC.Manifest.Aircraft.AircraftProjection;
+using Command = BC.Manifest.Aircraft.Command;
 using ACL.Units;
 using static ACL.MUI.DOM;
 
