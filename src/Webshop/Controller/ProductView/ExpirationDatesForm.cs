@@ -4,7 +4,6 @@ using ACL.MUI.Form;
 using ACL.MUI.Components;
 using ACL.UI.React;
 using BC.Billing.ExpirationDate;
-using BC.Products;
 using BC.Webshop;
 using System.Linq;
 using ACL.Sys;
@@ -15,6 +14,12 @@ namespace MainApp.Controller.ProductView.Webshop
     {
         private readonly EditField<AggregateID<ExpirationDate>> VoucherExpirationID;
         private readonly EditField<AggregateID<ExpirationDate>> TicketExpirationID;
+
+        public ExpirationDatesForm(ExpirationDates dates) : base(dates ?? new())
+        {
+            VoucherExpirationID = new(() => Entry.VoucherExpiration);
+            TicketExpirationID = new(() => Entry.TicketExpiration);
+        }
 
         public ExpirationDates NewExpirations() => new(VoucherExpirationID.Value, TicketExpirationID.Value);
 
