@@ -14,6 +14,9 @@ public static class Log
 		return fallback;
 	}
 
+	/// <summary>Logs <paramref name="message"/> and gives the default of <typeparamref name="T"/> (no result), for use inside expressions.</summary>
+	public static T Error<T>(string message) => Error(message, default(T)!);
+
 	/// <summary>Logs that a value has no translation (at the caller) and gives a placeholder text.</summary>
 	public static InternationalString MissingTranslation([CallerMemberName] string member = "", [CallerFilePath] string file = "", [CallerLineNumber] int line = 0)
 	{

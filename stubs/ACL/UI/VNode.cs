@@ -113,11 +113,11 @@ namespace ACL.UI.React
 		public VNode WithOnClick(Func<object?>? click) { OnClick = click; return this; }
 		static void Result(object? result) { if (result is ACL.MUI.CommandAction c) c.Execute(); }
 		public VNode WithOnFocusIn(Action? action) { FocusIn = action; return this; }
-		public VNode WithOnFocusIn(Func<bool>? action) => WithOnFocusIn(action == null ? null : () => action());
+		public VNode WithOnFocusIn(Func<bool>? action) => WithOnFocusIn(action == null ? null : () => { action(); });
 		/// <summary>Runs the script that <paramref name="js"/> gives in the browser when the element is clicked.</summary>
 		public VNode WithRunJS(Func<string?> js) => WithAttribute("onclick", js());
 		public VNode WithOnFocusOut(Action? action) { FocusOut = action; return this; }
-		public VNode WithOnFocusOut(Func<bool>? action) => WithOnFocusOut(action == null ? null : () => action());
+		public VNode WithOnFocusOut(Func<bool>? action) => WithOnFocusOut(action == null ? null : () => { action(); });
 		public VNode WithTooltip(object? text) => WithAttribute("title", text?.ToString());
 		/// <summary>An input that reports every keystroke, not only when the user leaves it.</summary>
 		public VNode WithNotify() => WithAttribute("data-notify");

@@ -18,6 +18,10 @@ public static class ModalComponent
 			state.IsOpen ? Frame(title, renderContent(), (buttons ?? [Cancel]).Select(b => b(Close)), Close) : null);
 	}
 
+	/// <summary>As the other overload, with the dialog's size and the maker's two further dialog options; the stand-in draws every dialog alike.</summary>
+	public static VNode Use(Func<Action, VNode?> renderOpener, string? title, Func<VNode?> renderContent, Func<Action, VNode?>[]? buttons, ModalSize size, bool option = false, string? name = null) =>
+		Use(renderOpener, title, renderContent, buttons);
+
 	/// <summary>A button that closes the dialog.</summary>
 	public static VNode Cancel(Action close) => Button(T.Cancel, ButtonType.Secondary, close);
 
