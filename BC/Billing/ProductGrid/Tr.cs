@@ -5,7 +5,6 @@ namespace BC;
 public static partial class Tr
 {
 	public static string Grids => InternationalString.T("Grids", "Raster");
-	public static string Products => InternationalString.T("Products", "Produkte");
 	public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
 	public static string Product => InternationalString.T("Product", "Produkt");
 	public static string Search2(string? what) => string.Format(InternationalString.T("Search {0}", "{0} suchen"), what);
