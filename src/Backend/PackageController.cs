@@ -8,7 +8,6 @@ using ACL.NUI;
 using ACL.UI.React;
 
 using BC;
-using BC.Billing.Controller.ProductCatalog;
 using BC.Billing.ProductCatalog;
 using BC.Billing.TaxRate;
 using BC.Package;
@@ -17,7 +16,6 @@ using BC.Package.Package.Command;
 using BC.Package.PackageGroup;
 using BC.Package.PackageGroup.Command;
 using BC.Webshop.Config;
-using BC.Webshop.Controller;
 
 using MainApp.Billing.Controller;
 using static ACL.MUI.DOM;

@@ -1,8 +1,5 @@
-namespace BC.Billing.ProductCatalog
+namespace BC.Webshop.TandemCheckoutButton
 {
-	// Declared here for the upsell buttons' product type filter only, with the values their callers name; the products work
-	// (area 6, products) owns the type and writes it out with all product types.
-
-	/// <summary>The kind of a product.</summary>
+	/// <summary>The kinds of order items that an upsell button's product type filter tells apart.</summary>
 	public enum ProductType { Tandem, Ticket, Voucher, AffJump }
 }
