@@ -14,6 +14,8 @@ namespace BC.Webshop
 		public static string PhotoAndVideo => InternationalString.T("Photo + video", "Foto + Video");
 		public static string AllInclusive => InternationalString.T("All inclusive", "Alles inklusive");
 		public static string NoCamera => InternationalString.T("No camera", "Keine Kamera");
+		public static string Product => InternationalString.T("Product", "Produkt");
+		public static string Add2(string what) => string.Format(InternationalString.T("Add {0}", "{0} hinzufügen"), what);
 		public static string Cancel => InternationalString.T("Cancel", "Abbrechen");
 	}
 }

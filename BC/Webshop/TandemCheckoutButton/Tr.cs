@@ -11,6 +11,9 @@ namespace BC
 		public static string TandemCheckoutButtonNeedsDisplay => InternationalString.T("Where the button shows is missing", "Wo der Button angezeigt wird, fehlt");
 		public static string TandemCheckoutButtonNeedsFilter => InternationalString.T("A button needs the order items it matches", "Ein Button braucht die Bestellpositionen, zu denen er passt");
 		public static string ProductFilterIncomplete => InternationalString.T("A filter of the matching order items is incomplete", "Ein Filter der passenden Bestellpositionen ist unvollständig");
+		public static string ShowDisabled => InternationalString.T("Show disabled", "Deaktivierte anzeigen");
+		public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
+		public static string Level => InternationalString.T("Level", "Level");
 		public static string ReasonNeeded => InternationalString.T("A reason is needed", "Ein Grund ist erforderlich");
 	}
 }

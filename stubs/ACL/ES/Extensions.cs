@@ -5,6 +5,8 @@ public static class Extensions
 {
 	/// <summary>The value as a sequence of one.</summary>
 	public static IEnumerable<T> Yield<T>(this T value) => MUI.Tools.Yield(value);
+	/// <summary>The value as a collection of one; null stays null.</summary>
+	public static IReadOnlyCollection<T>? YieldToCollectionOrNull<T>(this T? value) where T : class => value == null ? null : [value];
 	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : class => MUI.Tools.WhereNotNull(items);
 	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct => items.Where(i => i.HasValue).Select(i => i!.Value);
 	public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T>? items) => MUI.Tools.EmptyIfNull(items);

@@ -16,9 +16,7 @@ using BC.Webshop;
 using BC.Webshop.TandemCheckoutButton;
 using BC.Webshop.TandemCheckoutButton.Command;
 using MainApp.Manifest;
-using MainApp.Webshop.Controller.Backend.Components;
 using BC.Billing.Order;
-using Identity = BC.Webshop.Identity;
 
 namespace MainApp.Webshop.Controller.Backend;
 
