@@ -5,14 +5,12 @@ namespace BC;
 public static partial class Tr
 {
 	public static string Grids => InternationalString.T("Grids", "Raster");
-	public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
 	public static string Product => InternationalString.T("Product", "Produkt");
 	public static string Search2(string? what) => string.Format(InternationalString.T("Search {0}", "{0} suchen"), what);
 	public static string SelectGrid => InternationalString.T("Select grid", "Raster auswählen");
 	public static string NewGrid => InternationalString.T("New grid", "Neues Raster");
 	public static string EditGrid => InternationalString.T("Edit grid", "Raster bearbeiten");
 	public static string SetAsMainGrid => InternationalString.T("Set as main grid", "Als Hauptraster setzen");
-	public static string ShowDisabled => InternationalString.T("Show disabled", "Deaktivierte anzeigen");
 	public static string MoveHere => InternationalString.T("Move here", "Hierher verschieben");
 	public static string InsertHere => InternationalString.T("Insert here", "Hier einfügen");
 	public static string InsertGridProduct => InternationalString.T("Insert product", "Produkt einfügen");
