@@ -1,0 +1,143 @@
+using ACL.ES;
+using ACL.Sys;
+using ACL.Units;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.TaxRate;
+using BC.Products;
+
+namespace BC.Billing.ProductCatalog
+{
+	/// <summary>Whether the net or the gross amount of a price is the one that was set; the other follows from the tax rate.</summary>
+	public enum ProductPriceDefinition { Net, Gross }
+
+	/// <summary>
+	/// How a price is read: as it was defined, or with the net (or the gross) amount held fixed whatever the definition says.
+	/// <see cref="None"/>, <see cref="Usual"/> and <see cref="Off"/> are the names other screens give to "as defined".
+	/// </summary>
+	public enum PriceDefinitionOverride
+	{
+		NoOverride,
+		Net,
+		Gross,
+		None = NoOverride,
+		Usual = NoOverride,
+		Off = NoOverride
+	}
+
+	/// <summary>
+	/// A price with its tax rate. The amount named by <see cref="ProductPriceDefinition"/> is the one that was set; when the
+	/// tax rate changes later, <see cref="GetCurrentPrice"/> computes the other amount from the rate in force.
+	/// </summary>
+	public record ProductPrice(ProductPriceDefinition ProductPriceDefinition, AggregateID<TaxRate.TaxRate> TaxRateID, decimal NetAmount, decimal GrossAmount)
+	{
+		public static ProductPrice Zero => new(ProductPriceDefinition.Gross, default, 0, 0);
+
+		public PriceInfo GetCurrentPrice(PriceDefinitionOverride priceDefinitionOverride = PriceDefinitionOverride.NoOverride)
+		{
+			var rate = TaxRateProjection.Instance[TaxRateID]?.TaxRateInfo.TaxRate ?? 0;
+			var definition = priceDefinitionOverride switch
+			{
+				PriceDefinitionOverride.Net => ProductPriceDefinition.Net,
+				PriceDefinitionOverride.Gross => ProductPriceDefinition.Gross,
+				_ => ProductPriceDefinition
+			};
+			return definition == ProductPriceDefinition.Net
+				? new PriceInfo(NetAmount, PriceInfo.MoneyRounding(NetAmount * (1 + rate)))
+				: new PriceInfo(PriceInfo.MoneyRounding(GrossAmount / (1 + rate)), GrossAmount);
+		}
+	}
+
+	/// <summary>A premium (e.g. a camera or a coach) with its price, on top of a jump ticket.</summary>
+	public record PremiumPrice(string Premium, ProductPrice Price);
+
+	/// <summary>What every product has: title, description, the products sold with it, when it can be sold, whether discounts apply.</summary>
+	public record ProductInfo(LocalizableString Title, LocalizableString Description, AggregateID<Product>[] SubProducts, DateOnly Begin, DateOnly End, bool UnDiscountable)
+	{
+		public ProductInfo() : this(null, null, [], default, default, false) { }
+	}
+
+	/// <summary>A product of a catalog; each kind of product is a record deriving from this one.</summary>
+	public abstract record Product
+	{
+		protected Product() { }
+		protected Product(ProductInfo productInfo) => ProductInfo = productInfo;
+
+		public ProductInfo ProductInfo { get; set; }
+	}
+
+	public enum TrainingLevelType { Level, Freestyle, Course, AffKnowledgeTicket, AffTeaching, AffExam }
+
+	/// <summary>The price of <see cref="Quantity"/> jumps of a training level (or a free text or a course).</summary>
+	public record TrainingJumpPrice(int Quantity, string FullName, TrainingLevelType TrainingLevelType, ProductPrice Price);
+
+	/// <summary>A course of training jumps, priced per level; <see cref="ReducedPrice"/> overrides the sum when set.</summary>
+	public abstract record TrainingJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, IRestriction[] Restrictions)
+		: Product, IIdentityProduct, IDepositProduct;
+
+	/// <summary>Accelerated freefall training.</summary>
+	public record AffJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, VoucherType[] VoucherTypes, ExpirationDates ExpirationDates, IRestriction[] Restrictions)
+		: TrainingJumpProduct(JumpPrices, ReducedPrice, ProductIdentity, DepositAmount, Restrictions);
+
+	/// <summary>The training jumps of a future tandem instructor.</summary>
+	public record TandemInstructorTrainingJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, IRestriction[] Restrictions)
+		: TrainingJumpProduct(JumpPrices, ReducedPrice, ProductIdentity, DepositAmount, Restrictions);
+
+	/// <summary>A block of <see cref="Quantity"/> jump tickets, priced by altitude, with premiums.</summary>
+	public abstract record BlockTicketProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity) : Product;
+
+	public record SportJumpProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity, string ProductIdentity)
+		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
+
+	public record SpecialtyJumpProduct(string SpecialtyJump, AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity, string ProductIdentity)
+		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
+
+	public record PersonalTeamTicketProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity)
+		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
+
+	/// <summary>Tickets for a whole team of <see cref="TeamSize"/> members.</summary>
+	public record TeamTicketProduct(int TeamSize, AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity)
+		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
+
+	/// <summary>A seat for an observer riding along, of a configured observer type.</summary>
+	public record ObserverProduct(string ObserverType, PremiumPrice[] PremiumPrices, int Quantity) : Product;
+
+	/// <summary>A product sold at one fixed price.</summary>
+	public abstract record FixedPriceProduct(ProductPrice Price) : Product;
+
+	public record UnlimitedJumpsProduct(ProductPrice Price) : FixedPriceProduct(Price);
+
+	public record UnlimitedSportJumpsProduct(ProductPrice Price, string ProductIdentity, decimal DepositAmount)
+		: UnlimitedJumpsProduct(Price), IIdentityProduct, IDepositProduct;
+
+	public record PerJumpGearRentalProduct(ProductPrice Price) : FixedPriceProduct(Price);
+
+	public record DailyGearRentalProduct(ProductPrice Price) : FixedPriceProduct(Price);
+
+	public record DailyGearRentalPackingProduct(ProductPrice Price) : FixedPriceProduct(Price);
+
+	/// <summary>One tandem product of a <see cref="MultipleJumpsProductInfo"/>, with what it overrides there.</summary>
+	public record SubTandemProduct(AggregateID<Product> ProductID, int Quantity, ProductPrice OverrideProductPrice, VoucherType OverrideVoucherType, Altitude? OverrideAltitude, ExpirationDates ExpirationDates);
+
+	/// <summary>Several tandem jumps sold together ("two for one").</summary>
+	public record MultipleJumpsProductInfo(ProductInfo ProductInfo, string ProductIdentity, ProductPrice OverrideTotalAmount, decimal DepositAmount,
+		AggregateID<Location.Location>[] Locations, ExpirationDates ExpirationDates, VoucherType OverrideVoucherType, SubTandemProduct[] SubProducts,
+		Altitude? OverrideAltitude, IRestriction[] Restrictions)
+		: Product(ProductInfo), IIdentityProduct, IDepositProduct;
+
+	public enum TunnelMinuteType { OffPeak, Peak }
+
+	public record TunnelTypePrice(TunnelMinuteType Type, ProductPrice Price);
+
+	/// <summary>A choice a customer makes when buying a product (e.g. a size), each manifestation with its surcharge.</summary>
+	public record ProductCharacteristic(Guid ID, LocalizableString Title, ProductCharacteristicSurcharge[] Surcharges);
+
+	public record ProductCharacteristicSurcharge(LocalizableString Title, ProductPrice Surcharge);
+
+	public record ProductCharacteristicsInfo(ProductCharacteristic[] Characteristics);
+
+	public interface ICharacteristicsProduct
+	{
+		ProductCharacteristicsInfo CharacteristicsInfo { get; }
+	}
+}
