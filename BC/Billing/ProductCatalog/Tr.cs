@@ -23,3 +23,33 @@ public static partial class Tr
 	public static string ProductCatalogNotYetValid => InternationalString.T("The product catalog is not valid yet", "Der Produktkatalog ist noch nicht gültig");
 	public static string ProductCatalogExpired => InternationalString.T("The product catalog has expired", "Der Produktkatalog ist abgelaufen");
 }
+
+/// <summary>The product screen's strings.</summary>
+public static partial class Tr
+{
+	public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
+	public static string ShowDisabled => InternationalString.T("Show disabled", "Deaktivierte anzeigen");
+	public static string DoNotAllowDiscounts => InternationalString.T("Do not allow discounts", "Keine Rabatte erlauben");
+	public static string Move => InternationalString.T("Move to catalog", "In Katalog verschieben");
+	public static string Expired => InternationalString.T("Expired", "Abgelaufen");
+	public static string Subproducts => InternationalString.T("Sub-products", "Unterprodukte");
+	public static string None => InternationalString.T("None", "Keine");
+	public static string Characteristic => InternationalString.T("Characteristic", "Merkmal");
+	public static string Manifestation => InternationalString.T("Manifestation", "Ausprägung");
+	public static string Tandem => InternationalString.T("Tandem", "Tandem");
+	public static string Gear => InternationalString.T("Gear", "Ausrüstung");
+	public static string Miscellaneous => InternationalString.T("Miscellaneous", "Sonstiges");
+	public static string Level => InternationalString.T("Level", "Level");
+	public static string Text => InternationalString.T("Text", "Text");
+	public static string Members => InternationalString.T("Members", "Mitglieder");
+	public static string SetOverridePrice => InternationalString.T("Override the total price", "Gesamtpreis überschreiben");
+	public static string UnlimitedJumps => InternationalString.T("Unlimited jumps", "Unbegrenzte Sprünge");
+	public static string PersonalTeamTicket => InternationalString.T("Personal team ticket", "Persönliches Teamticket");
+	public static string TeamTicket => InternationalString.T("Team ticket", "Teamticket");
+	public static string AffJump => InternationalString.T("AFF jump", "AFF-Sprung");
+	public static string AffTicket => InternationalString.T("AFF ticket", "AFF-Ticket");
+	public static string CourseJump => InternationalString.T("Course jump", "Kurssprung");
+	public static string PerJumpGearRental => InternationalString.T("Gear rental per jump", "Ausrüstungsmiete pro Sprung");
+	public static string DailyGearRental => InternationalString.T("Gear rental per day", "Ausrüstungsmiete pro Tag");
+	public static string DailyGearRentalPacking => InternationalString.T("Gear rental per day with packing", "Ausrüstungsmiete pro Tag mit Packen");
+}

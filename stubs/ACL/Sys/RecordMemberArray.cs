@@ -1,8 +1,16 @@
 // Stand-in for the maker's framework (ACL.Sys): an array member of a record that compares by its items.
 using System.Collections;
+using System.Runtime.CompilerServices;
 
 namespace ACL.Sys;
 
+/// <summary>Builds a <see cref="RecordMemberArray{T}"/> from a collection expression (<c>[]</c>, <c>[a, .. b]</c>).</summary>
+public static class RecordMemberArray
+{
+	public static RecordMemberArray<T> Create<T>(ReadOnlySpan<T> items) => new(items.ToArray());
+}
+
+[CollectionBuilder(typeof(RecordMemberArray), nameof(RecordMemberArray.Create))]
 public class RecordMemberArray<T> : IReadOnlyList<T>, IEquatable<RecordMemberArray<T>>
 {
 	readonly T[] Items;

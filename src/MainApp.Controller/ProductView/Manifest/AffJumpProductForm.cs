@@ -12,7 +12,7 @@ using BC.OrderItems;
 using BC.Products;
 using BC.Tandem;
 using BC.Webshop;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.ProductView.LanguageTandem;
 using MainApp.Controller.ProductView.Webshop;
 using MainApp.Webshop.Controller.Backend;

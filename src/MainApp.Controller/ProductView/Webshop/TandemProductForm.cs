@@ -9,7 +9,7 @@ using ACL.Units;
 using BC.Location;
 using BC.PermissionSystem;
 using MainApp.Billing.Controller;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.Functions;
 using MainApp.Webshop.Controller.Backend;
 using ACL.UI.React;

@@ -13,7 +13,7 @@ using BC.OrderItems;
 using BC.Products;
 using BC.Webshop;
 using BC.Billing.ProductCatalog;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Webshop.Controller.Backend;
 using ACL.UI.React;
 

@@ -3,7 +3,7 @@ using ACL.MUI;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using BC.Billing.Order;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.OrderItems;

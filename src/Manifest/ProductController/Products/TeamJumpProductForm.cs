@@ -4,7 +4,7 @@ using ACL.MUI.Form;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using Tr = BC.Tr;
 
 

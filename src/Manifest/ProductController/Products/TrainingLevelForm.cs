@@ -6,7 +6,7 @@ using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.OrderItems;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.ProductView.Webshop;
 using T = ACL.MUI.T;
 using Tr = BC.Tr;

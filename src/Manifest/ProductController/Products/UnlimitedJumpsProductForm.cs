@@ -3,7 +3,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using BC.Billing.ProductCatalog;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.ProductView.Webshop;
 using Tr = BC.Tr;
 

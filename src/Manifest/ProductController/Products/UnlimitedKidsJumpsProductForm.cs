@@ -3,7 +3,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using BC.Billing.ProductCatalog;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Controller.ProductView.Webshop;
 using static ACL.MUI.DOM;
 using Tr = BC.Tr;
@@ -16,6 +16,14 @@ partial class UnlimitedSportJumpsProductForm : BaseProductForm<UnlimitedSportJum
 	readonly EditField<string> ProductIdentity;
 	readonly PriceForm Price;
 	readonly EditField<decimal> DepositAmount;
+
+	public UnlimitedSportJumpsProductForm(AggregateID<Product> productID, AggregateID<ProductCatalog> productCatalogID, UnlimitedSportJumpsProduct entry) : base(productID, productCatalogID, entry)
+	{
+		ProductIdentity = new EditField<string>(() => Entry.ProductIdentity, s => s, s => ProductIdentityHelper.IsUnique(s, productID));
+		Price = new PriceForm(entry.Price);
+		DepositAmount = new EditField<decimal>(() => Entry.DepositAmount, decimal.Parse);
+		RegisterForms(Price);
+	}
 
 	public UnlimitedSportJumpsProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default, productCatalogID, new UnlimitedSportJumpsProduct(ProductPrice.Zero, null, 0)
 		{

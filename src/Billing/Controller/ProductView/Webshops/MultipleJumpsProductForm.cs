@@ -13,7 +13,7 @@ using BC.Webshop.Config;
 using System;
 using System.Linq;
 using ACL.Units;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 
 namespace MainApp.Controller.ProductView.Webshop
 {

@@ -6,7 +6,7 @@ using ACL.Units;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 
 namespace MainApp.Controller.ProductView.Manifest;
 

@@ -3,7 +3,7 @@ using ACL.UI.React;
 using BC;
 using BC.Billing.ProductCatalog;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 
 namespace MainApp.Controller.ProductView.Manifest
 {

@@ -8,7 +8,7 @@ using BC;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Controller.ProductView.Manifest

@@ -4,7 +4,7 @@ using ACL.UI.React;
 using BC;
 using BC.Billing.ProductCatalog;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using MainApp.Manifest;
 using static ACL.MUI.DOM;
 

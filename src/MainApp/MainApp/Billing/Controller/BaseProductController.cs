@@ -49,7 +49,7 @@ namespace MainApp.Billing.Controller
             );
 
         public VNode RenderHeader() => DOM.Row(Styles.ItemsCenter,
-            DOM.SearchInput(Webshop.Translation.Search, Query.Query, s => Query = (SearchQuery)s),
+            DOM.SearchInput(BC.Webshop.Translation.Search, Query.Query, s => Query = (SearchQuery)s),
             DOM.CheckBox(Tr.ShowDisabled, () => ShowDisabled, b => ShowDisabled = b),
             DOM.Button(T.Add2(Tr.ProductCatalog), ButtonType.Primary, () =>
                 {
@@ -253,7 +253,7 @@ namespace MainApp.Billing.Controller
                         Projection<ProductCatalogProjection>.Instance.OrderBy(e => e.Info.Name),
                         e => DOM.Row(Styles.GapX2 & Styles.ItemsBaseline,
                             DOM.Text(e.Info.Name),
-                            e.IsDisabled ? DOM.Text(Webshop.Translation.Disabled, Styles.TextSm & Styles.TextGray400) : null,
+                            e.IsDisabled ? DOM.Text(BC.Webshop.Translation.Disabled, Styles.TextSm & Styles.TextGray400) : null,
                             today > e.Info.End ? DOM.Text(Tr.Expired, Styles.TextSm & Styles.TextGray400) : null
                         ),
                         e =>
@@ -354,7 +354,7 @@ namespace MainApp.Billing.Controller
                     ? Entry
                     : new ProductPrice(PriceDefinition.Value, TaxRateID.Value, NetAmount.Value, GrossAmount.Value);
 
-            public PriceForm(ProductPrice entry, PriceDefinitionOverride priceDefinitionMode) : base(entry)
+            public PriceForm(ProductPrice entry, PriceDefinitionOverride priceDefinitionMode = PriceDefinitionOverride.NoOverride) : base(entry)
             {
                 var oldPrice = Entry.GetCurrentPrice(priceDefinitionMode);
 
@@ -388,7 +388,7 @@ namespace MainApp.Billing.Controller
                         ApplyGrossToNet(value);
                         break;
                     default:
-                        BC.Log.Error("should never be hit", (decimal _) => { });
+                        Log.Error("should never be hit", (decimal _) => { });
                         break;
                 }
 
