@@ -1,6 +1,7 @@
 namespace BC.Products
 {
 	using ACL.ES;
+	using ACL.Sys;
 	using ACL.Units;
 	using BC.Billing.ExpirationDate;
 	using BC.Billing.Order;
@@ -52,14 +53,14 @@ namespace BC.Products
 	}
 
 	/// <summary>A tandem jump, priced by altitude, with its camera package group, locations and voucher kinds.</summary>
-	public record JumpProductInfo(ProductInfo ProductInfo, string ProductIdentity, AltitudePrice[] Altitudes, AggregateID<PackageGroup> PackageGroupID,
-		decimal DepositAmount, AggregateID<LocationAggregate>[] Locations, VoucherType[] VoucherTypes, ExpirationDates ExpirationDates,
-		TandemLevel TandemLevel, IRestriction[] Restrictions)
+	public record JumpProductInfo(ProductInfo ProductInfo, string ProductIdentity, RecordMemberArray<AltitudePrice> Altitudes, AggregateID<PackageGroup> PackageGroupID,
+		decimal DepositAmount, RecordMemberArray<AggregateID<LocationAggregate>> Locations, RecordMemberArray<VoucherType> VoucherTypes, ExpirationDates ExpirationDates,
+		TandemLevel TandemLevel, RecordMemberArray<IRestriction> Restrictions)
 		: Product(ProductInfo), IIdentityProduct, IDepositProduct;
 
 	/// <summary>Wind-tunnel flights: a number of rounds of a duration, priced per kind of minute.</summary>
 	public record TunnelProductInfo(ProductInfo ProductInfo, string ProductIdentity, int NumberOfRounds, TimeSpan RoundDuration,
-		AggregateID<LocationAggregate>[] Locations, TunnelTypePrice[] Prices)
+		RecordMemberArray<AggregateID<LocationAggregate>> Locations, RecordMemberArray<TunnelTypePrice> Prices)
 		: Product(ProductInfo), IIdentityProduct
 	{
 		public TunnelProductInfo() : this(new ProductInfo(), null, 1, TimeSpan.FromMinutes(1), [], []) { }

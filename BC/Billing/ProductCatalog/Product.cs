@@ -52,7 +52,7 @@ namespace BC.Billing.ProductCatalog
 	public record PremiumPrice(string Premium, ProductPrice Price);
 
 	/// <summary>What every product has: title, description, the products sold with it, when it can be sold, whether discounts apply.</summary>
-	public record ProductInfo(LocalizableString Title, LocalizableString Description, AggregateID<Product>[] SubProducts, DateOnly Begin, DateOnly End, bool UnDiscountable)
+	public record ProductInfo(LocalizableString Title, LocalizableString Description, RecordMemberArray<AggregateID<Product>> SubProducts, DateOnly Begin, DateOnly End, bool UnDiscountable)
 	{
 		public ProductInfo() : this(null, null, [], default, default, false) { }
 	}
@@ -72,35 +72,35 @@ namespace BC.Billing.ProductCatalog
 	public record TrainingJumpPrice(int Quantity, string FullName, TrainingLevelType TrainingLevelType, ProductPrice Price);
 
 	/// <summary>A course of training jumps, priced per level; <see cref="ReducedPrice"/> overrides the sum when set.</summary>
-	public abstract record TrainingJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, IRestriction[] Restrictions)
+	public abstract record TrainingJumpProduct(RecordMemberArray<TrainingJumpPrice> JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, RecordMemberArray<IRestriction> Restrictions)
 		: Product, IIdentityProduct, IDepositProduct;
 
 	/// <summary>Accelerated freefall training.</summary>
-	public record AffJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, VoucherType[] VoucherTypes, ExpirationDates ExpirationDates, IRestriction[] Restrictions)
+	public record AffJumpProduct(RecordMemberArray<TrainingJumpPrice> JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, RecordMemberArray<VoucherType> VoucherTypes, ExpirationDates ExpirationDates, RecordMemberArray<IRestriction> Restrictions)
 		: TrainingJumpProduct(JumpPrices, ReducedPrice, ProductIdentity, DepositAmount, Restrictions);
 
 	/// <summary>The training jumps of a future tandem instructor.</summary>
-	public record TandemInstructorTrainingJumpProduct(TrainingJumpPrice[] JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, IRestriction[] Restrictions)
+	public record TandemInstructorTrainingJumpProduct(RecordMemberArray<TrainingJumpPrice> JumpPrices, ProductPrice ReducedPrice, string ProductIdentity, decimal DepositAmount, RecordMemberArray<IRestriction> Restrictions)
 		: TrainingJumpProduct(JumpPrices, ReducedPrice, ProductIdentity, DepositAmount, Restrictions);
 
 	/// <summary>A block of <see cref="Quantity"/> jump tickets, priced by altitude, with premiums.</summary>
-	public abstract record BlockTicketProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity) : Product;
+	public abstract record BlockTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : Product;
 
-	public record SportJumpProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity, string ProductIdentity)
+	public record SportJumpProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity, string ProductIdentity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
 
-	public record SpecialtyJumpProduct(string SpecialtyJump, AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity, string ProductIdentity)
+	public record SpecialtyJumpProduct(string SpecialtyJump, RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity, string ProductIdentity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
 
-	public record PersonalTeamTicketProduct(AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity)
+	public record PersonalTeamTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
 
 	/// <summary>Tickets for a whole team of <see cref="TeamSize"/> members.</summary>
-	public record TeamTicketProduct(int TeamSize, AltitudePrice[] AltitudePrices, PremiumPrice[] PremiumPrices, int Quantity)
+	public record TeamTicketProduct(int TeamSize, RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
 
 	/// <summary>A seat for an observer riding along, of a configured observer type.</summary>
-	public record ObserverProduct(string ObserverType, PremiumPrice[] PremiumPrices, int Quantity) : Product;
+	public record ObserverProduct(string ObserverType, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : Product;
 
 	/// <summary>A product sold at one fixed price.</summary>
 	public abstract record FixedPriceProduct(ProductPrice Price) : Product;
@@ -121,8 +121,8 @@ namespace BC.Billing.ProductCatalog
 
 	/// <summary>Several tandem jumps sold together ("two for one").</summary>
 	public record MultipleJumpsProductInfo(ProductInfo ProductInfo, string ProductIdentity, ProductPrice OverrideTotalAmount, decimal DepositAmount,
-		AggregateID<Location.Location>[] Locations, ExpirationDates ExpirationDates, VoucherType OverrideVoucherType, SubTandemProduct[] SubProducts,
-		Altitude? OverrideAltitude, IRestriction[] Restrictions)
+		RecordMemberArray<AggregateID<Location.Location>> Locations, ExpirationDates ExpirationDates, VoucherType OverrideVoucherType, RecordMemberArray<SubTandemProduct> SubProducts,
+		Altitude? OverrideAltitude, RecordMemberArray<IRestriction> Restrictions)
 		: Product(ProductInfo), IIdentityProduct, IDepositProduct;
 
 	public enum TunnelMinuteType { OffPeak, Peak }
@@ -130,11 +130,11 @@ namespace BC.Billing.ProductCatalog
 	public record TunnelTypePrice(TunnelMinuteType Type, ProductPrice Price);
 
 	/// <summary>A choice a customer makes when buying a product (e.g. a size), each manifestation with its surcharge.</summary>
-	public record ProductCharacteristic(Guid ID, LocalizableString Title, ProductCharacteristicSurcharge[] Surcharges);
+	public record ProductCharacteristic(Guid ID, LocalizableString Title, RecordMemberArray<ProductCharacteristicSurcharge> Surcharges);
 
 	public record ProductCharacteristicSurcharge(LocalizableString Title, ProductPrice Surcharge);
 
-	public record ProductCharacteristicsInfo(ProductCharacteristic[] Characteristics);
+	public record ProductCharacteristicsInfo(RecordMemberArray<ProductCharacteristic> Characteristics);
 
 	public interface ICharacteristicsProduct
 	{
