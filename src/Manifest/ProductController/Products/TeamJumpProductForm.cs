@@ -19,6 +19,11 @@ class TeamJumpProductForm : BlockTicketProductForm<TeamTicketProduct>
 		TeamSize = new EditField<int>(()=>Entry.TeamSize, int.Parse, ErroneousState.NoLower1Number);
 	}
 
+	public TeamJumpProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default, productCatalogID, new TeamTicketProduct(1, [], [], 1)
+	{
+		ProductInfo = new ProductInfo()
+	}) { }
+
 	protected override string TypeTranslation => Tr.TeamTicket;
 	protected override ACL.UI.React.VNode RenderExtraFields()
 	{

@@ -30,6 +30,11 @@ namespace MainApp.Controller.ProductView.Manifest
             RegisterForms(PremiumPrices);
         }
 
+        public ObserverProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,
+            productCatalogID, new ObserverProduct(null, [], 1) { ProductInfo = new ProductInfo() })
+        {
+        }
+
         protected override string TypeTranslation => Tr.Observer;
 
         protected override VNode RenderSpecificFields()

@@ -12,6 +12,11 @@ namespace MainApp.Controller.ProductView.Manifest
         {
         }
 
+        public PersonalTeamJumpProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,
+            productCatalogID, new PersonalTeamTicketProduct([], [], 1) { ProductInfo = new ProductInfo() })
+        {
+        }
+
         protected override string TypeTranslation => Tr.PersonalTeamTicket;
 
         protected override PersonalTeamTicketProduct GetCurrentProduct() => new(

@@ -26,6 +26,11 @@ namespace MainApp.Controller.ProductView.Manifest
                 s => ProductIdentityHelper.IsUnique(s, productID));
         }
 
+        public SpecialtyJumpProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,
+            productCatalogID, new SpecialtyJumpProduct(null, [], [], 1, null) { ProductInfo = new ProductInfo() })
+        {
+        }
+
         protected override string TypeTranslation => Tr.SpecialtyJump;
 
         protected override VNode RenderExtraFields()

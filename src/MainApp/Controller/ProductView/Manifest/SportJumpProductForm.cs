@@ -20,6 +20,11 @@ namespace MainApp.Controller.ProductView.Manifest
                 s => ProductIdentityHelper.IsUnique(s, productID));
         }
 
+        public SportJumpProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,
+            productCatalogID, new SportJumpProduct([], [], 1, null) { ProductInfo = new ProductInfo() })
+        {
+        }
+
         protected override string TypeTranslation => Tr.SportJump;
 
         protected override VNode RenderExtraFields() =>
