@@ -107,7 +107,7 @@ namespace BC.Package.PackageGroup
 		static void CheckPrices(IEnumerable<ProductPrice> prices)
 		{
 			Check(prices.All(p => p != null), Tr.PackagePriceMissing);
-			Check(prices.All(p => p.Net >= 0 && p.Gross >= 0), Tr.PackagePriceNegative);
+			Check(prices.All(p => p.NetAmount >= 0 && p.GrossAmount >= 0), Tr.PackagePriceNegative);
 		}
 
 		void On(PackageGroupCreated e) => (Exists, IsCameraOptionGroup) = (true, e.Info is CameraOptionGroupInfo);

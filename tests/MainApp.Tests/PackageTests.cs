@@ -35,7 +35,7 @@ public class PackageTests
 		Click(render, "Apply");
 		var group = Assert.Single(PackageGroupProjection.Instance);
 		var price = Assert.Single(group.PackageGroupInfo.PackagePrices);
-		Assert.Equal(("Standard", package.PackageID, 49m), ((string)group.PackageGroupInfo.Name, price.PackageID, price.Price.Gross));
+		Assert.Equal(("Standard", package.PackageID, 49m), ((string)group.PackageGroupInfo.Name, price.PackageID, price.Price.GrossAmount));
 		Assert.True(Shows(render(), "Standard"));
 
 		Click(render, "Disable"); // the group's, the last in the list
@@ -47,7 +47,7 @@ public class PackageTests
 		Assert.Equal(("Gold", false, new PhotoVideoInfo(false, true)), ((string)package.PackageInfo.Name, package.IsDisabled, package.PackageInfo.OutsideCam));
 		group = Assert.Single(PackageGroupProjection.Instance);
 		price = Assert.Single(group.PackageGroupInfo.PackagePrices);
-		Assert.Equal(("Standard", true, package.PackageID, 49m), ((string)group.PackageGroupInfo.Name, group.IsDisabled, price.PackageID, price.Price.Gross));
+		Assert.Equal(("Standard", true, package.PackageID, 49m), ((string)group.PackageGroupInfo.Name, group.IsDisabled, price.PackageID, price.Price.GrossAmount));
 	}
 
 	[Fact]

@@ -4,7 +4,7 @@ using ACL.MUI.Form;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using Tr = BC.Tr;
 
 
@@ -18,6 +18,11 @@ class TeamJumpProductForm : BlockTicketProductForm<TeamTicketProduct>
 	{
 		TeamSize = new EditField<int>(()=>Entry.TeamSize, int.Parse, ErroneousState.NoLower1Number);
 	}
+
+	public TeamJumpProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default, productCatalogID, new TeamTicketProduct(1, [], [], 1)
+	{
+		ProductInfo = new ProductInfo()
+	}) { }
 
 	protected override string TypeTranslation => Tr.TeamTicket;
 	protected override ACL.UI.React.VNode RenderExtraFields()

@@ -8,7 +8,7 @@ using BC;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using MainApp.Billing.Controller.BaseProductController;
+using static MainApp.Billing.Controller.BaseProductController;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Controller.ProductView.Manifest
@@ -28,6 +28,11 @@ namespace MainApp.Controller.ProductView.Manifest
             Quantity = new EditField<int>(() => Entry.Quantity, int.Parse, ErroneousState.NoLower1Number);
 
             RegisterForms(PremiumPrices);
+        }
+
+        public ObserverProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,
+            productCatalogID, new ObserverProduct(null, [], 1) { ProductInfo = new ProductInfo() })
+        {
         }
 
         protected override string TypeTranslation => Tr.Observer;
