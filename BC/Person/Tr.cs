@@ -42,4 +42,21 @@ public static partial class Tr
 	public static string GearUnknown => InternationalString.T("Unknown gear", "Unbekannte Ausrüstung");
 	public static string GearNeedsPerson => InternationalString.T("Gear needs a person", "Ausrüstung braucht eine Person");
 	public static string RigNeedsName => InternationalString.T("A rig needs a name or a code", "Ein Fallschirm braucht einen Namen oder einen Code");
+	public static string ShowMore => InternationalString.T("Show more", "Mehr anzeigen");
+	public static string ShowLess => InternationalString.T("Show less", "Weniger anzeigen");
+	public static string ReverseSortDirection => InternationalString.T("Reverse order", "Umgekehrte Reihenfolge");
+	public static string Permit => InternationalString.T("Permit", "Berechtigung");
+	public static string ExpirationDate => InternationalString.T("Expiration date", "Ablaufdatum");
+	public static string Issue => InternationalString.T("Issue", "Ausstellen");
+	public static string Change => InternationalString.T("Change", "Ändern");
+	public static string MinStudentWeight => InternationalString.T("Min. student weight", "Min. Schülergewicht");
+	public static string MaxStudentWeight => InternationalString.T("Max. student weight", "Max. Schülergewicht");
+	public static string HandycamCertified => InternationalString.T("Handycam certified", "Handycam-zertifiziert");
+	public static string Voided => InternationalString.T("Voided", "Entwertet");
+	public static string Expired => InternationalString.T("Expired", "Abgelaufen");
+	public static string Void => InternationalString.T("Void", "Entwerten");
+	public static string BlockManifesting => InternationalString.T("Block manifesting", "Manifestieren sperren");
+	public static string Reason => InternationalString.T("Reason", "Grund");
+	public static string LastJumpDate => InternationalString.T("Last jump date", "Letzter Sprung");
+	public static string LastTandemInstructorDate => InternationalString.T("Last tandem instructor date", "Letzter Sprung als Tandempilot");
 }

@@ -15,7 +15,8 @@ public partial class DOM
 	public static VNode DangerText(object? text) => Text(text, BasicStyles.DangerText);
 	public static VNode SuccessText(object? text) => Text(text, BasicStyles.SuccessText);
 	public static VNode InfoText(object? text) => Text(text, BasicStyles.InfoText);
-	public static VNode AttentionText(object? text) => Text(text, BasicStyles.AttentionText);
+	/// <summary>Its text parameter is named <c>_</c>, as callers name it.</summary>
+	public static VNode AttentionText(object? _) => Text(_, BasicStyles.AttentionText);
 	/// <summary>Markup written into the page as it is.</summary>
 	public static VNode RawCode(string html) => new VNode("div").WithRawHtml(html);
 

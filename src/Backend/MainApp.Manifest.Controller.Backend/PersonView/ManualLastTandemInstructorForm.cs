@@ -4,7 +4,7 @@ using ACL.MUI;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.UI.React;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person;
 using BC.Person.Command;
 using BC;

@@ -9,7 +9,7 @@ using ACL.UI.React;
 using ACL.Units;
 using BC;
 using BC.Manifest.Config;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person;
 using BC.Permit;
 using BC.Permit.Command;

@@ -8,7 +8,7 @@ using ACL.MUI;
 using ACL.UI.React;
 using BC;
 using BC.Manifest.Person;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person.Command;
 using static ACL.MUI.DOM;
 

@@ -7,7 +7,7 @@ using ACL.Units;
 using BC;
 using BC.Manifest.Config;
 using BC.Manifest.Person;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person.Command;
 using static ACL.MUI.BasicStyles;
 using static ACL.MUI.DOM;

@@ -4,7 +4,7 @@ using ACL.UI.React;
 using BC;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Manifest.Ticket;
 using BC.Person;
 using MainApp.Manifest.Helpers;

@@ -1,7 +1,7 @@
 using ACL.ES;
 using ACL.UI.React;
 using BC.Manifest.Config;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person;
 using BC.Person.Command;
 using System;

@@ -3,7 +3,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.NUI;
 using BC;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person;
 using BC.Person.Command;
 

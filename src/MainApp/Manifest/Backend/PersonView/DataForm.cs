@@ -5,7 +5,7 @@ using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI;
-using BC.Manifest.Person.PersonProjection;
+using static BC.Manifest.Person.PersonProjection;
 using BC.Person;
 using BC.Person.Command;
 

@@ -7,6 +7,7 @@ using BC.Person.Command;
 using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
 using ACL.MUI;
+using BC;
 
 namespace MainApp.Manifest.Controller.Backend;
 
