@@ -30,8 +30,8 @@ public sealed class T
 	public static string MustNotBeNegative => Tr("Must not be negative", "Darf nicht negativ sein");
 	public static string MustBeGreaterThan0 => Tr("Must be greater than 0", "Muss größer als 0 sein");
 	public static string InvalidEmail => Tr("Invalid e-mail address", "Ungültige E-Mail-Adresse");
-	public static string DateInPast => Tr("The date is in the past", "Das Datum liegt in der Vergangenheit");
-	public static string DateInFuture => Tr("The date is in the future", "Das Datum liegt in der Zukunft");
+	public static string DateInPast => Tr("The date must not lie in the future", "Das Datum darf nicht in der Zukunft liegen");
+	public static string DateInFuture => Tr("The date must not lie in the past", "Das Datum darf nicht in der Vergangenheit liegen");
 	public static string Add => Tr("Add", "Hinzufügen");
 	public static string AddEvent => Tr("Add event", "Veranstaltung hinzufügen");
 	public static string AdditionalDetail => Tr("Additional detail", "Zusatzangabe");
