@@ -1,0 +1,62 @@
+using ACL.MUI;
+using ACL.UI.React;
+using BC.Config.Command;
+using BC.License;
+using BC.Manifest.Config;
+using BC.Manifest.Person;
+using MainApp.Manifest.Controller.Backend.PersonView;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>The persons screen: a person is added with a licence, found by the search and read back after a restart.</summary>
+public class PersonControllerTests
+{
+	[Fact]
+	public void AddPersonWithLicense_FindBySearch_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(new LicensesAndPermitsConfigInfo([LicenseType.LicenseA], null, null, new())));
+		var controller = new PersonController();
+		Func<VNode> render = () => DOM.Div(controller.RenderHeader(), controller.Render());
+
+		Click(render, "Add");
+		Type(render, "First name", "Lena");
+		Type(render, "Last name", "Adler");
+		Click(render, "Add");
+		var person = Assert.Single(PersonProjection.Instance);
+		Assert.Equal("Lena Adler", person.FirstNameLastName);
+
+		Click(render, "Licenses");
+		Click(render, "A license");
+		Type(render, "License number", "A-4711");
+		Type(render, "Expiration date", "2099-12-31");
+		Click(render, "Issue");
+		var license = LicenseProjection.Instance[person.PersonID]!.GetLicense(LicenseType.LicenseA)!;
+		Assert.Equal(("A-4711", new DateOnly(2099, 12, 31)), (license.LicenseInfo.LicenseNumber, license.LicenseInfo.ExpirationDate));
+
+		var search = All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Search");
+		search.Change!("vogel");
+		Assert.False(Shows(render(), "Lena Adler"));
+		search.Change!("adler");
+		Assert.True(Shows(render(), "Lena Adler"));
+
+		store.Open();
+		person = Assert.Single(PersonProjection.Instance);
+		Assert.Equal(("Lena", "Adler"), (person.Info.FirstName, person.Info.LastName));
+		Assert.True(LicenseProjection.Instance[person.PersonID]!.HasLicense(LicenseType.LicenseA));
+	}
+
+	[Fact]
+	public void PersonWithoutName_IsRefused()
+	{
+		using var store = new TestStore();
+		var controller = new PersonController();
+		Func<VNode> render = () => DOM.Div(controller.RenderHeader(), controller.Render());
+
+		Click(render, "Add");
+		Type(render, "Organization", "Aeroclub");
+		Click(render, "Add");
+		Assert.Empty(PersonProjection.Instance);
+	}
+}
