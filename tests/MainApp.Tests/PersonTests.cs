@@ -62,6 +62,25 @@ public class PersonTests
 	}
 
 	[Fact]
+	public void Login_CreatedOnLoginTab_IsLinkedAfterRestart()
+	{
+		using var store = new TestStore();
+		var id = Register(store, "Anna", "Berg");
+		var form = new UserForm(PersonProjection.Instance[id]!);
+
+		Type(form.Render, "Name", "anna.berg");
+		Type(form.Render, "Password", "Geheim-2024!");
+		Type(form.Render, "Repeat password", "Geheim-2024!");
+		Click(form.Render, "Apply");
+		var userID = PersonProjection.Instance[id]!.UserID;
+		Assert.NotEqual(default, userID);
+
+		store.Open();
+		Assert.Equal(userID, PersonProjection.Instance[id]!.UserID);
+		Assert.Equal(id, PersonProjection.Instance[userID]!.PersonID);
+	}
+
+	[Fact]
 	public void WrongContactData_IsRefusedAndShown()
 	{
 		using var store = new TestStore();
