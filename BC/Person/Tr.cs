@@ -93,4 +93,8 @@ public static partial class Tr
 	public static string GoToCheckout => InternationalString.T("Go to checkout", "Zur Kasse");
 	public static string ReserveRepackDate => InternationalString.T("Reserve repack date", "Packdatum der Reserve");
 	public static string ReserveExpiresOn => InternationalString.T("Reserve expires on", "Reserve läuft ab am");
+	public static string NoLastJumpDate => InternationalString.T("No last jump known", "Kein letzter Sprung bekannt");
+	public static string DaysSinceLastJump(int days) => string.Format(InternationalString.T("{0} days since the last jump", "{0} Tage seit dem letzten Sprung"), days);
+	public static string NoUspaLicense => InternationalString.T("No USPA license", "Keine USPA-Lizenz");
+	public static string ReservePackingDateNotFoundOrExpired => InternationalString.T("The reserve's packing date is missing or expired", "Das Packdatum der Reserve fehlt oder ist abgelaufen");
 }

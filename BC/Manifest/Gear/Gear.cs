@@ -14,8 +14,11 @@ namespace BC.Manifest.Gear
 
 	public record RentalInfo(GearRentalPaymentType PaymentType) : IGearInfo;
 
-	/// <summary>A rig of the person's own; its reserve was last packed on <see cref="ReserveRepackDate"/>.</summary>
-	public record PersonalParachuteInfo(string Name, string Code, DateOnly ReserveRepackDate, DateOnly AadServiceDate) : IGearInfo;
+	/// <summary>A parachute whose reserve was last packed on <see cref="ReserveRepackDate"/> (the manifest checks it against the reserve's expiration).</summary>
+	public abstract record ParachuteInfo(DateOnly ReserveRepackDate) : IGearInfo;
+
+	/// <summary>A rig of the person's own.</summary>
+	public record PersonalParachuteInfo(string Name, string Code, DateOnly ReserveRepackDate, DateOnly AadServiceDate) : ParachuteInfo(ReserveRepackDate);
 
 	public class Gear : Aggregate
 	{
