@@ -18,14 +18,22 @@ namespace BC.Person
 		string Nickname, Gender Gender, DateOnly DateOfBirth, string Organization, string Remark);
 
 	/// <summary>One postal address of a person; <see cref="AddressID"/> tells it apart from his others.</summary>
-	public record struct AddressInfo(AggregateID<AddressInfo> AddressID, AddressKind Kind, string StreetAddress, string Company, string ZipCode,
-		string City, string Region, string Country, string AdditionalDetail, decimal Latitude, decimal Longitude);
+	public record AddressInfo(AggregateID<AddressInfo> AddressID, AddressKind Kind, string StreetAddress, string Company, string ZipCode,
+		string City, string Region, string Country, string AdditionalDetail, decimal Latitude, decimal Longitude)
+	{
+		/// <summary>An empty address, to compare with one taken over from a waiver.</summary>
+		public AddressInfo() : this(default, default, null, null, null, null, null, null, null, 0, 0) { }
+	}
 
 	public record PhoneNumberInfo(AggregateID<PhoneNumberInfo> PhoneNumberID, PhonenumberKind Kind, string Number);
 
 	public record EmailAddressInfo(AggregateID<EmailAddressInfo> EmailAddressID, EmailAddressKind Kind, string Address);
 
-	public record struct EmergencyContactInfo(AggregateID<EmergencyContactInfo> EmergencyContactID, string Name, string PhoneNumber);
+	public record EmergencyContactInfo(AggregateID<EmergencyContactInfo> EmergencyContactID, string Name, string PhoneNumber)
+	{
+		/// <summary>An empty contact, to compare with one taken over from a waiver.</summary>
+		public EmergencyContactInfo() : this(default, null, null) { }
+	}
 
 	/// <summary>A flag on a person that the manifest shows; <see cref="BlockManifesting"/> keeps him off the loads.</summary>
 	public record PersonFlagInfo(bool BlockManifesting, string Reason = null);
@@ -91,7 +99,7 @@ namespace BC.Person
 		IEnumerable<IAggregateMessage> Handle(AddAddress c)
 		{
 			CheckAlive();
-			Check(!Addresses.Contains(c.Info.AddressID.ID), Tr.AddressExists);
+			Check(c.Info != null && !Addresses.Contains(c.Info.AddressID.ID), Tr.AddressExists);
 			Check(!string.IsNullOrWhiteSpace(c.Info.StreetAddress) || !string.IsNullOrWhiteSpace(c.Info.City), Tr.AddressNeedsStreetOrCity);
 			yield return new AddressAdded(c.ID, c.Info);
 		}
@@ -99,7 +107,7 @@ namespace BC.Person
 		IEnumerable<IAggregateMessage> Handle(ChangeAddress c)
 		{
 			CheckAlive();
-			Check(Addresses.Contains(c.Info.AddressID.ID), Tr.AddressUnknown);
+			Check(c.Info != null && Addresses.Contains(c.Info.AddressID.ID), Tr.AddressUnknown);
 			Check(!string.IsNullOrWhiteSpace(c.Info.StreetAddress) || !string.IsNullOrWhiteSpace(c.Info.City), Tr.AddressNeedsStreetOrCity);
 			yield return new AddressChanged(c.ID, c.Info);
 		}
@@ -160,7 +168,7 @@ namespace BC.Person
 		IEnumerable<IAggregateMessage> Handle(AddEmergencyContact c)
 		{
 			CheckAlive();
-			Check(!EmergencyContacts.Contains(c.Info.EmergencyContactID.ID), Tr.EmergencyContactExists);
+			Check(c.Info != null && !EmergencyContacts.Contains(c.Info.EmergencyContactID.ID), Tr.EmergencyContactExists);
 			CheckEmergencyContact(c.Info);
 			yield return new EmergencyContactAdded(c.ID, c.Info);
 		}
@@ -168,7 +176,7 @@ namespace BC.Person
 		IEnumerable<IAggregateMessage> Handle(ChangeEmergencyContact c)
 		{
 			CheckAlive();
-			Check(EmergencyContacts.Contains(c.Info.EmergencyContactID.ID), Tr.EmergencyContactUnknown);
+			Check(c.Info != null && EmergencyContacts.Contains(c.Info.EmergencyContactID.ID), Tr.EmergencyContactUnknown);
 			CheckEmergencyContact(c.Info);
 			yield return new EmergencyContactChanged(c.ID, c.Info);
 		}

@@ -45,6 +45,10 @@ public class PersonTests
 		Type(address.Render, "ZIP code", "12345");
 		Type(address.Render, "City", "Sprunghausen");
 		Save(address.Render);
+		var contact = new EmergencyContactForm(new EmergencyContactEntry(id, AggregateID<EmergencyContactInfo>.Create()), _ => { }, true);
+		Type(contact.Render, "Name", "Bernd Berg");
+		Type(contact.Render, "Phone number", "0171 2222");
+		Save(contact.Render);
 
 		var person = PersonProjection.Instance[id]!;
 		Assert.Equal(("+49 170 1234567", "anna@example.org", "Sprunghausen"), (person.PhoneNumber, person.EmailAddress, person.Addresses.Single().Info?.City));
@@ -58,6 +62,7 @@ public class PersonTests
 		person = PersonProjection.Instance[id]!;
 		Assert.Equal(("Anna Berg", "+49 170 7654321", "anna@example.org", "Flugplatz 1"),
 			(person.FirstNameLastName, person.PhoneNumber, person.EmailAddress, person.Addresses.Single().Info?.StreetAddress));
+		Assert.Equal("Bernd Berg", person.EmergencyContacts.Single().Info.Name);
 		Assert.Equal(person, Assert.Single(PersonProjection.Instance.Search("berg anna")));
 	}
 

@@ -40,13 +40,13 @@ namespace BC.Manifest.Person
 			public DateTimeOffset LastChanged { get; init; }
 		}
 
-		public record AddressEntry(AggregateID<PersonAggregate> PersonID, AggregateID<AddressInfo> ID, AddressInfo? Info = null)
+		public record AddressEntry(AggregateID<PersonAggregate> PersonID, AggregateID<AddressInfo> ID, AddressInfo Info = null)
 			: DataEntry<AggregateID<AddressInfo>>(PersonID, ID);
 		public record PhoneNumberEntry(AggregateID<PersonAggregate> PersonID, AggregateID<PhoneNumberInfo> ID, PhoneNumberInfo Info = null)
 			: DataEntry<AggregateID<PhoneNumberInfo>>(PersonID, ID);
 		public record EmailAddressEntry(AggregateID<PersonAggregate> PersonID, AggregateID<EmailAddressInfo> ID, EmailAddressInfo Info = null)
 			: DataEntry<AggregateID<EmailAddressInfo>>(PersonID, ID);
-		public record EmergencyContactEntry(AggregateID<PersonAggregate> PersonID, AggregateID<EmergencyContactInfo> ID, EmergencyContactInfo? Info = null)
+		public record EmergencyContactEntry(AggregateID<PersonAggregate> PersonID, AggregateID<EmergencyContactInfo> ID, EmergencyContactInfo Info = null)
 			: DataEntry<AggregateID<EmergencyContactInfo>>(PersonID, ID);
 
 		public record PersonEntry(AggregateID<PersonAggregate> PersonID, PersonInfo Info, DateTimeOffset CreatedAt)
