@@ -96,6 +96,10 @@ public partial class DOM
 	/// <summary>A labelled text input; <paramref name="onChange"/> gets the new text.</summary>
 	public static VNode InputField(object? label, string? value, Action<string> onChange, Style? style = null) =>
 		Input(value, onChange).WithAttribute("placeholder", Str(label)).WithAttribute("title", Str(label)).WithStyle(style);
+	/// <summary>A labelled date input; <paramref name="onChange"/> gets the date entered (a text that is no date is ignored).</summary>
+	public static VNode DateInput(object? label, DateOnly value, Action<DateOnly> onChange) =>
+		Div(BasicStyles.Field, Element("label", Text(label), " ", Input(value == default ? "" : value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
+			s => { if (DateOnly.TryParseExact(s, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)) onChange(d); }, "date")));
 	public static VNode SearchInput(object? label, string? query, Action<string> onChange, Style? style = null) =>
 		Input(query, onChange, "search").WithAttribute("placeholder", Str(label)).WithStyle(style);
 
