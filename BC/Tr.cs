@@ -17,4 +17,6 @@ public static partial class Tr
 	public static string ConfigMissing => InternationalString.T("No configuration given", "Keine Konfiguration angegeben");
 	public static string ShowDisabled => InternationalString.T("Show disabled", "Deaktivierte anzeigen");
 	public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
+	public static string Expired => InternationalString.T("Expired", "Abgelaufen");
+	public static string Gear => InternationalString.T("Gear", "Ausrüstung");
 }

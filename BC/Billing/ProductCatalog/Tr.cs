@@ -28,13 +28,11 @@ public static partial class Tr
 public static partial class Tr
 {
 	public static string DoNotAllowDiscounts => InternationalString.T("Do not allow discounts", "Keine Rabatte erlauben");
-	public static string Expired => InternationalString.T("Expired", "Abgelaufen");
 	public static string Subproducts => InternationalString.T("Sub-products", "Unterprodukte");
 	public static string None => InternationalString.T("None", "Keine");
 	public static string Characteristic => InternationalString.T("Characteristic", "Merkmal");
 	public static string Manifestation => InternationalString.T("Manifestation", "Ausprägung");
 	public static string Tandem => InternationalString.T("Tandem", "Tandem");
-	public static string Gear => InternationalString.T("Gear", "Ausrüstung");
 	public static string Miscellaneous => InternationalString.T("Miscellaneous", "Sonstiges");
 	public static string Text => InternationalString.T("Text", "Text");
 	public static string SetOverridePrice => InternationalString.T("Override the total price", "Gesamtpreis überschreiben");

@@ -15,7 +15,8 @@ public partial class DOM
 	public static VNode DangerText(object? text) => Text(text, BasicStyles.DangerText);
 	public static VNode SuccessText(object? text) => Text(text, BasicStyles.SuccessText);
 	public static VNode InfoText(object? text) => Text(text, BasicStyles.InfoText);
-	public static VNode AttentionText(object? text) => Text(text, BasicStyles.AttentionText);
+	/// <summary>Its text parameter is named <c>_</c>, as callers name it.</summary>
+	public static VNode AttentionText(object? _) => Text(_, BasicStyles.AttentionText);
 	/// <summary>Markup written into the page as it is.</summary>
 	public static VNode RawCode(string html) => new VNode("div").WithRawHtml(html);
 
@@ -36,6 +37,8 @@ public partial class DOM
 	public static VNode Button(object? text, Action? onClick = null, bool enabled = true, ButtonType type = ButtonType.Primary, Size variant = Size.Normal, Style? style = null) => MakeButton(text, type, onClick, enabled, variant, [style]);
 	public static VNode Button(object? text, Func<CommandAction?> onClick, bool enabled = true, ButtonType type = ButtonType.Primary, Style? style = null) => MakeButton(text, type, Run(onClick), enabled, Size.Normal, [style]);
 	public static VNode Button(object? text, Action? action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, action, true, Size.Normal, styles);
+	/// <summary>For callers that name the command maker <c>act</c>.</summary>
+	public static VNode Button(object? text, Func<CommandAction?> act, bool enabled = true, params char[] _) => MakeButton(text, ButtonType.Primary, Run(act), enabled, Size.Normal, []);
 	/// <summary>A small delete button (✕).</summary>
 	public static VNode DeleteButton(Action onClick) => IconButton(IconButtonType.Delete, onClick, BasicStyles.DangerText);
 
@@ -94,6 +97,10 @@ public partial class DOM
 	/// <summary>A labelled text input; <paramref name="onChange"/> gets the new text.</summary>
 	public static VNode InputField(object? label, string? value, Action<string> onChange, Style? style = null) =>
 		Input(value, onChange).WithAttribute("placeholder", Str(label)).WithAttribute("title", Str(label)).WithStyle(style);
+	/// <summary>A labelled date input; <paramref name="onChange"/> gets the date entered (a text that is no date is ignored).</summary>
+	public static VNode DateInput(object? label, DateOnly value, Action<DateOnly> onChange) =>
+		Div(BasicStyles.Field, Element("label", Text(label), " ", Input(value == default ? "" : value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
+			s => { if (DateOnly.TryParseExact(s, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)) onChange(d); }, "date")));
 	public static VNode SearchInput(object? label, string? query, Action<string> onChange, Style? style = null) =>
 		Input(query, onChange, "search").WithAttribute("placeholder", Str(label)).WithStyle(style);
 
