@@ -65,6 +65,8 @@ namespace BC.Permit
 					.OrderByDescending(p => p.PermitInfo.Expiration == default ? DateOnly.MaxValue : p.PermitInfo.Expiration).FirstOrDefault();
 
 			public bool HasPermit(PermitType type, bool validOnly = true) => GetPermit(type, validOnly) != null;
+			/// <summary>His permits that are valid today (not voided, not expired).</summary>
+			public IEnumerable<PermitEntry> CurrentPermits => Permits.Values.Where(p => p.IsValid);
 			public bool HasWorkPermit => WorkPermits.Any(t => HasPermit(t));
 		}
 
