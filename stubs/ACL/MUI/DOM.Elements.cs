@@ -34,6 +34,8 @@ public partial class DOM
 	public static VNode Button(object? text, ButtonType type, Action? onClick, Size size, params Style?[] styles) => MakeButton(text, type, onClick, true, size, styles);
 	public static VNode Button(object? text, ButtonType type, Func<CommandAction?> func, bool enabled = true, Size size = Size.Normal, params Style?[] styles) => MakeButton(text, type, Run(func), enabled, size, styles);
 	public static VNode Button(object? text, ButtonType type, Func<CommandAction?> func, Style? styled) => MakeButton(text, type, Run(func), true, Size.Normal, [styled]);
+	/// <summary>For callers that name the style <c>style</c>.</summary>
+	public static VNode Button(object? text, ButtonType type, Func<CommandAction?> func, Style? style, bool enabled = true, Size size = Size.Normal) => MakeButton(text, type, Run(func), enabled, size, [style]);
 	public static VNode Button(object? text, Action? onClick = null, bool enabled = true, ButtonType type = ButtonType.Primary, Size variant = Size.Normal, Style? style = null) => MakeButton(text, type, onClick, enabled, variant, [style]);
 	public static VNode Button(object? text, Func<CommandAction?> onClick, bool enabled = true, ButtonType type = ButtonType.Primary, Style? style = null) => MakeButton(text, type, Run(onClick), enabled, Size.Normal, [style]);
 	public static VNode Button(object? text, Action? action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, action, true, Size.Normal, styles);
