@@ -11,6 +11,7 @@ using BC;
 using BC.Billing.Invoice;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
+using static BC.LoadSheet;
 using BC.Manifest.Work;
 using BC.Manifest.Work.Command;
 using BC.Package.Package;
@@ -310,6 +311,12 @@ internal partial class WorkCompensationController
          private readonly PriceEditField BasePayment;
          private readonly PriceEditField PerStudent;
 
+         public GroundSchoolForm(GroundSchoolWorkPayment entry) : base(entry, sendFeedbackEvery: false)
+         {
+            BasePayment = new(() => Entry.BasePayment, PriceInfo.MoneyRoundingFromString, ErroneousState.NoNegativeNumber);
+            PerStudent = new(() => Entry.PerStudent, PriceInfo.MoneyRoundingFromString, ErroneousState.NoNegativeNumber);
+         }
+
          public GroundSchoolWorkPayment GetInfo()
             => new(BasePayment.Value, PerStudent.Value);
 
@@ -598,6 +605,12 @@ internal partial class WorkCompensationController
          {
             private readonly EditField<RideDownType> RideDownType;
             private readonly EditField<RideDownPaymentType> RideDownPaymentType;
+
+            public RideDownPaymentEntryForm(RideDownPaymentHandlingEntry entry) : base(entry, sendFeedbackEvery: false)
+            {
+               RideDownType = new(() => Entry.RideDownType);
+               RideDownPaymentType = new(() => Entry.RideDownPaymentType);
+            }
 
             public RideDownPaymentHandlingEntry GetInfo() => GetCurrentEntry();
 
