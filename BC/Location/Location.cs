@@ -1,6 +1,9 @@
 using ACL.ES;
+using ACL.Sys;
 using BC.Location.Command;
 using BC.Location.Event;
+using BC.Billing.HolidayCalendar;
+using BC.Billing.ProductCatalog;
 
 namespace BC.Location
 {
@@ -13,11 +16,9 @@ namespace BC.Location
 		Main = Tandem
 	}
 
-	/// <summary>
-	/// Name, short name (1 to 3 letters), description and colour of a location. The location screen and the first start
-	/// also give default products and a holiday calendar: they follow as the last two members once those types exist.
-	/// </summary>
-	public record LocationInfo(string Title, string Abbreviation, string Description = null, string Color = null);
+	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>
+	public record LocationInfo(string Title, string Abbreviation, string Description = null, string Color = null,
+		RecordMemberArray<AggregateID<Product>> DefaultProducts = null, AggregateID<HolidayCalendar> HolidayCalendarID = default);
 
 	/// <summary>A place where bookings are scheduled: a drop zone or a wind tunnel. Its kind is fixed when it is opened.</summary>
 	public class Location : Aggregate

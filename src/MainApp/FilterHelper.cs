@@ -11,12 +11,10 @@ using ACL.MUI.Form;
 using static ACL.MUI.DOM;
 using static ACL.MUI.MarkerStyles;
 using static ACL.MUI.BasicStyles;
-using MainApp.Controller.Member.Pages;
 using MainApp.Controller.ProductView.Webshop;
 using BC;
 using BC.Billing.ProductCatalog;
 using BC.Webshop;
-using BC.Models.WaiverManagement.Common;
 using BC.Products;
 
 namespace MainApp;

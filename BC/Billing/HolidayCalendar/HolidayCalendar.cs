@@ -77,7 +77,10 @@ namespace BC.Billing.HolidayCalendar
 		void On(HolidayRemoved e) => Holidays.Remove(e.HolidayID);
 	}
 
-	public record HolidayCalendarEntry(AggregateID<HolidayCalendar> ID, HolidayCalendarInfo Info);
+	public record HolidayCalendarEntry(AggregateID<HolidayCalendar> ID, HolidayCalendarInfo Info) : ISearchable
+	{
+		public IEnumerable<string?> GetPropertyStrings() => [Info.Name];
+	}
 
 	public record HolidayEntry(AggregateID<HolidayCalendar> CalendarID, AggregateID<HolidayInfo> ID, HolidayInfo Info);
 
