@@ -11,9 +11,13 @@ namespace BC.Billing.Account
 		/// <summary>One movement of an account at the time it happened.</summary>
 		public record BalanceEntry(DateTimeOffset Timestamp, BalanceChangeInfo Change);
 
-		public record AccountEntry(AggregateID<Account> AccountID, IAccountOwner Owner)
+		/// <summary>An account; it stays the same object while its movements come in, so that a screen holding it sees them.</summary>
+		public class AccountEntry(AggregateID<Account> accountID, IAccountOwner owner)
 		{
-			public BalanceEntry[] Changes { get; init; } = [];
+			readonly List<BalanceEntry> Changes = new();
+
+			public AggregateID<Account> AccountID { get; } = accountID;
+			public IAccountOwner Owner { get; } = owner;
 
 			/// <summary>The sum of the movements.</summary>
 			public decimal Balance => Changes.Sum(c => c.Change.SignedAmount);
@@ -26,6 +30,8 @@ namespace BC.Billing.Account
 				Changes.Where(c => (from == default || DateOnly.FromDateTime(c.Timestamp.Date) >= from)
 				                   && (to == default || DateOnly.FromDateTime(c.Timestamp.Date) <= to))
 					.Reverse();
+
+			internal void Add(BalanceEntry change) => Changes.Add(change);
 		}
 
 		readonly Dictionary<AggregateID<Transfer>, MoneyTransferInfo> RequestedMoneyTransfers = new();
@@ -51,6 +57,6 @@ namespace BC.Billing.Account
 			AddChange(money.Recipient, new(e.Timestamp, new DebitInfo(DebitType.Transfer, money.Amount, this[money.Sender]?.Code)));
 		}
 
-		void AddChange(AggregateID<Account> id, BalanceEntry change) => Update(id, entry => entry with { Changes = [.. entry.Changes, change] });
+		void AddChange(AggregateID<Account> id, BalanceEntry change) => this[id]?.Add(change);
 	}
 }

@@ -7,4 +7,7 @@ public record PriceInfo(decimal NetAmount, decimal GrossAmount)
 {
 	/// <summary>Rounds an amount of money to cents, halves away from zero.</summary>
 	public static decimal MoneyRounding(decimal amount) => Math.Round(amount, 2, MidpointRounding.AwayFromZero);
+
+	/// <summary>An amount of money as typed, rounded to cents (declared by the accounts work for the amount fields of its forms).</summary>
+	public static decimal MoneyRoundingFromString(string amount) => MoneyRounding(decimal.Parse(amount));
 }

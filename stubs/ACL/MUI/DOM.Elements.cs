@@ -37,6 +37,8 @@ public partial class DOM
 	public static VNode Button(object? text, Action? onClick = null, bool enabled = true, ButtonType type = ButtonType.Primary, Size variant = Size.Normal, Style? style = null) => MakeButton(text, type, onClick, enabled, variant, [style]);
 	public static VNode Button(object? text, Func<CommandAction?> onClick, bool enabled = true, ButtonType type = ButtonType.Primary, Style? style = null) => MakeButton(text, type, Run(onClick), enabled, Size.Normal, [style]);
 	public static VNode Button(object? text, Action? action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, action, true, Size.Normal, styles);
+	public static VNode Button(object? text, ButtonType type, Action? action, params Style?[] styles) => MakeButton(text, type, action, true, Size.Normal, styles);
+	public static VNode Button(object? text, Func<CommandAction?> action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, Run(action), true, Size.Normal, styles);
 	/// <summary>For callers that name the command maker <c>act</c>.</summary>
 	public static VNode Button(object? text, Func<CommandAction?> act, bool enabled = true, params char[] _) => MakeButton(text, ButtonType.Primary, Run(act), enabled, Size.Normal, []);
 	/// <summary>A small delete button (✕).</summary>

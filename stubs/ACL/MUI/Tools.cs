@@ -15,10 +15,13 @@ public static class Tools
 	public static IMimeContent GetMimeContent(string fileName, byte[] bytes) =>
 		new Net.MimeContent(bytes, Net.MimeTypeMapper.GetMimeType(fileName), fileName);
 
-	/// <summary>How many days of the week lie before <paramref name="day"/> and after it, for a week starting on <paramref name="firstDay"/>.</summary>
-	public static (int daysBefore, int daysAfter) GetDayIndexInWeek(this DayOfWeek day, DayOfWeek firstDay)
+	/// <summary>
+	/// The index of <paramref name="day"/> in a week starting on <paramref name="firstDay"/> (the days before it) and the number of days
+	/// of a week, as the callers use them: the week runs from <c>day - index</c> to <c>day - index + days - 1</c>.
+	/// </summary>
+	public static (int daysBefore, int daysInWeek) GetDayIndexInWeek(this DayOfWeek day, DayOfWeek firstDay)
 	{
 		var before = ((int)day - (int)firstDay + 7) % 7;
-		return (before, 6 - before);
+		return (before, 7);
 	}
 }

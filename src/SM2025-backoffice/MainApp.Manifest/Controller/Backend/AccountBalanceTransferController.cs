@@ -16,6 +16,7 @@ using BC.Manifest.Transfer.Command;
 using BC.Person;
 using MainApp.Manifest.Controller.Frontend;
 using MainApp.Manifest.Export;
+using MainApp.Manifest.TranslationExtensions;
 
 namespace MainApp.Manifest.Controller.Backend;
 

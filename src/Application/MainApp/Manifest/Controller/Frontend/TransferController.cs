@@ -26,6 +26,8 @@ class TransferController
     private readonly AccountProjection.AccountEntry? Account;
     private readonly TicketProjection.PersonEntry? PersonTickets;
     private readonly TicketController TicketController;
+    private static TicketProjection Tickets => BC.ProjectionStore.Tickets;
+    private static TransferProjection Transfers => BC.ProjectionStore.Transfers;
 
     public TransferController(AggregateID<Person> personID)
     {
