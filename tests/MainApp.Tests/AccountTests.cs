@@ -5,7 +5,9 @@ using BC.Manifest.Transfer;
 using BC.Manifest.Transfer.Command;
 using BC.Person;
 using BC.Person.Command;
+using MainApp.Billing.Controller;
 using Ticket = BC.Manifest.Ticket.Ticket;
+using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
@@ -94,5 +96,25 @@ public class AccountTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestTransfer(AggregateID<Transfer>.Create(), new TicketTransferInfo(anna, bert, ticket))));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestTransfer(AggregateID<Transfer>.Create(), new TicketTransferInfo(anna, anna, AggregateID<Ticket>.Create()))));
 		Assert.IsType<TicketTransferInfo>(Assert.Single(TransferProjection.Instance.GetRelevantOffers(bert)).TransferInfo);
+	}
+
+	[Fact]
+	public void TipOfPayment_GoesToTheInstructorsAccount()
+	{
+		using var store = new TestStore();
+		var bert = Register(store, "Bert");
+		var tips = new TipAccountForm();
+		tips.AddAccount(bert, "Tandem guest");
+		ACL.UI.React.VNode Render() => tips.Render();
+
+		Type(Render, "Tip", "-5");
+		Assert.Empty(tips.TipCommands);
+		Type(Render, "Tip", "12.5");
+		foreach (var command in tips.TipCommands) store.Bus.Send(command);
+
+		Assert.Equal(12.5m, tips.TipAmount);
+		Assert.Equal(new DebitInfo(DebitType.Tip, 12.5m, "Tandem guest"), Assert.Single(Account(bert).GetChanges(default, default)).Change);
+		store.Open();
+		Assert.Equal(12.5m, Account(bert).Balance);
 	}
 }

@@ -12,7 +12,7 @@ using BC.Billing.Account.Command;
 using BC.Billing.Invoice;
 using BC.Manifest.Person;
 using BC.Person;
-using BC.Tr;
+using static BC.Tr;
 using BC.Webshop;
 
 namespace MainApp.Billing.Controller
