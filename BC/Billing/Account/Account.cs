@@ -17,6 +17,9 @@ namespace BC.Billing.Account
 	/// <summary>More about a movement, e.g. the work it pays.</summary>
 	public interface IAdditionalBalanceInfo { }
 
+	/// <summary>The work jump that a movement pays a staff member for (the account screen shows its day, load and kind of work).</summary>
+	public record WorkPaymentBalanceInfo(DateTimeOffset TakeOffTime, string LoadSheetCode, string WorkType) : IAdditionalBalanceInfo;
+
 	/// <summary>One movement of an account; <see cref="Amount"/> is always positive, the kind tells its direction.</summary>
 	public abstract record BalanceChangeInfo(decimal Amount, string Comment)
 	{

@@ -2,12 +2,8 @@ namespace MainApp.Manifest.Controller.Backend;
 
 using BC.Billing.Account;
 using BC.Billing.Order;
-using BC.Billing.PaymentProvider;
 using BC.OrderItems;
 using BC.Person;
-using BC.PrintJob;
-using BC.Reservation;
-using BC.User.Session;
 using ACL.ES;
 using ACL.MQ;
 using ACL.MUI;

@@ -9,12 +9,10 @@ using ACL.MUI;
 using ACL.Sys;
 using ACL.ES;
 using BC.Billing.Invoice;
-using BC.Billing.Invoice.Calculator;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
-using BC.Billing.Admin.Management.OrderStatistic;
 using MainApp.Billing.Style;
 using ACL.MQ;
 using ACL.MUI.Form;
@@ -109,11 +107,11 @@ namespace MainApp.Billing.Controller
         private class PayOutForm : Form
         {
             private readonly BaseAccountBalanceController Controller;
-            private readonly AggregateID<Account.Account> AccountID;
+            private readonly AggregateID<BC.Billing.Account.Account> AccountID;
             private readonly CashRegisterModule CashRegisterModule;
             private readonly EditField<decimal> Amount;
 
-            public PayOutForm(BaseAccountBalanceController controller, AggregateID<Account.Account> accountID, 
+            public PayOutForm(BaseAccountBalanceController controller, AggregateID<BC.Billing.Account.Account> accountID, 
                 CashRegisterModule cashRegisterModule) : base(false)
             {
                 this.Controller = controller;
