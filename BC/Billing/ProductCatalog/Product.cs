@@ -48,8 +48,6 @@ namespace BC.Billing.ProductCatalog
 		}
 	}
 
-	/// <summary>A premium (e.g. a camera or a coach) with its price, on top of a jump ticket.</summary>
-	public record PremiumPrice(string Premium, ProductPrice Price);
 
 	/// <summary>What every product has: title, description, the products sold with it, when it can be sold, whether discounts apply.</summary>
 	public record ProductInfo(LocalizableString Title, LocalizableString Description, RecordMemberArray<AggregateID<Product>> SubProducts, DateOnly Begin, DateOnly End, bool UnDiscountable)
@@ -65,6 +63,31 @@ namespace BC.Billing.ProductCatalog
 
 		public ProductInfo ProductInfo { get; set; }
 	}
+
+	public enum TunnelMinuteType { OffPeak, Peak }
+
+	public record TunnelTypePrice(TunnelMinuteType Type, ProductPrice Price);
+
+	/// <summary>A choice a customer makes when buying a product (e.g. a size), each manifestation with its surcharge.</summary>
+	public record ProductCharacteristic(Guid ID, LocalizableString Title, RecordMemberArray<ProductCharacteristicSurcharge> Surcharges);
+
+	public record ProductCharacteristicSurcharge(LocalizableString Title, ProductPrice Surcharge);
+
+	public record ProductCharacteristicsInfo(RecordMemberArray<ProductCharacteristic> Characteristics);
+
+	public interface ICharacteristicsProduct
+	{
+		ProductCharacteristicsInfo CharacteristicsInfo { get; }
+	}
+}
+
+namespace BC.Products
+{
+	using BC.Billing.ProductCatalog;
+	using BC.Billing.ExpirationDate;
+
+	/// <summary>A premium (e.g. a camera or a coach) with its price, on top of a jump ticket.</summary>
+	public record PremiumPrice(string Premium, ProductPrice Price);
 
 	public enum TrainingLevelType { Level, Freestyle, Course, AffKnowledgeTicket, AffTeaching, AffExam }
 
@@ -124,20 +147,4 @@ namespace BC.Billing.ProductCatalog
 		RecordMemberArray<AggregateID<Location.Location>> Locations, ExpirationDates ExpirationDates, VoucherType OverrideVoucherType, RecordMemberArray<SubTandemProduct> SubProducts,
 		Altitude? OverrideAltitude, RecordMemberArray<IRestriction> Restrictions)
 		: Product(ProductInfo), IIdentityProduct, IDepositProduct;
-
-	public enum TunnelMinuteType { OffPeak, Peak }
-
-	public record TunnelTypePrice(TunnelMinuteType Type, ProductPrice Price);
-
-	/// <summary>A choice a customer makes when buying a product (e.g. a size), each manifestation with its surcharge.</summary>
-	public record ProductCharacteristic(Guid ID, LocalizableString Title, RecordMemberArray<ProductCharacteristicSurcharge> Surcharges);
-
-	public record ProductCharacteristicSurcharge(LocalizableString Title, ProductPrice Surcharge);
-
-	public record ProductCharacteristicsInfo(RecordMemberArray<ProductCharacteristic> Characteristics);
-
-	public interface ICharacteristicsProduct
-	{
-		ProductCharacteristicsInfo CharacteristicsInfo { get; }
-	}
 }
