@@ -1,0 +1,10 @@
+namespace BC.Billing.Order;
+
+// Declared by the invoices work (area 8) for the unit of an invoice line; the orders work owns BC.Billing.Order and
+// may write it out (its translations, more units). At the merge its fuller copy replaces this one.
+/// <summary>The unit a quantity of an order or invoice line is counted in; <see cref="None"/> shows no unit.</summary>
+public enum UnitType
+{
+	None,
+	Pieces,
+}
