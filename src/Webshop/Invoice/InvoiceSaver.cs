@@ -9,7 +9,6 @@ using System.Threading;
 using BC.Billing.Invoice;
 using BC.Billing.Invoice.Event;
 using BC.Message.Attachment.PdfTemplate;
-using BC.Message.Attachment.PdfTemplate.MDR;
 using BC.Message.Template;
 using ACL.ES;
 using ACL.UI.React;

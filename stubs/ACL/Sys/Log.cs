@@ -7,6 +7,7 @@ public static class Log
 {
 	public static void Error(Exception e) => Write("error", e.ToString());
 	public static void Error(string message) => Write("error", message);
+	public static void Error(Exception e, string message) => Write("error", message + ": " + e);
 	/// <summary>Logs <paramref name="message"/> and gives <paramref name="fallback"/>, for use inside expressions.</summary>
 	public static T Error<T>(string message, T fallback)
 	{
