@@ -11,7 +11,7 @@ public class InvoiceTests
 	static readonly DateOnly Day = new(2026, 12, 10);
 
 	static InvoiceInfo Info(AggregateID<Order> orderID, decimal gross) =>
-		new(orderID, Day, [new InvoiceItem(LocalizableString.T("Tandem jump"), null, PriceInfo.FromGross(gross, 0.19m), 1, PriceInfo.FromGross(gross, 0.19m), UnitType.Pieces, Day)]);
+		new(orderID, Day, [new InvoiceItem(LocalizableString.T("Tandem jump"), null, new(gross / 1.19m, gross), 1, new(gross / 1.19m, gross), UnitType.Pieces, Day)]);
 
 	[Fact]
 	public void IssueTwoReverseOnce_SurvivesRestart()

@@ -15,8 +15,11 @@ namespace BC.Billing.Invoice
 		public InvoiceInfo() : this(default, default, null) { }
 
 		/// <summary>The sum of the lines' totals.</summary>
-		public PriceInfo GetAmount() => (Items ?? []).Where(i => i != null)
-			.Aggregate(PriceInfo.Zero, (sum, item) => new(sum.NetAmount + item.TotalAmount.NetAmount, sum.GrossAmount + item.TotalAmount.GrossAmount));
+		public PriceInfo GetAmount()
+		{
+			var totals = (Items ?? []).Where(i => i != null).Select(i => i.TotalAmount).ToArray();
+			return new(totals.Sum(t => t.NetAmount), totals.Sum(t => t.GrossAmount));
+		}
 	}
 
 	/// <summary>Gives the next number of an invoice number range, without gaps or duplicates.</summary>
