@@ -305,13 +305,13 @@ internal class Application : Application<Application>
 
 	void SmsCallback(SmsStatusInfo smsStatus)
 	{
-		AggregateID<Webshop.Sms.Sms> ID = new AggregateID<Webshop.Sms.Sms>(smsStatus.MessageID);
+		AggregateID<BC.Webshop.Sms.Sms> ID = new AggregateID<BC.Webshop.Sms.Sms>(smsStatus.MessageID);
 		var newState = GetSmsMessageState(smsStatus.Status);
 
-		var entry = Projection<Webshop.Sms.SmsProjection>.Instance[ID];
+		var entry = Projection<BC.Webshop.Sms.SmsProjection>.Instance[ID];
 		if(entry != null && entry.MessageState != newState)
 		{
-			Bus.Send(new Webshop.Sms.Command.SetMessageState(ID, newState));
+			Bus.Send(new BC.Webshop.Sms.Command.SetMessageState(ID, newState));
 		}
 		else
 		{
@@ -319,14 +319,14 @@ internal class Application : Application<Application>
 		}
 	}
 
-	static Webshop.Sms.MessageState GetSmsMessageState(SmsStatus status) => status switch
+	static BC.Webshop.Sms.MessageState GetSmsMessageState(SmsStatus status) => status switch
 	{
-		SmsStatus.Transmitting            => Webshop.Sms.MessageState.Transmitting,
-		SmsStatus.TransmissionImpossible  => Webshop.Sms.MessageState.TransmissionImpossible,
-		SmsStatus.TransmissionFailed      => Webshop.Sms.MessageState.TransmissionFailed,
-		SmsStatus.TransmissionUnconfirmed => Webshop.Sms.MessageState.TransmissionUnconfirmed,
-		SmsStatus.Transmitted             => Webshop.Sms.MessageState.Transmitted,
-		_                                 => Webshop.Sms.MessageState.Unknown
+		SmsStatus.Transmitting            => BC.Webshop.Sms.MessageState.Transmitting,
+		SmsStatus.TransmissionImpossible  => BC.Webshop.Sms.MessageState.TransmissionImpossible,
+		SmsStatus.TransmissionFailed      => BC.Webshop.Sms.MessageState.TransmissionFailed,
+		SmsStatus.TransmissionUnconfirmed => BC.Webshop.Sms.MessageState.TransmissionUnconfirmed,
+		SmsStatus.Transmitted             => BC.Webshop.Sms.MessageState.Transmitted,
+		_                                 => BC.Webshop.Sms.MessageState.Unknown
 	};
 
 

@@ -8,14 +8,12 @@ using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.UI.React;
 using BC.Message.Attachment.File;
-using BC.Message.Attachment.File.Commands;
 using BC.Message.Template;
 using BC.Webshop;
 using ACL.MUI;
 using ACL.Net;
 using ACL.Sys;
 using ACL.TemplateEngine;
-using MainApp.Webshop.Forms;
 using static ACL.MUI.DOM;
 using static BC.Webshop.Translation;
 

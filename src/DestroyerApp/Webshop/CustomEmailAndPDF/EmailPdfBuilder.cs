@@ -15,7 +15,6 @@ using BC.Webshop.Email;
 using BC.Webshop.EmailManualTemplate;
 using BC.Webshop.Sms;
 using MainApp.Webshop.Controller.CustomFrontends;
-using MainApp.Webshop.Controller.Util.PDF;
 using MainApp.Webshop.Invoice;
 using System;
 using System.Collections.Generic;

@@ -26,8 +26,6 @@ using BC.Webshop.Sms.Command;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static ACL.MUI.DOM;
 using ACL.UI.Manager;
-using BC.Payment.Mollie;
-using BC.Webshop.Config.Command;
 
 using static BC.Webshop.Translation;
 using System.Xml.Linq;

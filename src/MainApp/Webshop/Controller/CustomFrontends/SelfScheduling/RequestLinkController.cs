@@ -7,6 +7,7 @@ using BC.OrderItems;
 using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.SelfBooking;
+using Command = BC.Webshop.SelfBooking.Command;
 using static ACL.MUI.DOM;
 using static BC.Utils;
 
