@@ -51,7 +51,7 @@ public class MessageTests
 		Assert.Equal((MessageState.Transmitted, "+4915112345678"), (sms.MessageState, sms.Info.PhoneNumber));
 		var email = Assert.Single(EmailProjection.Instance[OrderID]);
 		Assert.Equal((emailID, true, true, "Mail not sent: no SMTP server set"), (email.EmailID, email.HasFailed, email.NeedsAttention, email.ErrorMessage));
-		Assert.Single(EmailProjection.Instance.Where(e => e.NeedsAttention));
+		Assert.Single(EmailProjection.Instance, e => e.NeedsAttention);
 	}
 
 	[Fact]
