@@ -4,6 +4,10 @@ using ACL.MUI.Form;
 using ACL.MUI;
 using ACL.UI.React;
 using static ACL.MUI.DOM;
+using BC.Billing.Order;
+using BC.Billing.Payment;
+using BC.OrderItems;
+using BC.Webshop.SelfBooking;
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 {
     public class SelfSchedulingController : Form
