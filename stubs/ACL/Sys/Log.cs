@@ -1,5 +1,4 @@
 // Stand-in for the maker's framework (ACL.Sys): the error log.
-using System.Runtime.CompilerServices;
 
 namespace ACL.Sys;
 
@@ -17,13 +16,6 @@ public static class Log
 
 	/// <summary>Logs <paramref name="message"/> and gives the default of <typeparamref name="T"/> (no result), for use inside expressions.</summary>
 	public static T Error<T>(string message) => Error(message, default(T)!);
-
-	/// <summary>Logs that a value has no translation (at the caller) and gives a placeholder text.</summary>
-	public static InternationalString MissingTranslation([CallerMemberName] string member = "", [CallerFilePath] string file = "", [CallerLineNumber] int line = 0)
-	{
-		Write("error", $"missing translation in {member} ({Path.GetFileName(file)}:{line})");
-		return InternationalString.T("(missing translation)", "(fehlende Übersetzung)");
-	}
 
 	static void Write(string level, string text) => Console.Error.WriteLine($"{DateTime.Now:O} {level}: {text}");
 }

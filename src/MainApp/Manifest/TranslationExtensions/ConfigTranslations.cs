@@ -22,7 +22,7 @@ internal static class JumperTypeTranslation
 		JumperType.TandemInstructorTrainingInstructor => Tr.TandemInstructorTrainingInstructor,
 		JumperType.TandemInstructorTrainingStudent => Tr.TandemInstructorTrainingStudent,
 		JumperType.Team => Tr.TeamJump,
-		_ => ACL.Sys.Log.MissingTranslation(),
+		_ => Log.MissingTranslation(),
 	};
 
 	public static string T(this SportjumperType type) => type switch
@@ -30,7 +30,7 @@ internal static class JumperTypeTranslation
 		SportjumperType.Discount => Tr.DiscountJumper,
 		SportjumperType.AFF => Tr.AffJumper,
 		SportjumperType.Other => Tr.OtherJumper,
-		_ => ACL.Sys.Log.MissingTranslation(),
+		_ => Log.MissingTranslation(),
 	};
 }
 
@@ -44,7 +44,7 @@ internal static class CustomTimeBarTypeTranslations
 		CustomTimeBarType.AfterCurrentTime => Tr.AfterCurrentTime,
 		CustomTimeBarType.BeforeSunset => Tr.BeforeSunset,
 		CustomTimeBarType.AfterSunset => Tr.AfterSunset,
-		_ => ACL.Sys.Log.MissingTranslation(),
+		_ => Log.MissingTranslation(),
 	};
 }
 
@@ -56,7 +56,7 @@ internal static class UsedSlotDisplayModeTranslation
 		UsedSlotDisplayMode.ShowFreeSlots => Tr.ShowFreeSlots,
 		UsedSlotDisplayMode.ShowUsedAndTotalSlots => Tr.ShowUsedAndTotalSlots,
 		UsedSlotDisplayMode.ShowFreeAndTotalSlots => Tr.ShowFreeAndTotalSlots,
-		_ => ACL.Sys.Log.MissingTranslation(),
+		_ => Log.MissingTranslation(),
 	};
 }
 
@@ -67,6 +67,6 @@ internal static class LoadViewPersonNameDisplayModeTranslation
 		LoadViewPersonNameDisplayMode.FullName => Tr.FullName,
 		LoadViewPersonNameDisplayMode.FirstLetter => Tr.FirstLetter,
 		LoadViewPersonNameDisplayMode.Hidden => Tr.Hidden,
-		_ => ACL.Sys.Log.MissingTranslation(),
+		_ => Log.MissingTranslation(),
 	};
 }
