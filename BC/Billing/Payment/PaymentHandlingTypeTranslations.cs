@@ -28,5 +28,19 @@ namespace BC.Billing.Payment
 			EnginePaymentHandlingType.ExternalService => InternationalString.T("External service", "Externer Dienst"),
 			_ => Log.MissingTranslation()
 		};
+
+		public static InternationalString T(this PaymentMethod method) => method switch
+		{
+			PaymentMethod.Undefined => InternationalString.T("Undefined", "Nicht festgelegt"),
+			PaymentMethod.Cash => InternationalString.T("Cash", "Bar"),
+			PaymentMethod.CreditCard => InternationalString.T("Credit card", "Kreditkarte"),
+			PaymentMethod.PayPal => InternationalString.T("PayPal", "PayPal"),
+			PaymentMethod.BankTransfer => InternationalString.T("Bank transfer", "Überweisung"),
+			PaymentMethod.AccountBalance => InternationalString.T("Account balance", "Kontostand"),
+			PaymentMethod.Voucher => InternationalString.T("Voucher", "Gutschein"),
+			PaymentMethod.ServiceVoucher => InternationalString.T("Service voucher", "Leistungsgutschein"),
+			PaymentMethod.ExternalService => InternationalString.T("External service", "Externer Dienst"),
+			_ => Log.MissingTranslation()
+		};
 	}
 }

@@ -1,0 +1,79 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Invoice;
+using BC.Billing.Payment.Event;
+
+namespace BC.Billing.Payment
+{
+	/// <summary>
+	/// The payments: by their id, by the provider's IDPayment (their reference number) and by order. An entry counts as paid
+	/// when its <see cref="PaymentEntry.State"/> is <see cref="PaymentState.Succeeded"/>.
+	/// </summary>
+	public class PaymentProjection : EntryProjection<PaymentProjection, Payment, PaymentProjection.PaymentEntry>
+	{
+		/// <summary>
+		/// One payment: <see cref="DateTimeOffset"/> is when it was paid (the effective date of a payment registered by hand,
+		/// the provider's report for an online one).
+		/// </summary>
+		public record PaymentEntry(AggregateID<Payment> PaymentID, PaymentInfo PaymentInfo, DateTimeOffset DateTimeOffset, PaymentState State,
+			string Remark = null, string ReferenceNumber = null, CreditCardInfo CreditCardInfo = null)
+		{
+			/// <summary>What the payment adds beyond the order's items: its tip and payment fee.</summary>
+			public PriceInfo AdditionalCost => new(
+				(PaymentInfo.Tip?.NetAmount ?? 0) + (PaymentInfo.Fee?.NetAmount ?? 0),
+				(PaymentInfo.Tip?.GrossAmount ?? 0) + (PaymentInfo.Fee?.GrossAmount ?? 0));
+
+			internal bool IsPaid => State == PaymentState.Succeeded;
+		}
+
+		readonly Dictionary<string, AggregateID<Payment>> ByReferenceNumber = new();
+		readonly Dictionary<AggregateID<Order.Order>, List<AggregateID<Payment>>> ByOrder = new();
+
+		/// <summary>The payment that the provider knows under <paramref name="idPayment"/>.</summary>
+		public PaymentEntry? this[string idPayment] =>
+			idPayment != null && ByReferenceNumber.TryGetValue(idPayment, out var id) ? this[id] : null;
+
+		/// <summary>The paid payments (and refunds) of an order, in the order they came.</summary>
+		public IEnumerable<PaymentEntry> this[AggregateID<Order.Order> orderID] =>
+			ByOrder.TryGetValue(orderID, out var ids) ? ids.Select(id => Entries[id]).Where(e => e.IsPaid).ToArray() : [];
+
+		/// <summary>What was paid on an order, less what was paid back.</summary>
+		public decimal GetPaidAmount(AggregateID<Order.Order> orderID) => this[orderID].Sum(e => e.PaymentInfo.Amount);
+
+		void Add(AggregateID<Payment> id, PaymentInfo info, DateTimeOffset timestamp, PaymentState state)
+		{
+			var date = info switch
+			{
+				ManualPaymentInfo { EffectivePaymentDate: var d } when d != default => d,
+				VoucherPaymentInfo { EffectivePaymentDate: var d } when d != default => d,
+				ServiceVoucherPaymentInfo { PaymentDate: var d } when d != default => d,
+				_ => default
+			};
+			var time = Time.ToTimeZone(timestamp);
+			if (date != default && date != DateOnly.FromDateTime(time.DateTime))
+				time = Time.ToOffset(date, TimeOnly.FromDateTime(time.DateTime));
+			Entries[id] = new(id, info, time, state, CreditCardInfo: new(null, null, null, null));
+			if (!ByOrder.TryGetValue(info.OrderID, out var ids)) ByOrder[info.OrderID] = ids = new();
+			ids.Add(id);
+		}
+
+		void On(PaymentRegistered e) => Add(e.ID, e.Payment, e.Timestamp, PaymentState.Succeeded);
+		void On(PaymentRequested e) => Add(e.ID, e.Payment, e.Timestamp, PaymentState.Open);
+		void On(RefundRequested e) => Add(e.ID, e.Refund, e.Timestamp, PaymentState.Succeeded);
+
+		void On(PaymentReferenceNumberSet e)
+		{
+			ByReferenceNumber[e.ReferenceNumber] = e.ID;
+			Update(e.ID, entry => entry with { ReferenceNumber = e.ReferenceNumber, State = PaymentState.Registered });
+		}
+
+		void On(PaymentStateSet e) => Update(e.ID, entry => entry with
+		{
+			State = e.State,
+			CreditCardInfo = e.CreditCardInfo ?? entry.CreditCardInfo,
+			DateTimeOffset = e.State == PaymentState.Succeeded ? Time.ToTimeZone(e.Timestamp) : entry.DateTimeOffset
+		});
+
+		void On(PaymentRemarkSet e) => Update(e.ID, entry => entry with { Remark = e.Remark });
+	}
+}
