@@ -19,4 +19,15 @@ public static partial class Tr
 	public static string NothingToRefund => InternationalString.T("Nothing was paid that could be refunded", "Es wurde nichts bezahlt, das zurückgezahlt werden könnte");
 	public static string RefundExceedsPaid(decimal paid) =>
 		InternationalString.T($"A refund cannot exceed what was paid ({paid:0.00})", $"Eine Rückzahlung kann nicht höher sein als bezahlt wurde ({paid:0.00})");
+
+	// the range buttons of the report date filters (Reports › Payments and the other reports)
+	public static string Today => InternationalString.T("Today", "Heute");
+	public static string ThisWeek => InternationalString.T("This week", "Diese Woche");
+	public static string ThisMonth => InternationalString.T("This month", "Dieser Monat");
+	public static string ThisYear => InternationalString.T("This year", "Dieses Jahr");
+	public static string AllTime => InternationalString.T("All time", "Gesamter Zeitraum");
+
+	// Reports › Payments
+	public static string FilterCashRegister => InternationalString.T("Filter by cash register", "Nach Kasse filtern");
+	public static string FilterPaymentMethod => InternationalString.T("Filter by payment method", "Nach Zahlungsart filtern");
 }
