@@ -37,11 +37,19 @@ public class PaymentTests
 		Assert.Contains("cannot exceed", refused.Message);
 		store.Bus.Send(new RequestRefund(AggregateID<Payment>.Create(), new RefundInfo(orderID, new CashRefund(default), 30)));
 		Assert.Equal(70m, PaymentProjection.Instance.GetPaidAmount(orderID));
+		// the manifest's order form pays an overpaid amount back as a negative cash payment
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, -70.01m, -70.01m, 0))));
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, -20, -20, 0)));
+		Assert.Equal(50m, PaymentProjection.Instance.GetPaidAmount(orderID));
+
+		var voucher = new ServiceVoucherPaymentInfo(orderID, default, "TV-1234", AggregateID<OrderItem>.Create());
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), voucher));
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), voucher)));
 
 		var before = PaymentProjection.Instance.Select(p => (p.PaymentID, p.PaymentInfo, p.State, p.ReferenceNumber, p.CreditCardInfo)).ToArray();
 		store.Open();
 		Assert.Equal(before, PaymentProjection.Instance.Select(p => (p.PaymentID, p.PaymentInfo, p.State, p.ReferenceNumber, p.CreditCardInfo)).ToArray());
 		Assert.Equal(PaymentMethod.CreditCard, PaymentProjection.Instance["idpayment-1"].PaymentInfo.PaymentMethod);
-		Assert.Equal(70m, PaymentProjection.Instance.GetPaidAmount(orderID));
+		Assert.Equal(50m, PaymentProjection.Instance.GetPaidAmount(orderID));
 	}
 }

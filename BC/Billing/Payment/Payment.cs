@@ -1,4 +1,5 @@
 using ACL.ES;
+using ACL.Sys;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Payment.Command;
@@ -48,14 +49,14 @@ namespace BC.Billing.Payment
 	/// of it <see cref="Deposit"/> as a deposit, the tip and the payment fee, the order items it pays, the cash register it went to.
 	/// </summary>
 	public abstract record PaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, decimal Deposit = 0, PriceInfo Tip = null, PriceInfo Fee = null,
-		AggregateID<OrderItem>[] OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
+		RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 	{
 		public abstract PaymentMethod PaymentMethod { get; }
 	}
 
 	/// <summary>Cash taken at the desk: <see cref="CashGiven"/> by the customer, <see cref="Change"/> given back.</summary>
 	public record CashPaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, decimal CashGiven, decimal Change, decimal Deposit = 0, PriceInfo Tip = null,
-		PriceInfo Fee = null, AggregateID<OrderItem>[] OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
+		PriceInfo Fee = null, RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 		: PaymentInfo(OrderID, Amount, Deposit, Tip, Fee, OrderItems, CashRegisterID)
 	{
 		public override PaymentMethod PaymentMethod => PaymentMethod.Cash;
@@ -63,7 +64,7 @@ namespace BC.Billing.Payment
 
 	/// <summary>Paid from the customer's account balance.</summary>
 	public record AccountBalancePaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, AggregateID<Account.Account> AccountID, decimal Deposit = 0,
-		PriceInfo Tip = null, PriceInfo Fee = null, AggregateID<OrderItem>[] OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
+		PriceInfo Tip = null, PriceInfo Fee = null, RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 		: PaymentInfo(OrderID, Amount, Deposit, Tip, Fee, OrderItems, CashRegisterID)
 	{
 		public override PaymentMethod PaymentMethod => PaymentMethod.AccountBalance;
@@ -71,7 +72,7 @@ namespace BC.Billing.Payment
 
 	/// <summary>A payment that staff record by hand (card reader, transfer, ...), on <see cref="EffectivePaymentDate"/> if given.</summary>
 	public record ManualPaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, ManualPaymentHandlingType Type, DateOnly EffectivePaymentDate = default,
-		decimal Deposit = 0, PriceInfo Tip = null, PriceInfo Fee = null, AggregateID<OrderItem>[] OrderItems = null,
+		decimal Deposit = 0, PriceInfo Tip = null, PriceInfo Fee = null, RecordMemberArray<AggregateID<OrderItem>> OrderItems = null,
 		AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 		: PaymentInfo(OrderID, Amount, Deposit, Tip, Fee, OrderItems, CashRegisterID)
 	{
@@ -86,7 +87,7 @@ namespace BC.Billing.Payment
 
 	/// <summary>Paid with (part of) the money voucher <see cref="VoucherCode"/>.</summary>
 	public record VoucherPaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, DateOnly EffectivePaymentDate, string VoucherCode, decimal Deposit = 0,
-		PriceInfo Tip = null, PriceInfo Fee = null, AggregateID<OrderItem>[] OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
+		PriceInfo Tip = null, PriceInfo Fee = null, RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 		: PaymentInfo(OrderID, Amount, Deposit, Tip, Fee, OrderItems, CashRegisterID)
 	{
 		public override PaymentMethod PaymentMethod => PaymentMethod.Voucher;
@@ -109,7 +110,7 @@ namespace BC.Billing.Payment
 
 	/// <summary>A payment through the online payment provider (or the shop's other engine types), asked for with <see cref="RequestPayment"/>.</summary>
 	public record EnginePaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, EnginePaymentHandlingType PaymentHandlingType, decimal Deposit = 0,
-		PriceInfo Tip = null, PriceInfo Fee = null, AggregateID<OrderItem>[] OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
+		PriceInfo Tip = null, PriceInfo Fee = null, RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 		: PaymentInfo(OrderID, Amount, Deposit, Tip, Fee, OrderItems, CashRegisterID)
 	{
 		public override PaymentMethod PaymentMethod => PaymentHandlingType switch
@@ -168,7 +169,12 @@ namespace BC.Billing.Payment
 			Check(c.Payment != null && c.Payment.OrderID != default, Tr.PaymentNeedsOrder);
 			Check(c.Payment is not EnginePaymentInfo and not RefundInfo, Tr.PaymentOnlyThroughProvider);
 			if (c.Payment is ServiceVoucherPaymentInfo voucher)
+			{
 				Check(!string.IsNullOrWhiteSpace(voucher.VoucherCode), Tr.VoucherCodeMissing);
+				Check(!PaymentProjection.Instance.IsVoucherRedeemed(voucher.VoucherCode), Tr.VoucherAlreadyRedeemed);
+			}
+			else if (c.Payment is CashPaymentInfo or AccountBalancePaymentInfo && c.Payment.Amount < 0)
+				CheckRefundable(c.Payment.OrderID, -c.Payment.Amount); // paid out in cash or to the account: a refund
 			else
 				Check(c.Payment.Amount > 0, Tr.PaymentMustBePositive);
 			Check(c.Payment.Deposit >= 0 && c.Payment.Deposit <= Math.Max(c.Payment.Amount, 0), Tr.DepositExceedsPayment);
@@ -213,11 +219,17 @@ namespace BC.Billing.Payment
 			Check(c.Refund != null && c.Refund.OrderID != default, Tr.PaymentNeedsOrder);
 			Check(c.Refund.RefundSpecifics != null, Tr.RefundTypeMissing);
 			Check(c.Refund.RefundAmount >= 0, Tr.PaymentMustBePositive);
-			var refundable = PaymentProjection.Instance.GetPaidAmount(c.Refund.OrderID);
-			var amount = c.Refund.RefundAmount == 0 ? refundable : c.Refund.RefundAmount;
-			Check(amount > 0, Tr.NothingToRefund);
-			Check(amount <= refundable, Tr.RefundExceedsPaid(refundable));
+			var amount = c.Refund.RefundAmount == 0 ? PaymentProjection.Instance.GetPaidAmount(c.Refund.OrderID) : c.Refund.RefundAmount;
+			CheckRefundable(c.Refund.OrderID, amount);
 			yield return new RefundRequested(c.ID, new RefundInfo(c.Refund.OrderID, c.Refund.RefundSpecifics, amount));
+		}
+
+		/// <summary>A refund of <paramref name="amount"/> must be more than nothing and at most what is paid on the order (less earlier refunds).</summary>
+		static void CheckRefundable(AggregateID<Order.Order> orderID, decimal amount)
+		{
+			var paid = PaymentProjection.Instance.GetPaidAmount(orderID);
+			Check(amount > 0 && paid > 0, Tr.NothingToRefund);
+			Check(amount <= paid, Tr.RefundExceedsPaid(paid));
 		}
 
 		void On(PaymentRegistered e) => (Exists, State) = (true, PaymentState.Succeeded);

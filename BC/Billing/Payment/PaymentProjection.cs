@@ -40,6 +40,10 @@ namespace BC.Billing.Payment
 		/// <summary>What was paid on an order, less what was paid back.</summary>
 		public decimal GetPaidAmount(AggregateID<Order.Order> orderID) => this[orderID].Sum(e => e.PaymentInfo.Amount);
 
+		/// <summary>Whether the service voucher <paramref name="code"/> has been redeemed (letter case ignored).</summary>
+		internal bool IsVoucherRedeemed(string code) => Entries.Values.Any(e =>
+			e.PaymentInfo is ServiceVoucherPaymentInfo v && string.Equals(v.VoucherCode, code?.Trim(), StringComparison.OrdinalIgnoreCase));
+
 		void Add(AggregateID<Payment> id, PaymentInfo info, DateTimeOffset timestamp, PaymentState state)
 		{
 			var date = info switch
