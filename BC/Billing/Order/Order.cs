@@ -1,9 +1,233 @@
 using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Invoice;
+using BC.Billing.Order.Command;
+using BC.Billing.Order.Event;
+using BC.Billing.ProductCatalog;
 
 namespace BC.Billing.Order
 {
-	// The order aggregate and the base of its items: written out by the orders work (issue "Domain, area 8"); other parts name them.
-	public class Order : Aggregate { }
+	/// <summary>Where an order or a change of it was made.</summary>
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External }
 
-	public abstract record OrderItem;
+	public enum OrderType { Normal, Default, Payment, Voucher }
+
+	/// <summary>More about whom an order is for, besides the contact.</summary>
+	public interface IExtraOrderInfo;
+
+	/// <summary>The order belongs to a registered person.</summary>
+	public record RegisteredPersonExtraOrderInfo(AggregateID<BC.Person.Person> Customer) : IExtraOrderInfo
+	{
+		public static RegisteredPersonExtraOrderInfo FromPersonID(AggregateID<BC.Person.Person> personID) => personID == default ? null : new(personID);
+	}
+
+	/// <summary>An order as a whole: its contact, the person it belongs to, where it was made and what for.</summary>
+	public record OrderInfo(OrderContactInfo Contact, IExtraOrderInfo ExtraInfo = null)
+	{
+		public string ExternalReference { get; init; }
+		public string Remarks { get; init; }
+		public PointOfSale PointOfSale { get; init; }
+		public OrderType OrderType { get; init; }
+	}
+
+	/// <summary>An item of an order: a product (or a free text) with its value.</summary>
+	public abstract record OrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID)
+	{
+		public string Remarks { get; init; }
+		public DateOnly? PaymentDueDate { get; init; }
+		public PointOfSale PointOfSaleForLastChange { get; init; }
+
+		/// <summary>The code printed on the item's ticket or voucher, if it has one.</summary>
+		public virtual string GetCode() => (this as ICodeOrderItem)?.Code?.Code;
+
+		/// <summary>What must be paid now: the deposit where one is asked for, else the whole value.</summary>
+		public decimal GetImmediatelyPayableAmount() => this is INeedDeposit { NeededDepositAmount: > 0 } deposit
+			? deposit.NeededDepositAmount
+			: (this as IValueOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0;
+	}
+
+	public interface IValueOrderItem
+	{
+		IValueInfo ValueInfo { get; }
+	}
+
+	public interface IIntegerQuantityOrderItem : IValueOrderItem
+	{
+		IntegerQuantityInfo QuantityInfo { get; }
+	}
+
+	/// <summary>An item that carries a code (ticket or voucher), given by the order when it is empty.</summary>
+	public interface ICodeOrderItem
+	{
+		CodeInfo Code { get; }
+		OrderItem WithCode(CodeInfo code);
+	}
+
+	public interface INeedDeposit
+	{
+		decimal NeededDepositAmount { get; }
+	}
+
+	public abstract record BaseSimpleOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo)
+		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem;
+
+	/// <summary>A product sold as it is, in a quantity.</summary>
+	public record SimpleOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo, IntegerQuantityInfo QuantityInfo)
+		: BaseSimpleOrderItem(OrderItemID, Text, ProductID, CharacteristicsInfo, ValueInfo), IIntegerQuantityOrderItem
+	{
+		public static SimpleOrderItem Default => new(default, null, default, new CharacteristicsInfo(), global::BC.Billing.Order.ValueInfo.Default, IntegerQuantityInfo.Default);
+	}
+
+	/// <summary>A product sold with a code to redeem it by.</summary>
+	public record SimpleCodeOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo, CodeInfo Code)
+		: BaseSimpleOrderItem(OrderItemID, Text, ProductID, CharacteristicsInfo, ValueInfo), ICodeOrderItem
+	{
+		public OrderItem WithCode(CodeInfo code) => this with { Code = code };
+	}
+
+	/// <summary>A voucher worth an amount of money.</summary>
+	public record MoneyVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		VoucherInfo VoucherInfo, decimal Amount)
+		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem
+	{
+		public string Description { get; init; }
+		public IValueInfo ValueInfo => new ValueInfo(PriceInfo.FromGross(Amount));
+		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;
+		public OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };
+	}
+
+	public enum ShippingMethod { Shipping, Delivery, Dispatch, Customer, Organizer }
+
+	/// <summary>The cost of sending what was ordered.</summary>
+	public record ShippingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		PriceInfo Price, ShippingMethod ShippingMethod)
+		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem
+	{
+		public IValueInfo ValueInfo => new ValueInfo(Price);
+	}
+
+	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
+	public class Order : Aggregate
+	{
+		bool Exists;
+		bool IsCanceled;
+		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
+		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
+
+		IEnumerable<IAggregateMessage> Handle(SubmitOrder c)
+		{
+			Check(!Exists, Tr.OrderExists);
+			Check(c.Info?.Contact != null, Tr.OrderNeedsContact);
+			Check(c.OrderItems is { Length: > 0 }, Tr.OrderNeedsItems);
+			Check(c.OrderItems.Select(i => i.OrderItemID).Distinct().Count() == c.OrderItems.Length, Tr.OrderItemExists);
+			foreach (var item in c.OrderItems) Validate(item);
+			var items = c.OrderItems.Select(i => GiveCode(i, c.VoucherCodeProvider)).ToArray();
+			yield return new OrderSubmitted(c.ID, c.Info, items);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ChangeOrderInfo c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(c.Info?.Contact != null, Tr.OrderNeedsContact);
+			yield return new OrderInfoChanged(c.ID, c.Info);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(AddOrderItem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(!Items.ContainsKey(c.OrderItem.OrderItemID), Tr.OrderItemExists);
+			Validate(c.OrderItem);
+			yield return new OrderItemAdded(c.ID, GiveCode(c.OrderItem, c.VoucherCodeProvider));
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderItemChange c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(Items.TryGetValue(c.OrderItem.OrderItemID, out var old) && !Cancelled.Contains(c.OrderItem.OrderItemID), Tr.OrderItemUnknown);
+			Validate(c.OrderItem);
+			var item = c.OrderItem is ICodeOrderItem { Code.IsEmpty: true } codeItem && old is ICodeOrderItem oldCode ? codeItem.WithCode(oldCode.Code) : c.OrderItem;
+			if (item != old) yield return new OrderItemChanged(c.ID, item);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderItemCancellation c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID), Tr.OrderItemUnknown);
+			if (!Cancelled.Contains(c.OrderItemID)) yield return new OrderItemCancelled(c.ID, c.OrderItemID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderCancellation c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (!IsCanceled) yield return new OrderCanceled(c.ID, c.Reason);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestCanceledOrderRestoration c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (IsCanceled) yield return new CanceledOrderRestored(c.ID);
+		}
+
+		static void Validate(OrderItem item)
+		{
+			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
+			Check(item is not IValueOrderItem v || v.ValueInfo?.Amount is { GrossAmount: >= 0 }, Tr.OrderItemAmountNegative);
+			Check(item is not IIntegerQuantityOrderItem q || q.QuantityInfo is null || q.QuantityInfo.Quantity >= 0, Tr.OrderItemAmountNegative);
+			Check(item is not MoneyVoucherOrderItem m || m.Amount > 0, Tr.MoneyVoucherNeedsAmount);
+		}
+
+		/// <summary>An item with a code gets a new one where it has none; a code given by hand must not be in use.</summary>
+		static OrderItem GiveCode(OrderItem item, VoucherCodeProvider codes)
+		{
+			if (item is not ICodeOrderItem codeItem) return item;
+			if (codeItem.Code is { IsEmpty: false } code)
+			{
+				Check(codes == null || !codes.IsInUse(code.Code, item.OrderItemID), Tr.VoucherCodeInUse);
+				return item;
+			}
+			Check(codes != null, Tr.VoucherCodeInUse);
+			return codeItem.WithCode(new CodeInfo(codes.NewCode()));
+		}
+
+		void On(OrderSubmitted e)
+		{
+			Exists = true;
+			foreach (var item in e.OrderItems) Items[item.OrderItemID] = item;
+		}
+
+		void On(OrderItemAdded e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
+		void On(OrderItemChanged e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
+		void On(OrderItemCancelled e) => Cancelled.Add(e.OrderItemID);
+		void On(OrderCanceled e) => IsCanceled = true;
+		void On(CanceledOrderRestored e) => IsCanceled = false;
+	}
+}
+
+namespace BC.Billing.Order.Command
+{
+	public record SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
+		: AggregateCommand<Order>(ID);
+	public record ChangeOrderInfo(AggregateID<Order> ID, OrderInfo Info) : AggregateCommand<Order>(ID);
+	public record AddOrderItem(AggregateID<Order> ID, OrderItem OrderItem, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
+		: AggregateCommand<Order>(ID);
+	public record RequestOrderItemChange(AggregateID<Order> ID, OrderItem OrderItem) : AggregateCommand<Order>(ID);
+	public record RequestOrderItemCancellation(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
+	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
+	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
+}
+
+namespace BC.Billing.Order.Event
+{
+	public record OrderSubmitted(AggregateID<Order> ID, OrderInfo Order, OrderItem[] OrderItems) : AggregateEvent<Order>(ID);
+	public record OrderInfoChanged(AggregateID<Order> ID, OrderInfo Order) : AggregateEvent<Order>(ID);
+	public record OrderItemAdded(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
+	public record OrderItemChanged(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
+	public record OrderItemCancelled(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
+	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
+	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

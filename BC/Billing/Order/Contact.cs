@@ -1,0 +1,28 @@
+using ACL.Sys;
+
+namespace BC.Billing.Order;
+
+/// <summary>Who an order or a voucher is for: name, e-mail, phones, address, birthday, language.</summary>
+public record ContactInfo(string FirstName, string LastName, string Company, string EMail, string Phone1, string Phone2,
+	string AddressLine1, string AddressLine2, DateOnly Birthday, string ZIP, string City, string Country, string StateRegion, Languages Language)
+{
+	/// <summary>An empty contact in <paramref name="language"/>.</summary>
+	public static ContactInfo Default(Languages language = default) => new(null, null, null, null, null, null, null, null, default, null, null, null, null, language);
+
+	/// <summary>A contact of which only name, e-mail and phone are known.</summary>
+	public static ContactInfo FromLimitedInfo(string firstName, string lastName, string eMail, string phone, Languages language)
+		=> Default(language) with { FirstName = firstName, LastName = lastName, EMail = eMail, Phone1 = phone };
+
+	/// <summary>This contact as an order's contact; <paramref name="optOutOfSms"/>: no text messages to it.</summary>
+	public OrderContactInfo ToOrderContact(bool optOutOfSms) => new(FirstName, LastName, Company, EMail, Phone1, Phone2, AddressLine1, AddressLine2,
+		Birthday, ZIP, City, Country, StateRegion, Language, optOutOfSms, null);
+}
+
+/// <summary>The contact of an order, with whether it gets text messages and the initials of who took the order.</summary>
+public record OrderContactInfo(string FirstName, string LastName, string Company, string EMail, string Phone1, string Phone2,
+	string AddressLine1, string AddressLine2, DateOnly Birthday, string ZIP, string City, string Country, string StateRegion, Languages Language,
+	bool OptOutOfSms, string Initials)
+	: ContactInfo(FirstName, LastName, Company, EMail, Phone1, Phone2, AddressLine1, AddressLine2, Birthday, ZIP, City, Country, StateRegion, Language)
+{
+	public new static OrderContactInfo Default(Languages language = default) => ContactInfo.Default(language).ToOrderContact(false);
+}

@@ -1,0 +1,138 @@
+using System.Security.Cryptography;
+using ACL.ES;
+using BC.Billing.Invoice;
+using BC.Billing.Order.Event;
+
+namespace BC.Billing.Order
+{
+	/// <summary>An item of an order as the order holds it now; <see cref="PaidAmount"/> is what payments have paid on it.</summary>
+	public record OrderItemEntry(AggregateID<Order> OrderID, OrderItem OrderItem, DateTimeOffset Submitted = default)
+	{
+		public bool IsCanceled { get; init; }
+		public decimal PaidAmount { get; init; }
+
+		public AggregateID<OrderItem> OrderItemID => OrderItem.OrderItemID;
+		public PriceInfo Amount => (OrderItem as IValueOrderItem)?.ValueInfo.Amount ?? PriceInfo.Zero;
+		public decimal UnpaidAmount => IsCanceled ? 0 : Math.Max(Amount.GrossAmount - PaidAmount, 0);
+		public bool IsPaidFully => UnpaidAmount <= 0;
+		public OrderInfo OrderInfo => GetOrderEntry()?.Order;
+
+		public OrderEntry GetOrderEntry() => OrderProjection.Instance[OrderID];
+	}
+
+	/// <summary>An order as it is now: its info, its items (cancelled ones apart), its total and what of it is unpaid.</summary>
+	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default)
+	{
+		public OrderItemEntry[] AllOrderItems { get; init; } = [];
+		public bool IsCanceled { get; init; }
+		public decimal PaidAmount { get; init; }
+
+		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
+		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
+
+		/// <summary>The sum of the items' values (net and gross), each with its discounts, fees and tax.</summary>
+		public PriceInfo TotalAmount => IsCanceled ? PriceInfo.Zero : OrderItems.Select(i => i.Amount).Sum();
+
+		public decimal UnpaidAmount => TotalAmount.GrossAmount - PaidAmount;
+
+		/// <summary>The deposits the items ask for, less what has been paid.</summary>
+		public decimal DepositAmountLeftToPay => Math.Max(OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Sum(d => d.NeededDepositAmount) - PaidAmount, 0);
+
+		public bool IsDeposit => OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Any(d => d.NeededDepositAmount > 0);
+	}
+
+	/// <summary>
+	/// All orders and their items, built from the order events. Payments feed <see cref="OrderEntry.PaidAmount"/> through
+	/// <see cref="RecordPayment"/>, which the payment events' <c>On</c> methods call (written with the payments).
+	/// </summary>
+	public class OrderProjection : EntryProjection<OrderProjection, Order, OrderEntry>
+	{
+		readonly Dictionary<AggregateID<OrderItem>, AggregateID<Order>> ItemOrders = new();
+
+		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] =>
+			ItemOrders.TryGetValue(orderItemID, out var orderID) ? this[orderID]?.AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID) : null;
+
+		/// <summary>The item whose ticket or voucher carries <paramref name="code"/> (letter case ignored).</summary>
+		public OrderItemEntry GetOrderItemByVoucherCode(string code) => string.IsNullOrWhiteSpace(code) ? null
+			: Entries.Values.SelectMany(o => o.AllOrderItems).FirstOrDefault(i => string.Equals(i.OrderItem.GetCode(), code.Trim(), StringComparison.OrdinalIgnoreCase));
+
+		/// <summary>Counts <paramref name="amount"/> as paid on the order and, in their order, on its items (a negative amount is a refund).</summary>
+		protected void RecordPayment(AggregateID<Order> orderID, decimal amount, IEnumerable<AggregateID<OrderItem>> orderItemIDs = null) => Update(orderID, order =>
+		{
+			var ids = orderItemIDs?.ToHashSet();
+			var left = amount;
+			var items = order.AllOrderItems.Select(i =>
+			{
+				if (i.IsCanceled || ids != null && !ids.Contains(i.OrderItemID) || left == 0) return i;
+				var share = left > 0 ? Math.Min(left, i.UnpaidAmount) : Math.Max(left, -i.PaidAmount);
+				left -= share;
+				return i with { PaidAmount = i.PaidAmount + share };
+			}).ToArray();
+			return order with { PaidAmount = order.PaidAmount + amount, AllOrderItems = items };
+		});
+
+		void On(OrderSubmitted e)
+		{
+			Entries[e.ID] = new(e.ID, e.Order, e.Timestamp)
+			{
+				AllOrderItems = e.OrderItems.Select(i => new OrderItemEntry(e.ID, i, e.Timestamp)).ToArray()
+			};
+			foreach (var item in e.OrderItems) ItemOrders[item.OrderItemID] = e.ID;
+		}
+
+		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order });
+
+		void On(OrderItemAdded e)
+		{
+			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, new OrderItemEntry(e.ID, e.OrderItem, e.Timestamp)] });
+			ItemOrders[e.OrderItem.OrderItemID] = e.ID;
+		}
+
+		void On(OrderItemChanged e) => Update(e.ID, o => o with
+		{
+			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItem.OrderItemID ? i with { OrderItem = e.OrderItem } : i).ToArray()
+		});
+
+		void On(OrderItemCancelled e) => Update(e.ID, o => o with
+		{
+			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItemID ? i with { IsCanceled = true } : i).ToArray()
+		});
+
+		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true });
+		void On(CanceledOrderRestored e) => Update(e.ID, o => o with { IsCanceled = false });
+	}
+
+	/// <summary>The ticket and voucher codes in use; hands out new ones that no order uses yet.</summary>
+	public class VoucherCodeProvider : Projection<VoucherCodeProvider>
+	{
+		const string Alphabet = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+		readonly Dictionary<string, AggregateID<OrderItem>> Codes = new(StringComparer.OrdinalIgnoreCase);
+		readonly HashSet<string> HandedOut = new(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>Whether another item than <paramref name="orderItemID"/> has <paramref name="code"/>.</summary>
+		public bool IsInUse(string code, AggregateID<OrderItem> orderItemID = default)
+			=> Codes.TryGetValue(code.Trim(), out var owner) && owner != orderItemID;
+
+		/// <summary>A code of eight letters and digits (no 0/O, 1/I) that no item has.</summary>
+		public string NewCode()
+		{
+			string code;
+			do code = new string(Enumerable.Range(0, 8).Select(_ => Alphabet[RandomNumberGenerator.GetInt32(Alphabet.Length)]).ToArray());
+			while (Codes.ContainsKey(code) || !HandedOut.Add(code));
+			return code;
+		}
+
+		void Add(OrderItem item)
+		{
+			if (item.GetCode() is { Length: > 0 } code) Codes[code] = item.OrderItemID;
+		}
+
+		void On(OrderSubmitted e)
+		{
+			foreach (var item in e.OrderItems) Add(item);
+		}
+
+		void On(OrderItemAdded e) => Add(e.OrderItem);
+		void On(OrderItemChanged e) => Add(e.OrderItem);
+	}
+}

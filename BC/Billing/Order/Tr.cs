@@ -1,0 +1,18 @@
+using ACL.Sys;
+
+namespace BC;
+
+public static partial class Tr
+{
+	public static string OrderExists => InternationalString.T("The order exists already", "Die Bestellung existiert bereits");
+	public static string OrderUnknown => InternationalString.T("Unknown order", "Unbekannte Bestellung");
+	public static string OrderNeedsContact => InternationalString.T("An order needs a contact", "Eine Bestellung braucht einen Kontakt");
+	public static string OrderNeedsItems => InternationalString.T("An order needs at least one item", "Eine Bestellung braucht mindestens eine Position");
+	public static string OrderCanceled => InternationalString.T("The order is cancelled", "Die Bestellung ist storniert");
+	public static string OrderItemExists => InternationalString.T("The order item exists already", "Die Position existiert bereits");
+	public static string OrderItemUnknown => InternationalString.T("Unknown order item", "Unbekannte Position");
+	public static string OrderItemNeedsID => InternationalString.T("An order item needs an ID", "Eine Position braucht eine ID");
+	public static string OrderItemAmountNegative => InternationalString.T("Price and quantity must not be negative", "Preis und Menge dürfen nicht negativ sein");
+	public static string MoneyVoucherNeedsAmount => InternationalString.T("A money voucher needs an amount above 0", "Ein Wertgutschein braucht einen Betrag über 0");
+	public static string VoucherCodeInUse => InternationalString.T("This code is in use already", "Dieser Code wird bereits verwendet");
+}
