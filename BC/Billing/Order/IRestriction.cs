@@ -4,3 +4,21 @@ namespace BC.Billing.Order;
 // work (area 8) owns this type, its IsValid members and the restriction records; at the merge its copy replaces this one.
 /// <summary>A rule that limits when a product can be booked.</summary>
 public interface IRestriction;
+
+/// <summary>The restrictions an order item took over from its product when it was booked.</summary>
+public record RestrictionInfo(IRestriction[] Restrictions)
+{
+	public RestrictionInfo() : this([]) { }
+}
+
+/// <summary>An order item that keeps the restrictions of its product.</summary>
+public interface IRestrictable
+{
+	RestrictionInfo RestrictionInfo { get; }
+}
+
+public static class RestrictionExtensions
+{
+	/// <summary>A product's restrictions as an order item keeps them.</summary>
+	public static RestrictionInfo ToInfo(this IEnumerable<IRestriction> restrictions) => new(restrictions?.ToArray() ?? []);
+}

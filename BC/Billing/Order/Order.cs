@@ -4,6 +4,7 @@ using BC.Billing.Invoice;
 using BC.Billing.Order.Command;
 using BC.Billing.Order.Event;
 using BC.Billing.ProductCatalog;
+using BC.OrderItems;
 
 namespace BC.Billing.Order
 {
@@ -14,12 +15,6 @@ namespace BC.Billing.Order
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;
-
-	/// <summary>The order belongs to a registered person.</summary>
-	public record RegisteredPersonExtraOrderInfo(AggregateID<BC.Person.Person> Customer) : IExtraOrderInfo
-	{
-		public static RegisteredPersonExtraOrderInfo FromPersonID(AggregateID<BC.Person.Person> personID) => personID == default ? null : new(personID);
-	}
 
 	/// <summary>An order as a whole: its contact, the person it belongs to, where it was made and what for.</summary>
 	public record OrderInfo(OrderContactInfo Contact, IExtraOrderInfo ExtraInfo = null)
@@ -34,7 +29,11 @@ namespace BC.Billing.Order
 	public abstract record OrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID)
 	{
 		public string Remarks { get; init; }
-		public DateOnly? PaymentDueDate { get; init; }
+		/// <summary>The item's key in an outside system it came from.</summary>
+		public string ExtKey { get; init; }
+		public DateOnly PaymentDueDate { get; init; }
+		/// <summary>The item this one was booked from, if any.</summary>
+		public IOrderItemReferral ReferralSource { get; init; }
 		public PointOfSale PointOfSaleForLastChange { get; init; }
 
 		/// <summary>The code printed on the item's ticket or voucher, if it has one.</summary>
@@ -45,6 +44,12 @@ namespace BC.Billing.Order
 			? deposit.NeededDepositAmount
 			: (this as IValueOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0;
 	}
+
+	/// <summary>Where an item was booked from.</summary>
+	public interface IOrderItemReferral;
+
+	/// <summary>Booked from another item of this program's orders.</summary>
+	public record OwnOrderReferral(AggregateID<OrderItem> OrderItemID) : IOrderItemReferral;
 
 	public interface IValueOrderItem
 	{
@@ -68,46 +73,7 @@ namespace BC.Billing.Order
 		decimal NeededDepositAmount { get; }
 	}
 
-	public abstract record BaseSimpleOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem;
-
-	/// <summary>A product sold as it is, in a quantity.</summary>
-	public record SimpleOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo, IntegerQuantityInfo QuantityInfo)
-		: BaseSimpleOrderItem(OrderItemID, Text, ProductID, CharacteristicsInfo, ValueInfo), IIntegerQuantityOrderItem
-	{
-		public static SimpleOrderItem Default => new(default, null, default, new CharacteristicsInfo(), global::BC.Billing.Order.ValueInfo.Default, IntegerQuantityInfo.Default);
-	}
-
-	/// <summary>A product sold with a code to redeem it by.</summary>
-	public record SimpleCodeOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo, CodeInfo Code)
-		: BaseSimpleOrderItem(OrderItemID, Text, ProductID, CharacteristicsInfo, ValueInfo), ICodeOrderItem
-	{
-		public OrderItem WithCode(CodeInfo code) => this with { Code = code };
-	}
-
-	/// <summary>A voucher worth an amount of money.</summary>
-	public record MoneyVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		VoucherInfo VoucherInfo, decimal Amount)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem
-	{
-		public string Description { get; init; }
-		public IValueInfo ValueInfo => new ValueInfo(PriceInfo.FromGross(Amount));
-		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;
-		public OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };
-	}
-
 	public enum ShippingMethod { Shipping, Delivery, Dispatch, Customer, Organizer }
-
-	/// <summary>The cost of sending what was ordered.</summary>
-	public record ShippingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		PriceInfo Price, ShippingMethod ShippingMethod)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem
-	{
-		public IValueInfo ValueInfo => new ValueInfo(Price);
-	}
 
 	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
 	public class Order : Aggregate

@@ -1,0 +1,46 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Invoice;
+using BC.Billing.Modification;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.OrderItems;
+
+namespace MainApp.Tests;
+
+public class OrderTests
+{
+	[Fact]
+	public void OrderWithTwoItems_TotalWithTax_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		var orderID = AggregateID<Order>.Create();
+		var contact = OrderContactInfo.Default(Languages.en) with { FirstName = "Ann", LastName = "Lee", EMail = "ann@example.com" };
+		var discount = new AlterationItem(default, LocalizableString.T("Friends", "Freunde"), new AbsoluteAlteration(10, ModificationType.Discount));
+		var shirt = new SimpleOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("Shirt", "Shirt"), default, new CharacteristicsInfo(),
+			new ValueInfo(PriceInfo.FromGross(23.80m, 0.19m)).ApplyQuantity(2, out var quantity), quantity);
+		var voucher = new SimpleCodeOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("Tunnel", "Tunnel"), default, new CharacteristicsInfo(),
+			BaseValueInfo.CreateInfo(PriceInfo.FromGross(119m, 0.19m), [discount]), CodeInfo.Default);
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(contact) { PointOfSale = PointOfSale.Backend }, [shirt, voucher], 10, VoucherCodeProvider.Instance));
+
+		var entry = OrderProjection.Instance[orderID]!;
+		Assert.Equal((156.60m, 131.60m), (entry.TotalAmount.GrossAmount, entry.TotalAmount.NetAmount));
+		Assert.Equal(156.60m, entry.UnpaidAmount);
+		var code = OrderProjection.Instance[voucher.OrderItemID]!.OrderItem.GetCode();
+		Assert.False(string.IsNullOrEmpty(code));
+
+		store.Open();
+		entry = OrderProjection.Instance[orderID]!;
+		Assert.Equal(("Ann", 2, 156.60m, 131.60m), (entry.Order.Contact.FirstName, entry.OrderItems.Length, entry.TotalAmount.GrossAmount, entry.TotalAmount.NetAmount));
+		Assert.Equal(2, ((SimpleOrderItem)entry.OrderItems[0].OrderItem).QuantityInfo.Quantity);
+		Assert.Equal(voucher.OrderItemID, OrderProjection.Instance.GetOrderItemByVoucherCode(code)!.OrderItemID);
+
+		store.Bus.Send(new RequestOrderItemCancellation(orderID, shirt.OrderItemID));
+		Assert.Equal(109m, OrderProjection.Instance[orderID]!.TotalAmount.GrossAmount);
+
+		var copy = voucher with { OrderItemID = AggregateID<OrderItem>.Create(), Code = new CodeInfo(code) };
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new AddOrderItem(orderID, copy, 10, VoucherCodeProvider.Instance)));
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(contact), [], 10, VoucherCodeProvider.Instance)));
+		Assert.Single(OrderProjection.Instance[orderID]!.OrderItems);
+	}
+}
