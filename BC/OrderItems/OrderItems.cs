@@ -119,3 +119,77 @@ namespace BC.OrderItems
 		public override OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };
 	}
 }
+
+namespace BC.OrderItems
+{
+	/// <summary>One level of a training course as an order item books it: how many jumps, the level's name and kind, their price.</summary>
+	public record TrainingLevelOrderItemPart(int Quantity, string LevelName, TrainingLevelType TrainingLevelType, PriceInfo Price)
+	{
+		/// <summary>
+		/// The levels of <paramref name="product"/> from <paramref name="firstLevel"/> on, and their value: each level at its price, or
+		/// all at <paramref name="manualPrice"/> if one is given, with the discounts and fees <paramref name="modifications"/>.
+		/// </summary>
+		public static TrainingLevelOrderItemPart[] GetLevels(TrainingJumpProduct product, int firstLevel, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value)
+			=> GetLevels((product.JumpPrices ?? []).Skip(firstLevel)
+				.Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice() * p.Quantity)).ToArray(),
+				manualPrice, modifications, out value);
+
+		/// <summary>The value of <paramref name="levels"/>: their prices, or <paramref name="manualPrice"/>, with <paramref name="modifications"/>.</summary>
+		public static TrainingLevelOrderItemPart[] GetLevels(TrainingLevelOrderItemPart[] levels, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value)
+		{
+			value = manualPrice != null
+				? BaseValueInfo.CreateInfo(manualPrice, modifications, true)
+				: BaseValueInfo.CreateInfo(levels.Select(l => new PriceItem(LocalizableString.T(l.LevelName, l.LevelName), l.Price)).ToArray(), modifications);
+			return levels;
+		}
+	}
+
+	public interface ITrainingLevelOrderItem
+	{
+		TrainingLevelOrderItemPart[] Levels { get; }
+	}
+
+	/// <summary>An AFF course, booked as a ticket (with a student) or sold as a voucher.</summary>
+	public interface IAffOrderItem : ITrainingLevelOrderItem, IValueOrderItem, INeedDeposit
+	{
+		CodeInfo Code { get; }
+		DateOnly Expiry { get; }
+	}
+
+	/// <summary>Training jumps booked for a person: levels, quantity, a deposit, a comment, the ticket's code and expiry.</summary>
+	public abstract record BaseTrainingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
+		AggregateID<BC.Person.Person> PersonID, string Comment, CodeInfo Code, DateOnly Expiry)
+		: OrderItem(OrderItemID, Text, ProductID), IIntegerQuantityOrderItem, ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit
+	{
+		public abstract OrderItem WithCode(CodeInfo code);
+	}
+
+	public record AffJumpOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
+		AggregateID<BC.Person.Person> PersonID, string Comment = null, CodeInfo Code = null, DateOnly Expiry = default)
+		: BaseTrainingOrderItem(OrderItemID, Text, ProductID, ValueInfo, NeededDepositAmount, QuantityInfo, Levels, PersonID, Comment, Code ?? CodeInfo.Default, Expiry), IAffOrderItem
+	{
+		public static AffJumpOrderItem Default() => new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, 0, IntegerQuantityInfo.Default, [], default);
+		public override OrderItem WithCode(CodeInfo code) => this with { Code = code };
+	}
+
+	public record TandemInstructorTrainingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
+		AggregateID<BC.Person.Person> PersonID, string Comment = null, CodeInfo Code = null, DateOnly Expiry = default)
+		: BaseTrainingOrderItem(OrderItemID, Text, ProductID, ValueInfo, NeededDepositAmount, QuantityInfo, Levels, PersonID, Comment, Code ?? CodeInfo.Default, Expiry)
+	{
+		public override OrderItem WithCode(CodeInfo code) => this with { Code = code };
+	}
+
+	/// <summary>An AFF course sold as a voucher.</summary>
+	public record AffVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
+		IValueInfo ValueInfo, decimal NeededDepositAmount, TrainingLevelOrderItemPart[] Levels, VoucherInfo VoucherInfo)
+		: OrderItem(OrderItemID, Text, ProductID), IAffOrderItem, ICodeOrderItem
+	{
+		public static AffVoucherOrderItem Default() => new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, 0, [], VoucherInfo.Default);
+		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;
+		public DateOnly Expiry => VoucherInfo?.Expiry ?? default;
+		public OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };
+	}
+}
