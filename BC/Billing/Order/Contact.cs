@@ -21,7 +21,7 @@ public record ContactInfo(string FirstName, string LastName, string Company, str
 /// <summary>The contact of an order, with whether it gets text messages and the initials of who took the order.</summary>
 public record OrderContactInfo(string FirstName, string LastName, string Company, string EMail, string Phone1, string Phone2,
 	string AddressLine1, string AddressLine2, DateOnly Birthday, string ZIP, string City, string Country, string StateRegion, Languages Language,
-	bool OptOutOfSms, string Initials)
+	bool OptOutOfSms = false, string Initials = null)
 	: ContactInfo(FirstName, LastName, Company, EMail, Phone1, Phone2, AddressLine1, AddressLine2, Birthday, ZIP, City, Country, StateRegion, Language)
 {
 	public new static OrderContactInfo Default(Languages language = default) => ContactInfo.Default(language).ToOrderContact(false);

@@ -82,6 +82,7 @@ namespace BC.Billing.Order
 		bool IsCanceled;
 		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
 		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
+		readonly HashSet<AggregateID<OrderItem>> Transferred = new();
 
 		IEnumerable<IAggregateMessage> Handle(SubmitOrder c)
 		{
@@ -139,6 +140,23 @@ namespace BC.Billing.Order
 			if (IsCanceled) yield return new CanceledOrderRestored(c.ID);
 		}
 
+		IEnumerable<IAggregateMessage> Handle(TransferOrderItemToOtherSystem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID) && !Cancelled.Contains(c.OrderItemID), Tr.OrderItemUnknown);
+			Check(c.OtherSystemID != default && BC.TransferSystem.TransferSystemProjection.Instance[c.OtherSystemID] != null, Tr.TransferSystemUnknown);
+			Check(!Transferred.Contains(c.OrderItemID), Tr.OrderItemTransferredAlready);
+			yield return new OrderItemTransferredToOtherSystem(c.ID, c.OrderItemID, c.OtherSystemID);
+		}
+
+		/// <summary>A ticket or voucher is printed (as a PDF); the order keeps when.</summary>
+		IEnumerable<IAggregateMessage> Handle(PrintOrderItem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID) && !Cancelled.Contains(c.OrderItemID), Tr.OrderItemUnknown);
+			yield return new OrderItemPrinted(c.ID, c.OrderItemID);
+		}
+
 		static void Validate(OrderItem item)
 		{
 			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
@@ -169,6 +187,7 @@ namespace BC.Billing.Order
 		void On(OrderItemAdded e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
 		void On(OrderItemChanged e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
 		void On(OrderItemCancelled e) => Cancelled.Add(e.OrderItemID);
+		void On(OrderItemTransferredToOtherSystem e) => Transferred.Add(e.OrderItemID);
 		void On(OrderCanceled e) => IsCanceled = true;
 		void On(CanceledOrderRestored e) => IsCanceled = false;
 	}
@@ -183,6 +202,9 @@ namespace BC.Billing.Order.Command
 		: AggregateCommand<Order>(ID);
 	public record RequestOrderItemChange(AggregateID<Order> ID, OrderItem OrderItem) : AggregateCommand<Order>(ID);
 	public record RequestOrderItemCancellation(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
+	public record TransferOrderItemToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
+		: AggregateCommand<Order>(ID);
+	public record PrintOrderItem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
 	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
 	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 }
@@ -194,6 +216,9 @@ namespace BC.Billing.Order.Event
 	public record OrderItemAdded(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
 	public record OrderItemChanged(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
 	public record OrderItemCancelled(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
+	public record OrderItemTransferredToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
+		: AggregateEvent<Order>(ID);
+	public record OrderItemPrinted(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
 	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
 	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

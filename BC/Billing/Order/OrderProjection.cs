@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using ACL.ES;
 using BC.Billing.Invoice;
 using BC.Billing.Order.Event;
+using BC.OrderItems;
 
 namespace BC.Billing.Order
 {
@@ -10,7 +11,12 @@ namespace BC.Billing.Order
 	{
 		public bool IsCanceled { get; init; }
 		public decimal PaidAmount { get; init; }
+		/// <summary>The outside system the item was handed to, if any.</summary>
+		public AggregateID<BC.TransferSystem.TransferSystem> TransferredTo { get; init; }
+		/// <summary>When the item's ticket or voucher was last printed.</summary>
+		public DateOnly LastPrinted { get; init; }
 
+		public bool IsTransferred => TransferredTo != default;
 		public AggregateID<OrderItem> OrderItemID => OrderItem.OrderItemID;
 		public PriceInfo Amount => (OrderItem as IValueOrderItem)?.ValueInfo.Amount ?? PriceInfo.Zero;
 		public decimal UnpaidAmount => IsCanceled ? 0 : Math.Max(Amount.GrossAmount - PaidAmount, 0);
@@ -37,6 +43,9 @@ namespace BC.Billing.Order
 
 		/// <summary>The deposits the items ask for, less what has been paid.</summary>
 		public decimal DepositAmountLeftToPay => Math.Max(OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Sum(d => d.NeededDepositAmount) - PaidAmount, 0);
+
+		/// <summary>Whether the customer asked for the order's vouchers to be sent.</summary>
+		public bool NeedsShipping => OrderItems.Select(i => i.OrderItem).OfType<ShippingOrderItem>().Any(s => s.ShippingMethod == ShippingMethod.Shipping);
 
 		public bool IsDeposit => OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Any(d => d.NeededDepositAmount > 0);
 	}
@@ -93,11 +102,15 @@ namespace BC.Billing.Order
 			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItem.OrderItemID ? i with { OrderItem = e.OrderItem } : i).ToArray()
 		});
 
-		void On(OrderItemCancelled e) => Update(e.ID, o => o with
+		void On(OrderItemCancelled e) => UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true });
+
+		void UpdateItem(AggregateID<Order> orderID, AggregateID<OrderItem> orderItemID, Func<OrderItemEntry, OrderItemEntry> change) => Update(orderID, o => o with
 		{
-			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItemID ? i with { IsCanceled = true } : i).ToArray()
+			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == orderItemID ? change(i) : i).ToArray()
 		});
 
+		void On(OrderItemTransferredToOtherSystem e) => UpdateItem(e.ID, e.OrderItemID, i => i with { TransferredTo = e.OtherSystemID });
+		void On(OrderItemPrinted e) => UpdateItem(e.ID, e.OrderItemID, i => i with { LastPrinted = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
 		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true });
 		void On(CanceledOrderRestored e) => Update(e.ID, o => o with { IsCanceled = false });
 	}

@@ -15,4 +15,5 @@ public static partial class Tr
 	public static string OrderItemAmountNegative => InternationalString.T("Price and quantity must not be negative", "Preis und Menge dürfen nicht negativ sein");
 	public static string MoneyVoucherNeedsAmount => InternationalString.T("A money voucher needs an amount above 0", "Ein Wertgutschein braucht einen Betrag über 0");
 	public static string VoucherCodeInUse => InternationalString.T("This code is in use already", "Dieser Code wird bereits verwendet");
+	public static string OrderItemTransferredAlready => InternationalString.T("The order item was transferred already", "Die Position wurde bereits übertragen");
 }
