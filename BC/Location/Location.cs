@@ -20,7 +20,7 @@ namespace BC.Location
 	public record LocationInfo(string Title, string Abbreviation, string Description = null, string Color = null);
 
 	/// <summary>A place where bookings are scheduled: a drop zone or a wind tunnel. Its kind is fixed when it is opened.</summary>
-	public class Location : Aggregate
+	public partial class Location : Aggregate
 	{
 		/// <summary>The location seeded on the first start: the drop zone itself.</summary>
 		public static readonly AggregateID<Location> DefaultLocation = new(new Guid("10ca7101-0000-4000-8000-000000000001"));

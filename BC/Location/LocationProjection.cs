@@ -10,7 +10,7 @@ namespace BC.Location
 	public record TandemLocationEntry(AggregateID<Location> LocationID, LocationInfo Info) : LocationEntry(LocationID, Info, ScheduleType.Tandem);
 
 	/// <summary>All locations in the order they were opened.</summary>
-	public class LocationProjection : EntryProjection<LocationProjection, Location, LocationEntry>
+	public partial class LocationProjection : EntryProjection<LocationProjection, Location, LocationEntry>
 	{
 		/// <summary>The enabled locations of <paramref name="type"/>; all enabled ones when it is null.</summary>
 		public IEnumerable<LocationEntry> this[ScheduleType? type] =>

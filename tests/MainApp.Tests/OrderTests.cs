@@ -29,7 +29,14 @@ public class OrderTests
 		var code = OrderProjection.Instance[voucher.OrderItemID]!.OrderItem.GetCode();
 		Assert.False(string.IsNullOrEmpty(code));
 
+		var location = BC.Location.Location.DefaultLocation;
+		store.Bus.Send(new BC.Location.Command.OpenLocation(location, new BC.Location.LocationInfo("Drop zone", "DZ"), BC.Location.ScheduleType.Main));
+		var appointment = new LocalDateTime(new DateOnly(2027, 5, 1), new TimeOnly(10, 0));
+		store.Bus.Send(new BC.Location.Command.ScheduleOrderItems(location,
+			[new BC.Location.ScheduledOrderItem(voucher.OrderItemID, orderID, appointment, BC.Location.SchedulingType.Time, location)]));
+
 		store.Open();
+		Assert.Equal(appointment, BC.Location.LocationProjection.Instance[voucher.OrderItemID]!.Info.Appointment);
 		entry = OrderProjection.Instance[orderID]!;
 		Assert.Equal(("Ann", 2, 156.60m, 131.60m), (entry.Order.Contact.FirstName, entry.OrderItems.Length, entry.TotalAmount.GrossAmount, entry.TotalAmount.NetAmount));
 		Assert.Equal(2, ((SimpleOrderItem)entry.OrderItems[0].OrderItem).QuantityInfo.Quantity);

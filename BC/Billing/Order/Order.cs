@@ -68,6 +68,13 @@ namespace BC.Billing.Order
 		OrderItem WithCode(CodeInfo code);
 	}
 
+	/// <summary>An appointment of an order item, at a location or in a course.</summary>
+	public interface IScheduledOrderItem
+	{
+		AggregateID<OrderItem> OrderItemID { get; }
+		AggregateID<Order> OrderID { get; }
+	}
+
 	public interface INeedDeposit
 	{
 		decimal NeededDepositAmount { get; }

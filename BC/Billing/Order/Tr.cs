@@ -16,4 +16,6 @@ public static partial class Tr
 	public static string MoneyVoucherNeedsAmount => InternationalString.T("A money voucher needs an amount above 0", "Ein Wertgutschein braucht einen Betrag über 0");
 	public static string VoucherCodeInUse => InternationalString.T("This code is in use already", "Dieser Code wird bereits verwendet");
 	public static string OrderItemTransferredAlready => InternationalString.T("The order item was transferred already", "Die Position wurde bereits übertragen");
+	public static string ScheduleItemsElsewhere => InternationalString.T("Items to schedule need this location", "Zu planende Positionen brauchen diesen Ort");
+	public static string LocationDisabled => InternationalString.T("The location is disabled", "Der Standort ist deaktiviert");
 }

@@ -1,0 +1,66 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Order;
+using BC.Location.Command;
+using BC.Location.Event;
+
+namespace BC.Location
+{
+	/// <summary>Why an order item got its appointment (or lost it).</summary>
+	public enum SchedulingType
+	{
+		Time, Created, TandemFlight, TandemAppointment, Other, Unscheduled, InboundCancellation, NotArrived, InternalReschedule, CurrentlyActive
+	}
+
+	/// <summary>An order item's appointment at a location; an appointment of <c>default</c> takes the item off the schedule.</summary>
+	public record ScheduledOrderItem(AggregateID<OrderItem> OrderItemID, AggregateID<Order> OrderID, LocalDateTime Appointment, SchedulingType SchedulingType,
+		AggregateID<Location> LocationID) : IScheduledOrderItem;
+
+	/// <summary>An order item's current appointment, and when it was set.</summary>
+	public record ScheduledOrderItemEntry(ScheduledOrderItem Info, DateTimeOffset Scheduled)
+	{
+		public bool IsScheduled => Info.Appointment != default;
+	}
+
+	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
+	public partial class Location
+	{
+		IEnumerable<IAggregateMessage> Handle(ScheduleOrderItems c)
+		{
+			Check(Exists, Tr.LocationUnknown);
+			Check(!IsDisabled || c.ScheduledOrderItems.All(i => i.Appointment == default), Tr.LocationDisabled);
+			Check(c.ScheduledOrderItems is { Length: > 0 } && c.ScheduledOrderItems.All(i => i.LocationID == c.ID), Tr.ScheduleItemsElsewhere);
+			foreach (var item in c.ScheduledOrderItems)
+				Check(OrderProjection.Instance[item.OrderItemID] is { IsCanceled: false } entry && entry.OrderID == item.OrderID
+				      && OrderProjection.Instance[item.OrderID] is { IsCanceled: false }, Tr.OrderItemUnknown);
+			yield return new OrderItemsScheduled(c.ID, c.ScheduledOrderItems);
+		}
+	}
+
+	public partial class LocationProjection
+	{
+		readonly Dictionary<AggregateID<OrderItem>, ScheduledOrderItemEntry> Scheduled = new();
+
+		/// <summary>The appointment of an order item, if it ever got one.</summary>
+		public ScheduledOrderItemEntry? this[AggregateID<OrderItem> orderItemID] => Scheduled.GetValueOrDefault(orderItemID);
+
+		/// <summary>The items that have an appointment at <paramref name="locationID"/> on <paramref name="date"/>.</summary>
+		public IEnumerable<ScheduledOrderItemEntry> GetScheduledOrderItems(AggregateID<Location> locationID, DateOnly date)
+			=> Scheduled.Values.Where(s => s.Info.LocationID == locationID && s.Info.Appointment.Date == date);
+
+		void On(OrderItemsScheduled e)
+		{
+			foreach (var item in e.ScheduledOrderItems) Scheduled[item.OrderItemID] = new(item, e.Timestamp);
+		}
+	}
+}
+
+namespace BC.Location.Command
+{
+	public record ScheduleOrderItems(AggregateID<Location> ID, ScheduledOrderItem[] ScheduledOrderItems) : AggregateCommand<Location>(ID);
+}
+
+namespace BC.Location.Event
+{
+	public record OrderItemsScheduled(AggregateID<Location> ID, ScheduledOrderItem[] ScheduledOrderItems) : AggregateEvent<Location>(ID);
+}
