@@ -105,11 +105,17 @@ namespace BC.OrderItems
 		public override OrderItem WithCode(CodeInfo code) => this with { TicketCode = code };
 	}
 
+	/// <summary>A voucher for a service (tandem jump, AFF course) that is redeemed once for a ticket.</summary>
+	public interface IServiceVoucherOrderItem
+	{
+		VoucherInfo VoucherInfo { get; }
+	}
+
 	/// <summary>A tandem jump sold as a voucher, redeemed later.</summary>
 	public record TandemVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, VoucherInfo VoucherInfo, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo,
 		AggregateID<Product> MultipleJumpProductID, RestrictionInfo RestrictionInfo)
-		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo)
+		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IServiceVoucherOrderItem
 	{
 		public static TandemVoucherOrderItem Default(TandemInfo tandemInfo)
 			=> new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, VoucherInfo.Default, ContactInfo.Default(), 0, tandemInfo, default, new RestrictionInfo());
@@ -185,7 +191,7 @@ namespace BC.OrderItems
 	/// <summary>An AFF course sold as a voucher.</summary>
 	public record AffVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, decimal NeededDepositAmount, TrainingLevelOrderItemPart[] Levels, VoucherInfo VoucherInfo)
-		: OrderItem(OrderItemID, Text, ProductID), IAffOrderItem, ICodeOrderItem
+		: OrderItem(OrderItemID, Text, ProductID), IAffOrderItem, ICodeOrderItem, IServiceVoucherOrderItem
 	{
 		public static AffVoucherOrderItem Default() => new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, 0, [], VoucherInfo.Default);
 		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;

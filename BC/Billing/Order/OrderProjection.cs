@@ -26,6 +26,13 @@ namespace BC.Billing.Order
 		public OrderEntry GetOrderEntry() => OrderProjection.Instance[OrderID];
 	}
 
+	/// <summary>A service voucher's item; <see cref="ResultingTicket"/> is the ticket it was redeemed for (once).</summary>
+	public record ServiceVoucherOrderItemEntry(AggregateID<Order> OrderID, OrderItem OrderItem, DateTimeOffset Submitted = default)
+		: OrderItemEntry(OrderID, OrderItem, Submitted)
+	{
+		public AggregateID<OrderItem> ResultingTicket { get; init; }
+	}
+
 	/// <summary>An order as it is now: its info, its items (cancelled ones apart), its total and what of it is unpaid.</summary>
 	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default)
 	{
@@ -65,6 +72,32 @@ namespace BC.Billing.Order
 		public OrderItemEntry GetOrderItemByVoucherCode(string code) => string.IsNullOrWhiteSpace(code) ? null
 			: Entries.Values.SelectMany(o => o.AllOrderItems).FirstOrDefault(i => string.Equals(i.OrderItem.GetCode(), code.Trim(), StringComparison.OrdinalIgnoreCase));
 
+		/// <summary>The voucher that was redeemed for the ticket <paramref name="ticketID"/>.</summary>
+		public ServiceVoucherOrderItemEntry GetServiceVoucherByUsedTicket(AggregateID<OrderItem> ticketID) => ticketID == default ? null
+			: Entries.Values.SelectMany(o => o.AllOrderItems).OfType<ServiceVoucherOrderItemEntry>().FirstOrDefault(v => v.ResultingTicket == ticketID);
+
+		/// <summary>
+		/// Marks the voucher with <paramref name="voucherCode"/> as redeemed on <paramref name="date"/> for the ticket <paramref name="ticketID"/>;
+		/// called by the payment events that pay a ticket with a voucher (written with the payments).
+		/// </summary>
+		protected void RecordVoucherRedemption(string voucherCode, AggregateID<OrderItem> ticketID, DateOnly date)
+		{
+			if (GetOrderItemByVoucherCode(voucherCode) is not ServiceVoucherOrderItemEntry voucher) return;
+			UpdateItem(voucher.OrderID, voucher.OrderItemID, i => i is ServiceVoucherOrderItemEntry v ? v with
+			{
+				ResultingTicket = ticketID,
+				OrderItem = v.OrderItem switch
+				{
+					TandemVoucherOrderItem t => t with { VoucherInfo = t.VoucherInfo with { Redemption = date } },
+					AffVoucherOrderItem a => a with { VoucherInfo = a.VoucherInfo with { Redemption = date } },
+					var other => other
+				}
+			} : i);
+		}
+
+		static OrderItemEntry NewEntry(AggregateID<Order> orderID, OrderItem item, DateTimeOffset submitted)
+			=> item is IServiceVoucherOrderItem ? new ServiceVoucherOrderItemEntry(orderID, item, submitted) : new OrderItemEntry(orderID, item, submitted);
+
 		/// <summary>Counts <paramref name="amount"/> as paid on the order and, in their order, on its items (a negative amount is a refund).</summary>
 		protected void RecordPayment(AggregateID<Order> orderID, decimal amount, IEnumerable<AggregateID<OrderItem>> orderItemIDs = null) => Update(orderID, order =>
 		{
@@ -84,7 +117,7 @@ namespace BC.Billing.Order
 		{
 			Entries[e.ID] = new(e.ID, e.Order, e.Timestamp)
 			{
-				AllOrderItems = e.OrderItems.Select(i => new OrderItemEntry(e.ID, i, e.Timestamp)).ToArray()
+				AllOrderItems = e.OrderItems.Select(i => NewEntry(e.ID, i, e.Timestamp)).ToArray()
 			};
 			foreach (var item in e.OrderItems) ItemOrders[item.OrderItemID] = e.ID;
 		}
@@ -93,7 +126,7 @@ namespace BC.Billing.Order
 
 		void On(OrderItemAdded e)
 		{
-			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, new OrderItemEntry(e.ID, e.OrderItem, e.Timestamp)] });
+			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp)] });
 			ItemOrders[e.OrderItem.OrderItemID] = e.ID;
 		}
 
