@@ -59,9 +59,9 @@ namespace BC.Billing.Order
 
 	/// <summary>
 	/// All orders and their items, built from the order events. Payments feed <see cref="OrderEntry.PaidAmount"/> through
-	/// <see cref="RecordPayment"/>, which the payment events' <c>On</c> methods call (written with the payments).
+	/// <see cref="RecordPayment"/>, which the payment events' <c>On</c> methods call: a part of this partial class written with the payments.
 	/// </summary>
-	public class OrderProjection : EntryProjection<OrderProjection, Order, OrderEntry>
+	public partial class OrderProjection : EntryProjection<OrderProjection, Order, OrderEntry>
 	{
 		readonly Dictionary<AggregateID<OrderItem>, AggregateID<Order>> ItemOrders = new();
 
