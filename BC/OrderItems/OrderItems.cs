@@ -34,26 +34,8 @@ namespace BC.OrderItems
 		CharacteristicsInfo CharacteristicsInfo, IValueInfo ValueInfo, CodeInfo Code)
 		: BaseSimpleOrderItem(OrderItemID, Text, ProductID, CharacteristicsInfo, ValueInfo), ICodeOrderItem
 	{
+		public static SimpleCodeOrderItem Default => new(default, null, default, new CharacteristicsInfo(), global::BC.Billing.Order.ValueInfo.Default, CodeInfo.Default);
 		public OrderItem WithCode(CodeInfo code) => this with { Code = code };
-	}
-
-	/// <summary>A voucher worth an amount of money.</summary>
-	public record MoneyVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		VoucherInfo VoucherInfo, decimal Amount)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem
-	{
-		public string Description { get; init; }
-		public IValueInfo ValueInfo => new ValueInfo(PriceInfo.FromGross(Amount));
-		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;
-		public OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };
-	}
-
-	/// <summary>The cost of sending what was ordered.</summary>
-	public record ShippingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
-		PriceInfo Price, ShippingMethod ShippingMethod)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem
-	{
-		public IValueInfo ValueInfo => new ValueInfo(Price);
 	}
 
 	/// <summary>The booking system's fee per booking, charged per piece.</summary>
