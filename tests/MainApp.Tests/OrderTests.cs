@@ -35,7 +35,10 @@ public class OrderTests
 		store.Bus.Send(new BC.Location.Command.ScheduleOrderItems(location,
 			[new BC.Location.ScheduledOrderItem(voucher.OrderItemID, orderID, appointment, BC.Location.SchedulingType.Time, location)]));
 
+		store.Bus.Send(new SubmitOrderComment(orderID, new Comment(AggregateID<Comment>.Create(), appointment, "Bring ID", false, false)));
+
 		store.Open();
+		Assert.Equal("Bring ID", Assert.Single(OrderProjection.Instance.GetOrderedCommentsByID(orderID)).Message);
 		Assert.Equal(appointment, BC.Location.LocationProjection.Instance[voucher.OrderItemID]!.Info.Appointment);
 		entry = OrderProjection.Instance[orderID]!;
 		Assert.Equal(("Ann", 2, 156.60m, 131.60m), (entry.Order.Contact.FirstName, entry.OrderItems.Length, entry.TotalAmount.GrossAmount, entry.TotalAmount.NetAmount));

@@ -82,6 +82,12 @@ namespace BC.Billing.Order
 
 	public enum ShippingMethod { Shipping, Delivery, Dispatch, Customer, Organizer }
 
+	/// <summary>A note on an order, kept by staff or also sent to the customer by e-mail and/or SMS.</summary>
+	public record Comment(AggregateID<Comment> CommentID, LocalDateTime DateTime, string Message, bool SendAsEmail, bool SendAsSms)
+	{
+		public bool SendToCustomer => SendAsEmail || SendAsSms;
+	}
+
 	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
 	public class Order : Aggregate
 	{
@@ -90,6 +96,7 @@ namespace BC.Billing.Order
 		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
 		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
 		readonly HashSet<AggregateID<OrderItem>> Transferred = new();
+		readonly HashSet<AggregateID<Comment>> Comments = new();
 
 		IEnumerable<IAggregateMessage> Handle(SubmitOrder c)
 		{
@@ -164,6 +171,20 @@ namespace BC.Billing.Order
 			yield return new OrderItemPrinted(c.ID, c.OrderItemID);
 		}
 
+		IEnumerable<IAggregateMessage> Handle(SubmitOrderComment c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(c.Comment != null && c.Comment.CommentID != default && !Comments.Contains(c.Comment.CommentID), Tr.CommentExists);
+			Check(!string.IsNullOrWhiteSpace(c.Comment.Message), Tr.CommentNeedsText);
+			yield return new OrderCommentSubmitted(c.ID, c.Comment);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RemoveOrderComment c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (Comments.Contains(c.CommentID)) yield return new OrderCommentRemoved(c.ID, c.CommentID);
+		}
+
 		static void Validate(OrderItem item)
 		{
 			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
@@ -195,6 +216,8 @@ namespace BC.Billing.Order
 		void On(OrderItemChanged e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
 		void On(OrderItemCancelled e) => Cancelled.Add(e.OrderItemID);
 		void On(OrderItemTransferredToOtherSystem e) => Transferred.Add(e.OrderItemID);
+		void On(OrderCommentSubmitted e) => Comments.Add(e.Comment.CommentID);
+		void On(OrderCommentRemoved e) => Comments.Remove(e.CommentID);
 		void On(OrderCanceled e) => IsCanceled = true;
 		void On(CanceledOrderRestored e) => IsCanceled = false;
 	}
@@ -212,6 +235,8 @@ namespace BC.Billing.Order.Command
 	public record TransferOrderItemToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
 		: AggregateCommand<Order>(ID);
 	public record PrintOrderItem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
+	public record SubmitOrderComment(AggregateID<Order> ID, Comment Comment) : AggregateCommand<Order>(ID);
+	public record RemoveOrderComment(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateCommand<Order>(ID);
 	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
 	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 }
@@ -226,6 +251,8 @@ namespace BC.Billing.Order.Event
 	public record OrderItemTransferredToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
 		: AggregateEvent<Order>(ID);
 	public record OrderItemPrinted(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
+	public record OrderCommentSubmitted(AggregateID<Order> ID, Comment Comment) : AggregateEvent<Order>(ID);
+	public record OrderCommentRemoved(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateEvent<Order>(ID);
 	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
 	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

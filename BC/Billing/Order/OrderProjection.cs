@@ -64,6 +64,11 @@ namespace BC.Billing.Order
 	public partial class OrderProjection : EntryProjection<OrderProjection, Order, OrderEntry>
 	{
 		readonly Dictionary<AggregateID<OrderItem>, AggregateID<Order>> ItemOrders = new();
+		readonly Dictionary<AggregateID<Order>, List<Comment>> Comments = new();
+
+		/// <summary>The comments on an order, in the order they were written.</summary>
+		public IEnumerable<Comment> GetOrderedCommentsByID(AggregateID<Order> orderID)
+			=> Comments.TryGetValue(orderID, out var comments) ? comments.OrderBy(c => c.DateTime).ToArray() : [];
 
 		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] =>
 			ItemOrders.TryGetValue(orderItemID, out var orderID) ? this[orderID]?.AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID) : null;
@@ -144,6 +149,17 @@ namespace BC.Billing.Order
 
 		void On(OrderItemTransferredToOtherSystem e) => UpdateItem(e.ID, e.OrderItemID, i => i with { TransferredTo = e.OtherSystemID });
 		void On(OrderItemPrinted e) => UpdateItem(e.ID, e.OrderItemID, i => i with { LastPrinted = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
+		void On(OrderCommentSubmitted e)
+		{
+			if (!Comments.TryGetValue(e.ID, out var comments)) Comments[e.ID] = comments = new();
+			comments.Add(e.Comment);
+		}
+
+		void On(OrderCommentRemoved e)
+		{
+			if (Comments.TryGetValue(e.ID, out var comments)) comments.RemoveAll(c => c.CommentID == e.CommentID);
+		}
+
 		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true });
 		void On(CanceledOrderRestored e) => Update(e.ID, o => o with { IsCanceled = false });
 	}

@@ -18,4 +18,6 @@ public static partial class Tr
 	public static string OrderItemTransferredAlready => InternationalString.T("The order item was transferred already", "Die Position wurde bereits übertragen");
 	public static string ScheduleItemsElsewhere => InternationalString.T("Items to schedule need this location", "Zu planende Positionen brauchen diesen Ort");
 	public static string LocationDisabled => InternationalString.T("The location is disabled", "Der Standort ist deaktiviert");
+	public static string CommentExists => InternationalString.T("The comment exists already", "Der Kommentar existiert bereits");
+	public static string CommentNeedsText => InternationalString.T("A comment needs a text", "Ein Kommentar braucht einen Text");
 }
