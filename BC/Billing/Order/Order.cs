@@ -1,9 +1,258 @@
 using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Invoice;
+using BC.Billing.Order.Command;
+using BC.Billing.Order.Event;
+using BC.Billing.ProductCatalog;
+using BC.OrderItems;
 
 namespace BC.Billing.Order
 {
-	// The order aggregate and the base of its items: written out by the orders work (issue "Domain, area 8"); other parts name them.
-	public class Order : Aggregate { }
+	/// <summary>Where an order or a change of it was made.</summary>
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External }
 
-	public abstract record OrderItem;
+	public enum OrderType { Normal, Default, Payment, Voucher }
+
+	/// <summary>More about whom an order is for, besides the contact.</summary>
+	public interface IExtraOrderInfo;
+
+	/// <summary>An order as a whole: its contact, the person it belongs to, where it was made and what for.</summary>
+	public record OrderInfo(OrderContactInfo Contact, IExtraOrderInfo ExtraInfo = null)
+	{
+		public string ExternalReference { get; init; }
+		public string Remarks { get; init; }
+		public PointOfSale PointOfSale { get; init; }
+		public OrderType OrderType { get; init; }
+	}
+
+	/// <summary>An item of an order: a product (or a free text) with its value.</summary>
+	public abstract record OrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID)
+	{
+		public string Remarks { get; init; }
+		/// <summary>The item's key in an outside system it came from.</summary>
+		public string ExtKey { get; init; }
+		public DateOnly PaymentDueDate { get; init; }
+		/// <summary>The item this one was booked from, if any.</summary>
+		public IOrderItemReferral ReferralSource { get; init; }
+		public PointOfSale PointOfSaleForLastChange { get; init; }
+
+		/// <summary>The code printed on the item's ticket or voucher, if it has one.</summary>
+		public virtual string GetCode() => (this as ICodeOrderItem)?.Code?.Code;
+
+		/// <summary>What must be paid now: the deposit where one is asked for, else the whole value.</summary>
+		public decimal GetImmediatelyPayableAmount() => this is INeedDeposit { NeededDepositAmount: > 0 } deposit
+			? deposit.NeededDepositAmount
+			: (this as IValueOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0;
+	}
+
+	/// <summary>Where an item was booked from.</summary>
+	public interface IOrderItemReferral;
+
+	/// <summary>Booked from another item of this program's orders.</summary>
+	public record OwnOrderReferral(AggregateID<OrderItem> OrderItemID) : IOrderItemReferral;
+
+	public interface IValueOrderItem
+	{
+		IValueInfo ValueInfo { get; }
+	}
+
+	public interface IIntegerQuantityOrderItem : IValueOrderItem
+	{
+		IntegerQuantityInfo QuantityInfo { get; }
+	}
+
+	/// <summary>An item that carries a code (ticket or voucher), given by the order when it is empty.</summary>
+	public interface ICodeOrderItem
+	{
+		CodeInfo Code { get; }
+		OrderItem WithCode(CodeInfo code);
+	}
+
+	/// <summary>An appointment of an order item, at a location or in a course.</summary>
+	public interface IScheduledOrderItem
+	{
+		AggregateID<OrderItem> OrderItemID { get; }
+		AggregateID<Order> OrderID { get; }
+	}
+
+	public interface INeedDeposit
+	{
+		decimal NeededDepositAmount { get; }
+	}
+
+	public enum ShippingMethod { Shipping, Delivery, Dispatch, Customer, Organizer }
+
+	/// <summary>A note on an order, kept by staff or also sent to the customer by e-mail and/or SMS.</summary>
+	public record Comment(AggregateID<Comment> CommentID, LocalDateTime DateTime, string Message, bool SendAsEmail, bool SendAsSms)
+	{
+		public bool SendToCustomer => SendAsEmail || SendAsSms;
+	}
+
+	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
+	public class Order : Aggregate
+	{
+		bool Exists;
+		bool IsCanceled;
+		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
+		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
+		readonly HashSet<AggregateID<OrderItem>> Transferred = new();
+		readonly HashSet<AggregateID<Comment>> Comments = new();
+
+		IEnumerable<IAggregateMessage> Handle(SubmitOrder c)
+		{
+			Check(!Exists, Tr.OrderExists);
+			Check(c.Info?.Contact != null, Tr.OrderNeedsContact);
+			Check(c.OrderItems is { Length: > 0 }, Tr.OrderNeedsItems);
+			Check(c.OrderItems.Select(i => i.OrderItemID).Distinct().Count() == c.OrderItems.Length, Tr.OrderItemExists);
+			foreach (var item in c.OrderItems) Validate(item);
+			var items = c.OrderItems.Select(i => GiveCode(i, c.VoucherCodeProvider)).ToArray();
+			yield return new OrderSubmitted(c.ID, c.Info, items);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ChangeOrderInfo c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(c.Info?.Contact != null, Tr.OrderNeedsContact);
+			yield return new OrderInfoChanged(c.ID, c.Info);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(AddOrderItem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(!Items.ContainsKey(c.OrderItem.OrderItemID), Tr.OrderItemExists);
+			Validate(c.OrderItem);
+			yield return new OrderItemAdded(c.ID, GiveCode(c.OrderItem, c.VoucherCodeProvider));
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderItemChange c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(Items.TryGetValue(c.OrderItem.OrderItemID, out var old) && !Cancelled.Contains(c.OrderItem.OrderItemID), Tr.OrderItemUnknown);
+			Validate(c.OrderItem);
+			var item = c.OrderItem is ICodeOrderItem { Code.IsEmpty: true } codeItem && old is ICodeOrderItem oldCode ? codeItem.WithCode(oldCode.Code) : c.OrderItem;
+			if (item != old) yield return new OrderItemChanged(c.ID, item);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderItemCancellation c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID), Tr.OrderItemUnknown);
+			if (!Cancelled.Contains(c.OrderItemID)) yield return new OrderItemCancelled(c.ID, c.OrderItemID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestOrderCancellation c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (!IsCanceled) yield return new OrderCanceled(c.ID, c.Reason);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RequestCanceledOrderRestoration c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (IsCanceled) yield return new CanceledOrderRestored(c.ID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(TransferOrderItemToOtherSystem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID) && !Cancelled.Contains(c.OrderItemID), Tr.OrderItemUnknown);
+			Check(c.OtherSystemID != default && BC.TransferSystem.TransferSystemProjection.Instance[c.OtherSystemID] != null, Tr.TransferSystemUnknown);
+			Check(!Transferred.Contains(c.OrderItemID), Tr.OrderItemTransferredAlready);
+			yield return new OrderItemTransferredToOtherSystem(c.ID, c.OrderItemID, c.OtherSystemID);
+		}
+
+		/// <summary>A ticket or voucher is printed (as a PDF); the order keeps when.</summary>
+		IEnumerable<IAggregateMessage> Handle(PrintOrderItem c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(Items.ContainsKey(c.OrderItemID) && !Cancelled.Contains(c.OrderItemID), Tr.OrderItemUnknown);
+			yield return new OrderItemPrinted(c.ID, c.OrderItemID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(SubmitOrderComment c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(c.Comment != null && c.Comment.CommentID != default && !Comments.Contains(c.Comment.CommentID), Tr.CommentExists);
+			Check(!string.IsNullOrWhiteSpace(c.Comment.Message), Tr.CommentNeedsText);
+			yield return new OrderCommentSubmitted(c.ID, c.Comment);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RemoveOrderComment c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			if (Comments.Contains(c.CommentID)) yield return new OrderCommentRemoved(c.ID, c.CommentID);
+		}
+
+		static void Validate(OrderItem item)
+		{
+			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
+			Check(item is not IValueOrderItem v || v.ValueInfo?.Amount is { GrossAmount: >= 0 }, Tr.OrderItemAmountNegative);
+			Check(item is not IIntegerQuantityOrderItem q || q.QuantityInfo is null || q.QuantityInfo.Quantity >= 0, Tr.OrderItemAmountNegative);
+			Check(item is not MoneyVoucherOrderItem m || m.Amount > 0, Tr.MoneyVoucherNeedsAmount);
+		}
+
+		/// <summary>An item with a code gets a new one where it has none; a code given by hand must not be in use.</summary>
+		static OrderItem GiveCode(OrderItem item, VoucherCodeProvider codes)
+		{
+			if (item is not ICodeOrderItem codeItem) return item;
+			if (codeItem.Code is { IsEmpty: false } code)
+			{
+				Check(codes == null || !codes.IsInUse(code.Code, item.OrderItemID), Tr.VoucherCodeInUse);
+				return item;
+			}
+			Check(codes != null, Tr.VoucherCodeInUse);
+			return codeItem.WithCode(new CodeInfo(codes.NewCode()));
+		}
+
+		void On(OrderSubmitted e)
+		{
+			Exists = true;
+			foreach (var item in e.OrderItems) Items[item.OrderItemID] = item;
+		}
+
+		void On(OrderItemAdded e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
+		void On(OrderItemChanged e) => Items[e.OrderItem.OrderItemID] = e.OrderItem;
+		void On(OrderItemCancelled e) => Cancelled.Add(e.OrderItemID);
+		void On(OrderItemTransferredToOtherSystem e) => Transferred.Add(e.OrderItemID);
+		void On(OrderCommentSubmitted e) => Comments.Add(e.Comment.CommentID);
+		void On(OrderCommentRemoved e) => Comments.Remove(e.CommentID);
+		void On(OrderCanceled e) => IsCanceled = true;
+		void On(CanceledOrderRestored e) => IsCanceled = false;
+	}
+}
+
+namespace BC.Billing.Order.Command
+{
+	public record SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
+		: AggregateCommand<Order>(ID);
+	public record ChangeOrderInfo(AggregateID<Order> ID, OrderInfo Info) : AggregateCommand<Order>(ID);
+	public record AddOrderItem(AggregateID<Order> ID, OrderItem OrderItem, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
+		: AggregateCommand<Order>(ID);
+	public record RequestOrderItemChange(AggregateID<Order> ID, OrderItem OrderItem) : AggregateCommand<Order>(ID);
+	public record RequestOrderItemCancellation(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
+	public record TransferOrderItemToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
+		: AggregateCommand<Order>(ID);
+	public record PrintOrderItem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateCommand<Order>(ID);
+	public record SubmitOrderComment(AggregateID<Order> ID, Comment Comment) : AggregateCommand<Order>(ID);
+	public record RemoveOrderComment(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateCommand<Order>(ID);
+	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
+	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
+}
+
+namespace BC.Billing.Order.Event
+{
+	public record OrderSubmitted(AggregateID<Order> ID, OrderInfo Order, OrderItem[] OrderItems) : AggregateEvent<Order>(ID);
+	public record OrderInfoChanged(AggregateID<Order> ID, OrderInfo Order) : AggregateEvent<Order>(ID);
+	public record OrderItemAdded(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
+	public record OrderItemChanged(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
+	public record OrderItemCancelled(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
+	public record OrderItemTransferredToOtherSystem(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<BC.TransferSystem.TransferSystem> OtherSystemID)
+		: AggregateEvent<Order>(ID);
+	public record OrderItemPrinted(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID) : AggregateEvent<Order>(ID);
+	public record OrderCommentSubmitted(AggregateID<Order> ID, Comment Comment) : AggregateEvent<Order>(ID);
+	public record OrderCommentRemoved(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateEvent<Order>(ID);
+	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
+	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }
