@@ -19,7 +19,6 @@ using BC.Person.Command;
 using BC.Products;
 using BC.Underwriting;
 using BC.Webshop.Config;
-using ContextComponents.PaymentGateway.BC.Processor.Checkout;
 using System.Diagnostics;
 using System.Globalization;
 using GarreMex.WooCommerceApi.Model;

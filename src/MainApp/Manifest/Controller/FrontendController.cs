@@ -40,8 +40,6 @@ using BC.Ticket.Item.Import;
 using BC.Ticket.SRP;
 using BC.Tile;
 using BC.TimeZone;
-using DrawingEngine;
-using eStandards;
 using MainApp.Components.Map;
 using MainApp.Components.Snippets;
 using MainApp.Manifest.Controller.Backend.PersonView.MassEmail;

@@ -14,7 +14,6 @@ using MainApp.Webshop.Commands;
 using MainApp.Webshop.Commands.Data;
 using MainApp.Webshop.Controller.CustomFrontends.AlvaTro;
 using MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
-using MainApp.Webshop.Controller.CustomFrontends.TakeOff.WaiverApi;
 using MainApp.Webshop.Controller.CustomFrontends.TunnelBooking;
 using MainApp.Webshop.Controller.Student;
 using MainApp.WebShop.Controller.Utils;

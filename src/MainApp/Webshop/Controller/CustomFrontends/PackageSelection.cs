@@ -8,7 +8,6 @@ using BC.Calculation;
 using BC.MemberDB;
 using BC.Webshop;
 using BC.Webshop.Config;
-using Idyllic.Extensions;
 using static MainApp.Webshop.Controller.WebshopBookingLogicController;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
