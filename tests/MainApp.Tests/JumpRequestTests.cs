@@ -1,0 +1,61 @@
+using ACL.ContextComponents.UserManagement.BC.User;
+using ACL.ES;
+using BC.Manifest.JumpRequest;
+using BC.Manifest.JumpRequest.Command;
+using BC.Manifest.LoadSheet;
+using BC.Person;
+
+namespace MainApp.Tests;
+
+/// <summary>
+/// Jump requests through their commands, as the jumper's Jump requests screen (JumpRequestController) sends them: the screen and the
+/// manifest's RequestViewer still wait for the load sheets (SportJumpInfo, AffJumpInfo, LoadSheetProjection, ManifestController).
+/// </summary>
+public class JumpRequestTests
+{
+	/// <summary>A jump of some persons, in place of the load sheets' sport and AFF jumps.</summary>
+	public record TestJump(AggregateID<IJump> JumpID, AggregateID<Person>[] Persons) : IJump
+	{
+		public IEnumerable<AggregateID<Person>> GetPersons() => Persons;
+	}
+
+	[Fact]
+	public void RequestAndChange_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		var user = AggregateID<User>.Create();
+		UserProjection.CurrentUser = new UserProjection.UserEntry(user, "anna", []);
+		var (anna, bert) = (AggregateID<Person>.Create(), AggregateID<Person>.Create());
+		var id = AggregateID<JumpRequest>.Create();
+		var annasJump = new TestJump(AggregateID<IJump>.Create(), [anna]);
+
+		store.Bus.Send(new RequestGroup(id, AggregateID<JumpGroup>.Create(), new([annasJump], TimeSpan.FromMinutes(20), default, "first load")));
+		var entry = Assert.Single(JumpRequestProjection.Instance[user].OfToday());
+		Assert.Equal((id, 1, "first load"), (entry.JumpRequestID, entry.Request.Jumps.Length, entry.Request.Comment));
+		Assert.Equal(entry.Timestamp.Add(TimeSpan.FromMinutes(20)), entry.RequestedTakeOff);
+
+		store.Bus.Send(new ChangeRequestedGroup(id, new([annasJump, new TestJump(AggregateID<IJump>.Create(), [bert])], TimeSpan.FromMinutes(40), default, "as a group")));
+		Assert.Equal(2, JumpRequestProjection.Instance[id]!.Request.Jumps.Length);
+
+		store.Open();
+		entry = Assert.Single(JumpRequestProjection.Instance.GetActiveRequests().OfToday());
+		Assert.Equal((id, user, "as a group"), (entry.JumpRequestID, entry.RequestedBy, entry.Request.Comment));
+		Assert.Equal([anna, bert], entry.Request.Jumps.SelectMany(j => j.GetPersons()));
+		Assert.Empty(JumpRequestProjection.Instance[AggregateID<User>.Create()]);
+		UserProjection.CurrentUser = null;
+	}
+
+	[Fact]
+	public void WrongInput_IsRefused()
+	{
+		using var store = new TestStore();
+		var anna = AggregateID<Person>.Create();
+		var id = AggregateID<JumpRequest>.Create();
+
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestGroup(id, default, new([], default, default, null))));
+		var twice = new TestJump(AggregateID<IJump>.Create(), [anna]);
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestGroup(id, default, new([twice, twice], default, default, null))));
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new ChangeRequestedGroup(id, new([twice], default, default, null))));
+		Assert.Empty(JumpRequestProjection.Instance);
+	}
+}
