@@ -5,7 +5,6 @@ using ACL.MUI.Components;
 using ACL.UI.React;
 using BC.Manifest.LoadSheet.Command;
 using BC.Manifest.Person;
-using BC.Manifest.System;
 using BC.Users;
 using System.Linq;
 using static ACL.MUI.DOM;

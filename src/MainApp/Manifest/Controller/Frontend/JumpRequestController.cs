@@ -10,6 +10,17 @@ using ACL.ContextComponents.UserManagement.BC.User;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
+using BC;
+using BC.Manifest;
+using BC.Manifest.Aircraft;
+using BC.Manifest.Config;
+using BC.Manifest.Gear;
+using BC.Manifest.JumpRequest;
+using static BC.Manifest.JumpRequest.JumpRequestProjection;
+using BC.Manifest.LoadSheet;
+using BC.Manifest.Person;
+using BC.Permit;
+using Command = BC.Manifest.JumpRequest.Command;
 
 internal class JumpRequestController
 {

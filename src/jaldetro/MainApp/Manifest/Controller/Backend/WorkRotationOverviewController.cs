@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using BC.Manifest.Load;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
-using BC.Manifest.Video;
 using MainApp.Manifest;
 using BC.Manifest.Work;
 using BC;

@@ -7,7 +7,6 @@ using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheetPerson;
 using BC.Manifest.Person;
-using BC.Manifest.SchoolLesson;
 using BC.Permit;
 using ACL;
 using ACL.ES;
