@@ -23,6 +23,7 @@ namespace BC.Permit
 		Rigger,
 		ManifestOwnRequest,
 		SpacelandMember,
-		UspaCurrency
+		UspaCurrency,
+		Instructor
 	}
 }

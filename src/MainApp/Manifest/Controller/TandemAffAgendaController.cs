@@ -6,6 +6,7 @@ using BC.Manifest.Config;
 using BC.Manifest.HalfSheet;
 using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
+using BC.PersonAttendance;
 using static BC.PersonAttendance.PersonAttendanceProjection;
 using System;
 using System.Linq;

@@ -32,6 +32,19 @@ internal static class JumperTypeTranslation
 		SportjumperType.Other => Tr.OtherJumper,
 		_ => Log.MissingTranslation(),
 	};
+
+	/// <summary>The short mark of a tandem level, as the narrow columns show it.</summary>
+	public static string I(TandemLevel level) => level switch
+	{
+		TandemLevel.Zero => "0",
+		TandemLevel.Level1 => "1",
+		TandemLevel.Level2 => "2",
+		TandemLevel.Full => "F",
+		TandemLevel.Normal => "N",
+		TandemLevel.Category2 => "C2",
+		TandemLevel.Observer => "O",
+		_ => "?",
+	};
 }
 
 internal static class CustomTimeBarTypeTranslations

@@ -6,7 +6,7 @@ using BC.Manifest.Config;
 using BC.Manifest.HalfSheet;
 using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
-using BC.Permit.PermitProjection;
+using static BC.Permit.PermitProjection;
 using ACL;
 using ACL.ES;
 using ACL.MQ;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using BC;
-using BC.Jump;
 using BC.Manifest.Config;
 using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
-using BC.Manifest.SchoolTandemPerson;
 using BC.Permit;
 using BC.Person;
 using GarreMex.Waiver.Api;

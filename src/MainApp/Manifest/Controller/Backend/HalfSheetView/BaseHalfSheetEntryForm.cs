@@ -15,8 +15,6 @@ using BC.Manifest.HalfSheet.Command;
 using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
 using BC.Person;
-using BC.Person.Common;
-using BC.Person.Location;
 using System;
 using System.Collections.Generic;
 using ACL.UI.React;

@@ -14,7 +14,7 @@ using BC.Manifest.HalfSheet;
 using BC.Manifest.Person;
 using BC.Manifest.SchoolTandem;
 using BC.Person;
-using MainApp.Manifest.Controller.Backend.ManifestView.TeamJumpEdit;
+using static MainApp.Manifest.Controller.Backend.ManifestView.TeamJumpEdit;
 using MainApp.Manifest.Controller.Backend.PersonView;
 using System;
 using System.Collections.Generic;
