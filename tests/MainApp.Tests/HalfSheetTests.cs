@@ -42,6 +42,10 @@ public class HalfSheetTests
 		store.Open();
 		Assert.Equal("Berg-Mahler", Assert.Single(SchoolTandemProjection.Instance).WaiverEntry.LastName);
 
+		var report = (ACL.Net.MimeContent)new MainApp.Manifest.Export.Reports.WaiverMailsReport(new MainApp.Manifest.Export.DateFilter(MainApp.Manifest.Export.DateFilter.RangeMode.Day)).GetMimeContent();
+		var sheet = new NPOI.XSSF.UserModel.XSSFWorkbook(new MemoryStream(report.Bytes!)).GetSheetAt(0);
+		Assert.Equal("anna@example.org", sheet.GetRow(1).GetCell(0).StringCellValue);
+
 		var other = AggregateID<SchoolTandem>.Create();
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new ImportWaiver(other, Waiver(id, "Bert", "Kurz", null))));
 		Assert.Single(SchoolTandemProjection.Instance);
