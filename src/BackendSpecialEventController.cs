@@ -8,17 +8,14 @@ using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using BC.SpecialEvent;
 using BC.SpecialEvent.Command;
-using BC.ZugangsgruppenManagement;
-using BC.ZugangsgruppenManagement.Command;
 using MainApp.Billing.Controller;
 using MainApp.Controller.ProductView.Webshop;
-using MainApp.Settings.Controller;
 using Form = ACL.MUI.Form;
-using Components = ACL.MUI.Components;
 
 using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend;
+using Components = ACL.MUI.Components;
 public abstract class BaseSpecialEventController
 {
     private BaseSpecialEventForm? CurrentForm;
@@ -285,6 +282,12 @@ public abstract class BaseSpecialEventController
         private readonly Form.TimeEditField Start;
         private readonly Form.TimeSpanEditField Duration;
 
+        public EventTimeForm(EventTime entry) : base(entry)
+        {
+            Start = new Form.TimeEditField(() => entry.Start);
+            Duration = new Form.TimeSpanEditField(() => entry.Duration);
+        }
+
         public VNode Render(Action<EventTimeForm> remove)
         {
             return Row(BasicStyles.AlignItemsBaseline,
@@ -304,6 +307,16 @@ public abstract class BaseSpecialEventController
         private readonly Form.EditField<string> Email;
         private readonly Form.EditField<string> PhoneNumber;
         private readonly Form.EditField<EventNotificationType> NotificationType;
+
+        public EventManagerForm(EventManager entry, bool isEditing) : base(entry)
+        {
+            IsEditing = isEditing;
+            FirstName = new Form.EditField<string>(() => entry.FirstName, s => s, Form.ErroneousState.NoWhiteSpaceString);
+            LastName = new Form.EditField<string>(() => entry.LastName, s => s, Form.ErroneousState.NoWhiteSpaceString);
+            Email = new Form.EditField<string>(() => entry.EmailAddress, s => s);
+            PhoneNumber = new Form.EditField<string>(() => entry.PhoneNumber, s => s);
+            NotificationType = new Form.EditField<EventNotificationType>(() => entry.NotificationType);
+        }
 
         public VNode Render(Action<EventManagerForm> remove)
         {

@@ -1,4 +1,5 @@
 using BC.Config;
+using BC.Config.Webshop;
 
 namespace BC.Webshop.Config
 {
@@ -22,5 +23,7 @@ namespace BC.Webshop.Config
 		public ICalConfigInfo ICalConfigInfo => Get(() => ICalConfigInfo.Default);
 
 		public PaymentConfigInfo PaymentConfig => Get(() => PaymentConfigInfo.Default);
+
+		public EventConfigInfo EventConfig => Get(() => EventConfigInfo.Default);
 	}
 }

@@ -4,6 +4,7 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
 using NPOI.SS.UserModel;
+using BorderStyle = NPOI.SS.UserModel.BorderStyle;
 using NPOI.XSSF.UserModel;
 using ACL.ES;
 using ACL.UI.React;

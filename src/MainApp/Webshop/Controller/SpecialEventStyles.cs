@@ -3,9 +3,7 @@ using ACL.MUI;
 using ACL.NUI;
 using static ACL.NUI.Styles;
 using ACL.UI.React;
-using static MainApp.Calculations;
 using ACL.Units;
-using static MainApp.Webshop.SpecialEventHelpers;
 
 
 namespace MainApp.Webshop.Controller

@@ -16,6 +16,7 @@ using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Course;
+using Components = ACL.MUI.Components;
 
 public class CourseForm : Form<CourseInfo>
 {

@@ -9,6 +9,7 @@ using BC.Manifest.Config;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Course;
+using Components = ACL.MUI.Components;
 
 public class CourseTypeForm : Form
 {
