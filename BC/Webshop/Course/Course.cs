@@ -158,6 +158,12 @@ namespace BC.Webshop.Course
 
 namespace BC.Webshop.Course.Command
 {
+	/// <summary>A cart item that may be booked for a deposit only.</summary>
+	public interface IDepositCartItem
+	{
+		bool IsDepositBooking { get; }
+	}
+
 	/// <summary>Copies the courses of <see cref="DaysPerWeek"/> days from <see cref="SourceStart"/> on, over and over, to the days from <see cref="TargetStart"/> to <see cref="TargetEnd"/>.</summary>
 	public record CopyCourseDaysInfo(DateOnly SourceStart, int DaysPerWeek, DateOnly TargetStart, DateOnly TargetEnd);
 

@@ -14,7 +14,7 @@ using BC.Billing.Payment.Command;
 using BC.Billing.ProductCatalog;
 using BC.Products;
 using BC.Webshop.Course;
-using BC.Webshop.Course.CourseProjection;
+using static BC.Webshop.Course.CourseProjection;
 using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using MainApp.Webshop.Controller.CustomFrontends.AlvaTro;
 using MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
