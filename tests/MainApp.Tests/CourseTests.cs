@@ -7,6 +7,9 @@ using BC.Manifest.Config;
 using BC.OrderItems;
 using BC.Webshop.Course;
 using BC.Webshop.Course.Command;
+using MainApp.Webshop.Reports;
+using NPOI.XSSF.UserModel;
+using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
@@ -66,5 +69,27 @@ public class CourseTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new OpenCourse(id, new CourseInfo("AFF", start, [new(start, default)], 0, 0, Aff))));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new OpenCourse(id, new CourseInfo("AFF", start, [new(start.AddDays(-1), default)], 4, 0, Aff))));
 		Assert.Empty(CourseProjection.Instance);
+	}
+
+	[Fact]
+	public void CourseDayView_ListsTheBookedParticipants()
+	{
+		using var store = new TestStore();
+		var today = Time.Today;
+		var courseID = AggregateID<Course>.Create();
+		store.Bus.Send(new OpenCourse(courseID, new CourseInfo("AFF level 1", today, [new(today, new TimeOnly(8, 0)), new(today.AddDays(1), new TimeOnly(8, 0))], 4, 0, Aff)));
+		var orderID = AggregateID<Order>.Create();
+		var item = new AffJumpOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("AFF level 1"), default, ValueInfo.Default, 0, IntegerQuantityInfo.Default, [], default);
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { FirstName = "Ann", LastName = "Lee" }), [item], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleCourseOrderItem(courseID, new ScheduledCourseItem(orderID, item.OrderItemID, new(today, new TimeOnly(8, 0)))));
+
+		var view = new CourseDayView();
+		Assert.True(Shows(view.Render(), "Course day view"));
+		using var file = new MemoryStream();
+		view.GetMimeContent().WriteTo(file);
+		file.Position = 0;
+		var sheet = new XSSFWorkbook(file).GetSheetAt(0);
+		Assert.Equal("AFF level 1", sheet.GetRow(0).GetCell(0).StringCellValue);
+		Assert.Equal(("Ann", "Lee", "AFF level 1"), (sheet.GetRow(3).GetCell(0).StringCellValue, sheet.GetRow(3).GetCell(1).StringCellValue, sheet.GetRow(3).GetCell(2).StringCellValue));
 	}
 }
