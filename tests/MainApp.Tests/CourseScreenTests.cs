@@ -1,0 +1,57 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Config.Command;
+using BC.Manifest.Config;
+using BC.Webshop.Course;
+using MainApp.Webshop.Controller.Backend.Planning.Course;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>A course planned through the course form of the Schedule screen (CourseForm, with its CourseDateForm rows).</summary>
+public class CourseScreenTests
+{
+	[Fact]
+	public void CourseWithTwoDaysAndSeats_PlannedThroughTheForm_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.CustomJumpTypesConfig with { CourseTypeDefinitions = new[] { new CourseTypeDefinition("AFF course", "AFF") } }));
+		var start = new DateOnly(2027, 5, 1);
+		var closed = false;
+		var form = new CourseForm(start);
+		var render = () => form.Render(() => closed = true);
+
+		Type(render, "Title", "AFF weekend");
+		Type(render, "Capacity", "6");
+		Type(render, "Time", "09:00");
+		Type(render, "Date", "2027-05-02", 1);
+		Type(render, "Time", "10:30", 1);
+		render();
+		Click(render, "Apply");
+
+		Assert.True(closed);
+		var entry = Assert.Single(CourseProjection.Instance[start]);
+		Assert.Equal(("AFF weekend", 6, "AFF course"), (entry.CourseInfo.Title, entry.CourseInfo.Capacity, entry.CourseInfo.CourseType.FullName));
+		Assert.Equal([new LocalDateTime(start, new TimeOnly(9, 0)), new LocalDateTime(start.AddDays(1), new TimeOnly(10, 30))], entry.CourseInfo.DateTimes);
+
+		store.Open();
+		entry = Assert.Single(CourseProjection.Instance[start]);
+		Assert.Equal((form.ID, 2, 6), (entry.CourseID, entry.CourseInfo.DateTimes.Length, entry.CourseInfo.Capacity));
+	}
+
+	[Fact]
+	public void CourseWithoutSeats_CannotBeApplied()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.CustomJumpTypesConfig with { CourseTypeDefinitions = new[] { new CourseTypeDefinition("AFF course", "AFF") } }));
+		var form = new CourseForm(new DateOnly(2027, 5, 1));
+		var render = () => form.Render(() => { });
+
+		Type(render, "Title", "AFF weekend");
+		Type(render, "Capacity", "0");
+		Assert.True(All(render()).Single(n => n.Tag == "button" && n.InnerText.Contains("Apply")).Attributes.ContainsKey("disabled"));
+		Type(render, "Capacity", "4");
+		Assert.False(All(render()).Single(n => n.Tag == "button" && n.InnerText.Contains("Apply")).Attributes.ContainsKey("disabled"));
+		Assert.Empty(CourseProjection.Instance);
+	}
+}
