@@ -1,0 +1,214 @@
+using ACL.ES;
+using BC.Billing.Invoice;
+using BC.Manifest.Ticket.Event;
+using BC.Manifest.Transfer;
+using BC.Manifest.Transfer.Event;
+
+namespace BC.Manifest.Ticket
+{
+	/// <summary>
+	/// All tickets, and per person and team what they hold: available, used (their service usages), voided, and transferred
+	/// away. A person's tickets are kept apart as jump tickets (<see cref="PersonEntry"/>), rental gear
+	/// (<see cref="PersonGearEntry"/>) and courses (<see cref="PersonCourseEntry"/>); a team's in its <see cref="TeamEntry"/>.
+	/// A finished ticket transfer (<see cref="TransferFinished"/>, completed) moves the ticket to its recipient.
+	/// </summary>
+	public class TicketProjection : EntryProjection<TicketProjection, Ticket, TicketProjection.TicketEntry>
+	{
+		public record TicketEntry(AggregateID<Ticket> TicketID, TicketInfo Info, TicketAdditionalInfo AdditionalInfo, string Comment)
+		{
+			public bool IsUsed { get; init; }
+			public bool IsVoided { get; init; }
+			public string VoidComment { get; init; }
+			public DateOnly LastPriceChangeDate { get; init; }
+			public string LastPriceChangeReason { get; init; }
+			public AggregateID<BC.TransferSystem.TransferSystem> TransferredToSystem { get; init; }
+
+			/// <summary>Neither used, voided nor handed to another system.</summary>
+			public bool IsAvailable => !IsUsed && !IsVoided && TransferredToSystem == default;
+		}
+
+		/// <summary>A person's ticket, with the persons it went through (oldest first).</summary>
+		public record PersonTicketEntry(AggregateID<Ticket> TicketID, PersonTicketInfo Info, TicketAdditionalInfo AdditionalInfo, string Comment)
+			: TicketEntry(TicketID, Info, AdditionalInfo, Comment)
+		{
+			public new PersonTicketInfo Info { get => (PersonTicketInfo)base.Info; init => base.Info = value; }
+			public PersonTicketTransferRelation[] TransferRelations { get; init; } = [];
+		}
+
+		public record TeamTicketEntry(AggregateID<Ticket> TicketID, TeamTicket Info, TicketAdditionalInfo AdditionalInfo, string Comment)
+			: TicketEntry(TicketID, Info, AdditionalInfo, Comment)
+		{
+			public new TeamTicket Info { get => (TeamTicket)base.Info; init => base.Info = value; }
+		}
+
+		/// <summary>A ticket went from <see cref="PreviousOwner"/> to <see cref="NewOwner"/> on <see cref="Date"/>.</summary>
+		public record PersonTicketTransferRelation(AggregateID<BC.Person.Person> PreviousOwner, AggregateID<BC.Person.Person> NewOwner, DateOnly Date);
+
+		/// <summary>A ticket needed by a service (a jump, a course, rental gear) and the ticket that paid it, if any.</summary>
+		public record ServiceUsageEntry(TicketInfo NeededTicket, TicketEntry UsedTicket)
+		{
+			public bool IsForFree { get; init; }
+			public bool IsRepeatService { get; init; }
+			public bool IsPaid => UsedTicket != null || IsForFree;
+		}
+
+		/// <summary>Who holds and uses tickets: a person (by kind of ticket) or a team.</summary>
+		public interface IServiceUserEntry
+		{
+			IEnumerable<TicketEntry> AvailableTickets { get; }
+			int AvailableTicketCount { get; }
+			IEnumerable<TicketEntry> VoidedTickets { get; }
+			int VoidedTicketCount { get; }
+			IEnumerable<TicketEntry> TransferredTickets { get; }
+			int TransferredTicketCount { get; }
+			IEnumerable<ServiceUsageEntry> ServiceUsages { get; }
+			IEnumerable<ServiceUsageEntry> UnpaidServiceUsages { get; }
+		}
+
+		public interface IPersonServiceUserEntry : IServiceUserEntry
+		{
+			AggregateID<BC.Person.Person> PersonID { get; }
+		}
+
+		public interface ITeamServiceUserEntry : IServiceUserEntry
+		{
+			AggregateID<BC.Team.Team> TeamID { get; }
+		}
+
+		/// <summary>The tickets one holder has held, computed from the projection's tickets.</summary>
+		public abstract class ServiceUserEntry(TicketEntry[] held, TicketEntry[] transferred) : IServiceUserEntry
+		{
+			public IEnumerable<TicketEntry> AvailableTickets => held.Where(t => t.IsAvailable);
+			public int AvailableTicketCount => AvailableTickets.Count();
+			public IEnumerable<TicketEntry> VoidedTickets => held.Where(t => t.IsVoided);
+			public int VoidedTicketCount => VoidedTickets.Count();
+			public IEnumerable<TicketEntry> TransferredTickets => transferred.Concat(held.Where(t => t.TransferredToSystem != default));
+			public int TransferredTicketCount => TransferredTickets.Count();
+			public IEnumerable<ServiceUsageEntry> ServiceUsages => held.Where(t => t.IsUsed && !t.IsVoided).Select(t => new ServiceUsageEntry(t.Info, t));
+			public IEnumerable<ServiceUsageEntry> UnpaidServiceUsages => ServiceUsages.Where(u => !u.IsPaid);
+		}
+
+		/// <summary>A person's jump tickets.</summary>
+		public class PersonEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
+			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		{
+			public AggregateID<BC.Person.Person> PersonID => personID;
+		}
+
+		/// <summary>A person's rental gear tickets.</summary>
+		public class PersonGearEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
+			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		{
+			public AggregateID<BC.Person.Person> PersonID => personID;
+		}
+
+		/// <summary>A person's course tickets.</summary>
+		public class PersonCourseEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
+			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		{
+			public AggregateID<BC.Person.Person> PersonID => personID;
+		}
+
+		/// <summary>A team's tickets.</summary>
+		public class TeamEntry(AggregateID<BC.Team.Team> teamID, TicketEntry[] held) : ServiceUserEntry(held, []), ITeamServiceUserEntry
+		{
+			public AggregateID<BC.Team.Team> TeamID => teamID;
+		}
+
+		static bool IsGear(TicketInfo info) => info is PerJumpGearRentalTicket or DailyGearRentalTicket or DailyGearRentalPackingTicket;
+		static bool IsCourse(TicketInfo info) => info is CourseTicketInfo;
+
+		/// <summary>The person's tickets of one kind (null if the person never held one): those held now and those given away.</summary>
+		T GetPersonEntry<T>(AggregateID<BC.Person.Person> personID, Func<TicketInfo, bool> kind, Func<AggregateID<BC.Person.Person>, TicketEntry[], TicketEntry[], T> create)
+			where T : class
+		{
+			if (personID == default) return null;
+			var held = this.OfType<PersonTicketEntry>().Where(t => kind(t.Info) && t.Info.PersonID == personID).ToArray<TicketEntry>();
+			var transferred = this.OfType<PersonTicketEntry>()
+				.Where(t => kind(t.Info) && t.Info.PersonID != personID && t.TransferRelations.Any(r => r.PreviousOwner == personID))
+				.ToArray<TicketEntry>();
+			return held.Length == 0 && transferred.Length == 0 ? null : create(personID, held, transferred);
+		}
+
+		public PersonEntry GetJumpTicketEntry(AggregateID<BC.Person.Person> personID)
+			=> GetPersonEntry(personID, i => !IsGear(i) && !IsCourse(i), (p, h, t) => new PersonEntry(p, h, t));
+
+		public PersonGearEntry GetGearEntry(AggregateID<BC.Person.Person> personID)
+			=> GetPersonEntry(personID, IsGear, (p, h, t) => new PersonGearEntry(p, h, t));
+
+		public PersonCourseEntry GetPersonCourseEntry(AggregateID<BC.Person.Person> personID)
+			=> GetPersonEntry(personID, IsCourse, (p, h, t) => new PersonCourseEntry(p, h, t));
+
+		public TeamEntry GetJumpTicketEntry(AggregateID<BC.Team.Team> teamID)
+		{
+			if (teamID == default) return null;
+			var held = this.OfType<TeamTicketEntry>().Where(t => t.Info.TeamID == teamID).ToArray<TicketEntry>();
+			return held.Length == 0 ? null : new TeamEntry(teamID, held);
+		}
+
+		/// <summary>The person's jump, gear and course tickets, those that exist.</summary>
+		public IEnumerable<IPersonServiceUserEntry> GetPersonEntries(AggregateID<BC.Person.Person> personID)
+			=> new IPersonServiceUserEntry[] { GetJumpTicketEntry(personID), GetGearEntry(personID), GetPersonCourseEntry(personID) }.Where(e => e != null);
+
+		/// <summary>Every person who holds or held a ticket, with his entries.</summary>
+		public IEnumerable<IGrouping<AggregateID<BC.Person.Person>, IPersonServiceUserEntry>> GetPersonEntries()
+			=> this.OfType<PersonTicketEntry>()
+				.SelectMany(t => t.TransferRelations.Select(r => r.PreviousOwner).Append(t.Info.PersonID))
+				.Distinct()
+				.SelectMany(p => GetPersonEntries(p))
+				.GroupBy(e => e.PersonID);
+
+		/// <summary>The team's entry, none for no team.</summary>
+		public IEnumerable<TeamEntry> GetTeamEntries(AggregateID<BC.Team.Team> teamID)
+			=> GetJumpTicketEntry(teamID) is { } e ? [e] : [];
+
+		/// <summary>Every team that holds a ticket.</summary>
+		public IEnumerable<TeamEntry> GetTeamEntries()
+			=> this.OfType<TeamTicketEntry>().Select(t => t.Info.TeamID).Distinct().Select(GetJumpTicketEntry);
+
+		void On(TicketSold e) => Entries[e.ID] = e.Info switch
+		{
+			PersonTicketInfo p => new PersonTicketEntry(e.ID, p, e.AdditionalInfo, e.Comment),
+			TeamTicket t => new TeamTicketEntry(e.ID, t, e.AdditionalInfo, e.Comment),
+			_ => new TicketEntry(e.ID, e.Info, e.AdditionalInfo, e.Comment)
+		};
+
+		void On(TicketUsed e) => Update(e.ID, t => t with { IsUsed = true });
+		void On(TicketVoided e) => Update(e.ID, t => t with { IsVoided = true, VoidComment = e.Reason });
+		void On(TicketTransferredToOtherSystem e) => Update(e.ID, t => t with { TransferredToSystem = e.OtherWebshopID });
+		void On(TicketPriceChanged e) => Update(e.ID, t => t with
+		{
+			AdditionalInfo = (t.AdditionalInfo ?? new TicketAdditionalInfo(null, null, default)) with { Price = e.Price },
+			LastPriceChangeDate = DateOnly.FromDateTime(e.Timestamp.LocalDateTime),
+			LastPriceChangeReason = e.Reason
+		});
+
+		void On(TicketConverted e) => Update(e.ID, t => t is PersonTicketEntry p ? p with { Info = e.NewInfo } : t);
+
+		void On(TicketTransferred e) => MoveTo(e.ID, e.PreviousOwner, e.NewOwner, e.Timestamp);
+
+		/// <summary>A ticket offered through a transfer goes to its recipient when the transfer is completed, if it is still available.</summary>
+		void On(TransferFinished e)
+		{
+			if (e.FinishType == TransferFinishType.Completed && TransferProjection.Instance[e.ID]?.TransferInfo is TicketTransferInfo info)
+				MoveTo(info.TicketID, info.Sender, info.Recipient, e.Timestamp);
+		}
+
+		void MoveTo(AggregateID<Ticket> ticketID, AggregateID<BC.Person.Person> from, AggregateID<BC.Person.Person> to, DateTimeOffset at)
+			=> Update(ticketID, t => t is PersonTicketEntry p && p.IsAvailable && p.Info.PersonID == from && to != default
+				? p with
+				{
+					Info = p.Info with { PersonID = to },
+					TransferRelations = [.. p.TransferRelations, new PersonTicketTransferRelation(from, to, DateOnly.FromDateTime(at.LocalDateTime))]
+				}
+				: t);
+	}
+}
+
+namespace BC
+{
+	public static partial class ProjectionStore
+	{
+		public static BC.Manifest.Ticket.TicketProjection Tickets => BC.Manifest.Ticket.TicketProjection.Instance;
+	}
+}
