@@ -149,7 +149,7 @@ namespace BC.OrderItems
 	public abstract record BaseTrainingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
 		AggregateID<BC.Person.Person> PersonID, string Comment, CodeInfo Code, DateOnly Expiry)
-		: OrderItem(OrderItemID, Text, ProductID), IIntegerQuantityOrderItem, ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit
+		: PersonTicketOrderItem(OrderItemID, Text, ProductID, ValueInfo, QuantityInfo, PersonID, Comment), ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit
 	{
 		public abstract OrderItem WithCode(CodeInfo code);
 	}

@@ -2,6 +2,9 @@ using ACL.ES;
 using ACL.Sys;
 using ACL.Units;
 using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.OrderItems;
 using BC.Manifest.Ticket;
 using BC.Manifest.Ticket.Command;
 using BC.Manifest.Transfer;
@@ -94,5 +97,26 @@ public class TicketTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new ConvertTicket(sport, new AffTicket(bert, "Level 1"))));
 		store.Bus.Send(new ConvertTicket(sport, new AffTicket(anna, "Level 1")));
 		Assert.Equal(new AffTicket(anna, "Level 1"), TicketProjection.Instance[sport]!.Info);
+	}
+	[Fact]
+	public void AnOrderedBlockSellsItsTickets_FewerPiecesOrCancellingVoidThem()
+	{
+		using var store = new TestStore();
+		var anna = Register(store, "Anna");
+		var orderID = AggregateID<Order>.Create();
+		var contact = OrderContactInfo.Default(Languages.en) with { FirstName = "Anna", LastName = "Test" };
+		var block = new SportJumpOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("10 jumps", "10 Sprünge"), default,
+			new ValueInfo(PriceInfo.FromGross(250m)).ApplyQuantity(2, out var quantity), quantity, new Altitude(4000), null, anna, 10);
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(contact), [block], 0, VoucherCodeProvider.Instance));
+
+		var tickets = TicketProjection.Instance.GetJumpTicketEntry(anna)!.AvailableTickets.ToArray();
+		Assert.Equal(20, tickets.Length);
+		Assert.All(tickets, t => Assert.Equal((new SportTicket(anna, new Altitude(4000)), 25m), (t.Info, t.AdditionalInfo.Price.GrossAmount)));
+
+		store.Bus.Send(new RequestOrderItemChange(orderID, block with { QuantityInfo = quantity with { Quantity = 1 } }));
+		Assert.Equal((10, 10), (TicketProjection.Instance.GetJumpTicketEntry(anna)!.AvailableTicketCount, TicketProjection.Instance.GetJumpTicketEntry(anna)!.VoidedTicketCount));
+		store.Open();
+		store.Bus.Send(new RequestOrderItemCancellation(orderID, block.OrderItemID));
+		Assert.Equal((0, 20), (TicketProjection.Instance.GetJumpTicketEntry(anna)!.AvailableTicketCount, TicketProjection.Instance.GetJumpTicketEntry(anna)!.VoidedTicketCount));
 	}
 }

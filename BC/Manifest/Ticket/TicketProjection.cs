@@ -115,6 +115,12 @@ namespace BC.Manifest.Ticket
 			public AggregateID<BC.Team.Team> TeamID => teamID;
 		}
 
+		readonly Dictionary<AggregateID<BC.Billing.Order.OrderItem>, List<AggregateID<Ticket>>> TicketsOfOrderItem = new();
+
+		/// <summary>The tickets that the order item gave, in the order they were sold.</summary>
+		internal IEnumerable<TicketEntry> GetTicketsOfOrderItem(AggregateID<BC.Billing.Order.OrderItem> orderItemID)
+			=> TicketsOfOrderItem.GetValueOrDefault(orderItemID)?.Select(id => this[id]).Where(t => t != null) ?? [];
+
 		static bool IsGear(TicketInfo info) => info is PerJumpGearRentalTicket or DailyGearRentalTicket or DailyGearRentalPackingTicket;
 		static bool IsCourse(TicketInfo info) => info is CourseTicketInfo;
 
@@ -166,12 +172,20 @@ namespace BC.Manifest.Ticket
 		public IEnumerable<TeamEntry> GetTeamEntries()
 			=> this.OfType<TeamTicketEntry>().Select(t => t.Info.TeamID).Distinct().Select(GetJumpTicketEntry);
 
-		void On(TicketSold e) => Entries[e.ID] = e.Info switch
+		void On(TicketSold e)
 		{
-			PersonTicketInfo p => new PersonTicketEntry(e.ID, p, e.AdditionalInfo, e.Comment),
-			TeamTicket t => new TeamTicketEntry(e.ID, t, e.AdditionalInfo, e.Comment),
-			_ => new TicketEntry(e.ID, e.Info, e.AdditionalInfo, e.Comment)
-		};
+			Entries[e.ID] = e.Info switch
+			{
+				PersonTicketInfo p => new PersonTicketEntry(e.ID, p, e.AdditionalInfo, e.Comment),
+				TeamTicket t => new TeamTicketEntry(e.ID, t, e.AdditionalInfo, e.Comment),
+				_ => new TicketEntry(e.ID, e.Info, e.AdditionalInfo, e.Comment)
+			};
+			if (e.OrderItemID != default)
+			{
+				if (!TicketsOfOrderItem.TryGetValue(e.OrderItemID, out var ids)) TicketsOfOrderItem[e.OrderItemID] = ids = [];
+				ids.Add(e.ID);
+			}
+		}
 
 		void On(TicketUsed e) => Update(e.ID, t => t with { IsUsed = true });
 		void On(TicketVoided e) => Update(e.ID, t => t with { IsVoided = true, VoidComment = e.Reason });

@@ -33,4 +33,5 @@ public static partial class Tr
 	public static string SelectAnAffLevel => InternationalString.T("Select an AFF level", "AFF-Level auswählen");
 	public static string Sport => InternationalString.T("Sport", "Sport");
 	public static string Persons => InternationalString.T("Persons", "Personen");
+	public static string OrderItemCancelled => InternationalString.T("The order item was cancelled", "Die Bestellposition wurde storniert");
 }
