@@ -61,9 +61,9 @@ public class TicketTests
 			var annas = TicketProjection.Instance.GetJumpTicketEntry(anna)!;
 			var berts = TicketProjection.Instance.GetJumpTicketEntry(bert)!;
 			Assert.Equal(0, annas.AvailableTicketCount);
-			Assert.Equal([first, second], annas.TransferredTickets.Select(t => t.TicketID).Order());
+			Assert.Equal(new[] { first, second }.Order(), annas.TransferredTickets.Select(t => t.TicketID).Order());
 			Assert.Equal(third, Assert.Single(annas.ServiceUsages).UsedTicket.TicketID);
-			Assert.Equal([first, second], berts.AvailableTickets.Select(t => t.TicketID).Order());
+			Assert.Equal(new[] { first, second }.Order(), berts.AvailableTickets.Select(t => t.TicketID).Order());
 			var moved = (TicketProjection.PersonTicketEntry)TicketProjection.Instance[first]!;
 			Assert.Equal((bert, anna, 25m, "loyal customer"), (moved.Info.PersonID, Assert.Single(moved.TransferRelations).PreviousOwner,
 				moved.AdditionalInfo.Price.GrossAmount, moved.LastPriceChangeReason));

@@ -73,14 +73,6 @@ namespace BC.Manifest.Ticket
 	/// </summary>
 	public class Ticket : Aggregate
 	{
-		/// <summary>A reference to a ticket, interchangeable with its id.</summary>
-		public readonly record struct Ref(Guid ID)
-		{
-			public static implicit operator AggregateID<Ticket>(Ref r) => new(r.ID);
-			public static implicit operator Ref(AggregateID<Ticket> id) => new(id.ID);
-			public override string ToString() => ID.ToString();
-		}
-
 		bool Exists;
 		bool IsVoided;
 		bool IsUsed;

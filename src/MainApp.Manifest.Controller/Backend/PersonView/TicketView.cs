@@ -3,7 +3,7 @@ using ACL.UI.React;
 using BC;
 using BC.Manifest.Ticket;
 using BC.Manifest.Ticket.Command;
-using BC.Manifest.Ticket.TicketProjection;
+using static BC.Manifest.Ticket.TicketProjection;
 using MainApp.Manifest.Controller.SharedViews.Ticket;
 using static ACL.MUI.Components.DeletionConfirmationComponent;
 using static ACL.MUI.Components.DropdownPickerComponent<ACL.UI.React.VNode>;
@@ -14,7 +14,7 @@ namespace MainApp.Manifest.Controller.Backend.PersonView;
 class TicketView(BC.Person.Person.Ref personID) : PersonTicketView(personID)
 {
 
-	protected override VNode DeleteSingleTicket(Ticket.Ref id)
+	protected override VNode DeleteSingleTicket(ACL.ES.AggregateID<BC.Manifest.Ticket.Ticket> id)
 		=> Use(_ => new VoidTicket(id, _), Use: open => IconButton(open: open));
 
 	protected override VNode AvailableTicketsGroupActions(TicketEntry[] tickets)

@@ -11,7 +11,7 @@ using BC.Billing.Invoice;
 using BC.Manifest.Config;
 using BC.Manifest.Ticket;
 using BC.Manifest.Ticket.Command;
-using BC.Manifest.Ticket.TicketProjection;
+using static BC.Manifest.Ticket.TicketProjection;
 using BC.TransferSystem;
 using BC.Webshop;
 using MainApp.Manifest.Controller.Backend.PersonView;

@@ -4,7 +4,6 @@ using ACL.MUI.Components;
 using ACL.MUI.Components.Search;
 using ACL.Sys;
 using ACL.UI.React;
-using BC.Billing.Item;
 using BC.Manifest.Config;
 using BC.Manifest.Person;
 using BC.Manifest.Ticket;

@@ -24,7 +24,6 @@ using BC.Person;
 using BC.Products;
 using BC.SpecialEvent;
 using BC.Team;
-using BC.Tickets;
 using MainApp.Billing.Controller;
 using MainApp.Components;
 using MainApp.Controller;

@@ -10,7 +10,6 @@ using DOM = ACL.MUI.DOM;
 using BC.Billing.Order;
 using BC.OrderItems;
 using BC.Products;
-using BC.Tickets;
 using BC.Webshop.Config;
 
 public class ServiceFeeItemForm : OrderItemForm
