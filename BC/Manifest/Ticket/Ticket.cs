@@ -64,7 +64,7 @@ namespace BC.Manifest.Ticket
 
 	public enum UsedFilter { None, Used, Unused }
 
-	public enum VoidedFilter { None, Valid, Voided }
+	public enum VoidedFilter { Valid, Voided }
 
 	/// <summary>
 	/// A jump, gear or course ticket of a person or a team: sold (by an order item or the manifest's checkout), then used (by a
