@@ -47,7 +47,8 @@ public class TicketTests
 		var third = Sell(store, new SportTicket(anna, altitude), 30);
 
 		Assert.Equal(3, TicketProjection.Instance.GetJumpTicketEntry(anna)!.AvailableTicketCount);
-		Assert.Null(TicketProjection.Instance.GetJumpTicketEntry(bert));
+		Assert.Equal(0, TicketProjection.Instance.GetJumpTicketEntry(bert)!.AvailableTicketCount);
+		Assert.Null(TicketProjection.Instance.GetGearEntry(bert));
 
 		store.Bus.Send(new TransferTicket(first, bert));
 		var offer = AggregateID<Transfer>.Create();

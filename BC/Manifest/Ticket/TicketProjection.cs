@@ -3,6 +3,8 @@ using BC.Billing.Invoice;
 using BC.Manifest.Ticket.Event;
 using BC.Manifest.Transfer;
 using BC.Manifest.Transfer.Event;
+using BC.Person.Event;
+using BC.Team.Event;
 
 namespace BC.Manifest.Ticket
 {
@@ -117,6 +119,10 @@ namespace BC.Manifest.Ticket
 
 		readonly Dictionary<AggregateID<BC.Billing.Order.OrderItem>, List<AggregateID<Ticket>>> TicketsOfOrderItem = new();
 
+		/// <summary>The persons and teams that have a (jump) ticket account, with or without tickets: all registered and not deleted.</summary>
+		readonly HashSet<AggregateID<BC.Person.Person>> Persons = new();
+		readonly HashSet<AggregateID<BC.Team.Team>> Teams = new();
+
 		/// <summary>The tickets that the order item gave, in the order they were sold.</summary>
 		internal IEnumerable<TicketEntry> GetTicketsOfOrderItem(AggregateID<BC.Billing.Order.OrderItem> orderItemID)
 			=> TicketsOfOrderItem.GetValueOrDefault(orderItemID)?.Select(id => this[id]).Where(t => t != null) ?? [];
@@ -124,8 +130,9 @@ namespace BC.Manifest.Ticket
 		static bool IsGear(TicketInfo info) => info is PerJumpGearRentalTicket or DailyGearRentalTicket or DailyGearRentalPackingTicket;
 		static bool IsCourse(TicketInfo info) => info is CourseTicketInfo;
 
-		/// <summary>The person's tickets of one kind (null if the person never held one): those held now and those given away.</summary>
-		T GetPersonEntry<T>(AggregateID<BC.Person.Person> personID, Func<TicketInfo, bool> kind, Func<AggregateID<BC.Person.Person>, TicketEntry[], TicketEntry[], T> create)
+		/// <summary>The person's tickets of one kind (null if the person never held one and, for jump tickets, is not registered): those held now and those given away.</summary>
+		T GetPersonEntry<T>(AggregateID<BC.Person.Person> personID, Func<TicketInfo, bool> kind, Func<AggregateID<BC.Person.Person>, TicketEntry[], TicketEntry[], T> create,
+			bool account = false)
 			where T : class
 		{
 			if (personID == default) return null;
@@ -133,11 +140,11 @@ namespace BC.Manifest.Ticket
 			var transferred = this.OfType<PersonTicketEntry>()
 				.Where(t => kind(t.Info) && t.Info.PersonID != personID && t.TransferRelations.Any(r => r.PreviousOwner == personID))
 				.ToArray<TicketEntry>();
-			return held.Length == 0 && transferred.Length == 0 ? null : create(personID, held, transferred);
+			return held.Length == 0 && transferred.Length == 0 && !(account && Persons.Contains(personID)) ? null : create(personID, held, transferred);
 		}
 
 		public PersonEntry GetJumpTicketEntry(AggregateID<BC.Person.Person> personID)
-			=> GetPersonEntry(personID, i => !IsGear(i) && !IsCourse(i), (p, h, t) => new PersonEntry(p, h, t));
+			=> GetPersonEntry(personID, i => !IsGear(i) && !IsCourse(i), (p, h, t) => new PersonEntry(p, h, t), account: true);
 
 		public PersonGearEntry GetGearEntry(AggregateID<BC.Person.Person> personID)
 			=> GetPersonEntry(personID, IsGear, (p, h, t) => new PersonGearEntry(p, h, t));
@@ -149,7 +156,7 @@ namespace BC.Manifest.Ticket
 		{
 			if (teamID == default) return null;
 			var held = this.OfType<TeamTicketEntry>().Where(t => t.Info.TeamID == teamID).ToArray<TicketEntry>();
-			return held.Length == 0 ? null : new TeamEntry(teamID, held);
+			return held.Length == 0 && !Teams.Contains(teamID) ? null : new TeamEntry(teamID, held);
 		}
 
 		/// <summary>The person's jump, gear and course tickets, those that exist.</summary>
@@ -186,6 +193,11 @@ namespace BC.Manifest.Ticket
 				ids.Add(e.ID);
 			}
 		}
+
+		void On(PersonRegistered e) => Persons.Add(e.ID);
+		void On(PersonDeleted e) => Persons.Remove(e.ID);
+		void On(TeamRegistered e) => Teams.Add(e.ID);
+		void On(TeamClosed e) => Teams.Remove(e.ID);
 
 		void On(TicketUsed e) => Update(e.ID, t => t with { IsUsed = true });
 		void On(TicketVoided e) => Update(e.ID, t => t with { IsVoided = true, VoidComment = e.Reason });

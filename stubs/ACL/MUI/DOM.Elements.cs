@@ -41,6 +41,8 @@ public partial class DOM
 	public static VNode Button(object? text, Action? action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, action, true, Size.Normal, styles);
 	public static VNode Button(object? text, ButtonType type, Action? action, params Style?[] styles) => MakeButton(text, type, action, true, Size.Normal, styles);
 	public static VNode Button(object? text, Func<CommandAction?> action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, Run(action), true, Size.Normal, styles);
+	/// <summary>For callers that name the parameters <c>display</c>, <c>type</c> and <c>OnClick</c>.</summary>
+	public static VNode Button(object? display, ButtonType type, Action? OnClick) => MakeButton(display, type, OnClick, true, Size.Normal, []);
 	/// <summary>For callers that name the command maker <c>act</c>.</summary>
 	public static VNode Button(object? text, Func<CommandAction?> act, bool enabled = true, params char[] _) => MakeButton(text, ButtonType.Primary, Run(act), enabled, Size.Normal, []);
 	/// <summary>A small delete button (✕).</summary>

@@ -50,11 +50,11 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
             Count.Render(BC.Tr.Count),
             Recipient != null
                 ? Row(
-                    ManifestView.ManifestController.RenderPerson(Recipient),
+                    Backend.ManifestView.ManifestController.RenderPerson(Recipient),
                     Text("[x]", () => Recipient = null))
                 : DropdownSearchComponent<PersonProjection.PersonEntry>.Use(T.Recipient,
                     q => Projection<PersonProjection>.Instance.Search(q),
-                    ManifestView.ManifestController.RenderPerson,
+                    Backend.ManifestView.ManifestController.RenderPerson,
                     e => Recipient = e,
                     Placement.RightStart)
         ),
