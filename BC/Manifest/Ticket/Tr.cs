@@ -30,7 +30,6 @@ public static partial class Tr
 	public static string ForFree => InternationalString.T("For free", "Kostenlos");
 	public static string NotUsableBefore(string date) => InternationalString.T($"Not usable before {date}", $"Nicht verwendbar vor {date}");
 	public static string Count => InternationalString.T("Count", "Anzahl");
-	public static string SelectAnAffLevel => InternationalString.T("Select an AFF level", "AFF-Level auswählen");
 	public static string Sport => InternationalString.T("Sport", "Sport");
 	public static string Persons => InternationalString.T("Persons", "Personen");
 	public static string OrderItemCancelled => InternationalString.T("The order item was cancelled", "Die Bestellposition wurde storniert");
