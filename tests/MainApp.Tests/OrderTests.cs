@@ -4,6 +4,8 @@ using BC.Billing.Invoice;
 using BC.Billing.Modification;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
+using BC.Billing.Payment;
+using BC.Billing.Payment.Command;
 using BC.OrderItems;
 
 namespace MainApp.Tests;
@@ -52,5 +54,44 @@ public class OrderTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new AddOrderItem(orderID, copy, 10, VoucherCodeProvider.Instance)));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(contact), [], 10, VoucherCodeProvider.Instance)));
 		Assert.Single(OrderProjection.Instance[orderID]!.OrderItems);
+	}
+
+	[Fact]
+	public void PayPartByCash_InvoiceFromTheItems_ReissuedOnChange_RefundOfTheOverpaidRest()
+	{
+		using var store = new TestStore();
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance;
+		var orderID = AggregateID<Order>.Create();
+		var jump = new SimpleOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("Tandem jump"), default, new CharacteristicsInfo(),
+			new ValueInfo(PriceInfo.FromGross(119m, 0.19m)), new IntegerQuantityInfo(1, PriceInfo.FromGross(119m, 0.19m)));
+		var video = jump with { OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Video"), ValueInfo = new ValueInfo(PriceInfo.FromGross(60m, 0.19m)) };
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en)), [jump, video], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, 100, 100, 0)));
+		store.Bus.Send(new RequestInvoice(orderID));
+
+		var order = OrderProjection.Instance[orderID]!;
+		Assert.Equal((100m, 79m, 19m), (order.PaidAmount, order.UnpaidAmount, order.OrderItems[0].UnpaidAmount));
+		var invoice = InvoiceProjection.Instance[orderID]!.LatestEntry!;
+		Assert.Equal($"{Time.Today:yyyyMM}-0001", invoice.Info.Number);
+		Assert.Equal(179m, invoice.Info.GetAmount().GrossAmount);
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestRefund(AggregateID<Payment>.Create(), new RefundInfo(orderID, new CashRefund(default), 100.01m))));
+
+		store.Open();
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance;
+		Assert.Equal((100m, 79m), (OrderProjection.Instance[orderID]!.PaidAmount, OrderProjection.Instance[orderID]!.UnpaidAmount));
+		Assert.Equal(100m, Assert.Single(OrderProjection.Instance[orderID]!.Payments).PaymentInfo.Amount);
+		Assert.Equal(invoice.Info.Items, InvoiceProjection.Instance[orderID]!.LatestEntry!.Info.Items);
+
+		// the video is dropped: the invoice is reversed and issued anew; what was paid above the rest (100 - 119) is nothing to refund
+		store.Bus.Send(new RequestOrderItemCancellation(orderID, video.OrderItemID));
+		store.Bus.Send(new RequestInvoice(orderID));
+		store.Bus.Send(new RequestInvoice(orderID));
+		var invoices = InvoiceProjection.Instance[orderID]!.Invoices.ToArray();
+		Assert.Equal([false, true, false], invoices.Select(i => i.IsReversion));
+		Assert.Equal(($"{Time.Today:yyyyMM}-0003", 119m), (invoices[2].Info.Number, invoices[2].Info.GetAmount().GrossAmount));
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestRefund(AggregateID<Payment>.Create(), new RefundInfo(orderID, new CashRefund(default)))));
+		store.Bus.Send(new RequestOrderCancellation(orderID, "weather"));
+		store.Bus.Send(new RequestRefund(AggregateID<Payment>.Create(), new RefundInfo(orderID, new CashRefund(default))));
+		Assert.Equal(0m, OrderProjection.Instance[orderID]!.PaidAmount);
 	}
 }

@@ -43,6 +43,10 @@ public class PaymentTests
 		Assert.Equal(50m, PaymentProjection.Instance.GetPaidAmount(orderID));
 
 		var voucher = new ServiceVoucherPaymentInfo(orderID, default, "TV-1234", AggregateID<OrderItem>.Create());
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), voucher))); // no order has this code yet
+		store.Bus.Send(new BC.Billing.Order.Command.SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(ACL.Sys.Languages.en)),
+			[new BC.OrderItems.SimpleCodeOrderItem(AggregateID<OrderItem>.Create(), ACL.Sys.LocalizableString.T("Tunnel"), default, new CharacteristicsInfo(),
+				new ValueInfo(BC.Billing.Invoice.PriceInfo.Zero), new CodeInfo("TV-1234"))], 10, VoucherCodeProvider.Instance));
 		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), voucher));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), voucher)));
 

@@ -1,7 +1,13 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Billing.Invoice.Command;
+using BC.Billing.Order;
+using BC.Billing.Order.Event;
+
 namespace BC.Billing.Invoice;
 
 /// <summary>What issuing and reversing invoices share: the lines of a reversal.</summary>
-public abstract class BaseInvoiceProcessManager
+public abstract class BaseInvoiceProcessManager : Listener
 {
 	/// <summary>The line that cancels <paramref name="item"/>: the same line with negated quantity and total; none for an empty line.</summary>
 	public static InvoiceItem? GetReverseItem(InvoiceItem? item) =>
@@ -10,9 +16,41 @@ public abstract class BaseInvoiceProcessManager
 			: item with { Quantity = -item.Quantity, TotalAmount = new(-item.TotalAmount.NetAmount, -item.TotalAmount.GrossAmount) };
 }
 
-/// <summary>Issues and reverses the invoices of orders with the number range the program was started with.</summary>
+/// <summary>
+/// Issues and reverses the invoices of orders with the number range the program was started with. When an order asks for its
+/// invoice (<see cref="InvoiceRequested"/>), the invoice in force is reversed if its lines are no longer the order's, and a new
+/// one is issued from the order's items (none for a cancelled order or one without items). As a listener it reacts to new events
+/// only: after a restart the invoices stand as they were stored.
+/// </summary>
 public class InvoiceProcessManager : BaseInvoiceProcessManager
 {
 	/// <summary>The invoice number range in force, chosen at start (per month, or per year for the tandem shop).</summary>
 	public static IInvoiceNumberProvider StaticNumberProvider { get; set; }
+
+	void On(InvoiceRequested e)
+	{
+		var order = OrderProjection.Instance[e.ID];
+		if (order == null) return;
+		var lines = order.IsCanceled ? [] : order.OrderItems.Select(GetInvoiceItem).Where(i => i != null).ToArray();
+		var inForce = InvoiceProjection.Instance[e.ID]?.LatestEntry is { IsReversion: false } latest ? latest : null;
+		if (inForce != null && inForce.Info.Items.SequenceEqual(lines)) return;
+		var bus = ACL.UI.Manager.Application.Bus;
+		var today = Time.Today;
+		if (inForce != null)
+			bus.Send(new ReverseInvoice(AggregateID<Invoice>.Create(), inForce.InvoiceID,
+				new InvoiceInfo(e.ID, today, inForce.Info.Items.Select(GetReverseItem).Where(i => i != null).ToArray()), StaticNumberProvider));
+		if (lines.Length > 0)
+			bus.Send(new IssueInvoice(AggregateID<Invoice>.Create(), new InvoiceInfo(e.ID, today, lines), StaticNumberProvider));
+	}
+
+	/// <summary>The line of an item with a value: its quantity and single price where it has pieces, the day it is scheduled for.</summary>
+	static InvoiceItem? GetInvoiceItem(OrderItemEntry entry)
+	{
+		if (entry.OrderItem is not IValueOrderItem value) return null;
+		var quantity = (entry.OrderItem as IIntegerQuantityOrderItem)?.QuantityInfo;
+		var dateOfService = Location.LocationProjection.Instance[entry.OrderItemID]?.Info.Appointment.Date ?? default;
+		return quantity is { Quantity: > 0 }
+			? new InvoiceItem(entry.OrderItem.Text, entry.OrderItemID, quantity.SingleItemAmount, quantity.Quantity, value.ValueInfo.Amount, UnitType.Pieces, dateOfService)
+			: new InvoiceItem(entry.OrderItem.Text, entry.OrderItemID, value.ValueInfo.Amount, 1, value.ValueInfo.Amount, UnitType.None, dateOfService);
+	}
 }

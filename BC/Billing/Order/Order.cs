@@ -185,6 +185,13 @@ namespace BC.Billing.Order
 			if (Comments.Contains(c.CommentID)) yield return new OrderCommentRemoved(c.ID, c.CommentID);
 		}
 
+		/// <summary>The order's invoice is to show its items as they are now (the invoices' process manager issues it).</summary>
+		IEnumerable<IAggregateMessage> Handle(RequestInvoice c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			yield return new InvoiceRequested(c.ID);
+		}
+
 		static void Validate(OrderItem item)
 		{
 			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
@@ -239,6 +246,7 @@ namespace BC.Billing.Order.Command
 	public record RemoveOrderComment(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateCommand<Order>(ID);
 	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
 	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
+	public record RequestInvoice(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 }
 
 namespace BC.Billing.Order.Event
@@ -255,4 +263,5 @@ namespace BC.Billing.Order.Event
 	public record OrderCommentRemoved(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateEvent<Order>(ID);
 	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
 	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
+	public record InvoiceRequested(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

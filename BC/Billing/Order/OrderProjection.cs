@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using ACL.ES;
 using BC.Billing.Invoice;
 using BC.Billing.Order.Event;
+using BC.Billing.Payment;
 using BC.OrderItems;
 
 namespace BC.Billing.Order
@@ -33,8 +34,11 @@ namespace BC.Billing.Order
 		public AggregateID<OrderItem> ResultingTicket { get; init; }
 	}
 
-	/// <summary>An order as it is now: its info, its items (cancelled ones apart), its total and what of it is unpaid.</summary>
-	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default)
+	/// <summary>
+	/// An order as it is now: its info, its items (cancelled ones apart), its total and what of it is unpaid.
+	/// <see cref="Payments"/> are read from <paramref name="PaymentSource"/> (the payments projection; none without one).
+	/// </summary>
+	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default, PaymentProjection PaymentSource = null)
 	{
 		public OrderItemEntry[] AllOrderItems { get; init; } = [];
 		public bool IsCanceled { get; init; }
@@ -48,6 +52,15 @@ namespace BC.Billing.Order
 
 		public decimal UnpaidAmount => TotalAmount.GrossAmount - PaidAmount;
 
+		/// <summary>The order's paid payments and refunds, in the order they came.</summary>
+		public PaymentProjection.PaymentEntry[] Payments => PaymentSource?[OrderID].ToArray() ?? [];
+
+		/// <summary>What the paid payments carried as deposits (refunds take nothing off: they pay back what was paid above the total).</summary>
+		public decimal PaidDepositAmount => Payments.Sum(p => p.PaymentInfo.Deposit);
+
+		/// <summary>The deposits paid on the order that can still be set against its items.</summary>
+		public decimal DepositAmountAvailable => IsCanceled ? 0 : PaidDepositAmount;
+
 		/// <summary>The deposits the items ask for, less what has been paid.</summary>
 		public decimal DepositAmountLeftToPay => Math.Max(OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Sum(d => d.NeededDepositAmount) - PaidAmount, 0);
 
@@ -59,7 +72,7 @@ namespace BC.Billing.Order
 
 	/// <summary>
 	/// All orders and their items, built from the order events. Payments feed <see cref="OrderEntry.PaidAmount"/> through
-	/// <see cref="RecordPayment"/>, which the payment events' <c>On</c> methods call: a part of this partial class written with the payments.
+	/// <see cref="RecordPayment"/>, which the payment events' <c>On</c> methods call (OrderProjection.Payments.cs).
 	/// </summary>
 	public partial class OrderProjection : EntryProjection<OrderProjection, Order, OrderEntry>
 	{
@@ -106,7 +119,7 @@ namespace BC.Billing.Order
 		/// <summary>Counts <paramref name="amount"/> as paid on the order and, in their order, on its items (a negative amount is a refund).</summary>
 		protected void RecordPayment(AggregateID<Order> orderID, decimal amount, IEnumerable<AggregateID<OrderItem>> orderItemIDs = null) => Update(orderID, order =>
 		{
-			var ids = orderItemIDs?.ToHashSet();
+			var ids = orderItemIDs?.ToHashSet() is { Count: > 0 } set ? set : null; // none named: all items, in their order
 			var left = amount;
 			var items = order.AllOrderItems.Select(i =>
 			{
@@ -120,7 +133,7 @@ namespace BC.Billing.Order
 
 		void On(OrderSubmitted e)
 		{
-			Entries[e.ID] = new(e.ID, e.Order, e.Timestamp)
+			Entries[e.ID] = new(e.ID, e.Order, e.Timestamp, PaymentProjection.Instance)
 			{
 				AllOrderItems = e.OrderItems.Select(i => NewEntry(e.ID, i, e.Timestamp)).ToArray()
 			};

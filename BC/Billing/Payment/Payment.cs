@@ -144,7 +144,7 @@ namespace BC.Billing.Payment
 	}
 
 	/// <summary>
-	/// Money paid back on an order: <see cref="RefundAmount"/> (0 = all that was paid on the order and not yet paid back).
+	/// Money paid back on an order: <see cref="RefundAmount"/> (0 = what was paid above the order's total, all for a cancelled order).
 	/// As a payment it counts negative.
 	/// </summary>
 	public record RefundInfo(AggregateID<Order.Order> OrderID, IRefundSpecifics RefundSpecifics, decimal RefundAmount = 0)
@@ -171,7 +171,10 @@ namespace BC.Billing.Payment
 			if (c.Payment is ServiceVoucherPaymentInfo voucher)
 			{
 				Check(!string.IsNullOrWhiteSpace(voucher.VoucherCode), Tr.VoucherCodeMissing);
-				Check(!PaymentProjection.Instance.IsVoucherRedeemed(voucher.VoucherCode), Tr.VoucherAlreadyRedeemed);
+				var item = OrderProjection.Instance.GetOrderItemByVoucherCode(voucher.VoucherCode);
+				Check(item is { IsCanceled: false }, Tr.VoucherUnknown);
+				Check(!PaymentProjection.Instance.IsVoucherRedeemed(voucher.VoucherCode) && item is not ServiceVoucherOrderItemEntry { ResultingTicket.IsEmpty: false },
+					Tr.VoucherAlreadyRedeemed);
 			}
 			else if (c.Payment is CashPaymentInfo or AccountBalancePaymentInfo && c.Payment.Amount < 0)
 				CheckRefundable(c.Payment.OrderID, -c.Payment.Amount); // paid out in cash or to the account: a refund
@@ -219,9 +222,18 @@ namespace BC.Billing.Payment
 			Check(c.Refund != null && c.Refund.OrderID != default, Tr.PaymentNeedsOrder);
 			Check(c.Refund.RefundSpecifics != null, Tr.RefundTypeMissing);
 			Check(c.Refund.RefundAmount >= 0, Tr.PaymentMustBePositive);
-			var amount = c.Refund.RefundAmount == 0 ? PaymentProjection.Instance.GetPaidAmount(c.Refund.OrderID) : c.Refund.RefundAmount;
+			var amount = c.Refund.RefundAmount == 0 ? GetOverpaidAmount(c.Refund.OrderID) : c.Refund.RefundAmount;
 			CheckRefundable(c.Refund.OrderID, amount);
 			yield return new RefundRequested(c.ID, new RefundInfo(c.Refund.OrderID, c.Refund.RefundSpecifics, amount));
+		}
+
+		/// <summary>What was paid on an order above its total with the payments' tips and fees; all that was paid on a cancelled (or unknown) order.</summary>
+		static decimal GetOverpaidAmount(AggregateID<Order.Order> orderID)
+		{
+			var paid = PaymentProjection.Instance.GetPaidAmount(orderID);
+			var order = OrderProjection.Instance[orderID];
+			if (order == null || order.IsCanceled) return paid;
+			return paid - order.TotalAmount.GrossAmount - PaymentProjection.Instance[orderID].Sum(p => p.AdditionalCost.GrossAmount);
 		}
 
 		/// <summary>A refund of <paramref name="amount"/> must be more than nothing and at most what is paid on the order (less earlier refunds).</summary>

@@ -11,6 +11,7 @@ public static partial class Tr
 	public static string DepositExceedsPayment => InternationalString.T("The deposit cannot exceed the payment", "Die Anzahlung kann die Zahlung nicht übersteigen");
 	public static string VoucherCodeMissing => InternationalString.T("No voucher code given", "Kein Gutscheincode angegeben");
 	public static string VoucherAlreadyRedeemed => InternationalString.T("The voucher has been redeemed already", "Der Gutschein wurde bereits eingelöst");
+	public static string VoucherUnknown => InternationalString.T("No order has a voucher with this code", "Keine Bestellung hat einen Gutschein mit diesem Code");
 	public static string PaymentOnlyThroughProvider => InternationalString.T("An online payment is requested from the payment provider, not registered", "Eine Onlinezahlung wird beim Zahlungsanbieter angefordert, nicht erfasst");
 	public static string PaymentReferenceMissing => InternationalString.T("No payment reference number given", "Keine Zahlungsreferenz angegeben");
 	public static string PaymentAlreadyStarted => InternationalString.T("The payment has been started at the provider already", "Die Zahlung wurde beim Anbieter bereits gestartet");
