@@ -22,5 +22,7 @@ namespace BC.Webshop.Config
 		public ICalConfigInfo ICalConfigInfo => Get(() => ICalConfigInfo.Default);
 
 		public PaymentConfigInfo PaymentConfig => Get(() => PaymentConfigInfo.Default);
+
+		public UiConfigInfo UiConfig => Get(() => UiConfigInfo.Default);
 	}
 }

@@ -203,6 +203,12 @@ internal partial class UiConfigForm : ConfigForm<UiConfigInfo>
 		private readonly BoolEditField HideCheckbox;
 		private readonly BoolEditField CheckBoxInitialState;
 
+		public PdfPropertyForm(PdfProperty entry) : base(entry)
+		{
+			HideCheckbox = new(() => entry.HideCheckbox);
+			CheckBoxInitialState = new(() => entry.CheckBoxInitialState);
+		}
+
 		public override OrderItemProperty GetNewEntry() => new PdfProperty(Entry.PropertyType, ShowInSearchResults.Value!, ShowInOrderItemForm.Value!, HideCheckbox.Value!, CheckBoxInitialState.Value!);
 	}
 }
