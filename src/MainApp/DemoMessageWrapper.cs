@@ -5,7 +5,6 @@ using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Location;
 using BC.Webshop;
-using Extensions = BC.Webshop.Extensions;
 
 namespace MainApp;
 

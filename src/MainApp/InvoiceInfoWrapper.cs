@@ -7,7 +7,6 @@ using BC.Billing.Order;
 using BC.OrderItems;
 using BC.Webshop;
 using BC.Webshop.Config;
-using Extensions = BC.Webshop.Extensions;
 
 namespace MainApp;
 

@@ -6,7 +6,6 @@ using ACL.Sys;
 using BC.Billing.Payment;
 using static BC.Billing.Payment.PaymentProjection;
 using BC.Webshop;
-using Extensions = BC.Webshop.Extensions;
 
 namespace MainApp;
 

@@ -8,3 +8,13 @@ public enum UnitType
 	None,
 	Pieces,
 }
+
+/// <summary>The names of the units, as an invoice line shows them.</summary>
+public static class UnitTypeTranslations
+{
+	public static string TrLong(UnitType unit) => unit switch
+	{
+		UnitType.Pieces => ACL.Sys.InternationalString.T("Pieces", "Stück"),
+		_ => ""
+	};
+}
