@@ -11,7 +11,7 @@ using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment;
-using BC.Tr;
+using static BC.Tr;
 
 namespace MainApp.Billing.Controller
 {

@@ -17,7 +17,7 @@ using BC.Webshop;
 
 namespace MainApp.Billing.Controller
 {
-  interface ITipForm
+  public interface ITipForm
   {
     decimal TipAmount { get; }
     IEnumerable<IAggregateCommand> TipCommands { get; }
