@@ -56,10 +56,13 @@ namespace BC.Billing.Order
 		IValueInfo ValueInfo { get; }
 	}
 
-	public interface IIntegerQuantityOrderItem : IValueOrderItem
+	/// <summary>An item counted in pieces: how many, and what one costs.</summary>
+	public interface IQuantityOrderItem
 	{
 		IntegerQuantityInfo QuantityInfo { get; }
 	}
+
+	public interface IIntegerQuantityOrderItem : IQuantityOrderItem, IValueOrderItem;
 
 	/// <summary>An item that carries a code (ticket or voucher), given by the order when it is empty.</summary>
 	public interface ICodeOrderItem

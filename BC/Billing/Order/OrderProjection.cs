@@ -86,6 +86,10 @@ namespace BC.Billing.Order
 		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] =>
 			ItemOrders.TryGetValue(orderItemID, out var orderID) ? this[orderID]?.AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID) : null;
 
+		/// <summary>The items (not cancelled) of the orders (not cancelled) submitted on <paramref name="date"/>, in the order they came.</summary>
+		public IEnumerable<OrderItemEntry> this[DateOnly date] => Entries.Values.Where(o => !o.IsCanceled)
+			.SelectMany(o => o.OrderItems).Where(i => ACL.Sys.Time.ToTimeZoneDate(i.Submitted) == date).ToArray();
+
 		/// <summary>The item whose ticket or voucher carries <paramref name="code"/> (letter case ignored).</summary>
 		public OrderItemEntry GetOrderItemByVoucherCode(string code) => string.IsNullOrWhiteSpace(code) ? null
 			: Entries.Values.SelectMany(o => o.AllOrderItems).FirstOrDefault(i => string.Equals(i.OrderItem.GetCode(), code.Trim(), StringComparison.OrdinalIgnoreCase));
