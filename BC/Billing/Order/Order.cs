@@ -9,7 +9,7 @@ using BC.OrderItems;
 namespace BC.Billing.Order
 {
 	/// <summary>Where an order or a change of it was made.</summary>
-	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External }
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster }
 
 	public enum OrderType { Normal, Default, Payment, Voucher }
 
@@ -56,10 +56,13 @@ namespace BC.Billing.Order
 		IValueInfo ValueInfo { get; }
 	}
 
-	public interface IIntegerQuantityOrderItem : IValueOrderItem
+	/// <summary>An item counted in pieces: how many, and what one costs.</summary>
+	public interface IQuantityOrderItem
 	{
 		IntegerQuantityInfo QuantityInfo { get; }
 	}
+
+	public interface IIntegerQuantityOrderItem : IQuantityOrderItem, IValueOrderItem;
 
 	/// <summary>An item that carries a code (ticket or voucher), given by the order when it is empty.</summary>
 	public interface ICodeOrderItem
@@ -185,6 +188,13 @@ namespace BC.Billing.Order
 			if (Comments.Contains(c.CommentID)) yield return new OrderCommentRemoved(c.ID, c.CommentID);
 		}
 
+		/// <summary>The order's invoice is to show its items as they are now (the invoices' process manager issues it).</summary>
+		IEnumerable<IAggregateMessage> Handle(RequestInvoice c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			yield return new InvoiceRequested(c.ID);
+		}
+
 		static void Validate(OrderItem item)
 		{
 			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
@@ -239,6 +249,7 @@ namespace BC.Billing.Order.Command
 	public record RemoveOrderComment(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateCommand<Order>(ID);
 	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
 	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
+	public record RequestInvoice(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 }
 
 namespace BC.Billing.Order.Event
@@ -255,4 +266,5 @@ namespace BC.Billing.Order.Event
 	public record OrderCommentRemoved(AggregateID<Order> ID, AggregateID<Comment> CommentID) : AggregateEvent<Order>(ID);
 	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
 	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
+	public record InvoiceRequested(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

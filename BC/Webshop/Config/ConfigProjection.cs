@@ -25,5 +25,6 @@ namespace BC.Webshop.Config
 		public PaymentConfigInfo PaymentConfig => Get(() => PaymentConfigInfo.Default);
 
 		public EventConfigInfo EventConfig => Get(() => EventConfigInfo.Default);
+		public UiConfigInfo UiConfig => Get(() => UiConfigInfo.Default);
 	}
 }
