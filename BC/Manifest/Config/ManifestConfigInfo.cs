@@ -59,6 +59,9 @@ namespace BC.Manifest.Config
 		public static HeightUnit DefaultHeightUnit =>
 			ConfigProjection.Instance.ManifestConfig.DefaultWeightUnit == WeightUnit.lb ? HeightUnit.inch : HeightUnit.cm;
 
+		/// <summary>What a load sheet checks its jumps against: how many observers a load takes, whether they use the copilot's seat.</summary>
+		public LoadSheet.LoadSheetSettings GetLoadSheetSettings() => new(MaxObserversPerLoad, ObserverUsesCoPilotSlot);
+
 		/// <summary>The sport jumper types that are not disabled.</summary>
 		public IEnumerable<SportjumperType> GetEnabledSportjumperTypes() =>
 			Enum.GetValues<SportjumperType>().Except(DisabledSportTypes ?? Enumerable.Empty<SportjumperType>());

@@ -1,0 +1,174 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Manifest.LoadSheet.Command;
+using BC.Manifest.LoadSheet.Event;
+using PersonAggregate = BC.Person.Person;
+
+namespace BC.Manifest.LoadSheet
+{
+	/// <summary>
+	/// Where a load sits in the day's order: the state it was put in by hand; <c>OnCall</c>/<c>Boarding</c>, <c>TakenOff</c>/<c>Flying</c>
+	/// are the load boards' names of the same states.
+	/// </summary>
+	public enum LoadSheetState
+	{
+		Inactive,
+		FirstCall,
+		OnCall = FirstCall,
+		Boarding = FirstCall,
+		Takeoff,
+		TakenOff = Takeoff,
+		Flying = Takeoff,
+		Landing,
+		Landed,
+		LandingConfirmed,
+		Closed,
+	}
+
+	/// <summary>When a load starts: at a planned time, one cycle after another load, or not set yet (a load being built).</summary>
+	public interface ILoadsheetStart { }
+	public record AbsoluteStart(TimeOnly PlannedStart) : ILoadsheetStart;
+	public record AfterLoadsheet(AggregateID<LoadSheet> LoadSheetID) : ILoadsheetStart;
+	public record NoSetStart : ILoadsheetStart;
+
+	/// <summary>
+	/// A load: the location and day it flies, its code, how many slots it has (the copilot may take one), its columns on the sheet, pilot
+	/// and copilot, its start, the time one cycle takes, the aircraft, a premium and how ride-downs are counted.
+	/// </summary>
+	public record LoadSheetInfo(
+		AggregateID<Location.Location> LocationID,
+		string Code,
+		int Capacity,
+		bool CapacityReducedByCopilot,
+		int ColumnCount,
+		AggregateID<PersonAggregate> PilotID,
+		AggregateID<PersonAggregate> CoPilotID,
+		DateOnly Date,
+		ILoadsheetStart LoadsheetStart,
+		TimeSpan CycleTime,
+		IAircraftLink Aircraft,
+		string Premium = null,
+		BC.LoadSheet.RideDownType RideDownType = default);
+
+	/// <summary>The manifest settings a load sheet checks jumps against (from <c>ManifestConfigInfo.GetLoadSheetSettings</c>).</summary>
+	public record LoadSheetSettings(int MaxObserversPerLoad, bool ObserverUsesCoPilotSlot);
+
+	/// <summary>
+	/// A load sheet: opened for an aircraft with a number of slots, jumps are scheduled into its slots (never more than it has, a person
+	/// once), grouped and removed; it is put on call, takes off and lands. A landed load is not changed any more.
+	/// </summary>
+	public class LoadSheet : Aggregate
+	{
+		bool Exists;
+		LoadSheetInfo Info;
+		LoadSheetState State;
+		readonly Dictionary<AggregateID<IJump>, IJump> Jumps = new();
+
+		int UsedSlots => Jumps.Values.Sum(j => j.GetNeededSlots());
+
+		IEnumerable<IAggregateMessage> Handle(OpenLoadSheet c)
+		{
+			Check(!Exists, Tr.LoadSheetExists);
+			Validate(c.LoadSheet);
+			yield return new LoadSheetOpened(c.ID, c.LoadSheet);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ChangeLoadSheet c)
+		{
+			CheckOpen();
+			Validate(c.LoadSheet);
+			Check(UsedSlots <= c.LoadSheet.Capacity, Tr.LoadSheetTooManyJumpersForCapacity);
+			yield return new LoadSheetChanged(c.ID, c.LoadSheet);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(SetLoadSheetState c)
+		{
+			Check(Exists, Tr.LoadSheetUnknown);
+			Check(State != c.State, Tr.LoadSheetAlreadyInState);
+			Check(State != LoadSheetState.Landed, Tr.LoadSheetLanded);
+			Check(c.State is LoadSheetState.Inactive or LoadSheetState.FirstCall or LoadSheetState.Takeoff or LoadSheetState.Landed, Tr.LoadSheetStateNotSettable);
+			Check(c.State != LoadSheetState.Landed || State == LoadSheetState.Takeoff, Tr.LoadSheetLandsOnlyAfterTakeoff);
+			Check(c.State != LoadSheetState.Takeoff || UsedSlots > 0, Tr.LoadSheetTakesOffEmpty);
+			yield return new LoadSheetStateSet(c.ID, c.State, c.Time);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ScheduleJump c)
+		{
+			CheckOpen();
+			Check(c.Jump != null && c.Jump.JumpID != default, Tr.JumpMissing);
+			Check(!Jumps.ContainsKey(c.Jump.JumpID), Tr.JumpAlreadyOnLoad);
+			Check(c.Slot >= 0, Tr.JumpSlotInvalid);
+			Check(UsedSlots + c.Jump.GetNeededSlots() <= Info.Capacity, Tr.LoadSheetFull);
+			var persons = c.Jump.GetPersons().Where(p => p != default).ToArray();
+			Check(persons.Distinct().Count() == persons.Length
+				&& !Jumps.Values.SelectMany(j => j.GetPersons()).Intersect(persons).Any(), Tr.PersonAlreadyOnLoad);
+			if (c.Jump.GetJumpType() == JumpType.Observer && c.Settings is { MaxObserversPerLoad: >= 0 } s)
+				Check(Jumps.Values.Count(j => j.GetJumpType() == JumpType.Observer) < s.MaxObserversPerLoad, Tr.TooManyObservers);
+			yield return new JumpScheduled(c.ID, c.Slot, c.Jump);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RemoveJumps c)
+		{
+			CheckOpen();
+			Check(c.JumpIDs is { Length: > 0 } && c.JumpIDs.All(Jumps.ContainsKey), Tr.JumpNotOnLoad);
+			yield return new JumpsRemoved(c.ID, c.JumpIDs, c.Reason);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(GroupJumps c)
+		{
+			CheckOpen();
+			Check(c.JumpIDs is { Length: > 1 } && c.JumpIDs.All(Jumps.ContainsKey), Tr.JumpGroupNeedsTwoJumps);
+			yield return new JumpsGrouped(c.ID, AggregateID<JumpGroup>.Create(), c.JumpIDs, c.IsManual);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RemoveJumpsFromGroup c)
+		{
+			CheckOpen();
+			Check(c.JumpIDs is { Length: > 0 } && c.JumpIDs.All(Jumps.ContainsKey), Tr.JumpNotOnLoad);
+			yield return new JumpsRemovedFromGroup(c.ID, c.JumpIDs);
+		}
+
+		void CheckOpen()
+		{
+			Check(Exists, Tr.LoadSheetUnknown);
+			Check(State != LoadSheetState.Landed, Tr.LoadSheetLanded);
+		}
+
+		static void Validate(LoadSheetInfo info)
+		{
+			Check(info != null && info.LocationID != default, Tr.LoadSheetNeedsLocation);
+			Check(info.Capacity > 0, Tr.LoadSheetCapacityMustBePositive);
+			Check(info.Date != default, Tr.LoadSheetNeedsDate);
+			Check(info.LoadsheetStart != null, Tr.LoadSheetNeedsStart);
+		}
+
+		void On(LoadSheetOpened e) { Exists = true; Info = e.LoadSheet; }
+		void On(LoadSheetChanged e) => Info = e.LoadSheet;
+		void On(LoadSheetStateSet e) => State = e.State;
+		void On(JumpScheduled e) => Jumps[e.Jump.JumpID] = e.Jump;
+		void On(JumpsRemoved e) { foreach (var id in e.JumpIDs) Jumps.Remove(id); }
+	}
+}
+
+namespace BC.Manifest.LoadSheet.Command
+{
+	public record OpenLoadSheet(AggregateID<LoadSheet> ID, LoadSheetInfo LoadSheet) : AggregateCommand<LoadSheet>(ID);
+	public record ChangeLoadSheet(AggregateID<LoadSheet> ID, LoadSheetInfo LoadSheet, LoadSheetSettings Settings) : AggregateCommand<LoadSheet>(ID);
+	/// <summary>Puts a load on call (with the call time), takes it off (with the take-off time), cancels either, or confirms its landing.</summary>
+	public record SetLoadSheetState(AggregateID<LoadSheet> ID, LoadSheetState State, TimeOnly? Time) : AggregateCommand<LoadSheet>(ID);
+	public record ScheduleJump(AggregateID<LoadSheet> ID, int Slot, IJump Jump, LoadSheetSettings Settings) : AggregateCommand<LoadSheet>(ID);
+	public record RemoveJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason = null) : AggregateCommand<LoadSheet>(ID);
+	public record GroupJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateCommand<LoadSheet>(ID);
+	public record RemoveJumpsFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateCommand<LoadSheet>(ID);
+}
+
+namespace BC.Manifest.LoadSheet.Event
+{
+	public record LoadSheetOpened(AggregateID<LoadSheet> ID, LoadSheetInfo LoadSheet) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetChanged(AggregateID<LoadSheet> ID, LoadSheetInfo LoadSheet) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetStateSet(AggregateID<LoadSheet> ID, LoadSheetState State, TimeOnly? Time) : AggregateEvent<LoadSheet>(ID);
+	public record JumpScheduled(AggregateID<LoadSheet> ID, int Slot, IJump Jump) : AggregateEvent<LoadSheet>(ID);
+	public record JumpsRemoved(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason) : AggregateEvent<LoadSheet>(ID);
+	public record JumpsGrouped(AggregateID<LoadSheet> ID, AggregateID<JumpGroup> GroupID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateEvent<LoadSheet>(ID);
+	public record JumpsRemovedFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateEvent<LoadSheet>(ID);
+}

@@ -1,0 +1,124 @@
+using ACL.ES;
+using ACL.Sys;
+using BC.Manifest.LoadSheet.Event;
+using PersonAggregate = BC.Person.Person;
+
+namespace BC.Manifest.LoadSheet
+{
+	/// <summary>One person in one slot of a load sheet, as the screens show them.</summary>
+	public record JumperWrapper(JumperEntry Jumper, LoadSheetEntry LoadSheet, int Slot)
+	{
+		public bool IsRenting => Jumper?.IsRenting ?? false;
+		public bool IsRideDown => Jumper is { RideDownType: JumpRideDownType.Normal or JumpRideDownType.PayingJump };
+		public JumpRideDownType RideDownType => Jumper?.RideDownType ?? JumpRideDownType.None;
+
+		/// <summary>The jumper above belongs to the same group (or the same jump).</summary>
+		public bool HasTopConnection => Jumper != null && !Jumper.IsFirstInJump || SameGroupAt(-1);
+
+		/// <summary>The jumper below belongs to the same group (or the same jump).</summary>
+		public bool HasBottomConnection => Jumper != null && !Jumper.IsLastInJump || SameGroupAt(1);
+
+		bool SameGroupAt(int offset)
+		{
+			if (LoadSheet == null || Jumper == null || Jumper.JumpGroupID == default) return false;
+			var jumpers = LoadSheet.GetSortedJumpers().ToList();
+			var index = jumpers.FindIndex(w => w.Jumper == Jumper);
+			var other = index + offset;
+			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper.JumpGroupID == Jumper.JumpGroupID;
+		}
+	}
+
+	/// <summary>A jump in its slot on a load sheet, with the group it exits with.</summary>
+	public record ScheduledJump(int Slot, IJump Jump, AggregateID<JumpGroup> GroupID);
+
+	/// <summary>A load sheet: its info, the state it was set to (and when), its jumps in their slots.</summary>
+	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info)
+	{
+		public LoadSheetState ManualState { get; init; }
+		public TimeOnly? CallTime { get; init; }
+		public TimeOnly? TakeOffTime { get; init; }
+		public ScheduledJump[] ScheduledJumps { get; init; } = [];
+
+		public AggregateID<Aircraft.Aircraft> AircraftID => (Info.Aircraft as AircraftIDLink)?.AircraftID ?? default;
+		public IEnumerable<IJump> Jumps => ScheduledJumps.Select(j => j.Jump);
+		public int UsedSlots => ScheduledJumps.Sum(j => j.Jump.GetNeededSlots());
+		public int RemainingSlots => Info.Capacity - UsedSlots;
+		public TimeSpan FirstCallOffset => Projection<Aircraft.AircraftProjection>.Instance[AircraftID]?.Info.FirstcallOffset ?? default;
+		public bool NoPlannedStart => Info.LoadsheetStart is NoSetStart && TakeOffTime == null && CallTime == null;
+		public string EffectiveCode => string.IsNullOrWhiteSpace(Info.Code)
+			? Projection<LoadSheetProjection>.Instance.GetNumberOfDay(this).ToString()
+			: Info.Code;
+
+		/// <summary>The jump with this id, or the jumps of the group with this id.</summary>
+		public IJump this[AggregateID<IJump> jumpID] => ScheduledJumps.FirstOrDefault(j => j.Jump.JumpID == jumpID)?.Jump;
+		public IEnumerable<AggregateID<IJump>> this[AggregateID<JumpGroup> groupID] =>
+			ScheduledJumps.Where(j => j.GroupID == groupID && groupID != default).Select(j => j.Jump.JumpID);
+
+		/// <summary>When the load starts: its take-off, its call, the planned time, or one cycle after the load it follows.</summary>
+		public TimeOnly ProjectedStartTime => TakeOffTime ?? CallTime ?? Info.LoadsheetStart switch
+		{
+			AbsoluteStart a => a.PlannedStart,
+			AfterLoadsheet after when Projection<LoadSheetProjection>.Instance[after.LoadSheetID] is { } previous
+				=> previous.ProjectedStartTime.Add(previous.Info.CycleTime),
+			_ => Info.Date == Time.Today ? Time.NowTime : default,
+		};
+
+		/// <summary>The state shown: a load that took off is landing once its cycle time has passed, until the landing is confirmed.</summary>
+		public LoadSheetState EffectiveState => ManualState == LoadSheetState.Takeoff && TakeOffTime is { } takeOff
+			&& (Info.Date < Time.Today || Info.Date == Time.Today && Time.NowTime >= takeOff.Add(Info.CycleTime))
+				? LoadSheetState.Landing
+				: ManualState;
+
+		/// <summary>The persons on the load, one per slot, in slot order.</summary>
+		public IEnumerable<JumperWrapper> GetSortedJumpers() => ScheduledJumps
+			.OrderBy(j => j.Slot)
+			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)));
+
+		/// <summary>The persons of all jumps on the load.</summary>
+		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
+	}
+
+	/// <summary>The load sheets of all days, as their events left them.</summary>
+	public class LoadSheetProjection : EntryProjection<LoadSheetProjection, LoadSheet, LoadSheetEntry>
+	{
+		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
+			Entries.Values.Where(l => l.Info.Date == date).OrderBy(l => l.ProjectedStartTime);
+
+		/// <summary>The loads a person was on, with their slots.</summary>
+		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
+			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper.PersonID == personID && personID != default);
+
+		/// <summary>The day of the person's last load that took off.</summary>
+		public DateOnly? GetLastJumpDate(AggregateID<PersonAggregate> personID) => Entries.Values
+			.Where(l => l.ManualState is LoadSheetState.Takeoff or LoadSheetState.Landed && l.GetJumpers().Contains(personID))
+			.Select(l => (DateOnly?)l.Info.Date)
+			.Max();
+
+		/// <summary>The number of a load among the loads of its day and location (1 for the first opened).</summary>
+		internal int GetNumberOfDay(LoadSheetEntry entry) =>
+			Entries.Values.Where(l => l.Info.Date == entry.Info.Date && l.Info.LocationID == entry.Info.LocationID)
+				.TakeWhile(l => l.LoadSheetID != entry.LoadSheetID).Count() + 1;
+
+		void On(LoadSheetOpened e) => Entries[e.ID] = new(e.ID, e.LoadSheet);
+		void On(LoadSheetChanged e) => Update(e.ID, l => l with { Info = e.LoadSheet });
+
+		void On(LoadSheetStateSet e) => Update(e.ID, l => e.State switch
+		{
+			LoadSheetState.Inactive => l with { ManualState = e.State, CallTime = null, TakeOffTime = null },
+			LoadSheetState.FirstCall => l with { ManualState = e.State, CallTime = e.Time ?? l.CallTime, TakeOffTime = null },
+			LoadSheetState.Takeoff => l with { ManualState = e.State, TakeOffTime = e.Time ?? Time.NowTime },
+			_ => l with { ManualState = e.State },
+		});
+
+		void On(JumpScheduled e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Append(new(e.Slot, e.Jump, default)).ToArray() });
+		void On(JumpsRemoved e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Where(j => !e.JumpIDs.Contains(j.Jump.JumpID)).ToArray() });
+		void On(JumpsGrouped e) => Update(e.ID, l => l with
+		{
+			ScheduledJumps = l.ScheduledJumps.Select(j => e.JumpIDs.Contains(j.Jump.JumpID) ? j with { GroupID = e.GroupID } : j).ToArray()
+		});
+		void On(JumpsRemovedFromGroup e) => Update(e.ID, l => l with
+		{
+			ScheduledJumps = l.ScheduledJumps.Select(j => e.JumpIDs.Contains(j.Jump.JumpID) ? j with { GroupID = default } : j).ToArray()
+		});
+	}
+}
