@@ -21,7 +21,8 @@ namespace BC.Manifest.LoadSheet
 	{
 		AggregateID<IJump> JumpID { get; }
 		Altitude JumpAltitude { get; }
-		JumpType GetJumpType();
+		/// <summary>What the jump counts as on the load sheet (for tickets and reports).</summary>
+		BC.LoadSheet.JumpType GetJumpType();
 		int GetNeededSlots();
 		IEnumerable<AggregateID<PersonAggregate>> GetPersons();
 
@@ -49,7 +50,7 @@ namespace BC.Manifest.LoadSheet
 	public record SportJumpInfo(AggregateID<IJump> JumpID, JumperInfo Jumper, Altitude JumpAltitude, SportjumperDiscountType Discount,
 		SportjumperType? Type, string CustomType, AggregateID<PersonAggregate> PayableBy, object HalfsheetLink) : IJump
 	{
-		public JumpType GetJumpType() => JumpType.Sport;
+		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Fun;
 		public int GetNeededSlots() => 1;
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() { yield return Jumper.PersonID; }
 
@@ -57,6 +58,49 @@ namespace BC.Manifest.LoadSheet
 		{
 			yield return new JumperEntry(this, JumperType.SportJump, Projection<PersonProjection>.Instance[Jumper.PersonID], Jumper.RideDownType,
 				Jumper.IsRenting, groupID, true, true);
+		}
+	}
+}
+
+namespace BC.Manifest.LoadSheet
+{
+	/// <summary>A staff member on a jump (an instructor), the gear they rent, and whether the customer asked for them.</summary>
+	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested);
+
+	/// <summary>The instructors of a training jump.</summary>
+	public record TrainingInstructorsInfo(StaffMemberInfo[] Instructors);
+
+	/// <summary>The students of a training jump.</summary>
+	public record TrainingStudentsInfo(JumperInfo[] Students);
+
+	/// <summary>An AFF jump of one level (by the level's name in the configuration): its students and instructors.</summary>
+	public record AffJumpInfo(AggregateID<IJump> JumpID, Altitude JumpAltitude, string FullName, string Abbreviation,
+		TrainingInstructorsInfo InstructorInfo, TrainingStudentsInfo StudentInfo) : IJump
+	{
+		public static AffJumpInfo FromDefinition(AggregateID<IJump> jumpID, Altitude altitude, Config.AffDefinition definition,
+			IEnumerable<StaffMemberInfo> instructors, IEnumerable<JumperInfo> students) =>
+			new(jumpID, altitude, definition?.FullName, definition?.Abbreviation, new(instructors.ToArray()), new(students.ToArray()));
+
+		/// <summary>The level this jump is of, or the default level if the configuration no longer has it.</summary>
+		public Config.AffDefinition GetDefinition() =>
+			Projection<Config.ConfigProjection>.Instance.CustomJumpTypesConfig.AffDefinitions?.FirstOrDefault(d => d.FullName == FullName)
+				?? Config.AffDefinition.Default;
+
+		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.AffJump;
+		public int GetNeededSlots() => InstructorInfo.Instructors.Length + StudentInfo.Students.Length;
+
+		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() =>
+			StudentInfo.Students.Select(s => s.PersonID).Concat(InstructorInfo.Instructors.Select(i => i.PersonID));
+
+		IEnumerable<JumperEntry> IJump.GetJumperEntries(AggregateID<JumpGroup> groupID)
+		{
+			var persons = StudentInfo.Students.Select(s => (s.PersonID, Type: JumperType.AffStudent, s.RideDownType, s.IsRenting))
+				.Concat(InstructorInfo.Instructors.Select(i => (i.PersonID, Type: JumperType.AffInstructor, RideDownType: JumpRideDownType.None,
+					IsRenting: i.Rental != Gear.GearRentalPaymentType.Undefined)))
+				.ToArray();
+			for (var i = 0; i < persons.Length; i++)
+				yield return new JumperEntry(this, persons[i].Type, Projection<PersonProjection>.Instance[persons[i].PersonID], persons[i].RideDownType,
+					persons[i].IsRenting, groupID, i == 0, i == persons.Length - 1);
 		}
 	}
 }

@@ -26,10 +26,10 @@ namespace BC.Manifest.LoadSheet
 	}
 
 	/// <summary>When a load starts: at a planned time, one cycle after another load, or not set yet (a load being built).</summary>
-	public interface ILoadsheetStart { }
-	public record AbsoluteStart(TimeOnly PlannedStart) : ILoadsheetStart;
-	public record AfterLoadsheet(AggregateID<LoadSheet> LoadSheetID) : ILoadsheetStart;
-	public record NoSetStart : ILoadsheetStart;
+	public interface ILoadSheetStart { }
+	public record AbsoluteStart(TimeOnly PlannedStart) : ILoadSheetStart;
+	public record AfterLoadsheet(AggregateID<LoadSheet> LoadSheetID) : ILoadSheetStart;
+	public record NoSetStart : ILoadSheetStart;
 
 	/// <summary>
 	/// A load: the location and day it flies, its code, how many slots it has (the copilot may take one), its columns on the sheet, pilot
@@ -44,11 +44,14 @@ namespace BC.Manifest.LoadSheet
 		AggregateID<PersonAggregate> PilotID,
 		AggregateID<PersonAggregate> CoPilotID,
 		DateOnly Date,
-		ILoadsheetStart LoadsheetStart,
+		ILoadSheetStart LoadsheetStart,
 		TimeSpan CycleTime,
 		IAircraftLink Aircraft,
 		string Premium = null,
 		BC.LoadSheet.RideDownType RideDownType = default);
+
+	/// <summary>Why a load is held back: no delay, refuelling, waiting (e.g. weather) or stopped.</summary>
+	public enum DelayType { NoDelay, Refuel, Wait, Stop }
 
 	/// <summary>The manifest settings a load sheet checks jumps against (from <c>ManifestConfigInfo.GetLoadSheetSettings</c>).</summary>
 	public record LoadSheetSettings(int MaxObserversPerLoad, bool ObserverUsesCoPilotSlot);
@@ -62,6 +65,7 @@ namespace BC.Manifest.LoadSheet
 		bool Exists;
 		LoadSheetInfo Info;
 		LoadSheetState State;
+		DelayType DelayType;
 		readonly Dictionary<AggregateID<IJump>, IJump> Jumps = new();
 
 		int UsedSlots => Jumps.Values.Sum(j => j.GetNeededSlots());
@@ -86,6 +90,7 @@ namespace BC.Manifest.LoadSheet
 			Check(Exists, Tr.LoadSheetUnknown);
 			Check(State != c.State, Tr.LoadSheetAlreadyInState);
 			Check(State != LoadSheetState.Landed, Tr.LoadSheetLanded);
+			Check(State != LoadSheetState.Closed, Tr.LoadSheetClosed);
 			Check(c.State is LoadSheetState.Inactive or LoadSheetState.FirstCall or LoadSheetState.Takeoff or LoadSheetState.Landed, Tr.LoadSheetStateNotSettable);
 			Check(c.State != LoadSheetState.Landed || State == LoadSheetState.Takeoff, Tr.LoadSheetLandsOnlyAfterTakeoff);
 			Check(c.State != LoadSheetState.Takeoff || UsedSlots > 0, Tr.LoadSheetTakesOffEmpty);
@@ -102,8 +107,8 @@ namespace BC.Manifest.LoadSheet
 			var persons = c.Jump.GetPersons().Where(p => p != default).ToArray();
 			Check(persons.Distinct().Count() == persons.Length
 				&& !Jumps.Values.SelectMany(j => j.GetPersons()).Intersect(persons).Any(), Tr.PersonAlreadyOnLoad);
-			if (c.Jump.GetJumpType() == JumpType.Observer && c.Settings is { MaxObserversPerLoad: >= 0 } s)
-				Check(Jumps.Values.Count(j => j.GetJumpType() == JumpType.Observer) < s.MaxObserversPerLoad, Tr.TooManyObservers);
+			if (c.Jump.GetJumpType() == BC.LoadSheet.JumpType.Observer && c.Settings is { MaxObserversPerLoad: >= 0 } s)
+				Check(Jumps.Values.Count(j => j.GetJumpType() == BC.LoadSheet.JumpType.Observer) < s.MaxObserversPerLoad, Tr.TooManyObservers);
 			yield return new JumpScheduled(c.ID, c.Slot, c.Jump);
 		}
 
@@ -128,10 +133,44 @@ namespace BC.Manifest.LoadSheet
 			yield return new JumpsRemovedFromGroup(c.ID, c.JumpIDs);
 		}
 
+		IEnumerable<IAggregateMessage> Handle(SetLoadSheetDelayType c)
+		{
+			CheckOpen();
+			if (c.DelayType != DelayType) yield return new LoadSheetDelayTypeSet(c.ID, c.DelayType);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(AddLoadSheetDelay c)
+		{
+			CheckOpen();
+			Check(c.Delay > TimeSpan.Zero, Tr.LoadSheetDelayMustBePositive);
+			yield return new LoadSheetDelayAdded(c.ID, c.Delay);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(RemoveLoadSheetDelay c)
+		{
+			CheckOpen();
+			Check(c.Delay > TimeSpan.Zero, Tr.LoadSheetDelayMustBePositive);
+			yield return new LoadSheetDelayRemoved(c.ID, c.Delay);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(ClearLoadSheetDelay c)
+		{
+			CheckOpen();
+			yield return new LoadSheetDelayCleared(c.ID);
+		}
+
+		IEnumerable<IAggregateMessage> Handle(CloseLoadSheet c)
+		{
+			CheckOpen();
+			Check(State is LoadSheetState.Inactive or LoadSheetState.FirstCall, Tr.LoadSheetFlownCannotBeClosed);
+			yield return new LoadSheetClosed(c.ID, c.Reason);
+		}
+
 		void CheckOpen()
 		{
 			Check(Exists, Tr.LoadSheetUnknown);
 			Check(State != LoadSheetState.Landed, Tr.LoadSheetLanded);
+			Check(State != LoadSheetState.Closed, Tr.LoadSheetClosed);
 		}
 
 		static void Validate(LoadSheetInfo info)
@@ -145,6 +184,8 @@ namespace BC.Manifest.LoadSheet
 		void On(LoadSheetOpened e) { Exists = true; Info = e.LoadSheet; }
 		void On(LoadSheetChanged e) => Info = e.LoadSheet;
 		void On(LoadSheetStateSet e) => State = e.State;
+		void On(LoadSheetDelayTypeSet e) => DelayType = e.DelayType;
+		void On(LoadSheetClosed e) => State = LoadSheetState.Closed;
 		void On(JumpScheduled e) => Jumps[e.Jump.JumpID] = e.Jump;
 		void On(JumpsRemoved e) { foreach (var id in e.JumpIDs) Jumps.Remove(id); }
 	}
@@ -160,6 +201,12 @@ namespace BC.Manifest.LoadSheet.Command
 	public record RemoveJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason = null) : AggregateCommand<LoadSheet>(ID);
 	public record GroupJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateCommand<LoadSheet>(ID);
 	public record RemoveJumpsFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateCommand<LoadSheet>(ID);
+	public record SetLoadSheetDelayType(AggregateID<LoadSheet> ID, DelayType DelayType) : AggregateCommand<LoadSheet>(ID);
+	public record AddLoadSheetDelay(AggregateID<LoadSheet> ID, TimeSpan Delay) : AggregateCommand<LoadSheet>(ID);
+	public record RemoveLoadSheetDelay(AggregateID<LoadSheet> ID, TimeSpan Delay) : AggregateCommand<LoadSheet>(ID);
+	public record ClearLoadSheetDelay(AggregateID<LoadSheet> ID) : AggregateCommand<LoadSheet>(ID);
+	/// <summary>Takes a load that has not flown off the day.</summary>
+	public record CloseLoadSheet(AggregateID<LoadSheet> ID, string Reason) : AggregateCommand<LoadSheet>(ID);
 }
 
 namespace BC.Manifest.LoadSheet.Event
@@ -171,4 +218,9 @@ namespace BC.Manifest.LoadSheet.Event
 	public record JumpsRemoved(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason) : AggregateEvent<LoadSheet>(ID);
 	public record JumpsGrouped(AggregateID<LoadSheet> ID, AggregateID<JumpGroup> GroupID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateEvent<LoadSheet>(ID);
 	public record JumpsRemovedFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetDelayTypeSet(AggregateID<LoadSheet> ID, DelayType DelayType) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetDelayAdded(AggregateID<LoadSheet> ID, TimeSpan Delay) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetDelayRemoved(AggregateID<LoadSheet> ID, TimeSpan Delay) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetDelayCleared(AggregateID<LoadSheet> ID) : AggregateEvent<LoadSheet>(ID);
+	public record LoadSheetClosed(AggregateID<LoadSheet> ID, string Reason) : AggregateEvent<LoadSheet>(ID);
 }

@@ -1,5 +1,6 @@
 using ACL.ES;
 using ACL.Sys;
+using ACL.Units;
 using BC.Manifest.LoadSheet.Event;
 using PersonAggregate = BC.Person.Person;
 
@@ -18,6 +19,12 @@ namespace BC.Manifest.LoadSheet
 		/// <summary>The jumper below belongs to the same group (or the same jump).</summary>
 		public bool HasBottomConnection => Jumper != null && !Jumper.IsLastInJump || SameGroupAt(1);
 
+		/// <summary>The person's weight on the load's day; a jumper takes a parachute up, one who rides down none (the gear keeps no weight).</summary>
+		public WeightInfo GetWeight() => new(
+			Jumper?.Person?.GetWeightAt(LoadSheet?.Info.Date ?? Time.Today)?.Weight ?? default,
+			default,
+			Jumper == null || IsRideDown ? 0 : 1);
+
 		bool SameGroupAt(int offset)
 		{
 			if (LoadSheet == null || Jumper == null || Jumper.JumpGroupID == default) return false;
@@ -26,6 +33,15 @@ namespace BC.Manifest.LoadSheet
 			var other = index + offset;
 			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper.JumpGroupID == Jumper.JumpGroupID;
 		}
+	}
+
+	/// <summary>What a jumper (or a load) weighs: the person, the rig, and how many parachutes go up.</summary>
+	public record WeightInfo(Weight PersonWeight, Weight RigWeight, int ParachuteCount)
+	{
+		public Weight TotalWeight => PersonWeight + RigWeight;
+
+		public static WeightInfo operator +(WeightInfo a, WeightInfo b) =>
+			new(a.PersonWeight + b.PersonWeight, a.RigWeight + b.RigWeight, a.ParachuteCount + b.ParachuteCount);
 	}
 
 	/// <summary>A jump in its slot on a load sheet, with the group it exits with.</summary>
@@ -37,6 +53,8 @@ namespace BC.Manifest.LoadSheet
 		public LoadSheetState ManualState { get; init; }
 		public TimeOnly? CallTime { get; init; }
 		public TimeOnly? TakeOffTime { get; init; }
+		public DelayType DelayType { get; init; }
+		public TimeSpan Delay { get; init; }
 		public ScheduledJump[] ScheduledJumps { get; init; } = [];
 
 		public AggregateID<Aircraft.Aircraft> AircraftID => (Info.Aircraft as AircraftIDLink)?.AircraftID ?? default;
@@ -54,8 +72,20 @@ namespace BC.Manifest.LoadSheet
 		public IEnumerable<AggregateID<IJump>> this[AggregateID<JumpGroup> groupID] =>
 			ScheduledJumps.Where(j => j.GroupID == groupID && groupID != default).Select(j => j.Jump.JumpID);
 
-		/// <summary>When the load starts: its take-off, its call, the planned time, or one cycle after the load it follows.</summary>
-		public TimeOnly ProjectedStartTime => TakeOffTime ?? CallTime ?? Info.LoadsheetStart switch
+		/// <summary>When the load starts: its take-off, its call, or its planned start put back by its delay.</summary>
+		public TimeOnly ProjectedStartTime => TakeOffTime ?? CallTime ?? NonDelayedStartTime.Add(Delay);
+
+		/// <summary>A load that starts one cycle after another one (a turning aircraft).</summary>
+		public bool IsTurning => Info.LoadsheetStart is AfterLoadsheet;
+
+		/// <summary>The highest altitude any jump of the load goes to.</summary>
+		public Altitude LargestAltitude => Jumps.Select(j => j.JumpAltitude).DefaultIfEmpty().Max();
+
+		/// <summary>What all persons of the load weigh, or nothing while it is empty.</summary>
+		public WeightInfo GetTotalWeight() => GetSortedJumpers().Select(w => w.GetWeight()).Aggregate((WeightInfo)null, (sum, w) => sum == null ? w : sum + w);
+
+		/// <summary>The planned time, or one cycle after the load it follows, without the load's own delay.</summary>
+		public TimeOnly NonDelayedStartTime => Info.LoadsheetStart switch
 		{
 			AbsoluteStart a => a.PlannedStart,
 			AfterLoadsheet after when Projection<LoadSheetProjection>.Instance[after.LoadSheetID] is { } previous
@@ -82,7 +112,7 @@ namespace BC.Manifest.LoadSheet
 	public class LoadSheetProjection : EntryProjection<LoadSheetProjection, LoadSheet, LoadSheetEntry>
 	{
 		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
-			Entries.Values.Where(l => l.Info.Date == date).OrderBy(l => l.ProjectedStartTime);
+			Entries.Values.Where(l => l.Info.Date == date && l.ManualState != LoadSheetState.Closed).OrderBy(l => l.ProjectedStartTime);
 
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
@@ -109,6 +139,12 @@ namespace BC.Manifest.LoadSheet
 			LoadSheetState.Takeoff => l with { ManualState = e.State, TakeOffTime = e.Time ?? Time.NowTime },
 			_ => l with { ManualState = e.State },
 		});
+
+		void On(LoadSheetDelayTypeSet e) => Update(e.ID, l => l with { DelayType = e.DelayType });
+		void On(LoadSheetDelayAdded e) => Update(e.ID, l => l with { Delay = l.Delay + e.Delay });
+		void On(LoadSheetDelayRemoved e) => Update(e.ID, l => l with { Delay = l.Delay - e.Delay });
+		void On(LoadSheetDelayCleared e) => Update(e.ID, l => l with { Delay = TimeSpan.Zero });
+		void On(LoadSheetClosed e) => Update(e.ID, l => l with { ManualState = LoadSheetState.Closed });
 
 		void On(JumpScheduled e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Append(new(e.Slot, e.Jump, default)).ToArray() });
 		void On(JumpsRemoved e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Where(j => !e.JumpIDs.Contains(j.Jump.JumpID)).ToArray() });

@@ -24,4 +24,14 @@ public static partial class Tr
 	public static string LoadSheetCapacityMustBePositive => InternationalString.T("A load needs at least one slot.", "Eine Ladung braucht mindestens einen Platz.");
 	public static string LoadSheetNeedsDate => InternationalString.T("A load sheet needs a date.", "Eine Ladeliste braucht ein Datum.");
 	public static string LoadSheetNeedsStart => InternationalString.T("A load sheet needs a start.", "Eine Ladeliste braucht einen Start.");
+	public static string LoadSheetDelayMustBePositive => InternationalString.T("A delay must be longer than zero.", "Eine Verzögerung muss länger als null sein.");
+	public static string LoadSheetFlownCannotBeClosed => InternationalString.T("A load that took off cannot be removed.", "Eine gestartete Ladung kann nicht entfernt werden.");
+	public static string LoadSheetClosed => InternationalString.T("The load sheet was removed.", "Die Ladeliste wurde entfernt.");
+}
+
+public static partial class Tr
+{
+	/// <summary>What the drop zone calls AFF (its override in the manifest settings, else "AFF").</summary>
+	public static string PersonalizedAffEquivalent =>
+		global::BC.Manifest.Config.ConfigProjection.Instance.ManifestConfig.AffNameOverride is { Length: > 0 } name ? name : "AFF";
 }

@@ -8,7 +8,7 @@ using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
 using MainApp.Manifest.Export.Reports;
 using NPOI.SS.UserModel;
-using static MainApp.Manifest.TranslationExtensions;
+using MainApp.Manifest.TranslationExtensions;
 
 namespace MainApp.Manifest.Export.Reports;
 
