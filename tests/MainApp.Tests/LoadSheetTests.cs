@@ -11,8 +11,8 @@ using BC.Person.Command;
 namespace MainApp.Tests;
 
 /// <summary>
-/// Load sheets through their commands (the manifest screen waits for other areas): two jumpers on a load of two slots, called,
-/// taken off and landed; a third jumper is refused, and so is a change after the landing.
+/// Load sheets through their commands (the manifest screen waits for other areas): two sport jumpers and a tandem on a load of four slots, called,
+/// taken off and landed with a tandem; a fifth jumper is refused, and so is a change after the landing.
 /// </summary>
 public class LoadSheetTests
 {
@@ -31,15 +31,21 @@ public class LoadSheetTests
 	public void LoadIsFilledCalledFlownAndLanded_SurvivesRestart()
 	{
 		using var store = new TestStore();
-		var (anna, bert, carl) = (Register(store, "Anna"), Register(store, "Bert"), Register(store, "Carl"));
+		var (anna, bert, carl, dora) = (Register(store, "Anna"), Register(store, "Bert"), Register(store, "Carl"), Register(store, "Dora"));
 		var load = AggregateID<BC.Manifest.LoadSheet.LoadSheet>.Create();
 		var today = Time.Today;
-		store.Bus.Send(new OpenLoadSheet(load, new LoadSheetInfo(AggregateID<BC.Location.Location>.Create(), "L1", 2, false, 1, default, default,
+		store.Bus.Send(new OpenLoadSheet(load, new LoadSheetInfo(AggregateID<BC.Location.Location>.Create(), "L1", 4, false, 1, default, default,
 			today, new AbsoluteStart(new TimeOnly(10, 0)), TimeSpan.FromMinutes(20), new AircraftIDLink(default))));
 		store.Bus.Send(Sport(load, 0, anna));
 		store.Bus.Send(Sport(load, 1, bert));
+		store.Bus.Send(new ScheduleJump(load, 2, TandemJumpInfo.Default with
+		{
+			JumpID = AggregateID<IJump>.Create(),
+			Student = new(new Weight(80), "Emil", "Guest", null, null, default, null),
+			Instructor = new(carl, GearRentalPaymentType.Undefined, false),
+		}, new LoadSheetSettings(-1, false)));
 
-		var full = Assert.Throws<CommandRejectedException>(() => store.Bus.Send(Sport(load, 2, carl)));
+		var full = Assert.Throws<CommandRejectedException>(() => store.Bus.Send(Sport(load, 4, dora)));
 		Assert.Equal(BC.Tr.LoadSheetFull, full.Message);
 
 		store.Bus.Send(new SetLoadSheetState(load, LoadSheetState.FirstCall, new TimeOnly(9, 50)));
@@ -52,10 +58,11 @@ public class LoadSheetTests
 		void Check()
 		{
 			var entry = Assert.Single(LoadSheetProjection.Instance.GetLoadSheetsForDay(today));
-			Assert.Equal((LoadSheetState.Landed, new TimeOnly(10, 5), 2, 0), (entry.EffectiveState, entry.ProjectedStartTime, entry.UsedSlots, entry.RemainingSlots));
-			Assert.Equal(new[] { ("Anna", 0), ("Bert", 1) }, entry.GetSortedJumpers().Select(w => (w.Jumper.Person.Info.FirstName, w.Slot)));
+			Assert.Equal((LoadSheetState.Landed, new TimeOnly(10, 5), 4, 0), (entry.EffectiveState, entry.ProjectedStartTime, entry.UsedSlots, entry.RemainingSlots));
+			Assert.Equal(new[] { ("Anna", 0), ("Bert", 1), ("Emil", 2), ("Carl", 3) }, entry.GetSortedJumpers().Select(w => (w.Jumper.Person.Info.FirstName, w.Slot)));
 			Assert.Equal(today, LoadSheetProjection.Instance.GetLastJumpDate(anna));
-			Assert.Null(LoadSheetProjection.Instance.GetLastJumpDate(carl));
+			Assert.Equal(today, LoadSheetProjection.Instance.GetLastJumpDate(carl));
+			Assert.Null(LoadSheetProjection.Instance.GetLastJumpDate(dora));
 		}
 		Check();
 		store.Open();

@@ -1,6 +1,9 @@
 namespace BC.Manifest.LoadSheet
 {
-	/// <summary>The role a person has in a slot of a load.</summary>
+	/// <summary>
+	/// The role a person has in a slot of a load. The second names are those of the load boards and the work rotation
+	/// (e.g. <c>Tandem</c>/<c>AFFI</c>/<c>STI</c> for the instructors who work the jump, <c>TandemPassenger</c> for the tandem student).
+	/// </summary>
 	public enum JumperType
 	{
 		SportJump,
@@ -14,6 +17,27 @@ namespace BC.Manifest.LoadSheet
 		TandemInstructorTrainingInstructor,
 		TandemInstructorTrainingStudent,
 		Team,
+
+		/// <summary>A jumper who jumps alone at the start of a training (an AFF level without instructor).</summary>
+		Solo,
+		/// <summary>A sport jumper who comes along with a tandem (a companion half-sheet).</summary>
+		Companion,
+		/// <summary>Students of a ground school class working on the load.</summary>
+		Students,
+		/// <summary>A staff member who plans the exits of the load.</summary>
+		Outplaning,
+		/// <summary>The rigger who goes up with a team.</summary>
+		Rigger,
+
+		Sport = SportJump,
+		Tandem = TandemInstructor,
+		TandemPassenger = TandemStudent,
+		TandemCustomer = TandemStudent,
+		Videocameraman = Videographer,
+		AFFI = AffInstructor,
+		AFF = AffStudent,
+		STI = TandemInstructorTrainingInstructor,
+		TandemInstructorTraining = TandemInstructorTrainingStudent,
 	}
 
 	/// <summary>The parachute used on a course jump (tandem instructor training).</summary>

@@ -104,3 +104,56 @@ namespace BC.Manifest.LoadSheet
 		}
 	}
 }
+
+namespace BC.Manifest.LoadSheet
+{
+	/// <summary>Where a tandem on a load came from: a waiver, or an order of the webshop.</summary>
+	public interface ITandemJumpLink { }
+
+	/// <summary>A tandem manifested from a signed waiver (a school tandem).</summary>
+	public record WaiverLink(AggregateID<SchoolTandem.SchoolTandem> SchoolTandemID) : ITandemJumpLink;
+
+	/// <summary>A tandem manifested from a ticket of a webshop order.</summary>
+	public record WebshopOrderLink(AggregateID<Billing.Order.Order> OrderID, AggregateID<Billing.Order.OrderItem> OrderItemID) : ITandemJumpLink;
+
+	/// <summary>The tandem student as the waiver or the order gives them.</summary>
+	public record TandemStudentInfo(Weight Weight, string FirstName, string LastName, string EmailAddress, string PhoneNumber, DateOnly DateOfBirth, string Remark)
+	{
+		internal TandemStudentPerson ToPerson() => new(
+			new BC.Person.PersonInfo(null, null, FirstName, null, LastName, null, null, default, DateOfBirth, null, Remark),
+			Weight, EmailAddress, PhoneNumber);
+	}
+
+	/// <summary>
+	/// A tandem jump: the student, the instructor and maybe a videographer (staff members), where it came from, the altitude, the
+	/// student's level, the camera package, whether it was rain-checked before, and how the student comes down.
+	/// </summary>
+	public record TandemJumpInfo(AggregateID<IJump> JumpID, TandemStudentInfo Student, StaffMemberInfo Instructor, StaffMemberInfo Videographer,
+		ITandemJumpLink TandemJumpLink, Altitude AltitudeInFeet, BC.TandemLevel TandemLevel, OrderItems.CameraPackageInfo CameraPackageInfo,
+		bool WasRainChecked, JumpRideDownType RideDownType) : IJump
+	{
+		/// <summary>A tandem not filled in yet: no student data, at the default altitude, no camera.</summary>
+		public static TandemJumpInfo Default => new(default, new(default, null, null, null, null, default, null), null, null, null,
+			Projection<Config.ConfigProjection>.Instance.ManifestConfig.DefaultAltitude, default, OrderItems.CameraPackageInfo.Default, false, JumpRideDownType.None);
+
+		public Altitude JumpAltitude => AltitudeInFeet;
+
+		bool HasVideographer => Videographer != null && Videographer.PersonID != default;
+
+		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Tandem;
+		public int GetNeededSlots() => HasVideographer ? 3 : 2;
+
+		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() =>
+			new[] { Instructor?.PersonID ?? default, HasVideographer ? Videographer.PersonID : default }.Where(p => p != default);
+
+		IEnumerable<JumperEntry> IJump.GetJumperEntries(AggregateID<JumpGroup> groupID)
+		{
+			yield return new JumperEntry(this, JumperType.TandemStudent, Student?.ToPerson(), RideDownType, false, groupID, true, false);
+			yield return new JumperEntry(this, JumperType.TandemInstructor, Instructor == null ? null : Projection<PersonProjection>.Instance[Instructor.PersonID],
+				JumpRideDownType.None, Instructor != null && Instructor.Rental != Gear.GearRentalPaymentType.Undefined, groupID, false, !HasVideographer);
+			if (HasVideographer)
+				yield return new JumperEntry(this, JumperType.Videographer, Projection<PersonProjection>.Instance[Videographer.PersonID],
+					JumpRideDownType.None, Videographer.Rental != Gear.GearRentalPaymentType.Undefined, groupID, false, true);
+		}
+	}
+}
