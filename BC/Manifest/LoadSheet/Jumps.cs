@@ -36,6 +36,8 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>The person on a jump, the gear they rent and whether they ride down.</summary>
 	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType)
 	{
+		public JumperInfo() : this(default, Gear.GearRentalPaymentType.Undefined, JumpRideDownType.None) { }
+
 		public bool IsRenting => Rental != Gear.GearRentalPaymentType.Undefined;
 	}
 
