@@ -4,7 +4,6 @@ using BC.Manifest;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
-using BC.Manifest.LoadSheet.Projections;
 using BC.OrderItems;
 using System.Linq;
 
