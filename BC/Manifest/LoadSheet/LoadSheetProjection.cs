@@ -99,6 +99,9 @@ namespace BC.Manifest.LoadSheet
 				? LoadSheetState.Landing
 				: ManualState;
 
+		/// <summary>The persons of one jump in their roles (e.g. a jump request not on a load yet).</summary>
+		public static IEnumerable<JumperEntry> GetJumpersOfJump(IJump jump, AggregateID<JumpGroup> groupID) => jump.GetJumperEntries(groupID);
+
 		/// <summary>The persons on the load, one per slot, in slot order.</summary>
 		public IEnumerable<JumperWrapper> GetSortedJumpers() => ScheduledJumps
 			.OrderBy(j => j.Slot)

@@ -27,6 +27,15 @@ public static partial class Tr
 	public static string LoadSheetDelayMustBePositive => InternationalString.T("A delay must be longer than zero.", "Eine Verzögerung muss länger als null sein.");
 	public static string LoadSheetFlownCannotBeClosed => InternationalString.T("A load that took off cannot be removed.", "Eine gestartete Ladung kann nicht entfernt werden.");
 	public static string LoadSheetClosed => InternationalString.T("The load sheet was removed.", "Die Ladeliste wurde entfernt.");
+	public static string LoadSheet => InternationalString.T("Load sheet", "Ladeliste");
+	public static string JumpType => InternationalString.T("Jump type", "Sprungart");
+	public static string JumperType => InternationalString.T("Jumper type", "Springerart");
+	public static string Slots => InternationalString.T("Slots", "Plätze");
+	public static string Time => InternationalString.T("Time", "Zeit");
+	public static string Total => InternationalString.T("Total", "Gesamt");
+	public static string CoPilot => InternationalString.T("Copilot", "Copilot");
+	public static string Fuel => InternationalString.T("Fuel", "Treibstoff");
+	public static string Parachutes => InternationalString.T("Parachutes", "Fallschirme");
 }
 
 public static partial class Tr
