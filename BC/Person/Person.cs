@@ -39,7 +39,7 @@ namespace BC.Person
 	public record PersonFlagInfo(bool BlockManifesting, string Reason = null);
 
 	/// <summary>A person of the drop zone: jumper, student, staff or customer, with his contact data, weight, flag and login.</summary>
-	public class Person : Aggregate
+	public partial class Person : Aggregate
 	{
 		/// <summary>A reference to a person, interchangeable with its id.</summary>
 		public readonly record struct Ref(Guid ID)

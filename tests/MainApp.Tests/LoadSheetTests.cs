@@ -5,6 +5,9 @@ using BC.Manifest;
 using BC.Manifest.Gear;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
+using BC.Manifest.Person;
+using BC.Manifest.Work;
+using BC.Manifest.Work.Command;
 using BC.Person;
 using BC.Person.Command;
 
@@ -12,7 +15,7 @@ namespace MainApp.Tests;
 
 /// <summary>
 /// Load sheets through their commands (the manifest screen waits for other areas): two sport jumpers and a tandem on a load of four slots, called,
-/// taken off and landed with a tandem; a fifth jumper is refused, and so is a change after the landing.
+/// taken off and landed with a tandem; a fifth jumper is refused, and so is a change after the landing; the day's work rotation puts who worked or skipped last at the end.
 /// </summary>
 public class LoadSheetTests
 {
@@ -63,8 +66,16 @@ public class LoadSheetTests
 			Assert.Equal(today, LoadSheetProjection.Instance.GetLastJumpDate(anna));
 			Assert.Equal(today, LoadSheetProjection.Instance.GetLastJumpDate(carl));
 			Assert.Null(LoadSheetProjection.Instance.GetLastJumpDate(dora));
+			Assert.Equal(new[] { "Dora", "Carl" }, Rotation());
 		}
+		string[] Rotation() => WorkProjection.Instance[today].SortRotation(new[] { carl, dora }.Select(p => PersonProjection.Instance[p]!))
+			.Select(p => p.Info.FirstName).ToArray();
+
 		Check();
+		store.Bus.Send(new SkipStaffMember(dora));
+		Assert.Equal(new[] { "Carl", "Dora" }, Rotation());
+		store.Bus.Send(new SkipStaffMember(carl));
+		Assert.Equal(new[] { "Dora", "Carl" }, Rotation());
 		store.Open();
 		Check();
 	}

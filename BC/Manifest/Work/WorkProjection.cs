@@ -12,7 +12,7 @@ namespace BC.Manifest.Work
 	}
 
 	/// <summary>The staff pay rules and work-payment groups, and which rule pays a person on a day.</summary>
-	public class WorkProjection : Projection<WorkProjection>
+	public partial class WorkProjection : Projection<WorkProjection>
 	{
 		readonly Dictionary<AggregateID<WorkPaymentInfo>, WorkPaymentEntry> Payments = new();
 		readonly Dictionary<AggregateID<PersonGroupRestriction>, WorkPaymentGroupEntry> Groups = new();
