@@ -46,6 +46,31 @@ namespace BC.Manifest.LoadSheet
 		AggregateID<JumpGroup> JumpGroupID, bool IsFirstInJump, bool IsLastInJump)
 	{
 		public AggregateID<PersonAggregate> PersonID => Person?.PersonID ?? default;
+
+		public bool IsTeamJump => Jump is TeamJumpInfo;
+		public string TeamName => Jump is TeamJumpInfo t ? Projection<Team.TeamProjection>.Instance[t.TeamID]?.Info.Name : null;
+
+		/// <summary>The staff member was asked for by the customer (a requested tandem instructor or videographer, AFF or course instructor).</summary>
+		public bool IsRequest => Jump switch
+		{
+			TandemJumpInfo t => JumperType == JumperType.TandemInstructor && (t.Instructor?.IsRequested ?? false)
+				|| JumperType == JumperType.Videographer && (t.Videographer?.IsRequested ?? false),
+			AffJumpInfo a => a.InstructorInfo.Instructors.Any(i => i.PersonID == PersonID && PersonID != default && i.IsRequested),
+			TandemInstructorTrainingJumpInfo c => c.InstructorInfo.Instructors.Any(i => i.PersonID == PersonID && PersonID != default && i.IsRequested),
+			_ => false,
+		};
+
+		/// <summary>What this jumper films on a tandem: the hand camera for the instructor, the outside camera for the videographer, both for the student.</summary>
+		public PhotoVideoInfo GetPhotoVideoInfo() => Jump is TandemJumpInfo { CameraPackageInfo: { } camera }
+			? JumperType switch
+			{
+				JumperType.TandemInstructor => camera.HandCamera,
+				JumperType.Videographer => camera.OutsideCamera,
+				JumperType.TandemStudent => new(camera.HandCamera?.WithPhoto == true || camera.OutsideCamera?.WithPhoto == true,
+					camera.HandCamera?.WithVideo == true || camera.OutsideCamera?.WithVideo == true),
+				_ => null,
+			}
+			: null;
 	}
 
 	/// <summary>A sport jump of one licensed jumper, maybe paid by another person.</summary>

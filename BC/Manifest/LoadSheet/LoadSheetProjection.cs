@@ -12,6 +12,9 @@ namespace BC.Manifest.LoadSheet
 		public bool IsRenting => Jumper?.IsRenting ?? false;
 		public bool IsRideDown => Jumper is { RideDownType: JumpRideDownType.Normal or JumpRideDownType.PayingJump };
 		public JumpRideDownType RideDownType => Jumper?.RideDownType ?? JumpRideDownType.None;
+		public bool IsRequest => Jumper?.IsRequest ?? false;
+		public bool IsTeamJump => Jumper?.IsTeamJump ?? false;
+		public string TeamName => Jumper?.TeamName;
 
 		/// <summary>The jumper above belongs to the same group (or the same jump).</summary>
 		public bool HasTopConnection => Jumper != null && !Jumper.IsFirstInJump || SameGroupAt(-1);
