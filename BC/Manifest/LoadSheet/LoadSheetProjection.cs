@@ -66,9 +66,26 @@ namespace BC.Manifest.LoadSheet
 		public int RemainingSlots => Info.Capacity - UsedSlots;
 		public TimeSpan FirstCallOffset => Projection<Aircraft.AircraftProjection>.Instance[AircraftID]?.Info.FirstcallOffset ?? default;
 		public bool NoPlannedStart => Info.LoadsheetStart is NoSetStart && TakeOffTime == null && CallTime == null;
-		public string EffectiveCode => string.IsNullOrWhiteSpace(Info.Code)
-			? Projection<LoadSheetProjection>.Instance.GetNumberOfDay(this).ToString()
-			: Info.Code;
+		/// <summary>The load's code: the aircraft's prefix and the code given, or the load's number of the day.</summary>
+		public string EffectiveCode => EffectiveCodeParts.Prefix + EffectiveCodeParts.ID;
+
+		public (string Prefix, string ID) EffectiveCodeParts => (
+			Projection<Aircraft.AircraftProjection>.Instance[AircraftID]?.Info.LoadsheetCodePrefix ?? "",
+			string.IsNullOrWhiteSpace(Info.Code) ? Projection<LoadSheetProjection>.Instance.GetNumberOfDay(this).ToString() : Info.Code);
+
+		/// <summary>The persons on the loads of the same day and location right before and after this one (they may not make it).</summary>
+		public AggregateID<PersonAggregate>[] GetSurroundingPersons()
+		{
+			var day = Projection<LoadSheetProjection>.Instance.GetLoadSheetsForDay(Info.Date).Where(l => l.Info.LocationID == Info.LocationID).ToList();
+			var index = day.FindIndex(l => l.LoadSheetID == LoadSheetID);
+			if (index < 0) return [];
+			return new[] { index - 1, index + 1 }.Where(i => i >= 0 && i < day.Count)
+				.SelectMany(i => day[i].GetJumpers()).Distinct().ToArray();
+		}
+
+		/// <summary>The persons on the load in the order their jumps were put on it.</summary>
+		public IEnumerable<JumperWrapper> GetSortedJumpersByManifestOrder() => ScheduledJumps
+			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)));
 
 		/// <summary>The jump with this id, or the jumps of the group with this id.</summary>
 		public IJump this[AggregateID<IJump> jumpID] => ScheduledJumps.FirstOrDefault(j => j.Jump.JumpID == jumpID)?.Jump;
