@@ -4,6 +4,9 @@ using BC.Manifest.JumpRequest;
 using BC.Manifest.JumpRequest.Command;
 using BC.Manifest.LoadSheet;
 using BC.Person;
+using BC.Manifest;
+using BC.Manifest.Gear;
+using ACL.Units;
 
 namespace MainApp.Tests;
 
@@ -13,11 +16,9 @@ namespace MainApp.Tests;
 /// </summary>
 public class JumpRequestTests
 {
-	/// <summary>A jump of some persons, in place of the load sheets' sport and AFF jumps.</summary>
-	public record TestJump(AggregateID<IJump> JumpID, AggregateID<Person>[] Persons) : IJump
-	{
-		public IEnumerable<AggregateID<Person>> GetPersons() => Persons;
-	}
+	/// <summary>A sport jump of one person, as the request screen makes it.</summary>
+	static SportJumpInfo TestJump(AggregateID<IJump> id, AggregateID<Person>[] persons) =>
+		new(id, new JumperInfo(persons[0], GearRentalPaymentType.Undefined, JumpRideDownType.None), new Altitude(4000), SportjumperDiscountType.None, null, null, default, null);
 
 	[Fact]
 	public void RequestAndChange_SurvivesRestart()
@@ -27,14 +28,14 @@ public class JumpRequestTests
 		UserProjection.CurrentUser = new UserProjection.UserEntry(user, "anna", []);
 		var (anna, bert) = (AggregateID<Person>.Create(), AggregateID<Person>.Create());
 		var id = AggregateID<JumpRequest>.Create();
-		var annasJump = new TestJump(AggregateID<IJump>.Create(), [anna]);
+		var annasJump = TestJump(AggregateID<IJump>.Create(), [anna]);
 
 		store.Bus.Send(new RequestGroup(id, AggregateID<JumpGroup>.Create(), new([annasJump], TimeSpan.FromMinutes(20), default, "first load")));
 		var entry = Assert.Single(JumpRequestProjection.Instance[user].OfToday());
 		Assert.Equal((id, 1, "first load"), (entry.JumpRequestID, entry.Request.Jumps.Length, entry.Request.Comment));
 		Assert.Equal(entry.Timestamp.Add(TimeSpan.FromMinutes(20)), entry.RequestedTakeOff);
 
-		store.Bus.Send(new ChangeRequestedGroup(id, new([annasJump, new TestJump(AggregateID<IJump>.Create(), [bert])], TimeSpan.FromMinutes(40), default, "as a group")));
+		store.Bus.Send(new ChangeRequestedGroup(id, new([annasJump, TestJump(AggregateID<IJump>.Create(), [bert])], TimeSpan.FromMinutes(40), default, "as a group")));
 		Assert.Equal(2, JumpRequestProjection.Instance[id]!.Request.Jumps.Length);
 
 		store.Open();
@@ -53,7 +54,7 @@ public class JumpRequestTests
 		var id = AggregateID<JumpRequest>.Create();
 
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestGroup(id, default, new([], default, default, null))));
-		var twice = new TestJump(AggregateID<IJump>.Create(), [anna]);
+		var twice = TestJump(AggregateID<IJump>.Create(), [anna]);
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestGroup(id, default, new([twice, twice], default, default, null))));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new ChangeRequestedGroup(id, new([twice], default, default, null))));
 		Assert.Empty(JumpRequestProjection.Instance);

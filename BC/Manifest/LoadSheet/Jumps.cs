@@ -140,8 +140,6 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>A tandem manifested from a signed waiver (a school tandem).</summary>
 	public record WaiverLink(AggregateID<SchoolTandem.SchoolTandem> SchoolTandemID) : ITandemJumpLink;
 
-	/// <summary>A tandem manifested from a ticket of a webshop order.</summary>
-	public record WebshopOrderLink(AggregateID<Billing.Order.Order> OrderID, AggregateID<Billing.Order.OrderItem> OrderItemID) : ITandemJumpLink;
 
 	/// <summary>The tandem student as the waiver or the order gives them.</summary>
 	public record TandemStudentInfo(Weight Weight, string FirstName, string LastName, string EmailAddress, string PhoneNumber, DateOnly DateOfBirth, string Remark)
