@@ -4,7 +4,7 @@ using BC.Location.Event;
 namespace BC.Location
 {
 	/// <summary>A location as the screens see it; its kind is <see cref="ScheduleType"/>.</summary>
-	public record LocationEntry(AggregateID<Location> LocationID, LocationInfo Info, ScheduleType ScheduleType, bool IsDisabled = false);
+	public partial record LocationEntry(AggregateID<Location> LocationID, LocationInfo Info, ScheduleType ScheduleType, bool IsDisabled = false);
 
 	/// <summary>A location where tandems are planned.</summary>
 	public record TandemLocationEntry(AggregateID<Location> LocationID, LocationInfo Info) : LocationEntry(LocationID, Info, ScheduleType.Tandem);
