@@ -66,6 +66,7 @@ namespace BC.Location
 	/// <summary>A tandem slot: open when it is enabled, or when its governing automatic rule sees too little space left.</summary>
 	public record TandemSlotEntry(DayEntry Day, TandemSlot TandemSlot) : SlotEntry(Day, TandemSlot)
 	{
+		public new TandemSlot Slot => TandemSlot;
 		public override int Capacity => TandemSlot.Capacity;
 		public override bool IsEnabled => !TandemSlot.IsDisabled || !TandemSlot.IsManuallyDisabled && OpenedByRule();
 

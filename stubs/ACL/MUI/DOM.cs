@@ -11,7 +11,7 @@ public partial class DOM
 
 	public enum ButtonType { Primary, Secondary, Tertiary, Ternary, Default, Normal, Danger, Delete, Destructive, Red, Error, NegativeButton, Negative, AddDanger, DisabledDelete, RemoveRed,
 		Success, Sucess, Positive, Confirm, Agreed, DarkGreen, Accept, Warning, Orange, OrangeFilled, Info, Light, LightNeutral, Neutral, Grey, Gray, Dark, Link, Text, Outline, Outlined,
-		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown, primary = Primary, secondary = Secondary, success = Success }
+		Contained, Soft, TonalButton, Barebone, Mini, Cancel, Discarding, Standby, Close, Abort, Clear, Reset, Apply, Create, Add, Add2, Action, Accent, Alternative, Vibrant, Cool, FilledMinus, Touchpoint, Touchdown, primary = Primary, secondary = Secondary, success = Success }
 	public enum IconButtonType { Delete, DeleteOutline, Trash, Remove, RemoveRed, @RemoveXmark, Cross, Clear, Close, CloseSubChild, Cancel, EscapeKey, Edit, Modify, Add, AddBlankPage, Create, NewSubChild, Plus, Minus,
 		Duplicate, Copy, ContentCopy, Apply, Ok, Save, Check, Reset, Refresh, Up, Down, Left, Right, ChevronLeft, ChevronRight, IconGoLeft, IconGoRight, Forward, Search, Info, Print, Download, Upload, x = Close }
 	public enum Size { Normal, Mini, Small, Medium, Large, small = Small }

@@ -1,4 +1,5 @@
 using System.Linq;
+using ACL.ES;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;

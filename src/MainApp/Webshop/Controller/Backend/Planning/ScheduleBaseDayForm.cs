@@ -80,7 +80,7 @@ public abstract class ScheduleBaseDayForm : Form<DayPlanInfo>, IDayForm
 
         if (copySource.StartDate == OriginalStart.Date)
         {
-            return Button(Cancel, Danger, () => setCopySource(null!));
+            return Button(Translation.Cancel, Danger, () => setCopySource(null!));
         }
 
         return Button(Paste, Primary, () =>
