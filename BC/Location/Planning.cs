@@ -47,6 +47,13 @@ namespace BC.Location
 		protected override SlotEntry CreateSlotEntry(Slot slot) => slot is TandemSlot tandem ? new TandemSlotEntry(this, tandem) : new SlotEntry(this, slot);
 	}
 
+	/// <summary>A day of a wind tunnel: first-timer, proflyer and peak times.</summary>
+	public record TunnelDayEntry(DateOnly Date, DayPlanInfo Info, DateTimeOffset Timestamp, AggregateID<User> UserID, AggregateID<Location> LocationID)
+		: DayEntry(Date, Info, Timestamp, UserID, LocationID)
+	{
+		protected override SlotEntry CreateSlotEntry(Slot slot) => new(this, slot);
+	}
+
 	/// <summary>A planned slot of a day and the order items booked into it; bookings use up its capacity.</summary>
 	public record SlotEntry(DayEntry Day, Slot Slot)
 	{
@@ -140,7 +147,7 @@ namespace BC.Location
 		{
 			Check(info != null && info.Duration > TimeSpan.Zero && info.Start.Time.ToTimeSpan() + info.Duration <= TimeSpan.FromDays(1), Tr.DayDurationInvalid);
 			var slots = info.Slots ?? [];
-			Check(slots.Select(s => s.StartTime).Distinct().Count() == slots.Length, Tr.SlotsOverlap);
+			Check(slots.GroupBy(s => s.GetType()).All(g => g.Select(s => s.StartTime).Distinct().Count() == g.Count()), Tr.SlotsOverlap);
 			Check(slots.All(s => s.StartTime >= info.Start.Time && s.StartTime.ToTimeSpan() < info.Start.Time.ToTimeSpan() + info.Duration), Tr.SlotStartOutsideDay);
 			foreach (var slot in slots.OfType<TandemSlot>())
 			{
@@ -184,11 +191,10 @@ namespace BC.Location
 		void Plan(AggregateID<Location> locationID, DayPlanInfo info, DateTimeOffset timestamp, AggregateID<User> userID)
 		{
 			var date = info.Start.Date;
-			var history = Days.GetValueOrDefault((locationID, date))?.HistoryEntries ?? [];
-			Days[(locationID, date)] = new TandemDayEntry(date, info, timestamp, userID, locationID)
-			{
-				HistoryEntries = [new HistoryDayEntry(info, timestamp, userID), ..history]
-			};
+			var history = new HistoryDayEntry[] { new(info, timestamp, userID) }.Concat(Days.GetValueOrDefault((locationID, date))?.HistoryEntries ?? []).ToArray();
+			Days[(locationID, date)] = this[locationID]?.ScheduleType == ScheduleType.Tunnel
+				? new TunnelDayEntry(date, info, timestamp, userID, locationID) { HistoryEntries = history }
+				: new TandemDayEntry(date, info, timestamp, userID, locationID) { HistoryEntries = history };
 		}
 	}
 }

@@ -22,3 +22,16 @@ namespace BC.Webshop
 	public record TandemSlot(TimeOnly StartTime, TimeSpan Duration, AutomaticEnableRule AutomaticEnableRule, bool IsDisabled, bool IsManuallyDisabled, int Capacity)
 		: Slot(StartTime, Duration);
 }
+
+namespace BC.Webshop
+{
+	/// <summary>The time of a tunnel day that first-time flyers are booked into.</summary>
+	public record FirstTimerSlot(TimeOnly StartTime, TimeSpan Duration) : Slot(StartTime, Duration);
+
+	/// <summary>A tunnel time for proflyers; <see cref="MaxProFlyerTime"/>, when set, limits the flying time one proflyer may book in it.</summary>
+	public record ProflyerSlot(TimeOnly StartTime, TimeSpan Duration, TimeSpan? MaxProFlyerTime, AutomaticEnableRule AutomaticEnableRule, bool IsDisabled, bool IsManuallyDisabled)
+		: Slot(StartTime, Duration);
+
+	/// <summary>A busy (peak) time of a tunnel day.</summary>
+	public record OnPeakSlot(TimeOnly StartTime, TimeSpan Duration) : Slot(StartTime, Duration);
+}

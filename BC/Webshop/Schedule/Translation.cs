@@ -23,3 +23,15 @@ public static partial class Translation
 	public static string History => InternationalString.T("History", "Verlauf");
 	public static string AdvancedWeekCopying => InternationalString.T("Copy the week into a period", "Woche in einen Zeitraum kopieren");
 }
+
+public static partial class Translation
+{
+	public static string FirstTimerStart => InternationalString.T("First timers from", "Erstflieger ab");
+	public static string FirstTimerEnd => InternationalString.T("First timers until", "Erstflieger bis");
+	public static string ProFlyerStart => InternationalString.T("Proflyers from", "Proflyer ab");
+	public static string ProFlyerEnd => InternationalString.T("Proflyers until", "Proflyer bis");
+	public static string SetMaxTime => InternationalString.T("Limit the flying time", "Flugzeit begrenzen");
+	public static string MaxTime => InternationalString.T("Max. time", "Max. Zeit");
+	public static string OnPeakStart => InternationalString.T("Peak from", "Hauptzeit ab");
+	public static string OnPeakEnd => InternationalString.T("Peak until", "Hauptzeit bis");
+}

@@ -3,8 +3,8 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using BC.Location;
 using BC.Webshop;
 using ACL.MUI;
-using MUI.Form;
-using UI.React;
+using ACL.MUI.Form;
+using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
 
 #nullable enable

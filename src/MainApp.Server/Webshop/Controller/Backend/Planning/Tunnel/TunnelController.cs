@@ -3,7 +3,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using BC.Location;
 using global::BC.Webshop;
 using ACL.MUI;
-using UI.React;
+using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
 using Location = BC.Location.Location;
 using ACL.Sys;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MainApp.Backend;
 
 namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 
@@ -7,7 +6,7 @@ using System.Linq;
 using BC.Location;
 using global::BC.Webshop;
 using ACL.MUI;
-using UI.React;
+using ACL.UI.React;
 using ACL.MUI.Form;
 using DOM = ACL.MUI.DOM;
 
@@ -65,7 +64,7 @@ public class TunnelDayForm : ScheduleBaseDayForm
                 DOM.Text("")
             ),
             // OnPeak slots are rendered in a container with a top margin for better visual separation.
-            DOM.Div(TunnelStyles.OnPeakContainer, [
+            DOM.Div(TunnelStyles.OnPeakContainer, (VNode[])[
                 DOM.Fragment(OnPeakSlots.Select(c => DOM.Row(c.Render(), DOM.Text("[X]", () => Remove(c)))))
             ]));
     }
