@@ -8,7 +8,7 @@ namespace BC.Tag
 	public record TagInfo(string Name, string Color);
 
 	/// <summary>A coloured tag that the backend can put on orders.</summary>
-	public class Tag : Aggregate
+	public partial class Tag : Aggregate
 	{
 		bool Exists;
 		bool IsDisabled;
@@ -48,7 +48,7 @@ namespace BC.Tag
 
 	public record TagEntry(AggregateID<Tag> TagID, TagInfo Info, bool IsDisabled = false);
 
-	public class TagProjection : EntryProjection<TagProjection, Tag, TagEntry>
+	public partial class TagProjection : EntryProjection<TagProjection, Tag, TagEntry>
 	{
 		public IEnumerable<TagEntry> EnabledTags => Entries.Values.Where(e => !e.IsDisabled);
 

@@ -35,3 +35,12 @@ public static partial class Translation
 	public static string OnPeakStart => InternationalString.T("Peak from", "Hauptzeit ab");
 	public static string OnPeakEnd => InternationalString.T("Peak until", "Hauptzeit bis");
 }
+
+public static partial class Translation
+{
+	public static string TandemDayView => InternationalString.T("Tandem day view", "Tandem-Tagesansicht");
+	public static string Date => InternationalString.T("Date", "Datum");
+	public static string JumpAltitude => InternationalString.T("Altitude", "Sprunghöhe");
+	public static string Unpaid => InternationalString.T("Unpaid", "Offen");
+	public static string Paid => InternationalString.T("Paid", "Bezahlt");
+}
