@@ -58,13 +58,14 @@ namespace BC.Location
 	public record SlotEntry(DayEntry Day, Slot Slot)
 	{
 		public TimeOnly StartTime => Slot.StartTime;
+		public LocalDateTime StartDateTime => new(Day.Date, StartTime);
 		public virtual int Capacity => 0;
 		public virtual bool IsEnabled => true;
 
 		/// <summary>The booked, not cancelled order items whose appointment falls into this slot.</summary>
-		public OrderItemEntry[] OrderItems => Day.ScheduledOrderItems
+		public AggregateID<OrderItem>[] OrderItems => Day.ScheduledOrderItems
 			.Where(s => Day.SlotAt(s.Info.Appointment.Time) == Slot)
-			.Select(s => OrderProjection.Instance[s.Info.OrderItemID]).ToArray();
+			.Select(s => s.Info.OrderItemID).ToArray();
 
 		public int UsedCapacity => OrderItems.Length;
 		public int FreeCapacity => Capacity - UsedCapacity;

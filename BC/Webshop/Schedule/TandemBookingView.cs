@@ -15,7 +15,7 @@ namespace BC.Webshop
 			get
 			{
 				var day = LocationProjection.Instance[locationID]?[date];
-				var slots = day?.PlannedTimeSlots.Select(s => new UITimeSlot(date, s.StartTime, s.IsEnabled, s.Capacity, OrderCards(s.OrderItems), false)).ToList() ?? [];
+				var slots = day?.PlannedTimeSlots.Select(s => new UITimeSlot(date, s.StartTime, s.IsEnabled, s.Capacity, OrderCards(s.OrderItems.Select(id => OrderProjection.Instance[id])), false)).ToList() ?? [];
 				var unslotted = day == null ? [] : day.ScheduledOrderItems.Where(s => day.SlotAt(s.Info.Appointment.Time) == null)
 					.Select(s => OrderProjection.Instance[s.Info.OrderItemID]).ToArray();
 				if (unslotted.Length > 0) slots.Insert(0, new UITimeSlot(date, default, false, 0, OrderCards(unslotted), true));

@@ -12,4 +12,6 @@ public static class Extensions
 	public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T>? items) => MUI.Tools.EmptyIfNull(items);
 	/// <summary>Each item with its position, from 0.</summary>
 	public static IEnumerable<(T item, int index)> WithIndex<T>(this IEnumerable<T> items) => items.Select((item, index) => (item, index));
+	/// <summary>The items in consecutive batches of <paramref name="size"/> (the last one may be shorter).</summary>
+	public static IEnumerable<T[]> Batchify<T>(this IEnumerable<T> items, int size) => items.Chunk(size);
 }

@@ -28,6 +28,8 @@ namespace ACL.UI.React
 	/// <summary>The rule forms called on a style: <c>X.Def(…)</c> defines it, <c>X.AndDef(…)</c> nests a rule for when the element also has X.</summary>
 	public static class StyleExtensions
 	{
+		/// <summary><paramref name="style"/> when the condition holds, else none.</summary>
+		public static Style? Maybe(this bool condition, Style? style) => condition ? style : null;
 		public static CSS.Rule Def(this Style style, params object?[] items) => MUI.DOM.Def(style, items);
 		/// <summary>A rule for a selector written out (<c>&amp;</c> stands for the rule it is nested in).</summary>
 		public static CSS.Rule Def(this string selector, params object?[] items) => MUI.DOM.Def(selector, items);

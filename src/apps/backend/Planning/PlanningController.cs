@@ -19,7 +19,7 @@ using System.Globalization;
 
 namespace MainApp.Webshop.Controller.Backend.Planning {
 
-    public abstract class PlanningController<T> where T: IDayForm {
+    public abstract partial class PlanningController<T> where T: IDayForm {
 
         T? ActiveDayForm;
         ICopySource? ActiveCopySource;

@@ -24,6 +24,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning
         readonly TandemController TandemPlanning = new();
         readonly CourseController CoursePlanning = new();
         readonly SpecialEventController SpecialEventPlanning = new();
+        readonly TunnelController TunnelPlanning = new();
 
         PlanningType Type = PlanningType.Tandem;
 
@@ -34,6 +35,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning
                 PlanningType.Tandem => TandemPlanning.RenderHeader(),
                 PlanningType.Course => CoursePlanning.RenderHeader(),
                 PlanningType.Event => SpecialEventPlanning.RenderHeader(),
+                PlanningType.Tunnel => TunnelPlanning.RenderHeader(),
                 _ => null
             };
 
@@ -44,6 +46,8 @@ namespace MainApp.Webshop.Controller.Backend.Planning
                 planningTypes = planningTypes.Append(PlanningType.Event);
             if (Application.Instance.IsCourseCustomer)
                 planningTypes = planningTypes.Append(PlanningType.Course);
+            if (Application.Instance.IsTunnelCustomer)
+                planningTypes = planningTypes.Append(PlanningType.Tunnel);
 
             VNode Render(PlanningType t, int index, int count)
             {
@@ -52,6 +56,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning
                     PlanningType.Tandem => "T",
                     PlanningType.Event => "E",
                     PlanningType.Course => "C",
+                    PlanningType.Tunnel => "W",
                     _ => null
                 };
 
@@ -87,6 +92,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning
                 PlanningType.Tandem => TandemPlanning.Render(),
                 PlanningType.Event => SpecialEventPlanning.Render(),
                 PlanningType.Course => CoursePlanning.Render(),
+                PlanningType.Tunnel => TunnelPlanning.Render(),
                 _ => null
             };
         }

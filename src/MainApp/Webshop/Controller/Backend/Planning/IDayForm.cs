@@ -1,4 +1,5 @@
 using ACL.Sys;
+using ACL.UI.React;
 
 namespace MainApp.Webshop.Controller.Backend.Planning;
 
@@ -6,6 +7,9 @@ namespace MainApp.Webshop.Controller.Backend.Planning;
 public interface IDayForm
 {
 	LocalDateTime OriginalStart { get; }
+
+	/// <summary>The form beside the calendar; <paramref name="close"/> closes it, <paramref name="setCopySource"/> marks the day as copied (null: nothing).</summary>
+	VNode? Render(Action close, BaseDayCopySouce? dayCopySource, Action<ICopySource?> setCopySource);
 }
 
 /// <summary>What was copied in the planning calendar (a day or a week), to be pasted elsewhere.</summary>

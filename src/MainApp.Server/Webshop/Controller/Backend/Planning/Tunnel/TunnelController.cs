@@ -32,7 +32,7 @@ public class TunnelController : PlanningController<TunnelDayForm>
         var info = this.Locations.SingleLocationOrDefault?[date];
         return info?.Info == null
             ? null
-            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan()), null, null), DOM.Text(
+            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan())), DOM.Text(
                 $"F: {GetSlotOpeningTimes<FirstTimerSlot>(info)}"),
                 DOM.Text($"P: {GetSlotOpeningTimes<ProflyerSlot>(info)}"));
     }
