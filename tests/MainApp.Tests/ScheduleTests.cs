@@ -50,6 +50,7 @@ public class ScheduleTests
 		Assert.Equal([(10, 2, 0), (12, 3, 0)], entry.GetSlotsByDate(monday.AddDays(7)).Select(s => (s.StartTime.Hour, s.Capacity, s.UsedCapacity)));
 		var day = TandemBookingView.Instance[monday, location];
 		Assert.Equal((2, 5, "Lee", 0), (day.UsedCapacity, day.EnabledCapacity, day.Slots[0].OrderCards.Single().LastName, day.Slots[0].Available));
+		Assert.Equal((2, 3), (day.Slots[0].Slots.Count(s => s.BlockType == TandemBookingView.BlockType.Full), day.Slots[1].Slots.Count(s => !s.IsAppointment)));
 		Assert.Single(entry[monday]!.HistoryEntries);
 	}
 }
