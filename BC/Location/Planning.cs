@@ -110,6 +110,14 @@ namespace BC.Location
 		public DayEntry? this[DateOnly date] => LocationProjection.Instance.GetDay(LocationID, date);
 
 		public IEnumerable<SlotEntry> GetSlotsByDate(DateOnly date) => this[date]?.PlannedTimeSlots ?? [];
+
+		/// <summary>All planned days of the location, by date.</summary>
+		public IEnumerable<DayEntry> GetAllDays() => LocationProjection.Instance.GetDays(LocationID);
+
+		/// <summary>Whether <paramref name="date"/> is the first day of its month that has slots.</summary>
+		public bool IsFirstDayInMonthWithSlots(DateOnly date) => GetAllDays()
+			.Where(d => d.Date.Year == date.Year && d.Date.Month == date.Month && d.PlannedTimeSlots.Any())
+			.Select(d => d.Date).DefaultIfEmpty().Min() == date;
 	}
 
 	// Days are planned at a location (issue 13): slots may not start twice nor outside the day, each takes at least one,
@@ -181,6 +189,8 @@ namespace BC.Location
 		readonly Dictionary<(AggregateID<Location>, DateOnly), DayEntry> Days = new();
 
 		internal DayEntry? GetDay(AggregateID<Location> locationID, DateOnly date) => Days.GetValueOrDefault((locationID, date));
+
+		internal IEnumerable<DayEntry> GetDays(AggregateID<Location> locationID) => Days.Values.Where(d => d.LocationID == locationID).OrderBy(d => d.Date);
 
 		void On(DayScheduled e) => Plan(e.ID, e.Info, e.Timestamp, e.UserID);
 

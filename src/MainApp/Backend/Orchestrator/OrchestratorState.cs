@@ -9,7 +9,7 @@ using BC.Webshop.Config;
 using BC.Webshop.Course;
 using MainApp.Manifest.Controller.Backend.PersonView;
 using MainApp.Webshop.Controller.Backend.ProjectionExtensions;
-using BC.Webshop.TandemBookingView;
+using static BC.Webshop.TandemBookingView;
 using BC.Location;
 using BC.Product;
 using BC.Products;
