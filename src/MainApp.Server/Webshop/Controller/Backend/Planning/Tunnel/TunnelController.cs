@@ -3,7 +3,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using BC.Location;
 using global::BC.Webshop;
 using ACL.MUI;
-using UI.React;
+using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
 using Location = BC.Location.Location;
 using ACL.Sys;
@@ -32,7 +32,7 @@ public class TunnelController : PlanningController<TunnelDayForm>
         var info = this.Locations.SingleLocationOrDefault?[date];
         return info?.Info == null
             ? null
-            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan()), null, null), DOM.Text(
+            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan())), DOM.Text(
                 $"F: {GetSlotOpeningTimes<FirstTimerSlot>(info)}"),
                 DOM.Text($"P: {GetSlotOpeningTimes<ProflyerSlot>(info)}"));
     }
