@@ -39,9 +39,9 @@ public static partial class Tr
 	public static string UnlimitedJumps => InternationalString.T("Unlimited jumps", "Unbegrenzte Sprünge");
 	public static string PersonalTeamTicket => InternationalString.T("Personal team ticket", "Persönliches Teamticket");
 	public static string TeamTicket => InternationalString.T("Team ticket", "Teamticket");
-	public static string AffJump => InternationalString.T("AFF jump", "AFF-Sprung");
+	public static InternationalString AffJump => InternationalString.T("AFF jump", "AFF-Sprung");
 	public static string AffTicket => InternationalString.T("AFF ticket", "AFF-Ticket");
-	public static string CourseJump => InternationalString.T("Course jump", "Kurssprung");
+	public static InternationalString CourseJump => InternationalString.T("Course jump", "Kurssprung");
 	public static string PerJumpGearRental => InternationalString.T("Gear rental per jump", "Ausrüstungsmiete pro Sprung");
 	public static string DailyGearRental => InternationalString.T("Gear rental per day", "Ausrüstungsmiete pro Tag");
 	public static string DailyGearRentalPacking => InternationalString.T("Gear rental per day with packing", "Ausrüstungsmiete pro Tag mit Packen");

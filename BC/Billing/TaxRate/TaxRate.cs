@@ -10,7 +10,8 @@ namespace BC.Billing.TaxRate
 		public Tax() : this(null, 0) { }
 	}
 
-	public record TaxRateInfo(string Name, Tax[] Taxes, decimal TaxRate);
+	/// <summary>A value: a screen reads it from a nullable entry as <c>info.Value</c>.</summary>
+	public record struct TaxRateInfo(string Name, Tax[] Taxes, decimal TaxRate);
 
 	/// <summary>A tax rate that products and orders are billed with.</summary>
 	public class TaxRate : Aggregate
@@ -59,7 +60,7 @@ namespace BC.Billing.TaxRate
 	{
 		public record TaxRateEntry(AggregateID<TaxRate> TaxRateID, TaxRateInfo TaxRateInfo, bool IsDisabled = false);
 
-		public IEnumerable<TaxRateEntry> EnabledTaxRates => Entries.Values.Where(e => !e.IsDisabled);
+		public IEnumerable<TaxRateEntry> EnabledEntries => Entries.Values.Where(e => !e.IsDisabled);
 
 		void On(TaxRateRegistered e) => Entries[e.ID] = new(e.ID, e.Info);
 		void On(TaxRateChanged e) => Update(e.ID, entry => entry with { TaxRateInfo = e.Info });

@@ -22,7 +22,7 @@ public static partial class Tr
 	public static string AutoAttendance => InternationalString.T("Automatic attendance", "Automatische Anwesenheit");
 	public static string ApplyChangesAllGroupedSportsJumpers => InternationalString.T("Apply changes to all grouped sport jumpers", "Änderungen auf alle gruppierten Sportspringer anwenden");
 	public static string EnableTandemLevels => InternationalString.T("Enable tandem levels", "Tandemstufen aktivieren");
-	public static string SportJump => InternationalString.T("Sport jump", "Sportsprung");
+	public static InternationalString SportJump => InternationalString.T("Sport jump", "Sportsprung");
 	public static string Premiums => InternationalString.T("Premiums", "Zuschläge");
 	public static string Premium => InternationalString.T("Premium", "Zuschlag");
 	public static string DisplayTeamNames => InternationalString.T("Display team names", "Teamnamen anzeigen");
@@ -42,7 +42,7 @@ public static partial class Tr
 	public static string ReserveExpiresAfter => InternationalString.T("Reserve expires after (days)", "Reserve läuft ab nach (Tagen)");
 	public static string AffNameOverride => InternationalString.T("Name of AFF", "Bezeichnung für AFF");
 
-	public static string Observer => InternationalString.T("Observer", "Beobachter");
+	public static InternationalString Observer => InternationalString.T("Observer", "Beobachter");
 	public static string SpecialtyJumps => InternationalString.T("Specialty jumps", "Spezialsprünge");
 	public static string AffLevels => InternationalString.T("AFF levels", "AFF-Stufen");
 	public static string Course => InternationalString.T("Course", "Kurs");
@@ -101,7 +101,7 @@ public static partial class Tr
 
 public static partial class Tr
 {
-	public static string SpecialtyJump => InternationalString.T("Specialty jump", "Spezialsprung");
+	public static InternationalString SpecialtyJump => InternationalString.T("Specialty jump", "Spezialsprung");
 	public static string TandemInstructor => InternationalString.T("Tandem instructor", "Tandemmaster");
 	public static string TandemStudent => InternationalString.T("Tandem student", "Tandemgast");
 	public static string Videographer => InternationalString.T("Videographer", "Videograf");
@@ -109,7 +109,7 @@ public static partial class Tr
 	public static string AffStudent => InternationalString.T("AFF student", "AFF-Schüler");
 	public static string TandemInstructorTrainingInstructor => InternationalString.T("Tandem instructor trainer", "Tandemmaster-Ausbilder");
 	public static string TandemInstructorTrainingStudent => InternationalString.T("Tandem instructor candidate", "Tandemmaster-Anwärter");
-	public static string TeamJump => InternationalString.T("Team jump", "Teamsprung");
+	public static InternationalString TeamJump => InternationalString.T("Team jump", "Teamsprung");
 	public static string DiscountJumper => InternationalString.T("Discount jumper", "Rabattspringer");
 	public static string AffJumper => InternationalString.T("AFF jumper", "AFF-Springer");
 	public static string OtherJumper => InternationalString.T("Other", "Sonstige");

@@ -10,6 +10,7 @@ public static partial class Tr
 	public static InternationalString GroupNoun => InternationalString.T("Group", "Gruppe");
 	public static InternationalString Everybody => InternationalString.T("Everybody", "Alle");
 	public static InternationalString SinglePerson => InternationalString.T("Single person", "Einzelne Person");
+	public static InternationalString TandemJump => InternationalString.T("Tandem jump", "Tandemsprung");
 	public static string Nobody => InternationalString.T("Nobody", "Niemand");
 	public static string Person => InternationalString.T("Person", "Person");
 	public static string TargetGroup => InternationalString.T("Target group", "Zielgruppe");
