@@ -31,14 +31,6 @@ namespace BC.Billing.ExpirationDate
 		public DateOnly GetExpiration(DateOnly soldOn) => (Rules ?? []).Aggregate(soldOn, (date, rule) => rule.Apply(date));
 	}
 
-	/// <summary>The expiration dates a product overrides for the vouchers and the tickets it sells; <c>default</c> = none (the defaults apply).</summary>
-	public record ExpirationDates(AggregateID<ExpirationDate> VoucherExpiration, AggregateID<ExpirationDate> TicketExpiration)
-	{
-		public ExpirationDates() : this(default, default) { }
-
-		public bool HasValues() => VoucherExpiration != default || TicketExpiration != default;
-	}
-
 	/// <summary>An expiration rule that products, vouchers and tickets refer to.</summary>
 	public class ExpirationDate : Aggregate
 	{

@@ -23,7 +23,7 @@ namespace BC.Billing.ProductCatalog
 	}
 
 	/// <summary>A catalog as the events left it, with its products.</summary>
-	public class ProductCatalogEntry
+	public class ProductCatalogEntry : ISearchable
 	{
 		internal readonly Dictionary<AggregateID<Product>, ProductEntry> ProductsByID = new();
 
@@ -31,6 +31,11 @@ namespace BC.Billing.ProductCatalog
 		public ProductCatalogInfo Info { get; internal set; }
 		public bool IsDisabled { get; internal set; }
 		public IReadOnlyDictionary<AggregateID<Product>, ProductEntry> Products => ProductsByID;
+
+		/// <summary>The product <paramref name="productID"/> of this catalog; null if it is not here.</summary>
+		public ProductEntry? this[AggregateID<Product> productID] => ProductsByID.GetValueOrDefault(productID);
+
+		public IEnumerable<string?> GetPropertyStrings() => [Info.Name];
 
 		internal ProductCatalogEntry(AggregateID<ProductCatalog> productCatalogID, ProductCatalogInfo info)
 		{
@@ -50,7 +55,7 @@ namespace BC.Billing.ProductCatalog
 	}
 
 	/// <summary>A product as the events left it, in the catalog that now holds it.</summary>
-	public class ProductEntry
+	public class ProductEntry : ISearchable
 	{
 		public AggregateID<Product> ProductID { get; }
 		public Product Product { get; internal set; }
@@ -67,6 +72,8 @@ namespace BC.Billing.ProductCatalog
 		}
 
 		public string GetTitle() => Product.ProductInfo?.Title?.ToString();
+
+		public IEnumerable<string?> GetPropertyStrings() => [GetTitle(), ProductCatalog?.Info.Name];
 
 		/// <summary>The level a tandem instructor needs for this product (tandem products only).</summary>
 		public TandemLevel GetTandemLevel() => Product is JumpProductInfo jump ? jump.TandemLevel : default;

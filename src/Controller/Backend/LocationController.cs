@@ -123,7 +123,7 @@ namespace MainApp.Webshop.Controller.Backend
                                     c => DOM.Text(c.Info.Name, Styles.DropdownSearchResult),
                                     PopperComponent.Placement.BottomStart,
                                     NUI.Styles.ML2,
-                                    default(DOM.Size)
+                                    default
                                 )
                             ),
 

@@ -7,10 +7,8 @@ using ACL.MUI.Components;
 using ACL.MUI.Form;
 using ACL.Units;
 using BC.Location;
-using BC.PermissionSystem;
 using MainApp.Billing.Controller;
 using static MainApp.Billing.Controller.BaseProductController;
-using MainApp.Controller.Functions;
 using MainApp.Webshop.Controller.Backend;
 using ACL.UI.React;
 using BC;
@@ -49,7 +47,7 @@ class TandemProductForm : ConfiguredLanguagesProductForm<JumpProductInfo>
          [],
          [VoucherType.ValidVoucher, VoucherType.EntryOnLanding],
          new ExpirationDates(default, default),
-         TandemLevel.Normal,
+         BC.TandemLevel.Normal,
          null))
    {
    }

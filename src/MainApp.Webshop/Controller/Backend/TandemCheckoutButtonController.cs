@@ -488,7 +488,7 @@ public class TandemCheckoutButtonController
         {
             return MUI.DOM.Row(NUI.Styles.ItemsBaseline & NUI.Styles.PY1,
                 MUI.DOM.H4("Tandem level".T(), NUI.Styles.PX2),
-                MUI.DOM.EnumPicker(TandemLevel, l => TranslationExtensions.JumperTypeTranslation.I(l)),
+                MUI.DOM.EnumPicker(TandemLevel, l => MainApp.Manifest.TranslationExtensions.JumperTypeTranslation.I(l)),
                 remove);
         }
 

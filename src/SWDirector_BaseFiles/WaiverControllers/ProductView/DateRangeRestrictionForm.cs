@@ -6,8 +6,6 @@ using ACL.UI.React;
 using BC.Billing;
 using BC.Billing.Order;
 using BC.OrderItems;
-using BC.OrderItems.Readonly;
-using BC.Products.Application;
 using BC.Webshop;
 using MainApp.Controller.ProductView.Webshop;
 

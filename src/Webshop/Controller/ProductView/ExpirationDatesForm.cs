@@ -4,6 +4,7 @@ using ACL.MUI.Form;
 using ACL.MUI.Components;
 using ACL.UI.React;
 using BC.Billing.ExpirationDate;
+using BC.Products;
 using BC.Webshop;
 using System.Linq;
 using ACL.Sys;

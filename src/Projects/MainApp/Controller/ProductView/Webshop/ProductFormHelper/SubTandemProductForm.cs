@@ -10,7 +10,6 @@ using BC.SpecialEvent;
 using BC.Webshop;
 using BC.Webshop.Config;
 using MainApp.Billing.Controller;
-using MainApp.Billing.Controller.SpecialEventView.Webshop;
 using System;
 using System.Linq;
 using ACL.UI.React;
