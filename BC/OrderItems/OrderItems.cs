@@ -62,11 +62,17 @@ namespace BC.OrderItems
 	/// <summary>What a tandem jump is booked with: camera package, altitude, the student's level and weight.</summary>
 	public record TandemInfo(CameraPackageInfo CameraPackage, Altitude Altitude, TandemLevel TandemLevel = default, Weight Weight = default);
 
+	/// <summary>An item booked for one person, whose contact it carries (may differ from the one who ordered).</summary>
+	public interface ISingleContactItem
+	{
+		ContactInfo Contact { get; }
+	}
+
 	/// <summary>A tandem jump, as a ticket or as a voucher; a deposit may be asked for.</summary>
 	public abstract record BaseTandemOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo, AggregateID<Product> MultipleJumpProductID,
 		RestrictionInfo RestrictionInfo)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem, INeedDeposit, IRestrictable
+		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem, INeedDeposit, IRestrictable, ISingleContactItem
 	{
 		public abstract CodeInfo Code { get; }
 		public abstract DateOnly GetExpiry();

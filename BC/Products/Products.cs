@@ -24,6 +24,10 @@ namespace BC.Products
 		AFF,
 		Code,
 		Print,
+		/// <summary>A booked appointment (a dated ticket) rather than an open voucher.</summary>
+		Appointment,
+		/// <summary>A donation bought in the shop: no jump to redeem.</summary>
+		Donation,
 		Default = None,
 		ValidVoucher = Voucher,
 		EntryOnLanding = Ticket

@@ -11,7 +11,8 @@ namespace BC.Billing.Order
 	/// <summary>Where an order or a change of it was made.</summary>
 	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster }
 
-	public enum OrderType { Normal, Default, Payment, Voucher }
+	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
+	public enum OrderType { Normal, Default, Payment, Voucher, Reservation }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;
@@ -96,6 +97,7 @@ namespace BC.Billing.Order
 	{
 		bool Exists;
 		bool IsCanceled;
+		bool IsReservation;
 		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
 		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
 		readonly HashSet<AggregateID<OrderItem>> Transferred = new();
@@ -189,6 +191,14 @@ namespace BC.Billing.Order
 		}
 
 		/// <summary>The order's invoice is to show its items as they are now (the invoices' process manager issues it).</summary>
+		IEnumerable<IAggregateMessage> Handle(ConfirmReservation c)
+		{
+			Check(Exists, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(IsReservation, Tr.OrderIsNoReservation);
+			yield return new ReservationConfirmed(c.ID);
+		}
+
 		IEnumerable<IAggregateMessage> Handle(RequestInvoice c)
 		{
 			Check(Exists, Tr.OrderUnknown);
@@ -219,6 +229,7 @@ namespace BC.Billing.Order
 		void On(OrderSubmitted e)
 		{
 			Exists = true;
+			IsReservation = e.Order.OrderType == OrderType.Reservation;
 			foreach (var item in e.OrderItems) Items[item.OrderItemID] = item;
 		}
 
@@ -230,6 +241,8 @@ namespace BC.Billing.Order
 		void On(OrderCommentRemoved e) => Comments.Remove(e.CommentID);
 		void On(OrderCanceled e) => IsCanceled = true;
 		void On(CanceledOrderRestored e) => IsCanceled = false;
+		void On(OrderInfoChanged e) => IsReservation = e.Order.OrderType == OrderType.Reservation;
+		void On(ReservationConfirmed e) => IsReservation = false;
 	}
 }
 
@@ -250,6 +263,8 @@ namespace BC.Billing.Order.Command
 	public record RequestOrderCancellation(AggregateID<Order> ID, string Reason) : AggregateCommand<Order>(ID);
 	public record RequestCanceledOrderRestoration(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 	public record RequestInvoice(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
+	/// <summary>The reservation was paid (or is to be paid by invoice): it becomes a normal order.</summary>
+	public record ConfirmReservation(AggregateID<Order> ID) : AggregateCommand<Order>(ID);
 }
 
 namespace BC.Billing.Order.Event
@@ -267,4 +282,5 @@ namespace BC.Billing.Order.Event
 	public record OrderCanceled(AggregateID<Order> ID, string Reason) : AggregateEvent<Order>(ID);
 	public record CanceledOrderRestored(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 	public record InvoiceRequested(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
+	public record ReservationConfirmed(AggregateID<Order> ID) : AggregateEvent<Order>(ID);
 }

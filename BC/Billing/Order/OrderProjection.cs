@@ -45,6 +45,8 @@ namespace BC.Billing.Order
 		public decimal PaidAmount { get; init; }
 
 		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
+		/// <summary>How many items the order has that are not cancelled.</summary>
+		public int OrderItemCount => AllOrderItems.Count(i => !i.IsCanceled);
 		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
 
 		/// <summary>The sum of the items' values (net and gross), each with its discounts, fees and tax.</summary>
@@ -145,6 +147,7 @@ namespace BC.Billing.Order
 		}
 
 		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order });
+		void On(ReservationConfirmed e) => Update(e.ID, o => o with { Order = o.Order with { OrderType = OrderType.Normal } });
 
 		void On(OrderItemAdded e)
 		{

@@ -8,6 +8,7 @@ public static partial class Tr
 	public static string OrderUnknown => InternationalString.T("Unknown order", "Unbekannte Bestellung");
 	public static string OrderNeedsContact => InternationalString.T("An order needs a contact", "Eine Bestellung braucht einen Kontakt");
 	public static string OrderNeedsItems => InternationalString.T("An order needs at least one item", "Eine Bestellung braucht mindestens eine Position");
+	public static string OrderIsNoReservation => InternationalString.T("The order is no reservation", "Die Bestellung ist keine Reservierung");
 	public static string OrderCanceled => InternationalString.T("The order is cancelled", "Die Bestellung ist storniert");
 	public static string OrderItemExists => InternationalString.T("The order item exists already", "Die Position existiert bereits");
 	public static string OrderItemUnknown => InternationalString.T("Unknown order item", "Unbekannte Position");

@@ -137,6 +137,12 @@ namespace BC.Manifest.LoadSheet
 		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
 			Entries.Values.Where(l => l.Info.Date == date && l.ManualState != LoadSheetState.Closed).OrderBy(l => l.ProjectedStartTime);
 
+		/// <summary>The loads of a day per aircraft (the hangar clock and the timeline show one row each), each in start order.</summary>
+		public IEnumerable<(AggregateID<Aircraft.Aircraft> Aircraft, Aircraft.AircraftProjection.AircraftEntry Entry, LoadSheetEntry[] Loadsheets)> GetLoadSheetsForDay2(DateOnly date) =>
+			GetLoadSheetsForDay(date)
+				.GroupBy(l => l.AircraftID)
+				.Select(g => (g.Key, Projection<Aircraft.AircraftProjection>.Instance[g.Key], g.ToArray()));
+
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
 			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper.PersonID == personID && personID != default);

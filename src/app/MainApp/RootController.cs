@@ -18,7 +18,6 @@ using ACL.ContextComponents.UserManagement.UI.Controllers;
 using ACL.MUI.Components.SidebarModule;
 using ACL.ContextComponents.UserManagement.BC.Role;
 using ACL.ContextComponents.UserManagement.BC.User;
-using MainApp.Controller.CustomScheme.TakeOff;
 using MainApp.Webshop.Controller;
 using MainApp.Webshop.Controller.CustomFrontends;
 using MainApp.Webshop.Controller.CustomFrontends.DaltaTra;
@@ -28,9 +27,8 @@ using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using MainApp.Webshop.Controller.CustomFrontends.Sysavia;
 using MainApp.Webshop.Controller.CustomFrontends.ValviTro;
 using MainApp.Webshop.Controller.CustomFrontends.TakeOff;
-using MainApp.Webshop.Controller.CustomFrontends.AlvaTro;
+using MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;
 using MainApp.Webshop.Controller.CustomFrontends.TicketFrontend;
-using static BC.Webshop.Config.SelfSchedulingConfig;
 
 namespace MainApp
 {
@@ -87,7 +85,7 @@ namespace MainApp
         private readonly BookingPlacementController BookingPlacementController;
         private readonly TelmerioBooking TelmerioAppointmentBooking;
         private readonly TelmerioBooking TelmerioVoucherBooking;
-        private readonly Cart HurricaneShopController;
+        private readonly Webshop.Controller.CustomFrontends.Hurricane.Cart HurricaneShopController;
         private readonly BookingPage SolbenoShopController;
         private readonly BookingPage BookingPage = new BookingPage();
         private readonly EvtaroBooking EvtaroAppointmentBooking;
@@ -135,7 +133,7 @@ namespace MainApp
             (Mode, _) = this.GetValueFromCommandLineOrParameters<RootMode>();
             (PaymentReturnController, BookingPlacementController, TelmerioAppointmentBooking, TelmerioVoucherBooking, HurricaneShopController, SolbenoShopController, userAndLogoutEntry) =
                 (new PaymentReturnController(session), new BookingPlacementController(session), new TelmerioBooking(BC.Products.VoucherType.Appointment),
-                    new TelmerioBooking(BC.Products.VoucherType.Voucher), new Cart(session), new BookingPage(),
+                    new TelmerioBooking(BC.Products.VoucherType.Voucher), new Webshop.Controller.CustomFrontends.Hurricane.Cart(session), new BookingPage(),
                     new ACL.MUI.Components.SidebarModule.UserAndLogoutEntry(() => UserProjection.CurrentUser?.Name ?? "user", "fas fa-sign-out-alt", () => UserController.Render(), () => LoginController.Value.Logout()));
             FrontendController = new FrontendController(userAndLogoutEntry);
             BackendController = new BackendController(userAndLogoutEntry, BackendController.BackendMode.Desktop);

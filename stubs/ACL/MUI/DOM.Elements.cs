@@ -80,9 +80,9 @@ public partial class DOM
 	}]);
 
 	/// <summary>A Font Awesome icon (<c>fas fa-check</c>) as an <c>&lt;i&gt;</c> element with its classes.</summary>
-	public static VNode Icon(string? icon, Style? style = null, Style? size = null, bool Solid = false, bool flip = false, bool faSize = false, Style? className = null, bool trackHover = true)
+	public static VNode Icon(string? icon, Style? style = null, Style? size = null, bool Solid = false, bool flip = false, bool faSize = false, Style? className = null, bool trackHover = true, Style? iconClasses = null)
 	{
-		var node = new VNode("i").WithStyle(style, size, className).WithAttribute("aria-hidden", "true");
+		var node = new VNode("i").WithStyle(style, size, className, iconClasses).WithAttribute("aria-hidden", "true");
 		node.Styles.Add(new Style(icon ?? ""));
 		foreach (var c in (icon ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)) node.Styles.Add(new Style(c));
 		if (flip) node.WithCustomStyle("transform:scaleX(-1)");

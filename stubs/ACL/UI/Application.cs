@@ -35,6 +35,7 @@ namespace ACL.UI.Manager
 		readonly Dictionary<string, ISimpleSession> Sessions = new();
 		HttpListener? Listener;
 		WebServer? Server;
+		Timer[] Workers = [];
 
 		/// <summary>Reads <c>--name=value</c> and <c>--name value</c> (a bare <c>--name</c> is set to "").</summary>
 		protected Application(string[] args)
@@ -82,7 +83,7 @@ namespace ACL.UI.Manager
 
 		public WebServer GetRunningWebServer() => Server ?? throw new InvalidOperationException("the web server is not running");
 
-		/// <summary>Starts the program: <see cref="OnRun"/>, the web server at <c>--port</c>, <see cref="OnRunning"/>; then serves until stopped.</summary>
+		/// <summary>Starts the program: <see cref="OnRun"/>, the web server at <c>--port</c>, <see cref="OnRunning"/>, the program's workers; then serves until stopped.</summary>
 		public void Run()
 		{
 			if (!Start()) return;
@@ -99,11 +100,16 @@ namespace ACL.UI.Manager
 			Listener.Start();
 			Server = new WebServer(new WebListener("127.0.0.1", port));
 			OnRunning();
+			Workers = Sys.Worker.StartAll(GetType().Assembly);
 			_ = Task.Run(Serve);
 			return true;
 		}
 
-		public void Stop() => Listener?.Close();
+		public void Stop()
+		{
+			foreach (var worker in Workers) worker.Dispose();
+			Listener?.Close();
+		}
 
 		async Task Serve()
 		{

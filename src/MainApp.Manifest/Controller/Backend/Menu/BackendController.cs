@@ -34,6 +34,7 @@ using MainApp.Webshop.Controller.Backend;
 using MainApp.Webshop.Controller.Backend.Config;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using MainApp.Webshop.Controller.Backend.Planning;
+using MainApp.Webshop2.Controller;
 using MainApp.Webshop2.Controller.MobileView;
 
 
