@@ -80,7 +80,7 @@ internal class BackendController : BaseSidebarController
     private readonly PlanningOrchestrator Planningorchestrator = new();
     private readonly Orchestrator Orders = new();
     private readonly StatisticController StatisticController = new();
-    private readonly PrintableDayView PrintableDayView = new(Type.Tandem, null);
+    private readonly PrintableDayView PrintableDayView = new(Webshop.Controller.Backend.Orchestrator.Type.Tandem, null);
     private readonly Webshop.Controller.Backend.Config.ConfigController WebshopConfigController = new();
     private readonly DiscountController DiscountController = new();
     private readonly TandemCheckout TandemCheckout = new();
