@@ -1,0 +1,40 @@
+using System.Net;
+using System.Net.Sockets;
+
+namespace MainApp.Tests;
+
+public class StartTests
+{
+	[Fact]
+	public async Task Program_ServesTheBackOfficeWithItsSidebar()
+	{
+		var folder = Directory.CreateTempSubdirectory("mainapp-start").FullName;
+		var workingFolder = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = folder;
+		var app = new Application(["--port", FreePort().ToString(), "--customer", "TakeOff", "--RootUrl", "http://127.0.0.1/"]);
+		try
+		{
+			Assert.True(app.Start());
+			using var http = new HttpClient();
+			var page = await http.GetStringAsync(app.GetRunningWebServer().PrimaryListener.Url + "?backend");
+			Assert.Contains("Manifest", page);
+			Assert.Contains("Setup", page);
+			Assert.Contains("Settings", page);
+		}
+		finally
+		{
+			app.Stop();
+			Environment.CurrentDirectory = workingFolder;
+			Directory.Delete(folder, true);
+		}
+	}
+
+	static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+}
