@@ -15,7 +15,13 @@ namespace BC.Location
 		/// <summary>The drop zone's main location, where the tandems jump (the seeded default location).</summary>
 		Main = Tandem,
 		/// <summary>The tandem location as the planning screens name it.</summary>
-		Skydiving = Tandem
+		Skydiving = Tandem,
+		/// <summary>The tandem locations, as the day view picks them.</summary>
+		Default = Tandem,
+		/// <summary>The wind tunnels, as the day view picks them.</summary>
+		WaterTunnel = Tunnel,
+		/// <summary>Courses: held at the drop zones (the tandem locations); no location is opened as one.</summary>
+		Course
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>
@@ -36,7 +42,7 @@ namespace BC.Location
 		IEnumerable<IAggregateMessage> Handle(OpenLocation c)
 		{
 			Check(!Exists, Tr.LocationExists);
-			Check(Enum.IsDefined(c.Type), Tr.LocationTypeUnknown);
+			Check(Enum.IsDefined(c.Type) && c.Type != ScheduleType.Course, Tr.LocationTypeUnknown);
 			Validate(c.Info);
 			yield return new LocationOpened(c.ID, c.Info, c.Type);
 		}

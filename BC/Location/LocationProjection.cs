@@ -12,9 +12,9 @@ namespace BC.Location
 	/// <summary>All locations in the order they were opened.</summary>
 	public partial class LocationProjection : EntryProjection<LocationProjection, Location, LocationEntry>
 	{
-		/// <summary>The enabled locations of <paramref name="type"/>; all enabled ones when it is null.</summary>
+		/// <summary>The enabled locations of <paramref name="type"/> (for courses: the tandem locations); all enabled ones when it is null.</summary>
 		public IEnumerable<LocationEntry> this[ScheduleType? type] =>
-			Entries.Values.Where(e => !e.IsDisabled && (type == null || e.ScheduleType == type));
+			Entries.Values.Where(e => !e.IsDisabled && (type == null || e.ScheduleType == (type == ScheduleType.Course ? ScheduleType.Tandem : type)));
 
 		void On(LocationOpened e) => Entries[e.ID] = e.Type == ScheduleType.Tandem
 			? new TandemLocationEntry(e.ID, e.Info)

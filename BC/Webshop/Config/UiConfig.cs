@@ -48,6 +48,23 @@ namespace BC.Webshop.Config
 			OrderItemPropertyInfo.Default);
 
 		public string GetDayColor(DayType type) => DayColors?.FirstOrDefault(c => c.Type == type)?.Color ?? White;
+
+		/// <summary>The colour of a day at these locations: holiday in one of their calendars, closed when none of them has slots, else weekend or workday.</summary>
+		public string GetDayColor(IEnumerable<ACL.ES.AggregateID<global::BC.Location.Location>> locationIDs, DateOnly date) => GetDayColor(GetDayType(locationIDs.ToArray(), date));
+
+		public string GetDayColor(IEnumerable<global::BC.Location.TandemLocationEntry> locations, DateOnly date) => GetDayColor(locations.Select(l => l.LocationID), date);
+
+		static DayType GetDayType(ACL.ES.AggregateID<global::BC.Location.Location>[] locationIDs, DateOnly date)
+		{
+			var locations = global::BC.Location.LocationProjection.Instance;
+			var holidays = global::BC.Billing.HolidayCalendar.HolidayCalendarProjection.Instance;
+			if (locationIDs.Any(id => locations[id]?.Info.HolidayCalendarID is { } calendarID && calendarID != default
+					&& holidays.GetHolidays(calendarID, date.Year).Any(h => h.Info.Date == date)))
+				return DayType.Holiday;
+			if (locationIDs.Length > 0 && !locationIDs.Any(id => locations.GetDay(id, date)?.PlannedTimeSlots.Any() == true))
+				return DayType.Closed;
+			return date.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday ? DayType.Weekend : DayType.Workday;
+		}
 		public string GetPointOfSaleColor(PointOfSale pointOfSale) => PointOfSaleColors?.FirstOrDefault(c => c.Type == pointOfSale)?.Color ?? White;
 		public string GetOrderItemColor(OrderItemType type) => OrderItemColors?.FirstOrDefault(c => c.Type == type)?.Color ?? OtherOrderItemColor ?? White;
 

@@ -6,7 +6,7 @@ using BC.Location;
 namespace BC.Webshop
 {
 	/// <summary>The tandem bookings of a day, slot by slot, as the planning calendar, the booking overview and the day reports show them.</summary>
-	public class TandemBookingView
+	public partial class TandemBookingView
 	{
 		public static TandemBookingView Instance { get; } = new();
 

@@ -8,18 +8,15 @@ using BC;
 using BC.Config;
 using BC.Config.Command;
 using BC.Manifest.Config;
-using BC.Webshop.Ticket;
 using ACL.UI.React;
 using ACL.NUI;
 using ACL.ES;
 using ACL.MQ;
 using System.Linq;
 using System;
-using BC.Money;
 using ACL.Sys;
 using Tr = BC.Tr;
 using ACL.MUI.Form;
-using BC.Webshop.Permit;
 
 internal class ConfigController
 {

@@ -109,6 +109,7 @@ public partial class DOM
 			s => { if (DateOnly.TryParseExact(s, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)) onChange(d); }, "date")));
 	public static VNode SearchInput(object? label, string? query, Action<string> onChange, Style? style = null) =>
 		Input(query, onChange, "search").WithAttribute("placeholder", Str(label)).WithStyle(style);
+	public static VNode SearchInput(object? label, ACL.Sys.SearchQuery? query, Action<string> onChange, Style? style = null) => SearchInput(label, query?.Query, onChange, style);
 
 	/// <summary>A select of the values of an enum field; disabled values are left out (or only the enabled ones are offered).</summary>
 	public static VNode EnumPicker<T>(Form.EditField<T> field, Func<T, object?>? translate = null, IEnumerable<T>? disabledValues = null, object? placement = null, IEnumerable<T>? enabledValues = null, object? popperPlacement = null) where T : struct, Enum

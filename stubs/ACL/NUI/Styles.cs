@@ -11,8 +11,8 @@ public class Styles
 	public static Style Absolute, Fixed, Relative, Static, Inset0, Inset2p5, Top0, Top1, Top2, Top4, Left0, Right0, Right2, Bottom2, Z40, Z50,
 		BgAmber200, BgAmber300, BgBlue100, BgBlue500, BgEmerald400, BgGray50, BgGray100, BgGray200, BgGray300, BgGreen500, BgRed500, BgSky300, BgSlate100, BgWhite, BgHoverGray300,
 		BorderBlue300, BorderL2, BorderLBlack, CursorDefault, CursorNotAllowed, CursorPointer, PointerEventsNone, Invisible, Visible,
-		FlexWrap, FloatRight, Grow, Shrink0, SelfCenter, ItemsBaseline, ItemsCenter, Gap1, Gap2, GapX1, GapX2, GapX3, GapX4, GapX8, GapY1, GapY2, GapY4,
-		FontBold, FontLight, FontMedium, FontSemiBold, FontThin, H4, H5, H6, H10, HFit, HFull, MaxH56, MaxH60, MaxH80, MaxW2Xl, MaxW4Xl, MaxWLg, MaxWMd, MaxWProse, MaxWSm, MaxWXl,
+		FlexWrap, FloatRight, Grow, Grow0, Shrink0, SelfCenter, ItemsBaseline, ItemsCenter, Gap1, Gap2, GapX1, GapX2, GapX3, GapX4, GapX8, GapY1, GapY2, GapY4,
+		FontBold, FontLight, FontMedium, FontSemiBold, FontThin, H4, H5, H6, H10, HFit, HFull, MaxH56, MaxH60, MaxH80, MaxHFull, W50C, H30C, MaxW2Xl, MaxW4Xl, MaxWLg, MaxWMd, MaxWProse, MaxWSm, MaxWXl,
 		M0, M2, MAuto, MB1, MB2, MB4, MB6, MBAuto, ML0, ML1, ML2, ML4, ML8, ML10, ML12, MLAuto, MR1, MR2, MR4, MR8, MRAuto, MT0, MT1, MT2, MT4, MT8, MTAuto, MX0, MX2, MX4, MY0, MY2,
 		P0, P1, P1p5, P2, P4, PB1, PB2, PB4, PB8, PL0, PL1, PL2, PL4, PR1, PR2, PT0, PT2, PT4, PT6, PX0, PX1, PX2, PX4, PX8, PY0p5, PY1, PY2,
 		Opacity30, Opacity75, OverflowAuto, OverflowVisible, OverflowXHidden, OverflowYAuto, Rounded, RoundedR, Rounded2xl, Rounded3xl, RoundedFull, RoundedLg, Shadow, ShadowLg, ShadowMd, ShadowXl,
@@ -56,6 +56,8 @@ public class Styles
 			var prop = m.Groups[1].Value switch { "W" => "width", "H" => "height", "MaxH" => "max-height", "Inset" => "inset", var p => p.ToLowerInvariant() };
 			return [D(prop, Len(m.Groups[2].Value))];
 		}
+		if ((m = Regex.Match(name, @"^(W|H)(\d+)C$")).Success)
+			return [D(m.Groups[1].Value == "W" ? "width" : "height", m.Groups[2].Value + "rem")];
 		if ((m = Regex.Match(name, @"^Gap([XY]?)(\d+)$")).Success)
 			return [D(m.Groups[1].Value switch { "X" => "column-gap", "Y" => "row-gap", _ => "gap" }, Len(m.Groups[2].Value))];
 		if ((m = Regex.Match(name, @"^(Bg|Text|Border)(Hover)?([A-Z][a-z]+)(\d*)$")).Success && (m.Groups[4].Value != "" || m.Groups[3].Value is "White" or "Black"))
@@ -73,7 +75,7 @@ public class Styles
 			"Absolute" or "Fixed" or "Relative" or "Static" => [D("position", name.ToLowerInvariant())],
 			"CursorDefault" => [D("cursor", "default")], "CursorNotAllowed" => [D("cursor", "not-allowed")], "CursorPointer" => [D("cursor", "pointer")],
 			"PointerEventsNone" => [D("pointer-events", "none")], "Invisible" => [D("visibility", "hidden")], "Visible" => [D("visibility", "visible")],
-			"FlexWrap" => [D("flex-wrap", "wrap")], "FloatRight" => [D("float", "right")], "Grow" => [D("flex-grow", "1")], "Shrink0" => [D("flex-shrink", "0")], "SelfCenter" => [D("align-self", "center")],
+			"FlexWrap" => [D("flex-wrap", "wrap")], "FloatRight" => [D("float", "right")], "Grow" => [D("flex-grow", "1")], "Grow0" => [D("flex-grow", "0")], "Shrink0" => [D("flex-shrink", "0")], "SelfCenter" => [D("align-self", "center")],
 			"ItemsBaseline" => [D("align-items", "baseline")], "ItemsCenter" => [D("align-items", "center")],
 			"FontBold" => [D("font-weight", "700")], "FontLight" => [D("font-weight", "300")], "FontMedium" => [D("font-weight", "500")], "FontSemiBold" => [D("font-weight", "600")], "FontThin" => [D("font-weight", "100")],
 			"OverflowAuto" => [D("overflow", "auto")], "OverflowVisible" => [D("overflow", "visible")], "OverflowXHidden" => [D("overflow-x", "hidden")], "OverflowYAuto" => [D("overflow-y", "auto")],

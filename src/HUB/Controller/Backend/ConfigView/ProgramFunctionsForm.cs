@@ -2,6 +2,7 @@ using ACL.ES;
 using ACL.UI.React;
 using BC.Manifest.Config;
 using static BC.Manifest.Person.PersonProjection;
+using BC.Manifest.Person;
 using BC.Person;
 using BC.Person.Command;
 using System;

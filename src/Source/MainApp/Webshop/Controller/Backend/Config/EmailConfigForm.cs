@@ -28,8 +28,8 @@ using BC.Products;
 using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Email;
-using DemoMessages;
 using static ACL.NUI.Styles;
+using static MainApp.Styles;
 
 namespace MainApp.Webshop.Controller.Backend.Config;
 
@@ -147,7 +147,7 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
         
     public override VNode Render()
     {
-        return Row(FlexWrap & H100).With(
+        return Row(NUI.Styles.FlexWrap & H100).With(
             //Left Half of screen
             ScrollContainer().With(Col(TemplateList & FitContent).With(
                     LanguagePicker.Render(),
@@ -173,7 +173,7 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
                     Div(Shrink0 & Grow0).With(
                         CurrentForm.RenderHeader()
                         ),
-                    Div(OverflowAuto).With(
+                    Div(Styles.OverflowAuto).With(
                         CurrentForm.Render()
                     ),
                     Div(Shrink0 & Grow0 & MT4).With(
@@ -413,7 +413,7 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
             H4($"{Translation.CurrentSelection}: {selectionName}", Styles.PhoneCountrySpecificSelectionText & selectedHighlight),
             IconButton(IconButtonType.Up, () => ShowPhoneCountrySearch = !ShowPhoneCountrySearch),
             Col(Relative).With(
-                SearchInput(Translation.Search, Query, query => Query = query, W10C),
+                SearchInput(Translation.Search, Query, query => Query = query, BasicStyles.W10C),
                 Div(Styles.PhoneCountrySpecificCollection).With(
                     Fragment(phones.Select(countrySpecifics => Row(Styles.PhoneCountrySpecific, () =>
                         {

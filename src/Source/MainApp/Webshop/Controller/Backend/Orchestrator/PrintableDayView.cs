@@ -76,7 +76,7 @@ public class PrintableDayView
     private VNode? RenderCourse(CourseProjection.CourseEntry? entry)
     {
         return Div(entry?.Orders
-                .GroupBy(g => g.order)
+                .GroupBy(g => g.OrderID)
                 .Select(RenderOrder));
     }
 

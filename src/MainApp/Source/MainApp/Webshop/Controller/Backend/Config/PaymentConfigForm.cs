@@ -11,9 +11,7 @@ using BC.Billing.Invoice;
 using BC.Billing.Payment;
 using BC.Config;
 using MainApp.Billing.ConfigForms;
-using MainApp.Webshop.Controller.Backend.Product;
 using static ACL.MUI.DOM;
-using ProductInfo = BC.Webshop.Product.ProductInfo;
 using Translation = BC.Webshop.Translation;
 
 namespace MainApp.Webshop.Controller.Backend.Config;
