@@ -114,6 +114,9 @@ namespace BC.OrderItems
 	/// <summary>One level of a training course as an order item books it: how many jumps, the level's name and kind, their price.</summary>
 	public record TrainingLevelOrderItemPart(int Quantity, string LevelName, TrainingLevelType TrainingLevelType, PriceInfo Price)
 	{
+		/// <summary>What one jump of the level costs (<see cref="Price"/> is for all of them).</summary>
+		public PriceInfo SinglePrice => Quantity > 1 ? Price * (1m / Quantity) : Price;
+
 		/// <summary>
 		/// The levels of <paramref name="product"/> from <paramref name="firstLevel"/> on, and their value: each level at its price, or
 		/// all at <paramref name="manualPrice"/> if one is given, with the discounts and fees <paramref name="modifications"/>.

@@ -14,7 +14,17 @@ namespace BC.Billing.Modification
 	public enum ModificationType { Discount, Fee, PercentDiscount }
 
 	/// <summary>How much a modification changes a price: <see cref="AlterationValue"/> is an amount or a fraction.</summary>
-	public abstract record Alteration(decimal AlterationValue, ModificationType ModificationType);
+	public abstract record Alteration(decimal AlterationValue, ModificationType ModificationType)
+	{
+		/// <summary><paramref name="price"/> with this alteration applied (a fee added, a discount taken off, never below zero); the tax rate stays.</summary>
+		public Invoice.PriceInfo UseAlteration(Invoice.PriceInfo price)
+		{
+			price ??= Invoice.PriceInfo.Zero;
+			var change = this is RelativeAlteration ? price.GrossAmount * AlterationValue : AlterationValue;
+			var gross = Invoice.PriceInfo.MoneyRounding(Math.Max(price.GrossAmount + (ModificationType == ModificationType.Fee ? change : -change), 0));
+			return Invoice.PriceInfo.FromGross(gross, price.VatPercent);
+		}
+	}
 
 	/// <summary>A fixed amount of money off or on top.</summary>
 	public record AbsoluteAlteration(decimal AlterationValue, ModificationType ModificationType) : Alteration(AlterationValue, ModificationType);

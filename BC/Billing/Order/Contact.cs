@@ -9,6 +9,18 @@ public record ContactInfo(string FirstName, string LastName, string Company, str
 	/// <summary>An empty contact in <paramref name="language"/>.</summary>
 	public static ContactInfo Default(Languages language = default) => new(null, null, null, null, null, null, null, null, default, null, null, null, null, language);
 
+	/// <summary>Whether this contact is the person <paramref name="c"/>: same e-mail, or same first and last name (and birthday, where both know it).</summary>
+	public bool Contains(ContactInfo c)
+	{
+		if (c == null) return false;
+		if (!string.IsNullOrWhiteSpace(c.EMail) && string.Equals(c.EMail.Trim(), EMail?.Trim(), StringComparison.OrdinalIgnoreCase))
+			return true;
+		return !string.IsNullOrWhiteSpace(c.LastName)
+			&& string.Equals(c.FirstName?.Trim(), FirstName?.Trim(), StringComparison.OrdinalIgnoreCase)
+			&& string.Equals(c.LastName.Trim(), LastName?.Trim(), StringComparison.OrdinalIgnoreCase)
+			&& (c.Birthday == default || Birthday == default || c.Birthday == Birthday);
+	}
+
 	/// <summary>A contact of which only name, e-mail and phone are known.</summary>
 	public static ContactInfo FromLimitedInfo(string firstName, string lastName, string eMail, string phone, Languages language)
 		=> Default(language) with { FirstName = firstName, LastName = lastName, EMail = eMail, Phone1 = phone };

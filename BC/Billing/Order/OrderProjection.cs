@@ -46,6 +46,10 @@ namespace BC.Billing.Order
 
 		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
 		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
+		public int OrderItemCount => OrderItems.Length;
+
+		/// <summary>The order's item <paramref name="orderItemID"/> (cancelled or not); none when it is not on this order.</summary>
+		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] => AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID);
 
 		/// <summary>The sum of the items' values (net and gross), each with its discounts, fees and tax.</summary>
 		public PriceInfo TotalAmount => IsCanceled ? PriceInfo.Zero : OrderItems.Select(i => i.Amount).Sum();

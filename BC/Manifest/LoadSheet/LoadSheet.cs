@@ -51,7 +51,8 @@ namespace BC.Manifest.LoadSheet
 		BC.LoadSheet.RideDownType RideDownType = default);
 
 	/// <summary>Why a load is held back: no delay, refuelling, waiting (e.g. weather) or stopped.</summary>
-	public enum DelayType { NoDelay, Refuel, Wait, Stop }
+	/// <summary>Why a load waits; on a refuel stop the aircraft proceeds without passengers.</summary>
+	public enum DelayType { NoDelay, Refuel, Wait, Stop, ProceedsWithoutPassengers = Refuel }
 
 	/// <summary>The manifest settings a load sheet checks jumps against (from <c>ManifestConfigInfo.GetLoadSheetSettings</c>).</summary>
 	public record LoadSheetSettings(int MaxObserversPerLoad, bool ObserverUsesCoPilotSlot);

@@ -5,25 +5,25 @@ using ACL.UI.React;
 using MainApp.Billing.Style;
 using MainApp.Controller.ProductView.Webshop;
 using MainApp.Manifest.Controller.Backend;
-using MainApp.Manifest.Controller.Backend.AttendanceController;
+using static MainApp.Manifest.Controller.Backend.AttendanceController;
 using MainApp.Manifest.Controller.Backend.HalfSheetView;
 using MainApp.Manifest.Controller.Backend.ManifestView;
 using MainApp.Manifest.Controller.Backend.PersonView;
-using MainApp.Manifest.Controller.Backend.WorkRotationOverviewController;
-using MainApp.Manifest.Controller.LoadViewController;
+using static MainApp.Manifest.Controller.Backend.WorkRotationOverviewController;
+using static MainApp.Manifest.Controller.LoadViewController;
 using MainApp.Manifest.Controller.SharedViews.Order;
 using MainApp.Webshop.Controller;
-using MainApp.Webshop.Controller.Backend.EmailSmsController;
+using static MainApp.Webshop.Controller.Backend.EmailSmsController;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using MainApp.Webshop.Controller.Backend.Planning.Course;
 using MainApp.Webshop.Controller.Backend.Planning.Tandem;
 using MainApp.Webshop.Controller.Backend.Planning.Tunnel;
-using MainApp.Webshop.Controller.Backend.SearchController;
-using MainApp.Webshop.Controller.Backend.TandemCheckout;
+using static MainApp.Webshop.Controller.Backend.SearchController;
+using static MainApp.Webshop.Controller.Backend.TandemCheckout;
 using MainApp.Webshop.Controller.CustomFrontends;
 using MainApp.Webshop.Controller.CustomFrontends.Solbeno;
 using MainApp.Webshop.Controller.CustomFrontends.Hurricane;
-using MainApp.Webshop.Static.ContactSearchFlyout;
+using static MainApp.Webshop.Static.ContactSearchFlyout;
 using MainApp.Webshop2.Controller.MobileView;
 using ACL.UI.Manager;
 using ACL.ContextComponents.UserManagement.UI;
@@ -178,7 +178,7 @@ namespace MainApp
             .Concat(DOM.GetRulesOfType(new MainApp.Webshop.Controller.Backend.SearchController.SearchStyles()))
             .Concat(DOM.GetRulesOfType(new MainApp.Webshop.Controller.Backend.Orchestrator.TunnelBookingStyles()))
             .Concat(DOM.GetRulesOfType(new MainApp.Webshop.Controller.Backend.Orchestrator.CourseBookingStyles()))
-            .Concat(DOM.GetRulesOfType(new ProductStyles(CurrentTheme)))
+            .Concat(DOM.GetRulesOfType(new MainApp.Controller.ProductView.Webshop.ProductStyles(CurrentTheme)))
             .Concat(DOM.GetRulesOfType(new HurricaneStyles()))
             .Concat(DOM.GetRulesOfType(new ContactSearchFlyoutStyles()))
             .Concat(DOM.GetRulesOfType(new ACL.ContextComponents.UserManagement.UI.Styles()))

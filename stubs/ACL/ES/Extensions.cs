@@ -10,6 +10,7 @@ public static class Extensions
 	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : class => MUI.Tools.WhereNotNull(items);
 	public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct => items.Where(i => i.HasValue).Select(i => i!.Value);
 	public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T>? items) => MUI.Tools.EmptyIfNull(items);
+	public static T[] EmptyIfNull<T>(this T[]? items) => items ?? [];
 	/// <summary>Each item with its position, from 0.</summary>
 	public static IEnumerable<(T item, int index)> WithIndex<T>(this IEnumerable<T> items) => items.Select((item, index) => (item, index));
 	/// <summary>The items in consecutive batches of <paramref name="size"/> (the last one may be shorter).</summary>

@@ -83,6 +83,7 @@ namespace ACL.CSS
 	/// <summary>Values some callers pass to CSS property functions instead of strings.</summary>
 	public enum Position { @static, relative, absolute, @fixed, sticky }
 	public enum Overflow { visible, hidden, auto, scroll }
+	public enum VTextOverflow { clip, ellipsis }
 	public enum AlignItemsType { Center, Start, End, FlexStart, FlexEnd, Baseline, Stretch }
 	public enum DisplayType { Flex, None, Block, Inline, InlineBlock, InlineFlex, Grid }
 	public enum FlexDirectionType { Row, Column, RowReverse, ColumnReverse }

@@ -7,7 +7,7 @@ using BC.Manifest.LoadSheet;
 namespace MainApp.Manifest.TranslationExtensions;
 
 /// <summary>The names of the jumper types and of the sport jumper types.</summary>
-internal static class JumperTypeTranslation
+internal static partial class JumperTypeTranslation
 {
 	public static string T(this JumperType type) => type switch
 	{

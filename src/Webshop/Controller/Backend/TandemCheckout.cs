@@ -16,6 +16,7 @@ using BC.OrderItems;
 using BC.Webshop;
 using static ACL.MUI.DOM;
 using static ACL.NUI.Styles;
+using static ACL.Sys.InternationalString;
 using OrderLoadInfoGroup = MainApp.Webshop.Controller.Backend.TandemCheckout.OrderLoadInfoGroup;
 
 namespace MainApp.Webshop.Controller.Backend;
@@ -132,7 +133,7 @@ public class TandemCheckout
                                AirplaneIcon(orderItemID)?.AndStyle(MLAuto)
                                ));
             })),
-            Text($"{T.Total}: {grouping.OrderEntry?.PaidAmount.ToCurrencyString()} / {grouping.OrderEntry?.TotalAmount.GrossAmount.ToCurrencyString()}", 
+            Text($"{ACL.MUI.T.Total}: {grouping.OrderEntry?.PaidAmount.ToCurrencyString()} / {grouping.OrderEntry?.TotalAmount.GrossAmount.ToCurrencyString()}", 
                 TandemCheckoutStyles.TotalPrice)
             );
     }

@@ -5,7 +5,7 @@ using ACL.MUI;
 using ACL.UI.React;
 using MainApp.Webshop;
 using static ACL.MUI.BasicStyles;
-using static MainApp.Webshop.Controller.Backend.TandemStyles;
+using static MainApp.Webshop.Controller.Backend.Orchestrator.TandemStyles;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class HistoryStyles {

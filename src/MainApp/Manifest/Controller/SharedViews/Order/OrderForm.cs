@@ -1,4 +1,5 @@
 using ACL.CSS;
+using ACL.ES;
 using ACL.MUI.Form;
 using ACL.MUI;
 using ACL.UI.React;

@@ -10,8 +10,6 @@ using ACL.UI.React;
 using BC;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
-using BC.BillingGroup;
-using BC.HardwareCheckout;
 using BC.Manifest.Config;
 using BC.Manifest.Person;
 using BC.OrderItems;

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using BC.Manifest.Load;
+using MainApp.Manifest.TranslationExtensions;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
 using MainApp.Manifest;
