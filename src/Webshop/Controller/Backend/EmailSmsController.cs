@@ -272,7 +272,7 @@ public class EmailSmsController
                                              Query.Matches(orderEntry) ||
                                              Query.Matches(scheduled?.FirstAppointmentLocation ?? default,
                                                  id => [Projection<LocationProjection>.Instance[id]?.Info.Title])) &&
-                                            (tandemTicket.Expiry == default || tandemTicket.Expiry > Time.Today))
+                                            (tandemTicket.Expiry == default || tandemTicket.Expiry > ACL.Sys.Time.Today))
                             .ToArray()))
                         .Where(o => o.OrderItems.Length > 0)
                         .OrderByDescending(o => SortByOrderDate ? o.OrderEntry.Submitted : o.LastAppointmentChange)
@@ -535,7 +535,7 @@ public class EmailSmsController
                     var locationID = locationGroup.Key;
                     if (locationID == default)
                     {
-                        locationID = Location.DefaultLocation;
+                        locationID = BC.Location.Location.DefaultLocation;
                     }
                     var scheduledOrderItems = locationGroup.Select(id => new ScheduledOrderItem(id, group.Key?.OrderID ?? default, default, SchedulingReason.Value, locationID, null)).ToArray();
 
