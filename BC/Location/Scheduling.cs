@@ -12,14 +12,19 @@ namespace BC.Location
 		Time, Created, TandemFlight, TandemAppointment, Other, Unscheduled, InboundCancellation, NotArrived, InternalReschedule, CurrentlyActive
 	}
 
-	/// <summary>An order item's appointment at a location; an appointment of <c>default</c> takes the item off the schedule.</summary>
+	/// <summary>An order item's appointment at a location, with why it was changed; an appointment of <c>default</c> takes the item off the schedule.</summary>
 	public record ScheduledOrderItem(AggregateID<OrderItem> OrderItemID, AggregateID<Order> OrderID, LocalDateTime Appointment, SchedulingType SchedulingType,
-		AggregateID<Location> LocationID) : IScheduledOrderItem;
+		AggregateID<Location> LocationID, string Reason = null) : IScheduledOrderItem;
 
 	/// <summary>An order item's current appointment, and when it was set.</summary>
 	public record ScheduledOrderItemEntry(ScheduledOrderItem Info, DateTimeOffset Scheduled)
 	{
 		public bool IsScheduled => Info.Appointment != default;
+		public bool HasAppointment => IsScheduled;
+		/// <summary>When the appointment was last set or taken away.</summary>
+		public DateTimeOffset LastChangeTimeStamp => Scheduled;
+		/// <summary>Where the item had its first appointment (none while it never had one).</summary>
+		public AggregateID<Location> FirstAppointmentLocation { get; init; }
 	}
 
 	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
@@ -48,9 +53,17 @@ namespace BC.Location
 		public IEnumerable<ScheduledOrderItemEntry> GetScheduledOrderItems(AggregateID<Location> locationID, DateOnly date)
 			=> Scheduled.Values.Where(s => s.Info.LocationID == locationID && s.Info.Appointment.Date == date);
 
+		/// <summary>The location of the item's latest scheduling (none if it never was scheduled).</summary>
+		public AggregateID<Location> GetMostRecentLocation(AggregateID<OrderItem> orderItemID) => this[orderItemID]?.Info.LocationID ?? default;
+
 		void On(OrderItemsScheduled e)
 		{
-			foreach (var item in e.ScheduledOrderItems) Scheduled[item.OrderItemID] = new(item, e.Timestamp);
+			foreach (var item in e.ScheduledOrderItems)
+			{
+				var first = this[item.OrderItemID]?.FirstAppointmentLocation ?? default;
+				if (first == default && item.Appointment != default) first = item.LocationID;
+				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first };
+			}
 		}
 	}
 }
