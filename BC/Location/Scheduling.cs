@@ -53,9 +53,6 @@ namespace BC.Location
 		public IEnumerable<ScheduledOrderItemEntry> GetScheduledOrderItems(AggregateID<Location> locationID, DateOnly date)
 			=> Scheduled.Values.Where(s => s.Info.LocationID == locationID && s.Info.Appointment.Date == date);
 
-		/// <summary>The location of the item's latest scheduling (none if it never was scheduled).</summary>
-		public AggregateID<Location> GetMostRecentLocation(AggregateID<OrderItem> orderItemID) => this[orderItemID]?.Info.LocationID ?? default;
-
 		void On(OrderItemsScheduled e)
 		{
 			foreach (var item in e.ScheduledOrderItems)
