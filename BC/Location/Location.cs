@@ -23,7 +23,9 @@ namespace BC.Location
 		/// <summary>The wind tunnels, as the day view picks them.</summary>
 		WaterTunnel = Tunnel,
 		/// <summary>Courses: held at the drop zones (the tandem locations); no location is opened as one.</summary>
-		Course
+		Course,
+		/// <summary>The tandem location as tandem checkout names it.</summary>
+		TandemFlight = Tandem
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

@@ -12,14 +12,19 @@ namespace BC.Location
 		Time, Created, TandemFlight, TandemAppointment, Other, Unscheduled, InboundCancellation, NotArrived, InternalReschedule, CurrentlyActive
 	}
 
-	/// <summary>An order item's appointment at a location; an appointment of <c>default</c> takes the item off the schedule.</summary>
+	/// <summary>An order item's appointment at a location, with why it was changed; an appointment of <c>default</c> takes the item off the schedule.</summary>
 	public record ScheduledOrderItem(AggregateID<OrderItem> OrderItemID, AggregateID<Order> OrderID, LocalDateTime Appointment, SchedulingType SchedulingType,
-		AggregateID<Location> LocationID) : IScheduledOrderItem;
+		AggregateID<Location> LocationID, string Reason = null) : IScheduledOrderItem;
 
 	/// <summary>An order item's current appointment, and when it was set.</summary>
 	public record ScheduledOrderItemEntry(ScheduledOrderItem Info, DateTimeOffset Scheduled)
 	{
 		public bool IsScheduled => Info.Appointment != default;
+		public bool HasAppointment => IsScheduled;
+		/// <summary>When the appointment was last set or taken away.</summary>
+		public DateTimeOffset LastChangeTimeStamp => Scheduled;
+		/// <summary>Where the item had its first appointment (none while it never had one).</summary>
+		public AggregateID<Location> FirstAppointmentLocation { get; init; }
 	}
 
 	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
@@ -50,7 +55,12 @@ namespace BC.Location
 
 		void On(OrderItemsScheduled e)
 		{
-			foreach (var item in e.ScheduledOrderItems) Scheduled[item.OrderItemID] = new(item, e.Timestamp);
+			foreach (var item in e.ScheduledOrderItems)
+			{
+				var first = this[item.OrderItemID]?.FirstAppointmentLocation ?? default;
+				if (first == default && item.Appointment != default) first = item.LocationID;
+				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first };
+			}
 		}
 	}
 }
