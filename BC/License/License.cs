@@ -67,6 +67,11 @@ namespace BC.License
 					.OrderByDescending(l => l.LicenseInfo.GetEffectiveExpiration() ?? DateOnly.MaxValue).FirstOrDefault();
 
 			public bool HasLicense(LicenseType type) => GetLicense(type) != null;
+
+			/// <summary>His licenses of <paramref name="type"/> that are not voided, by issuance; expired ones only with <paramref name="includeExpired"/>.</summary>
+			public IEnumerable<LicenseEntry> GetLicenses(LicenseType type, bool includeExpired = false) =>
+				Licenses.Where(l => l.LicenseInfo.Type == type && !l.IsVoided && (includeExpired || l.IsValid))
+					.OrderBy(l => l.LicenseInfo.IssuanceDate);
 		}
 
 		readonly Dictionary<AggregateID<PersonAggregate>, LicensePersonEntry> Persons = new();

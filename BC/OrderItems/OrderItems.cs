@@ -12,7 +12,7 @@ using BC.Webshop.TandemCheckoutButton;
 namespace BC.OrderItems
 {
 	/// <summary>The order belongs to a registered person.</summary>
-	public record RegisteredPersonExtraOrderInfo(AggregateID<BC.Person.Person> Customer) : IExtraOrderInfo
+	public record RegisteredPersonExtraOrderInfo(AggregateID<BC.Person.Person>? Customer) : IExtraOrderInfo
 	{
 		/// <summary>The extra info for <paramref name="personID"/>, none without a person.</summary>
 		public static RegisteredPersonExtraOrderInfo FromPersonID(AggregateID<BC.Person.Person> personID) => personID == default ? null : new(personID);

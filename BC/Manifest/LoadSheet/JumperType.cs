@@ -30,6 +30,8 @@ namespace BC.Manifest.LoadSheet
 		Rigger,
 
 		Sport = SportJump,
+		/// <summary>The jump search's name of the sport jumper (whose jumps it splits by sport jumper type).</summary>
+		DashTwo = SportJump,
 		Tandem = TandemInstructor,
 		TandemPassenger = TandemStudent,
 		TandemCustomer = TandemStudent,

@@ -122,6 +122,11 @@ namespace BC.Manifest.LoadSheet
 		/// <summary>The persons of one jump in their roles (e.g. a jump request not on a load yet).</summary>
 		public static IEnumerable<JumperEntry> GetJumpersOfJump(IJump jump, AggregateID<JumpGroup> groupID) => jump.GetJumperEntries(groupID);
 
+		/// <summary>The persons of the jump <paramref name="jumpID"/> of this load in their roles (none if it is not on the load).</summary>
+		public IEnumerable<JumperEntry> GetJumpersOfJump(AggregateID<IJump> jumpID) => ScheduledJumps
+			.Where(j => j.Jump.JumpID == jumpID)
+			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID));
+
 		/// <summary>The persons on the load, one per slot, in slot order.</summary>
 		public IEnumerable<JumperWrapper> GetSortedJumpers() => ScheduledJumps
 			.OrderBy(j => j.Slot)

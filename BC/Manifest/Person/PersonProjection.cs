@@ -67,6 +67,19 @@ namespace BC.Manifest.Person
 			public string PhoneNumber => PhoneNumbers.FirstOrDefault()?.Info?.Number;
 			public PersonWeight CurrentWeight => Weights.LastOrDefault();
 
+			/// <summary>The day of his last load that took off, or the date set by hand if that is later.</summary>
+			public DateOnly GetLastJumpDate(BC.Manifest.LoadSheet.LoadSheetProjection loads) =>
+				loads.GetLastJumpDate(PersonID) is { } d && d > ManualLastJumpDate ? d : ManualLastJumpDate;
+
+			/// <summary>The day of his last load that took off with him as tandem instructor, or the date set by hand if that is later.</summary>
+			public DateOnly GetLastTandemInstructorDate(BC.Manifest.LoadSheet.LoadSheetProjection loads) =>
+				loads.GetJumps(PersonID)
+					.Where(w => w.Jumper.JumperType == BC.Manifest.LoadSheet.JumperType.TandemInstructor
+						&& w.LoadSheet.ManualState is BC.Manifest.LoadSheet.LoadSheetState.Takeoff or BC.Manifest.LoadSheet.LoadSheetState.Landed)
+					.Select(w => w.LoadSheet.Info.Date)
+					.Append(ManualLastTandemInstructorDate)
+					.Max();
+
 			public override PersonWeight GetWeightAt(DateOnly date) => Weights.LastOrDefault(w => w.Date <= date) ?? Weights.FirstOrDefault();
 
 			public bool Matches(SearchQuery query) => query.Matches(GetPropertyStrings());

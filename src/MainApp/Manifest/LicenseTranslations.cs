@@ -67,6 +67,14 @@ internal static class RideDownTypeTranslation
 		BC.LoadSheet.RideDownType.Coach => InternationalString.T("Coach", "Coach"),
 		_ => Log.MissingTranslation()
 	};
+
+	public static InternationalString T(this BC.Manifest.LoadSheet.JumpRideDownType type) => type switch
+	{
+		BC.Manifest.LoadSheet.JumpRideDownType.None => InternationalString.T("No ride-down", "Kein Runterflug"),
+		BC.Manifest.LoadSheet.JumpRideDownType.Normal => InternationalString.T("Ride-down", "Runterflug"),
+		BC.Manifest.LoadSheet.JumpRideDownType.PayingJump => InternationalString.T("Paid ride-down", "Bezahlter Runterflug"),
+		_ => Log.MissingTranslation()
+	};
 }
 
 internal static class JumpCurrencyTypeTranslation

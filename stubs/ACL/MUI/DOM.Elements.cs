@@ -45,6 +45,13 @@ public partial class DOM
 	public static VNode Button(object? display, ButtonType type, Action? OnClick) => MakeButton(display, type, OnClick, true, Size.Normal, []);
 	/// <summary>For callers that name the command maker <c>act</c>.</summary>
 	public static VNode Button(object? text, Func<CommandAction?> act, bool enabled = true, params char[] _) => MakeButton(text, ButtonType.Primary, Run(act), enabled, Size.Normal, []);
+	/// <summary>For callers that ask for an outlined (or line) button by name: <c>outlined: true</c>, <c>line: true</c>.</summary>
+	public static VNode Button(object? text, ButtonType type, Action? onClick, bool? outlined = null, bool? line = null) =>
+		MakeButton(text, type, onClick, true, Size.Normal, [outlined == true || line == true ? BasicStyles.ButtonOutline : null]);
+	public static VNode Button(object? text, ButtonType type, Func<CommandAction?> func, bool? outlined = null, bool? line = null) =>
+		Button(text, type, Run(func), outlined, line);
+	/// <summary>For callers that name the action <c>add</c>.</summary>
+	public static VNode Button(object? text, Action? add) => MakeButton(text, ButtonType.Primary, add, true, Size.Normal, []);
 	/// <summary>A small delete button (✕).</summary>
 	public static VNode DeleteButton(Action onClick) => IconButton(IconButtonType.Delete, onClick, BasicStyles.DangerText);
 
@@ -150,7 +157,7 @@ public partial class DOM
 
 	/// <summary>A modal dialog while <paramref name="isOpen"/>: title with a close button, content, error and buttons.</summary>
 	public static VNode? Modal(bool isOpen, object? title, Func<VNode?> content, IEnumerable<VNode?>? buttons = null, string? error = null, Action? onClose = null, ModalSize size = ModalSize.Medium,
-		Action? close = null, VNode? renderExtraButtons = null, IEnumerable<VNode?>? buttonsWithoutLabel = null)
+		Action? close = null, IEnumerable<VNode?>? renderExtraButtons = null, IEnumerable<VNode?>? buttonsWithoutLabel = null)
 	{
 		if (!isOpen) return null;
 		var closer = onClose ?? close;

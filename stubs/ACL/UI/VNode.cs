@@ -236,6 +236,8 @@ namespace ACL.UI.React
 		public static VNode PR2(this VNode node) => node.WithStyle(NUI.Styles.PR2);
 		public static VNode W3C(this VNode node) => node.WithStyle(MUI.BasicStyles.W3C);
 		public static VNode W11C(this VNode node) => node.WithStyle(MUI.BasicStyles.W11C);
+		/// <summary>The nodes side by side as one fragment.</summary>
+		public static VNode Fragment(this IEnumerable<VNode?> nodes) => VNode.Fragment(nodes);
 	}
 }
 

@@ -15,7 +15,7 @@ class TicketView(BC.Person.Person.Ref personID) : PersonTicketView(personID)
 {
 
 	protected override VNode DeleteSingleTicket(ACL.ES.AggregateID<BC.Manifest.Ticket.Ticket> id)
-		=> Use(_ => new VoidTicket(id, _), Use: open => IconButton(open: open));
+		=> Use(_ => new VoidTicket(id, _), openButton: open => IconButton(IconButtonType.Delete, open));
 
 	protected override VNode AvailableTicketsGroupActions(TicketEntry[] tickets)
 		=> Div( HamburgerMenu(new ActionWrapper(BC.Tr.ChangePrice, () => BulkAction = new BulkPriceChange(() => BulkAction = null, tickets)),

@@ -33,6 +33,9 @@ internal static class JumperTypeTranslation
 		_ => Log.MissingTranslation(),
 	};
 
+	/// <summary>The name of a sport jump's sport jumper type.</summary>
+	public static string T(SportJumpInfo jump) => jump.Type is { } type ? type.T() : null;
+
 	/// <summary>The short mark of a tandem level, as the narrow columns show it.</summary>
 	public static string I(TandemLevel level) => level switch
 	{

@@ -111,8 +111,8 @@ internal class TeamController
             EnableCustomDefaultAltitude = new BoolEditField(() => info.DefaultAltitude.HasValue);
             DefaultAltitude = new AltitudeEditField(() => info.DefaultAltitude ?? default, DefaultAltitudeUnit);
             JumpView = new JumpSearchController(
-                personId: default,
-                teamId: TeamID);
+                singlePersonModeID: default,
+                singleTeamModeID: TeamID);
             Tickets = new TeamTicketView(TeamID);
             Orders = new OrderView(TeamID);
         }

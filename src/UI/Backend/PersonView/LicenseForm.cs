@@ -18,7 +18,6 @@ using BC.Person;
 using BC.Person.Command;
 using BC.Permit;
 using BC.Permit.Command;
-using MainApp.Manifest.Controller.Backend.GroundSchoolView;
 using MainApp.Manifest.Controller.Backend.HalfSheetView;
 using MainApp.Manifest.TranslationExtensions;
 

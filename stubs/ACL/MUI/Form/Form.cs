@@ -51,6 +51,10 @@ public abstract class Form : FormTexts, IFormPart
 	protected Form(bool doNotCheck, params byte[] _) : this(false, false, null, false, doNotCheck) { }
 	/// <summary><paramref name="setInitialErrors"/>: every field shows its error from the start.</summary>
 	protected Form(bool setInitialErrors, params sbyte[] _) : this(false, false, null, setInitialErrors) { }
+	/// <summary><paramref name="supportZeroValue"/>: a number field of the form may hold 0 (see <see cref="SupportZeroValue"/>).</summary>
+	protected Form(bool supportZeroValue, params short[] _) : this() => SupportZeroValue = supportZeroValue;
+	/// <summary>A number field of the form may hold 0.</summary>
+	protected bool SupportZeroValue { get; }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);

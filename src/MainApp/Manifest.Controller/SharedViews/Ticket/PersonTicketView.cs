@@ -60,7 +60,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
         ),
             [
                 Button(Cancel,
-                    style: Size.Small,
+                    style: DOM.Size.Small,
                     onClick: Close),
 
                 Button(Transfer_VERB,
@@ -71,7 +71,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
                         e => Close(),
                         Close),
                     Recipient != null,
-                    Size.Small)
+                    DOM.Size.Small)
             ]);
     }
     
@@ -104,7 +104,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
         ),
             [
                 Button(Cancel,
-                    style: Size.Small,
+                    style: DOM.Size.Small,
                     onClick: Close),
 
                 Button(BC.Tr.Convert,
@@ -115,7 +115,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
                         e => Close(),
                         Close),
                     CreateNewTicketInfo(Tickets.FirstOrDefault()) != null,
-                    Size.Small)
+                    DOM.Size.Small)
             ]);
 
         PersonTicketInfo CreateNewTicketInfo(TicketEntry t) => t?.Info is not (SportTicket st) ? null : TargetTicketTypeSelection switch

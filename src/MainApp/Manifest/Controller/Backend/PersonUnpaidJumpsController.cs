@@ -8,6 +8,7 @@ using BC.OrderItems;
 using BC.Person;
 using MainApp.Manifest.Controller.SharedViews.Ticket;
 using ACL.ES;
+using BC;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Manifest.Controller.Backend;

@@ -18,6 +18,7 @@ using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
 using BC.Person;
 using BC.Team;
+using JumpType = BC.LoadSheet.JumpType;
 
 namespace MainApp.Manifest.Controller.Backend;
 

@@ -140,7 +140,7 @@ internal class GearForm
 
                 IsNew
                     ? DOM.IconButton(DOM.IconButtonType.Delete,     remove)
-                    : Components.DeletionConfirmationComponent.Use
+                    : ACL.MUI.Components.DeletionConfirmationComponent.Use
                     (
                         cf: reason => new RemoveGear(GearID, reason),
                         fn: remove,

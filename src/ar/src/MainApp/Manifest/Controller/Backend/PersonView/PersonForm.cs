@@ -440,10 +440,10 @@ internal partial class PersonForm : Form<PersonEntry>
                 commands.Add(new AddPhoneNumber(personID, new PhoneNumberInfo(AggregateID<PhoneNumberInfo>.Create(), PhonenumberKind.Work, WorkPhoneFromWaiver)));
 
             if (AddressFromWaiver != null)
-                commands.Add(new AddAddress(personID, AddressFromWaiver.Value with { AddressID = AggregateID<AddressInfo>.Create() }));
+                commands.Add(new AddAddress(personID, AddressFromWaiver with { AddressID = AggregateID<AddressInfo>.Create() }));
 
             if (EmergencyContactFromWaiver != null)
-                commands.Add(new AddEmergencyContact(personID, EmergencyContactFromWaiver.Value with { EmergencyContactID = AggregateID<EmergencyContactInfo>.Create() }));
+                commands.Add(new AddEmergencyContact(personID, EmergencyContactFromWaiver with { EmergencyContactID = AggregateID<EmergencyContactInfo>.Create() }));
 
             var skydiverExpirationConfig = Projection<ConfigProjection>.Instance.LicensesAndPermitsConfig
                 .GetDefaultExpirationDate(LicenseType.Skydiver);

@@ -1,0 +1,15 @@
+using ACL.Sys;
+
+namespace BC;
+
+public static partial class Tr
+{
+	public static string UnpaidJumps => InternationalString.T("Unpaid jumps", "Unbezahlte Sprünge");
+}
+
+public static partial class Tr
+{
+	public static string JumpRunAccountUnknown => InternationalString.T("Unknown JumpRun account", "Unbekanntes JumpRun-Konto");
+	public static string JumpRunSettleReasonMissing => InternationalString.T("Please give a reason", "Bitte einen Grund angeben");
+	public static string JumpRunAccountSettled => InternationalString.T("This JumpRun account is already settled", "Dieses JumpRun-Konto ist bereits abgerechnet");
+}
