@@ -10,7 +10,6 @@ using ACL.MUI;
 using ACL.Sys;
 using static MainApp.Manifest.Controller.Backend.CheckoutController;
 using static ACL.MUI.DOM;
-using static BC.Billing.BillingExtensions;
 using static BC.Tr;
 using ACL.UI.React;
 

@@ -163,7 +163,7 @@ namespace MainApp.Billing.Controller
 
                 return new BatchCommand(
                     new SubmitOrder(orderID, info, new[] { orderItem }, OrderPaymentMethod.PrePaypal, Projection<VoucherCodeProvider>.Instance),
-                    new RegisterPayment(AggregateID<Payment>.Create(),
+                    new RegisterPayment(AggregateID<BC.Billing.Payment.Payment>.Create(),
                                         new CashPaymentInfo(orderID, amount, amount, 0.0m, 0.0m, null, null, null, this.CashRegisterModule.SelectedCashRegisterID)));
             }
         }
