@@ -37,6 +37,13 @@ namespace BC.JumpRunAccount
 
 		void On(JumpRunAccountSettled e) =>
 			Entries[e.JumpRunNo] = new(e.ID, e.JumpRunNo, Time.ToTimeZone(e.Timestamp).DateTime, e.Reason, e.RelatedOrderID);
+
+		/// <summary>An order paid from the JumpRun balance took the account over.</summary>
+		void On(Billing.Payment.Event.PaymentRegistered e)
+		{
+			if (e.Payment is Billing.Payment.JumpRunImportPayment p && p.JumpRunNo > 0 && !Entries.ContainsKey(p.JumpRunNo))
+				Entries[p.JumpRunNo] = new(default, p.JumpRunNo, Time.ToTimeZone(e.Timestamp).DateTime, Tr.PaidFromJumpRunBalance, p.OrderID);
+		}
 	}
 }
 

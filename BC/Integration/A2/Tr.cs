@@ -13,3 +13,8 @@ public static partial class Tr
 	public static string JumpRunSettleReasonMissing => InternationalString.T("Please give a reason", "Bitte einen Grund angeben");
 	public static string JumpRunAccountSettled => InternationalString.T("This JumpRun account is already settled", "Dieses JumpRun-Konto ist bereits abgerechnet");
 }
+
+public static partial class Tr
+{
+	public static string PaidFromJumpRunBalance => InternationalString.T("Paid from the JumpRun balance", "Vom JumpRun-Guthaben bezahlt");
+}

@@ -1,4 +1,4 @@
-using ManifestOrderForm = MainApp.Manifest.Controller.Backend.PersonView.ManifestOrderForm;
+using ManifestOrderForm = MainApp.Manifest.Controller.Backend.PersonView.JumpRunImport.ManifestOrderForm;
 using BC;
 using BC.Billing.Account;
 using BC.Billing.CashRegister;
