@@ -1,7 +1,8 @@
 using ACL.ES;
 using BC.Manifest.Person;
 using MainApp.Manifest.Controller.Backend;
-using static MainApp.Manifest.Styles;
+using static MainApp.Styles;
+using ManifestView = MainApp.Manifest.Controller.Backend.ManifestView;
 using static ACL.MUI.DOM;
 using MainApp.Components;
 using ACL.MUI.Components;
