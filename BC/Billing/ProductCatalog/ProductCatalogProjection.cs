@@ -50,7 +50,7 @@ namespace BC.Billing.ProductCatalog
 	}
 
 	/// <summary>A product as the events left it, in the catalog that now holds it.</summary>
-	public class ProductEntry
+	public class ProductEntry : ISearchable
 	{
 		public AggregateID<Product> ProductID { get; }
 		public Product Product { get; internal set; }
@@ -67,6 +67,9 @@ namespace BC.Billing.ProductCatalog
 		}
 
 		public string GetTitle() => Product.ProductInfo?.Title?.ToString();
+
+		/// <summary>A product is found by its title.</summary>
+		public IEnumerable<string> GetPropertyStrings() => [GetTitle()];
 
 		/// <summary>The level a tandem instructor needs for this product (tandem products only).</summary>
 		public TandemLevel GetTandemLevel() => Product is JumpProductInfo jump ? jump.TandemLevel : default;
