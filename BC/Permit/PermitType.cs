@@ -24,6 +24,11 @@ namespace BC.Permit
 		ManifestOwnRequest,
 		SpacelandMember,
 		UspaCurrency,
-		Instructor
+		Instructor,
+		License,
+		SyllabusBasic,
+		IPage,
+		IO,
+		Professional
 	}
 }

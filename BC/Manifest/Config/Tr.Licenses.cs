@@ -16,7 +16,7 @@ public static partial class Tr
 	public static string JumpCurrency => InternationalString.T("Jump currency", "Sprungpraxis");
 	public static string Days => InternationalString.T("Days", "Tage");
 	public static string Never => InternationalString.T("Never", "Nie");
-	public static string EndOfYear => InternationalString.T("End of year", "Jahresende");
+	public static InternationalString EndOfYear => InternationalString.T("End of year", "Jahresende");
 	public static string Cash => InternationalString.T("Cash", "Bar");
 	public static string Aff => InternationalString.T("AFF", "AFF");
 	public static string Jump => InternationalString.T("Jump", "Sprung");

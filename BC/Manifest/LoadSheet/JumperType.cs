@@ -28,6 +28,11 @@ namespace BC.Manifest.LoadSheet
 		Outplaning,
 		/// <summary>The rigger who goes up with a team.</summary>
 		Rigger,
+		/// <summary>Paying jumpers of the load board: on a licence ticket, on a reservation, on a double ticket, on a service.</summary>
+		JumperLicense,
+		JumperReservation,
+		DoubleTicket,
+		Service,
 
 		Sport = SportJump,
 		Tandem = TandemInstructor,
@@ -38,6 +43,9 @@ namespace BC.Manifest.LoadSheet
 		AFF = AffStudent,
 		STI = TandemInstructorTrainingInstructor,
 		TandemInstructorTraining = TandemInstructorTrainingStudent,
+		Skydiver = SportJump,
+		JumpForHire = SpecialtyJump,
+		AffJumper = AffStudent,
 	}
 
 	/// <summary>The parachute used on a course jump (tandem instructor training).</summary>

@@ -6,8 +6,6 @@ using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using BC.Manifest.Config;
 using BC.Products;
-using BC.Products.Boarding;
-using BC.Products.Boarding.Validation;
 using ACL.ES;
 using ACL.Sys;
 using ACL.MUI.Form;

@@ -51,6 +51,10 @@ public abstract class Form : FormTexts, IFormPart
 	protected Form(bool doNotCheck, params byte[] _) : this(false, false, null, false, doNotCheck) { }
 	/// <summary><paramref name="setInitialErrors"/>: every field shows its error from the start.</summary>
 	protected Form(bool setInitialErrors, params sbyte[] _) : this(false, false, null, setInitialErrors) { }
+	/// <summary>A form that starts in edit mode or not (<see cref="EditMode"/>).</summary>
+	protected Form(bool editMode, params short[] _) : this() => EditMode = editMode;
+	/// <summary>Whether the form was opened to edit an existing entry.</summary>
+	protected bool EditMode { get; }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);

@@ -14,7 +14,6 @@ using ACL.Units;
 using BC;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
-using BC.Manifest.LoadSheet.Manifesting;
 using BC.Permit;
 using BC.Team;
 using ACL.MQ;

@@ -5,7 +5,6 @@ using System.Reflection;
 using BC;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
-using BC.Manifest.LoadSheetPerson;
 using BC.Manifest.Person;
 using BC.Permit;
 using ACL;
