@@ -56,10 +56,14 @@ namespace BC.Manifest.Config
 		LicenseType[]? EnabledLicenseTypes,
 		LicenseType[]? LicensesWithoutLicenseNumber,
 		DefaultExpiration[]? DefaultExpirations,
-		Dictionary<JumpCurrencyType, int> Currency) : IConfigInfo
+		Dictionary<JumpCurrencyType, int> Currency,
+		Dictionary<UspaLicenseLevel, int> UspaCurrency = null) : IConfigInfo
 	{
 		/// <summary>The days within which the last jump of <paramref name="type"/> must lie; 0 if not checked.</summary>
 		public int GetJumpPermissionCurrency(JumpCurrencyType type) => Currency?.GetValueOrDefault(type) ?? 0;
+
+		/// <summary>The days within which a holder of a USPA license of <paramref name="level"/> must have jumped last; 0 if not checked.</summary>
+		public int GetJumpPermissionCurrency(UspaLicenseLevel level) => UspaCurrency?.GetValueOrDefault(level) ?? 0;
 
 		/// <summary>
 		/// The expiration a new license of <paramref name="type"/> gets: <c>UseBSRData</c> false = it never expires;

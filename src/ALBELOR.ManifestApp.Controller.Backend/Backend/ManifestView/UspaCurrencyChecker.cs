@@ -1,4 +1,5 @@
 using ACL.ES;
+using BC;
 using BC.License;
 using BC.Manifest.Config;
 using BC.Manifest.Gear;
