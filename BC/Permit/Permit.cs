@@ -75,8 +75,8 @@ namespace BC.Permit
 
 		public PermitPersonEntry this[AggregateID<PersonAggregate> personID] => Persons.GetValueOrDefault(personID);
 
-		/// <summary>The persons that hold a valid permit of <paramref name="type"/>.</summary>
-		public IEnumerable<PermitPersonEntry> GetPermittedPersons(PermitType type) => Persons.Values.Where(p => p.HasPermit(type));
+		/// <summary>The valid permit of <paramref name="type"/> of each person who holds one.</summary>
+		public IEnumerable<PermitEntry> GetPermittedPersons(PermitType type) => Persons.Values.Select(p => p.GetPermit(type)).Where(p => p != null);
 
 		PermitPersonEntry Of(AggregateID<PersonAggregate> personID) =>
 			Persons.TryGetValue(personID, out var entry) ? entry : Persons[personID] = new(personID, new());

@@ -33,6 +33,8 @@ namespace BC.Manifest.LoadSheet
 		JumperReservation,
 		DoubleTicket,
 		Service,
+		/// <summary>The altitude shown in a slot of the load board (an icon, no person).</summary>
+		Altitude,
 
 		Sport = SportJump,
 		Tandem = TandemInstructor,

@@ -112,6 +112,18 @@ namespace BC.Manifest.LoadSheet
 			yield return new JumpScheduled(c.ID, c.Slot, c.Jump);
 		}
 
+		IEnumerable<IAggregateMessage> Handle(ChangeJump c)
+		{
+			CheckOpen();
+			Check(c.Jump != null && Jumps.ContainsKey(c.Jump.JumpID), Tr.JumpNotOnLoad);
+			var others = Jumps.Values.Where(j => j.JumpID != c.Jump.JumpID).ToArray();
+			Check(others.Sum(j => j.GetNeededSlots()) + c.Jump.GetNeededSlots() <= Info.Capacity, Tr.LoadSheetFull);
+			var persons = c.Jump.GetPersons().Where(p => p != default).ToArray();
+			Check(persons.Distinct().Count() == persons.Length
+				&& !others.SelectMany(j => j.GetPersons()).Intersect(persons).Any(), Tr.PersonAlreadyOnLoad);
+			yield return new JumpChanged(c.ID, c.Jump);
+		}
+
 		IEnumerable<IAggregateMessage> Handle(RemoveJumps c)
 		{
 			CheckOpen();
@@ -187,6 +199,7 @@ namespace BC.Manifest.LoadSheet
 		void On(LoadSheetDelayTypeSet e) => DelayType = e.DelayType;
 		void On(LoadSheetClosed e) => State = LoadSheetState.Closed;
 		void On(JumpScheduled e) => Jumps[e.Jump.JumpID] = e.Jump;
+		void On(JumpChanged e) => Jumps[e.Jump.JumpID] = e.Jump;
 		void On(JumpsRemoved e) { foreach (var id in e.JumpIDs) Jumps.Remove(id); }
 	}
 }
@@ -198,6 +211,8 @@ namespace BC.Manifest.LoadSheet.Command
 	/// <summary>Puts a load on call (with the call time), takes it off (with the take-off time), cancels either, or confirms its landing.</summary>
 	public record SetLoadSheetState(AggregateID<LoadSheet> ID, LoadSheetState State, TimeOnly? Time) : AggregateCommand<LoadSheet>(ID);
 	public record ScheduleJump(AggregateID<LoadSheet> ID, int Slot, IJump Jump, LoadSheetSettings Settings) : AggregateCommand<LoadSheet>(ID);
+	/// <summary>Puts the changed jump (same jump id) in place of the jump on the load, in its slot and group.</summary>
+	public record ChangeJump(AggregateID<LoadSheet> ID, IJump Jump) : AggregateCommand<LoadSheet>(ID);
 	public record RemoveJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason = null) : AggregateCommand<LoadSheet>(ID);
 	public record GroupJumps(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateCommand<LoadSheet>(ID);
 	public record RemoveJumpsFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateCommand<LoadSheet>(ID);
@@ -215,6 +230,7 @@ namespace BC.Manifest.LoadSheet.Event
 	public record LoadSheetChanged(AggregateID<LoadSheet> ID, LoadSheetInfo LoadSheet) : AggregateEvent<LoadSheet>(ID);
 	public record LoadSheetStateSet(AggregateID<LoadSheet> ID, LoadSheetState State, TimeOnly? Time) : AggregateEvent<LoadSheet>(ID);
 	public record JumpScheduled(AggregateID<LoadSheet> ID, int Slot, IJump Jump) : AggregateEvent<LoadSheet>(ID);
+	public record JumpChanged(AggregateID<LoadSheet> ID, IJump Jump) : AggregateEvent<LoadSheet>(ID);
 	public record JumpsRemoved(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs, string Reason) : AggregateEvent<LoadSheet>(ID);
 	public record JumpsGrouped(AggregateID<LoadSheet> ID, AggregateID<JumpGroup> GroupID, AggregateID<IJump>[] JumpIDs, bool IsManual) : AggregateEvent<LoadSheet>(ID);
 	public record JumpsRemovedFromGroup(AggregateID<LoadSheet> ID, AggregateID<IJump>[] JumpIDs) : AggregateEvent<LoadSheet>(ID);

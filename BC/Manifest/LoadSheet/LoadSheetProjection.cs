@@ -129,6 +129,10 @@ namespace BC.Manifest.LoadSheet
 
 		/// <summary>The persons of all jumps on the load.</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
+
+		/// <summary>The persons of the other jumps on the load (all but <paramref name="exceptJumpID"/>).</summary>
+		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers(AggregateID<IJump> exceptJumpID) =>
+			Jumps.Where(j => j.JumpID != exceptJumpID).SelectMany(j => j.GetPersons()).Where(p => p != default);
 	}
 
 	/// <summary>The load sheets of all days, as their events left them.</summary>
@@ -170,6 +174,7 @@ namespace BC.Manifest.LoadSheet
 		void On(LoadSheetClosed e) => Update(e.ID, l => l with { ManualState = LoadSheetState.Closed });
 
 		void On(JumpScheduled e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Append(new(e.Slot, e.Jump, default)).ToArray() });
+		void On(JumpChanged e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Select(j => j.Jump.JumpID == e.Jump.JumpID ? j with { Jump = e.Jump } : j).ToArray() });
 		void On(JumpsRemoved e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Where(j => !e.JumpIDs.Contains(j.Jump.JumpID)).ToArray() });
 		void On(JumpsGrouped e) => Update(e.ID, l => l with
 		{

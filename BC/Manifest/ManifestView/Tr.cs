@@ -7,6 +7,7 @@ public static partial class Tr
 {
 	public static string AffInstructors => InternationalString.T("AFF instructors", "AFF-Lehrer");
 	public static string AffStudents => InternationalString.T("AFF students", "AFF-Schüler");
+	public static string AnotherJump => InternationalString.T("Another jump", "Weiterer Sprung");
 	public static string AssignBooking => InternationalString.T("Assign booking", "Buchung zuordnen");
 	public static string Booking => InternationalString.T("Booking", "Buchung");
 	public static string Cancel => InternationalString.T("Cancel", "Abbrechen");

@@ -21,6 +21,8 @@ namespace BC.Manifest.Person
 		public string FirstNameLastName => Join(Info?.FirstName, Info?.LastName);
 		public string FirstNameFirstLetterLastName => Join(Info?.FirstName, string.IsNullOrWhiteSpace(Info?.LastName) ? null : Info.LastName.Trim()[0] + ".");
 		public string FirstNameLastNameOrganization => string.IsNullOrWhiteSpace(Info?.Organization) ? FirstNameLastName : $"{FirstNameLastName} ({Info.Organization})";
+		/// <summary>The first name, or the nickname if no first name is known.</summary>
+		public string FirstNameOrNick => string.IsNullOrWhiteSpace(Info?.FirstName) && HasNick ? Info.Nickname : Info?.FirstName;
 		/// <summary>The last name, or the nickname in its place if he has one.</summary>
 		public string LastNameForNick => HasNick ? Info.Nickname : Info?.LastName;
 		/// <summary>"Nick Lastname" if he has a nickname, else first and last name.</summary>

@@ -31,8 +31,8 @@ public static class Time
 	public static TimeOnly NowTime => TimeOnly.FromDateTime(Now.DateTime);
 
 	public static DateTimeOffset ToTimeZone(DateTimeOffset time, TimeZoneInfo? timeZone = null) => TimeZoneInfo.ConvertTime(time, timeZone ?? zone);
-	public static LocalDateTime ToTimeZoneLocal(DateTimeOffset time, TimeZoneInfo? timeZone = null) => LocalDateTime.FromDateTime(ToTimeZone(time, timeZone).DateTime);
-	public static DateOnly ToTimeZoneDate(DateTimeOffset time, TimeZoneInfo? timeZone = null) => DateOnly.FromDateTime(ToTimeZone(time, timeZone).DateTime);
+	public static LocalDateTime ToTimeZoneLocal(this DateTimeOffset time, TimeZoneInfo? timeZone = null) => LocalDateTime.FromDateTime(ToTimeZone(time, timeZone).DateTime);
+	public static DateOnly ToTimeZoneDate(this DateTimeOffset time, TimeZoneInfo? timeZone = null) => DateOnly.FromDateTime(ToTimeZone(time, timeZone).DateTime);
 
 	/// <summary>The instant at which the wall clock of <paramref name="timeZone"/> (default: <see cref="TimeZone"/>) shows <paramref name="date"/> <paramref name="time"/>.</summary>
 	public static DateTimeOffset ToOffset(DateOnly date, TimeOnly time, TimeZoneInfo? timeZone = null)

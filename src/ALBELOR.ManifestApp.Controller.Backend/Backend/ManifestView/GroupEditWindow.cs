@@ -5,7 +5,10 @@ using ACL.MUI.Components;
 using ACL.UI.React;
 using BC.Manifest.LoadSheet.Command;
 using BC.Manifest.Person;
-using BC.Users;
+using BC;
+using BC.Manifest.LoadSheet;
+using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
+using ALBELOR = ACL;
 using System.Linq;
 using static ACL.MUI.DOM;
 

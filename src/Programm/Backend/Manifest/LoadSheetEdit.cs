@@ -18,6 +18,7 @@ using BC.Location;
 using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
+using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
 using BC.Person;
 using BC.Permit;
 using BC.Webshop;
