@@ -15,7 +15,9 @@ namespace BC.Location
 		/// <summary>The drop zone's main location, where the tandems jump (the seeded default location).</summary>
 		Main = Tandem,
 		/// <summary>The tandem location as the planning screens name it.</summary>
-		Skydiving = Tandem
+		Skydiving = Tandem,
+		/// <summary>The locations the manifest flies its loads from (the skydiving locations).</summary>
+		IsCurrent = Tandem
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

@@ -28,7 +28,10 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>When a load starts: at a planned time, one cycle after another load, or not set yet (a load being built).</summary>
 	public interface ILoadSheetStart { }
 	public record AbsoluteStart(TimeOnly PlannedStart) : ILoadSheetStart;
-	public record AfterLoadsheet(AggregateID<LoadSheet> LoadSheetID) : ILoadSheetStart;
+	public record AfterLoadsheet(AggregateID<LoadSheet> LoadSheetID) : ILoadSheetStart
+	{
+		public AggregateID<LoadSheet> LoadsheetID => LoadSheetID;
+	}
 	public record NoSetStart : ILoadSheetStart;
 
 	/// <summary>

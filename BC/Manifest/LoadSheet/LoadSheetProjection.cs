@@ -130,6 +130,25 @@ namespace BC.Manifest.LoadSheet
 		/// <summary>The persons of all jumps on the load.</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
 
+		/// <summary>The loads that start after this one, directly or down a chain of loads each starting after the one before.</summary>
+		public IEnumerable<AggregateID<LoadSheet>> GetRelativeAttachedLoads()
+		{
+			var all = Projection<LoadSheetProjection>.Instance.ToArray();
+			var found = new List<AggregateID<LoadSheet>>();
+			var next = new Queue<AggregateID<LoadSheet>>([LoadSheetID]);
+			while (next.TryDequeue(out var id))
+				foreach (var l in all.Where(l => l.Info.LoadsheetStart is AfterLoadsheet a && a.LoadSheetID == id && !found.Contains(l.LoadSheetID)))
+				{
+					found.Add(l.LoadSheetID);
+					next.Enqueue(l.LoadSheetID);
+				}
+			return found;
+		}
+
+		/// <summary>The persons of one jump on the load in their roles, with the jump's group.</summary>
+		public IEnumerable<JumperEntry> GetJumpersOfJump(AggregateID<IJump> jumpID) =>
+			ScheduledJumps.Where(j => j.Jump.JumpID == jumpID).SelectMany(j => j.Jump.GetJumperEntries(j.GroupID));
+
 		/// <summary>The persons of the other jumps on the load (all but <paramref name="exceptJumpID"/>).</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers(AggregateID<IJump> exceptJumpID) =>
 			Jumps.Where(j => j.JumpID != exceptJumpID).SelectMany(j => j.GetPersons()).Where(p => p != default);

@@ -45,6 +45,8 @@ public static partial class Tr
 	public static string PlannedStartIn => InternationalString.T("Planned start in (minutes)", "Geplanter Start in (Minuten)");
 	public static string PreviousLoadSheet => InternationalString.T("Previous load", "Vorheriger Load");
 	public static string RainCheck => InternationalString.T("Rain check", "Gutschein wegen Wetter");
+	public static string RemoveFromGroup => InternationalString.T("Remove from group", "Aus Gruppe entfernen");
+	public static string RemoveFromLoad => InternationalString.T("Remove from load", "Vom Load entfernen");
 	public static string SelectALevel => InternationalString.T("Select a level", "Bitte eine Stufe wählen");
 	public static string SelectStudent => InternationalString.T("Select a student", "Schüler wählen");
 	public static string ShowNotPresent => InternationalString.T("Show persons not present", "Nicht anwesende Personen anzeigen");

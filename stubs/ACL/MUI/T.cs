@@ -28,7 +28,8 @@ public sealed class T
 	public static string MustNotBeEmpty => Tr("Must not be empty", "Darf nicht leer sein");
 	public static string MustBeAtLeast1 => Tr("Must be at least 1", "Muss mindestens 1 sein");
 	public static string MustNotBeNegative => Tr("Must not be negative", "Darf nicht negativ sein");
-	public static string SelectALevel => Tr("Select a level", "Bitte eine Stufe wählen");
+	/// <summary>An instance member: read through a form's <c>T</c> property (<c>T.SelectALevel</c> in a form whose file aliases <c>T</c> to another class).</summary>
+	public string SelectALevel => Tr("Select a level", "Bitte eine Stufe wählen");
 	public static string MustBeGreaterThan0 => Tr("Must be greater than 0", "Muss größer als 0 sein");
 	public static string InvalidEmail => Tr("Invalid e-mail address", "Ungültige E-Mail-Adresse");
 	public static string DateInPast => Tr("The date must not lie in the future", "Das Datum darf nicht in der Zukunft liegen");

@@ -29,8 +29,8 @@ class GroupEditWindow(AggregateID<LoadSheet> loadSheetID, AggregateID<JumpGroup>
       var selected = jumps.Intersect(SelectedJumps).ToArray();
 
       return DOM.Div(ManifestStyles.GroupEdit,
-         unselected.Length == 0 ? null : DOM.Div(BasicStyles.Section, unselected.Names()),
-         selected.Length == 0 ? null : DOM.Div(BasicStyles.Section, DOM.Div(MarkerStyles.Selected, selected.Names())),
+         unselected.Length == 0 ? null : DOM.Div(BasicStyles.Section, Names(unselected)),
+         selected.Length == 0 ? null : DOM.Div(BasicStyles.Section, DOM.Div(MarkerStyles.Selected, Names(selected))),
          DOM.Row(
             !SelectedJumps.Any() ? null : DOM.Row(
                DOM.Button(Tr.NewGroup, ButtonType.Confirm, () => new CommandAction(new GroupJumps(loadSheetID, SelectedJumps.ToArray(), false), onSuccess: CloseWindow)),

@@ -19,6 +19,8 @@ using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
+using Command = BC.Manifest.LoadSheet.Command;
+using LoadSheetRideDownType = BC.LoadSheet.RideDownType;
 using BC.Person;
 using BC.Permit;
 using BC.Webshop;

@@ -21,6 +21,8 @@ using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
 using BC.Permit;
 using Command = BC.Manifest.JumpRequest.Command;
+using Jump = BC.Manifest.LoadSheet.IJump;
+using Log = BC.Log;
 
 internal class JumpRequestController
 {
