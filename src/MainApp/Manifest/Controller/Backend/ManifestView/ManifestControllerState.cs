@@ -6,6 +6,18 @@ using ACL.MQ;
 using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
+using BC;
+using BC.Billing.Order;
+using BC.Location;
+using BC.Manifest.Config;
+using BC.Manifest.HalfSheet;
+using BC.Manifest.JumpRequest;
+using BC.Manifest.LoadSheet;
+using BC.Manifest.LoadSheet.Command;
+using BC.Manifest.SchoolTandem;
+using BC.Person;
+using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
+using SchoolTandem = BC.Manifest.SchoolTandem.SchoolTandem;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView;
 
