@@ -25,8 +25,6 @@ using BC.Manifest.Ticket.Command;
 using BC.OrderItems;
 using BC.Person;
 using MainApp.Manifest.Controller.RenderHelpers;
-using MainApp.Manifest.NewAirplaneSelector;
-using MainApp.Manifest.Piloting;
 using MainApp.Manifest.TranslationExtensions;
 using static ACL.MUI.DOM;
 using ACL.MUI;
