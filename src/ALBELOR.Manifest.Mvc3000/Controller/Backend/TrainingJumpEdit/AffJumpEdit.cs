@@ -17,6 +17,7 @@ using BC.Permit;
 using static MainApp.Manifest.Controller.Backend.ManifestView.EditWindowWithPersons;
 using static MainApp.Manifest.Controller.Backend.ManifestView.JumpEditWindow;
 using ACL.Units;
+using ALBELOR = ACL;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
 {
