@@ -11,7 +11,7 @@ namespace BC.Billing.Order
 	/// <summary>Where an order or a change of it was made.</summary>
 	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster }
 
-	public enum OrderType { Normal, Default, Payment, Voucher }
+	public enum OrderType { Normal, Default, Payment, Voucher, Regular = Normal }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;

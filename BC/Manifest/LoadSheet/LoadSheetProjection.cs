@@ -160,6 +160,20 @@ namespace BC.Manifest.LoadSheet
 		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
 			Entries.Values.Where(l => l.Info.Date == date && l.ManualState != LoadSheetState.Closed).OrderBy(l => l.ProjectedStartTime);
 
+		/// <summary>The registered aircraft that fly the loads of <paramref name="date"/>.</summary>
+		public IEnumerable<AggregateID<Aircraft.Aircraft>> GetAircraftForDay(DateOnly date) =>
+			GetLoadSheetsForDay(date).Select(l => l.Info.Aircraft).OfType<AircraftIDLink>().Select(a => a.AircraftID).Distinct();
+
+		/// <summary>Whether the person is also on another load of the same day that is in the air at the same time (starts within one cycle of this one).</summary>
+		public bool IsPersonFlyingTwice(AggregateID<LoadSheet> loadSheetID, AggregateID<PersonAggregate> personID)
+		{
+			if (personID == default || this[loadSheetID] is not { } load) return false;
+			return GetLoadSheetsForDay(load.Info.Date).Any(l => l.LoadSheetID != loadSheetID
+				&& l.ManualState is not (LoadSheetState.Landed or LoadSheetState.Closed)
+				&& l.GetJumpers().Contains(personID)
+				&& Math.Abs((l.ProjectedStartTime - load.ProjectedStartTime).TotalMinutes) < Math.Max(load.Info.CycleTime.TotalMinutes, l.Info.CycleTime.TotalMinutes));
+		}
+
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
 			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper.PersonID == personID && personID != default);

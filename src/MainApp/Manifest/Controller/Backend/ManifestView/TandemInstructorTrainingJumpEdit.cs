@@ -7,7 +7,6 @@ using ACL.MUI.Form;
 using ACL.UI;
 using ACL.UI.React;
 using BC;
-using BC.HTML.Util;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
