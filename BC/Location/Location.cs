@@ -25,7 +25,9 @@ namespace BC.Location
 		/// <summary>Courses: held at the drop zones (the tandem locations); no location is opened as one.</summary>
 		Course,
 		/// <summary>The tandem location as tandem checkout names it.</summary>
-		TandemFlight = Tandem
+		TandemFlight = Tandem,
+		/// <summary>The locations the manifest flies its loads from (the skydiving locations).</summary>
+		IsCurrent = Tandem
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

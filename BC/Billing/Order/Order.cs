@@ -12,7 +12,7 @@ namespace BC.Billing.Order
 	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator }
 
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
-	public enum OrderType { Normal, Default, Payment, Voucher, Reservation }
+	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, Regular = Normal }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;

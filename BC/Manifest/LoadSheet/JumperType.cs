@@ -28,6 +28,13 @@ namespace BC.Manifest.LoadSheet
 		Outplaning,
 		/// <summary>The rigger who goes up with a team.</summary>
 		Rigger,
+		/// <summary>Paying jumpers of the load board: on a licence ticket, on a reservation, on a double ticket, on a service.</summary>
+		JumperLicense,
+		JumperReservation,
+		DoubleTicket,
+		Service,
+		/// <summary>The altitude shown in a slot of the load board (an icon, no person).</summary>
+		Altitude,
 
 		Sport = SportJump,
 		/// <summary>The jump search's name of the sport jumper (whose jumps it splits by sport jumper type).</summary>
@@ -40,6 +47,9 @@ namespace BC.Manifest.LoadSheet
 		AFF = AffStudent,
 		STI = TandemInstructorTrainingInstructor,
 		TandemInstructorTraining = TandemInstructorTrainingStudent,
+		Skydiver = SportJump,
+		JumpForHire = SpecialtyJump,
+		AffJumper = AffStudent,
 	}
 
 	/// <summary>The parachute used on a course jump (tandem instructor training).</summary>

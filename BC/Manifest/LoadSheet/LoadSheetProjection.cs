@@ -134,6 +134,25 @@ namespace BC.Manifest.LoadSheet
 
 		/// <summary>The persons of all jumps on the load.</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
+
+		/// <summary>The loads that start after this one, directly or down a chain of loads each starting after the one before.</summary>
+		public IEnumerable<AggregateID<LoadSheet>> GetRelativeAttachedLoads()
+		{
+			var all = Projection<LoadSheetProjection>.Instance.ToArray();
+			var found = new List<AggregateID<LoadSheet>>();
+			var next = new Queue<AggregateID<LoadSheet>>([LoadSheetID]);
+			while (next.TryDequeue(out var id))
+				foreach (var l in all.Where(l => l.Info.LoadsheetStart is AfterLoadsheet a && a.LoadSheetID == id && !found.Contains(l.LoadSheetID)))
+				{
+					found.Add(l.LoadSheetID);
+					next.Enqueue(l.LoadSheetID);
+				}
+			return found;
+		}
+
+		/// <summary>The persons of the other jumps on the load (all but <paramref name="exceptJumpID"/>).</summary>
+		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers(AggregateID<IJump> exceptJumpID) =>
+			Jumps.Where(j => j.JumpID != exceptJumpID).SelectMany(j => j.GetPersons()).Where(p => p != default);
 	}
 
 	/// <summary>The load sheets of all days, as their events left them.</summary>
@@ -147,6 +166,20 @@ namespace BC.Manifest.LoadSheet
 			GetLoadSheetsForDay(date)
 				.GroupBy(l => l.AircraftID)
 				.Select(g => (g.Key, Projection<Aircraft.AircraftProjection>.Instance[g.Key], g.ToArray()));
+
+		/// <summary>The registered aircraft that fly the loads of <paramref name="date"/>.</summary>
+		public IEnumerable<AggregateID<Aircraft.Aircraft>> GetAircraftForDay(DateOnly date) =>
+			GetLoadSheetsForDay(date).Select(l => l.Info.Aircraft).OfType<AircraftIDLink>().Select(a => a.AircraftID).Distinct();
+
+		/// <summary>Whether the person is also on another load of the same day that is in the air at the same time (starts within one cycle of this one).</summary>
+		public bool IsPersonFlyingTwice(AggregateID<LoadSheet> loadSheetID, AggregateID<PersonAggregate> personID)
+		{
+			if (personID == default || this[loadSheetID] is not { } load) return false;
+			return GetLoadSheetsForDay(load.Info.Date).Any(l => l.LoadSheetID != loadSheetID
+				&& l.ManualState is not (LoadSheetState.Landed or LoadSheetState.Closed)
+				&& l.GetJumpers().Contains(personID)
+				&& Math.Abs((l.ProjectedStartTime - load.ProjectedStartTime).TotalMinutes) < Math.Max(load.Info.CycleTime.TotalMinutes, l.Info.CycleTime.TotalMinutes));
+		}
 
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
@@ -181,6 +214,7 @@ namespace BC.Manifest.LoadSheet
 		void On(LoadSheetClosed e) => Update(e.ID, l => l with { ManualState = LoadSheetState.Closed });
 
 		void On(JumpScheduled e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Append(new(e.Slot, e.Jump, default)).ToArray() });
+		void On(JumpChanged e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Select(j => j.Jump.JumpID == e.Jump.JumpID ? j with { Jump = e.Jump } : j).ToArray() });
 		void On(JumpsRemoved e) => Update(e.ID, l => l with { ScheduledJumps = l.ScheduledJumps.Where(j => !e.JumpIDs.Contains(j.Jump.JumpID)).ToArray() });
 		void On(JumpsGrouped e) => Update(e.ID, l => l with
 		{

@@ -55,6 +55,10 @@ public abstract class Form : FormTexts, IFormPart
 	protected Form(bool supportZeroValue, params short[] _) : this() => SupportZeroValue = supportZeroValue;
 	/// <summary>A number field of the form may hold 0.</summary>
 	protected bool SupportZeroValue { get; }
+	/// <summary>A form that starts in edit mode or not (<see cref="EditMode"/>).</summary>
+	protected Form(bool editMode, params ushort[] _) : this() => EditMode = editMode;
+	/// <summary>Whether the form was opened to edit an existing entry.</summary>
+	protected bool EditMode { get; }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
