@@ -11,7 +11,7 @@ namespace BC.Webshop
 		public static string Photo => InternationalString.T("Photo", "Foto");
 		public static string Video => InternationalString.T("Video", "Video");
 		public static string PhotoAndVideo => InternationalString.T("Photo + video", "Foto + Video");
-		public static string AllInclusive => InternationalString.T("All inclusive", "Alles inklusive");
+		public static InternationalString AllInclusive => InternationalString.T("All inclusive", "Alles inklusive");
 		public static string NoCamera => InternationalString.T("No camera", "Keine Kamera");
 		public static string Cancel => InternationalString.T("Cancel", "Abbrechen");
 	}

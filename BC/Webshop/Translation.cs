@@ -68,8 +68,8 @@ public static partial class Translation
 	public static string Languages => InternationalString.T("Languages", "Sprachen");
 	public static string LanguageCannotBeNone => InternationalString.T("Pick a language", "Sprache auswählen");
 	public static string LanguageListedTwice => InternationalString.T("Language listed twice", "Sprache doppelt aufgeführt");
-	public static string HandCamera => InternationalString.T("Hand camera", "Handkamera");
-	public static string OutsideCamera => InternationalString.T("Outside camera", "Außenkamera");
+	public static InternationalString HandCamera => InternationalString.T("Hand camera", "Handkamera");
+	public static InternationalString OutsideCamera => InternationalString.T("Outside camera", "Außenkamera");
 	public static string Enabled => InternationalString.T("Enabled", "Aktiviert");
 	public static string HidePhotoOrVideo => InternationalString.T("Hide photo or video selection", "Foto- oder Videoauswahl ausblenden");
 	public static string ShowPhoto => InternationalString.T("Show photo", "Foto anzeigen");

@@ -1,11 +1,9 @@
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
-using BC.Organization.Department;
 using BC.Products;
 using System.Net;
 using ACL.ES;
 using AngleSharp;
-using BC.Organization;
 using BC.Webshop;
 using MainApp.Webshop.Controller.CustomFrontends.TakeOff;
 using ACL.TemplateEngine;

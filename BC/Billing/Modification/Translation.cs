@@ -9,7 +9,7 @@ public static partial class Translation
 	public static string ProductCatalogs => InternationalString.T("Product catalogs", "Produktkataloge");
 	public static string Everything => InternationalString.T("Everything", "Alles");
 	public static string Weight => InternationalString.T("Weight", "Gewicht");
-	public static string Tandem => InternationalString.T("Tandem", "Tandem");
+	public static InternationalString Tandem => InternationalString.T("Tandem", "Tandem");
 	public static string Tunnel => InternationalString.T("Tunnel", "Tunnel");
 	public static string Course => InternationalString.T("Course", "Kurs");
 	public static string OverweightFee => InternationalString.T("Overweight fee", "Übergewichtszuschlag");

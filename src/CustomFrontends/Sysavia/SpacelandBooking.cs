@@ -1,32 +1,25 @@
 using System;
-using BC.Organization.Department;
 using BC.Products;
 using ACL.ES;
 using BC.Billing.ProductCatalog;
 using BC.Webshop;
-using BC.Webshop.FormItems;
 using ACL.MUI.Form;
 using ACL.MUI;
 using static ACL.MUI.DOM;
 using BC.Webshop.Config;
 using ACL.UI.React;
-using BC.Webshop.OrderItems;
 using ACL.Sys;
-using Person = BC.Customers.Person;
 using Location = BC.Location.Location;
 using ACL.Units;
 using System.Linq;
-using BC.Billing.ProductCatalog.FrontendComponents;
-using BC.Webshop.Controller.ShopModes;
-using BC.Webshop.Manager;
-using FrontendForms;
+using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 using MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;
 using MainApp.Webshop.Controller.CustomFrontends;
 using ACL.MUI.Components;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.Sysavia;
 
-class SpacelandBooking : BaseBooking
+class SysaviaBooking : BaseBooking
 {
     public override bool ShowPaymentRender => Tickets.Any();
     
@@ -49,7 +42,7 @@ class SpacelandBooking : BaseBooking
             )).WithKey(CartKey);
     }
 
-    public SpacelandBooking(VoucherType ticketType, ShopType shopType)
+    public SysaviaBooking(VoucherType ticketType, ShopType shopType)
         : base(shopType, ticketType)
     {
         if (Type == ShopType.MoneyVoucher)

@@ -1,5 +1,4 @@
 using System;
-using BC.Organization.Department;
 using BC.Products;
 using ACL.ES;
 using BC.Billing.ProductCatalog;
@@ -7,12 +6,9 @@ using ACL.MUI;
 using static ACL.MUI.DOM;
 using BC.Webshop.Config;
 using ACL.UI.React;
-using BC.Webshop.OrderItems;
 using ACL.Sys;
-using Person = BC.Customers.Person;
 using Location = BC.Location.Location;
 using ACL.Units;
-using BC.Webshop.Controller;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.TandemSkyDive;
 

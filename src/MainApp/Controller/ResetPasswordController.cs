@@ -12,7 +12,7 @@ using BC.Person;
 using BC.Person.Command;
 using BC.Webshop;
 using BC.Webshop.Config;
-using MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
+using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 using ACL.MQ;
 
 namespace MainApp.Controller

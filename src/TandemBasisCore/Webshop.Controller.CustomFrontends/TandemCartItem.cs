@@ -20,13 +20,9 @@ using BC.Webshop.Config;
 using BC.Webshop.Helpers;
 using MainApp.Webshop.Controller.Backend;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
-using MainApp.Webshop.Controller.Frontend.Orchestrator;
 using MainApp;
-using MainApp.Webshop.Controller.Backend.Orchestrator.Billing.Restriction;
 using ACL.MUI.Form;
-using MainApp.Webshop.Controller.Frontend.Orchestrator.Payment;
 using Styles = MainApp.Styles;
-using BC.Webshop.ExternalServices.Entities;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

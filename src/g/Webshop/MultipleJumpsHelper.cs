@@ -10,11 +10,6 @@ using BC.OrderItems;
 using BC.Billing.Order;
 using ACL.Sys;
 using BC.Webshop;
-using BC.Products.MultipleJumps.Restrictions.Reservation;
-using BC.Products.MultipleJumps.Restrictions.ExpiredMarker;
-using BC.Helpers;
-using BC.Products.MultipleJumps.Restrictions.Reservation.Event;
-using BC.Products.MultipleJumps.Restrictions.ExpiredMarker.Event;
 
 namespace MainApp.Webshop;
 

@@ -6,7 +6,6 @@ using ACL.UI.Manager;
 using ACL.UI.React;
 using ACL.ES;
 using ACL.Sys;
-using MainApp.Webshop.View;
 using System;
 using System.Linq;
 using BC.Billing.ProductCatalog;

@@ -5,8 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using BC.Billing.Order;
 using BC.Billing.Payment;
-using MainApp.Payment;
-using MainApp.Webshop.View;
 using BC.Webshop.Config;
 using BC.Location;
 using ACL.MUI.Form;
@@ -19,12 +17,8 @@ using ACL.Sys;
 using ACL.Units;
 using ACL.MQ;
 using BC.Billing.ProductCatalog;
-using BC.Email;
-using BC.Email.Template;
 using BC.Message.Template;
 using BC.Products;
-using BC.Voucher.Payment.ExternalPayer;
-using MainApp.Calculator;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

@@ -4,11 +4,8 @@ using ACL.Sys;
 using ACL.UI;
 using BC;
 using BC.Billing.Order;
-using BC.Calculation;
-using BC.MemberDB;
 using BC.Webshop;
 using BC.Webshop.Config;
-using static MainApp.Webshop.Controller.WebshopBookingLogicController;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

@@ -1,5 +1,4 @@
 using System;
-using BC.EventCatalog.AccessDescription;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ACL.ES;
@@ -10,18 +9,10 @@ using ACL.UI.React;
 using BC.Package;
 using BC.Package.Package;
 using BC.Package.PackageGroup;
-using BC.Package.Resource.ResourceManagement;
 using BC.Webshop.Config;
-using BC.AccessDescription.ServiceInterface;
-using BC.AccessDescription.ServiceInterface.Contracts;
 using BC.Billing.ProductCatalog;
-using BC.Distribution;
-using BC.Distribution.Background;
-using BC.Distribution.Folder;
 using BC.Webshop;
 using BC.OrderItems;
-using Person = BC.AccessDescription.ServiceInterface.Contracts.Person;
-using Phone = BC.AccessDescription.ServiceInterface.Contracts.Phone;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
 

@@ -4,7 +4,6 @@ using ACL.MQ;
 using ACL.Sys;
 using ACL.UI.Manager;
 using ACL.UI.React;
-using BC.BalloonBooking.Controller;
 using BC.Billing.CashRegister;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
@@ -18,7 +17,6 @@ using BC.Products;
 using BC.SpecialEvent;
 using BC.Webshop;
 using BC.Webshop.Config;
-using BC.WebShop;
 using MainApp.Controller;
 using ACL.MUI;
 

@@ -5,13 +5,10 @@ using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using ACL.Units;
-using BC.Bank;
-using BC.BookAndPayController;
 using BC.Location;
 using BC.Products;
 using BC.Webshop;
 using BC.Webshop.Config;
-using MainApp.Webshop.Controller.CustomFrontends.BookingWeb;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.ValviTro;
 

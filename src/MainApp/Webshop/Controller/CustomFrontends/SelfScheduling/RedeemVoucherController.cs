@@ -6,7 +6,6 @@ using BC.Billing.Order;
 using BC.Webshop;
 using BC.Webshop.Config;
 using static ACL.MUI.DOM;
-using static BC.Utils;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 

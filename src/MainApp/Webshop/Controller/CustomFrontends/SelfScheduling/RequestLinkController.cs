@@ -9,7 +9,6 @@ using BC.Webshop.Config;
 using BC.Webshop.SelfBooking;
 using Command = BC.Webshop.SelfBooking.Command;
 using static ACL.MUI.DOM;
-using static BC.Utils;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 

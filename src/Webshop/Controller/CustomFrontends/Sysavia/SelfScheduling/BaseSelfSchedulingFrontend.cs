@@ -4,16 +4,7 @@ using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
-using BC.BookAndPayController;
-using BC.CLI;
-using BC.Gql.Client;
-using BC.Mui.Controller;
-using BC.Mui.OwnProducts;
-using BC.Surveillance;
 using MainApp.Controller;
-using MainApp.Webshop.Controller.CustomFrontends.BookingWeb;
-using MainApp.Webshop.Controller.CustomFrontends.Sysavia.SelfScheduling;
-using Granularity = MainApp.Controller.Granularity;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 public abstract class BaseSelfSchedulingFrontend : Form

@@ -13,7 +13,6 @@ using BC.Products;
 using BC.Webshop.Config;
 using BC.Webshop.Helpers;
 using MainApp.Webshop.Controller.CustomFrontends.Solbeno;
-using MainApp.Webshop.Controller.Views;
 using static ACL.MUI.DOM;
 
 namespace MainApp.Webshop.Controller.CustomFrontends.DaltaTra;

@@ -9,8 +9,6 @@ using ACL.Sys;
 using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
 
-using BC.Assets;
-using BC.Assets.Player;
 using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using BC.Location;
@@ -18,7 +16,7 @@ using BC.OrderItems;
 using BC.Person;
 using BC.Products;
 
-using MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
+using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 
 public class CourseCartItem : CartItemBase
 {

@@ -9,8 +9,6 @@ using ACL.Sys;
 using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
 
-using BC.Assets;
-using BC.Assets.Player;
 using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using BC.Location;

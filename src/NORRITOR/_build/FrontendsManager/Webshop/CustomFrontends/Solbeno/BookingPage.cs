@@ -9,7 +9,6 @@ using BC.Billing.ProductCatalog;
 using BC.Location;
 using BC.Person;
 using BC.Products;
-using BC.Sys;
 using BC.Webshop.Config;
 using static ACL.MUI.DOM;
 
