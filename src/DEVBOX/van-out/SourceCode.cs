@@ -8,6 +8,12 @@ using BC.Billing.Order;
 using BC.Billing.Payment;
 using BC.OrderItems;
 using BC.Webshop.SelfBooking;
+using BC.Webshop;
+using BC.Webshop.Config;
+using BC.Location;
+using BC.Billing.Invoice;
+using BC.Billing.Order.Command;
+using BC.Billing.Payment.Command;
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 {
     public class SelfSchedulingController : Form

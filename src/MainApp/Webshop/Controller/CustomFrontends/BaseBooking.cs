@@ -14,6 +14,16 @@ using static MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
 using Newtonsoft.Json;
 using static MainApp.Webshop.Controller.CustomFrontends.SelfScheduling.ScheduleForm;
 using ACL.UI.React;
+using BC.Webshop;
+using BC.Webshop.Config;
+using BC.Webshop.Course;
+using BC.Products;
+using BC.Location;
+using BC.Billing.Order;
+using BC.Billing.Payment;
+using BC.Billing.ProductCatalog;
+using BC.OrderItems;
+using BC.Person;
 
 namespace MainApp.Webshop.Controller.CustomFrontends
 {
