@@ -228,6 +228,14 @@ namespace BC.Person
 			if (UserID != c.UserID) yield return new LoginAssigned(c.ID, c.UserID);
 		}
 
+		IEnumerable<IAggregateMessage> Handle(SelfAssignLogin c)
+		{
+			CheckAlive();
+			Check(c.UserID != default, Tr.SelfLoginMissing);
+			Check(UserID == default || UserID == c.UserID, Tr.PersonHasOtherLogin);
+			if (UserID != c.UserID) yield return new LoginAssigned(c.ID, c.UserID);
+		}
+
 		IEnumerable<IAggregateMessage> Handle(SetPersonOrder c)
 		{
 			Check(c.PersonIDs != null && c.PersonIDs.Distinct().Count() == c.PersonIDs.Length, Tr.PersonOrderInvalid);
@@ -307,6 +315,8 @@ namespace BC.Person.Command
 	public record SetPersonLastTandemInstructorDate(AggregateID<Person> ID, DateOnly Date) : AggregateCommand<Person>(ID);
 	/// <summary>Links the person with the user he logs in as.</summary>
 	public record AssignLogin(AggregateID<Person> ID, AggregateID<User> UserID) : AggregateCommand<Person>(ID);
+	/// <summary>A customer links his own new login with his person (only while the person has no other login).</summary>
+	public record SelfAssignLogin(AggregateID<Person> ID, AggregateID<User> UserID) : AggregateCommand<Person>(ID);
 	/// <summary>Sets the order in which the persons are listed.</summary>
 	public record SetPersonOrder(AggregateID<Person>[] PersonIDs) : AggregateCommand<Person>(Person.OrderID);
 }

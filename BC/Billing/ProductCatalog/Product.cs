@@ -32,6 +32,8 @@ namespace BC.Billing.ProductCatalog
 	public record ProductPrice(ProductPriceDefinition ProductPriceDefinition, AggregateID<TaxRate.TaxRate> TaxRateID, decimal NetAmount, decimal GrossAmount)
 	{
 		public static ProductPrice Zero => new(ProductPriceDefinition.Gross, default, 0, 0);
+		public decimal Net => NetAmount;
+		public decimal Gross => GrossAmount;
 
 		public PriceInfo GetCurrentPrice(PriceDefinitionOverride priceDefinitionOverride = PriceDefinitionOverride.NoOverride)
 		{

@@ -133,7 +133,7 @@ namespace MainApp.Controller
                         );
                     })),
                     DOM.Row(Styles.GapX2,
-                        DOM.Fragment(errors.Distinct().Select(e => DOM.Text(e, Controller.Styles.RedText)))));
+                        DOM.Fragment(errors.Distinct().Select(e => DOM.Text(e, Styles.RedText)))));
         }
 
         private CommandAction? Apply()

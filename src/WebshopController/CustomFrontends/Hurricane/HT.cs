@@ -15,7 +15,7 @@ public static class HT
 	public static InternationalString VoucherAsEMail => InternationalString.T("Voucher by e-mail", "Gutschein per E-Mail");
 	public static InternationalString VoucherAsMail => InternationalString.T("Voucher by post", "Gutschein per Post");
 	public static InternationalString Total => InternationalString.T("Total", "Gesamt");
-	public static InternationalString IncludesTax => InternationalString.T("incl. VAT", "inkl. MwSt.");
+	public static InternationalString IncludesTax(decimal total, decimal tax) => InternationalString.T($"{total:N2}€ (incl. {tax:N2}€ VAT)", $"{total:N2}€ (inkl. {tax:N2}€ MwSt.)");
 	public static InternationalString PaymentMethods => InternationalString.T("Payment methods", "Zahlungsarten");
 	public static InternationalString BankTransfer => InternationalString.T("Bank transfer", "Überweisung");
 	public static InternationalString CardPayment => InternationalString.T("Card payment", "Kartenzahlung");

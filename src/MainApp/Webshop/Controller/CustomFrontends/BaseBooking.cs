@@ -578,7 +578,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			Tandem,
 			Tunnel,
 			MoneyVoucher,
-			TwoForOne
+			TwoForOne,
+			TallaLor
 		}
 	}
 }
