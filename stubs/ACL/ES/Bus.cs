@@ -78,7 +78,11 @@ namespace ACL.ES
 		}
 	}
 
-	public abstract class Projection<T> : ProjectionBase<T> where T : Projection<T> { }
+	public abstract class Projection<T> : ProjectionBase<T> where T : Projection<T>
+	{
+		/// <summary>The same singleton, declared here too so that <c>using static ACL.ES.Projection&lt;X&gt;</c> reaches it.</summary>
+		public static new T Instance => ProjectionBase<T>.Instance;
+	}
 
 	/// <summary>Finds the projections and listeners among the relevant types, replays the store into them and keeps them up to date.</summary>
 	public class SubscriptionManager(Repository repository, MessageBus bus)

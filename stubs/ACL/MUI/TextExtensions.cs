@@ -9,4 +9,5 @@ public static class TextExtensions
 	public static VNode Text(this string? text, params Style?[] styles) => DOM.Text(text, styles);
 	public static VNode Text(this LocalizableString? text, params Style?[] styles) => DOM.Text(text, styles);
 	public static VNode Text(this InternationalString? text, params Style?[] styles) => DOM.Text(text, styles);
+	public static VNode H4(this string? text, Style? style = null) => DOM.H4(text, style);
 }

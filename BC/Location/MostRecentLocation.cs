@@ -1,0 +1,10 @@
+using ACL.ES;
+using BC.Billing.Order;
+
+namespace BC.Location;
+
+public partial class LocationProjection
+{
+	/// <summary>The location of an order item's latest appointment (kept when the appointment is taken off); none if it never had one.</summary>
+	public AggregateID<Location> GetMostRecentLocation(AggregateID<OrderItem> orderItemID) => this[orderItemID]?.Info.LocationID ?? default;
+}
