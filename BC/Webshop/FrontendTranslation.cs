@@ -46,4 +46,22 @@ public static partial class Translation
 	public static InternationalString CancelChange => InternationalString.T("Cancel change", "Änderung verwerfen");
 	public static InternationalString BillingAddress => InternationalString.T("Billing address", "Rechnungsadresse");
 	public static InternationalString AddTickets => InternationalString.T("Add tickets", "Tickets hinzufügen");
+	public static InternationalString ShowTos1 => InternationalString.T("I have read and accept the ", "Ich habe die ");
+	public static InternationalString ShowTos2 => InternationalString.T("terms and conditions", "Allgemeinen Geschäftsbedingungen");
+	public static InternationalString ShowTos3 => InternationalString.T(".", " gelesen und akzeptiere sie.");
+	public static InternationalString IReadAndAcceptedTos => InternationalString.T("I have read and accept the terms and conditions", "Ich habe die AGB gelesen und akzeptiere sie");
+	public static InternationalString LoginNoun => InternationalString.T("Login", "Anmeldung");
+	public static InternationalString Pay => InternationalString.T("Pay", "Bezahlen");
+	public static InternationalString YourBookingsPriceChanged => InternationalString.T("The price of your booking has changed", "Der Preis Ihrer Buchung hat sich geändert");
+	public static InternationalString FinishVoucherRedemption => InternationalString.T("Redeem voucher", "Gutschein einlösen");
+	public static InternationalString ConfirmChanges => InternationalString.T("Confirm changes", "Änderungen bestätigen");
+	public static InternationalString CancelChanges => InternationalString.T("Discard changes", "Änderungen verwerfen");
+	public static InternationalString ThePaymentHasFailed => InternationalString.T("The payment has failed.", "Die Zahlung ist fehlgeschlagen.");
+	public static InternationalString RestartPayment => InternationalString.T("Try the payment again", "Zahlung erneut starten");
+	public static InternationalString StartPaymentButton(string paymentMethod) => InternationalString.T($"Pay with {paymentMethod}", $"Mit {paymentMethod} bezahlen");
+	public static InternationalString ShippingType => InternationalString.T("Delivery", "Versandart");
+	public static InternationalString SelectQuantityTakeOff => InternationalString.T("How many jumps?", "Wie viele Sprünge?");
+	public static InternationalString NoVoucherToSell => InternationalString.T("There are no vouchers on sale at the moment.", "Zurzeit sind keine Gutscheine erhältlich.");
+	public static InternationalString AddVoucher => InternationalString.T("Add voucher", "Gutschein hinzufügen");
+	public static InternationalString AddAnotherVoucher => InternationalString.T("Add another voucher", "Weiteren Gutschein hinzufügen");
 }

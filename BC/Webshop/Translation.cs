@@ -99,7 +99,7 @@ public static partial class Translation
 	public static string Voucher => InternationalString.T("Voucher", "Gutschein");
 	public static string MoneyVoucher => InternationalString.T("Money voucher", "Geldgutschein");
 	public static string SelectLocation => InternationalString.T("Select location", "Ort auswählen");
-	public static string SelectQuantity => InternationalString.T("Select quantity", "Anzahl auswählen");
+	public static InternationalString SelectQuantity => InternationalString.T("Select quantity", "Anzahl auswählen");
 	public static string SelectDate => InternationalString.T("Select date", "Datum auswählen");
 	public static string SelectTime => InternationalString.T("Select time", "Uhrzeit auswählen");
 	public static string Shipping => InternationalString.T("Shipping", "Versand");

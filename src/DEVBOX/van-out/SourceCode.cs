@@ -11,6 +11,7 @@ using BC.Webshop.SelfBooking;
 using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Location;
+using BC.Location.Command;
 using BC.Billing.Invoice;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment.Command;
