@@ -9,6 +9,7 @@ using ACL.UI.Manager;
 using ACL.UI.React;
 using BC.Location;
 using BC.Products;
+using BC.Webshop;
 using BC.Webshop.Config;
 using MainApp.Webshop.Controller.CustomFrontends.DaltaTra;
 using static MainApp.Webshop.Controller.CustomFrontends.DaltaTra.DaltaTraBooking;

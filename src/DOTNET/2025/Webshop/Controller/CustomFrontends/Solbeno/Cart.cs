@@ -18,10 +18,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends.Solbeno
     using BC.Location;
     using BC.Person;
     using BC.Products;
-    using BC.Shipping;
     using BC.Webshop;
 
-    using MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
+    using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 
     public class Cart : Form, IApplicable
     {

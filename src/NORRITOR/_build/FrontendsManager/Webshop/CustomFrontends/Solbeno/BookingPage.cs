@@ -9,6 +9,7 @@ using BC.Billing.ProductCatalog;
 using BC.Location;
 using BC.Person;
 using BC.Products;
+using BC.Webshop;
 using BC.Webshop.Config;
 using static ACL.MUI.DOM;
 
