@@ -64,4 +64,9 @@ public static partial class Translation
 	public static InternationalString NoVoucherToSell => InternationalString.T("There are no vouchers on sale at the moment.", "Zurzeit sind keine Gutscheine erhältlich.");
 	public static InternationalString AddVoucher => InternationalString.T("Add voucher", "Gutschein hinzufügen");
 	public static InternationalString AddAnotherVoucher => InternationalString.T("Add another voucher", "Weiteren Gutschein hinzufügen");
+	public static InternationalString ChooseCount => InternationalString.T("How many?", "Wie viele?");
+	public static InternationalString Continue => InternationalString.T("Continue", "Weiter");
+	public static InternationalString MoneyVoucherDesc => InternationalString.T("A voucher of a value of your choice, for everything we offer.", "Ein Wertgutschein in der gewünschten Höhe, für unser ganzes Angebot.");
+	public static InternationalString Education => InternationalString.T("Training", "Ausbildung");
+	public static InternationalString EducationDesc => InternationalString.T("Learn to skydive yourself: courses and training jumps.", "Selbst Fallschirmspringen lernen: Kurse und Ausbildungssprünge.");
 }
