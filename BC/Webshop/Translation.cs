@@ -68,8 +68,8 @@ public static partial class Translation
 	public static string Languages => InternationalString.T("Languages", "Sprachen");
 	public static string LanguageCannotBeNone => InternationalString.T("Pick a language", "Sprache auswählen");
 	public static string LanguageListedTwice => InternationalString.T("Language listed twice", "Sprache doppelt aufgeführt");
-	public static string HandCamera => InternationalString.T("Hand camera", "Handkamera");
-	public static string OutsideCamera => InternationalString.T("Outside camera", "Außenkamera");
+	public static InternationalString HandCamera => InternationalString.T("Hand camera", "Handkamera");
+	public static InternationalString OutsideCamera => InternationalString.T("Outside camera", "Außenkamera");
 	public static string Enabled => InternationalString.T("Enabled", "Aktiviert");
 	public static string HidePhotoOrVideo => InternationalString.T("Hide photo or video selection", "Foto- oder Videoauswahl ausblenden");
 	public static string ShowPhoto => InternationalString.T("Show photo", "Foto anzeigen");
@@ -99,7 +99,7 @@ public static partial class Translation
 	public static string Voucher => InternationalString.T("Voucher", "Gutschein");
 	public static string MoneyVoucher => InternationalString.T("Money voucher", "Geldgutschein");
 	public static string SelectLocation => InternationalString.T("Select location", "Ort auswählen");
-	public static string SelectQuantity => InternationalString.T("Select quantity", "Anzahl auswählen");
+	public static InternationalString SelectQuantity => InternationalString.T("Select quantity", "Anzahl auswählen");
 	public static string SelectDate => InternationalString.T("Select date", "Datum auswählen");
 	public static string SelectTime => InternationalString.T("Select time", "Uhrzeit auswählen");
 	public static string Shipping => InternationalString.T("Shipping", "Versand");

@@ -1,9 +1,12 @@
-using BC.Billing.ProductCatalog;
+using ACL.ES;
 
 namespace MainApp.Controller;
 
-/// <summary>Short names for the projections that the controllers read (partial: each screen's group adds the ones it reads).</summary>
-internal static partial class Projections
+/// <summary>Short names for the projections the account and product screens read.</summary>
+public static class Projections
 {
-	public static ProductCatalogProjection ProductCatalog => ProductCatalogProjection.Instance;
+	public static BC.Webshop.Config.ConfigProjection Config => Projection<BC.Webshop.Config.ConfigProjection>.Instance;
+	public static BC.Manifest.Person.PersonProjection Person => Projection<BC.Manifest.Person.PersonProjection>.Instance;
+	public static BC.Billing.ProductCatalog.ProductCatalogProjection ProductCatalog => Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>.Instance;
+	public static ACL.ContextComponents.UserManagement.BC.User.UserProjection User => Projection<ACL.ContextComponents.UserManagement.BC.User.UserProjection>.Instance;
 }

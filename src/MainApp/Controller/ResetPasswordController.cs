@@ -12,7 +12,7 @@ using BC.Person;
 using BC.Person.Command;
 using BC.Webshop;
 using BC.Webshop.Config;
-using MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
+using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 using ACL.MQ;
 
 namespace MainApp.Controller
@@ -133,7 +133,7 @@ namespace MainApp.Controller
                         );
                     })),
                     DOM.Row(Styles.GapX2,
-                        DOM.Fragment(errors.Distinct().Select(e => DOM.Text(e, Controller.Styles.RedText)))));
+                        DOM.Fragment(errors.Distinct().Select(e => DOM.Text(e, Styles.RedText)))));
         }
 
         private CommandAction? Apply()

@@ -10,16 +10,20 @@ using static ACL.Sys.SearchQuery;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.NUI;
-using MainApp.Webshop.Commands;
-using MainApp.Webshop.Commands.Data;
-using MainApp.Webshop.Controller.CustomFrontends.AlvaTro;
-using MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
-using MainApp.Webshop.Controller.CustomFrontends.TunnelBooking;
-using MainApp.Webshop.Controller.Student;
-using MainApp.WebShop.Controller.Utils;
+using static MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
 using Newtonsoft.Json;
 using static MainApp.Webshop.Controller.CustomFrontends.SelfScheduling.ScheduleForm;
 using ACL.UI.React;
+using BC.Webshop;
+using BC.Webshop.Config;
+using BC.Webshop.Course;
+using BC.Products;
+using BC.Location;
+using BC.Billing.Order;
+using BC.Billing.Payment;
+using BC.Billing.ProductCatalog;
+using BC.OrderItems;
+using BC.Person;
 
 namespace MainApp.Webshop.Controller.CustomFrontends
 {
@@ -574,7 +578,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			Tandem,
 			Tunnel,
 			MoneyVoucher,
-			TwoForOne
+			TwoForOne,
+			TallaLor
 		}
 	}
 }
