@@ -66,7 +66,7 @@ namespace BC.OrderItems
 	public abstract record BaseTandemOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo, AggregateID<Product> MultipleJumpProductID,
 		RestrictionInfo RestrictionInfo)
-		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem, INeedDeposit, IRestrictable
+		: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem, INeedDeposit, IRestrictable, ISingleContactItem
 	{
 		public abstract CodeInfo Code { get; }
 		public abstract DateOnly GetExpiry();
@@ -78,7 +78,7 @@ namespace BC.OrderItems
 	public record TandemTicketOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, CodeInfo TicketCode, DateOnly Expiry, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo,
 		AggregateID<Product> MultipleJumpProductID, RestrictionInfo RestrictionInfo)
-		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo)
+		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IExpirable
 	{
 		public static TandemTicketOrderItem Default(TandemInfo tandemInfo)
 			=> new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, CodeInfo.Default, default, ContactInfo.Default(), 0, tandemInfo, default, new RestrictionInfo());
@@ -89,10 +89,7 @@ namespace BC.OrderItems
 	}
 
 	/// <summary>A voucher for a service (tandem jump, AFF course) that is redeemed once for a ticket.</summary>
-	public interface IServiceVoucherOrderItem
-	{
-		VoucherInfo VoucherInfo { get; }
-	}
+	public interface IServiceVoucherOrderItem : IVoucherOrderItem;
 
 	/// <summary>A tandem jump sold as a voucher, redeemed later.</summary>
 	public record TandemVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
@@ -139,17 +136,16 @@ namespace BC.OrderItems
 	}
 
 	/// <summary>An AFF course, booked as a ticket (with a student) or sold as a voucher.</summary>
-	public interface IAffOrderItem : ITrainingLevelOrderItem, IValueOrderItem, INeedDeposit
+	public interface IAffOrderItem : ITrainingLevelOrderItem, IValueOrderItem, INeedDeposit, IExpirable
 	{
 		CodeInfo Code { get; }
-		DateOnly Expiry { get; }
 	}
 
 	/// <summary>Training jumps booked for a person: levels, quantity, a deposit, a comment, the ticket's code and expiry.</summary>
 	public abstract record BaseTrainingOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
 		AggregateID<BC.Person.Person> PersonID, string Comment, CodeInfo Code, DateOnly Expiry)
-		: PersonTicketOrderItem(OrderItemID, Text, ProductID, ValueInfo, QuantityInfo, PersonID, Comment), ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit
+		: PersonTicketOrderItem(OrderItemID, Text, ProductID, ValueInfo, QuantityInfo, PersonID, Comment), ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit, IExpirable
 	{
 		public abstract OrderItem WithCode(CodeInfo code);
 	}

@@ -66,7 +66,7 @@ public class DemoMessageWrapper : IMessageWrapper
 
 	public string? Remark => "This is a remark from a customer";
 
-	public DemoMessageWrapper(string subject, bool onlyOneOrderItem)
+	public DemoMessageWrapper(string subject = null, bool onlyOneOrderItem = false)
 	{
 		const decimal gross = 699.98M;
 

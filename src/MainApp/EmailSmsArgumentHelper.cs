@@ -1,11 +1,6 @@
 using ACL.Sys;
 using BC.Billing.Payment;
-using BC.Message.Domain.MelsaVan;
-using BC.Message.Domain.UserModel;
-using BC.Message.Domain.WaiverModel;
 using BC.Message.Template;
-using BC.Model.PrintableItems;
-using BC.Resource;
 using System;
 using System.Collections.Generic;
 using System.Linq;

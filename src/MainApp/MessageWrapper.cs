@@ -117,7 +117,7 @@ public class MessageWrapper : IMessageWrapper
 	/// </summary>
 	public string? Remark { get; }
 
-	public MessageWrapper(AggregateID<Order> orderID, AggregateID<OrderItem>[] orderItemIDs, InvoiceInfo? invoiceInfo, Languages fallbackLanguage, MessageKind kind, string subject, string email)
+	public MessageWrapper(AggregateID<Order> orderID, AggregateID<OrderItem>[] orderItemIDs, InvoiceInfo? invoiceInfo, Languages fallbackLanguage, MessageKind kind = MessageKind.ViewYourInvoice, string subject = null, string email = null)
 	{
 		Order = Projection<OrderProjection>.Instance[orderID];
 		if(orderItemIDs.Length == 0) orderItemIDs = Order?.OrderItems.Select(entry => entry.OrderItem.OrderItemID).ToArray() ?? Array.Empty<AggregateID<OrderItem>>();

@@ -8,7 +8,7 @@ namespace BC.Billing.Order;
 /// <summary>A voucher worth an amount of money.</summary>
 public record MoneyVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 	VoucherInfo VoucherInfo, decimal Amount, string Description = null)
-	: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem
+	: OrderItem(OrderItemID, Text, ProductID), IValueOrderItem, ICodeOrderItem, BC.OrderItems.IVoucherOrderItem
 {
 	public static MoneyVoucherOrderItem Default => new(default, null, default, VoucherInfo.Default, 0);
 	public IValueInfo ValueInfo => new ValueInfo(PriceInfo.FromGross(Amount));

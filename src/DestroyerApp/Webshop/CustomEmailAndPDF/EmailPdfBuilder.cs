@@ -80,7 +80,7 @@ public static class EmailPdfBuilder {
             foreach (var appointment in orders) {
                 var iCal = new ICalendar(appointment.Key, appointment.First().OrderItemID);
                 var fileBytes = iCal.GetBytes();
-                AddByteArrayAttachment(fileBytes.icsBytes, fileBytes.fileName, "ics");
+                AddByteArrayAttachment(fileBytes.file, fileBytes.filename, "ics");
             }
         }
         var itemsDone = new Dictionary<AggregateID<OrderItem>, OrderItem>();

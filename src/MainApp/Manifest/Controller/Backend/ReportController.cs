@@ -1,6 +1,7 @@
 using ACL.MUI;
 using ACL.NUI;
 using ACL.UI.React;
+using BC;
 using MainApp.Manifest.Export;
 using MainApp.Manifest.Export.Reports;
 using MainApp.Manifest.Export.Reports.Sysavia;

@@ -5,7 +5,6 @@ using ACL.Sys;
 using BC.Message.Attachment.PdfTemplate;
 using ACL.TemplateEngine;
 using ACL.MUI;
-using BC.Helpers;
 using BC.Message.Attachment.File;
 using BC.Location;
 using BC.OrderItems;
