@@ -20,6 +20,9 @@ namespace BC.Location
 	public record ScheduledOrderItemEntry(ScheduledOrderItem Info, DateTimeOffset Scheduled)
 	{
 		public bool IsScheduled => Info.Appointment != default;
+		/// <summary>The appointment the item had before its latest scheduling, if it had one.</summary>
+		public LocalDateTime PreviousAppointment { get; init; }
+		public bool HasPreviousAppointment => PreviousAppointment != default;
 	}
 
 	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
@@ -50,7 +53,12 @@ namespace BC.Location
 
 		void On(OrderItemsScheduled e)
 		{
-			foreach (var item in e.ScheduledOrderItems) Scheduled[item.OrderItemID] = new(item, e.Timestamp);
+			foreach (var item in e.ScheduledOrderItems)
+			{
+				var before = Scheduled.GetValueOrDefault(item.OrderItemID);
+				var previous = before == null ? default : before.Info.Appointment != default ? before.Info.Appointment : before.PreviousAppointment;
+				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { PreviousAppointment = previous };
+			}
 		}
 	}
 }

@@ -43,6 +43,9 @@ namespace BC.Billing.Order
 		public OrderItemEntry[] AllOrderItems { get; init; } = [];
 		public bool IsCanceled { get; init; }
 		public decimal PaidAmount { get; init; }
+		/// <summary>The day the order was cancelled (reversed), and why; none while it stands.</summary>
+		public DateOnly ReversionDate { get; init; }
+		public string ReasonForCancellation { get; init; }
 
 		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
 		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
@@ -177,8 +180,8 @@ namespace BC.Billing.Order
 			if (Comments.TryGetValue(e.ID, out var comments)) comments.RemoveAll(c => c.CommentID == e.CommentID);
 		}
 
-		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true });
-		void On(CanceledOrderRestored e) => Update(e.ID, o => o with { IsCanceled = false });
+		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true, ReversionDate = DateOnly.FromDateTime(e.Timestamp.LocalDateTime), ReasonForCancellation = e.Reason });
+		void On(CanceledOrderRestored e) => Update(e.ID, o => o with { IsCanceled = false, ReversionDate = default, ReasonForCancellation = null });
 	}
 
 	/// <summary>The ticket and voucher codes in use; hands out new ones that no order uses yet.</summary>

@@ -9,6 +9,8 @@ namespace ACL.Sys;
 public readonly record struct LocalDateTime(DateOnly Date, TimeOnly Time) : IComparable<LocalDateTime>, IComparable, IFormattable
 {
 	internal DateTime ToDateTime() => Date.ToDateTime(Time);
+	/// <summary>This wall-clock time as a <see cref="DateTime"/> of unspecified kind (for a spreadsheet cell).</summary>
+	public DateTime AsDateTime() => ToDateTime();
 	internal static LocalDateTime FromDateTime(DateTime t) => new(DateOnly.FromDateTime(t), TimeOnly.FromDateTime(t));
 
 	/// <summary>The instant of this wall-clock time in <paramref name="zone"/> (default: the program's time zone).</summary>

@@ -7,7 +7,6 @@ using ACL.NUI;
 using ACL.UI.React;
 using BC.Billing.Order;
 using BC.Billing.Payment;
-using static BC.ExtensionMethods;
 using BC.Location;
 using BC.OrderItems;
 using BC.Webshop;
