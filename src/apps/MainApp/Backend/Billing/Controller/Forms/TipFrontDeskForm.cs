@@ -6,7 +6,7 @@ using static ACL.MUI.DOM;
 using ACL.MUI.Form;
 using ACL.UI.React;
 using BC.Billing.Invoice;
-using BC.Tr;
+using static BC.Tr;
 using BC.Webshop;
 using MainApp.Billing.Style;
 

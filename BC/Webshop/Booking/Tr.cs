@@ -1,0 +1,14 @@
+using ACL.Sys;
+
+namespace BC;
+
+// The booking screen's and the front desk's strings (integration, group C).
+public static partial class Tr
+{
+	public static string Comment => InternationalString.T("Comment", "Kommentar");
+	public static string LastSelected => InternationalString.T("Last selected", "Zuletzt ausgewählt");
+	public static string NotEnoughMoneyGiven => InternationalString.T("Not enough money given", "Zu wenig Geld gegeben");
+	public static string TooMuchMoneyGiven => InternationalString.T("Too much money given", "Zu viel Geld gegeben");
+	public static string Refund => InternationalString.T("Refund", "Rückerstattung");
+	public static string UnpaidJumps => InternationalString.T("Unpaid jumps", "Unbezahlte Sprünge");
+}
