@@ -60,6 +60,9 @@ public static class LocalizableStringExtensions
 	/// <summary>This English text with its German one (<paramref name="de"/>) as a text shown in the current language.</summary>
 	public static LocalizableString T(this string english, string? de = null) => LocalizableString.T(english, de);
 
+	/// <summary>This text (already in the current language) as the current language's value of a text.</summary>
+	public static LocalizableString ToLocalizableString(this string? text) => ((LocalizableString?)null).SetValue(Local.CurrentLanguage, text);
+
 	/// <summary>A copy of <paramref name="text"/> (or a new text when null) with <paramref name="value"/> for <paramref name="language"/>.</summary>
 	public static LocalizableString SetValue(this LocalizableString? text, Languages language, string? value)
 		=> new((text ?? Enumerable.Empty<LocalizableString.LocalizedString>()).Where(v => v.Language != language)
