@@ -25,6 +25,9 @@ namespace BC.Location
 		public DateTimeOffset LastChangeTimeStamp => Scheduled;
 		/// <summary>Where the item had its first appointment (none while it never had one).</summary>
 		public AggregateID<Location> FirstAppointmentLocation { get; init; }
+		/// <summary>The appointment the item had before its latest scheduling, if it had one.</summary>
+		public LocalDateTime PreviousAppointment { get; init; }
+		public bool HasPreviousAppointment => PreviousAppointment != default;
 	}
 
 	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
@@ -57,9 +60,11 @@ namespace BC.Location
 		{
 			foreach (var item in e.ScheduledOrderItems)
 			{
-				var first = this[item.OrderItemID]?.FirstAppointmentLocation ?? default;
+				var before = Scheduled.GetValueOrDefault(item.OrderItemID);
+				var first = before?.FirstAppointmentLocation ?? default;
 				if (first == default && item.Appointment != default) first = item.LocationID;
-				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first };
+				var previous = before == null ? default : before.Info.Appointment != default ? before.Info.Appointment : before.PreviousAppointment;
+				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first, PreviousAppointment = previous };
 			}
 		}
 	}
