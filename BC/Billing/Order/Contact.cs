@@ -30,9 +30,10 @@ public record ContactInfo(string FirstName, string LastName, string Company, str
 		Birthday, ZIP, City, Country, StateRegion, Language, optOutOfSms, null);
 }
 
-/// <summary>The contact of an order, with whether it gets text messages and the initials of who took the order.</summary>
+/// <summary>The contact of an order, with whether it gets text messages and the initials of who took the order; a shop that does
+/// not tell the customer's language (an imported order) leaves it undetermined.</summary>
 public record OrderContactInfo(string FirstName, string LastName, string Company, string EMail, string Phone1, string Phone2,
-	string AddressLine1, string AddressLine2, DateOnly Birthday, string ZIP, string City, string Country, string StateRegion, Languages Language,
+	string AddressLine1, string AddressLine2, DateOnly Birthday, string ZIP, string City, string Country, string StateRegion, Languages Language = Languages.Undetermined,
 	bool OptOutOfSms = false, string Initials = null)
 	: ContactInfo(FirstName, LastName, Company, EMail, Phone1, Phone2, AddressLine1, AddressLine2, Birthday, ZIP, City, Country, StateRegion, Language)
 {
