@@ -64,6 +64,10 @@ class TunnelProductForm : ConfiguredLanguagesProductForm<TunnelProductInfo>
       }
    }
 
+   protected override TunnelProductInfo GetCurrentProduct() =>
+      new(GetProductInfo(), ProductIdentity.Value, NumberOfEntries.Value, DurationPerRound.Value.ToTimeSpan(),
+         Locations.GetSelectedLocations().ToArray(), TunnelTypePrices.Select(s => new TunnelTypePrice(s.Entry.Type, s.Price.GetNewPrice())).ToArray());
+
    protected override VNode RenderSpecificFields()
    {
       return DOM.Fragment(ProductIdentity.Render(WebsiteProductIdentity),
@@ -78,6 +82,12 @@ class TunnelProductForm : ConfiguredLanguagesProductForm<TunnelProductInfo>
 class TunnelTypePriceForm : Form<TunnelTypePrice>
 {
    public MainApp.Billing.Controller.BaseProductController.PriceForm Price { get; init; }
+
+   public TunnelTypePriceForm(TunnelTypePrice item) : base(item, false, true)
+   {
+      Price = new(item.Price);
+      RegisterForms(Price);
+   }
 
    public VNode Render() => ACL.UI.React.DOM.Row(ProductStyles.TunnelMinuteTypePriceForm,
       ACL.UI.React.DOM.Text(Entry.Type.ToString(), ProductStyles.TunnelMinuteTypeTitle),

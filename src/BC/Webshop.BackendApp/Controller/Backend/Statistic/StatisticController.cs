@@ -6,6 +6,10 @@ using ACL.MUI;
 using ACL.Sys;
 using ACL.UI.React;
 using static ACL.MUI.DOM;
+using BC.Billing.Order;
+using BC.Location;
+using BC.OrderItems;
+using BC.Webshop.Config;
 
 namespace MainApp.Webshop.Controller.Backend;
 
@@ -48,11 +52,11 @@ public class StatisticController
             if (tandem.Text.ToString().Contains("valentin", StringComparison.OrdinalIgnoreCase)) return "Valentinsspecial";
         }
         var isVoucher = Projection<LocationProjection>.Instance[tandem.OrderItemID]?.HasAppointment ?? false;
-        var type      = isVoucher ? Webshop.Translation.TandemVoucher : Webshop.Translation.Tandem;
+        var type      = isVoucher ? BC.Webshop.Translation.TandemVoucher : BC.Webshop.Translation.Tandem;
         return $"{type} {tandem.TandemInfo.Altitude.Value:N0}";
     }
 
-    internal VNode RenderHeader() => HeaderController.Render(dbStartDate: StartDate, HeaderRange.Week, dbEndDate: EndDate);
+    internal VNode RenderHeader() => HeaderController.Render(StartDate, HeaderRange.Week, end: EndDate);
 
     private IEnumerable<OrderItemEntry> GetTickets()
     {
