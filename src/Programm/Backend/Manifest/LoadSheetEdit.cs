@@ -24,6 +24,7 @@ using LoadSheetRideDownType = BC.LoadSheet.RideDownType;
 using BC.Person;
 using BC.Permit;
 using BC.Webshop;
+using MainApp.Manifest.TranslationExtensions;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
 {

@@ -53,7 +53,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
 		protected virtual IEnumerable<AggregateID<BC.Person.Person>> GetPersonsInSameLoad() => Enumerable.Empty<AggregateID<BC.Person.Person>>();
 
-		protected VNode RenderPersonField(PersonSelectionForm field, string label, BC.Permit.PermitType permitType, IPermitChecker? permitChecker = null, Func<BC.Permit.PermitProjection.PermitEntry, VNode>? permitLine = null)
+		protected VNode RenderPersonField(PersonSelectionForm field, string label, BC.Permit.PermitType permitType = BC.Permit.PermitType.None, IPermitChecker? permitChecker = null, Func<BC.Permit.PermitProjection.PermitEntry, VNode>? permitLine = null)
 		{
 			if (field.PersonID.Value == default)
 				return DOM.InputField(label, GetSearch(), OnChangeSearch).WithNotify().WithOnFocusIn(OnFocusIn).WithOnFocusOut(OnFocusOut).WithKey(field);
