@@ -42,6 +42,7 @@ public static class SchedulingTypeTranslation
 		SchedulingType.NotArrived => InternationalString.T("Did not arrive", "Nicht erschienen"),
 		SchedulingType.InternalReschedule => InternationalString.T("Rescheduled internally", "Intern verschoben"),
 		SchedulingType.CurrentlyActive => InternationalString.T("Currently active", "Aktuell aktiv"),
+		SchedulingType.JumpRequestDelayed => InternationalString.T("Delayed, the jump was put back", "Verschoben, der Sprung wurde zurückgestellt"),
 		_ => Log.MissingTranslation(),
 	};
 }

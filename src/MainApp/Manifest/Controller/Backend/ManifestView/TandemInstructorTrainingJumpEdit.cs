@@ -20,6 +20,13 @@ internal class TandemInstructorTrainingJumpEdit : TrainingJumpEdit
 
     private bool PreviouslyUsedTandemParachute;
 
+    public TandemInstructorTrainingJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : base(date, jumperWrapper)
+    {
+        Form = new(jumperWrapper.Jumper?.Jump as TandemInstructorTrainingJumpInfo);
+        InstructorPermitChecker = StudentPermitChecker = new CourseJumpCurrencyChecker(this);
+        PreviouslyUsedTandemParachute = Form.TitDefinition.Value?.ParachuteType == CourseJumpParachuteType.UspaApparatus;
+    }
+
     public override TandemInstructorTrainingJumpForm Form { get; } = null!;
 
     protected override VNode RenderEditContent()

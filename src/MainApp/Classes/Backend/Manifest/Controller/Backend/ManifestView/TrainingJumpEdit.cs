@@ -127,24 +127,24 @@ internal abstract class TrainingJumpEdit : JumpEditWindow
         Student
     }
 
-    protected static void AdaptPersonSelection<T>(FormList<T> fields, int min, int max, Func<AggregateID<BC.Person.Person>, bool> removeCondition = null, Action<T> onAdded = null) where T : PersonSelectionForm
+    protected static void AdaptPersonSelection<T>(FormList<T> fields, int MinPerson, int MaxPerson, Func<AggregateID<BC.Person.Person>, bool> PersonSelector = null, Action<T> onAdd = null) where T : PersonSelectionForm
     {
         // clear all unused fields
-        foreach (T field in fields.Where(f => f.PersonID.Value == default(AggregateID<BC.Person.Person>) || removeCondition?.Invoke(f.PersonID.Value) == true).ToArray())
+        foreach (T field in fields.Where(f => f.PersonID.Value == default(AggregateID<BC.Person.Person>) || PersonSelector?.Invoke(f.PersonID.Value) == true).ToArray())
         {
             fields.Remove(field);
         }
 
-        while (fields.Count > max)
+        while (fields.Count > MaxPerson)
         {
             fields.Remove(fields.Last());
         }
 
-        while (fields.Count < min)
+        while (fields.Count < MinPerson)
         {
             T newField = GetNewField<T>();
             fields.Add(newField);
-            onAdded?.Invoke(newField);
+            onAdd?.Invoke(newField);
         }
     }
 }
