@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MainApp.Manifest.Controller.Backend.PersonView;
-using MainApp.Manifest.Controller.UI.JumpView;
-using MainApp.Manifest.Controller.UI.LoadSheetView;
 using MainApp.Manifest.TranslationExtensions;
 using ACL.MUI;
 using ACL.MUI.Components;
@@ -18,8 +16,6 @@ using BC.Manifest.Gear;
 using ACL.ES;
 using ACL.UI.React;
 using BC.Manifest.Config;
-using MainApp.Manifest.Controller.UI.PersonView.Attendance;
-using MainApp.Manifest.Controller.UI.PersonView.Payment;
 using BC.Manifest.LoadSheet;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
