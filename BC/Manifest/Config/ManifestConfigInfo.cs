@@ -36,6 +36,9 @@ namespace BC.Manifest.Config
 		RecordMemberArray<string> Premiums,
 		VideoOptionsConfigInfo VideoOptions) : IConfigInfo
 	{
+		/// <summary>The default altitude in the manifest's default altitude unit (the load board's slot marks count its digits).</summary>
+		public Altitude GetDefaultAltitudeWithDefaultUnit() => DefaultAltitude.ConvertUnit(DefaultAltitudeUnit);
+
 		/// <summary>What the manifest uses until its tab is saved: 4000 m, metres and kilograms, no observer limit.</summary>
 		public static ManifestConfigInfo Default => new(
 			51.16m, 10.45m,
