@@ -18,6 +18,13 @@ namespace BC.Billing.Order
 	public interface IExtraOrderInfo;
 
 	/// <summary>An order as a whole: its contact, the person it belongs to, where it was made and what for.</summary>
+	/// <summary>How an order is paid when it is submitted: open (paid later), or paid in advance by PayPal.</summary>
+	public enum OrderPaymentMethod
+	{
+		Open,
+		PrePaypal,
+	}
+
 	public record OrderInfo(OrderContactInfo Contact, IExtraOrderInfo ExtraInfo = null)
 	{
 		public string ExternalReference { get; init; }
@@ -110,8 +117,9 @@ namespace BC.Billing.Order
 			Check(c.OrderItems is { Length: > 0 }, Tr.OrderNeedsItems);
 			Check(c.OrderItems.Select(i => i.OrderItemID).Distinct().Count() == c.OrderItems.Length, Tr.OrderItemExists);
 			foreach (var item in c.OrderItems) Validate(item);
+			Check(Enum.IsDefined(c.PaymentMethod), Tr.OrderPaymentMethodUnknown);
 			var items = c.OrderItems.Select(i => GiveCode(i, c.VoucherCodeProvider)).ToArray();
-			yield return new OrderSubmitted(c.ID, c.Info, items);
+			yield return new OrderSubmitted(c.ID, c.Info, items) { PaymentMethod = c.PaymentMethod };
 		}
 
 		IEnumerable<IAggregateMessage> Handle(ChangeOrderInfo c)
@@ -249,7 +257,14 @@ namespace BC.Billing.Order
 namespace BC.Billing.Order.Command
 {
 	public record SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
-		: AggregateCommand<Order>(ID);
+		: AggregateCommand<Order>(ID)
+	{
+		/// <summary>An order that is paid with the given method (e.g. a withdrawal from an account balance).</summary>
+		public SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, OrderPaymentMethod PaymentMethod, VoucherCodeProvider VoucherCodeProvider)
+			: this(ID, Info, OrderItems, 0, VoucherCodeProvider) => this.PaymentMethod = PaymentMethod;
+
+		public OrderPaymentMethod PaymentMethod { get; init; }
+	}
 	public record ChangeOrderInfo(AggregateID<Order> ID, OrderInfo Info) : AggregateCommand<Order>(ID);
 	public record AddOrderItem(AggregateID<Order> ID, OrderItem OrderItem, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
 		: AggregateCommand<Order>(ID);
@@ -269,7 +284,10 @@ namespace BC.Billing.Order.Command
 
 namespace BC.Billing.Order.Event
 {
-	public record OrderSubmitted(AggregateID<Order> ID, OrderInfo Order, OrderItem[] OrderItems) : AggregateEvent<Order>(ID);
+	public record OrderSubmitted(AggregateID<Order> ID, OrderInfo Order, OrderItem[] OrderItems) : AggregateEvent<Order>(ID)
+	{
+		public OrderPaymentMethod PaymentMethod { get; init; }
+	}
 	public record OrderInfoChanged(AggregateID<Order> ID, OrderInfo Order) : AggregateEvent<Order>(ID);
 	public record OrderItemAdded(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);
 	public record OrderItemChanged(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);

@@ -18,3 +18,12 @@ public static partial class Tr
 {
 	public static string PaidFromJumpRunBalance => InternationalString.T("Paid from the JumpRun balance", "Vom JumpRun-Guthaben bezahlt");
 }
+
+public static partial class Tr
+{
+	public static string OrderPaymentMethodUnknown => InternationalString.T("Unknown payment method of the order", "Unbekannte Zahlungsart der Bestellung");
+	public static string Photo => InternationalString.T("Photo", "Foto");
+	public static string Video => InternationalString.T("Video", "Video");
+	public static string PhotoAndVideo => InternationalString.T("Photo + video", "Foto + Video");
+	public static string Extras => InternationalString.T("Extras", "Extras");
+}

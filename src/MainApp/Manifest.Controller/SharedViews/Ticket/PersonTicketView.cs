@@ -59,7 +59,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
                     Placement.RightStart)
         ),
             [
-                Button(Cancel,
+                Button(T.Cancel,
                     style: DOM.Size.Small,
                     onClick: Close),
 
@@ -103,7 +103,7 @@ abstract class PersonTicketView(AggregateID<Person> personID) : BaseTicketView
                     Placement.RightStart)
         ),
             [
-                Button(Cancel,
+                Button(T.Cancel,
                     style: DOM.Size.Small,
                     onClick: Close),
 

@@ -131,7 +131,7 @@ class TransferController
     private VNode? RenderSentOffer(TransferProjection.TransferEntry entry)
     {
         var cancelButton = Button(
-            Cancel,
+            T.Cancel,
             ButtonType.NegativeButton,
             () => new CommandAction(new FinishTransfer(entry.TransferID, TransferFinishType.Canceled)));
 
