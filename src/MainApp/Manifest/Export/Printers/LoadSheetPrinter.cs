@@ -10,6 +10,7 @@ using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.Person;
+using MainApp.Manifest.TranslationExtensions;
 using ACL.ES;
 
 namespace MainApp.Manifest.Export.Printers;
@@ -119,7 +120,7 @@ public class LoadSheetPrinter : HtmlPrinter<LoadSheetEntry>
         );
     }
 
-    private static VNode RenderPilot(InternationalString label, PersonProjection.PersonEntry person, Weight weight, WeightUnit weightUnit)
+    private static VNode RenderPilot(string label, PersonProjection.PersonEntry person, Weight weight, WeightUnit weightUnit)
     {
         return DOM.Row(
             DOM.Text($"{label}:"),
