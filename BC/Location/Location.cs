@@ -27,7 +27,13 @@ namespace BC.Location
 		/// <summary>The tandem location as tandem checkout names it.</summary>
 		TandemFlight = Tandem,
 		/// <summary>The locations the manifest flies its loads from (the skydiving locations).</summary>
-		IsCurrent = Tandem
+		IsCurrent = Tandem,
+		/// <summary>The locations the webshop books (the tandem locations).</summary>
+		Webshop = Tandem,
+		/// <summary>The tunnels, booked by duration in the shop.</summary>
+		Duration = Tunnel,
+		/// <summary>The drop zones the shop plans its tandems at.</summary>
+		Logistic = Tandem
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

@@ -28,6 +28,10 @@ namespace BC.Products
 		Appointment,
 		/// <summary>A donation bought in the shop: no jump to redeem.</summary>
 		Donation,
+		/// <summary>A jump of the shop's self-scheduling (a product redeemable as a jump on a booked day).</summary>
+		Jump,
+		/// <summary>A tandem with video, paid with a deposit in the shop.</summary>
+		TandemVideo,
 		Default = None,
 		ValidVoucher = Voucher,
 		EntryOnLanding = Ticket

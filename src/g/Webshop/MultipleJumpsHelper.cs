@@ -10,6 +10,8 @@ using BC.OrderItems;
 using BC.Billing.Order;
 using ACL.Sys;
 using BC.Webshop;
+using BC;
+using BC.Billing.ExpirationDate;
 
 namespace MainApp.Webshop;
 
