@@ -1,3 +1,4 @@
+using System.Linq;
 using BC.Billing.Payment;
 
 namespace BC.Config
@@ -15,5 +16,13 @@ namespace BC.Config
 		decimal PaymentFeeTax) : IConfigInfo
 	{
 		public static PaymentConfigInfo Default { get; } = new([], null, null, null, 0, 0);
+
+		/// <summary>The engine payment types not switched off (for an order with a business invoice, also not those switched off for these).</summary>
+		public EnginePaymentHandlingType[] GetEnabledEnginePaymentHandlingTypes(bool forBusinessInvoice = false) =>
+			System.Enum.GetValues<EnginePaymentHandlingType>()
+				.Where(t => t != EnginePaymentHandlingType.None)
+				.Except(DisabledEngineTypes ?? [])
+				.Except(forBusinessInvoice ? DisabledEngineTypesForBusinessInvoices ?? [] : [])
+				.ToArray();
 	}
 }

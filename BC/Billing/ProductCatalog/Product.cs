@@ -66,6 +66,15 @@ namespace BC.Billing.ProductCatalog
 		public ProductInfo ProductInfo { get; set; }
 	}
 
+	public static class ProductIdentities
+	{
+		extension(Product product)
+		{
+			/// <summary>The identity the website names the product by (none for products without one).</summary>
+			public string ProductIdentity => (product as BC.Products.IIdentityProduct)?.ProductIdentity;
+		}
+	}
+
 	public enum TunnelMinuteType { OffPeak, Peak }
 
 	public record TunnelTypePrice(TunnelMinuteType Type, ProductPrice Price);
