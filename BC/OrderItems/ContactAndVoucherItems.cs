@@ -40,6 +40,9 @@ namespace BC.OrderItems
 				.Where(i => i.OrderItem is SpecialEventOrderItem s && s.SpecialEventID == entry.SpecialEventID)
 				.OrderBy(i => i.Submitted)
 				.Select(i => i.OrderItem.OrderItemID);
+
+			/// <summary>Whether the event takes another registration: fewer registrations stand than it allows.</summary>
+			public bool HasSpace() => entry.OrderItems.Count() < entry.Info.AllowedQuantity;
 		}
 	}
 }
