@@ -13,8 +13,9 @@ namespace BC.Billing.Order
 		/// <summary>The webshop as the front ends name it.</summary>
 		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop }
 
+	// RedeemVoucher: an order that only redeems a voucher the customer already holds.
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
-	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, Regular = Normal }
+	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, RedeemVoucher, Regular = Normal }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;
