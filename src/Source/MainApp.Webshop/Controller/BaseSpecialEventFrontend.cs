@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BC.OrderItems;
 
 namespace MainApp.Webshop.Controller {
 	public abstract class BaseSpecialEventFrontend: ACL.MUI.Form.Form {
