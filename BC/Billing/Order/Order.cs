@@ -9,10 +9,13 @@ using BC.OrderItems;
 namespace BC.Billing.Order
 {
 	/// <summary>Where an order or a change of it was made.</summary>
-	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE, SelfServicePortal, Backoffice }
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE, SelfServicePortal, Backoffice,
+		/// <summary>The webshop as the front ends name it.</summary>
+		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop }
 
+	// RedeemVoucher: an order that only redeems a voucher the customer already holds.
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
-	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, Regular = Normal }
+	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, RedeemVoucher, Regular = Normal }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;
