@@ -27,7 +27,19 @@ namespace BC.Location
 		/// <summary>The tandem location as tandem checkout names it.</summary>
 		TandemFlight = Tandem,
 		/// <summary>The locations the manifest flies its loads from (the skydiving locations).</summary>
-		IsCurrent = Tandem
+		IsCurrent = Tandem,
+		/// <summary>The tandem locations, as the booking screen opens them first.</summary>
+		Normal = Tandem,
+		/// <summary>The jump locations, as a tandem item offers them.</summary>
+		Jump = Tandem,
+		/// <summary>The drop zone's own location, where business invoices are issued from.</summary>
+		ClubBeach = Tandem,
+		/// <summary>The location whose timetable an order e-mail falls back to.</summary>
+		Timetable = Tandem,
+		/// <summary>Event bookings, as the booking screen lists them.</summary>
+		Event,
+		/// <summary>AFF courses, as the booking screen lists them.</summary>
+		Aff
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

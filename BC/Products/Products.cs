@@ -30,7 +30,11 @@ namespace BC.Products
 		Donation,
 		Default = None,
 		ValidVoucher = Voucher,
-		EntryOnLanding = Ticket
+		EntryOnLanding = Ticket,
+		/// <summary>A service voucher, as the booking form adds one.</summary>
+		Service = ServiceVoucher,
+		/// <summary>A tandem ticket, as a redeemed voucher becomes one.</summary>
+		Tandem = Ticket
 	}
 
 	/// <summary>The price of a jump from <see cref="Altitude"/>.</summary>

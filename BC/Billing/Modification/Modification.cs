@@ -37,7 +37,26 @@ namespace BC.Billing.Modification
 	}
 
 	/// <summary>What a modification may be applied to.</summary>
-	public interface IModificationRestriction { }
+	public interface IModificationRestriction
+	{
+		/// <summary>Whether the modification may be applied to <paramref name="item"/>: its product, catalog, kind of booking or weight.</summary>
+		bool IsModifiable(OrderItem item) => item != null && this switch
+		{
+			DiscountEverything or FeeWithoutRestriction => true,
+			DiscountProductRestriction r => r.Products?.Any(p => p.ProductID == item.ProductID && (p.Packages == null || p.Packages.Length == 0
+				|| item is BC.OrderItems.BaseTandemOrderItem { TandemInfo.CameraPackage: { } camera } && p.Packages.Contains(camera.PackageID))) == true,
+			DiscountProductCatalogRestriction r => ProductCatalogProjection.Instance[item.ProductID] is { } product
+				&& r.ProductCatalogs?.Contains(product.ProductCatalogID) == true,
+			DiscountTypeRestriction r => r.ValidCouponTypes?.Any(t => t switch
+			{
+				DiscountType.Tandem => item is BC.OrderItems.BaseTandemOrderItem,
+				DiscountType.Course => item is BC.OrderItems.ITrainingLevelOrderItem,
+				_ => false
+			}) == true,
+			FeeWeightRestriction r => item is BC.OrderItems.BaseTandemOrderItem { TandemInfo: { } tandem } && tandem.Weight > r.WeightLimit,
+			_ => false
+		};
+	}
 
 	/// <summary>A discount on everything.</summary>
 	public record DiscountEverything : IModificationRestriction;

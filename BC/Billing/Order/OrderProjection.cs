@@ -20,6 +20,8 @@ namespace BC.Billing.Order
 		public bool IsTransferred => TransferredTo != default;
 		public AggregateID<OrderItem> OrderItemID => OrderItem.OrderItemID;
 		public PriceInfo Amount => (OrderItem as IValueOrderItem)?.ValueInfo.Amount ?? PriceInfo.Zero;
+		/// <summary>The item's gross value; nothing once it is cancelled.</summary>
+		public decimal TotalAmount => IsCanceled ? 0 : Amount.GrossAmount;
 		public decimal UnpaidAmount => IsCanceled ? 0 : Math.Max(Amount.GrossAmount - PaidAmount, 0);
 		public bool IsPaidFully => UnpaidAmount <= 0;
 		public OrderInfo OrderInfo => GetOrderEntry()?.Order;
@@ -200,6 +202,10 @@ namespace BC.Billing.Order
 		/// <summary>Whether another item than <paramref name="orderItemID"/> has <paramref name="code"/>.</summary>
 		public bool IsInUse(string code, AggregateID<OrderItem> orderItemID = default)
 			=> Codes.TryGetValue(code.Trim(), out var owner) && owner != orderItemID;
+
+		/// <summary>The item that has <paramref name="code"/>; none when no item has it.</summary>
+		public AggregateID<OrderItem> GetOrderItemID(string code)
+			=> code != null && Codes.TryGetValue(code.Trim(), out var owner) ? owner : default;
 
 		/// <summary>A code of eight letters and digits (no 0/O, 1/I) that no item has.</summary>
 		public string NewCode()

@@ -17,4 +17,10 @@ public static class UnitTypeTranslations
 		UnitType.Pieces => ACL.Sys.InternationalString.T("Pieces", "Stück"),
 		_ => ""
 	};
+
+	public static string TrShort(this UnitType unit) => unit switch
+	{
+		UnitType.Pieces => ACL.Sys.InternationalString.T("pcs", "Stk."),
+		_ => ""
+	};
 }

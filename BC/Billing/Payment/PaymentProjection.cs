@@ -37,6 +37,22 @@ namespace BC.Billing.Payment
 		public IEnumerable<PaymentEntry> this[AggregateID<Order.Order> orderID] =>
 			ByOrder.TryGetValue(orderID, out var ids) ? ids.Select(id => Entries[id]).Where(e => e.IsPaid).ToArray() : [];
 
+		/// <summary>A money voucher: its code, the value it was sold with and what payments have used of it.</summary>
+		public record VoucherPaymentEntry(string Code, decimal Value, decimal UsedValue)
+		{
+			public decimal RemainingValue => Value - UsedValue;
+		}
+
+		/// <summary>The money voucher that has <paramref name="code"/> (letter case ignored), with what paid payments used of it; none when no (standing) money voucher has the code.</summary>
+		public VoucherPaymentEntry GetVoucherEntry(string code)
+		{
+			var item = Order.OrderProjection.Instance[Order.VoucherCodeProvider.Instance.GetOrderItemID(code)];
+			if (item is not { IsCanceled: false, OrderItem: Order.MoneyVoucherOrderItem voucher }) return null;
+			var used = Entries.Values.Where(e => e.IsPaid && e.PaymentInfo is VoucherPaymentInfo v
+				&& string.Equals(v.VoucherCode?.Trim(), code.Trim(), StringComparison.OrdinalIgnoreCase)).Sum(e => e.PaymentInfo.Amount);
+			return new(voucher.Code.Code, voucher.Amount, used);
+		}
+
 		/// <summary>What was paid on an order, less what was paid back.</summary>
 		public decimal GetPaidAmount(AggregateID<Order.Order> orderID) => this[orderID].Sum(e => e.PaymentInfo.Amount);
 

@@ -41,6 +41,10 @@ public partial class DOM
 	public static VNode Button(object? text, Action? action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, action, true, Size.Normal, styles);
 	public static VNode Button(object? text, ButtonType type, Action? action, params Style?[] styles) => MakeButton(text, type, action, true, Size.Normal, styles);
 	public static VNode Button(object? text, Func<CommandAction?> action, params Style?[] styles) => MakeButton(text, ButtonType.Primary, Run(action), true, Size.Normal, styles);
+	/// <summary>For callers that name the handler <c>onclick</c> (and <c>canSubmit</c>); the trailing params keep positional calls on the overloads above.</summary>
+	public static VNode Button(object? text, Action? onclick = null, bool canSubmit = true, params Style?[] styles) => MakeButton(text, ButtonType.Primary, onclick, canSubmit, Size.Normal, styles);
+	/// <summary>For callers that name the handler <c>Click</c> and the style <c>Style</c>.</summary>
+	public static VNode Button(object? text, Action? Click = null, Style? Style = null, params Style?[] styles) => MakeButton(text, ButtonType.Primary, Click, true, Size.Normal, [Style, .. styles]);
 	/// <summary>For callers that name the parameters <c>display</c>, <c>type</c> and <c>OnClick</c>.</summary>
 	public static VNode Button(object? display, ButtonType type, Action? OnClick) => MakeButton(display, type, OnClick, true, Size.Normal, []);
 	/// <summary>For callers that name the command maker <c>act</c>.</summary>

@@ -187,7 +187,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
         }
 
         [MemberNotNull(nameof(CurrentOrderForm))]
-        public void SetOrderForm(BC.Billing.Order.OrderEntry orderEntry, LocalDateTime localDateTime)
+        public void SetOrderForm(BC.Billing.Order.OrderEntry orderEntry = null, LocalDateTime localDateTime = default)
         {
             ResetOrderForm();
 

@@ -10,7 +10,6 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Email;
 using BC.Webshop.Email.Command;
-using BC.Webshop.Static;
 using MainApp.Webshop.Static;
 using ACL.ES;
 using ACL.MQ;

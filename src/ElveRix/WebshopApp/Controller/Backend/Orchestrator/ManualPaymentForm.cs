@@ -12,8 +12,6 @@ using BC.Billing.Modification;
 using BC.Billing.Order;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
-using BC.WaiverApi.ContractManagement;
-using BC.WaiverApi.Customer.Web;
 using BC.Webshop;
 using MainApp.Webshop;
 using static ACL.MUI.DOM;

@@ -7,7 +7,6 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC.Billing.Modification;
 using BC.Billing.Order;
-using BC.WaiverApi.ContractManagement;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class ModificationForm : Form {
