@@ -139,7 +139,7 @@ public static class TandemBooking
         var day = slots!.First().Date;
         return Col(TandemStyles.TandemDayContainer & TandemStyles.ShadowContainer,
             Row(TandemStyles.DayViewDate, Text($"{day:dddd}, {day:d}"), IconButton( Close, () => state.ResetView(), MLAuto, TextGray300)),
-            Row(FlexWrap & GapY2, slots?.Select(s => RenderDaySlotCard(s, state))));
+            Row(ACL.NUI.Styles.FlexWrap & GapY2, slots?.Select(s => RenderDaySlotCard(s, state))));
     }
 
     static VNode? RenderDaySlotCard(UITimeSlot slot, OrchestratorState state) {

@@ -41,7 +41,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 		}
 
 		public MoneyVoucherForm(OrderItemEntry entry, OrderForm orderForm)
-			: base(entry, orderForm, isProject: false)
+			: base(entry, orderForm, isProductBasedPrice: false)
 		{
 			MoneyVoucherOrderItem moneyVoucherOrderItem = new MoneyVoucherOrderItem(OrderItemID, LocalizableString.T(Translation.MoneyVoucher), default(AggregateID<Product>), VoucherInfo.Default, 0m, null);
 			MoneyVoucherOrderItem = ((!IsNewItem) ? base.Entry as MoneyVoucherOrderItem ?? moneyVoucherOrderItem : moneyVoucherOrderItem);

@@ -20,6 +20,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
         }
         
         private readonly FormList<ModificationEntryForm> Modifications;
+        public event EventHandler Changed { add => Modifications.Changed += value; remove => Modifications.Changed -= value; }
         private bool IsExpanded;
 
         private Func<OrderItem> GetOrderItem;

@@ -1,5 +1,4 @@
 using BC;
-using BC.Billing.AccountSettings;
 using BC.Billing.CashRegister;
 using BC.Billing.Invoice;
 using BC.Billing.Order.Command;
@@ -16,7 +15,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace MainApp.Billing.Controller;
 
-public abstract class BaseCheckoutController : ICheckoutEnvironment {
+internal abstract class BaseCheckoutController : ICheckoutEnvironment {
     private readonly ProductQuickSelectController Products = new();
     private readonly List<BC.Billing.Order.OrderItem> PreconfiguredOrderItems = [];
     private readonly List<BaseCartItem> Cart = [];
@@ -58,7 +57,7 @@ public abstract class BaseCheckoutController : ICheckoutEnvironment {
             DOM.Div(CheckoutStyles.CartPart,
                 DOM.Fragment(PreconfiguredOrderItems.Select(item => DOM.Row(CheckoutStyles.OrderItem,
                         RenderPreconfiguredOrderItem(item),
-                        DOM.Text((item as IValueOrderItem)?.ValueInfo.Amount.GrossAmount.ToCurrencyString(), null),
+                        DOM.Text((item as IValueOrderItem)?.ValueInfo.Amount.GrossAmount.ToCurrencyString(), (ACL.UI.React.Style?)null),
                         DOM.DeleteButton(() => PreconfiguredOrderItems.Remove(item))))),
                 DOM.Fragment(Cart.Select(item => DOM.Row(CheckoutStyles.OrderItem,
                     item.Render(),
