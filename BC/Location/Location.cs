@@ -33,7 +33,19 @@ namespace BC.Location
 		/// <summary>The tunnels, booked by duration in the shop.</summary>
 		Duration = Tunnel,
 		/// <summary>The drop zones the shop plans its tandems at.</summary>
-		Logistic = Tandem
+		Logistic = Tandem,
+		/// <summary>The tandem locations, as the booking screen opens them first.</summary>
+		Normal = Tandem,
+		/// <summary>The jump locations, as a tandem item offers them.</summary>
+		Jump = Tandem,
+		/// <summary>The drop zone's own location, where business invoices are issued from.</summary>
+		ClubBeach = Tandem,
+		/// <summary>The location whose timetable an order e-mail falls back to.</summary>
+		Timetable = Tandem,
+		/// <summary>Event bookings, as the booking screen lists them.</summary>
+		Event = Course + 1,
+		/// <summary>AFF courses, as the booking screen lists them.</summary>
+		Aff = Course + 2
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

@@ -7,7 +7,6 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC.Billing.Modification;
 using BC.Billing.Order;
-using BC.WaiverApi.ContractManagement;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator {
     public class ModificationForm : Form {
@@ -21,6 +20,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
         }
         
         private readonly FormList<ModificationEntryForm> Modifications;
+        public event EventHandler Changed { add => Modifications.Changed += value; remove => Modifications.Changed -= value; }
         private bool IsExpanded;
 
         private Func<OrderItem> GetOrderItem;
