@@ -93,7 +93,7 @@ namespace BC.Billing.Order
 	}
 
 	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
-	public class Order : Aggregate
+	public partial class Order : Aggregate
 	{
 		bool Exists;
 		bool IsCanceled;

@@ -33,11 +33,11 @@ namespace MainApp.Webshop.Controller.Backend
 
         // additionalOnclick will be called, if not null, after the click event
         // return null when there's only 1 location => nothing selectable/user interaction
-        public VNode Render(Action additionalOnclick = null, bool noMargin = false)
+        public VNode Render(Action additionalOnclick = null, bool noMargin = false, bool showFilter = true)
         {
             if (EnabledLocations.Count() == 1) return null;
 
-            return DOM.Row(noMargin ? null : Styles.LocationRow,
+            return DOM.Row(noMargin || !showFilter ? null : Styles.LocationRow,
                 EnabledLocations.Select(a =>
                     DOM.Text(a.Info.Title,
                         (SelectedLocationIDs.Contains(a.LocationID) ? MarkerStyles.Selected : null) & Styles.LocationForm,

@@ -17,7 +17,7 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using MainApp.Billing.Controller;
 using MainApp.Billing.Style;
-using TandemCheckout;
+using static MainApp.Webshop.Controller.Backend.TandemCheckout;
 using Command = BC.Billing.Order.Command;
 
 namespace MainApp.Webshop.Controller.Backend;
