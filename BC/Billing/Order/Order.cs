@@ -9,7 +9,9 @@ using BC.OrderItems;
 namespace BC.Billing.Order
 {
 	/// <summary>Where an order or a change of it was made.</summary>
-	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator }
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator,
+		/// <summary>Sold through a trader (a reseller), not by the drop zone itself.</summary>
+		Trader }
 
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
 	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, Regular = Normal }

@@ -16,6 +16,8 @@ namespace BC.Billing.Order
 		public AggregateID<BC.TransferSystem.TransferSystem> TransferredTo { get; init; }
 		/// <summary>When the item's ticket or voucher was last printed.</summary>
 		public DateOnly LastPrinted { get; init; }
+		/// <summary>Where the item was first ordered (the item's own point of sale, else its order's).</summary>
+		public PointOfSale InitialPointOfSale { get; init; }
 
 		public bool IsTransferred => TransferredTo != default;
 		public AggregateID<OrderItem> OrderItemID => OrderItem.OrderItemID;
@@ -125,8 +127,9 @@ namespace BC.Billing.Order
 			} : i);
 		}
 
-		static OrderItemEntry NewEntry(AggregateID<Order> orderID, OrderItem item, DateTimeOffset submitted)
-			=> item is IServiceVoucherOrderItem ? new ServiceVoucherOrderItemEntry(orderID, item, submitted) : new OrderItemEntry(orderID, item, submitted);
+		static OrderItemEntry NewEntry(AggregateID<Order> orderID, OrderItem item, DateTimeOffset submitted, PointOfSale orderPointOfSale)
+			=> (item is IServiceVoucherOrderItem ? new ServiceVoucherOrderItemEntry(orderID, item, submitted) : new OrderItemEntry(orderID, item, submitted))
+				with { InitialPointOfSale = item.PointOfSaleForLastChange != PointOfSale.Uninitialized ? item.PointOfSaleForLastChange : orderPointOfSale };
 
 		/// <summary>Counts <paramref name="amount"/> as paid on the order and, in their order, on its items (a negative amount is a refund).</summary>
 		protected void RecordPayment(AggregateID<Order> orderID, decimal amount, IEnumerable<AggregateID<OrderItem>> orderItemIDs = null) => Update(orderID, order =>
@@ -147,7 +150,7 @@ namespace BC.Billing.Order
 		{
 			Entries[e.ID] = new(e.ID, e.Order, e.Timestamp, PaymentProjection.Instance)
 			{
-				AllOrderItems = e.OrderItems.Select(i => NewEntry(e.ID, i, e.Timestamp)).ToArray()
+				AllOrderItems = e.OrderItems.Select(i => NewEntry(e.ID, i, e.Timestamp, e.Order.PointOfSale)).ToArray()
 			};
 			foreach (var item in e.OrderItems) ItemOrders[item.OrderItemID] = e.ID;
 		}
@@ -157,7 +160,7 @@ namespace BC.Billing.Order
 
 		void On(OrderItemAdded e)
 		{
-			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp)] });
+			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp, o.Order.PointOfSale)] });
 			ItemOrders[e.OrderItem.OrderItemID] = e.ID;
 		}
 
