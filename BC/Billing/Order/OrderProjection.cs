@@ -69,7 +69,14 @@ namespace BC.Billing.Order
 		public decimal PaidDepositAmount => Payments.Sum(p => p.PaymentInfo.Deposit);
 
 		/// <summary>The deposits paid on the order that can still be set against its items.</summary>
-		public decimal DepositAmountAvailable => IsCanceled ? 0 : PaidDepositAmount;
+		public decimal DepositAmountAvailable => IsCanceled ? 0 : Math.Max(PaidDepositAmount - DepositAmountUsed, 0);
+
+		/// <summary>The paid deposits set against items, each use with its amounts per item.</summary>
+		public DepositUsageInfo[] DepositUsages { get; init; } = [];
+		public decimal DepositAmountUsed => DepositUsages.Sum(u => u.DepositItems.Sum(i => i.Amount));
+
+		/// <summary>The deposit use <paramref name="depositUsageID"/>, if it was made and not cancelled.</summary>
+		public DepositUsageInfo? this[AggregateID<decimal> depositUsageID] => DepositUsages.FirstOrDefault(u => u.DepositUsageID == depositUsageID);
 
 		/// <summary>The deposits the items ask for, less what has been paid.</summary>
 		public decimal DepositAmountLeftToPay => Math.Max(OrderItems.Select(i => i.OrderItem).OfType<INeedDeposit>().Sum(d => d.NeededDepositAmount) - PaidAmount, 0);
