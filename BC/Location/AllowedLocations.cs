@@ -1,50 +1,78 @@
 using ACL.ES;
 using BC.Billing.Order;
+using BC.Billing.ProductCatalog;
 using BC.Location.Command;
 using BC.Location.Event;
+using BC.Products;
+
+namespace BC.Billing.Order
+{
+	// An order item may be scheduled at the locations allowed for it: its order keeps the list.
+	public partial class Order
+	{
+		IEnumerable<IAggregateMessage> Handle(AllowLocations c)
+		{
+			CheckAllowedLocations(c.ID, c.OrderItemID, c.LocationIDs);
+			yield return new LocationsAllowed(c.ID, c.OrderItemID, c.LocationIDs.Where(l => l != default).Distinct().ToArray());
+		}
+
+		IEnumerable<IAggregateMessage> Handle(SetAllowedLocations c)
+		{
+			CheckAllowedLocations(c.ID, c.OrderItemID, c.LocationIDs);
+			yield return new AllowedLocationsSet(c.ID, c.OrderItemID, c.LocationIDs.Where(l => l != default).Distinct().ToArray());
+		}
+
+		void CheckAllowedLocations(AggregateID<Order> orderID, AggregateID<OrderItem> orderItemID, AggregateID<Location.Location>[] locationIDs)
+		{
+			Check(Exists && orderID != default, Tr.OrderUnknown);
+			Check(!IsCanceled, Tr.OrderCanceled);
+			Check(Items.ContainsKey(orderItemID) && !Cancelled.Contains(orderItemID), Tr.OrderItemUnknown);
+			Check(locationIDs != null && locationIDs.Where(l => l != default).All(l => BC.Location.LocationProjection.Instance[l] != null), Tr.LocationUnknown);
+		}
+	}
+}
 
 namespace BC.Location
 {
-	/// <summary>The locations one order item (a tandem ticket or voucher) may be scheduled at; one per order item, under the item's id.</summary>
-	public class AllowedLocations : Aggregate
-	{
-		IEnumerable<IAggregateMessage> Handle(SetAllowedLocations c)
-		{
-			Check(c.OrderItemID != default, Tr.OrderItemUnknown);
-			var locations = (c.Locations ?? []).Distinct().ToArray();
-			Check(locations.All(id => LocationProjection.Instance[id] != null), Tr.LocationUnknown);
-			yield return new AllowedLocationsSet(c.ID, c.OrderItemID, locations);
-		}
-	}
-
 	public partial class LocationProjection
 	{
-		readonly Dictionary<AggregateID<OrderItem>, AggregateID<Location>[]> AllowedByItem = new();
+		readonly Dictionary<AggregateID<OrderItem>, AggregateID<Location>[]> AllowedLocations = new();
 
-		/// <summary>The locations the item may be scheduled at; none while none were set.</summary>
+		/// <summary>Where an order item may be scheduled: the locations set for it, else its product's locations.</summary>
 		public IEnumerable<AggregateID<Location>> GetAllowedLocations(AggregateID<OrderItem> orderItemID)
-			=> AllowedByItem.GetValueOrDefault(orderItemID) ?? [];
-
-		/// <summary>The locations that every one of the items may be scheduled at.</summary>
-		public IEnumerable<AggregateID<Location>> GetAllowedLocations(IEnumerable<AggregateID<OrderItem>> orderItemIDs)
 		{
-			var sets = orderItemIDs.Select(GetAllowedLocations).ToArray();
-			return sets.Length == 0 ? [] : sets.Aggregate((a, b) => a.Intersect(b)).ToArray();
+			if (AllowedLocations.TryGetValue(orderItemID, out var allowed)) return allowed;
+			var productID = OrderProjection.Instance[orderItemID]?.OrderItem.ProductID ?? default;
+			return (ProductCatalogProjection.Instance[productID]?.Product as JumpProductInfo)?.Locations?.ToArray() ?? [];
 		}
 
-		void On(AllowedLocationsSet e) => AllowedByItem[e.OrderItemID] = e.Locations;
+		/// <summary>The locations allowed for all of the items.</summary>
+		public IEnumerable<AggregateID<Location>> GetAllowedLocations(IEnumerable<AggregateID<OrderItem>> orderItemIDs)
+		{
+			var ids = orderItemIDs.ToArray();
+			return ids.Length == 0 ? [] : ids.Select(id => GetAllowedLocations(id)).Aggregate((a, b) => a.Intersect(b)).ToArray();
+		}
+
+		void On(LocationsAllowed e)
+			=> AllowedLocations[e.OrderItemID] = GetAllowedLocations(e.OrderItemID).Concat(e.LocationIDs).Distinct().ToArray();
+
+		void On(AllowedLocationsSet e) => AllowedLocations[e.OrderItemID] = e.LocationIDs;
 	}
 }
 
 namespace BC.Location.Command
 {
-	/// <summary>Sets the locations that the order item may be scheduled at (sent to the item's <see cref="AllowedLocations"/>).</summary>
-	public record SetAllowedLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] Locations)
-		: AggregateCommand<AllowedLocations>(new AggregateID<AllowedLocations>(OrderItemID.ID));
+	/// <summary>Allows an order item also at these locations (besides those it may be scheduled at already).</summary>
+	public record AllowLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs)
+		: AggregateCommand<Order>(OrderProjection.Instance[OrderItemID]?.OrderID ?? default);
+
+	/// <summary>Sets the locations where an order item may be scheduled.</summary>
+	public record SetAllowedLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs)
+		: AggregateCommand<Order>(OrderProjection.Instance[OrderItemID]?.OrderID ?? default);
 }
 
 namespace BC.Location.Event
 {
-	public record AllowedLocationsSet(AggregateID<AllowedLocations> ID, AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] Locations)
-		: AggregateEvent<AllowedLocations>(ID);
+	public record LocationsAllowed(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs) : AggregateEvent<Order>(ID);
+	public record AllowedLocationsSet(AggregateID<Order> ID, AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs) : AggregateEvent<Order>(ID);
 }

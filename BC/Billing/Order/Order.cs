@@ -10,6 +10,8 @@ namespace BC.Billing.Order
 {
 	/// <summary>Where an order or a change of it was made.</summary>
 	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE, SelfServicePortal, Backoffice,
+		/// <summary>Sold through a trader (a reseller), not by the drop zone itself.</summary>
+		Trader,
 		/// <summary>The webshop as the front ends name it.</summary>
 		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop }
 
@@ -103,7 +105,7 @@ namespace BC.Billing.Order
 	}
 
 	/// <summary>An order and its items: submitted once, then items are added, changed or cancelled, and the order may be cancelled and restored.</summary>
-	public class Order : Aggregate
+	public partial class Order : Aggregate
 	{
 		bool Exists;
 		bool IsCanceled;
