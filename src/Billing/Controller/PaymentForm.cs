@@ -87,12 +87,12 @@ namespace MainApp.Billing.Controller
         {
             var paymentFeeByType = (ManualPaymentHandlingType type) =>
                 PaymentSettingsProvider.PaymentFees.FirstOrDefault(f => f.PaymentType is ManualPaymentType m && m.Type == type);
-            yield return Button(T(PaymentMethod.Cash), ButtonType.Confirm, () => Payments.Add(new CashPaymentForm(PaymentSettingsProvider, PaymentSettingsProvider.PaymentFees.FirstOrDefault(f => f.PaymentType is CashPayment), this)), CashPaymentForm.CanAdd(Payments));
+            yield return Button(PaymentHandlingTypeTranslations.T(PaymentMethod.Cash), ButtonType.Confirm, () => Payments.Add(new CashPaymentForm(PaymentSettingsProvider, PaymentSettingsProvider.PaymentFees.FirstOrDefault(f => f.PaymentType is CashPayment), this)), CashPaymentForm.CanAdd(Payments));
             var accountID = CheckoutEnvironment.AccountID;
             if (accountID != default)
                 yield return Button(Tr.AccountBalance, ButtonType.Confirm, () => Payments.Add(new AccountBalancePaymentForm(PaymentSettingsProvider, accountID, null, PayableAmountRemaining)), AccountBalancePaymentForm.CanAdd(Payments));
             foreach (var type in Enum.GetValues<ManualPaymentHandlingType>().Except(PaymentSettingsProvider.DisabledManualTypes.EmptyIfNull().Append(ManualPaymentHandlingType.Empty)))
-                yield return Button(T(type), ButtonType.Confirm, () => Payments.Add(new ManualPaymentForm(PaymentSettingsProvider, type, paymentFeeByType(type), PayableAmountRemaining)), ManualPaymentForm.CanAdd(Payments, type));
+                yield return Button(PaymentHandlingTypeTranslations.T(type), ButtonType.Confirm, () => Payments.Add(new ManualPaymentForm(PaymentSettingsProvider, type, paymentFeeByType(type), PayableAmountRemaining)), ManualPaymentForm.CanAdd(Payments, type));
         }
 
         private class ManualPaymentForm : BasePaymentMethodForm
@@ -102,7 +102,7 @@ namespace MainApp.Billing.Controller
             public ManualPaymentForm(IPaymentSettingsProvider paymentSettingsProvider, ManualPaymentHandlingType type, PaymentFee fee, decimal defaultAmount = 0) :
                 base(paymentSettingsProvider, fee, defaultAmount) => Type = type;
 
-            protected override string Title => T(Type);
+            protected override string Title => PaymentHandlingTypeTranslations.T(Type);
             internal static bool CanAdd(IEnumerable<BasePaymentMethodForm> payments, ManualPaymentHandlingType type)
             {
                 return true;

@@ -21,6 +21,7 @@ namespace MainApp.Billing.Controller
   {
     decimal TipAmount { get; }
     IEnumerable<IAggregateCommand> TipCommands { get; }
+    VNode Render();
   }
 
   public class TipAccountForm : Form, ITipForm
