@@ -138,6 +138,12 @@ namespace BC.Package.PackageGroup
 		/// <summary>The group the webshop offers when nothing else is set: the first enabled group that has packages.</summary>
 		public PackageGroupEntry? WebshopDefault() => EnabledPackageGroups.FirstOrDefault(g => g.PackageGroupInfo.PackagePrices.Length > 0);
 
+		/// <summary>The group the webshop offers with the product <paramref name="productID"/>: the tandem product's own group while it is enabled, else the default group.</summary>
+		public PackageGroupEntry? WebshopDefault(AggregateID<Product> productID) =>
+			ProductCatalogProjection.Instance[productID]?.Product is BC.Products.JumpProductInfo { PackageGroupID: var groupID } && this[groupID] is { IsDisabled: false } own
+				? own
+				: WebshopDefault();
+
 		void On(PackageGroupCreated e) => Entries[e.ID] = new(e.ID, e.Info);
 		void On(PackageGroupChanged e) => Update(e.ID, entry => entry with { Info = e.Info });
 		void On(PackageGroupDisabled e) => Update(e.ID, entry => entry with { IsDisabled = true });

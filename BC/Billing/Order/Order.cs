@@ -224,6 +224,7 @@ namespace BC.Billing.Order
 			Check(item is not IValueOrderItem v || v.ValueInfo?.Amount is { GrossAmount: >= 0 }, Tr.OrderItemAmountNegative);
 			Check(item is not IIntegerQuantityOrderItem q || q.QuantityInfo is null || q.QuantityInfo.Quantity >= 0, Tr.OrderItemAmountNegative);
 			Check(item is not MoneyVoucherOrderItem m || m.Amount > 0, Tr.MoneyVoucherNeedsAmount);
+			Check(item is not TunnelOrderItem t || t.Duration?.GetFullDuration() > TimeSpan.Zero, Tr.TunnelNeedsFlightTime);
 		}
 
 		/// <summary>An item with a code gets a new one where it has none; a code given by hand must not be in use.</summary>
