@@ -59,6 +59,8 @@ namespace BC.Location
 		public static readonly AggregateID<Location> DefaultLocation = new(new Guid("10ca7101-0000-4000-8000-000000000001"));
 		/// <summary>The wind tunnel seeded on the first start.</summary>
 		public static readonly AggregateID<Location> DefaultTunnel = new(new Guid("10ca7101-0000-4000-8000-000000000002"));
+		/// <summary>The locations with their plans and appointments, as <see cref="LocationProjection"/> keeps them.</summary>
+		public static LocationProjection Projection => LocationProjection.Instance;
 
 		bool Exists;
 		bool IsDisabled;

@@ -64,6 +64,9 @@ namespace BC.Billing.ProductCatalog
 		protected Product(ProductInfo productInfo) => ProductInfo = productInfo;
 
 		public ProductInfo ProductInfo { get; set; }
+
+		/// <summary>A set of restrictions (days, times, date ranges) of a product; a new one has none.</summary>
+		public class ProductRestrictions : List<IRestriction>;
 	}
 
 	public static class ProductIdentities

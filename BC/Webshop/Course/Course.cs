@@ -17,6 +17,9 @@ namespace BC.Webshop.Course
 	/// <summary>A course with its days and seats; course order items book its seats.</summary>
 	public class Course : Aggregate
 	{
+		/// <summary>The courses with their bookings, as <see cref="CourseProjection"/> keeps them.</summary>
+		public static CourseProjection Projection => CourseProjection.Instance;
+
 		bool Exists;
 		bool IsClosed;
 		CourseInfo Info;

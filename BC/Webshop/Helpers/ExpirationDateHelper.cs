@@ -37,6 +37,6 @@ public static class ExpirationDateHelper
 	}
 
 	/// <summary>The expiry an item's form starts with: a new item's from its product, an existing item's own.</summary>
-	public static DateOnly GetInitialExpiry(OrderItem orderItem, VoucherType voucherType, bool isNewItem, AggregateID<Product> productID, DateOnly existing)
+	public static DateOnly GetInitialExpiry(IValueOrderItem orderItem, VoucherType voucherType, bool isNewItem, AggregateID<Product> productID, DateOnly existing)
 		=> isNewItem || existing == default ? GetNewExpiry(voucherType, productID) : existing;
 }

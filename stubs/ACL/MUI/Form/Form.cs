@@ -61,6 +61,14 @@ public abstract class Form : FormTexts, IFormPart
 	protected bool EditMode { get; }
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
+
+	EventHandler? ChangedHandlers;
+	/// <summary>Raised whenever a field of the form (a member or a registered one) takes a new value.</summary>
+	public event EventHandler? Changed
+	{
+		add { ChangedHandlers += value; foreach (var _ in Parts) { } }
+		remove => ChangedHandlers -= value;
+	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
@@ -82,6 +90,7 @@ public abstract class Form : FormTexts, IFormPart
 	{
 		if (p is BaseEditField f && Hooked.Add(f))
 		{
+			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (OnChange != null) f.Changed += OnChange;
 			if (SendFeedbackEvery) f.ShowFeedback = true;
 		}
@@ -122,7 +131,7 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
 	bool Modified;
-	public event EventHandler? Changed;
+	public new event EventHandler? Changed;
 
 	public FormList(Func<IEnumerable<T>?> getItems)
 	{

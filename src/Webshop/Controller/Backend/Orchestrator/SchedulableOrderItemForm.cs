@@ -51,7 +51,7 @@ public abstract class SchedulableOrderItemForm : ValueOrderItemForm {
       Time = new TimeEditField(() => date.Time);
       IsVoucher = Entry is TandemVoucherOrderItem or AffVoucherOrderItem;
 
-      HasBeenScheduled = Location.Location.Projection[entry.OrderItem.OrderItemID] != null;
+      HasBeenScheduled = Location.Projection[entry.OrderItem.OrderItemID] != null;
       Contact = ContactForm.BackendConstructor(entry.OrderItem switch {
          BaseTandemOrderItem t         => t.Contact,
          AffVoucherOrderItem av        => av.VoucherInfo.Recipient,
@@ -68,13 +68,13 @@ public abstract class SchedulableOrderItemForm : ValueOrderItemForm {
       AffJumpOrderItem item   => Course.Projection[item.OrderItemID]?.FirstLocalDateTime ?? default,
       AffVoucherOrderItem     => default,
       BaseTandemOrderItem or
-         TunnelOrderItem      => Location.Location.Projection[OrderItemID]?.Info.Appointment ?? default,
+         TunnelOrderItem      => Location.Projection[OrderItemID]?.Info.Appointment ?? default,
       _                       => Log.Error($"{Entry.GetType().FullName} not implemented", default(LocalDateTime))
    };
 
    public IScheduledOrderItem GetScheduledOrderItem(SchedulingType schedulingType, string reason, AggregateID<Order> orderID) {
       var course = Course.Projection[OrderItemID];
-      var existing = Location.Location.Projection[Entry.OrderItemID];
+      var existing = Location.Projection[Entry.OrderItemID];
 
       var isNotScheduled = Entry is AffJumpOrderItem ? course == null : existing == null;
       var locationIsSame = Entry is AffJumpOrderItem ? course != null : existing?.Info.LocationID == LocationID.Value;
@@ -88,17 +88,17 @@ public abstract class SchedulableOrderItemForm : ValueOrderItemForm {
    }
 
    protected VNode RenderLocationSelection(ScheduleType type) {
-      var possibleLocations = Location.Location.Projection[type].ToArray();
+      var possibleLocations = Location.Projection[type].ToArray();
       return Date.Value == default && possibleLocations.Length != 1
-         ? DropdownPickerComponent<LocationEntry>.Use(GetCurrentLocationName(), possibleLocations, entry => Text(Location.Location.Projection[entry.LocationID]?.Info.Title), entry => LocationID.Value = entry.LocationID)
+         ? DropdownPickerComponent<LocationEntry>.Use(GetCurrentLocationName(), possibleLocations, entry => Text(Location.Projection[entry.LocationID]?.Info.Title), entry => LocationID.Value = entry.LocationID)
          : null;
 
-      string GetCurrentLocationName() => Location.Location.Projection[LocationID.Value]?.Info.Title ?? BC.Webshop.Translation.Location;
+      string GetCurrentLocationName() => Location.Projection[LocationID.Value]?.Info.Title ?? BC.Webshop.Translation.Location;
    }
 
    protected void AdditionalFlyoutOnclick(AggregateID<BC.Billing.ProductCatalog.Product> productID) {
       OrderForm.KeepPrices.Value = true;
-      var location = Product.ProductCatalog.Projection[productID]?.Product is JumpProductInfo { Locations.Length: >= 1 } jump ? jump.Locations[0] : default;
+      var location = BC.Billing.ProductCatalog.ProductCatalogProjection.Instance[productID]?.Product is JumpProductInfo { Locations.Length: >= 1 } jump ? jump.Locations[0] : default;
       LocationID.Value = location;
       OrderForm.KeepPrices.Value = false;
    }

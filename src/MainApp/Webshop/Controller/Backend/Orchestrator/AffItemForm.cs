@@ -20,6 +20,7 @@ using BC.Webshop.Config;
 using BC.Webshop.Helpers;
 using static ACL.MUI.DOM;
 using static MainApp.Webshop.Controller.Backend.Orchestrator.OrderForm;
+using OrderItemType = BC.Webshop.Config.OrderItemType;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
 
@@ -126,7 +127,7 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 		DateOnly submitted = DateOnly.FromDateTime(OrderItemEntry.Submitted.DateTime);
 		DateOnly expiry = IsUsedVoucher ? default : Expiry.GetExpiry();
 		return new OrderItemCardRenderObject(Contact, ValueInfoForm.ProductID.Value, background, title, null, null, AffOrderItem.Code.Code, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null, null,
-			CurrentDateTime, DateAndTime, DateAndTimeChanged, expiry, submitted);
+			CurrentDateTime, DateAndTime, DateAndTimeChanged, expiry, submitted, null, Remark.Value);
 	}
 
 	protected override VNode? RenderEdit()
@@ -134,7 +135,7 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 		if (!IsNewOrder)
 			return null;
 		ProductEntry[] products = GetProducts();
-		return Div(OrderStyles.TandemEdit, [
+		return Div(OrderStyles.TandemEdit, null, [
 			RenderProductFlyout(),
 			Row(OrderStyles.ResetProductContainer, [
 				products.Length <= 1 ? null :

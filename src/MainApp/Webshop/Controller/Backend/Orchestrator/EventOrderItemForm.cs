@@ -4,6 +4,7 @@ using BC.Billing.ProductCatalog;
 using BC.OrderItems;
 using BC.SpecialEvent;
 using BC.Webshop;
+using BC.Webshop.Config;
 using JetBrains.Annotations;
 using ACL.ES;
 using ACL.Sys;
@@ -52,11 +53,11 @@ public class EventOrderItemForm : ValueOrderItemForm, ITicketItemForm
         var paymentTranslation = Entry.OrderItemID.PaymentTranslation();
         var firstEvent = SpecialEventEntry.Info.EventDays.OrderBy(e=>e.Date).FirstOrDefault();
         var time = firstEvent != null ? new LocalDateTime(firstEvent.Date, firstEvent.EventTimes.OrderBy(e=>e.Start).FirstOrDefault()?.Start ??TimeOnly.MinValue):new LocalDateTime();
-        return new OrderItemCardRenderObject(null, ProductID.Value,
+        return new OrderItemCardRenderObject(null, ValueInfoForm.ProductID.Value,
             color,
             paymentTranslation, alterationItemString, null, null, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null,
             null,
-             time);
+             time, time, false, default, default, null, null);
     }
 
     protected override ProductEntry[] GetProducts() => Array.Empty<ProductEntry>();

@@ -6,6 +6,7 @@ using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
+using Components = ACL.MUI.Components;
 
 using BC.Billing.Invoice;
 using BC.Billing.Order;

@@ -10,6 +10,7 @@ using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
+using ProductEntry = BC.Billing.ProductCatalog.ProductEntry;
 using MainApp.Controller;
 using MainApp.Manifest;
 
@@ -44,8 +45,8 @@ public class SimpleCodeItemForm : ValueOrderItemForm
         if (Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>.Instance[ValueInfoForm.ProductID.Value] is not { } productEntry || productEntry.Product is not SimpleCodeProductInfo productInfo)
             return;
 
-        var valueInfo = PriceHelper.GetValue(1, productInfo.Price, alterations: ValueInfoForm.GetAlterationItems(),
-            characteristicsInfo: CharacteristicsSelection.FirstOrDefault()?.GetInfo(), quantityInfo: out var _);
+        var valueInfo = PriceHelper.GetValue(1, productInfo.Price, alterationItems: ValueInfoForm.GetAlterationItems(),
+            characteristics: CharacteristicsSelection.FirstOrDefault()?.GetInfo(), quantityInfo: out var _);
 
         ValueInfoForm.SetValueInfo(valueInfo);
     }

@@ -10,6 +10,7 @@ using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using DOM = ACL.MUI.DOM;
+using ProductEntry = BC.Billing.ProductCatalog.ProductEntry;
 
 public class SimpleCustomItemForm : ValueOrderItemForm
 {

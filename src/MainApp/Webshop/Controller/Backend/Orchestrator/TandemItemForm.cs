@@ -15,14 +15,26 @@ using BC.Location;
 using BC.Location.Command;
 using BC.OrderItems;
 using BC.Webshop;
-using BC.Webshop.ProductFilter;
-using Application = MainApp.Webshop.UI.Application;
+using Application = MainApp.Application;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator
 {
     public class TandemItemForm : TandemItemFormBase
     {
         private readonly CustomFrontends.PackageSelection PackageSelection;
+
+        public TandemItemForm(OrderItemEntry entry, OrderForm orderForm, LocalDateTime currentDateTime, OrchestratorState state, AggregateID<Location> locationID, bool isNew)
+            : base(entry, orderForm, currentDateTime, state, locationID, isNew)
+        {
+            var cameraPackage = TandemOrderItem.TandemInfo?.CameraPackage;
+            PackageSelection = cameraPackage != null && cameraPackage.PackageID != default
+                ? new(cameraPackage)
+                : new(Projection<BC.Package.PackageGroup.PackageGroupProjection>.Instance.WebshopDefault(ValueInfoForm.ProductID.Value)?.PackageGroupID ?? default);
+            PackageSelection.Changed += OnPackageSelectionChanged;
+            RegisterForms(PackageSelection);
+            if (IsNewItem && !State.IsVoucherRedemptionResult(entry.OrderItem.OrderItemID))
+                RevalidateProduct();
+        }
 
         protected override BC.Billing.Order.OrderItem GetNewOrderItemWithoutMetadata() => this.GetNewTandemItem(this.GetTandemInfo());
 
@@ -88,13 +100,13 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             if (!jump.Locations.Contains(LocationID.Value) && !Projection<LocationProjection>.Instance.GetAllowedLocations(Entry.OrderItemID).Contains(LocationID.Value)) return true;
 
             // price cannot be calculated -> unavailable
-            return !PriceHelperBC.TryGetPrices(jump, Altitude.Value, PackageSelection.GetNewInfo(), OrderItemID, ValueInfoForm.ProductID.Value, out _);
+            return !PriceHelperBC.TryGetPrices(jump, Altitude.Value, PackageSelection.GetNewInfo(TandemOrderItem.TandemInfo.CameraPackage), OrderItemID, ValueInfoForm.ProductID.Value, out _);
         }
 
         protected override LocalizableString AlternateTitleString()
         {
             if (ACL.UI.Manager.Application<Application>.Instance.Customer == Customers.AlvaTro)
-                return PackageSelection.GetNewInfo().PackageName;
+                return PackageSelection.GetNewInfo(TandemOrderItem.TandemInfo.CameraPackage).PackageName;
             return (IsVoucher ? Translation.TandemVoucher : Translation.Tandem).ToLocalizableString();
         }
     }

@@ -10,7 +10,6 @@ using BC.Billing.ProductCatalog;
 using BC.Location;
 using BC.Location.Command;
 using BC.OrderItems;
-using BC.Payment.Command;
 using BC.Products;
 using ACL.MUI;
 using static ACL.MUI.DOM;
@@ -29,7 +28,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
     {
         public override EditField<AggregateID<BC.Location.Location>> LocationID { get; } = new();
         protected readonly EditField<string> Remark = new();
-        protected readonly LocationSelectionModule AllowedLocations = new(false);
+        protected readonly LocationSelectionModule AllowedLocations = new(ScheduleType.Jump);
         protected readonly BoolEditField ShowFreeLocationSelection = new(false);
         protected readonly VoucherType VoucherType;
         protected readonly ACL.MUI.Form.AltitudeEditField Altitude = new(
@@ -60,6 +59,34 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             }
         }
 
+
+        protected TandemItemFormBase(OrderItemEntry entry, OrderForm orderForm, LocalDateTime currentDateTime, OrchestratorState state, AggregateID<BC.Location.Location> locationID, bool isNew)
+            : base(entry, currentDateTime, orderForm, state)
+        {
+            if (!IsNewItem)
+                IsNewItem = isNew;
+            TandemOrderItem = Entry as BaseTandemOrderItem
+                ?? Log.Error($"{Entry.GetType().FullName} is not implemented", TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)));
+            VoucherType = TandemOrderItem is TandemVoucherOrderItem ? VoucherType.Voucher : VoucherType.Ticket;
+            IsSubItem = TandemOrderItem.MultipleJumpProductID != default;
+
+            var tandemInfo = TandemOrderItem.TandemInfo;
+            var initialLocation = locationID != default ? locationID : Projection<LocationProjection>.Instance.GetMostRecentLocation(OrderItemID);
+            LocationID = new(() => initialLocation);
+            Remark = new(() => TandemOrderItem.Remarks);
+            Altitude = new(tandemInfo?.Altitude ?? new Altitude(0), a => ErroneousState.NoLowerOrEqual0Number(a.Value));
+            WeightEditField = new(tandemInfo?.Weight ?? new Weight(0), new UnitEditField<Weight, WeightUnit>.Option(0.01, 3), null);
+            DepositAmount = new(TandemOrderItem.NeededDepositAmount, _ => ErroneousState.NoError);
+            INeedDeposit = new(TandemOrderItem.NeededDepositAmount > 0, IdNames.NeedsDeposit.ToID(), IdNames.Deposit.ToID(), s => s, () => false);
+            AllowedLocations = new(ScheduleType.Jump, () => Projection<LocationProjection>.Instance.GetAllowedLocations(OrderItemID));
+            Expiry = new(GetInitialExpiry);
+
+            Date.ValueChanged += (_, _) => RevalidateProduct();
+            Altitude.ValueChanged += (_, _) => RevalidateProduct();
+            LocationID.ValueChanged += (_, _) => RevalidateLocationProduct();
+            INeedDeposit.ValueChanged += (_, value) => (this as INeedDepositOrderItemForm)?.OnINeedDepositChange(value.NewValue!, TandemOrderItem.NeededDepositAmount, ValueInfoForm.ProductID.Value, OrderForm.Entry);
+            RegisterForms(Expiry, AllowedLocations);
+        }
 
         protected DateOnly GetInitialExpiry() => ExpirationDateHelper.GetInitialExpiry(TandemOrderItem, VoucherType, IsNewItem, ValueInfoForm.ProductID.Value, TandemOrderItem.GetExpiry());
 

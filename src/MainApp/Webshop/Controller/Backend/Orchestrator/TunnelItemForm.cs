@@ -37,6 +37,28 @@ public class TunnelItemForm : SchedulableOrderItemForm
 	private readonly Func<string> OrderEmailValue;
 	private TunnelOrderItem TunnelOrderItem;
 
+	public TunnelItemForm(OrderItemEntry entry, OrderForm orderForm, LocalDateTime currentDateTime, Func<string> orderEmailValue, OrchestratorState state)
+		: base(entry, currentDateTime, orderForm, state)
+	{
+		OrderEmailValue = orderEmailValue ?? (() => null);
+		TunnelOrderItem = Entry as TunnelOrderItem ?? BC.Log.Error($"{Entry.GetType().FullName} is not implemented", TunnelOrderItem.Default());
+		var duration = TunnelOrderItem.Duration;
+		NumberOfFlights = new(() => Math.Max(duration?.NumberOfFligths ?? 1, 1), int.Parse, ErroneousState.NoLower1Number);
+		FlightDuration = new(TimeOnly.FromTimeSpan(duration?.FlightDuration ?? TimeSpan.Zero), true, x => ErroneousState.NotZeroOrNegativeTimeSpan(x.ToTimeSpan()));
+		Text = new(() => TunnelOrderItem.Remarks);
+		IsProflyer = new(() => TunnelOrderItem is ProTunnelOrderItem);
+		var tunnels = Projection<LocationProjection>.Instance[ScheduleType.Tunnel].ToArray();
+		var mostRecent = Projection<LocationProjection>.Instance.GetMostRecentLocation(OrderItemID);
+		LocationID = new(() => mostRecent != default ? mostRecent : tunnels.Length == 1 ? tunnels[0].LocationID : default);
+
+		NumberOfFlights.ValueChanged += (_, _) => RevalidateProduct();
+		FlightDuration.ValueChanged += (_, _) => RevalidateProduct();
+		LocationID.ValueChanged += (_, _) => RevalidateLocationProduct();
+		Date.ValueChanged += (_, _) => RevalidateProduct();
+		if (IsNewItem && !State.IsVoucherRedemptionResult(entry.OrderItem.OrderItemID))
+			RevalidateProduct();
+	}
+
 	protected override OrderItemCardRenderObject GetCurrentRenderObject()
 	{
 		var color = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(IsProflyer.Value ? OrderItemType.ProTunnel : OrderItemType.FunTunnel);
@@ -46,16 +68,16 @@ public class TunnelItemForm : SchedulableOrderItemForm
 		return new OrderItemCardRenderObject
 		(
 			Contact: Contact,
-			Product: ValueInfoForm.ProductID.Value, 
-			BackgroundColor: color, 
-			Header: header,
-			OnClick: null, 
-			Description: null, 
-			Price: ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), 
-			MaximumAltitude: null, 
+			ProductID: ValueInfoForm.ProductID.Value, 
+			Color: color, 
+			PaymentString: header,
+			LocationText: null, Code: TunnelOrderItem.Code?.Code, DepositAmountNeeded: null, Expiry: default, Redemption: default, RenderAdditionalContent: null, Comment: Text.Value,
+			DiscountString: null, 
+			Amount: ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), 
+			Altitude: null, 
 			CurrentDateTime: CurrentDateTime,
-			DateAndTime: DateAndTime,
-			DateAndTimeChanged: DateAndTimeChanged
+			Appointment: DateAndTime,
+			AppointmentRescheduled: DateAndTimeChanged
 		);
 	}
 
