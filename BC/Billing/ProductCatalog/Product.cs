@@ -121,7 +121,10 @@ namespace BC.Products
 		: TrainingJumpProduct(JumpPrices, ReducedPrice, ProductIdentity, DepositAmount, Restrictions);
 
 	/// <summary>A block of <see cref="Quantity"/> jump tickets, priced by altitude, with premiums.</summary>
-	public abstract record BlockTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : Product;
+	/// <summary>A product that gives the buyer jump tickets of the manifest (blocks of jumps, observer rides).</summary>
+	public abstract record TicketProduct : Product;
+
+	public abstract record BlockTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct;
 
 	public record SportJumpProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity, string ProductIdentity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
@@ -137,7 +140,7 @@ namespace BC.Products
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
 
 	/// <summary>A seat for an observer riding along, of a configured observer type.</summary>
-	public record ObserverProduct(string ObserverType, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : Product;
+	public record ObserverProduct(string ObserverType, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct;
 
 	/// <summary>A product sold at one fixed price.</summary>
 	public abstract record FixedPriceProduct(ProductPrice Price) : Product;

@@ -8,7 +8,6 @@ using BC.OrderItems;
 using BC.Person;
 using BC.Products;
 using BC.Webshop.Config;
-using BC.Webshop.Style.Components;
 using ACL.ES;
 using static ACL.MUI.DOM;
 using ACL.MUI.Form;
@@ -93,7 +92,7 @@ public class BlockTicketOrderItemForm : ValueOrderItemForm, ITicketItemForm
         if (Premium.Value is not { } premiumPrice || AltitudePrice.Value is not { } altitudePrice)
             return SportJumpOrderItem.Default;
 
-        var valueInf = PriceHelper.GetValue(Quantity.Value, altitudePrice, premiumPrice, null, out var q);
+        var valueInf = Manifest.PriceHelper.GetValue(Quantity.Value, altitudePrice, premiumPrice, null, out var q);
         var product = Projection<ProductCatalogProjection>.Instance[ValueInfoForm.ProductID.Value!];
         var title = product?.Product.ProductInfo?.Title;
         var dropzoneProductService = product?.Product as BlockTicketProduct;
