@@ -31,6 +31,9 @@ namespace BC.Location
 
 		public IEnumerable<SlotEntry> PlannedTimeSlots => (Info?.Slots ?? []).OrderBy(s => s.StartTime).Select(CreateSlotEntry).ToArray();
 
+		/// <summary>The planned slot that starts at <paramref name="time"/>, if there is one.</summary>
+		public SlotEntry? this[TimeOnly time] => PlannedTimeSlots.FirstOrDefault(s => s.StartTime == time);
+
 		public IEnumerable<ScheduledOrderItemEntry> ScheduledOrderItems
 			=> LocationProjection.Instance.GetScheduledOrderItems(LocationID, Date).Where(s => s.IsScheduled && OrderProjection.Instance[s.Info.OrderItemID] is { IsCanceled: false });
 

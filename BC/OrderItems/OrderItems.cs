@@ -83,7 +83,7 @@ namespace BC.OrderItems
 	/// <summary>A tandem jump booked as a ticket for a day.</summary>
 	public record TandemTicketOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, CodeInfo TicketCode, DateOnly Expiry, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo,
-		AggregateID<Product> MultipleJumpProductID, RestrictionInfo RestrictionInfo)
+		AggregateID<Product> MultipleJumpProductID = default, RestrictionInfo RestrictionInfo = null)
 		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IExpirable
 	{
 		public static TandemTicketOrderItem Default(TandemInfo tandemInfo)
@@ -100,7 +100,7 @@ namespace BC.OrderItems
 	/// <summary>A tandem jump sold as a voucher, redeemed later.</summary>
 	public record TandemVoucherOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, VoucherInfo VoucherInfo, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo,
-		AggregateID<Product> MultipleJumpProductID, RestrictionInfo RestrictionInfo)
+		AggregateID<Product> MultipleJumpProductID = default, RestrictionInfo RestrictionInfo = null)
 		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IServiceVoucherOrderItem
 	{
 		public static TandemVoucherOrderItem Default(TandemInfo tandemInfo)
@@ -139,14 +139,16 @@ namespace BC.OrderItems
 		}
 	}
 
+	/// <summary>An order item of training levels, as the shop lists them one by one.</summary>
 	public interface ITrainingLevelOrderItem
 	{
-		TrainingLevelOrderItemPart[] Levels { get; }
+		IReadOnlyList<TrainingLevelOrderItemPart> Levels { get; }
 	}
 
 	/// <summary>An AFF course, booked as a ticket (with a student) or sold as a voucher.</summary>
 	public interface IAffOrderItem : ITrainingLevelOrderItem, IValueOrderItem, INeedDeposit, IExpirable
 	{
+		new TrainingLevelOrderItemPart[] Levels { get; }
 		CodeInfo Code { get; }
 	}
 
@@ -156,6 +158,7 @@ namespace BC.OrderItems
 		AggregateID<BC.Person.Person> PersonID, string Comment, CodeInfo Code, DateOnly Expiry)
 		: PersonTicketOrderItem(OrderItemID, Text, ProductID, ValueInfo, QuantityInfo, PersonID, Comment), ITrainingLevelOrderItem, ICodeOrderItem, INeedDeposit, IExpirable
 	{
+		IReadOnlyList<TrainingLevelOrderItemPart> ITrainingLevelOrderItem.Levels => Levels;
 		public abstract OrderItem WithCode(CodeInfo code);
 	}
 
@@ -182,6 +185,7 @@ namespace BC.OrderItems
 		: OrderItem(OrderItemID, Text, ProductID), IAffOrderItem, ICodeOrderItem, IServiceVoucherOrderItem
 	{
 		public static AffVoucherOrderItem Default() => new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, 0, [], VoucherInfo.Default);
+		IReadOnlyList<TrainingLevelOrderItemPart> ITrainingLevelOrderItem.Levels => Levels;
 		public CodeInfo Code => VoucherInfo?.Code ?? CodeInfo.Default;
 		public DateOnly Expiry => VoucherInfo?.Expiry ?? default;
 		public OrderItem WithCode(CodeInfo code) => this with { VoucherInfo = (VoucherInfo ?? VoucherInfo.Default) with { Code = code } };

@@ -56,7 +56,7 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         PackageSelection =
             new PackageSelection(Projection<PackageGroupProjection>.Instance.WebshopDefault(GetProductID())
                 .PackageGroupID);
-        UseDepositIfAvailable = useDepositIfAvailable || GetArg("deposit") != null;
+        UseDepositIfAvailable = useDepositIfAvailable || BaseBooking.GetArg("deposit") != null;
         Config = Projection<ConfigProjection>.Instance.UiFrontendConfig.Ticket;
         RegisterForms(new Form[] {this.PackageSelection});
     }
@@ -135,13 +135,13 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
 
     protected TandemInfo TandemInfo =>
         new TandemInfo(
-            PackageSelection.GetNewInfo(),
+            PackageSelection.GetNewInfo(null),
             Altitude,
             Projection<ProductCatalogProjection>.Instance[GetProductID()].GetTandemLevel());
 
     public override AggregateID<Product> GetProductID() {
         if (ProductID != default) return ProductID;
-        var productType = GetArg("product");
+        var productType = BaseBooking.GetArg("product");
         AggregateID<Product> productID = Projection<LocationProjection>.Instance[LocationID]?
                    .Info.FirstValidTandemProductID(DateTime.Date, VoucherType, Time, preferredProductType: productType) ?? default;
         if (productID == default)
@@ -158,23 +158,23 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         ContactInfo? contactInfo = ContactInfo.FromLimitedInfo(FirstName.Value, LastName.Value, null,
             null, Session.Instance.Language);
 
-        DateOnly? paymentDueDate = OrderItemForm.GetDueDate(Date, DateOnly.MinValue, false);
+        DateOnly paymentDueDate = OrderItemForm.GetDueDate(Date, DateOnly.MinValue, false);
         decimal depositAmount = !(UseDepositIfAvailable && Product is { } product) ? 0m : product.DepositAmount;
         LocalizableString title = Projection<ProductCatalogProjection>.Instance[productID]?.Product.ProductInfo?.Title ?? Title;
         BaseTandemOrderItem result = VoucherType switch {
             VoucherType.Code => new TandemVoucherOrderItem(
-                outerID: OrderItemID,
-                outerDisplayName: title,
-                outerProductID: productID,
-                outerValueInfo: ValueInfo.Default,
-                outerMessageInfo: new VoucherInfo(CodeInfo.Default,
+                OrderItemID,
+                title,
+                productID,
+                ValueInfo.Default,
+                new VoucherInfo(CodeInfo.Default,
                     ExpirationDateHelper.GetNewExpiry(VoucherType, productID), new DateOnly(),
                     contactInfo, VoucherMessage.Value) {},
-                outerContactInfo: contactInfo,
-                outerDepositAmount: depositAmount,
-                outerTandemInfo: TandemInfo,
-                outerChosenProductID: default,
-                outerRestrictionInfo: Product?.Restrictions.ToInfo())
+                contactInfo,
+                depositAmount,
+                TandemInfo,
+                default,
+                Product?.Restrictions.ToInfo())
             {
                 PointOfSaleForLastChange = PointOfSale.FrontendWebshop,
                 PaymentDueDate = paymentDueDate
@@ -209,22 +209,22 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         ContactInfo contactInfo = ContactInfo.FromLimitedInfo(FirstName.Value, LastName.Value, null,
             null, Session.Instance.Language);
 
-        DateOnly? paymentDueDate = OrderItemForm.GetDueDate(Date, DateOnly.MinValue, false);
+        DateOnly paymentDueDate = OrderItemForm.GetDueDate(Date, DateOnly.MinValue, false);
 
         BaseTandemOrderItem result = VoucherType switch {
             VoucherType.Code => new TandemVoucherOrderItem(
-                outerID: OrderItemID,
-                outerDisplayName: multipleJumps.ProductInfo?.Title ?? Title,
-                outerProductID: productID,
-                outerValueInfo: ValueInfo.Default,
-                outerMessageInfo: new VoucherInfo(CodeInfo.Default,
+                OrderItemID,
+                multipleJumps.ProductInfo?.Title ?? Title,
+                productID,
+                ValueInfo.Default,
+                new VoucherInfo(CodeInfo.Default,
                     expiration, new DateOnly(),
                     contactInfo, VoucherMessage.Value) { },
-                outerContactInfo: contactInfo,
-                outerDepositAmount: decimal.Zero,
-                outerTandemInfo: TandemInfo,
-                outerChosenProductID: multipleJumpsProductID,
-                outerRestrictionInfo: multipleJumpsRestrictions.ToInfo())
+                contactInfo,
+                decimal.Zero,
+                TandemInfo,
+                multipleJumpsProductID,
+                multipleJumpsRestrictions.ToInfo())
             {
                 PointOfSaleForLastChange = PointOfSale.FrontendWebshop,
                 PaymentDueDate = paymentDueDate

@@ -31,7 +31,7 @@ class SelfschedulingModule : Form
 
         Contact = ContactForm.FrontendContact(() => selfSchedulingType != SelfSchedulingType.VoucherRedemption);
         if (Projection<OrderProjection>.Instance[orderItemID]?.OrderItem is TandemVoucherOrderItem { Contact: { } contact })
-            Contact.SetNewValues(contact);
+            Contact.SetNewValues(contact, null);
 
         RegisterForms([OrderItems, Contact]);
     }

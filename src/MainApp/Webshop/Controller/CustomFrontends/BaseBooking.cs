@@ -14,6 +14,7 @@ using static MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
 using Newtonsoft.Json;
 using static MainApp.Webshop.Controller.CustomFrontends.SelfScheduling.ScheduleForm;
 using ACL.UI.React;
+using ACL.UI.Manager;
 using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Course;
@@ -21,6 +22,7 @@ using BC.Products;
 using BC.Location;
 using BC.Billing.Order;
 using BC.Billing.Payment;
+using BC.Billing.Invoice;
 using BC.Billing.ProductCatalog;
 using BC.OrderItems;
 using BC.Person;
@@ -66,7 +68,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 
 		public record UITimeSlot(DateOnly Date, TimeOnly Time, ShopType Type, Func<IEnumerable<CartItemBase>> Selections, Func<int, int> AvailableSpacePerQuantityOrSeconds, Func<LocalDateTime, CartItemBase> NewSelection, Style CustomText, SlotEntry? Slot = null)
 		{
-			internal static Style CustomerSpecificChildStyle = Application<Webshop.Application>.Instance.Customer == Customers.TakeOff ? MainApp.Webshop.Controller.CustomFrontends.CartStyles.TakeOffQuantity : MainApp.Webshop.Controller.CustomFrontends.CartStyles.QuantitySingleSlot;
+			internal static Style CustomerSpecificChildStyle = Application<MainApp.Application>.Instance.Customer == Customers.TakeOff ? MainApp.Webshop.Controller.CustomFrontends.CartStyles.TakeOffQuantity : MainApp.Webshop.Controller.CustomFrontends.CartStyles.QuantitySingleSlot;
 			public LocalDateTime DateTime { get; } = new(Date, Time);
 			public bool HasSpace => AvailableSpace() > 0;
 
@@ -205,7 +207,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			if(!SelectedLocation.Value.HasValidTandemProducts(Time.Today, TicketType)) return null;
 
 			Style? hideHover = hideQuantityHover ? MainApp.Webshop.Controller.CustomFrontends.CartStyles.NoHover : null;
-			InternationalString title = Application<Webshop.Application>.Instance.Customer == Customers.TakeOff ? Translation.SelectQuantityTakeOff : Translation.SelectQuantity;
+			InternationalString title = Application<MainApp.Application>.Instance.Customer == Customers.TakeOff ? Translation.SelectQuantityTakeOff : Translation.SelectQuantity;
 			int maxQuantity = Projection<ConfigProjection>.Instance.UiFrontendConfig.MiscellaneousSettings.MaximumTicketQuantity;
 			LocalizableString headline = Projection<ConfigProjection>.Instance.UiFrontendConfig.Headlines.Quantity;
 			return DOM.Col(
@@ -330,7 +332,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			var airfields = GetLimitedLocations().ToArray();
 			if(airfields.Length == 1) Locations.EnableAndDeselectOthers(airfields.Select(entry => entry.LocationID));
 
-			if(Application<Webshop.Application>.Instance.Customer == Customers.AlvaTro)
+			if(Application<MainApp.Application>.Instance.Customer == Customers.AlvaTro)
 			{
 				IArguments embedArgs = Session.Instance.StartupInfo.AppContainerArguments;
 				IArguments args = Session.Instance.StartupInfo.Arguments;
@@ -402,9 +404,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 				return DOM.H4(
 					Projection<ConfigProjection>.Instance.FrontEndTextConfig.TextTemplates[FrontEndTextType.AppointmentQuantityMax]?.Text,
 					MainApp.Webshop.Controller.CustomFrontends.CartStyles.NoSpaceInSlot);
-			CalendarComponent.CalendarPartRenderer? calendarRenderer = Application<Webshop.Application>.Instance.Customer switch
+			CalendarComponent.CalendarPartRenderer? calendarRenderer = Application<MainApp.Application>.Instance.Customer switch
 			{
-				Customers.AlvaTro => new AlvaTro.EvtaroCalendarPartRenderer(),
+				Customers.AlvaTro => new TandemSkyDive.EvtaroCalendarPartRenderer(),
 				Customers.TakeOff  => new TakeOff.TakeOffBooking.TakeOffCalendarPartRenderer(),
 				_                  => null
 			};
@@ -519,7 +521,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 		private static VNode RenderStartPaymentButton(AggregateID<Order> orderID, EnginePaymentHandlingType type, ContactInfo contact, decimal amount, Style? customButtonStyle = null, string? title = null)
 		{
 			decimal deposit = default;
-			if(Application<Webshop.Application>.Instance.Customer == Customers.Telmerio)
+			if(Application<MainApp.Application>.Instance.Customer == Customers.Telmerio)
 			{
 				var items = Projection<OrderProjection>.Instance[orderID]?.OrderItems.Select(entry => entry.OrderItem) ?? [];
 				deposit = items.Sum(item => (item as BaseTandemOrderItem)?.NeededDepositAmount ?? 0);
@@ -551,7 +553,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			if(!Tickets.Any() || !ShowCustomerRender) return null;
 			var continueShoppingText = TicketType == VoucherType.Ticket ? Translation.ContinueShopping : Translation.AddAnotherVoucher;
 			return DOM.Fragment(
-				Application<Webshop.Application>.Instance.Customer == Customers.TakeOff ? null : DOM.Text(continueShoppingText,
+				Application<MainApp.Application>.Instance.Customer == Customers.TakeOff ? null : DOM.Text(continueShoppingText,
 							CartStyles.ContinueShoppingButton,
 							() =>
 							{

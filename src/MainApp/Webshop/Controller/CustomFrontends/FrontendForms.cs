@@ -32,7 +32,8 @@ using static ACL.MUI.Tools;
 using static BC.Webshop.Translation;
 using static BC.Billing.Payment.PaymentProjection;
 using static ACL.NUI.Styles;
-using static MainApp.Webshop.Controller.CustomFrontends.Styles;
+using static MainApp.Styles;
+using Time = ACL.Sys.Time;
 using static MainApp.Webshop.Controller.CustomFrontends.CartStyles;
 
 namespace MainApp.Webshop.Controller.CustomFrontends;
@@ -52,7 +53,7 @@ public class FrontendForms
 
         yield return Div(Line);
         var totalAmount = item.NeededDepositAmount + serviceFeeAmount;
-        yield return RenderAmount(T.Total, totalAmount, Bold);
+        yield return RenderAmount(T.Total, totalAmount, CartStyles.Bold);
     }
 
     public static VNode? RenderCollection<T>(IEnumerable<T>? collection, bool show, Func<T, string?> getName, Action<T> setValue, Func<T, bool> isSelected, string title)
@@ -130,7 +131,7 @@ public class FrontendForms
         var amount = conf.UseNetPrices
             ? value.Amount.GrossAmount - totalVatAmount
             : value.Amount.GrossAmount;
-        yield return RenderAmount(T.SubTotal, amount, Bold & TextBase);
+        yield return RenderAmount(T.SubTotal, amount, CartStyles.Bold & TextBase);
 
         decimal GetAmount(PriceInfo priceInfo) => conf.UseNetPrices ? priceInfo.NetAmount : priceInfo.GrossAmount;
     }
@@ -358,7 +359,7 @@ public class FrontendForms
             {
                 return Row(
                     ItemsBaseline & P1 & PX2 & MB1 & Rounded & BgPrimaryMuted,
-                    Text(MoneyVoucher, MRAuto),
+                    Text(Translation.MoneyVoucher, MRAuto),
                     Text(VoucherPaymentEntry.RemainingValue.ToCurrencyString()),
                     IconButton(IconButtonType.Remove, onClick: remove));
             }
@@ -739,6 +740,8 @@ public class FrontendForms
     {
         public EditField<EnginePaymentHandlingType> PaymentHandling { get; }
         private readonly EnginePaymentHandlingType[] AllowedPaymentMethods;
+
+        public PaymentSelectionForm() : this(ES.Projection<ConfigProjection>.Instance.PaymentConfig.GetEnabledEnginePaymentHandlingTypes()) { }
 
         public PaymentSelectionForm(EnginePaymentHandlingType[] allowedPaymentMethods) : base(hideErrors: false)
         {

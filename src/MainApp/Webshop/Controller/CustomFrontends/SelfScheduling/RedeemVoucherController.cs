@@ -43,7 +43,7 @@ public class RedeemVoucherController : BaseSelfSchedulingFrontend
 		=> Projection<ConfigProjection>.Instance.FrontEndTextConfig[FrontEndTextType.RedeemVoucherThankYou];
 
 	protected override VNode AdditionalRender()
-		=> SelfSchedulingController?.Render(onFinish: () => ShowThankYouMessage.Value = true);
+		=> SelfSchedulingController?.Render(additionalOnReset: () => ShowThankYouMessage.Value = true);
 
 	private void Apply()
 	{

@@ -7,6 +7,7 @@ using ACL.MUI.Form;
 using ACL.NUI;
 using ACL.Sys;
 using ACL.UI.React;
+using ACL.UI.Manager;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment;
@@ -17,7 +18,7 @@ using BC.Webshop.Course;
 using static BC.Webshop.Course.CourseProjection;
 using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using static MainApp.Webshop.Controller.CustomFrontends.TakeOff.TakeOffBooking;
-using Styles = MainApp.Webshop.Controller.CustomFrontends.SelfScheduling.ScheduleForm.Styles;
+using Styles = ACL.NUI.Styles;
 using BC.Webshop.Config;
 using BC.OrderItems;
 using BC.Billing.Invoice;
@@ -134,7 +135,7 @@ public class TicketFrontend : Form
 
         CalendarPartRenderer? courtFrontendCalendarPartRenderer = Application<Application>.Instance.Customer switch
         {
-            Customers.AlvaTro => new EvtaroCalendarPartRenderer(),
+            Customers.AlvaTro => new TandemSkyDive.EvtaroCalendarPartRenderer(),
             Customers.TakeOff => new TakeOffCalendarPartRenderer(),
             _ => null
         };
@@ -142,7 +143,7 @@ public class TicketFrontend : Form
         var firstDate = BaseBooking.GetFirstDateWithSlots(
             appointmentCartItem.EntryIsSelectable(quantity),
             Time.Today,
-            numberOfMonths: 36);
+            maxMonths: 36);
 
         var headline = Projection<ConfigProjection>.Instance.UiFrontendConfig.Headlines.AppointmentDate;
         return Div(CartStyles.CalendarWrapper & MarkerStyle,

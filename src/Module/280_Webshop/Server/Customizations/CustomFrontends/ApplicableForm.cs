@@ -38,6 +38,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
         public ShippingMethod ShippingMethodType => ShippingMethodField.Value;
         public abstract FrontendForms.PriceAdjustingItemsForm PriceAdjustingItemsForm { get; }
 
+        protected ApplicableForm(BaseBooking.ShopType type) : base(hideErrors: false) => Type = type;
+
         public abstract void Refresh();
         public virtual void ClearCart()
         {

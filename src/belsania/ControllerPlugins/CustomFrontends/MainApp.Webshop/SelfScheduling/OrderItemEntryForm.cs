@@ -241,17 +241,17 @@ abstract class ValidTandemOrderItemForm : BaseTandemOrderItemForm
         return
         (
             new TandemTicketOrderItem(
-                orderItemID: orderItemID,
-                text: Title,
-                productID: Tandem.ProductID,
-                valueInfo: newValueInfo,
-                codeInfo: CodeInfo.Default,
-                expiry: BC.Webshop.Helpers.ExpirationDateHelper.GetNewExpiry(VoucherType.Ticket, Tandem.ProductID, Tandem.GetExpiry()),
-                contact: contactInfo,
-                paymentDueDate: 0,
-                tandemInfo: GetTandemInfo(),
-                multipleJumpProductID: Tandem.MultipleJumpProductID,
-                restrictionInfo: Tandem.RestrictionInfo
+                orderItemID,
+                Title,
+                Tandem.ProductID,
+                newValueInfo,
+                CodeInfo.Default,
+                BC.Webshop.Helpers.ExpirationDateHelper.GetNewExpiry(VoucherType.Ticket, Tandem.ProductID, Tandem.GetExpiry()),
+                contactInfo,
+                0,
+                GetTandemInfo(),
+                Tandem.MultipleJumpProductID,
+                Tandem.RestrictionInfo
             ),
             this
         );

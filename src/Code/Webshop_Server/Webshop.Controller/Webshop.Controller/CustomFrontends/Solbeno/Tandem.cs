@@ -51,7 +51,7 @@ public class Tandem : CartItemBase
 		if (product == null)
 			return IsVoucher ? BC.Webshop.Translation.TandemVoucher : BC.Webshop.Translation.Tandem;
 		
-		return product.Product.ProductInfo?.Title ?? (IsVoucher ? BC.Webshop.Translation.TandemVoucher : BC.Webshop.Translation.Tandem);
+		return (string)product.Product.ProductInfo?.Title ?? (IsVoucher ? BC.Webshop.Translation.TandemVoucher : BC.Webshop.Translation.Tandem);
 	}
 
 	public override VNode Render(Action<CartItemBase> removeCartItem, int index = 0,

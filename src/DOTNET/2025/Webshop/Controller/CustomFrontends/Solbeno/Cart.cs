@@ -102,8 +102,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends.Solbeno
             var amounts =
                 this.CartItems.SelectMany(ticket => ticket.GetOrderItems().Select(BaseBooking.GetAmountAndDeposit))
                     .WhereNotNull();
-            var total = amounts.Sum(tuple => tuple.TotalAmount);
-            if (UseDeposit) total = amounts.Sum(tuple => tuple.Deposit > 0 ? tuple.Deposit : tuple.TotalAmount);
+            var total = amounts.Sum(tuple => tuple.grossAmount);
+            if (UseDeposit) total = amounts.Sum(tuple => tuple.deposit > 0 ? tuple.deposit : tuple.grossAmount);
             return total;
         }
 

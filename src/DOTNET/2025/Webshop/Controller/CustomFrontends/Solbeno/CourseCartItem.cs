@@ -49,7 +49,7 @@ public class CourseCartItem : CartItemBase
             levels,
            this.GetPersonID(),
            null,
-            code: CodeInfo.Default);
+            Code: CodeInfo.Default);
     }
 
     public override VNode Render(System.Action<CartItemBase> removeCartItem, int index = 0, Func<OrderItem> getOrderItem = null)

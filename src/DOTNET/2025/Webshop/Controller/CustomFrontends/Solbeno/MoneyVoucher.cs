@@ -22,6 +22,8 @@ public class MoneyVoucher : CartItemBase
     public override bool HasErrors => false;
     private decimal Amount;
 
+    public MoneyVoucher(decimal amount) : base(new FrontendForms.PriceAdjustingItemsForm(), ACL.ES.Projection<BC.Webshop.Config.ConfigProjection>.Instance.UiFrontendConfig.MoneyVoucher) => Amount = amount;
+
     public override OrderItem GetOrderItem() => new MoneyVoucherOrderItem(AggregateID<OrderItem>.Create(),
        BC.Webshop.Translation.MoneyVoucher.ToLocalizableString(), default, VoucherInfo.Default,
         this.Amount);

@@ -121,7 +121,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 
             CalendarComponent.CalendarPartRenderer? partRenderer = Application<Application>.Instance.Customer switch
             {
-                Customers.AlvaTro => new AlvaTro.EvtaroCalendarPartRenderer(),
+                Customers.AlvaTro => new TandemSkyDive.EvtaroCalendarPartRenderer(),
                 _ => null,
             };
 
@@ -172,7 +172,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
         {
             return DOM.Row(
                 CartStyles.ScheduleFormButtons,
-                DOM.Button(Translation.SelectDate, DOM.ButtonType.Primary, action: () =>
+                DOM.Button(Translation.SelectDate, DOM.ButtonType.Primary, onClick: () =>
                 {
                     foreach (ValidTandemOrderItemForm form in state.Selection)
                     {
