@@ -129,6 +129,12 @@ namespace BC.OrderItems
 				.Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice() * p.Quantity)).ToArray(),
 				manualPrice, modifications, out value);
 
+		/// <summary>All levels of <paramref name="product"/>, each at its price read as <paramref name="priceDefinition"/> says, or all at
+		/// <paramref name="manualPrice"/> if one is given, with <paramref name="modifications"/>; their value in <paramref name="value"/>.</summary>
+		public static TrainingLevelOrderItemPart[] GetLevels(TrainingJumpProduct product, PriceDefinitionOverride priceDefinition, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value)
+			=> GetLevels((product.JumpPrices ?? []).Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice(priceDefinition) * p.Quantity)).ToArray(),
+				manualPrice, modifications, out value);
+
 		/// <summary>The value of <paramref name="levels"/>: their prices, or <paramref name="manualPrice"/>, with <paramref name="modifications"/>.</summary>
 		public static TrainingLevelOrderItemPart[] GetLevels(TrainingLevelOrderItemPart[] levels, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value)
 		{

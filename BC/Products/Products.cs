@@ -42,7 +42,7 @@ namespace BC.Products
 	}
 
 	/// <summary>The price of a jump from <see cref="Altitude"/>.</summary>
-	public record AltitudePrice(Altitude Altitude, ProductPrice Price);
+	public readonly record struct AltitudePrice(Altitude Altitude, ProductPrice Price);
 
 	/// <summary>Which expiration dates a voucher and a ticket of the product get (none: the defaults).</summary>
 	public record ExpirationDates(AggregateID<ExpirationDate> VoucherExpiration, AggregateID<ExpirationDate> TicketExpiration)

@@ -11,6 +11,12 @@ using BC.Products;
 
 namespace BC.Billing.Order
 {
+	/// <summary>Where an order was placed: the shop's booking pages (the default) or the ticket front end.</summary>
+	public enum OrderSource { Shop, Tickets }
+
+	/// <summary>Whether the items of an order are taken from a stock (e.g. the places of an event), or not at all (the default).</summary>
+	public enum StockOperationHandlingType { None, Stock }
+
 	public partial class OrderProjection
 	{
 		/// <summary>The order item with the voucher or ticket code <paramref name="code"/> among those that <paramref name="isWanted"/> accepts.</summary>

@@ -123,8 +123,9 @@ namespace BC.Billing.Order
 			Check(c.OrderItems.Select(i => i.OrderItemID).Distinct().Count() == c.OrderItems.Length, Tr.OrderItemExists);
 			foreach (var item in c.OrderItems) Validate(item);
 			Check(Enum.IsDefined(c.PaymentMethod), Tr.OrderPaymentMethodUnknown);
+			Check(Enum.IsDefined(c.Source) && Enum.IsDefined(c.StockHandling), Tr.OrderSourceUnknown);
 			var items = c.OrderItems.Select(i => GiveCode(i, c.VoucherCodeProvider)).ToArray();
-			yield return new OrderSubmitted(c.ID, c.Info, items) { PaymentMethod = c.PaymentMethod };
+			yield return new OrderSubmitted(c.ID, c.Info, items) { PaymentMethod = c.PaymentMethod, Source = c.Source, StockHandling = c.StockHandling };
 		}
 
 		IEnumerable<IAggregateMessage> Handle(ChangeOrderInfo c)
@@ -270,6 +271,17 @@ namespace BC.Billing.Order.Command
 			: this(ID, Info, OrderItems, 0, VoucherCodeProvider) => this.PaymentMethod = PaymentMethod;
 
 		public OrderPaymentMethod PaymentMethod { get; init; }
+
+		/// <summary>An order placed from <paramref name="Source"/> (e.g. the ticket front end).</summary>
+		public SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, OrderSource Source, VoucherCodeProvider VoucherCodeProvider)
+			: this(ID, Info, OrderItems, 0, VoucherCodeProvider) => this.Source = Source;
+
+		/// <summary>An order whose items are handled as <paramref name="StockHandling"/> says (e.g. taken from the stock of an event's places).</summary>
+		public SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, StockOperationHandlingType StockHandling, VoucherCodeProvider VoucherCodeProvider)
+			: this(ID, Info, OrderItems, 0, VoucherCodeProvider) => this.StockHandling = StockHandling;
+
+		public OrderSource Source { get; init; }
+		public StockOperationHandlingType StockHandling { get; init; }
 	}
 	public record ChangeOrderInfo(AggregateID<Order> ID, OrderInfo Info) : AggregateCommand<Order>(ID);
 	public record AddOrderItem(AggregateID<Order> ID, OrderItem OrderItem, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
@@ -293,6 +305,8 @@ namespace BC.Billing.Order.Event
 	public record OrderSubmitted(AggregateID<Order> ID, OrderInfo Order, OrderItem[] OrderItems) : AggregateEvent<Order>(ID)
 	{
 		public OrderPaymentMethod PaymentMethod { get; init; }
+		public OrderSource Source { get; init; }
+		public StockOperationHandlingType StockHandling { get; init; }
 	}
 	public record OrderInfoChanged(AggregateID<Order> ID, OrderInfo Order) : AggregateEvent<Order>(ID);
 	public record OrderItemAdded(AggregateID<Order> ID, OrderItem OrderItem) : AggregateEvent<Order>(ID);

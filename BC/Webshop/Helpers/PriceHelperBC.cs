@@ -21,8 +21,8 @@ namespace BC.Webshop
 		/// <summary>The price of a jump of <paramref name="jump"/> from <paramref name="altitude"/>; false (and zero) if the product has no price for it.</summary>
 		public static bool TryGetJumpPrice(JumpProductInfo jump, Altitude altitude, out PriceInfo price)
 		{
-			var altitudePrice = jump?.Altitudes.EmptyIfNull().FirstOrDefault(a => a?.Price != null && a.Altitude.CompareTo(altitude) == 0);
-			price = altitudePrice == null ? PriceInfo.Zero : altitudePrice.Price.GetCurrentPrice();
+			var altitudePrice = jump?.Altitudes.EmptyIfNull().Where(a => a.Price != null && a.Altitude.CompareTo(altitude) == 0).Select(a => (AltitudePrice?)a).FirstOrDefault();
+			price = altitudePrice?.Price.GetCurrentPrice() ?? PriceInfo.Zero;
 			return altitudePrice != null;
 		}
 

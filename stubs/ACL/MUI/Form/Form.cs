@@ -60,6 +60,14 @@ public abstract class Form : FormTexts, IFormPart
 	/// <summary>Whether the form was opened to edit an existing entry.</summary>
 	protected bool EditMode { get; }
 
+	EventHandler? ChangedHandlers;
+	/// <summary>Raised whenever a field of the form takes a new value.</summary>
+	public event EventHandler? Changed
+	{
+		add { ChangedHandlers += value; foreach (var _ in Parts) { } }
+		remove => ChangedHandlers -= value;
+	}
+
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
@@ -83,6 +91,7 @@ public abstract class Form : FormTexts, IFormPart
 		if (p is BaseEditField f && Hooked.Add(f))
 		{
 			if (OnChange != null) f.Changed += OnChange;
+			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (SendFeedbackEvery) f.ShowFeedback = true;
 		}
 		return p;
@@ -122,7 +131,7 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
 	bool Modified;
-	public event EventHandler? Changed;
+	public new event EventHandler? Changed;
 
 	public FormList(Func<IEnumerable<T>?> getItems)
 	{
