@@ -129,10 +129,10 @@ namespace BC.OrderItems
 				.Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice() * p.Quantity)).ToArray(),
 				manualPrice, modifications, out value);
 
-		/// <summary>All levels of <paramref name="product"/>, each at its price read as <paramref name="priceDefinition"/> says, or all at
-		/// <paramref name="manualPrice"/> if one is given, with <paramref name="modifications"/>; their value in <paramref name="value"/>.</summary>
-		public static TrainingLevelOrderItemPart[] GetLevels(TrainingJumpProduct product, PriceDefinitionOverride priceDefinition, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value)
-			=> GetLevels((product.JumpPrices ?? []).Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice(priceDefinition) * p.Quantity)).ToArray(),
+		/// <summary>The levels of <paramref name="product"/> from <paramref name="firstLevel"/> on, each at its price read as <paramref name="priceDefinition"/> says,
+		/// or all at <paramref name="manualPrice"/> if one is given, with <paramref name="modifications"/>; their value in <paramref name="value"/>.</summary>
+		public static TrainingLevelOrderItemPart[] GetLevels(TrainingJumpProduct product, PriceDefinitionOverride priceDefinition, PriceInfo? manualPrice, AlterationItem[] modifications, out IValueInfo value, int firstLevel = 0)
+			=> GetLevels((product.JumpPrices ?? []).Skip(firstLevel).Select(p => new TrainingLevelOrderItemPart(p.Quantity, p.FullName, p.TrainingLevelType, p.Price.GetCurrentPrice(priceDefinition) * p.Quantity)).ToArray(),
 				manualPrice, modifications, out value);
 
 		/// <summary>The value of <paramref name="levels"/>: their prices, or <paramref name="manualPrice"/>, with <paramref name="modifications"/>.</summary>
