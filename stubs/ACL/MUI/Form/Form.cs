@@ -69,6 +69,14 @@ public abstract class Form : FormTexts, IFormPart
 	}
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
+
+	EventHandler? ChangedHandlers;
+	/// <summary>Raised whenever a field of the form (a member or a registered one) takes a new value.</summary>
+	public event EventHandler? Changed
+	{
+		add { ChangedHandlers += value; foreach (var _ in Parts) { } }
+		remove => ChangedHandlers -= value;
+	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
@@ -90,6 +98,7 @@ public abstract class Form : FormTexts, IFormPart
 	{
 		if (p is BaseEditField f && Hooked.Add(f))
 		{
+			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (OnChange != null) f.Changed += OnChange;
 			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (SendFeedbackEvery) f.ShowFeedback = true;
