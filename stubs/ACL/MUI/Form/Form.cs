@@ -60,14 +60,6 @@ public abstract class Form : FormTexts, IFormPart
 	/// <summary>Whether the form was opened to edit an existing entry.</summary>
 	protected bool EditMode { get; }
 
-	EventHandler? ChangedHandlers;
-	/// <summary>Raised whenever a field of the form takes a new value.</summary>
-	public event EventHandler? Changed
-	{
-		add { ChangedHandlers += value; foreach (var _ in Parts) { } }
-		remove => ChangedHandlers -= value;
-	}
-
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 
 	EventHandler? ChangedHandlers;
@@ -100,7 +92,6 @@ public abstract class Form : FormTexts, IFormPart
 		{
 			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (OnChange != null) f.Changed += OnChange;
-			f.Changed += () => ChangedHandlers?.Invoke(this, EventArgs.Empty);
 			if (SendFeedbackEvery) f.ShowFeedback = true;
 		}
 		return p;
