@@ -179,7 +179,7 @@ public class SportJumpCartItem : BlockTicketCartItem<SportJumpProduct>
         if (Product == null || AltitudePrice.Value == null || PremiumPrice.Value == null ||
             Product?.Product is not SportJumpProduct sportJumpProduct)
             return null;
-        IValueInfo value = PriceHelper.GetValue(Quantity.Value, AltitudePrice.Value.Value, PremiumPrice.Value.Value, null, out var quantity);
+        IValueInfo value = Manifest.PriceHelper.GetValue(Quantity.Value, AltitudePrice.Value.Value, PremiumPrice.Value.Value, null, out var quantity);
         return new SportJumpOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product?.ProductID ?? default(AggregateID<BC.Billing.ProductCatalog.Product>), value, quantity, AltitudePrice.Value.Value.Altitude,
                                       null, personID, sportJumpProduct.Quantity);
     }
@@ -197,7 +197,7 @@ public class SpecialtyJumpCartItem : BlockTicketCartItem<SpecialtyJumpProduct>
         if (Product == null || AltitudePrice.Value == null || PremiumPrice.Value == null ||
             Product?.Product is not SpecialtyJumpProduct specialtyJump)
             return null;
-        IValueInfo value = PriceHelper.GetValue(Quantity.Value, AltitudePrice.Value.Value, PremiumPrice.Value.Value, null, out var quantity);
+        IValueInfo value = Manifest.PriceHelper.GetValue(Quantity.Value, AltitudePrice.Value.Value, PremiumPrice.Value.Value, null, out var quantity);
         return new SpecialJumpOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product?.ProductID ?? default(AggregateID<BC.Billing.ProductCatalog.Product>), value, quantity, specialtyJump.SpecialtyJump, AltitudePrice.Value.Value.Altitude,
                                       null, personID, specialtyJump.Quantity);
 
