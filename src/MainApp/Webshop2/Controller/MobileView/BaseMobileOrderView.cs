@@ -82,9 +82,9 @@ internal class BaseMobileOrderView
             if (HasErrors) return null;
 
             List<ICommand> list = [];
-            IEnumerable<ICommand> collection = State.ValidOrderItems.SelectMany(vo => vo.GetCommands(base.Entry.Order.Contact, base.Entry.OrderID, vo.Entry.OrderItem.OrderItemID));
+            IEnumerable<ICommand> collection = State.ValidOrderItems.SelectMany(vo => vo.GetCommands());
             list.AddRange(collection);
-            IEnumerable<ScheduleOrderItems> collection2 = from locationGroup in State.ValidOrderItems.Select(item => item.GetScheduledOrderItem(base.Entry.OrderID, item.Entry.OrderItem.OrderItemID)).WhereNotNull()
+            IEnumerable<ScheduleOrderItems> collection2 = from locationGroup in State.ValidOrderItems.Select(item => item.GetScheduledOrderItem()).WhereNotNull()
                 .GroupBy(s => s.LocationID)
                 
                 select new ScheduleOrderItems(locationGroup.Key, locationGroup.ToArray());

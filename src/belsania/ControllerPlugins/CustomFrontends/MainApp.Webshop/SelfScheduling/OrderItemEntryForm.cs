@@ -119,7 +119,7 @@ abstract class BaseTandemOrderItemForm : OrderItemEntryForm
     protected readonly Style MarkerStyle = ScheduleForm.GetMarkerStyle();
 }
 
-abstract class ValidTandemOrderItemForm : BaseTandemOrderItemForm
+abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
 {
     private readonly SelfSchedulingType SelfSchedulingType;
 
@@ -225,7 +225,7 @@ abstract class ValidTandemOrderItemForm : BaseTandemOrderItemForm
         Time.Value = TimeOnly.MinValue;
     }
 
-    public (TandemTicketOrderItem TicketItem, ValidTandemOrderItemForm OriginalForm) GetRedeemedTicket(ContactInfo contactInfo)
+    public (TandemTicketOrderItem OrderItem, ValidTandemOrderItemForm Form) GetRedeemedTicket(ContactInfo contactInfo)
     {
         var orderItemID = AggregateID<OrderItem>.Create();
 
