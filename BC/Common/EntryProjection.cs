@@ -11,6 +11,8 @@ public abstract class EntryProjection<TSelf, TAggregate, TEntry> : Projection<TS
 	protected readonly Dictionary<AggregateID<TAggregate>, TEntry> Entries = new();
 
 	public TEntry? this[AggregateID<TAggregate> id] => Entries.GetValueOrDefault(id);
+	/// <summary>The entry of <paramref name="id"/>; none when no id is given.</summary>
+	public TEntry? this[AggregateID<TAggregate>? id] => id is { } given ? this[given] : null;
 	public int Count => Entries.Count;
 	public IEnumerator<TEntry> GetEnumerator() => Entries.Values.GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

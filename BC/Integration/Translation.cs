@@ -43,6 +43,8 @@ public static class SchedulingTypeTranslation
 		SchedulingType.InternalReschedule => InternationalString.T("Rescheduled internally", "Intern verschoben"),
 		SchedulingType.CurrentlyActive => InternationalString.T("Currently active", "Aktuell aktiv"),
 		SchedulingType.JumpRequestDelayed => InternationalString.T("Delayed, the jump was put back", "Verschoben, der Sprung wurde zurückgestellt"),
+		SchedulingType.Started => InternationalString.T("Started", "Begonnen"),
+		SchedulingType.Completion => InternationalString.T("Completion", "Abschluss"),
 		_ => Log.MissingTranslation(),
 	};
 }

@@ -45,7 +45,11 @@ namespace BC.Location
 		/// <summary>Event bookings, as the booking screen lists them.</summary>
 		Event = Course + 1,
 		/// <summary>AFF courses, as the booking screen lists them.</summary>
-		Aff = Course + 2
+		Aff = Course + 2,
+		/// <summary>The wind tunnels, as the booking screen names them.</summary>
+		Airfield_Tunnel = Tunnel,
+		/// <summary>The tickets for later days, as the booking screen's title names them.</summary>
+		Future = Course + 3
 	}
 
 	/// <summary>Name, short name (1 to 3 letters), description and colour of a location, the products offered there first, and its holidays.</summary>

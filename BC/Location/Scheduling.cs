@@ -9,7 +9,9 @@ namespace BC.Location
 	/// <summary>Why an order item got its appointment (or lost it).</summary>
 	public enum SchedulingType
 	{
-		Time, Created, TandemFlight, TandemAppointment, Other, Unscheduled, InboundCancellation, NotArrived, InternalReschedule, CurrentlyActive, JumpRequestDelayed
+		Time, Created, TandemFlight, TandemAppointment, Other, Unscheduled, InboundCancellation, NotArrived, InternalReschedule, CurrentlyActive, JumpRequestDelayed,
+		/// <summary>The booking screen started the item's rescheduling / completed it.</summary>
+		Started, Completion
 	}
 
 	/// <summary>An order item's appointment at a location, with why it was changed; an appointment of <c>default</c> takes the item off the schedule.</summary>

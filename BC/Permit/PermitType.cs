@@ -11,6 +11,8 @@ namespace BC.Permit
 		Tandem,
 		TandemInstructor,
 		TandemMaster,
+		/// <summary>The tandem master, as the booking screen writes it.</summary>
+		Tandemmaster = TandemMaster,
 		TandemCoach,
 		IspTandemInstructor,
 		FasNonIaTi,

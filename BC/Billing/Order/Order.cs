@@ -12,8 +12,12 @@ namespace BC.Billing.Order
 	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE, SelfServicePortal, Backoffice,
 		/// <summary>Sold through a trader (a reseller), not by the drop zone itself.</summary>
 		Trader,
+		/// <summary>Not a place of sale: the colour the booking screen gives orders that have no invoice yet.</summary>
+		Reservation_Package,
 		/// <summary>The webshop as the front ends name it.</summary>
-		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop }
+		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop,
+		/// <summary>The customers' own front ends (the booking pages), as opposed to the backend.</summary>
+		Frontend = FrontendWebshop }
 
 	// RedeemVoucher: an order that only redeems a voucher the customer already holds.
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>

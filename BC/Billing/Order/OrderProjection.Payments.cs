@@ -20,6 +20,9 @@ namespace BC.Billing.Order
 				RecordVoucherRedemption(voucher.VoucherCode, voucher.OrderItems?.FirstOrDefault() ?? default, voucher.PaymentDate);
 		}
 
+		void On(TandemVoucherCompleted e) =>
+			RecordVoucherRedemption(e.Payment.VoucherCode, e.Payment.OrderItems?.FirstOrDefault() ?? default, e.Payment.PaymentDate);
+
 		void On(PaymentRequested e) => RequestedPayments[e.ID] = e.Payment;
 
 		/// <summary>An online payment counts once, when the provider reports it paid.</summary>

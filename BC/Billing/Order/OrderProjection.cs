@@ -16,6 +16,8 @@ namespace BC.Billing.Order
 		public AggregateID<BC.TransferSystem.TransferSystem> TransferredTo { get; init; }
 		/// <summary>When the item's ticket or voucher was last printed.</summary>
 		public DateOnly LastPrinted { get; init; }
+		/// <summary>The day the item was cancelled (taken off its order).</summary>
+		public DateOnly DateOfRemoval { get; init; }
 		/// <summary>Where the item was first sold (the item's own point of sale, else its order's).</summary>
 		public PointOfSale InitialPointOfSale { get; init; }
 
@@ -30,6 +32,9 @@ namespace BC.Billing.Order
 
 		public OrderEntry GetOrderEntry() => OrderProjection.Instance[OrderID];
 	}
+
+	/// <summary>An item taken off its order, and the day it was.</summary>
+	public record RemovedOrderItemEntry(OrderItemEntry OrderItemEntry, DateOnly DateOfRemoval);
 
 	/// <summary>A service voucher's item; <see cref="ResultingTicket"/> is the ticket it was redeemed for (once).</summary>
 	public record ServiceVoucherOrderItemEntry(AggregateID<Order> OrderID, OrderItem OrderItem, DateTimeOffset Submitted = default)
@@ -54,7 +59,8 @@ namespace BC.Billing.Order
 		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
 		/// <summary>How many items the order has that are not cancelled.</summary>
 		public int OrderItemCount => AllOrderItems.Count(i => !i.IsCanceled);
-		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
+		/// <summary>The order's cancelled items, each with the day it was taken off the order.</summary>
+		public RemovedOrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).Select(i => new RemovedOrderItemEntry(i, i.DateOfRemoval)).ToArray();
 
 		/// <summary>The order's item <paramref name="orderItemID"/> (cancelled or not); none when it is not on this order.</summary>
 		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] => AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID);
@@ -178,7 +184,7 @@ namespace BC.Billing.Order
 			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItem.OrderItemID ? i with { OrderItem = e.OrderItem } : i).ToArray()
 		});
 
-		void On(OrderItemCancelled e) => UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true });
+		void On(OrderItemCancelled e) => UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true, DateOfRemoval = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
 
 		void UpdateItem(AggregateID<Order> orderID, AggregateID<OrderItem> orderItemID, Func<OrderItemEntry, OrderItemEntry> change) => Update(orderID, o => o with
 		{

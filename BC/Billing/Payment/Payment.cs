@@ -93,6 +93,16 @@ namespace BC.Billing.Payment
 		public override PaymentMethod PaymentMethod => PaymentMethod.Voucher;
 	}
 
+	/// <summary>
+	/// Part of the money voucher <see cref="VoucherCode"/> spent outside the program (e.g. at a partner), on <see cref="EffectivePaymentDate"/>:
+	/// it uses up the voucher's credit, but belongs to no order of the program.
+	/// </summary>
+	public record ExternalVoucherPaymentInfo(string Comment, decimal Amount, DateOnly EffectivePaymentDate, string VoucherCode)
+		: PaymentInfo(default(AggregateID<Order.Order>), Amount)
+	{
+		public override PaymentMethod PaymentMethod => PaymentMethod.ExternalService;
+	}
+
 	/// <summary>A service voucher (e.g. a tandem voucher) <see cref="VoucherCode"/> redeemed for the order item it became.</summary>
 	public record ServiceVoucherPaymentInfo : PaymentInfo
 	{
@@ -166,9 +176,16 @@ namespace BC.Billing.Payment
 		IEnumerable<IAggregateMessage> Handle(RegisterPayment c)
 		{
 			Check(!Exists, Tr.PaymentExists);
-			Check(c.Payment != null && c.Payment.OrderID != default, Tr.PaymentNeedsOrder);
+			Check(c.Payment != null && (c.Payment.OrderID != default || c.Payment is ExternalVoucherPaymentInfo), Tr.PaymentNeedsOrder);
 			Check(c.Payment is not EnginePaymentInfo and not RefundInfo, Tr.PaymentOnlyThroughProvider);
-			if (c.Payment is ServiceVoucherPaymentInfo voucher)
+			if (c.Payment is ExternalVoucherPaymentInfo external)
+			{
+				var credit = PaymentProjection.Instance.GetVoucherEntry(external.VoucherCode ?? "");
+				Check(credit != null, Tr.VoucherUnknown);
+				Check(external.Amount > 0, Tr.PaymentMustBePositive);
+				Check(external.Amount <= credit.RemainingValue, Tr.VoucherCreditExceeded(credit.RemainingValue));
+			}
+			else if (c.Payment is ServiceVoucherPaymentInfo voucher)
 			{
 				Check(!string.IsNullOrWhiteSpace(voucher.VoucherCode), Tr.VoucherCodeMissing);
 				var item = OrderProjection.Instance.GetOrderItemByVoucherCode(voucher.VoucherCode);
@@ -182,6 +199,19 @@ namespace BC.Billing.Payment
 				Check(c.Payment.Amount > 0, Tr.PaymentMustBePositive);
 			Check(c.Payment.Deposit >= 0 && c.Payment.Deposit <= Math.Max(c.Payment.Amount, 0), Tr.DepositExceedsPayment);
 			yield return new PaymentRegistered(c.ID, c.Payment);
+		}
+
+		/// <summary>A tandem voucher is used up for the ticket it became (the redemption done in one step, without a payment form).</summary>
+		IEnumerable<IAggregateMessage> Handle(CompleteTandemVoucher c)
+		{
+			Check(!Exists, Tr.PaymentExists);
+			Check(c.OrderID != default && c.TicketID != default, Tr.PaymentNeedsOrder);
+			Check(!string.IsNullOrWhiteSpace(c.VoucherCode), Tr.VoucherCodeMissing);
+			var item = OrderProjection.Instance.GetOrderItemByVoucherCode(c.VoucherCode);
+			Check(item is { IsCanceled: false, OrderItem: BC.OrderItems.TandemVoucherOrderItem }, Tr.VoucherUnknown);
+			Check(!PaymentProjection.Instance.IsVoucherRedeemed(c.VoucherCode) && item is not ServiceVoucherOrderItemEntry { ResultingTicket.IsEmpty: false },
+				Tr.VoucherAlreadyRedeemed);
+			yield return new TandemVoucherCompleted(c.ID, new ServiceVoucherPaymentInfo(c.OrderID, Time.Today, c.VoucherCode.Trim(), c.TicketID));
 		}
 
 		IEnumerable<IAggregateMessage> Handle(RequestPayment c)
@@ -245,6 +275,7 @@ namespace BC.Billing.Payment
 		}
 
 		void On(PaymentRegistered e) => (Exists, State) = (true, PaymentState.Succeeded);
+		void On(TandemVoucherCompleted e) => (Exists, State) = (true, PaymentState.Succeeded);
 		void On(PaymentRequested e) => (Exists, IsEnginePayment, State) = (true, true, PaymentState.Open);
 		void On(PaymentReferenceNumberSet e) => State = PaymentState.Registered;
 		void On(PaymentStateSet e) => State = e.State;
@@ -255,6 +286,9 @@ namespace BC.Billing.Payment
 namespace BC.Billing.Payment.Command
 {
 	public record RegisterPayment(AggregateID<Payment> ID, PaymentInfo Payment) : AggregateCommand<Payment>(ID);
+	/// <summary>Uses up the tandem voucher <paramref name="VoucherCode"/> for the ticket <paramref name="TicketID"/> of the order <paramref name="OrderID"/>.</summary>
+	public record CompleteTandemVoucher(AggregateID<Payment> ID, AggregateID<Order.Order> OrderID, string VoucherCode, AggregateID<OrderItem> TicketID)
+		: AggregateCommand<Payment>(ID);
 	public record RequestPayment(AggregateID<Payment> ID, EnginePaymentInfo Payment) : AggregateCommand<Payment>(ID);
 	/// <summary>The provider has taken the payment under its IDPayment <paramref name="ReferenceNumber"/>.</summary>
 	public record SetPaymentReferenceNumber(AggregateID<Payment> ID, string ReferenceNumber) : AggregateCommand<Payment>(ID);
@@ -267,6 +301,7 @@ namespace BC.Billing.Payment.Command
 namespace BC.Billing.Payment.Event
 {
 	public record PaymentRegistered(AggregateID<Payment> ID, PaymentInfo Payment) : AggregateEvent<Payment>(ID);
+	public record TandemVoucherCompleted(AggregateID<Payment> ID, ServiceVoucherPaymentInfo Payment) : AggregateEvent<Payment>(ID);
 	public record PaymentRequested(AggregateID<Payment> ID, EnginePaymentInfo Payment) : AggregateEvent<Payment>(ID);
 	public record PaymentReferenceNumberSet(AggregateID<Payment> ID, string ReferenceNumber) : AggregateEvent<Payment>(ID);
 	public record PaymentStateSet(AggregateID<Payment> ID, PaymentState State, CreditCardInfo CreditCardInfo) : AggregateEvent<Payment>(ID);

@@ -41,6 +41,8 @@ namespace BC.Billing.Payment
 		public record VoucherPaymentEntry(string Code, decimal Value, decimal UsedValue)
 		{
 			public decimal RemainingValue => Value - UsedValue;
+			/// <summary>The value the voucher was sold with.</summary>
+			public decimal InitialValue => Value;
 		}
 
 		/// <summary>The money voucher that has <paramref name="code"/> (letter case ignored), with what paid payments used of it; none when no (standing) money voucher has the code.</summary>
@@ -48,8 +50,8 @@ namespace BC.Billing.Payment
 		{
 			var item = Order.OrderProjection.Instance[Order.VoucherCodeProvider.Instance.GetOrderItemID(code)];
 			if (item is not { IsCanceled: false, OrderItem: Order.MoneyVoucherOrderItem voucher }) return null;
-			var used = Entries.Values.Where(e => e.IsPaid && e.PaymentInfo is VoucherPaymentInfo v
-				&& string.Equals(v.VoucherCode?.Trim(), code.Trim(), StringComparison.OrdinalIgnoreCase)).Sum(e => e.PaymentInfo.Amount);
+			var used = Entries.Values.Where(e => e.IsPaid && string.Equals((e.PaymentInfo switch { VoucherPaymentInfo v => v.VoucherCode, ExternalVoucherPaymentInfo x => x.VoucherCode, _ => null })?.Trim(),
+				code.Trim(), StringComparison.OrdinalIgnoreCase)).Sum(e => e.PaymentInfo.Amount);
 			return new(voucher.Code.Code, voucher.Amount, used);
 		}
 
@@ -66,6 +68,7 @@ namespace BC.Billing.Payment
 			{
 				ManualPaymentInfo { EffectivePaymentDate: var d } when d != default => d,
 				VoucherPaymentInfo { EffectivePaymentDate: var d } when d != default => d,
+				ExternalVoucherPaymentInfo { EffectivePaymentDate: var d } when d != default => d,
 				ServiceVoucherPaymentInfo { PaymentDate: var d } when d != default => d,
 				_ => default
 			};
@@ -78,6 +81,7 @@ namespace BC.Billing.Payment
 		}
 
 		void On(PaymentRegistered e) => Add(e.ID, e.Payment, e.Timestamp, PaymentState.Succeeded);
+		void On(TandemVoucherCompleted e) => Add(e.ID, e.Payment, e.Timestamp, PaymentState.Succeeded);
 		void On(PaymentRequested e) => Add(e.ID, e.Payment, e.Timestamp, PaymentState.Open);
 		void On(RefundRequested e) => Add(e.ID, e.Refund, e.Timestamp, PaymentState.Succeeded);
 

@@ -5,7 +5,7 @@ namespace BC;
 /// <summary>The strings of the manifest's config tabs (manifest, custom jumps, load view, program functions, rigs).</summary>
 public static partial class Tr
 {
-	public static string Manifest => InternationalString.T("Manifest", "Manifest");
+	public static InternationalString Manifest => InternationalString.T("Manifest", "Manifest");
 	public static string CustomJumps => InternationalString.T("Custom jumps", "Eigene Sprungarten");
 	public static string LoadView => InternationalString.T("Load view", "Ladeansicht");
 	public static string ProgramFunctions => InternationalString.T("Program functions", "Programmfunktionen");

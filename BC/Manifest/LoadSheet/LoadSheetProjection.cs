@@ -158,6 +158,9 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>The load sheets of all days, as their events left them.</summary>
 	public class LoadSheetProjection : EntryProjection<LoadSheetProjection, LoadSheet, LoadSheetEntry>
 	{
+		/// <summary>How many load sheets the day has, closed ones too (the booking screen prepares a day's manifest only once).</summary>
+		public int GetLoadSheetCount(DateOnly date) => Entries.Values.Count(l => l.Info.Date == date);
+
 		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
 			Entries.Values.Where(l => l.Info.Date == date && l.ManualState != LoadSheetState.Closed).OrderBy(l => l.ProjectedStartTime);
 

@@ -75,7 +75,6 @@ public static partial class Translation
 	public static InternationalString ManualPrice => InternationalString.T("Manual price", "Manueller Preis");
 	public static InternationalString ManualTime => InternationalString.T("Manual time", "Manuelle Zeit");
 	public static InternationalString NewOrder => InternationalString.T("New order", "Neue Bestellung");
-	public static InternationalString NotEnoughFunds => InternationalString.T("Not enough funds", "Nicht genügend Guthaben");
 	public static InternationalString Orders => InternationalString.T("Orders", "Bestellungen");
 	public static InternationalString OverrideEmail => InternationalString.T("Override e-mail", "E-Mail überschreiben");
 	public static InternationalString PDF => InternationalString.T("PDF", "PDF");
@@ -88,7 +87,6 @@ public static partial class Translation
 	public static InternationalString RedemptionDate => InternationalString.T("Redemption date", "Einlösedatum");
 	public static InternationalString Register => InternationalString.T("Register", "Erfassen");
 	public static InternationalString RegisterExternalPayment => InternationalString.T("Register external payment", "Externe Zahlung erfassen");
-	public static InternationalString RemainingCredit => InternationalString.T("Remaining credit", "Restguthaben");
 	public static InternationalString Reschedule => InternationalString.T("Reschedule", "Umbuchen");
 	public static InternationalString ReschedulingType => InternationalString.T("Kind of rescheduling", "Art der Umbuchung");
 	public static InternationalString RestoreOrder => InternationalString.T("Restore order", "Bestellung wiederherstellen");

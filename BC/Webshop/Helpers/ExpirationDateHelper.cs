@@ -36,6 +36,10 @@ public static class ExpirationDateHelper
 		return GetNewExpiration(expirationDateID, Time.Today, default);
 	}
 
+	/// <summary>The expiry of the ticket that the service <paramref name="voucher"/> is redeemed for, from the voucher's product.</summary>
+	public static DateOnly GetNewExpiry(VoucherType voucherType, BC.OrderItems.IServiceVoucherOrderItem voucher)
+		=> GetNewExpiry(voucherType, (voucher as OrderItem)?.ProductID ?? default);
+
 	/// <summary>The expiry an item's form starts with: a new item's from its product, an existing item's own.</summary>
 	public static DateOnly GetInitialExpiry(OrderItem orderItem, VoucherType voucherType, bool isNewItem, AggregateID<Product> productID, DateOnly existing)
 		=> isNewItem || existing == default ? GetNewExpiry(voucherType, productID) : existing;

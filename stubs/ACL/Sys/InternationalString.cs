@@ -21,6 +21,9 @@ public sealed class InternationalString
 	/// <summary>The text in the current language.</summary>
 	public string Str => ToString();
 
+	/// <summary>The text in the current language (short form of <see cref="Str"/>).</summary>
+	public string _ => ToString();
+
 	public override string ToString() => GetText(Local.CurrentLanguage);
 
 	public static implicit operator string(InternationalString? text) => text?.ToString();

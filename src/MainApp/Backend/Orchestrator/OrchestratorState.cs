@@ -8,17 +8,12 @@ using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Course;
 using MainApp.Manifest.Controller.Backend.PersonView;
-using MainApp.Webshop.Controller.Backend.ProjectionExtensions;
 using static BC.Webshop.TandemBookingView;
 using BC.Location;
-using BC.Product;
 using BC.Products;
 using BC.OrderItems;
 using BC.Person;
-using BC.Person.ConvertedPersonInfo;
-using BC.PriceCodeRule;
 using BC.SpecialEvent;
-using BC.TandemSkydive.Person;
 using ACL.MUI;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
@@ -100,7 +95,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             StartDate = new DateEditField(() => start, null);
             EndDate = new DateEditField(() => start.AddDays(6), null);
 
-            if (ACL.UI.Manager.Application<Webshop.Application>.Instance.Customer == Customers.TandemSkyDive)
+            if (ACL.UI.Manager.Application<MainApp.Application>.Instance.Customer == Customers.TandemSkyDive)
             {
                 RenderState = RenderState.Search;
             }
@@ -258,7 +253,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             var value = ValueInfo.Default;
             var expike = ExpirationDateHelper.GetNewExpiry(VoucherType.Tandem, voucher);
 
-            var newItem = voucher switch
+            OrderItem newItem = voucher switch
             {
                 TandemVoucherOrderItem tandem => new TandemTicketOrderItem(
                     AggregateID<OrderItem>.Create(),
@@ -317,7 +312,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                     CurrentOrderForm,
                     nowLocal,
                     this,
-                    isNew: true),
+                    isNewItem: true),
                 _ => throw new NotImplementedException($"Type {newItem.GetType()} was not handled in voucher redemption"),
             };
 

@@ -7,7 +7,7 @@ using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
 using BC.Products;
 using BC.OrderItems;
-using MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
+using static MainApp.Webshop.Controller.CustomFrontends.FrontendForms;
 
 namespace MainApp.Webshop.Controller.Backend
 {

@@ -8,6 +8,7 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC;
 using BC.Billing.Account;
+using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
@@ -88,7 +89,7 @@ public class RefundForm : Form {
    private class AccountPayout : BasePayout {
       private readonly AggregateID<Account> AccountID;
 
-      public AccountPayout(OrderEntry order) => AccountID = Account.Account.Projection[new PersonAccountOwner((order?.Order.ExtraInfo as RegisteredPersonExtraOrderInfo)?.Customer ?? default)]?.AccountID ?? default;
+      public AccountPayout(OrderEntry order) => AccountID = Account.Projection[new PersonAccountOwner((order?.Order.ExtraInfo as RegisteredPersonExtraOrderInfo)?.Customer ?? default)]?.AccountID ?? default;
 
       public override string Caption => Tr.AccountBalance;
       public override bool CanBeSelected => AccountID != default;

@@ -34,9 +34,15 @@ using BC.Webshop.Sms.Event;
 using BC.Manifest;
 using BC.TransferSystem;
 using MainApp.Manifest.TranslationExtensions;
+using BC.Message.Template;
+using BC.Webshop;
+using WTr = BC.Webshop.Translation;
+using MTr = BC.Tr;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator
 {
+  using Invoice = BC.Billing.Invoice.Invoice;
+
   /// <summary>
   /// Displays the history of events and manifested jumps of a given order.
   /// </summary>

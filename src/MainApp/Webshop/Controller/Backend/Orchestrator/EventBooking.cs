@@ -4,6 +4,7 @@ using ACL.UI.React;
 using BC;
 using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
+using BC.OrderItems;
 using BC.SpecialEvent;
 using BC.Webshop;
 using ACL.ES;
@@ -71,7 +72,7 @@ public static class EventBooking
         var capacity = @event.Info.AllowedQuantity == 0 ? "∞" : @event.Info.AllowedQuantity.ToString();
         var days =  @event.Info.EventDays.OrderBy(d=>d.Date).ToArray();
        
-        return Col(NUI.Styles.P2 & NUI.Styles.CursorPointer & Webshop.Controller.Backend.Orchestrator.Styles.GenericHover,()=> state.EventID = @event.SpecialEventID,
+        return Col(NUI.Styles.P2 & NUI.Styles.CursorPointer & Styles.GenericHover,()=> state.EventID = @event.SpecialEventID,
              Row(NUI.Styles.ItemsBaseline,Text(@event.Info.Title, NUI.Styles.Text2Xl), Text(currentBookings +" / "+ capacity,
                  NUI.Styles.PL2 & NUI.Styles.TextXl)),
             Text($"{days.FirstOrDefault()?.Date} - {days.LastOrDefault()?.Date}",NUI.Styles.TextXl));
@@ -94,7 +95,7 @@ public static class EventBooking
                     if (orderItemEntry == null) return null;
                     var color =  index >= capacity && capacity > 0? "red" : orderItemEntry.UnpaidAmount > 0 ? "gold" : "green";
                     var contactName = orderItemID.GetContactWithName();
-                    return Row(NUI.Styles.ItemsCenter & NUI.Styles.P2 & NUI.Styles.CursorPointer & Webshop.Controller.Backend.Orchestrator.Styles.GenericHover,()=> state.SetOrderForm(orderItemEntry.GetOrderEntry()),
+                    return Row(NUI.Styles.ItemsCenter & NUI.Styles.P2 & NUI.Styles.CursorPointer & Styles.GenericHover,()=> state.SetOrderForm(orderItemEntry.GetOrderEntry()),
                         Div(NUI.Styles.W4 & NUI.Styles.H4 & NUI.Styles.RoundedFull & NUI.Styles.PL2).WithCustomStyle($"background-color: {color}"),
                         Text((contactName?.FirstName +" "+ contactName?.LastName).Trim(),NUI.Styles.PL4)
                         );

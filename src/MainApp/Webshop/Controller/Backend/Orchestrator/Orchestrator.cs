@@ -15,28 +15,18 @@ using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Payment;
 using BC.Billing.ProductCatalog;
-using BC.Filter;
 using BC.Location;
-using BC.ManifestDisplay;
 using BC.OrderItems;
 using BC.Package.Package;
 using BC.Person;
 using BC.Webshop;
 using BC.Webshop.Config;
 using BC.Webshop.Email;
-using BC.Webshop.SearchView;
 using BC.Webshop.Shop;
-using EntryPoint.Webshop;
 using MainApp.Manifest.Helpers;
-using MainApp.Webshop.Component;
-using MainApp.Webshop.Component.EmailSms;
-using MainApp.Webshop.Component.Shop;
 using ACL.NUI;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
-using MainApp.Manifest.Module.Manifest;
-using MainApp.Webshop.Controller.Outlook;
-using MainApp.Webshop.MUI.Helper;
 using CommandAction = ACL.MUI.CommandAction;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
@@ -258,7 +248,7 @@ public class Orchestrator
 			foreach (var slot in day.PlannedTimeSlots)
 			{
 				var loadOpened  = false;
-				var loadSheetID = AggregateID<LoadSheet>.Create();
+				var loadSheetID = AggregateID<BC.Manifest.LoadSheet.LoadSheet>.Create();
 				var slotNumber  = 0;
 
 				foreach (var itemID in slot.OrderItems)
@@ -842,7 +832,7 @@ public class Orchestrator
 			Col(
 				Row(BasicStyles.AlignItemsCenter,
 					Text(card.FullName, Styles.CardText),
-					order.OrderID.RenderTagSelection()
+					order.OrderID.RenderTagSelection(true)
 				),
 				RenderTickets(tickets, showLastAppointmentChange, showFirstAppointmentLocation),
 				RenderVouchers(vouchers),

@@ -350,7 +350,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
                      if (State.RenderState == RenderState.Rescheduling) State.RenderState = State.OriginalState;
                    })
                  ),
-                 TagHelper.RenderTagSelection(OrderID),
+                 TagHelper.RenderTagSelection(OrderID, false),
                  RenderIconRow(),
                  State.PersonController.RenderOnlyModal().AndStyle(ACL.NUI.Styles.TextBase),
                  !HasTicketItems || !IsNewOrder ? null : Row(ACL.NUI.Styles.ItemsBaseline, RenderPersonSelection(),

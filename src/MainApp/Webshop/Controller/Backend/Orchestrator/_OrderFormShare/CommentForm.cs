@@ -19,7 +19,7 @@ using BC.Webshop.EmailManualTemplate;
 using BC.Webshop.EmailManualTemplate.Command;
 using BC.Webshop.Sms;
 using BC.Webshop.Sms.Command;
-using MainApp.Webshop.Controller.Backend.Orchestrator.Components;
+using static ACL.MUI.BasicStyles;
 using ACL.MUI;
 using static ACL.MUI.DOM;
 using Translation = BC.Webshop.Translation;
