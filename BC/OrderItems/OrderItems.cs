@@ -84,7 +84,7 @@ namespace BC.OrderItems
 	public record TandemTicketOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, CodeInfo TicketCode, DateOnly Expiry, ContactInfo Contact, decimal NeededDepositAmount, TandemInfo TandemInfo,
 		AggregateID<Product> MultipleJumpProductID, RestrictionInfo RestrictionInfo)
-		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IExpirable
+		: BaseTandemOrderItem(OrderItemID, Text, ProductID, ValueInfo, Contact, NeededDepositAmount, TandemInfo, MultipleJumpProductID, RestrictionInfo), IExpirable, ISchedulableOrderItem
 	{
 		public static TandemTicketOrderItem Default(TandemInfo tandemInfo)
 			=> new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, CodeInfo.Default, default, ContactInfo.Default(), 0, tandemInfo, default, new RestrictionInfo());
@@ -162,7 +162,7 @@ namespace BC.OrderItems
 	public record AffJumpOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, decimal NeededDepositAmount, IntegerQuantityInfo QuantityInfo, TrainingLevelOrderItemPart[] Levels,
 		AggregateID<BC.Person.Person> PersonID, string Comment = null, CodeInfo Code = null, DateOnly Expiry = default)
-		: BaseTrainingOrderItem(OrderItemID, Text, ProductID, ValueInfo, NeededDepositAmount, QuantityInfo, Levels, PersonID, Comment, Code ?? CodeInfo.Default, Expiry), IAffOrderItem
+		: BaseTrainingOrderItem(OrderItemID, Text, ProductID, ValueInfo, NeededDepositAmount, QuantityInfo, Levels, PersonID, Comment, Code ?? CodeInfo.Default, Expiry), IAffOrderItem, ISchedulableOrderItem
 	{
 		public static AffJumpOrderItem Default() => new(default, null, default, global::BC.Billing.Order.ValueInfo.Default, 0, IntegerQuantityInfo.Default, [], default);
 		public override OrderItem WithCode(CodeInfo code) => this with { Code = code };

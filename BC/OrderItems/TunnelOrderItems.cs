@@ -25,7 +25,7 @@ namespace BC.OrderItems
 	public record TunnelOrderItem(AggregateID<OrderItem> OrderItemID, LocalizableString Text, AggregateID<Product> ProductID,
 		IValueInfo ValueInfo, IntegerQuantityInfo QuantityInfo, ContactInfo[] Contacts, SimpleTunnelDuration Duration,
 		TunnelMinuteType MinuteType, SpecialTunnelType SpecialType, CodeInfo Code)
-		: OrderItem(OrderItemID, Text, ProductID), IIntegerQuantityOrderItem, ICodeOrderItem
+		: OrderItem(OrderItemID, Text, ProductID), IIntegerQuantityOrderItem, ICodeOrderItem, ISchedulableOrderItem
 	{
 		public CodeInfo Code { get; init; } = Code ?? CodeInfo.Default;
 

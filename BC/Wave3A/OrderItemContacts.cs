@@ -19,3 +19,9 @@ namespace BC.OrderItems
 		}
 	}
 }
+
+namespace BC.OrderItems
+{
+	/// <summary>An item that gets an appointment at a location (a ticket: tandem, AFF jump, tunnel flights), as opposed to a voucher or a product.</summary>
+	public interface ISchedulableOrderItem;
+}

@@ -49,6 +49,9 @@ namespace BC.Billing.Order
 	/// </summary>
 	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default, PaymentProjection PaymentSource = null)
 	{
+		/// <summary>When the order or one of its items was last changed after it was submitted (none while it was not).</summary>
+		public DateTimeOffset Edited { get; init; }
+
 		public OrderItemEntry[] AllOrderItems { get; init; } = [];
 		public bool IsCanceled { get; init; }
 		public decimal PaidAmount { get; init; }
@@ -170,21 +173,26 @@ namespace BC.Billing.Order
 			foreach (var item in e.OrderItems) ItemOrders[item.OrderItemID] = e.ID;
 		}
 
-		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order });
+		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order, Edited = e.Timestamp });
 		void On(ReservationConfirmed e) => Update(e.ID, o => o with { Order = o.Order with { OrderType = OrderType.Normal } });
 
 		void On(OrderItemAdded e)
 		{
-			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp, o.Order.PointOfSale)] });
+			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp, o.Order.PointOfSale)], Edited = e.Timestamp });
 			ItemOrders[e.OrderItem.OrderItemID] = e.ID;
 		}
 
 		void On(OrderItemChanged e) => Update(e.ID, o => o with
 		{
+			Edited = e.Timestamp,
 			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItem.OrderItemID ? i with { OrderItem = e.OrderItem } : i).ToArray()
 		});
 
-		void On(OrderItemCancelled e) => UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true, DateOfRemoval = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
+		void On(OrderItemCancelled e)
+		{
+			UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true, DateOfRemoval = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
+			Update(e.ID, o => o with { Edited = e.Timestamp });
+		}
 
 		void UpdateItem(AggregateID<Order> orderID, AggregateID<OrderItem> orderItemID, Func<OrderItemEntry, OrderItemEntry> change) => Update(orderID, o => o with
 		{

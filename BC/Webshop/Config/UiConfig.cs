@@ -26,13 +26,23 @@ namespace BC.Webshop.Config
 
 	/// <summary>The item's PDF (ticket or voucher): besides where it shows, whether its "send as PDF" box is hidden and ticked at first.</summary>
 	public record PdfProperty(PropertyType PropertyType, bool ShowInSearchResult, bool ShowInOrderItemForm, bool HideCheckbox, bool CheckBoxInitialState)
-		: OrderItemProperty(PropertyType, ShowInSearchResult, ShowInOrderItemForm);
+		: OrderItemProperty(PropertyType, ShowInSearchResult, ShowInOrderItemForm)
+	{
+		public bool HideCheckBox => HideCheckbox;
+	}
+
+	/// <summary>Where an order item's value is shown: in the item's card (the order's overview) or in the search results.</summary>
+	public enum DisplayOption { Overview, SearchResult }
 
 	public record OrderItemPropertyInfo(Dictionary<PropertyType, OrderItemProperty> OrderItemProperties)
 	{
 		/// <summary>Every value shown everywhere; the PDF box shown and ticked.</summary>
 		public static OrderItemPropertyInfo Default => new(Enum.GetValues<PropertyType>().ToDictionary(t => t,
 			t => t == PropertyType.PDF ? new PdfProperty(t, true, true, false, true) : new OrderItemProperty(t, true, true)));
+
+		/// <summary>Whether the value <paramref name="type"/> shows where <paramref name="option"/> says (a value not configured shows).</summary>
+		public bool ShowValue(PropertyType type, DisplayOption option) => OrderItemProperties?.GetValueOrDefault(type) is not { } property
+			|| (option == DisplayOption.Overview ? property.ShowInOrderItemForm : property.ShowInSearchResult);
 	}
 
 	/// <summary>The booking screen's look (the webshop config's UI-Backend tab): search results, colours, which item values show.</summary>

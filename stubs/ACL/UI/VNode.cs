@@ -223,6 +223,13 @@ namespace ACL.UI.React
 namespace ACL.UI.React
 {
 	/// <summary>Utility classes put on a node, as in <c>Text(title).W40</c> or <c>Text(name).W3C()</c>.</summary>
+	/// <summary>The node builders also as plain static calls, as <c>VNodeExtensions.WithStyle(VNodeExtensions.WithContent(node, content), style)</c>.</summary>
+	public static class VNodeExtensions
+	{
+		public static VNode WithContent(VNode node, Func<IMimeContent?>? content) => node.WithContent(content);
+		public static VNode WithStyle(VNode node, Style? style) => node.WithStyle(style);
+	}
+
 	public static class VNodeStyleExtensions
 	{
 		extension(VNode node)

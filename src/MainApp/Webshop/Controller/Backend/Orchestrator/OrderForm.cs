@@ -343,7 +343,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       
 
       return Col(OrderStyles.OrderForm,
-                 HasTicketItems ? null : ContactSearchFlyout.RenderSelectOldCustomer(Contact, SetContact, setLanguage: true),
+                 HasTicketItems ? null : ContactSearchFlyout.RenderSelectOldCustomer(Contact, SetContact),
                  Row(OrderStyles.DateRow, Text(date, OrderStyles.OrderDateText), Application.Instance.Customer != Customers.Solbeno ? null : Button(Translation.PrintCoverLetter).WithContent(PrintCoverLetter), Text(referenceText, OrderStyles.OrderDateText),
                    RenderCloseButton(() => {
                      State.ResetOrderForm(false);
@@ -869,7 +869,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       SpecialEventOrderItem { SpecialEventID: var specialEventID } => new EventOrderItemForm(item, this, specialEventID),
       SportJumpOrderItem => new BlockTicketOrderItemForm(item, this, isEventBooking),
       SpecialJumpOrderItem => new BlockTicketOrderItemForm(item, this, isEventBooking),
-      _ => new ManifestItemForm(item, this) };
+      _ => new ManifestItemForm(item, this, isProductBasedPrice: false) };
 
     public static VNode RenderPrintLastInvoice(OrderEntry entry, AggregateID<Order> orderID) {
       var invoiceEntries = Projection<InvoiceProjection>.Instance[orderID];
