@@ -19,6 +19,6 @@ public static class OrderItemTypeTranslations
 		OrderForm.OrderItemType.ShippingItem => InternationalString.T("Shipping", "Versand"),
 		OrderForm.OrderItemType.SportJump => InternationalString.T("Sport jump", "Sportsprung"),
 		OrderForm.OrderItemType.SpecialtyJump => InternationalString.T("Specialty jump", "Spezialsprung"),
-		_ => type.ToString()
+		_ => InternationalString.T(type.ToString())
 	};
 }
