@@ -4,5 +4,8 @@ namespace BC
 	public record PhotoVideoInfo(bool WithPhoto = false, bool WithVideo = false)
 	{
 		public bool HasAny() => WithPhoto || WithVideo;
+		public bool HasOnlyPhoto() => WithPhoto && !WithVideo;
+		public bool HasOnlyVideo() => WithVideo && !WithPhoto;
+		public bool HasPhotoAndVideo() => WithPhoto && WithVideo;
 	}
 }

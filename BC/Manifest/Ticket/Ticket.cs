@@ -91,14 +91,15 @@ namespace BC.Manifest.Ticket
 		{
 			CheckUsable();
 			Check(!IsUsed || Info is UnlimitedTicket, Tr.TicketUsedAlready);
-			yield return new TicketUsed(c.ID);
+			Check(!TicketProjection.Instance.IsUsedByService(c.ID), Tr.TicketUsedAlready);
+			yield return new TicketUsed(c.ID, c.DateUsed, string.IsNullOrWhiteSpace(c.Reason) ? null : c.Reason);
 		}
 
 		IEnumerable<IAggregateMessage> Handle(VoidTicket c)
 		{
 			Check(Exists, Tr.TicketUnknown);
 			Check(!IsVoided, Tr.TicketVoidedAlready);
-			Check(!IsUsed, Tr.TicketUsedAlready);
+			Check(!IsUsed && !TicketProjection.Instance.IsUsedByService(c.ID), Tr.TicketUsedAlready);
 			Check(!IsGone, Tr.TicketInOtherSystem);
 			yield return new TicketVoided(c.ID, c.Reason);
 		}
@@ -148,7 +149,7 @@ namespace BC.Manifest.Ticket
 		void CheckUnused()
 		{
 			CheckUsable();
-			Check(!IsUsed, Tr.TicketUsedAlready);
+			Check(!IsUsed && !TicketProjection.Instance.IsUsedByService(new AggregateID<Ticket>(ID)), Tr.TicketUsedAlready);
 		}
 
 		static void Validate(TicketInfo info)
@@ -174,7 +175,8 @@ namespace BC.Manifest.Ticket.Command
 {
 	public record SellTicket(AggregateID<Ticket> ID, TicketInfo Info, TicketAdditionalInfo AdditionalInfo, string Comment = null,
 		AggregateID<BC.Billing.Order.OrderItem> OrderItemID = default) : AggregateCommand<Ticket>(ID);
-	public record UseTicket(AggregateID<Ticket> ID) : AggregateCommand<Ticket>(ID);
+	/// <summary>Marks the ticket used by hand; with a reason it counts as used outside the manifest on <see cref="DateUsed"/> (default: today).</summary>
+	public record UseTicket(AggregateID<Ticket> ID, DateOnly DateUsed = default, string Reason = null) : AggregateCommand<Ticket>(ID);
 	public record VoidTicket(AggregateID<Ticket> ID, string Reason) : AggregateCommand<Ticket>(ID);
 	public record TransferTicket(AggregateID<Ticket> ID, AggregateID<BC.Person.Person> Recipient) : AggregateCommand<Ticket>(ID);
 	public record ConvertTicket(AggregateID<Ticket> ID, PersonTicketInfo NewInfo) : AggregateCommand<Ticket>(ID);
@@ -194,7 +196,7 @@ namespace BC.Manifest.Ticket.Event
 {
 	public record TicketSold(AggregateID<Ticket> ID, TicketInfo Info, TicketAdditionalInfo AdditionalInfo, string Comment,
 		AggregateID<BC.Billing.Order.OrderItem> OrderItemID) : AggregateEvent<Ticket>(ID);
-	public record TicketUsed(AggregateID<Ticket> ID) : AggregateEvent<Ticket>(ID);
+	public record TicketUsed(AggregateID<Ticket> ID, DateOnly DateUsed = default, string Reason = null) : AggregateEvent<Ticket>(ID);
 	public record TicketVoided(AggregateID<Ticket> ID, string Reason) : AggregateEvent<Ticket>(ID);
 	public record TicketTransferred(AggregateID<Ticket> ID, AggregateID<BC.Person.Person> PreviousOwner, AggregateID<BC.Person.Person> NewOwner) : AggregateEvent<Ticket>(ID);
 	public record TicketTransferredToOtherSystem(AggregateID<Ticket> ID, AggregateID<BC.TransferSystem.TransferSystem> OtherWebshopID) : AggregateEvent<Ticket>(ID);

@@ -14,7 +14,7 @@ namespace BC.Manifest.Ticket
 	/// (<see cref="PersonGearEntry"/>) and courses (<see cref="PersonCourseEntry"/>); a team's in its <see cref="TeamEntry"/>.
 	/// A finished ticket transfer (<see cref="TransferFinished"/>, completed) moves the ticket to its recipient.
 	/// </summary>
-	public class TicketProjection : EntryProjection<TicketProjection, Ticket, TicketProjection.TicketEntry>
+	public partial class TicketProjection : EntryProjection<TicketProjection, Ticket, TicketProjection.TicketEntry>
 	{
 		public record TicketEntry(AggregateID<Ticket> TicketID, TicketInfo Info, TicketAdditionalInfo AdditionalInfo, string Comment)
 		{
@@ -24,6 +24,8 @@ namespace BC.Manifest.Ticket
 			public DateOnly LastPriceChangeDate { get; init; }
 			public string LastPriceChangeReason { get; init; }
 			public AggregateID<BC.TransferSystem.TransferSystem> TransferredToSystem { get; init; }
+			/// <summary>Set when the ticket was marked used by hand with a reason (not by a service of the manifest).</summary>
+			public ImportedUsedInfo ImportedUsedInfo { get; init; }
 
 			/// <summary>Neither used, voided nor handed to another system.</summary>
 			public bool IsAvailable => !IsUsed && !IsVoided && TransferredToSystem == default;
@@ -51,6 +53,8 @@ namespace BC.Manifest.Ticket
 		{
 			public bool IsForFree { get; init; }
 			public bool IsRepeatService { get; init; }
+			/// <summary>The jump on the load sheet, for a jump (see <see cref="IJumpEntry"/>).</summary>
+			public BC.Manifest.LoadSheet.IJump Jump { get; init; }
 			public bool IsPaid => UsedTicket != null || IsForFree;
 		}
 
@@ -65,6 +69,10 @@ namespace BC.Manifest.Ticket
 			int TransferredTicketCount { get; }
 			IEnumerable<ServiceUsageEntry> ServiceUsages { get; }
 			IEnumerable<ServiceUsageEntry> UnpaidServiceUsages { get; }
+			/// <summary>The services of other persons that this holder's tickets pay.</summary>
+			IEnumerable<ServiceUsageEntry> PayingForOthers { get; }
+			IEnumerable<TicketEntry> ImportedUsedTickets { get; }
+			int ImportedUsedTicketCount { get; }
 		}
 
 		public interface IPersonServiceUserEntry : IServiceUserEntry
@@ -77,42 +85,58 @@ namespace BC.Manifest.Ticket
 			AggregateID<BC.Team.Team> TeamID { get; }
 		}
 
-		/// <summary>The tickets one holder has held, computed from the projection's tickets.</summary>
-		public abstract class ServiceUserEntry(TicketEntry[] held, TicketEntry[] transferred) : IServiceUserEntry
+		/// <summary>The tickets one holder has held and the services he uses or pays, computed from the projection's tickets and the allocation.</summary>
+		public abstract class ServiceUserEntry(TicketEntry[] held, TicketEntry[] transferred, ServiceUsageEntry[] own, ServiceUsageEntry[] forOthers,
+			IReadOnlySet<AggregateID<Ticket>> consumed) : IServiceUserEntry
 		{
-			public IEnumerable<TicketEntry> AvailableTickets => held.Where(t => t.IsAvailable);
+			public IEnumerable<TicketEntry> AvailableTickets => held.Where(t => t.IsAvailable && !consumed.Contains(t.TicketID));
 			public int AvailableTicketCount => AvailableTickets.Count();
 			public IEnumerable<TicketEntry> VoidedTickets => held.Where(t => t.IsVoided);
 			public int VoidedTicketCount => VoidedTickets.Count();
 			public IEnumerable<TicketEntry> TransferredTickets => transferred.Concat(held.Where(t => t.TransferredToSystem != default));
 			public int TransferredTicketCount => TransferredTickets.Count();
-			public IEnumerable<ServiceUsageEntry> ServiceUsages => held.Where(t => t.IsUsed && !t.IsVoided).Select(t => new ServiceUsageEntry(t.Info, t));
-			public IEnumerable<ServiceUsageEntry> UnpaidServiceUsages => ServiceUsages.Where(u => !u.IsPaid);
+
+			/// <summary>The tickets used by hand without reason, then the services the holder uses (paid by whomever).</summary>
+			public IEnumerable<ServiceUsageEntry> ServiceUsages => held.Where(t => t.IsUsed && !t.IsVoided && t.ImportedUsedInfo == null)
+				.Select(t => new ServiceUsageEntry(t.Info, t))
+				.Concat(own);
+
+			/// <summary>What this holder has to pay: his own services that nobody else pays, and those he pays for others.</summary>
+			public IEnumerable<ServiceUsageEntry> UnpaidServiceUsages => ServiceUsages.Where(u => !u.IsPaid && u is not IExtendedPersonPayer { PayableByOtherPerson: true })
+				.Concat(PayingForOthers.Where(u => !u.IsPaid));
+
+			public IEnumerable<ServiceUsageEntry> PayingForOthers => forOthers;
+			public IEnumerable<TicketEntry> ImportedUsedTickets => held.Where(t => t.IsUsed && !t.IsVoided && t.ImportedUsedInfo != null);
+			public int ImportedUsedTicketCount => ImportedUsedTickets.Count();
 		}
 
 		/// <summary>A person's jump tickets.</summary>
-		public class PersonEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
-			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		public class PersonEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred, ServiceUsageEntry[] own,
+			ServiceUsageEntry[] forOthers, IReadOnlySet<AggregateID<Ticket>> consumed)
+			: ServiceUserEntry(held, transferred, own, forOthers, consumed), IPersonServiceUserEntry
 		{
 			public AggregateID<BC.Person.Person> PersonID => personID;
 		}
 
 		/// <summary>A person's rental gear tickets.</summary>
-		public class PersonGearEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
-			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		public class PersonGearEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred, ServiceUsageEntry[] own,
+			ServiceUsageEntry[] forOthers, IReadOnlySet<AggregateID<Ticket>> consumed)
+			: ServiceUserEntry(held, transferred, own, forOthers, consumed), IPersonServiceUserEntry
 		{
 			public AggregateID<BC.Person.Person> PersonID => personID;
 		}
 
 		/// <summary>A person's course tickets.</summary>
-		public class PersonCourseEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred)
-			: ServiceUserEntry(held, transferred), IPersonServiceUserEntry
+		public class PersonCourseEntry(AggregateID<BC.Person.Person> personID, TicketEntry[] held, TicketEntry[] transferred, ServiceUsageEntry[] own,
+			ServiceUsageEntry[] forOthers, IReadOnlySet<AggregateID<Ticket>> consumed)
+			: ServiceUserEntry(held, transferred, own, forOthers, consumed), IPersonServiceUserEntry
 		{
 			public AggregateID<BC.Person.Person> PersonID => personID;
 		}
 
 		/// <summary>A team's tickets.</summary>
-		public class TeamEntry(AggregateID<BC.Team.Team> teamID, TicketEntry[] held) : ServiceUserEntry(held, []), ITeamServiceUserEntry
+		public class TeamEntry(AggregateID<BC.Team.Team> teamID, TicketEntry[] held, ServiceUsageEntry[] own, IReadOnlySet<AggregateID<Ticket>> consumed)
+			: ServiceUserEntry(held, [], own, [], consumed), ITeamServiceUserEntry
 		{
 			public AggregateID<BC.Team.Team> TeamID => teamID;
 		}
@@ -130,8 +154,12 @@ namespace BC.Manifest.Ticket
 		static bool IsGear(TicketInfo info) => info is PerJumpGearRentalTicket or DailyGearRentalTicket or DailyGearRentalPackingTicket;
 		static bool IsCourse(TicketInfo info) => info is CourseTicketInfo;
 
-		/// <summary>The person's tickets of one kind (null if the person never held one and, for jump tickets, is not registered): those held now and those given away.</summary>
-		T GetPersonEntry<T>(AggregateID<BC.Person.Person> personID, Func<TicketInfo, bool> kind, Func<AggregateID<BC.Person.Person>, TicketEntry[], TicketEntry[], T> create,
+		/// <summary>
+		/// The person's tickets of one kind (null if the person never held one, uses or pays no service of that kind and, for jump tickets,
+		/// is not registered): those held now, those given away, the services he uses and those he pays for others.
+		/// </summary>
+		T GetPersonEntry<T>(AggregateID<BC.Person.Person> personID, Func<TicketInfo, bool> kind,
+			Func<AggregateID<BC.Person.Person>, TicketEntry[], TicketEntry[], ServiceUsageEntry[], ServiceUsageEntry[], IReadOnlySet<AggregateID<Ticket>>, T> create,
 			bool account = false)
 			where T : class
 		{
@@ -140,33 +168,43 @@ namespace BC.Manifest.Ticket
 			var transferred = this.OfType<PersonTicketEntry>()
 				.Where(t => kind(t.Info) && t.Info.PersonID != personID && t.TransferRelations.Any(r => r.PreviousOwner == personID))
 				.ToArray<TicketEntry>();
-			return held.Length == 0 && transferred.Length == 0 && !(account && Persons.Contains(personID)) ? null : create(personID, held, transferred);
+			var allocation = Allocate();
+			var usages = allocation.Usages.Where(u => kind(u.Entry.NeededTicket)).ToArray();
+			var own = usages.Where(u => u.User == personID).Select(u => u.Entry).ToArray();
+			var forOthers = usages.Where(u => u.User != personID && u.Holder is AggregateID<BC.Person.Person> h && h == personID).Select(u => u.Entry).ToArray();
+			return held.Length == 0 && transferred.Length == 0 && own.Length == 0 && forOthers.Length == 0 && !(account && Persons.Contains(personID))
+				? null
+				: create(personID, held, transferred, own, forOthers, allocation.Consumed);
 		}
 
 		public PersonEntry GetJumpTicketEntry(AggregateID<BC.Person.Person> personID)
-			=> GetPersonEntry(personID, i => !IsGear(i) && !IsCourse(i), (p, h, t) => new PersonEntry(p, h, t), account: true);
+			=> GetPersonEntry(personID, i => !IsGear(i) && !IsCourse(i), (p, h, t, o, f, c) => new PersonEntry(p, h, t, o, f, c), account: true);
 
 		public PersonGearEntry GetGearEntry(AggregateID<BC.Person.Person> personID)
-			=> GetPersonEntry(personID, IsGear, (p, h, t) => new PersonGearEntry(p, h, t));
+			=> GetPersonEntry(personID, IsGear, (p, h, t, o, f, c) => new PersonGearEntry(p, h, t, o, f, c));
 
 		public PersonCourseEntry GetPersonCourseEntry(AggregateID<BC.Person.Person> personID)
-			=> GetPersonEntry(personID, IsCourse, (p, h, t) => new PersonCourseEntry(p, h, t));
+			=> GetPersonEntry(personID, IsCourse, (p, h, t, o, f, c) => new PersonCourseEntry(p, h, t, o, f, c));
 
 		public TeamEntry GetJumpTicketEntry(AggregateID<BC.Team.Team> teamID)
 		{
 			if (teamID == default) return null;
 			var held = this.OfType<TeamTicketEntry>().Where(t => t.Info.TeamID == teamID).ToArray<TicketEntry>();
-			return held.Length == 0 && !Teams.Contains(teamID) ? null : new TeamEntry(teamID, held);
+			var allocation = Allocate();
+			var own = allocation.Usages.Where(u => u.Holder is AggregateID<BC.Team.Team> h && h == teamID).Select(u => u.Entry).ToArray();
+			return held.Length == 0 && own.Length == 0 && !Teams.Contains(teamID) ? null : new TeamEntry(teamID, held, own, allocation.Consumed);
 		}
 
 		/// <summary>The person's jump, gear and course tickets, those that exist.</summary>
 		public IEnumerable<IPersonServiceUserEntry> GetPersonEntries(AggregateID<BC.Person.Person> personID)
 			=> new IPersonServiceUserEntry[] { GetJumpTicketEntry(personID), GetGearEntry(personID), GetPersonCourseEntry(personID) }.Where(e => e != null);
 
-		/// <summary>Every person who holds or held a ticket, with his entries.</summary>
+		/// <summary>Every person who holds or held a ticket or uses or pays a service, with his entries.</summary>
 		public IEnumerable<IGrouping<AggregateID<BC.Person.Person>, IPersonServiceUserEntry>> GetPersonEntries()
 			=> this.OfType<PersonTicketEntry>()
 				.SelectMany(t => t.TransferRelations.Select(r => r.PreviousOwner).Append(t.Info.PersonID))
+				.Concat(Allocate().Usages.SelectMany(u => new[] { u.User }.Concat(u.Holder is AggregateID<BC.Person.Person> h ? [h] : [])))
+				.Where(p => p != default)
 				.Distinct()
 				.SelectMany(p => GetPersonEntries(p))
 				.GroupBy(e => e.PersonID);
@@ -175,9 +213,11 @@ namespace BC.Manifest.Ticket
 		public IEnumerable<TeamEntry> GetTeamEntries(AggregateID<BC.Team.Team> teamID)
 			=> GetJumpTicketEntry(teamID) is { } e ? [e] : [];
 
-		/// <summary>Every team that holds a ticket.</summary>
+		/// <summary>Every team that holds a ticket or has a jump paid as a team.</summary>
 		public IEnumerable<TeamEntry> GetTeamEntries()
-			=> this.OfType<TeamTicketEntry>().Select(t => t.Info.TeamID).Distinct().Select(GetJumpTicketEntry);
+			=> this.OfType<TeamTicketEntry>().Select(t => t.Info.TeamID)
+				.Concat(Allocate().Usages.Select(u => u.Holder).OfType<AggregateID<BC.Team.Team>>())
+				.Distinct().Select(GetJumpTicketEntry);
 
 		void On(TicketSold e)
 		{
@@ -199,7 +239,11 @@ namespace BC.Manifest.Ticket
 		void On(TeamRegistered e) => Teams.Add(e.ID);
 		void On(TeamClosed e) => Teams.Remove(e.ID);
 
-		void On(TicketUsed e) => Update(e.ID, t => t with { IsUsed = true });
+		void On(TicketUsed e) => Update(e.ID, t => t with
+		{
+			IsUsed = true,
+			ImportedUsedInfo = e.Reason == null ? null : new(e.DateUsed != default ? e.DateUsed : DateOnly.FromDateTime(e.Timestamp.LocalDateTime), e.Reason)
+		});
 		void On(TicketVoided e) => Update(e.ID, t => t with { IsVoided = true, VoidComment = e.Reason });
 		void On(TicketTransferredToOtherSystem e) => Update(e.ID, t => t with { TransferredToSystem = e.OtherWebshopID });
 		void On(TicketPriceChanged e) => Update(e.ID, t => t with
