@@ -38,6 +38,7 @@ using BC.Message.Template;
 using BC.Webshop;
 using WTr = BC.Webshop.Translation;
 using MTr = BC.Tr;
+using RideDownType = BC.Manifest.LoadSheet.JumpRideDownType;
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator
 {

@@ -26,6 +26,7 @@ using BC.Billing.Payment.Command;
 using BC.Billing.ProductCatalog;
 using BC.Location;
 using BC.Location.Command;
+using BC.Manifest.Person;
 using BC.Message.Template;
 using BC.OrderItems;
 using BC.Person.Command;
