@@ -188,6 +188,14 @@ namespace BC.Manifest.Ticket
 			return new(usages.ToArray(), consumed);
 		}
 
+		/// <summary>The jumps of one load sheet that need tickets (or rental gear), each with the ticket that pays it.</summary>
+		public record LoadSheetUsagesEntry(AggregateID<LoadSheet.LoadSheet> LoadSheetID, ServiceUsageEntry[] Jumps);
+
+		/// <summary>The ticket usages of the load sheet's jumps (null for an unknown load sheet).</summary>
+		public LoadSheetUsagesEntry this[AggregateID<LoadSheet.LoadSheet> loadSheetID]
+			=> LoadSheetProjection.Instance[loadSheetID] == null ? null
+				: new(loadSheetID, Allocate().Usages.Select(u => u.Entry).Where(e => e is IJumpEntry j && j.LoadSheetID == loadSheetID).ToArray());
+
 		/// <summary>Whether a service (a jump, a class, a course) uses the ticket.</summary>
 		public bool IsUsedByService(AggregateID<Ticket> ticketID) => Allocate().Consumed.Contains(ticketID);
 	}
