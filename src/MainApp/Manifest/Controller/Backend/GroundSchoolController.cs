@@ -228,7 +228,7 @@ namespace MainApp.Manifest.Controller.Backend {
 				.OrderBy(e => e.NickLastName);
 
 			return DropdownSearchComponent<PersonProjection.PersonEntry>.Use( label,
-				perms, e => e.NickLastName,
+				perms,
 				e => field.Value = e?.PersonID ?? default,
 				() => {
 					var e = Projection<PersonProjection>.Instance[field.Value];

@@ -51,7 +51,7 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
 
 	public WebshopOrderForm(JRImport.Customer jrCustomer) {
 		JrCustomer = jrCustomer;
-		Contact = ContactForm.BackendConstructor( GetContactInfo(), createPersonWhenContactInfoIsEmpty: true, () => false );
+		Contact = ContactForm.BackendConstructor( GetContactInfo(), true, () => false );
 		InitPaymentForm();
 	}
 
@@ -97,7 +97,7 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
 					}
 				}
 			),
-			Contact.Render(),
+			Contact.Render(false, false),
             DOM.Fragment(
                 from i in Cart
                 select DOM.Row(
@@ -147,7 +147,7 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
 		private readonly PriceForm OverridePrice;
 
         public TandemCartItem(JumpProductInfo tandemProductInfo, ProductEntry productEntry) : base(tandemProductInfo, productEntry) {
-            Contact = ContactForm.BackendConstructor(ContactInfo.Default(Local.DefaultLanguage), createPersonWhenContactInfoIsEmpty: true, () => false);
+            Contact = ContactForm.BackendConstructor(ContactInfo.Default(Local.DefaultLanguage), true, () => false);
             PackageSelection = new(tandemProductInfo.PackageGroupID);
             SelectedAltitude = ProductInfo.Altitudes.FirstOrDefault(new AltitudePrice(new(), ProductPrice.Zero));
 			Weight = new(
@@ -197,7 +197,7 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
             );
 
         private OrderItem GetOrderItem() {
-            var packageInfo = PackageSelection.GetNewInfo();
+            var packageInfo = PackageSelection.GetNewInfo(null);
             IValueInfo valueInfo;
             if (DoOverridePrice.Value) {
                 valueInfo = BaseValueInfo.CreateInfo(OverridePrice.GetNewPrice().GetCurrentPrice(), ModificationForm.GetAlterations(), true);

@@ -137,6 +137,13 @@ internal partial class ManifestOrderForm
 			private BC.Products.AffJumpProduct AffProduct;
 			private readonly Level[] Levels;
 
+			public JrAffJumpCartItem(AggregateID<BC.Person.Person> personID, AggregateID<BC.Billing.ProductCatalog.Product> productID, BC.Products.AffJumpProduct product)
+				: base(personID, productID, product)
+			{
+				AffProduct = product;
+				Levels     = TrainingLevelOrderItemPart.GetLevels(product, 0, null, [], out _).Select(l => new Level(l)).ToArray();
+			}
+
 			protected override VNode RenderExtraOptions()
 			{
 				return Div(Levels.Select(l => l.Render()));

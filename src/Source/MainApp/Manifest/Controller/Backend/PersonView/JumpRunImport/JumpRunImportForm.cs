@@ -110,7 +110,7 @@ internal class JumpRunImportForm
                 Text(data.SettleReason, Styles.TextSm),
                 data.RelatedOrderID == default
                 ? null
-                : Text("_go to order", Styles.TextSm & Styles.FontBold & Styles.ML2 & Styles.CursorPointer, () => Session.Instance.BackendController.GoToTandemBooking(data.RelatedOrderID))
+                : Text("_go to order", Styles.TextSm & Styles.FontBold & Styles.ML2 & Styles.CursorPointer, () => Session.Instance.BackendController.GoToTandemBooking(data.RelatedOrderID, default))
             ) : null,
             Fragment(c.Days.Select(RenderDay))
         );
