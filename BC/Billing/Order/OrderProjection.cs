@@ -16,6 +16,8 @@ namespace BC.Billing.Order
 		public AggregateID<BC.TransferSystem.TransferSystem> TransferredTo { get; init; }
 		/// <summary>When the item's ticket or voucher was last printed.</summary>
 		public DateOnly LastPrinted { get; init; }
+		/// <summary>The day the item was cancelled (taken off its order).</summary>
+		public DateOnly DateOfRemoval { get; init; }
 		/// <summary>Where the item was first sold (the item's own point of sale, else its order's).</summary>
 		public PointOfSale InitialPointOfSale { get; init; }
 
@@ -31,6 +33,9 @@ namespace BC.Billing.Order
 		public OrderEntry GetOrderEntry() => OrderProjection.Instance[OrderID];
 	}
 
+	/// <summary>An item taken off its order, and the day it was.</summary>
+	public record RemovedOrderItemEntry(OrderItemEntry OrderItemEntry, DateOnly DateOfRemoval);
+
 	/// <summary>A service voucher's item; <see cref="ResultingTicket"/> is the ticket it was redeemed for (once).</summary>
 	public record ServiceVoucherOrderItemEntry(AggregateID<Order> OrderID, OrderItem OrderItem, DateTimeOffset Submitted = default)
 		: OrderItemEntry(OrderID, OrderItem, Submitted)
@@ -44,6 +49,9 @@ namespace BC.Billing.Order
 	/// </summary>
 	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default, PaymentProjection PaymentSource = null)
 	{
+		/// <summary>When the order or one of its items was last changed after it was submitted (none while it was not).</summary>
+		public DateTimeOffset Edited { get; init; }
+
 		public OrderItemEntry[] AllOrderItems { get; init; } = [];
 		public bool IsCanceled { get; init; }
 		public decimal PaidAmount { get; init; }
@@ -54,7 +62,8 @@ namespace BC.Billing.Order
 		public OrderItemEntry[] OrderItems => AllOrderItems.Where(i => !i.IsCanceled).ToArray();
 		/// <summary>How many items the order has that are not cancelled.</summary>
 		public int OrderItemCount => AllOrderItems.Count(i => !i.IsCanceled);
-		public OrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).ToArray();
+		/// <summary>The order's cancelled items, each with the day it was taken off the order.</summary>
+		public RemovedOrderItemEntry[] RemovedOrderItemEntries => AllOrderItems.Where(i => i.IsCanceled).Select(i => new RemovedOrderItemEntry(i, i.DateOfRemoval)).ToArray();
 
 		/// <summary>The order's item <paramref name="orderItemID"/> (cancelled or not); none when it is not on this order.</summary>
 		public OrderItemEntry this[AggregateID<OrderItem> orderItemID] => AllOrderItems.FirstOrDefault(i => i.OrderItemID == orderItemID);
@@ -164,21 +173,26 @@ namespace BC.Billing.Order
 			foreach (var item in e.OrderItems) ItemOrders[item.OrderItemID] = e.ID;
 		}
 
-		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order });
+		void On(OrderInfoChanged e) => Update(e.ID, o => o with { Order = e.Order, Edited = e.Timestamp });
 		void On(ReservationConfirmed e) => Update(e.ID, o => o with { Order = o.Order with { OrderType = OrderType.Normal } });
 
 		void On(OrderItemAdded e)
 		{
-			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp, o.Order.PointOfSale)] });
+			Update(e.ID, o => o with { AllOrderItems = [..o.AllOrderItems, NewEntry(e.ID, e.OrderItem, e.Timestamp, o.Order.PointOfSale)], Edited = e.Timestamp });
 			ItemOrders[e.OrderItem.OrderItemID] = e.ID;
 		}
 
 		void On(OrderItemChanged e) => Update(e.ID, o => o with
 		{
+			Edited = e.Timestamp,
 			AllOrderItems = o.AllOrderItems.Select(i => i.OrderItemID == e.OrderItem.OrderItemID ? i with { OrderItem = e.OrderItem } : i).ToArray()
 		});
 
-		void On(OrderItemCancelled e) => UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true });
+		void On(OrderItemCancelled e)
+		{
+			UpdateItem(e.ID, e.OrderItemID, i => i with { IsCanceled = true, DateOfRemoval = ACL.Sys.Time.ToTimeZoneDate(e.Timestamp) });
+			Update(e.ID, o => o with { Edited = e.Timestamp });
+		}
 
 		void UpdateItem(AggregateID<Order> orderID, AggregateID<OrderItem> orderItemID, Func<OrderItemEntry, OrderItemEntry> change) => Update(orderID, o => o with
 		{

@@ -26,6 +26,7 @@ using BC.Billing.Payment.Command;
 using BC.Billing.ProductCatalog;
 using BC.Location;
 using BC.Location.Command;
+using BC.Manifest.Person;
 using BC.Message.Template;
 using BC.OrderItems;
 using BC.Person.Command;
@@ -343,14 +344,14 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       
 
       return Col(OrderStyles.OrderForm,
-                 HasTicketItems ? null : ContactSearchFlyout.RenderSelectOldCustomer(Contact, SetContact, setLanguage: true),
+                 HasTicketItems ? null : ContactSearchFlyout.RenderSelectOldCustomer(Contact, SetContact),
                  Row(OrderStyles.DateRow, Text(date, OrderStyles.OrderDateText), Application.Instance.Customer != Customers.Solbeno ? null : Button(Translation.PrintCoverLetter).WithContent(PrintCoverLetter), Text(referenceText, OrderStyles.OrderDateText),
                    RenderCloseButton(() => {
                      State.ResetOrderForm(false);
                      if (State.RenderState == RenderState.Rescheduling) State.RenderState = State.OriginalState;
                    })
                  ),
-                 TagHelper.RenderTagSelection(OrderID),
+                 TagHelper.RenderTagSelection(OrderID, false),
                  RenderIconRow(),
                  State.PersonController.RenderOnlyModal().AndStyle(ACL.NUI.Styles.TextBase),
                  !HasTicketItems || !IsNewOrder ? null : Row(ACL.NUI.Styles.ItemsBaseline, RenderPersonSelection(),
@@ -869,7 +870,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       SpecialEventOrderItem { SpecialEventID: var specialEventID } => new EventOrderItemForm(item, this, specialEventID),
       SportJumpOrderItem => new BlockTicketOrderItemForm(item, this, isEventBooking),
       SpecialJumpOrderItem => new BlockTicketOrderItemForm(item, this, isEventBooking),
-      _ => new ManifestItemForm(item, this) };
+      _ => new ManifestItemForm(item, this, isProductBasedPrice: false) };
 
     public static VNode RenderPrintLastInvoice(OrderEntry entry, AggregateID<Order> orderID) {
       var invoiceEntries = Projection<InvoiceProjection>.Instance[orderID];
