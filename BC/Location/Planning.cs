@@ -31,6 +31,9 @@ namespace BC.Location
 
 		public IEnumerable<SlotEntry> PlannedTimeSlots => (Info?.Slots ?? []).OrderBy(s => s.StartTime).Select(CreateSlotEntry).ToArray();
 
+		/// <summary>Every slot of the day's plan, enabled or not (the manifest counts the bookings of all of them).</summary>
+		public IEnumerable<SlotEntry> AllTimeSlots => PlannedTimeSlots;
+
 		public IEnumerable<ScheduledOrderItemEntry> ScheduledOrderItems
 			=> LocationProjection.Instance.GetScheduledOrderItems(LocationID, Date).Where(s => s.IsScheduled && OrderProjection.Instance[s.Info.OrderItemID] is { IsCanceled: false });
 

@@ -180,6 +180,30 @@ namespace BC.Manifest.HalfSheet
 
 		void On(HalfSheetGoneToClass e) => Update(e.ID, entry => entry with { WentToClass = true, ClassInstructor = e.InstructorID });
 		void On(HalfSheetRemoved e) => Entries.Remove(e.ID);
+
+		/// <summary>The half-sheets whose jump is on a load (by the jump), so that they count as manifested.</summary>
+		readonly Dictionary<AggregateID<LoadSheet.IJump>, AggregateID<HalfSheet>> HalfSheetOfJump = new();
+
+		static AggregateID<HalfSheet>? HalfSheetOf(LoadSheet.IJump jump) => jump switch
+		{
+			LoadSheet.TandemJumpInfo { TandemJumpLink: LoadSheet.HalfsheetLink link } => link.HalfsheetID,
+			LoadSheet.SportJumpInfo { HalfsheetLink: LoadSheet.HalfsheetLink link } => link.HalfsheetID,
+			_ => null,
+		};
+
+		void On(LoadSheet.Event.JumpScheduled e)
+		{
+			if (HalfSheetOf(e.Jump) is not { } id) return;
+			HalfSheetOfJump[e.Jump.JumpID] = id;
+			Update(id, entry => entry with { IsManifested = true });
+		}
+
+		void On(LoadSheet.Event.JumpsRemoved e)
+		{
+			foreach (var jumpID in e.JumpIDs)
+				if (HalfSheetOfJump.Remove(jumpID, out var id) && !HalfSheetOfJump.ContainsValue(id))
+					Update(id, entry => entry with { IsManifested = false });
+		}
 	}
 }
 

@@ -58,8 +58,8 @@ namespace BC.Manifest.JumpRequest
 		/// <summary>The requests that <paramref name="userID"/> made.</summary>
 		public IEnumerable<JumpRequestEntry> this[AggregateID<User> userID] => Entries.Values.Where(e => e.RequestedBy == userID);
 
-		/// <summary>The requests that wait for the manifest.</summary>
-		public IEnumerable<JumpRequestEntry> GetActiveRequests() => Entries.Values;
+		/// <summary>The requests that wait for the manifest (none of their jumps is on a load).</summary>
+		public IEnumerable<JumpRequestEntry> GetActiveRequests() => Entries.Values.Where(e => Projection<LoadSheetProjection>.Instance[e.JumpRequestID] == null);
 
 		void On(GroupRequested e)
 		{

@@ -34,7 +34,7 @@ namespace BC.Manifest.LoadSheet
 	public record JumpGroup(AggregateID<JumpGroup> GroupID, IJump[] Jumps);
 
 	/// <summary>The person on a jump, the gear they rent and whether they ride down.</summary>
-	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType)
+	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType = JumpRideDownType.None)
 	{
 		public JumperInfo() : this(default, Gear.GearRentalPaymentType.Undefined, JumpRideDownType.None) { }
 
@@ -74,9 +74,10 @@ namespace BC.Manifest.LoadSheet
 	}
 
 	/// <summary>A sport jump of one licensed jumper, maybe paid by another person.</summary>
-	public record SportJumpInfo(AggregateID<IJump> JumpID, JumperInfo Jumper, Altitude JumpAltitude, SportjumperDiscountType Discount,
+	public record SportJumpInfo(AggregateID<IJump> JumpID, JumperInfo Jumper, Altitude AltitudeInFeet, SportjumperDiscountType Discount,
 		SportjumperType? Type, string CustomType, AggregateID<PersonAggregate> PayableBy, object HalfsheetLink) : IJump
 	{
+		public Altitude JumpAltitude => AltitudeInFeet;
 		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Fun;
 		public int GetNeededSlots() => 1;
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() { yield return Jumper.PersonID; }
@@ -91,8 +92,9 @@ namespace BC.Manifest.LoadSheet
 
 namespace BC.Manifest.LoadSheet
 {
-	/// <summary>A staff member on a jump (an instructor), the gear they rent, and whether the customer asked for them.</summary>
-	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested);
+	/// <summary>A staff member on a jump (an instructor), the gear they rent, whether the customer asked for them, and whether the work is
+	/// paid as part of the customer's package (a half-sheet's requested instructor or videographer).</summary>
+	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false);
 
 	/// <summary>The instructors of a training jump.</summary>
 	public record TrainingInstructorsInfo(StaffMemberInfo[] Instructors);
@@ -139,6 +141,9 @@ namespace BC.Manifest.LoadSheet
 
 	/// <summary>A tandem manifested from a signed waiver (a school tandem).</summary>
 	public record WaiverLink(AggregateID<SchoolTandem.SchoolTandem> SchoolTandemID) : ITandemJumpLink;
+
+	/// <summary>A jump manifested from a half-sheet (a tandem student or a sport jumper jumping along with a tandem group).</summary>
+	public record HalfsheetLink(AggregateID<HalfSheet.HalfSheet> HalfsheetID) : ITandemJumpLink;
 
 
 	/// <summary>The tandem student as the waiver or the order gives them.</summary>

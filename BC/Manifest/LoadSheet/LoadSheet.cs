@@ -64,7 +64,7 @@ namespace BC.Manifest.LoadSheet
 	/// A load sheet: opened for an aircraft with a number of slots, jumps are scheduled into its slots (never more than it has, a person
 	/// once), grouped and removed; it is put on call, takes off and lands. A landed load is not changed any more.
 	/// </summary>
-	public class LoadSheet : Aggregate
+	public partial class LoadSheet : Aggregate
 	{
 		bool Exists;
 		LoadSheetInfo Info;

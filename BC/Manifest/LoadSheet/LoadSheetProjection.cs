@@ -156,7 +156,7 @@ namespace BC.Manifest.LoadSheet
 	}
 
 	/// <summary>The load sheets of all days, as their events left them.</summary>
-	public class LoadSheetProjection : EntryProjection<LoadSheetProjection, LoadSheet, LoadSheetEntry>
+	public partial class LoadSheetProjection : EntryProjection<LoadSheetProjection, LoadSheet, LoadSheetEntry>
 	{
 		public IEnumerable<LoadSheetEntry> GetLoadSheetsForDay(DateOnly date) =>
 			Entries.Values.Where(l => l.Info.Date == date && l.ManualState != LoadSheetState.Closed).OrderBy(l => l.ProjectedStartTime);

@@ -15,7 +15,12 @@ using BC.Manifest.JumpRequest;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
 using BC.Manifest.SchoolTandem;
+using BC.Manifest;
+using BC.Manifest.Gear;
+using BC.Manifest.Ticket;
+using BC.OrderItems;
 using BC.Person;
+using MainApp.Webshop.Controller.Backend;
 using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
 using SchoolTandem = BC.Manifest.SchoolTandem.SchoolTandem;
 
@@ -108,7 +113,7 @@ internal class ManifestControllerState
     public object? SetEditWindow(Func<EditWindow?> getNewWindow, Action? additionalAction = null)
     {
         return EditWindow is JumpEditWindow j && j.JumpID == default && j.Form.HasChanged
-            ? new Func<CommandAction>(() => j.Apply(silent: false) with { OnSuccess = () => setEditWindowAndAdditional() })
+            ? new Func<CommandAction>(() => j.Apply(false) with { OnSuccess = () => setEditWindowAndAdditional() })
             : new Action(setEditWindowAndAdditional);
 
         void setEditWindowAndAdditional()
