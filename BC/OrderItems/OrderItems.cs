@@ -57,6 +57,10 @@ namespace BC.OrderItems
 		/// <summary>A package known only by what the cameras film.</summary>
 		public static CameraPackageInfo FromPhotoVideoInfo(bool handCamPhoto, bool handCamVideo, bool outsidePhoto, bool outsideVideo)
 			=> Default with { HandCamera = new(handCamPhoto, handCamVideo), OutsideCamera = new(outsidePhoto, outsideVideo) };
+
+		/// <summary>A package known only by what the hand and the outside camera film (nothing where none is given).</summary>
+		public static CameraPackageInfo FromPhotoVideoInfo(PhotoVideoInfo handCamera, PhotoVideoInfo outsideCamera)
+			=> Default with { HandCamera = handCamera ?? new PhotoVideoInfo(), OutsideCamera = outsideCamera ?? new PhotoVideoInfo() };
 	}
 
 	/// <summary>What a tandem jump is booked with: camera package, altitude, the student's level and weight.</summary>

@@ -14,8 +14,8 @@ namespace BC.Person
 	public enum EmailAddressKind { Default, Home, Business, Private }
 
 	/// <summary>The names and the person's data; a person needs at least a first or a last name.</summary>
-	public record PersonInfo(string ExternalReference, string Title, string FirstName, string MiddleNames, string LastName, string Suffix,
-		string Nickname, Gender Gender, DateOnly DateOfBirth, string Organization, string Remark);
+	public record PersonInfo(string ExternalReference = null, string Title = null, string FirstName = null, string MiddleNames = null, string LastName = null,
+		string Suffix = null, string Nickname = null, Gender Gender = default, DateOnly DateOfBirth = default, string Organization = null, string Remark = null);
 
 	/// <summary>One postal address of a person; <see cref="AddressID"/> tells it apart from his others.</summary>
 	public record AddressInfo(AggregateID<AddressInfo> AddressID, AddressKind Kind, string StreetAddress, string Company, string ZipCode,

@@ -47,6 +47,10 @@ namespace BC.Manifest.LoadSheet
 	{
 		public AggregateID<PersonAggregate> PersonID => Person?.PersonID ?? default;
 
+		/// <summary>The jumper is the first (last) of his jump group as listed, or of his jump if it has no group.</summary>
+		public bool IsFirstInGroup { get; init; } = IsFirstInJump;
+		public bool IsLastInGroup { get; init; } = IsLastInJump;
+
 		public bool IsTeamJump => Jump is TeamJumpInfo;
 		public string TeamName => Jump is TeamJumpInfo t ? Projection<Team.TeamProjection>.Instance[t.TeamID]?.Info.Name : null;
 

@@ -158,3 +158,23 @@ namespace BC.Manifest.LoadSheet.Event
 	public record RequestedGroupScheduled(AggregateID<LoadSheet> ID, AggregateID<JumpRequest.JumpRequest> JumpRequestID, AggregateID<IJump>[] JumpIDs)
 		: AggregateEvent<LoadSheet>(ID);
 }
+
+namespace BC.Manifest.LoadSheet
+{
+	public static class JumperEntryGroupExtensions
+	{
+		/// <summary>The jumpers with those of one jump group next to each other (where the group first shows), each marked as first or last of
+		/// its group (or of its jump, without a group).</summary>
+		public static IEnumerable<JumperEntry> ConnectJumpGroups(this IEnumerable<JumperEntry> jumpers)
+		{
+			var groups = jumpers.Select((e, i) => (Entry: e, Index: i))
+				.GroupBy(x => x.Entry.JumpGroupID != default ? (object)x.Entry.JumpGroupID : x.Index)
+				.Select(g => g.Select(x => x.Entry).ToArray());
+			foreach (var group in groups)
+				for (var i = 0; i < group.Length; i++)
+					yield return group[i].JumpGroupID == default
+						? group[i]
+						: group[i] with { IsFirstInGroup = i == 0, IsLastInGroup = i == group.Length - 1 };
+		}
+	}
+}

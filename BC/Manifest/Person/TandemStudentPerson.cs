@@ -7,5 +7,8 @@ namespace BC.Manifest.Person
 	public record TandemStudentPerson(PersonInfo Info, Weight Weight, string EmailAddress, string PhoneNumber) : SkydivingPerson(default, Info)
 	{
 		public override PersonWeight GetWeightAt(DateOnly date) => Weight.Value == 0 ? null : new(Weight, date);
+
+		/// <summary>The student as the waiver or the order names him.</summary>
+		public static TandemStudentPerson FromTandemStudent(LoadSheet.TandemStudentInfo student) => student?.ToPerson();
 	}
 }

@@ -19,3 +19,9 @@ public static class Log
 
 	static void Write(string level, string text) => Console.Error.WriteLine($"{DateTime.Now:O} {level}: {text}");
 }
+
+public static class LogExtensions
+{
+	/// <summary>Logs the message and gives <paramref name="fallback"/> (<c>"... not implemented".Error(fallback)</c> inside a switch).</summary>
+	public static T Error<T>(this string message, T fallback) => Log.Error(message, fallback);
+}

@@ -215,7 +215,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
         VNode[] RenderWebshopOrders(PersonCounter counter)
         {
-            return [.. State.GetSlotsForSelectedLocations().OrderBy(s => s.slot.StartTime).Select(t => RenderSlot(t.location, t.slot, counter)).WhereNotNull()];
+            return [.. State.GetSlotsForSelectedLocations().OrderBy(s => s.Slot.StartTime).Select(t => RenderSlot(t.Location, t.Slot, counter)).WhereNotNull()];
         }
 
         VNode RenderSlot(LocationEntry location, SlotEntry slot, PersonCounter counter)
