@@ -116,6 +116,8 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             Danger,
             ExtremeDanger
         }
+        public static VNode RenderJumperSlot(JumperEntry jumper) => RenderJumperSlot(jumper, false, false, null, null);
+
         public static VNode RenderJumperSlot(JumperEntry jumper, bool isSelected, bool isGroupSelected, object jumperTypeIconOnClick, object personIconOnClick, object personNameOnClick = null, bool hasTopConnection = false, bool hasBottomConnection = false, AttentionType attention = AttentionType.None, bool isHighlighted = false, bool rainCheck = false, bool externalCam = false, int groupNumber = -1, string highlightColor = null)
         {
             var person = jumper.Person?.Info;
