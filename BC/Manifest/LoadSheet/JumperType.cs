@@ -35,6 +35,9 @@ namespace BC.Manifest.LoadSheet
 		Service,
 		/// <summary>The altitude shown in a slot of the load board (an icon, no person).</summary>
 		Altitude,
+		/// <summary>The staff roles of the drop zone's permits <c>IPage</c> and <c>IO</c> (the staff list shows their work next to the tandem work).</summary>
+		IPage,
+		IO,
 
 		Sport = SportJump,
 		/// <summary>The jump search's name of the sport jumper (whose jumps it splits by sport jumper type).</summary>

@@ -98,7 +98,11 @@ namespace BC.Manifest.LoadSheet
 {
 	/// <summary>A staff member on a jump (an instructor), the gear they rent, whether the customer asked for them, and whether the work is
 	/// paid as part of the customer's package (a half-sheet's requested instructor or videographer).</summary>
-	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false);
+	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false)
+	{
+		/// <summary>No staff member chosen yet.</summary>
+		public StaffMemberInfo() : this(default, Gear.GearRentalPaymentType.Undefined) { }
+	}
 
 	/// <summary>The instructors of a training jump.</summary>
 	public record TrainingInstructorsInfo(StaffMemberInfo[] Instructors);
@@ -160,11 +164,11 @@ namespace BC.Manifest.LoadSheet
 
 	/// <summary>
 	/// A tandem jump: the student, the instructor and maybe a videographer (staff members), where it came from, the altitude, the
-	/// student's level, the camera package, whether it was rain-checked before, and how the student comes down.
+	/// student's level, the camera package, whether it takes an extra slot, and how the student comes down.
 	/// </summary>
 	public record TandemJumpInfo(AggregateID<IJump> JumpID, TandemStudentInfo Student, StaffMemberInfo Instructor, StaffMemberInfo Videographer,
 		ITandemJumpLink TandemJumpLink, Altitude AltitudeInFeet, BC.TandemLevel TandemLevel, OrderItems.CameraPackageInfo CameraPackageInfo,
-		bool WasRainChecked, JumpRideDownType RideDownType) : IJump
+		bool WithExtraSlot, JumpRideDownType RideDownType) : IJump
 	{
 		/// <summary>A tandem not filled in yet: no student data, at the default altitude, no camera.</summary>
 		public static TandemJumpInfo Default => new(default, new(default, null, null, null, null, default, null), null, null, null,
@@ -175,7 +179,8 @@ namespace BC.Manifest.LoadSheet
 		bool HasVideographer => Videographer != null && Videographer.PersonID != default;
 
 		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Tandem;
-		public int GetNeededSlots() => HasVideographer ? 3 : 2;
+		/// <summary>Student and instructor, the videographer if any, and one more if the tandem asked for an extra slot (e.g. a large student).</summary>
+		public int GetNeededSlots() => (HasVideographer ? 3 : 2) + (WithExtraSlot ? 1 : 0);
 
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() =>
 			new[] { Instructor?.PersonID ?? default, HasVideographer ? Videographer.PersonID : default }.Where(p => p != default);

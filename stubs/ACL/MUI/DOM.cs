@@ -29,6 +29,7 @@ public partial class DOM
 	/// <summary>A row or column with a style and its children as one list (as a collection expression gives them).</summary>
 	public static VNode Row(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Row);
 	public static VNode Col(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Col);
+	public static VNode Div(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]);
 	public static VNode Fragment(params object?[] content) => VNode.Fragment(content);
 
 	/// <summary>The text a reader sees for a value (translated strings give their current language through ToString).</summary>

@@ -263,10 +263,10 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             public PermitCheckResult CheckPermit(PersonProjection.PersonEntry person, PermitProjection.PermitEntry permit)
             {
                 var result = new PermitCheckResult(
-                    isManifestable: !IsPermitMatching(permit),
-                    hasGotAPermit: false,
-                    attentionText: null,
-                    confirmationNeeded: true
+                    !IsPermitMatching(permit),
+                    false,
+                    null,
+                    true
                 );
 
                 return result & SkydiverPermitCurrencyChecker.CheckPermit(person, permit);
@@ -311,12 +311,12 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
                 int? days = person.GetDaysSinceLastJump(Projection<LoadSheetProjection>.Instance, form.Date);
                 if (days is null)
-                    return new(isManifestable: false, hasGotAPermit: true, attentionText: Tr.NoLastJumpDate, confirmationNeeded: true);
+                    return new(false, true, Tr.NoLastJumpDate, true);
 
                 if (days <= daysForAffStudentCurrency)
                     return PermitCheckResult.Default;
 
-                return new(isManifestable: false, hasGotAPermit: true, attentionText: Tr.DaysSinceLastJump(days.Value), confirmationNeeded: true);
+                return new(false, true, Tr.DaysSinceLastJump(days.Value), true);
             }
         }
 

@@ -24,6 +24,7 @@ using ACL.MUI.Components;
 using ACL.NUI;
 
 using static ACL.MUI.DOM;
+using Jump = BC.Manifest.LoadSheet.IJump;
 using static MainApp.Manifest.Controller.Backend.ManifestView.JumpEditWindow;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
@@ -64,7 +65,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
         protected override VNode RenderEditContent()
         {
             var orderLink = GetOrderLink(Form.Entry);
-            var outsideCamera = Form.PackageSelection.GetNewInfo().OutsideCamera;
+            var outsideCamera = Form.PackageSelection.GetNewInfo(null).OutsideCamera;
             return Div(
             [
                 H3(Tr.TandemJump),
@@ -149,7 +150,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                     return false;
                 if (permitInfo.MaxStudentWeight.Value != 0 && (permitInfo.MaxStudentWeight < dataForm.StudentWeight.Value))
                     return false;
-                var cameraPackage = dataForm.PackageSelection.GetNewInfo();
+                var cameraPackage = dataForm.PackageSelection.GetNewInfo(null);
                 if (cameraPackage.HandCamera.HasAny() && !permitInfo.HandycamCertified)
                     return false;
 
@@ -231,7 +232,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                     return [];
 
                 var commands = Tools.Yield(GetClockInCommand(Instructor.PersonID.Value));
-                var videographer = PackageSelection.GetNewInfo().OutsideCamera.HasAny() ? Videographer.PersonID.Value : default;
+                var videographer = PackageSelection.GetNewInfo(null).OutsideCamera.HasAny() ? Videographer.PersonID.Value : default;
                 return commands.Append(GetClockInCommand(videographer));
             }
 
