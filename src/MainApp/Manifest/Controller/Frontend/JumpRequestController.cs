@@ -253,6 +253,11 @@ internal class JumpRequestController
 	{
 		private readonly ACL.MUI.Form.EditField<AggregateID<BC.Person.Person>> Jumper;
 
+		public SportRequestForm(SportJumpInfo? info) : base(info)
+		{
+			Jumper = new ACL.MUI.Form.EditField<AggregateID<BC.Person.Person>>(() => info?.Jumper.PersonID ?? default);
+		}
+
 		public override VNode Render()
 		{
 			if (Jumper.Value == default) return RenderPersonSearch(InternationalString.T("Skydiver", "Fallschirmspringer"), p => Jumper.Value = p.PersonID, PermitType.ManifestOwnRequest);
