@@ -55,7 +55,8 @@ namespace BC.Manifest.LoadSheet
 
 	/// <summary>Why a load is held back: no delay, refuelling, waiting (e.g. weather) or stopped.</summary>
 	/// <summary>Why a load waits; on a refuel stop the aircraft proceeds without passengers.</summary>
-	public enum DelayType { NoDelay, Refuel, Wait, Stop, ProceedsWithoutPassengers = Refuel }
+	/// <summary>The timeline's names: <c>None</c>, <c>Positive</c> (a refuel stop, planned), <c>Weather</c> (waiting), <c>Negative</c> (stopped).</summary>
+	public enum DelayType { NoDelay, Refuel, Wait, Stop, ProceedsWithoutPassengers = Refuel, None = NoDelay, Positive = Refuel, Weather = Wait, Negative = Stop }
 
 	/// <summary>The manifest settings a load sheet checks jumps against (from <c>ManifestConfigInfo.GetLoadSheetSettings</c>).</summary>
 	public record LoadSheetSettings(int MaxObserversPerLoad, bool ObserverUsesCoPilotSlot);

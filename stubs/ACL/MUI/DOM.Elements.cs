@@ -125,7 +125,7 @@ public partial class DOM
 	/// <summary>A select of the values of an enum field; disabled values are left out (or only the enabled ones are offered).</summary>
 	public static VNode EnumPicker<T>(Form.EditField<T> field, Func<T, object?>? translate = null, IEnumerable<T>? disabledValues = null, object? placement = null, IEnumerable<T>? enabledValues = null, object? popperPlacement = null) where T : struct, Enum
 	{
-		var values = Enum.GetValues<T>().Where(v => enabledValues == null || enabledValues.Contains(v)).Where(v => disabledValues == null || !disabledValues.Contains(v) || v.Equals(field.Value));
+		var values = Enum.GetValues<T>().Distinct().Where(v => enabledValues == null || enabledValues.Contains(v)).Where(v => disabledValues == null || !disabledValues.Contains(v) || v.Equals(field.Value));
 		var select = new VNode("select", values.Select(v =>
 		{
 			var o = new VNode("option", [Str(translate == null ? v : translate(v) ?? v)]).WithAttribute("value", v.ToString());

@@ -30,6 +30,8 @@ public partial class DOM
 	public static VNode Row(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Row);
 	public static VNode Col(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Col);
 	public static VNode Div(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]);
+	/// <summary>A row of the items, each rendered by <paramref name="render"/>.</summary>
+	public static VNode Row<T>(IEnumerable<T>? items, Func<T, VNode?> render) => Row((items ?? []).Select(render).ToArray<object?>());
 	public static VNode Fragment(params object?[] content) => VNode.Fragment(content);
 
 	/// <summary>The text a reader sees for a value (translated strings give their current language through ToString).</summary>
