@@ -29,8 +29,9 @@ namespace BC.Manifest.LoadSheet
 
 		IEnumerable<IAggregateMessage> Handle(CopyJumps c)
 		{
-			var jumps = CheckTransfer(c.ID, c.Slot, c.FromLoadSheetID, c.JumpGroups, c.Settings);
-			Check(!jumps.Any(j => j is TandemJumpInfo { TandemJumpLink: not null and not WaiverLink }), Tr.BookedTandemCannotBeCopied);
+			Check(!(c.JumpGroups ?? []).SelectMany(g => g.Jumps ?? []).Any(j => j is TandemJumpInfo { TandemJumpLink: not null and not WaiverLink }),
+				Tr.BookedTandemCannotBeCopied);
+			CheckTransfer(c.ID, c.Slot, c.FromLoadSheetID, c.JumpGroups, c.Settings);
 			var copies = c.JumpGroups
 				.Select(g => (GroupID: g.GroupID == default ? default : AggregateID<JumpGroup>.Create(),
 					Jumps: g.Jumps.Select(j => WithJumpID(j, AggregateID<IJump>.Create())).ToArray()));
