@@ -52,7 +52,11 @@ namespace BC.SpecialEvent
 		public DateOnly GetEndDay() => EventDays is { Length: > 0 } ? EventDays.Max(d => d.Date) : default;
 	}
 
-	public record SpecialEventEntry(AggregateID<SpecialEvent> SpecialEventID, SpecialEventInfo Info, bool IsDisabled = false);
+	public record SpecialEventEntry(AggregateID<SpecialEvent> SpecialEventID, SpecialEventInfo Info, bool IsDisabled = false) : ACL.Sys.ISearchable
+	{
+		/// <summary>An event is found by its title (the manifest's checkout picks events by search).</summary>
+		public IEnumerable<string?> GetPropertyStrings() => [Info?.Title?.ToString()];
+	}
 
 	/// <summary>A special event with its days and products; it can be disabled and enabled again.</summary>
 	public class SpecialEvent : Aggregate

@@ -114,6 +114,14 @@ public partial class DOM
 	/// <summary>A labelled text input; <paramref name="onChange"/> gets the new text.</summary>
 	public static VNode InputField(object? label, string? value, Action<string> onChange, Style? style = null) =>
 		Input(value, onChange).WithAttribute("placeholder", Str(label)).WithAttribute("title", Str(label)).WithStyle(style);
+	/// <summary>A labelled text area of several lines; <paramref name="onChange"/> gets the new text.</summary>
+	public static VNode InputArea(object? label, string? value, Action<string> onChange, Style? style = null) =>
+		AreaOf(Element("textarea", value ?? ""), onChange).WithAttribute("placeholder", Str(label)).WithAttribute("title", Str(label)).WithStyle(style);
+	static VNode AreaOf(VNode area, Action<string> onChange)
+	{
+		area.Change = onChange;
+		return area;
+	}
 	/// <summary>A labelled date input; <paramref name="onChange"/> gets the date entered (a text that is no date is ignored).</summary>
 	public static VNode DateInput(object? label, DateOnly value, Action<DateOnly> onChange) =>
 		Div(BasicStyles.Field, Element("label", Text(label), " ", Input(value == default ? "" : value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),

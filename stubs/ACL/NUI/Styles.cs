@@ -18,7 +18,7 @@ public class Styles
 		Opacity30, Opacity75, OverflowAuto, OverflowVisible, OverflowXHidden, OverflowYAuto, Rounded, RoundedR, Rounded2xl, Rounded3xl, RoundedFull, RoundedLg, Shadow, ShadowLg, ShadowMd, ShadowXl,
 		Text2Xl, Text4Xl, TextBase, TextLg, TextSm, TextXl, TextXs, TextCenter, TextEnd, TextRight, TextStart, TextEllipsis, Truncate, WhitespacePreWrap,
 		TextBlue600, TextGray300, TextGray400, TextGray500, TextGray600, TextGreen400, TextGreen500, TextGreen600, TextGreen700, TextOrange300, TextRed400, TextRed500, TextRed600, TextWhite,
-		W1, W4, W5, W6, W8, W10, W12, W14, W16, W20, W24, W28, W32, W36, W40, W48, W52, W56, W60, W64, W72, W80, W96, WFit, WFull, InputFieldLabel, InputFieldText, InputFilled;
+		W1, W4, W5, W6, W8, W10, W12, W14, W16, W20, W24, W28, W32, W36, W40, W48, W52, W56, W60, W64, W72, W80, W96, WFit, WFull, W1_3, InputFieldLabel, InputFieldText, InputFilled;
 
 	static Styles() => MUI.DOM.RegisterStyles<Styles>();
 
@@ -38,6 +38,8 @@ public class Styles
 	/// <summary>The declarations of a utility class name such as <c>ML2</c>, <c>TextGray500</c> or <c>ACL-NUI_Styles_ML2</c>.</summary>
 	public static IEnumerable<Declaration> Utility(string name)
 	{
+		if (Regex.Match(name, @"^W(\d+)_(\d+)$") is { Success: true } fraction)
+			return [new("width", (100m * int.Parse(fraction.Groups[1].Value) / int.Parse(fraction.Groups[2].Value)).ToString("0.###", CultureInfo.InvariantCulture) + "%")];
 		name = name[(name.LastIndexOf('_') + 1)..];
 		static Declaration D(string p, string v) => new(p, v);
 		static string Len(string n) => n switch { "Auto" => "auto", "Full" => "100%", "Fit" => "fit-content", "0" => "0", _ => (decimal.Parse(n.Replace('p', '.'), CultureInfo.InvariantCulture) / 4).ToString(CultureInfo.InvariantCulture) + "rem" };

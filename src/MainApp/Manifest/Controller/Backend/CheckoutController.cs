@@ -19,7 +19,6 @@ using BC.Manifest.Config;
 using BC.Manifest.Person;
 using BC.Manifest.Ticket;
 using BC.OrderItems;
-using BC.Parachuting.Manifest.Job;
 using BC.Person;
 using BC.Products;
 using BC.SpecialEvent;
@@ -27,9 +26,7 @@ using BC.Team;
 using MainApp.Billing.Controller;
 using MainApp.Components;
 using MainApp.Controller;
-using MainApp.Manifest.Controller.Backend.AirplaneView;
 using MainApp.Manifest.Controller.Backend.PersonView;
-using MainApp.Manifest.Controller.Backend.SpecialEventView;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using MainApp.Webshop.Controller.CustomFrontends.Sysavia;
 using System;
@@ -81,12 +78,12 @@ internal partial class CheckoutController : BaseCheckoutController
                                                        .GetPersonEntries(PersonID).OfType<TicketProjection.IServiceUserEntry>()
                                                        .Concat(Projection<TicketProjection>.Instance.GetTeamEntries(TeamID));
 
-      return Div.W100.CardChild(
+      return Div(BasicStyles.W100 & BasicStyles.CardChild,
                     // selections
                     PersonController.RenderOnlyModal(),
-                    Row.W100.PT4(
-                          Col.W1_3(
-                                Row.ItemsCenter(DropdownSearchComponent<PersonProjection.PersonEntry>
+                    Row(BasicStyles.W100 & ACL.NUI.Styles.PT4,
+                          Col(ACL.NUI.Styles.W1_3,
+                                Row(ACL.NUI.Styles.ItemsCenter,DropdownSearchComponent<PersonProjection.PersonEntry>
                                                    .Use(Tr.SelectPerson, Projection<PersonProjection>.Instance.GetEnabledPersonsUnordered(),
                                                         e => PersonID = ((SkydivingPerson?)e)?.PersonID ?? default,
                                                         () =>
@@ -98,7 +95,7 @@ internal partial class CheckoutController : BaseCheckoutController
                                                         Styles.W1.Grow),
                                               PersonID == default ? null : PersonController.RenderOnlyModalOpenButton(PersonID).MR2()),
                                 // account balance
-                                Row.H2C.AlignItemsBaseline(
+                                Row(BasicStyles.H2C & BasicStyles.AlignItemsBaseline,
                                       Text($"{Tr.AccountBalance}: {Account?.Balance.ToCurrencyString()}"),
                                       AccountID == default
                                          ? null
@@ -126,14 +123,14 @@ internal partial class CheckoutController : BaseCheckoutController
                                             : null)
                                ),
                           // unpaid jumps
-                          Col.W1_3(Div.CardSubChild(H2(Tr.UnpaidJumps),
+                          Col(ACL.NUI.Styles.W1_3, Div(BasicStyles.CardSubChild,H2(Tr.UnpaidJumps),
                                                     Fragment(pticketEntries.SelectMany(e => e.UnpaidServiceUsages).GroupBy(j => (j.NeededTicket, j.IsRepeatService))
                                                                            .Select(PersonUnpaidJumpsController.RenderJumpEntry)))),
 
                           // most recent people
                           MostRecentPeople.Count == 0
                              ? null
-                             : Col.W1_3(Div.Section(H4(Tr.LastSelected),
+                             : Col(ACL.NUI.Styles.W1_3, Div(BasicStyles.Section,H4(Tr.LastSelected),
                                                     Fragment(MostRecentPeople.OrderByDescending(kvp => kvp.Value).Take(10)
                                                                              .Select(kvp => Text(((SkydivingPerson?)Projection<PersonProjection>.Instance[kvp.Key])?.NickLastNameOrganization,
                                                                                                  Styles.Clickable, () => PersonID = kvp.Key)))))));
@@ -199,10 +196,11 @@ internal partial class CheckoutController : BaseCheckoutController
 
    private class AccountDepositCartItem : BaseCartItem
    {
-      public AccountDepositCartItem(AggregateID<BC.Billing.Account.Account> accountID)
+      public AccountDepositCartItem(AggregateID<BC.Billing.Account.Account> accountID) : base(AccountDepositOrderItem.AccountDepositProductID)
       {
          this.accountID   = accountID;
-         OrderItemID.Args = new[] { (nameof(ProductID), AccountDepositOrderItem.AccountDepositProductID.ToString()) };
+         // mended: an order item id carries no arguments; the deposit's product id goes to the base constructor above
+         // OrderItemID.Args = new[] { (nameof(ProductID), AccountDepositOrderItem.AccountDepositProductID.ToString()) };
       }
 
       private AggregateID<BC.Billing.Account.Account> accountID;
