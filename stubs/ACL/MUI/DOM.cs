@@ -29,7 +29,8 @@ public partial class DOM
 	/// <summary>A row or column with a style and its children as one list (as a collection expression gives them).</summary>
 	public static VNode Row(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Row);
 	public static VNode Col(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]).WithStyle(BasicStyles.Col);
-	public static VNode Div(Style? style, VNode?[]? content) => new VNode("div", [style, .. content ?? []]);
+	/// <summary>A div with a style and its children as one list (a collection expression; generic, so that <c>Div(style, null)</c> stays the styled div).</summary>
+	public static VNode Div<TNode>(Style? style, TNode?[] content) where TNode : VNode => new VNode("div", [style, .. content]);
 	/// <summary>A row of the items, each rendered by <paramref name="render"/>.</summary>
 	public static VNode Row<T>(IEnumerable<T>? items, Func<T, VNode?> render) => Row((items ?? []).Select(render).ToArray<object?>());
 	public static VNode Fragment(params object?[] content) => VNode.Fragment(content);
