@@ -4,6 +4,8 @@ using ACL.Sys;
 using ACL.Units;
 using BC.Manifest;
 using BC.Manifest.Gear;
+using BC.Manifest.HalfSheet;
+using BC.Manifest.HalfSheet.Command;
 using BC.Manifest.JumpRequest;
 using BC.Manifest.JumpRequest.Command;
 using BC.Manifest.LoadSheet;
@@ -81,5 +83,21 @@ public class LoadSheetMoveTests
 		Check();
 		store.Open();
 		Check();
+	}
+
+	/// <summary>A companion's half-sheet counts as manifested while its jump (linked to it) is on a load.</summary>
+	[Fact]
+	public void HalfSheetJumpOnLoad_MarksHalfSheetManifested()
+	{
+		using var store = new TestStore();
+		var (anna, load, halfSheet) = (AggregateID<Person>.Create(), Open(store, "L1", 4), AggregateID<HalfSheet>.Create());
+		store.Bus.Send(new OpenHalfSheet(halfSheet, new SportJumpingCompanionHalfsheetInfo(anna, AggregateID<HalfsheetInfo>.Create(), new Altitude(4000))));
+		var jump = Sport(anna) with { HalfsheetLink = new HalfsheetLink(halfSheet) };
+		store.Bus.Send(new ScheduleJump(load, 0, jump, Settings));
+		Assert.True(HalfSheetProjection.Instance[halfSheet]!.IsManifested);
+		store.Open();
+		Assert.True(HalfSheetProjection.Instance[halfSheet]!.IsManifested);
+		store.Bus.Send(new RemoveJumps(load, [jump.JumpID]));
+		Assert.False(HalfSheetProjection.Instance[halfSheet]!.IsManifested);
 	}
 }
