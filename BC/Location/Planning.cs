@@ -33,6 +33,8 @@ namespace BC.Location
 
 		/// <summary>The planned slot that starts at <paramref name="time"/>, if there is one.</summary>
 		public SlotEntry? this[TimeOnly time] => PlannedTimeSlots.FirstOrDefault(s => s.StartTime == time);
+		/// <summary>Every slot of the day's plan, enabled or not (the manifest counts the bookings of all of them).</summary>
+		public IEnumerable<SlotEntry> AllTimeSlots => PlannedTimeSlots;
 
 		public IEnumerable<ScheduledOrderItemEntry> ScheduledOrderItems
 			=> LocationProjection.Instance.GetScheduledOrderItems(LocationID, Date).Where(s => s.IsScheduled && OrderProjection.Instance[s.Info.OrderItemID] is { IsCanceled: false });

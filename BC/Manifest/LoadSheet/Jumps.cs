@@ -34,7 +34,7 @@ namespace BC.Manifest.LoadSheet
 	public record JumpGroup(AggregateID<JumpGroup> GroupID, IJump[] Jumps);
 
 	/// <summary>The person on a jump, the gear they rent and whether they ride down.</summary>
-	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType)
+	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType = JumpRideDownType.None)
 	{
 		public JumperInfo() : this(default, Gear.GearRentalPaymentType.Undefined, JumpRideDownType.None) { }
 
@@ -46,6 +46,10 @@ namespace BC.Manifest.LoadSheet
 		AggregateID<JumpGroup> JumpGroupID, bool IsFirstInJump, bool IsLastInJump)
 	{
 		public AggregateID<PersonAggregate> PersonID => Person?.PersonID ?? default;
+
+		/// <summary>The jumper is the first (last) of his jump group as listed, or of his jump if it has no group.</summary>
+		public bool IsFirstInGroup { get; init; } = IsFirstInJump;
+		public bool IsLastInGroup { get; init; } = IsLastInJump;
 
 		public bool IsTeamJump => Jump is TeamJumpInfo;
 		public string TeamName => Jump is TeamJumpInfo t ? Projection<Team.TeamProjection>.Instance[t.TeamID]?.Info.Name : null;
@@ -74,9 +78,10 @@ namespace BC.Manifest.LoadSheet
 	}
 
 	/// <summary>A sport jump of one licensed jumper, maybe paid by another person.</summary>
-	public record SportJumpInfo(AggregateID<IJump> JumpID, JumperInfo Jumper, Altitude JumpAltitude, SportjumperDiscountType Discount,
+	public record SportJumpInfo(AggregateID<IJump> JumpID, JumperInfo Jumper, Altitude AltitudeInFeet, SportjumperDiscountType Discount,
 		SportjumperType? Type, string CustomType, AggregateID<PersonAggregate> PayableBy, object HalfsheetLink) : IJump
 	{
+		public Altitude JumpAltitude => AltitudeInFeet;
 		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Fun;
 		public int GetNeededSlots() => 1;
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() { yield return Jumper.PersonID; }
@@ -91,8 +96,13 @@ namespace BC.Manifest.LoadSheet
 
 namespace BC.Manifest.LoadSheet
 {
-	/// <summary>A staff member on a jump (an instructor), the gear they rent, and whether the customer asked for them.</summary>
-	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested);
+	/// <summary>A staff member on a jump (an instructor), the gear they rent, whether the customer asked for them, and whether the work is
+	/// paid as part of the customer's package (a half-sheet's requested instructor or videographer).</summary>
+	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false)
+	{
+		/// <summary>No staff member chosen yet.</summary>
+		public StaffMemberInfo() : this(default, Gear.GearRentalPaymentType.Undefined) { }
+	}
 
 	/// <summary>The instructors of a training jump.</summary>
 	public record TrainingInstructorsInfo(StaffMemberInfo[] Instructors);
@@ -140,6 +150,9 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>A tandem manifested from a signed waiver (a school tandem).</summary>
 	public record WaiverLink(AggregateID<SchoolTandem.SchoolTandem> SchoolTandemID) : ITandemJumpLink;
 
+	/// <summary>A jump manifested from a half-sheet (a tandem student or a sport jumper jumping along with a tandem group).</summary>
+	public record HalfsheetLink(AggregateID<HalfSheet.HalfSheet> HalfsheetID) : ITandemJumpLink;
+
 
 	/// <summary>The tandem student as the waiver or the order gives them.</summary>
 	public record TandemStudentInfo(Weight Weight, string FirstName, string LastName, string EmailAddress, string PhoneNumber, DateOnly DateOfBirth, string Remark)
@@ -151,11 +164,11 @@ namespace BC.Manifest.LoadSheet
 
 	/// <summary>
 	/// A tandem jump: the student, the instructor and maybe a videographer (staff members), where it came from, the altitude, the
-	/// student's level, the camera package, whether it was rain-checked before, and how the student comes down.
+	/// student's level, the camera package, whether it takes an extra slot, and how the student comes down.
 	/// </summary>
 	public record TandemJumpInfo(AggregateID<IJump> JumpID, TandemStudentInfo Student, StaffMemberInfo Instructor, StaffMemberInfo Videographer,
 		ITandemJumpLink TandemJumpLink, Altitude AltitudeInFeet, BC.TandemLevel TandemLevel, OrderItems.CameraPackageInfo CameraPackageInfo,
-		bool WasRainChecked, JumpRideDownType RideDownType) : IJump
+		bool WithExtraSlot, JumpRideDownType RideDownType) : IJump
 	{
 		/// <summary>A tandem not filled in yet: no student data, at the default altitude, no camera.</summary>
 		public static TandemJumpInfo Default => new(default, new(default, null, null, null, null, default, null), null, null, null,
@@ -166,7 +179,8 @@ namespace BC.Manifest.LoadSheet
 		bool HasVideographer => Videographer != null && Videographer.PersonID != default;
 
 		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Tandem;
-		public int GetNeededSlots() => HasVideographer ? 3 : 2;
+		/// <summary>Student and instructor, the videographer if any, and one more if the tandem asked for an extra slot (e.g. a large student).</summary>
+		public int GetNeededSlots() => (HasVideographer ? 3 : 2) + (WithExtraSlot ? 1 : 0);
 
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() =>
 			new[] { Instructor?.PersonID ?? default, HasVideographer ? Videographer.PersonID : default }.Where(p => p != default);

@@ -55,7 +55,8 @@ namespace BC.Manifest.LoadSheet
 
 	/// <summary>Why a load is held back: no delay, refuelling, waiting (e.g. weather) or stopped.</summary>
 	/// <summary>Why a load waits; on a refuel stop the aircraft proceeds without passengers.</summary>
-	public enum DelayType { NoDelay, Refuel, Wait, Stop, ProceedsWithoutPassengers = Refuel }
+	/// <summary>The timeline's names: <c>None</c>, <c>Positive</c> (a refuel stop, planned), <c>Weather</c> (waiting), <c>Negative</c> (stopped).</summary>
+	public enum DelayType { NoDelay, Refuel, Wait, Stop, ProceedsWithoutPassengers = Refuel, None = NoDelay, Positive = Refuel, Weather = Wait, Negative = Stop }
 
 	/// <summary>The manifest settings a load sheet checks jumps against (from <c>ManifestConfigInfo.GetLoadSheetSettings</c>).</summary>
 	public record LoadSheetSettings(int MaxObserversPerLoad, bool ObserverUsesCoPilotSlot);
@@ -64,7 +65,7 @@ namespace BC.Manifest.LoadSheet
 	/// A load sheet: opened for an aircraft with a number of slots, jumps are scheduled into its slots (never more than it has, a person
 	/// once), grouped and removed; it is put on call, takes off and lands. A landed load is not changed any more.
 	/// </summary>
-	public class LoadSheet : Aggregate
+	public partial class LoadSheet : Aggregate
 	{
 		bool Exists;
 		LoadSheetInfo Info;
