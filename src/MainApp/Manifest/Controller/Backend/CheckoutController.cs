@@ -78,12 +78,12 @@ internal partial class CheckoutController : BaseCheckoutController
                                                        .GetPersonEntries(PersonID).OfType<TicketProjection.IServiceUserEntry>()
                                                        .Concat(Projection<TicketProjection>.Instance.GetTeamEntries(TeamID));
 
-      return Div(BasicStyles.W100 & BasicStyles.CardChild,
+      return Div.W100.CardChild(
                     // selections
                     PersonController.RenderOnlyModal(),
-                    Row(BasicStyles.W100 & ACL.NUI.Styles.PT4,
-                          Col(ACL.NUI.Styles.W1_3,
-                                Row(ACL.NUI.Styles.ItemsCenter,DropdownSearchComponent<PersonProjection.PersonEntry>
+                    Row.W100.PT4(
+                          Col.W1_3(
+                                Row.ItemsCenter(DropdownSearchComponent<PersonProjection.PersonEntry>
                                                    .Use(Tr.SelectPerson, Projection<PersonProjection>.Instance.GetEnabledPersonsUnordered(),
                                                         e => PersonID = ((SkydivingPerson?)e)?.PersonID ?? default,
                                                         () =>
@@ -95,7 +95,7 @@ internal partial class CheckoutController : BaseCheckoutController
                                                         Styles.W1.Grow),
                                               PersonID == default ? null : PersonController.RenderOnlyModalOpenButton(PersonID).MR2()),
                                 // account balance
-                                Row(BasicStyles.H2C & BasicStyles.AlignItemsBaseline,
+                                Row.H2C.AlignItemsBaseline(
                                       Text($"{Tr.AccountBalance}: {Account?.Balance.ToCurrencyString()}"),
                                       AccountID == default
                                          ? null
@@ -123,14 +123,14 @@ internal partial class CheckoutController : BaseCheckoutController
                                             : null)
                                ),
                           // unpaid jumps
-                          Col(ACL.NUI.Styles.W1_3, Div(BasicStyles.CardSubChild,H2(Tr.UnpaidJumps),
+                          Col.W1_3(Div.CardSubChild(H2(Tr.UnpaidJumps),
                                                     Fragment(pticketEntries.SelectMany(e => e.UnpaidServiceUsages).GroupBy(j => (j.NeededTicket, j.IsRepeatService))
                                                                            .Select(PersonUnpaidJumpsController.RenderJumpEntry)))),
 
                           // most recent people
                           MostRecentPeople.Count == 0
                              ? null
-                             : Col(ACL.NUI.Styles.W1_3, Div(BasicStyles.Section,H4(Tr.LastSelected),
+                             : Col.W1_3(Div.Section(H4(Tr.LastSelected),
                                                     Fragment(MostRecentPeople.OrderByDescending(kvp => kvp.Value).Take(10)
                                                                              .Select(kvp => Text(((SkydivingPerson?)Projection<PersonProjection>.Instance[kvp.Key])?.NickLastNameOrganization,
                                                                                                  Styles.Clickable, () => PersonID = kvp.Key)))))));
