@@ -31,6 +31,9 @@ namespace BC.Location
 
 		public IEnumerable<SlotEntry> PlannedTimeSlots => (Info?.Slots ?? []).OrderBy(s => s.StartTime).Select(CreateSlotEntry).ToArray();
 
+		/// <summary>Every time slot of the day with its bookings: the planned ones, since each booking falls into one of them (<see cref="SlotAt"/>).</summary>
+		public IEnumerable<SlotEntry> AllTimeSlots => PlannedTimeSlots;
+
 		public IEnumerable<ScheduledOrderItemEntry> ScheduledOrderItems
 			=> LocationProjection.Instance.GetScheduledOrderItems(LocationID, Date).Where(s => s.IsScheduled && OrderProjection.Instance[s.Info.OrderItemID] is { IsCanceled: false });
 

@@ -10,7 +10,7 @@ public class Styles
 {
 	public static Style Absolute, Fixed, Relative, Static, Inset0, Inset2p5, Top0, Top1, Top2, Top4, Left0, Right0, Right2, Bottom2, Z40, Z50,
 		BgAmber200, BgAmber300, BgBlue100, BgBlue500, BgEmerald400, BgGray50, BgGray100, BgGray200, BgGray300, BgGreen500, BgRed500, BgSky300, BgSlate100, BgWhite, BgHoverGray300,
-		BorderBlue300, BorderL2, BorderLBlack, CursorDefault, CursorNotAllowed, CursorPointer, PointerEventsNone, Invisible, Visible,
+		BorderBlue300, BorderGreen800, BorderL2, BorderLBlack, CursorDefault, CursorNotAllowed, CursorPointer, PointerEventsNone, Invisible, Visible,
 		FlexWrap, FloatRight, Grow, Grow0, Shrink0, SelfCenter, ItemsBaseline, ItemsCenter, Gap1, Gap2, GapX1, GapX2, GapX3, GapX4, GapX8, GapY1, GapY2, GapY4,
 		FontBold, FontLight, FontMedium, FontSemiBold, FontThin, H4, H5, H6, H10, HFit, HFull, MaxH56, MaxH60, MaxH80, MaxHFull, W50C, H30C, MaxW2Xl, MaxW4Xl, MaxWLg, MaxWMd, MaxWProse, MaxWSm, MaxWXl,
 		M0, M2, MAuto, MB1, MB2, MB4, MB6, MBAuto, ML0, ML1, ML2, ML4, ML8, ML10, ML12, MLAuto, MR1, MR2, MR4, MR8, MRAuto, MT0, MT1, MT2, MT4, MT8, MTAuto, MX0, MX2, MX4, MY0, MY2,

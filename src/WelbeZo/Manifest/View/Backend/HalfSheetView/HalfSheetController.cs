@@ -38,7 +38,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
             Button(Tr.CheckIn, ButtonType.Secondary, () => CurrentEdit = NewForm(), CurrentEdit == null, Size.Small),
             RenderNewGroupButton(),
             RenderClassButton(),
-            Button(InternationalString.T("Manual waiver", "Manueller Waiver"), ButtonType.Secondary, () => ManualWaiver = new ManualWaiverForm(null),dependencies:true, Size.Small),
+            Button(InternationalString.T("Manual waiver", "Manueller Waiver"), ButtonType.Secondary, () => ManualWaiver = new ManualWaiverForm(null),true, Size.Small),
             Div(W10),
             CurrentEdit?.RenderExtraButtons() );
     }
@@ -57,7 +57,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
                 ICommand[] commands = SelectedHalfSheets.Select(h => new ChangeHalfSheetGroup(h.HalfSheetID, newGroupID, false)).ToArray();
                 return new CommandAction(new BatchCommand(true, commands), null, SelectedHalfSheets.Clear);
             },
-            dependencies:true,
+            true,
             Size.Small);
     }
 
@@ -75,7 +75,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
         return Fragment(
             GroundSchoolController.RenderInstructorSelection(Tr.Instructor, Instructor, BC.Permit.PermitType.Professional)
                 .WithStyle(BackendStyles.InstructorSelectionLabelAlignRight),
-            Button(Tr.ConfirmClass, ButtonType.Primary, ConfirmClass, dependencies:true, Size.Small) );
+            Button(Tr.ConfirmClass, ButtonType.Primary, ConfirmClass, true, Size.Small) );
     }
 
     protected readonly HashSet<HalfSheetEntry> SelectedHalfSheets = [];
@@ -83,11 +83,11 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
 
     public VNode Render()
     {
-        return Row(H100,
+        return Row(Styles.H100,
             Modal(ManualWaiver != null, T.Create2(Tr.Waiver), () => ManualWaiver?.Render(),
             [
-                Button(T.Cancel, ButtonType.Cancel, () => ManualWaiver = null, dependencies:true),
-                Button(T.Create, ButtonType.Primary, () => new CommandAction(ManualWaiver?.GetCommand(), null, () => ManualWaiver = null), dependencies:true)
+                Button(T.Cancel, ButtonType.Cancel, () => ManualWaiver = null, true),
+                Button(T.Create, ButtonType.Primary, () => new CommandAction(ManualWaiver?.GetCommand(), null, () => ManualWaiver = null), true)
             ]),
             CurrentEdit == null ? RenderExistingHalfSheets() :
                 CurrentEdit.CurrentBookingAssignee == null ? CurrentEdit.IsEditMode ? null : RenderWaivers()
@@ -104,7 +104,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
 
     private VNode RenderHalfSheet(HalfSheetEntry halfSheetEntry)
     {
-        return Row(AlignItemsBaseline,
+        return Row(Styles.AlignItemsBaseline,
             CheckBox(null, () => SelectedHalfSheets.Contains(halfSheetEntry), a =>
             {
                 // ReSharper disable once InvertIf
@@ -124,7 +124,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
         {
             var waiverEntry = Projection<SchoolTandemProjection>.Instance[halfSheet.WaiverID]?.WaiverEntry;
             return Text(waiverEntry?.FirstName + " " + waiverEntry?.LastName,
-                Clickable & (Projection<ConfigProjection>.Instance.ProgramConfig.Halfsheet.EnableClass && !halfSheetEntry.WentToClass ? HalfSheetStyles.NeedsClass : null),
+                Styles.Clickable & (Projection<ConfigProjection>.Instance.ProgramConfig.Halfsheet.EnableClass && !halfSheetEntry.WentToClass ? HalfSheetStyles.NeedsClass : null),
                 () => CurrentEdit = NewForm(halfSheetEntry.HalfSheetID, halfSheet));
         }
     }
@@ -136,7 +136,7 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
         var today = ACL.Sys.Time.Today;
 
         return Col(HalfSheetStyles.ScrollableColContainer,
-            H2(Tr.Waivers), SearchInput(T.Search, WaiverSearch.Query, s => WaiverSearch = s, W15C),
+            H2(Tr.Waivers), SearchInput(T.Search, WaiverSearch.Query, s => WaiverSearch = s, BasicStyles.W15C),
             Col(HalfSheetStyles.ScrollableCol & ML2, WaiverSearch.IsEmpty
                 ? Fragment(Projection<SchoolTandemProjection>.Instance[today]
                     .Where(w => w.WaiverEntry.WaiverType == WaiverType.FirstJump && !w.IsManifested)
@@ -168,10 +168,10 @@ abstract partial class HalfSheetController<TForm> : HalfSheetController where TF
                 if (IsSelectable())
                     CurrentEdit!.Add(waiver);
             },
-            Row(MultiTextRow, Text(waiver.WaiverEntry.FirstName), Text(waiver.WaiverEntry.LastName)),
-            isFromSearch ? Row(Text(waiver.WaiverEntry.DateOfBirth.NUllIfDefault()?.ToShortDateString(), W6C),
+            Row(Styles.MultiTextRow, Text(waiver.WaiverEntry.FirstName), Text(waiver.WaiverEntry.LastName)),
+            isFromSearch ? Row(Text(waiver.WaiverEntry.DateOfBirth.NUllIfDefault()?.ToShortDateString(), BasicStyles.W6C),
                 Text(waiver.WaiverEntry.EMail)) : null,
-            Row(MultiTextRow, Text(waiverDate.ToString("g")))
+            Row(Styles.MultiTextRow, Text(waiverDate.ToString("g")))
         );
     }
 
