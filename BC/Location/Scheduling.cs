@@ -28,6 +28,8 @@ namespace BC.Location
 		/// <summary>The appointment the item had before its latest scheduling, if it had one.</summary>
 		public LocalDateTime PreviousAppointment { get; init; }
 		public bool HasPreviousAppointment => PreviousAppointment != default;
+		/// <summary>The item was moved off an appointment on (or after) that appointment's day: the jump did not happen then (e.g. for the weather).</summary>
+		public bool WasRainChecked { get; init; }
 	}
 
 	// Order items are scheduled at a location (issue "Domain, area 8"): the location checks that the items exist in open orders.
@@ -64,7 +66,10 @@ namespace BC.Location
 				var first = before?.FirstAppointmentLocation ?? default;
 				if (first == default && item.Appointment != default) first = item.LocationID;
 				var previous = before == null ? default : before.Info.Appointment != default ? before.Info.Appointment : before.PreviousAppointment;
-				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first, PreviousAppointment = previous };
+				var rainChecked = before != null && (before.WasRainChecked
+					|| before.Info.Appointment != default && before.Info.Appointment != item.Appointment
+						&& DateOnly.FromDateTime(e.Timestamp.LocalDateTime) >= before.Info.Appointment.Date);
+				Scheduled[item.OrderItemID] = new(item, e.Timestamp) { FirstAppointmentLocation = first, PreviousAppointment = previous, WasRainChecked = rainChecked };
 			}
 		}
 	}

@@ -38,7 +38,9 @@ namespace BC.Products
 		/// <summary>A service voucher, as the booking form adds one.</summary>
 		Service = ServiceVoucher,
 		/// <summary>A tandem ticket, as a redeemed voucher becomes one.</summary>
-		Tandem = Ticket
+		Tandem = Ticket,
+		/// <summary>A tandem package sold or redeemed at the drop zone (a half-sheet's booking): a ticket.</summary>
+		Package = Ticket
 	}
 
 	/// <summary>The price of a jump from <see cref="Altitude"/>.</summary>

@@ -17,7 +17,7 @@ namespace BC.Billing.Order
 
 	// RedeemVoucher: an order that only redeems a voucher the customer already holds.
 	/// <summary>A reservation is an order that holds its items until it is paid (or confirmed to be paid by invoice).</summary>
-	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, RedeemVoucher, Regular = Normal }
+	public enum OrderType { Normal, Default, Payment, Voucher, Reservation, RedeemVoucher, Regular = Normal, /** <summary>An order of the shop (a purchase).</summary> */ Shop = Normal }
 
 	/// <summary>More about whom an order is for, besides the contact.</summary>
 	public interface IExtraOrderInfo;

@@ -29,8 +29,6 @@ using BC.Webshop.Helpers;
 using MainApp.Webshop.Controller.CustomFrontends;
 using static BC.Tr;
 using ACL.MUI;
-using BC.Webshop.UI.ProductlistV2.PackageUpgrade;
-using BC.Webshop.CustomComponents;
 using ACL.Units;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView;
@@ -60,7 +58,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
     {
         NewOrderID = AggregateID<Order>.Create();
         PackageSelection = new(Projection<PackageGroupProjection>.Instance.WebshopDefault().PackageGroupID);
-        OriginalProductID = GetProductIDs(Time.NowLocal).FirstOrDefault();
+        OriginalProductID = GetProductIDs(ACL.Sys.Time.NowLocal).FirstOrDefault();
         SelectedProductID = new(() => OriginalProductID);
         SetChangedHandlers();
         RegisterForms(PackageSelection);
@@ -109,7 +107,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
     protected override bool WasRainChecked => Projection<LocationProjection>.Instance[OrderItemID]?.WasRainChecked ?? false;
     protected override bool NeedsCreditCardCheck => base.NeedsCreditCardCheck && CreditCardPayment != null;
 
-    private PaymentProjection.PaymentEntry? CreditCardPayment => Booking?.GetOrderEntry()?.Payments.LastOrDefault(p => p.PaymentInfo.PaymentMethod == PaymentMethod.CreditCard);
+    private PaymentProjection.PaymentEntry? CreditCardPayment => Booking?.GetOrderEntry()?.Payments.LastOrDefault(p => p.PaymentInfo.PaymentMethod == BC.Billing.Payment.PaymentMethod.CreditCard);
 
     public void SetOverrideLink(WebshopOrderLink link) => OverrideLink = link;
     private BC.Manifest.WebshopOrderLink? OverrideLink;
@@ -147,8 +145,8 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
             commands.Add(new SubmitOrder(newOrderID, orderInfo, [PrepareOrderItem(newOrderItem, orderItem as ServiceVoucherOrderItemEntry)], 10, Projection<VoucherCodeProvider>.Instance));
             commands.Add(new RequestInvoice(newOrderID));
             commands.Add(new RegisterPayment(
-                AggregateID<Payment>.Create(),
-                new ServiceVoucherPaymentInfo(newOrderID, Time.Today, voucherOrderItem.VoucherInfo.Code.Code, newOrderItemID)));
+                AggregateID<BC.Billing.Payment.Payment>.Create(),
+                new ServiceVoucherPaymentInfo(newOrderID, ACL.Sys.Time.Today, voucherOrderItem.VoucherInfo.Code.Code, newOrderItemID)));
         }
         else if (orderItem.OrderItem is TandemTicketOrderItem ticketOrderItem)
         {
@@ -251,7 +249,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
     {
         return DropdownPickerComponent<ProductEntry>.Use(
             Projection<ProductCatalogProjection>.Instance[SelectedProductID.Value]?.Product.ProductInfo?.Title?.ToString() ?? ProductNotFound,
-            GetProductIDs(Time.NowLocal).Select(id => Projection<ProductCatalogProjection>.Instance[id]),
+            GetProductIDs(ACL.Sys.Time.NowLocal).Select(id => Projection<ProductCatalogProjection>.Instance[id]),
             e => DOM.Text(e.Product.ProductInfo?.Title),
             e => SelectedProductID.Value = e.ProductID
         );
@@ -274,7 +272,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
             DiscountID.Value != default
                 ? Projection<ModificationProjection>.Instance[DiscountID.Value]?.Info.Title ?? "??"
                 : SelectDiscount,
-            Projection<ModificationProjection>.Instance.EnabledModifications.Where(m => m.Info is DiscountModificationInfo && m.Info.IsValid(Time.Today) && m.Info.Modifyable.IsModifiable(orderItem))
+            Projection<ModificationProjection>.Instance.EnabledModifications.Where(m => m.Info is DiscountModificationInfo && m.Info.IsValid(ACL.Sys.Time.Today) && m.Info.Modifyable.IsModifiable(orderItem))
                 .Prepend(new(
                     default,
                     new DiscountModificationInfo(null, None.ToLocalizableString(), null, null, null, default, default, null)
@@ -292,7 +290,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
 
     private void UpdateSelectedProductID()
     {
-        var allProductIDs = GetProductIDs(Time.NowLocal).ToArray();
+        var allProductIDs = GetProductIDs(ACL.Sys.Time.NowLocal).ToArray();
         if (!allProductIDs.Contains(SelectedProductID.Value))
             SelectedProductID.Value = allProductIDs.FirstOrDefault();
     }
