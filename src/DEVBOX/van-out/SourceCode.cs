@@ -172,7 +172,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             decimal amountLeftToPay = State.Order.DepositAmountLeftToPay;
             decimal amountPaid = PayFullAmount.Value ? decimal.Zero : Math.Min(amountLeftToPay, priceDifference);
 
-            var paymentID = AggregateID<Payment>.Create();
+            var paymentID = AggregateID<BC.Billing.Payment.Payment>.Create();
             var orderEntry = Projection<OrderProjection>.Instance[State.OrderID];
             var amountInfo = new EnginePaymentInfo(State.OrderID, priceDifference, Paymentmethod.Value, amountPaid);
             var paymentCommand = new RequestPayment(paymentID, amountInfo);
@@ -461,7 +461,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                 .Where(item => item.HasChanged)
                 .Select(item => item.Entry.OrderItem.OrderItemID);
 
-            var paymentID = AggregateID<Payment>.Create();
+            var paymentID = AggregateID<BC.Billing.Payment.Payment>.Create();
             var orderID = State.IsRedeemVoucher
                 ? commands.OfType<SubmitOrder>().First().ID
                 : State.OrderID;
