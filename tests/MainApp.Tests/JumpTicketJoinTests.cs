@@ -3,6 +3,9 @@ using ACL.Sys;
 using ACL.Units;
 using BC.Billing.Invoice;
 using BC.Manifest;
+using BC.Manifest.Config;
+using BC.Manifest.GroundSchoolClass;
+using BC.Manifest.GroundSchoolClass.Command;
 using BC.Manifest.Gear;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
@@ -75,6 +78,30 @@ public class JumpTicketJoinTests
 		}
 		Check();
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new VoidTicket(ticket, "mistake")));
+		store.Open();
+		Check();
+	}
+
+	[Fact]
+	public void GroundSchoolStudentUsesHisCourseTicket_OthersStayUnpaid()
+	{
+		using var store = new TestStore();
+		var (anna, bert, ida) = (Register(store, "Anna"), Register(store, "Bert"), Register(store, "Ida"));
+		var course = AggregateID<Ticket>.Create();
+		store.Bus.Send(new SellTicket(course, new CourseTicketInfo(anna, "AFF"), new TicketAdditionalInfo(null, PriceInfo.FromGross(200), Time.Today)));
+		var gsc = AggregateID<GroundSchoolClass>.Create();
+		store.Bus.Send(new OpenGroundSchoolClass(gsc, Time.Today));
+		store.Bus.Send(new SetGroundSchoolClassInfo(gsc, new(new CourseTypeDefinition("AFF", "A"), ida, [anna, bert])));
+
+		void Check()
+		{
+			var annas = TicketProjection.Instance.GetPersonCourseEntry(anna)!;
+			var used = Assert.IsType<TicketProjection.GroundSchoolParticipationEntry>(Assert.Single(annas.ServiceUsages));
+			Assert.Equal((gsc, course, 0), (used.GroundSchoolClassID, used.UsedTicket.TicketID, annas.AvailableTicketCount));
+			Assert.False(Assert.Single(TicketProjection.Instance.GetPersonCourseEntry(bert)!.UnpaidServiceUsages).IsPaid);
+		}
+		Check();
+		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new TransferTicket(course, bert)));
 		store.Open();
 		Check();
 	}
