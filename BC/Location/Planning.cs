@@ -33,7 +33,7 @@ namespace BC.Location
 
 		/// <summary>The planned slot that starts at <paramref name="time"/>, if there is one.</summary>
 		public SlotEntry? this[TimeOnly time] => PlannedTimeSlots.FirstOrDefault(s => s.StartTime == time);
-		/// <summary>Every slot of the day's plan, enabled or not (the manifest counts the bookings of all of them).</summary>
+		/// <summary>Every time slot of the day with its bookings: the planned ones, since each booking falls into one of them (<see cref="SlotAt"/>).</summary>
 		public IEnumerable<SlotEntry> AllTimeSlots => PlannedTimeSlots;
 
 		public IEnumerable<ScheduledOrderItemEntry> ScheduledOrderItems
