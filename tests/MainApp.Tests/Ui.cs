@@ -31,6 +31,9 @@ sealed class TestStore : IDisposable
 	public string Folder { get; } = Directory.CreateTempSubdirectory("mainapp-tests").FullName;
 	public MessageBus Bus { get; private set; } = null!;
 
+	/// <summary>The program object, as the screens find it (its customer stays unset: no drop zone's own rules).</summary>
+	static TestStore() => new Application(["--RootUrl", "http://localhost/"]);
+
 	public TestStore() => Open();
 
 	/// <summary>Opens the store file again, as a restart does: the projections are built anew from the stored events.</summary>

@@ -7,6 +7,7 @@ public static partial class Translation
 {
 	public static InternationalString CreditCard => InternationalString.T("Credit card", "Kreditkarte");
 	public static InternationalString TandemJump => InternationalString.T("Tandem jump", "Tandemsprung");
+	public static InternationalString AddAdditionalVoucher => InternationalString.T("Add another voucher", "Weiteren Gutschein hinzufügen");
 }
 
 // The webshop downloads' sheets and columns.

@@ -47,5 +47,14 @@ namespace BC.Webshop.Config
 			SchedulePermitType.SchedulingWithoutCredit => InternationalString.T("Schedule without credit", "Ohne Guthaben terminieren"),
 			_ => type.ToString()
 		};
+
+		/// <summary>The button of a permit, for one appointment or for several (<paramref name="plural"/>).</summary>
+		public static string T(this SchedulePermitType type, bool plural) => !plural ? T(type) : type switch
+		{
+			SchedulePermitType.Change => InternationalString.T("Change appointments", "Termine ändern"),
+			SchedulePermitType.RescheduleAndLocationChange => InternationalString.T("Change appointments and location", "Termine und Ort ändern"),
+			SchedulePermitType.RedeemVoucher or SchedulePermitType.VoucherRedeem => InternationalString.T("Redeem vouchers", "Gutscheine einlösen"),
+			_ => T(type)
+		};
 	}
 }

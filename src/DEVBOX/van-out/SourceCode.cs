@@ -15,6 +15,8 @@ using BC.Location.Command;
 using BC.Billing.Invoice;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment.Command;
+using FT = BC.Tr;
+using Time = ACL.Sys.Time;
 namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 {
     public class SelfSchedulingController : Form

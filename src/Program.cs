@@ -1,0 +1,3 @@
+using MainApp;
+
+new Application(args).Run();
