@@ -19,7 +19,6 @@ public class AffCheckInTests
 	public void CheckInStudentWithLevel_SurvivesRestart()
 	{
 		using var store = new TestStore();
-		_ = new Application(); // the screen asks Application.Instance for the customer (stand-in in the scratch build: no arguments)
 		var student = AggregateID<Person>.Create();
 		store.Bus.Send(new RegisterPerson(student, new PersonInfo(null, null, "Stu", null, "Dent", null, null, Gender.Unknown, default, null, null), false));
 		store.Bus.Send(new GivePermit(AggregateID<Permit>.Create(), student, new PermitInfo(PermitType.Student, default, null)));

@@ -18,7 +18,7 @@ public class PersonControllerTests
 		using var store = new TestStore();
 		store.Bus.Send(new SetConfig(new LicensesAndPermitsConfigInfo([LicenseType.LicenseA], null, null, new())));
 		var controller = new PersonController();
-		Func<VNode> render = () => DOM.Div(controller.RenderHeader(), controller.Render());
+		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
 
 		Click(render, "Add");
 		Type(render, "First name", "Lena");
@@ -52,7 +52,7 @@ public class PersonControllerTests
 	{
 		using var store = new TestStore();
 		var controller = new PersonController();
-		Func<VNode> render = () => DOM.Div(controller.RenderHeader(), controller.Render());
+		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
 
 		Click(render, "Add");
 		Type(render, "Organization", "Aeroclub");

@@ -3,6 +3,7 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC.Billing.ProductCatalog;
 using BC.Billing.TaxRate;
+using BC.Products;
 using BC.Billing.TaxRate.Command;
 using MainApp.Billing.Controller;
 using MainApp.Controller.ProductView.Manifest;

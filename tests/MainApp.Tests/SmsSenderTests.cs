@@ -20,7 +20,7 @@ public class SmsSenderTests
 		StoreHelper.DataFolder = store.Folder;
 		try
 		{
-			var app = new Application([]);
+			var app = new Application(["--RootUrl", "http://localhost/"]);
 			app.Sms = new SmsEngine(report => store.Bus.Send(new SetMessageState(new AggregateID<Sms>(report.MessageID), Enum.Parse<MessageState>(report.Status.ToString()))));
 			var smsID = AggregateID<Sms>.Create();
 			store.Bus.Send(new SendSms(smsID, new ManualSms(AggregateID<ManualTemplate>.Create(), Languages.E, "+49 151 1234 5678", AggregateID<Order>.Create(), [])));

@@ -13,7 +13,7 @@ public class TandemCheckoutButtonTests
 	public void ButtonWithProductAndFilter_SurvivesRestart()
 	{
 		using var store = new TestStore();
-		var productID = AddProduct("Video upgrade");
+		var productID = SpecialEventTests.AddProduct(store, "Video upgrade");
 		var controller = new TandemCheckoutButtonController();
 		VNode render() => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
 
@@ -43,7 +43,7 @@ public class TandemCheckoutButtonTests
 	public void ButtonWithoutMatchingOrderItems_IsRefused()
 	{
 		using var store = new TestStore();
-		AddProduct("Video upgrade");
+		SpecialEventTests.AddProduct(store, "Video upgrade");
 		var controller = new TandemCheckoutButtonController();
 		VNode render() => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
 
@@ -56,15 +56,6 @@ public class TandemCheckoutButtonTests
 		Assert.Empty(TandemCheckoutButtonProjection.Instance);
 	}
 
-	/// <summary>A product for the button to sell. Written against the scratch build's stand-in of the product catalog:
-	/// when the products work is in, this creates the product through its commands.</summary>
-	private static AggregateID<Product> AddProduct(string title)
-	{
-		var id = AggregateID<Product>.Create();
-		ProductCatalogProjection.Products.Clear();
-		ProductCatalogProjection.Products.Add(new(id, new(new(title)), default));
-		return id;
-	}
 
 	/// <summary>Searches the products to sell for <paramref name="title"/> and picks it.</summary>
 	private static void PickProduct(Func<VNode> render, string title)

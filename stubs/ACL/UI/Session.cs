@@ -102,8 +102,11 @@ namespace ACL.UI.Manager
 		public string ParentURL => StaticRootURL + StartupInfo.Request.Path.TrimStart('/');
 		public int RenderCount { get; private set; }
 
+		/// <summary>The new session is the current one while it builds its controllers (they read its startup arguments).</summary>
 		protected BaseSession(SessionStartupInfo info)
 		{
+			current.Value = (T)this;
+			CurrentSession.current.Value = this;
 			StartupInfo = info;
 			ClientEnvironment = ClientEnvironment.FromRequest(info.Request);
 		}
