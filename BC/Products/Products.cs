@@ -24,8 +24,6 @@ namespace BC.Products
 		AFF,
 		Code,
 		Print,
-		/// <summary>A booked appointment (a dated ticket) rather than an open voucher.</summary>
-		Appointment,
 		/// <summary>A donation bought in the shop: no jump to redeem.</summary>
 		Donation,
 		/// <summary>A jump of the shop's self-scheduling (a product redeemable as a jump on a booked day).</summary>
@@ -40,7 +38,9 @@ namespace BC.Products
 		/// <summary>A tandem ticket, as a redeemed voucher becomes one.</summary>
 		Tandem = Ticket,
 		/// <summary>A tandem package sold or redeemed at the drop zone (a half-sheet's booking): a ticket.</summary>
-		Package = Ticket
+		Package = Ticket,
+		/// <summary>A booked appointment (a dated ticket) rather than an open voucher: the shops' name for a ticket.</summary>
+		Appointment = Ticket
 	}
 
 	/// <summary>The price of a jump from <see cref="Altitude"/>.</summary>
