@@ -71,6 +71,9 @@ public abstract class Form : FormTexts, IFormPart
 	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
+	/// <summary>A form that registers a list of sub-forms (the one shown now, e.g.) counts those, not every sub-form it holds.</summary>
+	bool HasRegisteredFormList => Registered.Any(r => r.GetType() is { IsGenericType: true } t && t.GetGenericTypeDefinition() == typeof(FormList<>));
+
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
 	protected virtual IEnumerable<IFormPart> Parts
 	{
@@ -79,7 +82,7 @@ public abstract class Form : FormTexts, IFormPart
 			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return Hook(p);
+					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !(p is Form && HasRegisteredFormList) && seen.Add(p)) yield return Hook(p);
 			foreach (var p in Registered)
 				if (seen.Add(p)) yield return Hook(p);
 		}
