@@ -1,0 +1,47 @@
+using ACL.ES;
+using ACL.Net;
+using ACL.Sys;
+using ACL.UI.Manager;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.Config.Command;
+using BC.OrderItems;
+using BC.Webshop.Config;
+using BC.Webshop.SelfBooking;
+using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>The self-service pages a customer reaches by link: a ticket code asks for a self-booking link.</summary>
+public class SelfServiceLinkTests
+{
+	[Fact]
+	public void TicketCode_RequestsASelfBookingLink_WrongCodeRefused_AfterRestart()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.SelfSchedulingConfig with { Permits = [new SelfSchedulingPermit(SchedulePermitType.Change, true)] }));
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		var code = OrderProjection.Instance[tandem.OrderItemID]!.OrderItem.GetCode();
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?requestlink") }));
+		var page = new RequestLinkController();
+		var render = () => page.Render();
+
+		Type(render, "Ticket code", "NOPE");
+		Click(render, "Request Link");
+		Assert.True(Shows(render(), "not valid"));
+		Assert.Empty(SelfBookingProjection.Instance);
+
+		Type(render, "Ticket code", code);
+		Click(render, "Request Link");
+		Assert.DoesNotContain("Request Link", render().InnerText);
+		store.Open();
+		var link = Assert.Single(SelfBookingProjection.Instance[tandem.OrderItemID]);
+		Assert.False(link.IsExpired);
+	}
+}
