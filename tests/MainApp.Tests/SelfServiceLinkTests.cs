@@ -1,3 +1,4 @@
+extern alias PaymentEngine;
 using ACL.ES;
 using ACL.Net;
 using ACL.Sys;
@@ -5,6 +6,7 @@ using ACL.UI.Manager;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
+using BC.Billing.Payment;
 using BC.Config.Command;
 using BC.OrderItems;
 using BC.Webshop.Config;
@@ -14,7 +16,7 @@ using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
-/// <summary>The self-service pages a customer reaches by link: a ticket code asks for a self-booking link.</summary>
+/// <summary>The self-service pages a customer reaches by link: a ticket code asks for a self-booking link; a payment link pays the open amount.</summary>
 public class SelfServiceLinkTests
 {
 	[Fact]
@@ -43,5 +45,32 @@ public class SelfServiceLinkTests
 		store.Open();
 		var link = Assert.Single(SelfBookingProjection.Instance[tandem.OrderItemID]);
 		Assert.False(link.IsExpired);
+	}
+
+	[Fact]
+	public void PaymentLink_PaysTheOpenAmount_OnlyWithTheTermsAccepted()
+	{
+		using var store = new TestStore();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		PaymentEngine::Payment.Engine.Init(_ => { }, simulate: true);
+		var session = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?selfpayment&id=x") }));
+		var page = new SelfSchedulingController(tandem.OrderItemID, SelfSchedulingType.PaymentOnly);
+		var render = () => page.Render();
+
+		Assert.True(Shows(render(), "250.00"));
+		Click(render, "Pay");
+		Assert.Empty(PaymentProjection.Instance);
+
+		Type(render, "I have read and accept the terms and conditions", "true");
+		Click(render, "Pay");
+		Assert.NotNull(session.TakeGotoUrl());
+		store.Open();
+		var payment = Assert.Single(PaymentProjection.Instance);
+		Assert.Equal((orderID, 250m), (payment.PaymentInfo.OrderID, payment.PaymentInfo.Amount));
 	}
 }

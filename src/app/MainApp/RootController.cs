@@ -248,7 +248,7 @@ namespace MainApp
                 },
                 RootMode.TicketBooking => CurrentCustomer switch
                 {
-                    Customers.TakeOff or Customers.Sysavia => TicketFrontend.Value.Render()?.WithStyle(Styles.ShopContainer),
+                    Customers.TakeOff or Customers.Sysavia => TicketFrontend.Value.Render().WithStyle(Styles.ShopContainer),
                     _ => BC.Log.Error($"RootMode {Mode} not implemented for Customer {CurrentCustomer}", default(VNode)!),
                 },
                 RootMode.VoucherBooking => CurrentCustomer switch

@@ -89,9 +89,8 @@ namespace ACL.UI.React
 		public VNode WithOnKeyFilter(JSFunc? filter) { KeyFilter = filter; return this; }
 		/// <summary>A click whose command depends on the modifier keys held (shift copies instead of moving…).</summary>
 		public VNode WithExtendedClick(Func<KeyInfo, MUI.CommandAction?>? click) { ExtendedClick = click == null ? null : k => click(k)?.Execute(); return this; }
-		public VNode WithStyle(Style? style) { if (style != null) Styles.Add(style); return this; }
-		public VNode AndStyle(Style? style) => WithStyle(style);
-		public VNode WithStyle(params Style?[] styles) { foreach (var s in styles) WithStyle(s); return this; }
+		internal VNode AddStyle(Style? style) { if (style != null) Styles.Add(style); return this; }
+		public VNode AndStyle(Style? style) => AddStyle(style);
 		object? onClick;
 		/// <summary>The click handler: an action, or a function whose result, when it is a command action, is executed.</summary>
 		public object? OnClick
@@ -252,4 +251,18 @@ namespace System.Windows.Forms
 {
 	/// <summary>Key codes as the browser's keyCode gives them (the values of the Windows key enumeration, which the maker's callers use).</summary>
 	public enum Keys { None = 0, Back = 8, Tab = 9, Enter = 13, Escape = 27, Space = 32, PageUp = 33, PageDown = 34, End = 35, Home = 36, Left = 37, Up = 38, Right = 39, Down = 40, Delete = 46 }
+}
+
+/// <summary>Styles put on a node, as extensions: on no node (a part that renders nothing) they give no node, as in <c>Form.Render()?.…</c> chains
+/// like <c>Controller.Render().WithStyle(…)</c>. In the global namespace, as every caller finds them without an import.</summary>
+public static class VNodeStyleNullSafeExtensions
+{
+	[return: System.Diagnostics.CodeAnalysis.NotNullIfNotNull(nameof(node))]
+	public static ACL.UI.React.VNode? WithStyle(this ACL.UI.React.VNode? node, ACL.UI.React.Style? style) => node?.AddStyle(style);
+	[return: System.Diagnostics.CodeAnalysis.NotNullIfNotNull(nameof(node))]
+	public static ACL.UI.React.VNode? WithStyle(this ACL.UI.React.VNode? node, params ACL.UI.React.Style?[] styles)
+	{
+		foreach (var s in styles) node?.AddStyle(s);
+		return node;
+	}
 }
