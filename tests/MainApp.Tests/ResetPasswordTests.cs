@@ -1,0 +1,53 @@
+using ACL.ContextComponents.UserManagement.BC.User;
+using ACL.ContextComponents.UserManagement.BC.User.Command;
+using ACL.ES;
+using ACL.Sys;
+using BC.Person;
+using BC.Person.Command;
+using BC.Webshop;
+using BC.Billing.Order;
+using MainApp.Controller;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+public class ResetPasswordTests
+{
+	[Fact]
+	public void ResetLink_ChangesThePasswordOnce_ShortPasswordRefused_AfterRestart()
+	{
+		using var store = new TestStore();
+		var bus = OpenWithUsers(store);
+		var userID = AggregateID<User>.Create();
+		bus.Send(new RegisterUser(userID, "anna", "oldsecret", "oldsecret", []));
+		var personID = AggregateID<Person>.Create();
+		bus.Send(new RegisterPersonFromContact(personID, ContactInfo.Default(Languages.en) with { FirstName = "Anna", LastName = "Berg", EMail = "anna@example.org" }));
+		bus.Send(new AssignLogin(personID, userID));
+		var token = TokenHelper.CreateToken("anna@example.org");
+		var page = new ResetPasswordController("anna@example.org", token);
+		var render = () => page.Render()!;
+
+		Assert.True(Shows(render(), "Berg"));
+		Type(render, "Password", "short");
+		Type(render, "Repeat password", "short");
+		Click(render, "Change password");
+		Assert.True(Shows(render(), "at least 8 characters"));
+		Assert.False(UserProjection.Instance.CheckPassword(userID, "short"));
+
+		Type(render, "Password", "newsecret1");
+		Type(render, "Repeat password", "newsecret1");
+		Click(render, "Change password");
+		Assert.False(Shows(render(), "Change password"));
+		OpenWithUsers(store);
+		Assert.True(UserProjection.Instance.CheckPassword(userID, "newsecret1"));
+		Assert.Throws<CommandRejectedException>(() => ACL.UI.Manager.Application.Bus.Send(new ChangeOwnUserPasswordWithToken(userID, "another12", "another12", token, TimeSpan.FromHours(1))));
+	}
+
+	/// <summary>The store opened as the program opens it, users and their logins included.</summary>
+	static ACL.MQ.IMessageBus OpenWithUsers(TestStore store)
+	{
+		var (bus, _, _) = InfrastructureFactory.Init(Path.Combine(store.Folder, "manifest"));
+		ACL.UI.Manager.Application.Bus = bus;
+		return bus;
+	}
+}
