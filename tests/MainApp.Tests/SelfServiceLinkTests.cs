@@ -7,6 +7,7 @@ using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
 using BC.Billing.Payment;
+using BC.Billing.Payment.Command;
 using BC.Config.Command;
 using BC.OrderItems;
 using BC.Webshop.Config;
@@ -72,5 +73,34 @@ public class SelfServiceLinkTests
 		store.Open();
 		var payment = Assert.Single(PaymentProjection.Instance);
 		Assert.Equal((orderID, 250m), (payment.PaymentInfo.OrderID, payment.PaymentInfo.Amount));
+	}
+
+	[Fact]
+	public void PaidVoucherCode_OpensItsRedemption_UnpaidOrWrongCodeRefused()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.SelfSchedulingConfig with { Permits = [new SelfSchedulingPermit(SchedulePermitType.RedeemVoucher, true)] }));
+		var voucher = TandemVoucherOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem voucher"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [voucher], 10, VoucherCodeProvider.Instance));
+		var code = OrderProjection.Instance[voucher.OrderItemID]!.OrderItem.GetCode();
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?redeemvoucher") }));
+		var page = new RedeemVoucherController();
+		var render = () => page.Render();
+
+		Type(render, "Voucher code", "NOPE");
+		Click(render, "Redeem Voucher");
+		Assert.True(Shows(render(), "not valid"));
+		Type(render, "Voucher code", code);
+		Click(render, "Redeem Voucher");
+		Assert.True(Shows(render(), "not valid"));
+
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, 250m, 250m, 0m)));
+		Click(render, "Redeem Voucher");
+		Assert.False(Shows(render(), "Redeem Voucher"));
+		Assert.True(Shows(render(), "Your vouchers"));
 	}
 }
