@@ -1,0 +1,106 @@
+extern alias PaymentEngine;
+using ACL.ES;
+using ACL.Net;
+using ACL.Sys;
+using ACL.UI.Manager;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.Billing.Payment;
+using BC.Billing.Payment.Command;
+using BC.Config.Command;
+using BC.OrderItems;
+using BC.Webshop.Config;
+using BC.Webshop.SelfBooking;
+using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>The self-service pages a customer reaches by link: a ticket code asks for a self-booking link; a payment link pays the open amount.</summary>
+public class SelfServiceLinkTests
+{
+	[Fact]
+	public void TicketCode_RequestsASelfBookingLink_WrongCodeRefused_AfterRestart()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.SelfSchedulingConfig with { Permits = [new SelfSchedulingPermit(SchedulePermitType.Change, true)] }));
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		var code = OrderProjection.Instance[tandem.OrderItemID]!.OrderItem.GetCode();
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?requestlink") }));
+		var page = new RequestLinkController();
+		var render = () => page.Render();
+
+		Type(render, "Ticket code", "NOPE");
+		Click(render, "Request Link");
+		Assert.True(Shows(render(), "not valid"));
+		Assert.Empty(SelfBookingProjection.Instance);
+
+		Type(render, "Ticket code", code);
+		Click(render, "Request Link");
+		Assert.DoesNotContain("Request Link", render().InnerText);
+		store.Open();
+		var link = Assert.Single(SelfBookingProjection.Instance[tandem.OrderItemID]);
+		Assert.False(link.IsExpired);
+	}
+
+	[Fact]
+	public void PaymentLink_PaysTheOpenAmount_OnlyWithTheTermsAccepted()
+	{
+		using var store = new TestStore();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		PaymentEngine::Payment.Engine.Init(_ => { }, simulate: true);
+		var session = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?selfpayment&id=x") }));
+		var page = new SelfSchedulingController(tandem.OrderItemID, SelfSchedulingType.PaymentOnly);
+		var render = () => page.Render();
+
+		Assert.True(Shows(render(), "250.00"));
+		Click(render, "Pay");
+		Assert.Empty(PaymentProjection.Instance);
+
+		Type(render, "I have read and accept the terms and conditions", "true");
+		Click(render, "Pay");
+		Assert.NotNull(session.TakeGotoUrl());
+		store.Open();
+		var payment = Assert.Single(PaymentProjection.Instance);
+		Assert.Equal((orderID, 250m), (payment.PaymentInfo.OrderID, payment.PaymentInfo.Amount));
+	}
+
+	[Fact]
+	public void PaidVoucherCode_OpensItsRedemption_UnpaidOrWrongCodeRefused()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.SelfSchedulingConfig with { Permits = [new SelfSchedulingPermit(SchedulePermitType.RedeemVoucher, true)] }));
+		var voucher = TandemVoucherOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, default)) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem voucher"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [voucher], 10, VoucherCodeProvider.Instance));
+		var code = OrderProjection.Instance[voucher.OrderItemID]!.OrderItem.GetCode();
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?redeemvoucher") }));
+		var page = new RedeemVoucherController();
+		var render = () => page.Render();
+
+		Type(render, "Voucher code", "NOPE");
+		Click(render, "Redeem Voucher");
+		Assert.True(Shows(render(), "not valid"));
+		Type(render, "Voucher code", code);
+		Click(render, "Redeem Voucher");
+		Assert.True(Shows(render(), "not valid"));
+
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, 250m, 250m, 0m)));
+		Click(render, "Redeem Voucher");
+		Assert.False(Shows(render(), "Redeem Voucher"));
+		Assert.True(Shows(render(), "Your vouchers"));
+	}
+}
