@@ -17,24 +17,27 @@ public class PersonControllerTests
 	{
 		using var store = new TestStore();
 		store.Bus.Send(new SetConfig(new LicensesAndPermitsConfigInfo([LicenseType.LicenseA], null, null, new())));
+		UseCashRegisterSelectionOfASession();
 		var controller = new PersonController();
 		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
+		Func<VNode> form = controller.Render; // without the header, whose sort picker also offers "First name" and "Last name"
 
 		Click(render, "Add");
-		Type(render, "First name", "Lena");
-		Type(render, "Last name", "Adler");
+		Type(form, "First name", "Lena");
+		Type(form, "Last name", "Adler");
 		Click(render, "Add");
 		var person = Assert.Single(PersonProjection.Instance);
 		Assert.Equal("Lena Adler", person.FirstNameLastName);
 
 		Click(render, "Licenses");
 		Click(render, "A license");
-		Type(render, "License number", "A-4711");
-		Type(render, "Expiration date", "2099-12-31");
+		Type(form, "License number", "A-4711");
+		Type(form, "Expiration date", "2099-12-31");
 		Click(render, "Issue");
 		var license = LicenseProjection.Instance[person.PersonID]!.GetLicense(LicenseType.LicenseA)!;
 		Assert.Equal(("A-4711", new DateOnly(2099, 12, 31)), (license.LicenseInfo.LicenseNumber, license.LicenseInfo.ExpirationDate));
 
+		Click(render, "✕"); // closes the person's window, whose title names him
 		var search = All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Search");
 		search.Change!("vogel");
 		Assert.False(Shows(render(), "Lena Adler"));
@@ -55,8 +58,16 @@ public class PersonControllerTests
 		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
 
 		Click(render, "Add");
-		Type(render, "Organization", "Aeroclub");
+		Type(controller.Render, "Organization", "Aeroclub");
 		Click(render, "Add");
 		Assert.Empty(PersonProjection.Instance);
+	}
+
+	/// <summary>The person form asks for the cash register chosen in the browser session (kept per thread): it is taken once inside a
+	/// session, which is built on another thread so that it does not stay the current one (the tabs keep their state outside sessions).</summary>
+	private static void UseCashRegisterSelectionOfASession()
+	{
+		var session = Task.Run(() => new Session(new ACL.UI.Manager.SessionStartupInfo())).Result;
+		session.Invoke(() => _ = RootController.CashRegisterSelection);
 	}
 }

@@ -73,9 +73,9 @@ public class LocalizableStringEditField : EditField<LocalizableString>
 {
 	readonly LanguagePicker Picker;
 
-	/// <summary><paramref name="validator"/> checks the text in each of the picker's languages.</summary>
+	/// <summary><paramref name="validator"/> checks the text shown in each of the picker's languages (a language without its own text shows the fallback text).</summary>
 	public LocalizableStringEditField(Func<LocalizableString> getter, LanguagePicker language, Func<string?, ErroneousState>? validator = null)
-		: base(getter, null, validator == null ? null : v => language.Offered.Select(l => validator(v?.GetValue(l))).FirstOrDefault(s => s.IsErroneous) ?? ErroneousState.False) => Picker = language;
+		: base(getter, null, validator == null ? null : v => language.Offered.Select(l => validator(v?.GetText(l))).FirstOrDefault(s => s.IsErroneous) ?? ErroneousState.False) => Picker = language;
 
 	protected override LocalizableString Parse(string text) => Value.SetValue(Picker.Value, text);
 	public override string Format(LocalizableString v) => v?.GetValue(Picker.Value) ?? "";
