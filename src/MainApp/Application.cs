@@ -174,12 +174,12 @@ internal class Application : Application<Application>
 				{
 					Bus.Send(new SchoolTandem.Command.ImportWaiver(waiver.ID, waiver));
 				}
-                await Task.Delay(TimeSpan.FromSeconds(25));
 			}
 			catch(Exception ex)
 			{
 				Log.Error(ex.Message);
 			}
+			await Task.Delay(TimeSpan.FromSeconds(25));
 		}
 	}
 
