@@ -51,7 +51,7 @@ public class StatisticController
             if (tandem.Text.ToString().Contains("black", StringComparison.OrdinalIgnoreCase)) return tandem.Text;
             if (tandem.Text.ToString().Contains("valentin", StringComparison.OrdinalIgnoreCase)) return "Valentinsspecial";
         }
-        var isVoucher = Projection<LocationProjection>.Instance[tandem.OrderItemID]?.HasAppointment ?? false;
+        var isVoucher = Projection<LocationProjection>.Instance[tandem.OrderItemID]?.HasAppointment != true;
         var type      = isVoucher ? BC.Webshop.Translation.TandemVoucher : BC.Webshop.Translation.Tandem;
         return $"{type} {tandem.TandemInfo.Altitude.Value:N0}";
     }
