@@ -6,6 +6,8 @@ using BC.Manifest;
 using BC.Manifest.Gear;
 using BC.Manifest.LoadSheet;
 using BC.Manifest.LoadSheet.Command;
+using BC.Manifest.Config;
+using BC.Manifest.Person;
 using BC.Person;
 using BC.Person.Command;
 using MainApp.Manifest.Export;
@@ -58,6 +60,29 @@ public class ManifestReportsTests
 		var total = new XSSFWorkbook(file).GetSheetAt(0);
 		var today = Enumerable.Range(0, total.LastRowNum + 1).Select(total.GetRow).First(r => r?.GetCell(0)?.ToString() == Time.Today.ToString("dddd"));
 		Assert.Equal(1, today.GetCell(1).NumericCellValue);
+	}
+
+	[Fact]
+	public void AffCompletion_HasTheStudentsLevel()
+	{
+		using var store = LandedLoad();
+		var (anna, carl) = (PersonProjection.Instance.Single(p => p.Info.FirstName == "Anna").PersonID, PersonProjection.Instance.Single(p => p.Info.FirstName == "Carl").PersonID);
+		var level3 = ConfigProjection.Instance.CustomJumpTypesConfig.AffDefinitions[2];
+		var load = AggregateID<LoadSheet>.Create();
+		store.Bus.Send(new OpenLoadSheet(load, new LoadSheetInfo(AggregateID<BC.Location.Location>.Create(), "L2", 4, false, 2, default, default,
+			Time.Today, new AbsoluteStart(new TimeOnly(11, 0)), TimeSpan.FromMinutes(20), new AircraftIDLink(default))));
+		store.Bus.Send(new ScheduleJump(load, 0, AffJumpInfo.FromDefinition(AggregateID<IJump>.Create(), new Altitude(4000), level3,
+			[new StaffMemberInfo(carl, GearRentalPaymentType.Undefined)], [new JumperInfo(anna, GearRentalPaymentType.Undefined, JumpRideDownType.None)]),
+			new LoadSheetSettings(-1, false)));
+
+		store.Open();
+		using var file = new MemoryStream();
+		((global::IMimeContent)new AffCompletionReport(new DateFilter(DateFilter.RangeMode.Day)).GetMimeContent()).WriteTo(file);
+		file.Position = 0;
+		var sheet = new XSSFWorkbook(file).GetSheetAt(0);
+		Assert.Equal(1, sheet.LastRowNum);
+		var levelColumn = sheet.GetRow(0).Cells.First(c => c.ToString() == level3.Abbreviation).ColumnIndex;
+		Assert.Equal(("Anna", Time.Today.ToDateTime(default)), (sheet.GetRow(1).GetCell(0).StringCellValue, sheet.GetRow(1).GetCell(levelColumn).DateCellValue));
 	}
 
 	static TestStore LandedLoad()
