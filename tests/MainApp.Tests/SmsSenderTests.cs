@@ -3,6 +3,8 @@ using ACL.Sys;
 using BC.Billing.Order;
 using BC.Webshop.Sms;
 using BC.Webshop.Sms.Command;
+using BC.Webshop.EmailManualTemplate;
+using BC.Webshop.EmailManualTemplate.Command;
 using GarreMex.SMS;
 using ManualTemplate = BC.Webshop.EmailManualTemplate.EmailManualTemplate;
 
@@ -22,8 +24,11 @@ public class SmsSenderTests
 		{
 			var app = new Application(["--RootUrl", "http://localhost/"]);
 			app.Sms = new SmsEngine(report => store.Bus.Send(new SetMessageState(new AggregateID<Sms>(report.MessageID), Enum.Parse<MessageState>(report.Status.ToString()))));
+			// the manual template whose SMS text the sender sends (without one it has nothing to send)
+			var templateID = AggregateID<ManualTemplate>.Create();
+			store.Bus.Send(new SaveTemplate(templateID, default, new EmailTemplate(default, LocalizableString.T("Jump"), LocalizableString.T("Hello"), LocalizableString.T("Your jump is at 10:00"), true)));
 			var smsID = AggregateID<Sms>.Create();
-			store.Bus.Send(new SendSms(smsID, new ManualSms(AggregateID<ManualTemplate>.Create(), Languages.E, "+49 151 1234 5678", AggregateID<Order>.Create(), [])));
+			store.Bus.Send(new SendSms(smsID, new ManualSms(templateID, Languages.E, "+49 151 1234 5678", AggregateID<Order>.Create(), [])));
 
 			var outbox = Path.Combine(SmsEngine.OutboxFolder, smsID.ID + ".json");
 			for (var waited = 0; waited < 100 && SmsProjection.Instance[smsID]!.MessageState == MessageState.Unknown; waited++) Thread.Sleep(100);
