@@ -47,8 +47,13 @@ namespace BC.Billing.Order
 	/// An order as it is now: its info, its items (cancelled ones apart), its total and what of it is unpaid.
 	/// <see cref="Payments"/> are read from <paramref name="PaymentSource"/> (the payments projection; none without one).
 	/// </summary>
-	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default, PaymentProjection PaymentSource = null)
+	public record OrderEntry(AggregateID<Order> OrderID, OrderInfo Order, DateTimeOffset Submitted = default, PaymentProjection PaymentSource = null) : ACL.Sys.ISearchable
 	{
+		/// <summary>What the booking screen's search looks at: the contact (name, company, e-mail, phones, city), the external reference and the items' codes.</summary>
+		public IEnumerable<string> GetPropertyStrings() =>
+			[Order?.Contact?.FirstName, Order?.Contact?.LastName, Order?.Contact?.Company, Order?.Contact?.EMail, Order?.Contact?.Phone1, Order?.Contact?.Phone2,
+				Order?.Contact?.City, Order?.ExternalReference, .. AllOrderItems.Select(i => i.OrderItem?.GetCode())];
+
 		/// <summary>When the order or one of its items was last changed after it was submitted (none while it was not).</summary>
 		public DateTimeOffset Edited { get; init; }
 

@@ -168,11 +168,12 @@ public partial class DOM
 		Div(BasicStyles.Scroll, header, Div(BasicStyles.ScrollBody, content), footer);
 	public static VNode ScrollContainer(VNode? body, VNode? children) => ScrollContainer(body, children, null);
 
-	/// <summary>A modal dialog while <paramref name="isOpen"/>: title with a close button, content, error and buttons.</summary>
-	public static VNode? Modal(bool isOpen, object? title, Func<VNode?> content, IEnumerable<VNode?>? buttons = null, string? error = null, Action? onClose = null, ModalSize size = ModalSize.Medium,
+	/// <summary>A modal dialog while <paramref name="isOpen"/>: title with a close button, content, error and buttons; while closed an
+	/// empty hidden node (callers style it: the modal stays in the tree so that it can animate its closing).</summary>
+	public static VNode Modal(bool isOpen, object? title, Func<VNode?> content, IEnumerable<VNode?>? buttons = null, string? error = null, Action? onClose = null, ModalSize size = ModalSize.Medium,
 		Action? close = null, IEnumerable<VNode?>? renderExtraButtons = null, IEnumerable<VNode?>? buttonsWithoutLabel = null)
 	{
-		if (!isOpen) return null;
+		if (!isOpen) return Div().WithCustomStyle("display:none");
 		var closer = onClose ?? close;
 		var width = size switch { ModalSize.Small => "24rem", ModalSize.Large => "60rem", ModalSize.ExtraLarge => "90vw", _ => "40rem" };
 		return Div(BasicStyles.Modal, Div(BasicStyles.ModalBox,
@@ -181,6 +182,6 @@ public partial class DOM
 			string.IsNullOrEmpty(error) ? null : Text(error, BasicStyles.ErrorText),
 			Row(buttons, buttonsWithoutLabel, renderExtraButtons)).WithCustomStyle($"width:{width}"));
 	}
-	public static VNode? Modal(bool isOpen, Func<VNode?> render, ModalSize size = ModalSize.Medium, Action? close = null, object? title = null) =>
+	public static VNode Modal(bool isOpen, Func<VNode?> render, ModalSize size = ModalSize.Medium, Action? close = null, object? title = null) =>
 		Modal(isOpen, title, render, null, null, close, size);
 }

@@ -71,17 +71,27 @@ public abstract class Form : FormTexts, IFormPart
 	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
+	/// <summary>The forms whose parts are being walked on this thread: a sub-form that keeps its parent form in a member (an order's
+	/// e-mail panel its order) does not count the parent as its part.</summary>
+	[ThreadStatic] static HashSet<Form>? Walking;
+
 	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
 	protected virtual IEnumerable<IFormPart> Parts
 	{
 		get
 		{
-			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
-			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return Hook(p);
-			foreach (var p in Registered)
-				if (seen.Add(p)) yield return Hook(p);
+			var walking = Walking ??= new(ReferenceEqualityComparer.Instance);
+			var added = walking.Add(this);
+			try
+			{
+				var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
+				for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
+					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
+				foreach (var p in Registered)
+					if (!(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
+			}
+			finally { if (added) walking.Remove(this); }
 		}
 	}
 

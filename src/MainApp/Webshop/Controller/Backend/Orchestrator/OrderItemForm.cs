@@ -385,7 +385,7 @@ public abstract class OrderItemForm : Form<OrderItem>
             _ => null
         };
 
-        return pdf is null ? null : ACL.MUI.Tools.GetMimeContent($"{pdf.Name}.pdf", pdf.Bytes);
+        return pdf is null ? null : ACL.MUI.Tools.GetMimeContent(pdf.Name, pdf.Bytes);
     }
 
     public record OrderItemCardRenderObject(
