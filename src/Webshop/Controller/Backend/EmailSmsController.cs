@@ -441,7 +441,7 @@ public class EmailSmsController
                         onSuccess();
 
                     }), !HasErrors && (SendEmail.Value || SendSMS.Value || SendChangeAppointmentMail.Value)),
-                    Button(Translation.SaveTemplate, ButtonType.Default, () => new CommandAction(GetSaveCommand(), onSuccess: () => reloadFromProjection(NewTemplateID, default)), !HasErrors && (Projection<EmailManualTemplateProjection>.Instance[Entry.TemplateID]?.IsShadowTemplate == true || Subject.HasChanged || EmailContent.HasChanged || SmsContent.HasChanged || UseSmsText.HasChanged || HeaderFooterID.HasChanged)),
+                    Button(Translation.SaveTemplate, ButtonType.Default, () => new CommandAction(GetSaveCommand(), onSuccess: () => reloadFromProjection(Projection<EmailManualTemplateProjection>.Instance[NewTemplateID] != null ? NewTemplateID : Entry.TemplateID, default)), !HasErrors && (Projection<EmailManualTemplateProjection>.Instance[Entry.TemplateID]?.IsShadowTemplate == true || Subject.HasChanged || EmailContent.HasChanged || SmsContent.HasChanged || UseSmsText.HasChanged || HeaderFooterID.HasChanged)),
                     Button(Translation.RemoveTemplate, ButtonType.Negative, () => Remove(close)),
                 ])
             ]);
