@@ -1,0 +1,48 @@
+using ACL.UI.React;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.OrderItems;
+using MainApp.Webshop.Controller.Backend;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>Business (BusinessInvoiceController): an order of free invoice lines, entered on the screen, gets its invoice.</summary>
+public class BusinessInvoiceTests
+{
+	[Fact]
+	public void NewBusinessOrder_CreatesItsInvoice_QuantityZeroRefused()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance; // as the program chooses at start
+		var controller = new BusinessInvoiceController();
+		VNode Render() => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
+
+		Click(Render, "New order");
+		Type(Render, "Last name", "Acme");
+		Type(Render, "E-mail", "office@acme.example");
+		Click(Render, "Add");
+		Type(Render, "Name", "Beratung"); // the line's name in each language the picker offers
+		Click(Render, "EN");
+		Type(Render, "Name", "Consulting");
+		Type(Render, "Quantity", "0");
+		Type(Render, "Single price - Net", "100");
+		Type(Render, "Vat percent", "0.19"); // the field holds the rate as a fraction, as the tax rates give it
+		Click(Render, "Create invoice");
+		Assert.Empty(OrderProjection.Instance);
+		Assert.True(Shows(Render(), "Quantity cannot be 0"));
+
+		Type(Render, "Quantity", "2");
+		Click(Render, "Create invoice");
+		var order = Assert.Single(OrderProjection.Instance);
+		Assert.Equal((PointOfSale.BusinessInvoice, "Acme"), (order.Order.PointOfSale, order.Order.Contact.LastName));
+		Assert.Equal(238m, order.TotalAmount.GrossAmount);
+		var invoice = InvoiceProjection.Instance[order.OrderID]!.LatestEntry;
+
+		store.Open();
+		Assert.Equal(238m, Assert.Single(OrderProjection.Instance).TotalAmount.GrossAmount);
+		Assert.Equal(invoice.InvoiceID, InvoiceProjection.Instance[order.OrderID]!.LatestEntry.InvoiceID);
+		Assert.True(Shows(Render(), "Acme"));
+	}
+}
