@@ -66,6 +66,8 @@ namespace ACL.UI.React
 					case VNode node: Children.Add(node); break;
 					case Style style: Styles.Add(style); break;
 					case string text: Children.Add(FromText(text)); break;
+					// a CSS declaration maker given where a style class is meant (FlexWrap under `using static BasicStyles, DOM`): its style class
+					case Func<object?, CSS.Declaration> css when typeof(NUI.Styles).GetField(css.Method.Name)?.GetValue(null) is Style style: Styles.Add(style); break;
 					case Action click: Click = click; break;
 					case Delegate d when d.Method.GetParameters().Length == 0: Click = () => Result(d.DynamicInvoke()); break;
 					case System.Collections.IEnumerable many: Add(many.Cast<object?>()); break;
