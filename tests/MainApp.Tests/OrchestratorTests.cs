@@ -1,6 +1,18 @@
+using ACL.ES;
+using ACL.Sys;
+using ACL.Units;
 using ACL.UI.React;
+using BC.Billing.Invoice;
 using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.Config.Command;
+using BC.Location;
+using BC.Location.Command;
+using BC.Manifest.Aircraft;
+using BC.Manifest.Config;
+using BC.Manifest.LoadSheet;
 using BC.OrderItems;
+using BC.Webshop;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static MainApp.Tests.Ui;
 
@@ -37,5 +49,36 @@ public class OrchestratorTests
 		Assert.False(Shows(Render(), "Lee"));
 		search.Change!("lee@");
 		Assert.True(Shows(Render(), "Lee"));
+	}
+
+	[Fact]
+	public void PrepareTodaysManifest_PutsTheDaysTandemsOnALoad()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.ProgramConfig with { WebshopManifest = new(true) }));
+		store.Bus.Send(new BC.Manifest.Aircraft.Command.RegisterAircraft(AggregateID<Aircraft>.Create(), new AircraftInfo("Caravan", "C", "D-FAST", "C208", "#000", "#fff", 14, 2,
+			new Weight(2000), new Weight(3600), TimeSpan.FromMinutes(20), TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(40), null)));
+		var location = Location.DefaultLocation;
+		store.Bus.Send(new OpenLocation(location, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
+		var today = Time.Today;
+		store.Bus.Send(new ScheduleDay(location, new DayPlanInfo(new LocalDateTime(today, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
+			[new TandemSlot(new TimeOnly(10, 0), default, null, false, false, 2)])));
+		var orderID = AggregateID<Order>.Create();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
+		};
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { FirstName = "Ann", LastName = "Lee" }), [tandem], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(today, new TimeOnly(10, 0)), SchedulingType.Time, location)]));
+
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		Click(Render, "Prepare todays manifest");
+		Assert.Equal(1, LoadSheetProjection.Instance.GetLoadSheetCount(today));
+		Assert.Throws<InvalidOperationException>(() => Click(Render, "Prepare todays manifest")); // once a day
+
+		store.Open();
+		Assert.Equal(1, LoadSheetProjection.Instance.GetLoadSheetCount(today));
 	}
 }
