@@ -34,7 +34,7 @@ namespace BC.Manifest.LoadSheet
 	public record JumpGroup(AggregateID<JumpGroup> GroupID, IJump[] Jumps);
 
 	/// <summary>The person on a jump, the gear they rent and whether they ride down.</summary>
-	public record JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType = JumpRideDownType.None)
+	public record struct JumperInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, JumpRideDownType RideDownType = JumpRideDownType.None)
 	{
 		public JumperInfo() : this(default, Gear.GearRentalPaymentType.Undefined, JumpRideDownType.None) { }
 

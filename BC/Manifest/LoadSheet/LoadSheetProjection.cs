@@ -34,7 +34,7 @@ namespace BC.Manifest.LoadSheet
 			var jumpers = LoadSheet.GetSortedJumpers().ToList();
 			var index = jumpers.FindIndex(w => w.Jumper == Jumper);
 			var other = index + offset;
-			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper.JumpGroupID == Jumper.JumpGroupID;
+			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper?.JumpGroupID == Jumper.JumpGroupID;
 		}
 	}
 
@@ -127,10 +127,15 @@ namespace BC.Manifest.LoadSheet
 			.Where(j => j.Jump.JumpID == jumpID)
 			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID));
 
-		/// <summary>The persons on the load, one per slot, in slot order.</summary>
-		public IEnumerable<JumperWrapper> GetSortedJumpers() => ScheduledJumps
-			.OrderBy(j => j.Slot)
-			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)));
+		/// <summary>Every slot of the load in slot order: the person in it, or no jumper where the slot is free.</summary>
+		public IEnumerable<JumperWrapper> GetSortedJumpers()
+		{
+			var occupied = ScheduledJumps
+				.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)))
+				.ToLookup(w => w.Slot);
+			var end = Math.Max(Info.Capacity, occupied.Count == 0 ? 0 : occupied.Max(g => g.Key) + 1);
+			return Enumerable.Range(0, end).SelectMany(slot => occupied.Contains(slot) ? occupied[slot] : [new JumperWrapper(null, this, slot)]);
+		}
 
 		/// <summary>The persons of all jumps on the load.</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
@@ -186,7 +191,7 @@ namespace BC.Manifest.LoadSheet
 
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
-			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper.PersonID == personID && personID != default);
+			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper?.PersonID == personID && personID != default);
 
 		/// <summary>The day of the person's last load that took off.</summary>
 		public DateOnly? GetLastJumpDate(AggregateID<PersonAggregate> personID) => Entries.Values

@@ -35,7 +35,7 @@ namespace BC.Manifest.Work
 		public IEnumerable<T> SortRotation<T>(IEnumerable<T> persons) where T : SkydivingPerson
 		{
 			var work = Projection<LoadSheetProjection>.Instance.GetLoadSheetsForDay(date)
-				.SelectMany(l => l.GetSortedJumpers().Select(w => (w.Jumper.PersonID, w.Jumper.JumperType, l.ProjectedStartTime)))
+				.SelectMany(l => l.GetSortedJumpers().Where(w => w.Jumper != null).Select(w => (w.Jumper.PersonID, w.Jumper.JumperType, l.ProjectedStartTime)))
 				.Where(w => w.PersonID != default && WorkTypes.Contains(w.JumperType))
 				.GroupBy(w => w.PersonID)
 				.ToDictionary(g => g.Key, g => (Count: g.Count(), Last: g.Max(w => w.ProjectedStartTime)));

@@ -79,10 +79,19 @@ public abstract class Form : FormTexts, IFormPart
 			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return Hook(p);
+					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsPlainSubForm(p) && seen.Add(p)) yield return Hook(p);
 			foreach (var p in Registered)
 				if (seen.Add(p)) yield return Hook(p);
 		}
+	}
+
+	/// <summary>A form held by a member joins only when registered (<see cref="RegisterForms"/>): e.g. alternative sub-forms of which only one counts.</summary>
+	static bool IsPlainSubForm(IFormPart p)
+	{
+		if (p is not Form) return false;
+		for (var t = p.GetType(); t != null; t = t.BaseType)
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FormList<>)) return false;
+		return true;
 	}
 
 	/// <summary>Ties a field to the form: it reports its changes and shows its error at once where the form asks so.</summary>

@@ -1,0 +1,76 @@
+using ACL.ES;
+using ACL.Sys;
+using ACL.UI.React;
+using BC.Manifest.LoadSheet;
+using BC.Person;
+using BC.Person.Command;
+using MainApp.Manifest.Controller.Backend.ManifestView;
+using static MainApp.Tests.Ui;
+using Person = BC.Person.Person;
+
+namespace MainApp.Tests;
+
+/// <summary>
+/// The manifest board (ManifestController): a load sheet added through its window (the only aircraft preset), a sport jumper with rental
+/// gear picked into an empty slot, the load put on call and taken off from its menu, its printed sheet; once landing, the board puts it away.
+/// </summary>
+public class ManifestBoardTests
+{
+	static AggregateID<Person> Register(TestStore store, string first, string last)
+	{
+		var id = AggregateID<Person>.Create();
+		store.Bus.Send(new RegisterPerson(id, new PersonInfo(null, null, first, null, last, null, null, Gender.Unknown, default, null, null), false));
+		store.Bus.Send(new BC.Permit.Command.GivePermit(AggregateID<BC.Permit.Permit>.Create(), id, new BC.Permit.PermitInfo(BC.Permit.PermitType.Skydiver, default, null)));
+		return id;
+	}
+
+	/// <summary>Opens the search field labelled <paramref name="label"/>, types <paramref name="text"/> and picks the result showing <paramref name="pick"/>.</summary>
+	static void Pick(Func<VNode> render, string label, string text, string pick)
+	{
+		bool IsSearch(VNode n) => n.Attributes.GetValueOrDefault("placeholder") == label;
+		All(render()).First(n => n.FocusIn != null && All(n).Any(IsSearch)).FocusIn!();
+		All(render()).First(IsSearch).Change!(text);
+		Type(render, "Show persons not present", "true");
+		Click(render, pick);
+	}
+
+	[Fact]
+	public void LoadSheetAddedJumperPutOnCalledAndFlown_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		var anna = Register(store, "Anna", "Adler");
+		store.Bus.Send(new BC.Manifest.Gear.Command.RegisterGear(AggregateID<BC.Manifest.Gear.Gear>.Create(), new BC.Manifest.Gear.RentalInfo(BC.Manifest.Gear.GearRentalPaymentType.PerJump), anna));
+		store.Bus.Send(new BC.Location.Command.OpenLocation(BC.Location.Location.DefaultLocation, new BC.Location.LocationInfo("Field", "FD"), BC.Location.ScheduleType.Main));
+		store.Bus.Send(new BC.Manifest.Aircraft.Command.RegisterAircraft(AggregateID<BC.Manifest.Aircraft.Aircraft>.Create(), new("Caravan", "C", "N123", "C208", "#000000", "#FFFFFF", 4, 1,
+			new ACL.Units.Weight(1000), new ACL.Units.Weight(2000), TimeSpan.FromMinutes(-20), TimeSpan.FromMinutes(-10), TimeSpan.FromMinutes(25), null)));
+		var board = new ManifestController();
+		Func<VNode> render = () => ACL.MUI.DOM.Div(board.RenderHeader(), board.Render());
+		Click(render, "Add Load sheet");
+		Type(render, "Cycle time (min)", "0");
+		Click(render, "Add Load sheet");
+		var load = Assert.Single(LoadSheetProjection.Instance.GetLoadSheetsForDay(Time.Today));
+		Assert.Equal((4, TimeSpan.Zero), (load.Info.Capacity, load.Info.CycleTime));
+
+		Click(render, "+");
+		Pick(render, "Skydiver", "adler", "Adler");
+		Click(render, "Apply");
+		Assert.Equal(anna, LoadSheetProjection.Instance[load.LoadSheetID]!.GetSortedJumpers().Single(w => w.Jumper != null).Jumper.PersonID);
+		Click(render, "Put on call");
+		Assert.Equal(LoadSheetState.FirstCall, LoadSheetProjection.Instance[load.LoadSheetID]!.ManualState);
+		Click(render, "Take off");
+		// a cycle time of 0: the load is landing at once, and the board puts it away by itself
+		Assert.Equal((LoadSheetState.Takeoff, LoadSheetState.Landing), (LoadSheetProjection.Instance[load.LoadSheetID]!.ManualState, LoadSheetProjection.Instance[load.LoadSheetID]!.EffectiveState));
+		Assert.False(Shows(render(), "Adler"));
+
+		// the exit order the program picks when it runs (OnRun), which the test's program object does not
+		typeof(Application).GetProperty(nameof(Application.CustomerExitOrder))!.SetValue(Application.Instance, new SpacelandExitOrderCalculation());
+		using var printed = new MemoryStream();
+		((global::IMimeContent)new MainApp.Manifest.Export.Printers.LoadSheetPrinter().GetMimeContent(LoadSheetProjection.Instance[load.LoadSheetID]!)).WriteTo(printed);
+		Assert.Contains("Adler", System.Text.Encoding.UTF8.GetString(printed.ToArray()));
+
+		store.Open();
+		var again = LoadSheetProjection.Instance[load.LoadSheetID]!;
+		Assert.Equal((LoadSheetState.Takeoff, anna), (again.ManualState, again.GetJumpers().Single()));
+		Assert.Equal(Time.Today, LoadSheetProjection.Instance.GetLastJumpDate(anna));
+	}
+}
