@@ -57,8 +57,8 @@ namespace BC.Manifest.LoadSheet
 		/// <summary>The staff member was asked for by the customer (a requested tandem instructor or videographer, AFF or course instructor).</summary>
 		public bool IsRequest => Jump switch
 		{
-			TandemJumpInfo t => JumperType == JumperType.TandemInstructor && (t.Instructor?.IsRequested ?? false)
-				|| JumperType == JumperType.Videographer && (t.Videographer?.IsRequested ?? false),
+			TandemJumpInfo t => JumperType == JumperType.TandemInstructor && t.Instructor.IsRequested
+				|| JumperType == JumperType.Videographer && t.Videographer.IsRequested,
 			AffJumpInfo a => a.InstructorInfo.Instructors.Any(i => i.PersonID == PersonID && PersonID != default && i.IsRequested),
 			TandemInstructorTrainingJumpInfo c => c.InstructorInfo.Instructors.Any(i => i.PersonID == PersonID && PersonID != default && i.IsRequested),
 			_ => false,
@@ -98,7 +98,7 @@ namespace BC.Manifest.LoadSheet
 {
 	/// <summary>A staff member on a jump (an instructor), the gear they rent, whether the customer asked for them, and whether the work is
 	/// paid as part of the customer's package (a half-sheet's requested instructor or videographer).</summary>
-	public record StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false)
+	public record struct StaffMemberInfo(AggregateID<PersonAggregate> PersonID, Gear.GearRentalPaymentType Rental, bool IsRequested = false, bool PayAsPackage = false)
 	{
 		/// <summary>No staff member chosen yet.</summary>
 		public StaffMemberInfo() : this(default, Gear.GearRentalPaymentType.Undefined) { }
@@ -171,25 +171,25 @@ namespace BC.Manifest.LoadSheet
 		bool WithExtraSlot, JumpRideDownType RideDownType) : IJump
 	{
 		/// <summary>A tandem not filled in yet: no student data, at the default altitude, no camera.</summary>
-		public static TandemJumpInfo Default => new(default, new(default, null, null, null, null, default, null), null, null, null,
+		public static TandemJumpInfo Default => new(default, new(default, null, null, null, null, default, null), default, default, null,
 			Projection<Config.ConfigProjection>.Instance.ManifestConfig.DefaultAltitude, default, OrderItems.CameraPackageInfo.Default, false, JumpRideDownType.None);
 
 		public Altitude JumpAltitude => AltitudeInFeet;
 
-		bool HasVideographer => Videographer != null && Videographer.PersonID != default;
+		bool HasVideographer => Videographer.PersonID != default;
 
 		public BC.LoadSheet.JumpType GetJumpType() => BC.LoadSheet.JumpType.Tandem;
 		/// <summary>Student and instructor, the videographer if any, and one more if the tandem asked for an extra slot (e.g. a large student).</summary>
 		public int GetNeededSlots() => (HasVideographer ? 3 : 2) + (WithExtraSlot ? 1 : 0);
 
 		public IEnumerable<AggregateID<PersonAggregate>> GetPersons() =>
-			new[] { Instructor?.PersonID ?? default, HasVideographer ? Videographer.PersonID : default }.Where(p => p != default);
+			new[] { Instructor.PersonID, HasVideographer ? Videographer.PersonID : default }.Where(p => p != default);
 
 		IEnumerable<JumperEntry> IJump.GetJumperEntries(AggregateID<JumpGroup> groupID)
 		{
 			yield return new JumperEntry(this, JumperType.TandemStudent, Student?.ToPerson(), RideDownType, false, groupID, true, false);
-			yield return new JumperEntry(this, JumperType.TandemInstructor, Instructor == null ? null : Projection<PersonProjection>.Instance[Instructor.PersonID],
-				JumpRideDownType.None, Instructor != null && Instructor.Rental != Gear.GearRentalPaymentType.Undefined, groupID, false, !HasVideographer);
+			yield return new JumperEntry(this, JumperType.TandemInstructor, Instructor.PersonID == default ? null : Projection<PersonProjection>.Instance[Instructor.PersonID],
+				JumpRideDownType.None, Instructor.Rental != Gear.GearRentalPaymentType.Undefined, groupID, false, !HasVideographer);
 			if (HasVideographer)
 				yield return new JumperEntry(this, JumperType.Videographer, Projection<PersonProjection>.Instance[Videographer.PersonID],
 					JumpRideDownType.None, Videographer.Rental != Gear.GearRentalPaymentType.Undefined, groupID, false, true);

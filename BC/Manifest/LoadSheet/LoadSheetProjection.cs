@@ -7,8 +7,16 @@ using PersonAggregate = BC.Person.Person;
 namespace BC.Manifest.LoadSheet
 {
 	/// <summary>One person in one slot of a load sheet, as the screens show them.</summary>
-	public record JumperWrapper(JumperEntry Jumper, LoadSheetEntry LoadSheet, int Slot)
+	public record JumperWrapper(JumperEntry Jumper, LoadSheetEntry LoadSheet, int Slot) : ISearchable
 	{
+		/// <summary>A search finds the slot by its person's names.</summary>
+		public IEnumerable<string> GetPropertyStrings() => Jumper?.Person switch
+		{
+			ISearchable s => s.GetPropertyStrings(),
+			{ } p => [p.Info.FirstName, p.Info.LastName, p.Info.Nickname],
+			null => [],
+		};
+
 		public bool IsRenting => Jumper?.IsRenting ?? false;
 		public bool IsRideDown => Jumper is { RideDownType: JumpRideDownType.Normal or JumpRideDownType.PayingJump };
 		public JumpRideDownType RideDownType => Jumper?.RideDownType ?? JumpRideDownType.None;
@@ -51,8 +59,11 @@ namespace BC.Manifest.LoadSheet
 	public record ScheduledJump(int Slot, IJump Jump, AggregateID<JumpGroup> GroupID);
 
 	/// <summary>A load sheet: its info, the state it was set to (and when), its jumps in their slots.</summary>
-	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info)
+	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info) : ISearchable
 	{
+		/// <summary>A search finds the load by its code and the names of the persons on it.</summary>
+		public IEnumerable<string> GetPropertyStrings() => GetSortedJumpers().SelectMany(w => w.GetPropertyStrings()).Prepend(EffectiveCode);
+
 		public LoadSheetState ManualState { get; init; }
 		public TimeOnly? CallTime { get; init; }
 		public TimeOnly? TakeOffTime { get; init; }
