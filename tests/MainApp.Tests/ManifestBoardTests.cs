@@ -12,7 +12,7 @@ namespace MainApp.Tests;
 
 /// <summary>
 /// The manifest board (ManifestController): a load sheet added through its window (the only aircraft preset), a sport jumper with rental
-/// gear picked into an empty slot, the load put on call and taken off from its menu, its printed sheet; once landing, the board puts it away.
+/// gear picked into an empty slot, the load put on call, taken off and its landing confirmed from its menu, its printed sheet.
 /// </summary>
 public class ManifestBoardTests
 {
@@ -35,7 +35,7 @@ public class ManifestBoardTests
 	}
 
 	[Fact]
-	public void LoadSheetAddedJumperPutOnCalledAndFlown_SurvivesRestart()
+	public void LoadSheetAddedJumperPutOnCalledFlownAndLanded_SurvivesRestart()
 	{
 		using var store = new TestStore();
 		var anna = Register(store, "Anna", "Adler");
@@ -55,12 +55,14 @@ public class ManifestBoardTests
 		Pick(render, "Skydiver", "adler", "Adler");
 		Click(render, "Apply");
 		Assert.Equal(anna, LoadSheetProjection.Instance[load.LoadSheetID]!.GetSortedJumpers().Single(w => w.Jumper != null).Jumper.PersonID);
+		Assert.Contains("1 / 4", render().InnerText);
 		Click(render, "Put on call");
 		Assert.Equal(LoadSheetState.FirstCall, LoadSheetProjection.Instance[load.LoadSheetID]!.ManualState);
 		Click(render, "Take off");
-		// a cycle time of 0: the load is landing at once, and the board puts it away by itself
+		// a cycle time of 0: the load is landing at once, and its landing can be confirmed
 		Assert.Equal((LoadSheetState.Takeoff, LoadSheetState.Landing), (LoadSheetProjection.Instance[load.LoadSheetID]!.ManualState, LoadSheetProjection.Instance[load.LoadSheetID]!.EffectiveState));
-		Assert.False(Shows(render(), "Adler"));
+		Click(render, "Confirm landing");
+		Assert.Equal(LoadSheetState.Landed, LoadSheetProjection.Instance[load.LoadSheetID]!.ManualState);
 
 		// the exit order the program picks when it runs (OnRun), which the test's program object does not
 		typeof(Application).GetProperty(nameof(Application.CustomerExitOrder))!.SetValue(Application.Instance, new SpacelandExitOrderCalculation());
@@ -70,7 +72,7 @@ public class ManifestBoardTests
 
 		store.Open();
 		var again = LoadSheetProjection.Instance[load.LoadSheetID]!;
-		Assert.Equal((LoadSheetState.Takeoff, anna), (again.ManualState, again.GetJumpers().Single()));
+		Assert.Equal((LoadSheetState.Landed, anna), (again.ManualState, again.GetJumpers().Single()));
 		Assert.Equal(Time.Today, LoadSheetProjection.Instance.GetLastJumpDate(anna));
 	}
 }

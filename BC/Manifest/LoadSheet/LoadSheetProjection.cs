@@ -61,6 +61,10 @@ namespace BC.Manifest.LoadSheet
 	/// <summary>A load sheet: its info, the state it was set to (and when), its jumps in their slots.</summary>
 	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info) : ISearchable
 	{
+		/// <summary>A load is the same load in each of its states (screens keep the loads they show and find them again after a change).</summary>
+		public virtual bool Equals(LoadSheetEntry other) => other is not null && other.LoadSheetID == LoadSheetID;
+		public override int GetHashCode() => LoadSheetID.GetHashCode();
+
 		/// <summary>A search finds the load by its code and the names of the persons on it.</summary>
 		public IEnumerable<string> GetPropertyStrings() => GetSortedJumpers().SelectMany(w => w.GetPropertyStrings()).Prepend(EffectiveCode);
 

@@ -38,7 +38,7 @@ internal class ManifestControllerState
 
     private readonly HashSet<LoadSheetEntry> _OpenLoadSheets = new();
 
-    public IEnumerable<LoadSheetEntry> OpenLoadSheets => GetRelevantLoadSheetsForSearch().Concat(_OpenLoadSheets).Distinct();
+    public IEnumerable<LoadSheetEntry> OpenLoadSheets => GetRelevantLoadSheetsForSearch().Concat(_OpenLoadSheets).Select(l => ACL.ES.Projection<LoadSheetProjection>.Instance[l.LoadSheetID] ?? l).Distinct();
 
     public SearchQuery ManifestSearch { get; set; } = SearchQuery.Empty;
 
