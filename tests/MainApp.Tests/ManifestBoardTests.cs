@@ -75,4 +75,37 @@ public class ManifestBoardTests
 		Assert.Equal((LoadSheetState.Landed, anna), (again.ManualState, again.GetJumpers().Single()));
 		Assert.Equal(Time.Today, LoadSheetProjection.Instance.GetLastJumpDate(anna));
 	}
+
+	/// <summary>A load found by the board's search; two jumpers selected are grouped, then one is removed with a reason; the timeline shows the load.</summary>
+	[Fact]
+	public void SearchGroupAndRemove_OnTheBoard()
+	{
+		using var store = new TestStore();
+		var (anna, bert) = (Register(store, "Anna", "Adler"), Register(store, "Bert", "Berg"));
+		var load = AggregateID<LoadSheet>.Create();
+		store.Bus.Send(new BC.Manifest.LoadSheet.Command.OpenLoadSheet(load, new LoadSheetInfo(AggregateID<BC.Location.Location>.Create(), "9", 4, false, 1, default, default,
+			Time.Today, new AbsoluteStart(Time.NowTime.Add(TimeSpan.FromMinutes(30))), TimeSpan.FromMinutes(20), new AircraftIDLink(default))));
+		foreach (var (person, slot) in new[] { (anna, 0), (bert, 1) })
+			store.Bus.Send(new BC.Manifest.LoadSheet.Command.ScheduleJump(load, slot, new SportJumpInfo(AggregateID<IJump>.Create(), new JumperInfo(person, BC.Manifest.Gear.GearRentalPaymentType.Undefined),
+				new ACL.Units.Altitude(4000), SportjumperDiscountType.None, null, null, default, null), new LoadSheetSettings(-1, false)));
+		var board = new ManifestController();
+		Func<VNode> render = () => ACL.MUI.DOM.Div(board.RenderHeader(), board.Render());
+		Assert.DoesNotContain("Adler", render().InnerText);
+		All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Search").Change!("berg");
+		Assert.Contains("Adler", render().InnerText);
+		Assert.Contains("9", board.RenderLoadTimeline().InnerText);
+
+		void Select(string name) => All(render()).Last(n => n.InnerText.Contains(name) && n.Children.Count > 0 && n.Children[0].Click != null).Children[0].Click!();
+		Select("Anna");
+		Select("Bert");
+		Click(render, "Group");
+		Assert.Single(LoadSheetProjection.Instance[load]!.ScheduledJumps.Select(j => j.GroupID).Distinct().Where(g => g != default));
+
+		Select("Anna");
+		Click(render, "Remove");
+		All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Reason").Change!("sick");
+		Click(render, "Remove");
+		store.Open();
+		Assert.Equal(new[] { bert }, LoadSheetProjection.Instance[load]!.GetJumpers());
+	}
 }
