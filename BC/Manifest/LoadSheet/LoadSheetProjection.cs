@@ -7,8 +7,16 @@ using PersonAggregate = BC.Person.Person;
 namespace BC.Manifest.LoadSheet
 {
 	/// <summary>One person in one slot of a load sheet, as the screens show them.</summary>
-	public record JumperWrapper(JumperEntry Jumper, LoadSheetEntry LoadSheet, int Slot)
+	public record JumperWrapper(JumperEntry Jumper, LoadSheetEntry LoadSheet, int Slot) : ISearchable
 	{
+		/// <summary>A search finds the slot by its person's names.</summary>
+		public IEnumerable<string> GetPropertyStrings() => Jumper?.Person switch
+		{
+			ISearchable s => s.GetPropertyStrings(),
+			{ } p => [p.Info.FirstName, p.Info.LastName, p.Info.Nickname],
+			null => [],
+		};
+
 		public bool IsRenting => Jumper?.IsRenting ?? false;
 		public bool IsRideDown => Jumper is { RideDownType: JumpRideDownType.Normal or JumpRideDownType.PayingJump };
 		public JumpRideDownType RideDownType => Jumper?.RideDownType ?? JumpRideDownType.None;
@@ -34,7 +42,7 @@ namespace BC.Manifest.LoadSheet
 			var jumpers = LoadSheet.GetSortedJumpers().ToList();
 			var index = jumpers.FindIndex(w => w.Jumper == Jumper);
 			var other = index + offset;
-			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper.JumpGroupID == Jumper.JumpGroupID;
+			return index >= 0 && other >= 0 && other < jumpers.Count && jumpers[other].Jumper?.JumpGroupID == Jumper.JumpGroupID;
 		}
 	}
 
@@ -51,8 +59,15 @@ namespace BC.Manifest.LoadSheet
 	public record ScheduledJump(int Slot, IJump Jump, AggregateID<JumpGroup> GroupID);
 
 	/// <summary>A load sheet: its info, the state it was set to (and when), its jumps in their slots.</summary>
-	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info)
+	public record LoadSheetEntry(AggregateID<LoadSheet> LoadSheetID, LoadSheetInfo Info) : ISearchable
 	{
+		/// <summary>A load is the same load in each of its states (screens keep the loads they show and find them again after a change).</summary>
+		public virtual bool Equals(LoadSheetEntry other) => other is not null && other.LoadSheetID == LoadSheetID;
+		public override int GetHashCode() => LoadSheetID.GetHashCode();
+
+		/// <summary>A search finds the load by its code and the names of the persons on it.</summary>
+		public IEnumerable<string> GetPropertyStrings() => GetSortedJumpers().SelectMany(w => w.GetPropertyStrings()).Prepend(EffectiveCode);
+
 		public LoadSheetState ManualState { get; init; }
 		public TimeOnly? CallTime { get; init; }
 		public TimeOnly? TakeOffTime { get; init; }
@@ -127,10 +142,15 @@ namespace BC.Manifest.LoadSheet
 			.Where(j => j.Jump.JumpID == jumpID)
 			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID));
 
-		/// <summary>The persons on the load, one per slot, in slot order.</summary>
-		public IEnumerable<JumperWrapper> GetSortedJumpers() => ScheduledJumps
-			.OrderBy(j => j.Slot)
-			.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)));
+		/// <summary>Every slot of the load in slot order: the person in it, or no jumper where the slot is free.</summary>
+		public IEnumerable<JumperWrapper> GetSortedJumpers()
+		{
+			var occupied = ScheduledJumps
+				.SelectMany(j => j.Jump.GetJumperEntries(j.GroupID).Select((jumper, i) => new JumperWrapper(jumper, this, j.Slot + i)))
+				.ToLookup(w => w.Slot);
+			var end = Math.Max(Info.Capacity, occupied.Count == 0 ? 0 : occupied.Max(g => g.Key) + 1);
+			return Enumerable.Range(0, end).SelectMany(slot => occupied.Contains(slot) ? occupied[slot] : [new JumperWrapper(null, this, slot)]);
+		}
 
 		/// <summary>The persons of all jumps on the load.</summary>
 		public IEnumerable<AggregateID<PersonAggregate>> GetJumpers() => Jumps.SelectMany(j => j.GetPersons()).Where(p => p != default);
@@ -186,7 +206,7 @@ namespace BC.Manifest.LoadSheet
 
 		/// <summary>The loads a person was on, with their slots.</summary>
 		public IEnumerable<JumperWrapper> GetJumps(AggregateID<PersonAggregate> personID) =>
-			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper.PersonID == personID && personID != default);
+			Entries.Values.SelectMany(l => l.GetSortedJumpers()).Where(w => w.Jumper?.PersonID == personID && personID != default);
 
 		/// <summary>The day of the person's last load that took off.</summary>
 		public DateOnly? GetLastJumpDate(AggregateID<PersonAggregate> personID) => Entries.Values
