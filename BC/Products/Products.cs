@@ -24,10 +24,10 @@ namespace BC.Products
 		AFF,
 		Code,
 		Print,
-		/// <summary>A booked appointment (a dated ticket) rather than an open voucher.</summary>
-		Appointment,
+		/// <summary>A booked appointment (a dated ticket) rather than an open voucher: the shops' name of <see cref="Ticket"/>.</summary>
+		Appointment = Ticket,
 		/// <summary>A donation bought in the shop: no jump to redeem.</summary>
-		Donation,
+		Donation = 9, // the value it had before Appointment became a name of Ticket
 		/// <summary>A jump of the shop's self-scheduling (a product redeemable as a jump on a booked day).</summary>
 		Jump,
 		/// <summary>A tandem with video, paid with a deposit in the shop.</summary>

@@ -71,7 +71,8 @@ public abstract class Form : FormTexts, IFormPart
 	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
-	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
+	/// <summary>The fields, lists and forms held by this form's members or registered with it. A form that registers parts names its
+	/// sub-forms itself: its other member forms (e.g. the alternatives of which only the current one is registered) are not parts.</summary>
 	protected virtual IEnumerable<IFormPart> Parts
 	{
 		get
@@ -79,7 +80,8 @@ public abstract class Form : FormTexts, IFormPart
 			var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 			for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && seen.Add(p)) yield return Hook(p);
+					if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !(p is Form && Registered.Count > 0 && !Registered.Contains(p)) && seen.Add(p))
+						yield return Hook(p);
 			foreach (var p in Registered)
 				if (seen.Add(p)) yield return Hook(p);
 		}

@@ -16,7 +16,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
         LocalDateTime DateTime { get; init; }
 
         IScheduledOrderItem? GetScheduledOrderItem(AggregateID<Order> orderID, BaseBooking.ShopType shopType) =>
-            VoucherType == VoucherType.Voucher && DateTime != default
+            VoucherType != VoucherType.Voucher && DateTime != default
                 ? shopType switch
                 {
                     BaseBooking.ShopType.Tandem or BaseBooking.ShopType.TwoForOne => LocationID == default

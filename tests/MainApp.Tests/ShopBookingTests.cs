@@ -1,0 +1,146 @@
+extern alias PaymentEngine;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using ACL.ES;
+using ACL.Sys;
+using ACL.Units;
+using BC;
+using BC.Billing.ProductCatalog;
+using BC.Billing.ProductCatalog.Command;
+using BC.Location;
+using BC.Location.Command;
+using BC.Billing.Order;
+using BC.Billing.Payment;
+using BC.Webshop.Config;
+using BC.Package.Package;
+using BC.Package.Package.Command;
+using BC.Package.PackageGroup;
+using BC.Package.PackageGroup.Command;
+using BC.Products;
+using BC.Webshop;
+using Newtonsoft.Json.Linq;
+
+namespace MainApp.Tests;
+
+// The customer shops of RootController, each as the program serves it for its customer (setting `customer`): the program is
+// started on a free port in a fresh folder, and a customer's browser is played over HTTP (page, clicks and typing posted back).
+public class ShopBookingTests
+{
+	/// <summary>The program started for <paramref name="customer"/>, with a drop zone that offers a tandem on a planned day.</summary>
+	sealed class Shop : IDisposable
+	{
+		readonly string Folder = Directory.CreateTempSubdirectory("mainapp-shop").FullName, WorkingFolder = Environment.CurrentDirectory;
+		readonly Application App;
+		readonly HttpClient Http = new();
+		public readonly string Url;
+		public readonly DateOnly Day = Time.Today.AddDays(10);
+		public readonly AggregateID<Location> LocationID = AggregateID<Location>.Create();
+		public readonly AggregateID<Product> TandemID = AggregateID<Product>.Create();
+		public string Html = "", Session = "";
+		public string? Goto;
+
+		public Shop(string customer)
+		{
+			Environment.CurrentDirectory = Folder;
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			App = new Application(["--port", port.ToString(), "--customer", customer, "--RootUrl", "http://127.0.0.1/"]);
+			Assert.True(App.Start());
+			Url = App.GetRunningWebServer().PrimaryListener.Url;
+			var bus = ACL.UI.Manager.Application.Bus;
+			var packageID = AggregateID<Package>.Create();
+			bus.Send(new CreatePackage(packageID, new PackageInfo(LocalizableString.T("Video"), null, new PhotoVideoInfo(false, true), new PhotoVideoInfo(), "V")));
+			bus.Send(new CreatePackageGroup(AggregateID<PackageGroup>.Create(), new PackageGroupInfo(LocalizableString.T("Standard"), [new PackagePrice(packageID, Price(99))])));
+			var catalogID = AggregateID<ProductCatalog>.Create();
+			bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", Time.Today, Time.Today.AddYears(2))));
+			bus.Send(new AddProduct(catalogID, TandemID, new JumpProductInfo(new ProductInfo(LocalizableString.T("Tandem"), null, [], default, default, false),
+				"tandem", [new AltitudePrice(new Altitude(4000), Price(249))], default, 0, [], [VoucherType.Ticket, VoucherType.Voucher], new ExpirationDates(), default, [])));
+			var location = LocationID;
+			bus.Send(new OpenLocation(location, new LocationInfo("Drop zone", "DZ", DefaultProducts: [TandemID]), ScheduleType.Main));
+			bus.Send(new ScheduleDay(location, new DayPlanInfo(new LocalDateTime(Day, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
+				[new TandemSlot(new TimeOnly(10, 0), default, null, false, false, 2)])));
+		}
+
+		static ProductPrice Price(decimal amount) => new(ProductPriceDefinition.Gross, default, amount, amount);
+
+		public async Task Open(string query)
+		{
+			Html = await Http.GetStringAsync(Url + query);
+			Session = Regex.Match(Html, "const session = \"(\\w+)\"").Groups[1].Value;
+		}
+
+		/// <summary>Clicks the (last) enabled element whose first text is <paramref name="text"/>.</summary>
+		public Task Click(string text) => Post(Regex.Matches(Html, "<\\w+([^>]*?) data-click=\"(h\\d+)\"[^>]*>(?:<[^>]*>)*([^<]*)")
+			.Last(m => WebUtility.HtmlDecode(m.Groups[3].Value).Trim() == text && !m.Groups[1].Value.Contains("Disabled")).Groups[2].Value, null);
+
+		/// <summary>Types <paramref name="text"/> into the first field after the label <paramref name="label"/>.</summary>
+		public Task Type(string label, string text)
+		{
+			var at = Html.IndexOf(">" + WebUtility.HtmlEncode(label) + "<", StringComparison.Ordinal);
+			Assert.True(at >= 0, "no field " + label);
+			return Post(Regex.Match(Html[at..], "data-change=\"(h\\d+)\"").Groups[1].Value, text);
+		}
+
+		/// <summary>Ticks the checkbox in front of <paramref name="label"/>.</summary>
+		public Task Check(string label)
+		{
+			var at = Html.IndexOf(">" + WebUtility.HtmlEncode(label) + "<", StringComparison.Ordinal);
+			Assert.True(at >= 0, "no checkbox " + label);
+			return Post(Regex.Matches(Html[..at], "data-change=\"(h\\d+)\"").Last().Groups[1].Value, "true");
+		}
+
+		async Task Post(string id, string? value)
+		{
+			var reply = await Http.PostAsync(Url + "event", new StringContent(new JObject { ["session"] = Session, ["id"] = id, ["value"] = value }.ToString()));
+			var o = JObject.Parse(await reply.Content.ReadAsStringAsync());
+			Html = (string)o["html"]!;
+			Goto = (string?)o["goto"] ?? Goto;
+		}
+
+		public bool Shows(string text) => WebUtility.HtmlDecode(Regex.Replace(Html, "<[^>]*>", " ")).Contains(text);
+
+		public void Dispose()
+		{
+			App.Stop();
+			Http.Dispose();
+			Environment.CurrentDirectory = WorkingFolder;
+			Directory.Delete(Folder, true);
+			_ = new Application(["--RootUrl", "http://localhost/"]); // the program object as the other tests find it: no customer
+		}
+	}
+
+	[Fact]
+	public async Task TakeOffBooking_TandemOnASlot_PaidOnline_ThankYouPage()
+	{
+		using var shop = new Shop("TakeOff");
+		await shop.Open("?booking");
+		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.Click("10:00");
+		await shop.Check("Kreditkarte (online)");
+		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
+		await shop.Type("Vorname des Empfängers", "Anna");
+		await shop.Type("Nachname des Empfängers", "Berg");
+		await shop.Type("Vorname", "Anna");
+		await shop.Type("Nachname", "Berg");
+		await shop.Type("E-Mail", "no mail");
+		await shop.Click("Zur Kasse");
+		Assert.Null(shop.Goto); // refused: the e-mail address is wrong
+		await shop.Type("E-Mail", "anna@example.org");
+		await shop.Type("Telefonnummer", "+49 170 1234567");
+		await shop.Click("Zur Kasse");
+
+		var idPayment = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		var payment = PaymentProjection.Instance[idPayment]!;
+		var order = OrderProjection.Instance[payment.PaymentInfo.OrderID]!;
+		Assert.Equal(("Anna", 348m, PaymentState.Registered), (order.Order.Contact.FirstName, payment.PaymentInfo.Amount, payment.State));
+		Assert.Equal(1, LocationProjection.Instance[shop.LocationID]![shop.Day]![new TimeOnly(10, 0)]!.AvailableCapacity);
+
+		PaymentEngine::Payment.Engine.ReportState(idPayment, PaymentEngine::Payment.TransactionInfo.States.Paid); // the provider's callback
+		Assert.Equal(PaymentState.Succeeded, PaymentProjection.Instance[idPayment]!.State);
+		await shop.Open("?idpayment=" + idPayment);
+		Assert.True(shop.Shows(ConfigProjection.Instance.FrontEndTextConfig[FrontEndTextType.PaymentThankYou]));
+	}
+}
