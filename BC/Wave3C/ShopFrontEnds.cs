@@ -110,9 +110,10 @@ namespace BC.Location
 		/// <summary>
 		/// The first tandem product of the location that can be sold at <paramref name="date"/> <paramref name="time"/> as <paramref name="voucherType"/>;
 		/// with <paramref name="preferredProductType"/>, only the one with that website identity. None if there is no such product.
+		/// An undated item (a voucher, no appointment) takes the products sold today.
 		/// </summary>
 		public static AggregateID<Product>? FirstValidTandemProductID(this LocationInfo info, DateOnly date, VoucherType voucherType, TimeOnly time, string preferredProductType = null)
-			=> info.GetValidTandemProducts(date, voucherType, time)
+			=> (date == default ? info.GetValidTandemProducts(ACL.Sys.Time.Today, voucherType) : info.GetValidTandemProducts(date, voucherType, time))
 				.FirstOrDefault(p => string.IsNullOrWhiteSpace(preferredProductType)
 					|| string.Equals(((JumpProductInfo)p.Product).ProductIdentity, preferredProductType.Trim(), StringComparison.OrdinalIgnoreCase))
 				?.ProductID;

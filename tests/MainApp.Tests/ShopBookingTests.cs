@@ -32,6 +32,8 @@ public class ShopBookingTests
 	{
 		readonly string Folder = Directory.CreateTempSubdirectory("mainapp-shop").FullName, WorkingFolder = Environment.CurrentDirectory;
 		readonly Application App;
+		readonly Languages Language = Local.DefaultLanguage;
+		readonly string DataFolder = StoreHelper.DataFolder;
 		readonly HttpClient Http = new();
 		public readonly string Url;
 		public readonly DateOnly Day = Time.Today.AddDays(10);
@@ -43,6 +45,7 @@ public class ShopBookingTests
 		public Shop(string customer)
 		{
 			Environment.CurrentDirectory = Folder;
+			StoreHelper.DataFolder = Path.Combine(Folder, "data"); // the store of this start only
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -69,12 +72,18 @@ public class ShopBookingTests
 		public async Task Open(string query)
 		{
 			Html = await Http.GetStringAsync(Url + query);
+			Goto = null;
 			Session = Regex.Match(Html, "const session = \"(\\w+)\"").Groups[1].Value;
 		}
 
 		/// <summary>Clicks the (last) enabled element whose first text is <paramref name="text"/>.</summary>
-		public Task Click(string text) => Post(Regex.Matches(Html, "<\\w+([^>]*?) data-click=\"(h\\d+)\"[^>]*>(?:<[^>]*>)*([^<]*)")
-			.Last(m => WebUtility.HtmlDecode(m.Groups[3].Value).Trim() == text && !m.Groups[1].Value.Contains("Disabled")).Groups[2].Value, null);
+		public Task Click(string text)
+		{
+			var button = Regex.Matches(Html, "<\\w+([^>]*?) data-click=\"(h\\d+)\"[^>]*>(?:<[^>]*>)*([^<]*)")
+				.LastOrDefault(m => WebUtility.HtmlDecode(m.Groups[3].Value).Trim() == text && !m.Groups[1].Value.Contains("Disabled"));
+			Assert.True(button != null, $"no button {text} on: {Html[Math.Max(0, Html.IndexOf("<body"))..]}");
+			return Post(button.Groups[2].Value, null);
+		}
 
 		/// <summary>Types <paramref name="text"/> into the first field after the label <paramref name="label"/>.</summary>
 		public Task Type(string label, string text)
@@ -109,6 +118,8 @@ public class ShopBookingTests
 			Environment.CurrentDirectory = WorkingFolder;
 			Directory.Delete(Folder, true);
 			_ = new Application(["--RootUrl", "http://localhost/"]); // the program object as the other tests find it: no customer
+			Local.DefaultLanguage = Language;
+			StoreHelper.DataFolder = DataFolder;
 		}
 	}
 
@@ -142,5 +153,33 @@ public class ShopBookingTests
 		Assert.Equal(PaymentState.Succeeded, PaymentProjection.Instance[idPayment]!.State);
 		await shop.Open("?idpayment=" + idPayment);
 		Assert.True(shop.Shows(ConfigProjection.Instance.FrontEndTextConfig[FrontEndTextType.PaymentThankYou]));
+	}
+
+	[Fact]
+	public async Task EvtaroVoucherBooking_PaymentFailed_ReturnPageOffersToPayAgain()
+	{
+		using var shop = new Shop("AlvaTro");
+		await shop.Open("?voucherbooking");
+		await shop.Click("Gutschein hinzufügen");
+		await shop.Check("Kreditkarte (online)");
+		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
+		await shop.Type("Vorname", "Anna");
+		await shop.Type("Nachname", "Berg");
+		await shop.Type("E-Mail", "anna@example.org");
+		await shop.Type("Telefonnummer", "+49 170 1234567");
+		await shop.Click("Zur Kasse");
+
+		var idPayment = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		var order = OrderProjection.Instance[PaymentProjection.Instance[idPayment]!.PaymentInfo.OrderID]!;
+		Assert.IsType<BC.OrderItems.TandemVoucherOrderItem>(Assert.Single(order.OrderItems).OrderItem);
+		PaymentEngine::Payment.Engine.ReportState(idPayment, PaymentEngine::Payment.TransactionInfo.States.Failed);
+		Assert.Equal(PaymentState.Failed, PaymentProjection.Instance[idPayment]!.State);
+
+		await shop.Open("?idpayment=" + idPayment);
+		Assert.True(shop.Shows(Translation.ThePaymentHasFailed.GetText(Languages.D)));
+		await shop.Click(Translation.RestartPayment.GetText(Languages.D));
+		var again = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		Assert.NotEqual(idPayment, again);
+		Assert.Equal((order.OrderID, PaymentState.Registered), (PaymentProjection.Instance[again]!.PaymentInfo.OrderID, PaymentProjection.Instance[again]!.State));
 	}
 }

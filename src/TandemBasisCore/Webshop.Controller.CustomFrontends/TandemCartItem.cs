@@ -162,7 +162,7 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         decimal depositAmount = !(UseDepositIfAvailable && Product is { } product) ? 0m : product.DepositAmount;
         LocalizableString title = Projection<ProductCatalogProjection>.Instance[productID]?.Product.ProductInfo?.Title ?? Title;
         BaseTandemOrderItem result = VoucherType switch {
-            VoucherType.Code => new TandemVoucherOrderItem(
+            VoucherType.Code or VoucherType.Voucher => new TandemVoucherOrderItem(
                 OrderItemID,
                 title,
                 productID,

@@ -22,7 +22,7 @@ public partial class DOM
 
 	public static VNode Element(string tag, params object?[] content) => new(tag, content);
 	public static VNode Div(params object?[] content) => new("div", content);
-	public static VNode Div(Style? style, Delegate? onclick, params object?[] content) => new VNode("div", [style, onclick, .. content]);
+	public static VNode Div(Style? style, Delegate? onclick, params object?[] content) => new VNode("div", [style, onclick, .. content ?? []]);
 	public static VNode Row(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Row);
 	public static VNode WrappingRow(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.WrapRow);
 	public static VNode Col(params object?[] content) => new VNode("div", content).WithStyle(BasicStyles.Col);

@@ -24,7 +24,7 @@ namespace MainApp.Webshop.Controller.Backend
             var title = LocalizableString.T(string.Empty);
             BaseTandemOrderItem item = voucherType switch
             {
-                VoucherType.ServiceVoucher => new TandemVoucherOrderItem(orderItemID, title, productID, ValueInfo.Default, new VoucherInfo(CodeInfo.Default, default, default, null, null), ContactInfo.Default(), 0M, tandemInfo, default(AggregateID<Product>), null),
+                VoucherType.ServiceVoucher or VoucherType.Voucher => new TandemVoucherOrderItem(orderItemID, title, productID, ValueInfo.Default, new VoucherInfo(CodeInfo.Default, default, default, null, null), ContactInfo.Default(), 0M, tandemInfo, default(AggregateID<Product>), null),
                 VoucherType.Ticket => new TandemTicketOrderItem(orderItemID, title, productID, ValueInfo.Default, CodeInfo.Default, default, ContactInfo.Default(), 0M, tandemInfo, default(AggregateID<Product>), null),
                 _ => throw new NotImplementedException($"Cannot generate new {nameof(OrderItem)} for {voucherType}"),
             };
