@@ -85,6 +85,14 @@ public class ShopBookingTests
 			return Post(button.Groups[2].Value, null);
 		}
 
+		/// <summary>Clicks the element that shows <paramref name="text"/> inside (the nearest clickable before it).</summary>
+		public Task ClickOn(string text)
+		{
+			var at = Html.IndexOf(">" + WebUtility.HtmlEncode(text) + "<", StringComparison.Ordinal);
+			Assert.True(at >= 0, "no " + text);
+			return Post(Regex.Matches(Html[..at], "data-click=\"(h\\d+)\"").Last().Groups[1].Value, null);
+		}
+
 		/// <summary>Types <paramref name="text"/> into the first field after the label <paramref name="label"/>.</summary>
 		public Task Type(string label, string text)
 		{
@@ -181,5 +189,25 @@ public class ShopBookingTests
 		var again = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
 		Assert.NotEqual(idPayment, again);
 		Assert.Equal((order.OrderID, PaymentState.Registered), (PaymentProjection.Instance[again]!.PaymentInfo.OrderID, PaymentProjection.Instance[again]!.State));
+	}
+
+	[Fact]
+	public async Task TakeOffMoneyVoucherBooking_ChosenValue_IsPaidOnline()
+	{
+		using var shop = new Shop("TakeOff");
+		await shop.Open("?moneyvoucherbooking");
+		await shop.Click("Gutschein hinzufügen");
+		await shop.ClickOn("100.00 EUR");
+		await shop.Check("Kreditkarte (online)");
+		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
+		await shop.Type("Vorname", "Anna");
+		await shop.Type("Nachname", "Berg");
+		await shop.Type("E-Mail", "anna@example.org");
+		await shop.Type("Telefonnummer", "+49 170 1234567");
+		await shop.Click("Zur Kasse");
+
+		var payment = PaymentProjection.Instance[Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value]!;
+		var item = Assert.Single(OrderProjection.Instance[payment.PaymentInfo.OrderID]!.OrderItems).OrderItem;
+		Assert.Equal((100m, 100m), (((BC.Billing.Order.IValueOrderItem)item).ValueInfo.Amount.GrossAmount, payment.PaymentInfo.Amount));
 	}
 }
