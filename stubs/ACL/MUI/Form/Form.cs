@@ -71,9 +71,6 @@ public abstract class Form : FormTexts, IFormPart
 	}
 	public void RegisterForm(IFormPart? part) => RegisterForms(part);
 
-	/// <summary>A form that registers a list of sub-forms (the one shown now, e.g.) counts those, not every sub-form it holds.</summary>
-	bool HasRegisteredFormList => Registered.Any(r => r.GetType() is { IsGenericType: true } t && t.GetGenericTypeDefinition() == typeof(FormList<>));
-
 	/// <summary>The forms whose parts are being walked on this thread: a sub-form that keeps its parent form in a member (an order's
 	/// e-mail panel its order) does not count the parent as its part.</summary>
 	[ThreadStatic] static HashSet<Form>? Walking;
