@@ -87,7 +87,7 @@ public abstract class Form : FormTexts, IFormPart
 				var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 				for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsPlainSubForm(p) && seen.Add(p)) yield return Hook(p);
+						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
 				foreach (var p in Registered)
 					if (!(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
 			}
@@ -95,10 +95,11 @@ public abstract class Form : FormTexts, IFormPart
 		}
 	}
 
-	/// <summary>A form held by a member joins only when registered (<see cref="RegisterForms"/>): e.g. alternative sub-forms of which only one counts.</summary>
-	static bool IsPlainSubForm(IFormPart p)
+	/// <summary>A form that registers parts names its sub-forms itself: its other member forms (e.g. the alternatives of which only the
+	/// current one is registered) are not parts; lists of forms still are.</summary>
+	bool IsUnregisteredSubForm(IFormPart p)
 	{
-		if (p is not Form) return false;
+		if (p is not Form || Registered.Count == 0 || Registered.Contains(p)) return false;
 		for (var t = p.GetType(); t != null; t = t.BaseType)
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FormList<>)) return false;
 		return true;
