@@ -28,7 +28,7 @@ namespace MainApp.Tests;
 public class ShopBookingTests
 {
 	/// <summary>The program started for <paramref name="customer"/>, with a drop zone that offers a tandem on a planned day.</summary>
-	sealed class Shop : IDisposable
+	internal sealed class Shop : IDisposable
 	{
 		readonly string Folder = Directory.CreateTempSubdirectory("mainapp-shop").FullName, WorkingFolder = Environment.CurrentDirectory;
 		readonly Application App;
@@ -39,6 +39,7 @@ public class ShopBookingTests
 		public readonly DateOnly Day = Time.Today.AddDays(10);
 		public readonly AggregateID<Location> LocationID = AggregateID<Location>.Create();
 		public readonly AggregateID<Product> TandemID = AggregateID<Product>.Create();
+		public readonly AggregateID<ProductCatalog> catalogID = AggregateID<ProductCatalog>.Create();
 		public string Html = "", Session = "";
 		public string? Goto;
 
@@ -57,7 +58,6 @@ public class ShopBookingTests
 			var packageID = AggregateID<Package>.Create();
 			bus.Send(new CreatePackage(packageID, new PackageInfo(LocalizableString.T("Video"), null, new PhotoVideoInfo(false, true), new PhotoVideoInfo(), "V")));
 			bus.Send(new CreatePackageGroup(AggregateID<PackageGroup>.Create(), new PackageGroupInfo(LocalizableString.T("Standard"), [new PackagePrice(packageID, Price(99))])));
-			var catalogID = AggregateID<ProductCatalog>.Create();
 			bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", Time.Today, Time.Today.AddYears(2))));
 			bus.Send(new AddProduct(catalogID, TandemID, new JumpProductInfo(new ProductInfo(LocalizableString.T("Tandem"), null, [], default, default, false),
 				"tandem", [new AltitudePrice(new Altitude(4000), Price(249))], default, 0, [], [VoucherType.Ticket, VoucherType.Voucher], new ExpirationDates(), default, [])));
@@ -67,7 +67,7 @@ public class ShopBookingTests
 				[new TandemSlot(new TimeOnly(10, 0), default, null, false, false, 2)])));
 		}
 
-		static ProductPrice Price(decimal amount) => new(ProductPriceDefinition.Gross, default, amount, amount);
+		internal static ProductPrice Price(decimal amount) => new(ProductPriceDefinition.Gross, default, amount, amount);
 
 		public async Task Open(string query)
 		{
