@@ -165,8 +165,8 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
     {
         return permit switch
         {
-            SchedulePermitType.Scheduling or SchedulePermitType.RescheduleAndLocationChange => Date.Value != default,
-            SchedulePermitType.Cancellation => Date.Value == default,
+            SchedulePermitType.Scheduling or SchedulePermitType.RescheduleAndLocationChange or SchedulePermitType.Schedule or SchedulePermitType.Change => Date.Value != default,
+            SchedulePermitType.Cancellation or SchedulePermitType.Cancel => Date.Value == default,
             _ => false
         };
     }

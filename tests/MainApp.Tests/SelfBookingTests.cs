@@ -1,0 +1,72 @@
+extern alias PaymentEngine;
+using ACL.ES;
+using ACL.Net;
+using ACL.Sys;
+using ACL.Units;
+using ACL.UI.Manager;
+using ACL.UI.React;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
+using BC.Billing.Payment;
+using BC.Billing.ProductCatalog;
+using BC.Billing.ProductCatalog.Command;
+using BC.Config.Command;
+using BC.Location;
+using BC.Location.Command;
+using BC.OrderItems;
+using BC.Products;
+using BC.Webshop;
+using BC.Webshop.Config;
+using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
+using static MainApp.Tests.Ui;
+
+namespace MainApp.Tests;
+
+/// <summary>SelfBooking (`?id` / `?orderitemid`): a customer moves his own tandem appointment to another slot through his link.</summary>
+public class SelfBookingTests
+{
+	[Fact]
+	public void Customer_MovesHisTandemToAnotherSlot_OnlyWithTheTermsAccepted()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.SelfSchedulingConfig with { Permits = [new SelfSchedulingPermit(SchedulePermitType.Change, true)] }));
+		var location = AggregateID<Location>.Create();
+		var day = Time.Today.AddDays(10);
+		var catalogID = AggregateID<ProductCatalog>.Create();
+		var tandemID = AggregateID<Product>.Create();
+		var price = new ProductPrice(ProductPriceDefinition.Gross, default, 249m, 249m);
+		store.Bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", Time.Today, Time.Today.AddYears(2))));
+		store.Bus.Send(new AddProduct(catalogID, tandemID, new JumpProductInfo(new ProductInfo(LocalizableString.T("Tandem"), null, [], default, default, false),
+			"tandem", [new AltitudePrice(new Altitude(4000), price)], default, 0, [location], [VoucherType.Ticket, VoucherType.Voucher], new ExpirationDates(), default, [])));
+		store.Bus.Send(new OpenLocation(location, new LocationInfo("Drop zone", "DZ", DefaultProducts: [tandemID]), ScheduleType.Main));
+		store.Bus.Send(new ScheduleDay(location, new DayPlanInfo(new LocalDateTime(day, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
+			[new TandemSlot(new TimeOnly(10, 0), default, null, false, false, 2), new TandemSlot(new TimeOnly(14, 0), default, null, false, false, 2)])));
+		var orderID = AggregateID<Order>.Create();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), ProductID = tandemID, Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(249m, 0.19m))
+		};
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(day, new TimeOnly(10, 0)), SchedulingType.CurrentlyActive, location)]));
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?selfbooking&id=x") }));
+		var page = new SelfSchedulingController(tandem.OrderItemID, SelfSchedulingType.ChangeAppointment);
+		var render = () => page.Render();
+		PaymentEngine::Payment.Engine.Init(_ => { }, simulate: true);
+
+		Click(render, SchedulePermitType.Change.T(false));
+		ClickExactly(render, day.Day.ToString());
+		ClickExactly(render, "14:00");
+		Click(render, "Select date");
+		Click(render, "Confirm changes");
+		Assert.False(Shows(render(), ConfigProjection.Instance.FrontEndTextConfig[FrontEndTextType.SelfSchedulingThankYou])); // refused: terms not accepted
+		Type(render, "I have read and accept the terms and conditions", "true");
+		Click(render, "Confirm changes");
+		Assert.True(Shows(render(), ConfigProjection.Instance.FrontEndTextConfig[FrontEndTextType.SelfSchedulingThankYou]));
+		store.Open();
+		Assert.Equal(new LocalDateTime(day, new TimeOnly(14, 0)), LocationProjection.Instance[tandem.OrderItemID]!.Info.Appointment);
+		Assert.Equal((orderID, 249m), (Assert.Single(PaymentProjection.Instance).PaymentInfo.OrderID, PaymentProjection.Instance.Single().PaymentInfo.Amount)); // the rest is asked online
+	}
+
+	static void ClickExactly(Func<VNode> render, string text) => All(render()).Last(n => n.Click != null && n.InnerText.Trim() == text).Click!();
+}
