@@ -28,7 +28,7 @@ namespace MainApp.Tests;
 public class ShopBookingTests
 {
 	/// <summary>The program started for <paramref name="customer"/>, with a drop zone that offers a tandem on a planned day.</summary>
-	sealed class Shop : IDisposable
+	internal sealed class Shop : IDisposable
 	{
 		readonly string Folder = Directory.CreateTempSubdirectory("mainapp-shop").FullName, WorkingFolder = Environment.CurrentDirectory;
 		readonly Application App;

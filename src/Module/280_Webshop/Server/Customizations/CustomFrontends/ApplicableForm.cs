@@ -132,7 +132,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 
             commands.Add(new RequestInvoice(orderID));
 
-            var remainingAmount = applicable.GetTotalAmount();
+            var remainingAmount = applicable.GetTotalAmount() + orderItems.OfType<BC.OrderItems.ServiceFeeItem>().Sum(fee => fee.ValueInfo.Amount.GrossAmount); // the fee is added to the order here, not to the cart
             var paymentID = AggregateID<BC.Billing.Payment.Payment>.Create();
             var paymentInfo = new EnginePaymentInfo(orderID, remainingAmount, applicable.PaymentHandlingType, totalDepositAmount, default, default);
             if (remainingAmount > 0) commands.Add(new RequestPayment(paymentID, paymentInfo));
