@@ -18,7 +18,7 @@ namespace MainApp.Tests;
 // the manual waiver goes through its form, and the Agenda board shows the result.
 public class HalfSheetTests
 {
-	static WaiverEntry<AggregateID<SchoolTandem>> Waiver(AggregateID<SchoolTandem> id, string firstName, string lastName, string eMail) =>
+	internal static WaiverEntry<AggregateID<SchoolTandem>> Waiver(AggregateID<SchoolTandem> id, string firstName, string lastName, string eMail) =>
 		new(id, WaiverType.FirstJump, DateTimeOffset.UtcNow, WaiverStatus.Valid, false, DateTimeOffset.UtcNow, false, Time.Today,
 			firstName, lastName, new Weight(80), default, default, new DateOnly(1990, 5, 1), null, "Berlin", null, null, "DE", null, null,
 			eMail, null, null, false, false, false, false);
