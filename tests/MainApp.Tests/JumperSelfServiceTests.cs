@@ -47,8 +47,7 @@ public class JumperSelfServiceTests
 
 	/// <summary>
 	/// The jumper's own sidebar (FrontendController): Anna's jump log lists her tandem on load 7, her work and the day's rotation count it,
-	/// tickets, transfers and jump requests open; a jumper without a work permit gets no work entries. (Account balance asks for the
-	/// session's cash register, which a test has no session for.)
+	/// tickets, transfers and jump requests open; a jumper without a work permit gets no work entries. (Account balance: AccountBalanceTests.)
 	/// </summary>
 	[Fact]
 	public void Sidebar_ShowsOwnJumpsWorkAndRotation()
