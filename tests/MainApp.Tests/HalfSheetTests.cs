@@ -23,7 +23,7 @@ public class HalfSheetTests
 			firstName, lastName, new Weight(80), default, default, new DateOnly(1990, 5, 1), null, "Berlin", null, null, "DE", null, null,
 			eMail, null, null, false, false, false, false);
 
-	static HalfsheetInfo Sheet(AggregateID<SchoolTandem> waiverID, AggregateID<HalfsheetInfo> groupID) =>
+	internal static HalfsheetInfo Sheet(AggregateID<SchoolTandem> waiverID, AggregateID<HalfsheetInfo> groupID) =>
 		new(waiverID, null, default, groupID, new Weight(80), new Altitude(4000), BC.TandemLevel.Normal, CameraPackageInfo.Default,
 			default, default, null, false);
 
