@@ -167,7 +167,7 @@ namespace MainApp.Webshop
 
                 if (type.orderItemType == OrderItemType.TwoForOne)
                 {
-                    var subTicket = ((TandemTicketOrderItem)vm) with { OrderItemID = AggregateID<OrderItem>.Create(), Code = BC.Billing.Order.CodeInfo.Default };
+                    var subTicket = ((TandemTicketOrderItem)vm) with { OrderItemID = AggregateID<OrderItem>.Create(), TicketCode = BC.Billing.Order.CodeInfo.Default };
 
                     vms.Add(subTicket);
                 }
@@ -209,7 +209,7 @@ namespace MainApp.Webshop
 
                 personID = AggregateID<BC.Person.Person>.Create();
 
-                var registerPerson = new RegisterPerson(personID, new PersonInfo(ExtID: order.ID.ToString(), null, address.FirstName ?? string.Empty, null, address.LastName ?? string.Empty, null, null, Gender.Undisclosed, default, null, null), false);
+                var registerPerson = new RegisterPerson(personID, new PersonInfo(ExternalReference: order.ID.ToString(), null, address.FirstName ?? string.Empty, null, address.LastName ?? string.Empty, null, null, Gender.Undisclosed, default, null, null), false);
                 var addAddress = new AddAddress(personID, new AddressInfo(AggregateID<BC.Person.AddressInfo>.Create(), AddressKind.Postal, address.Address1 ?? string.Empty, address.Company, address.Postcode ?? string.Empty, address.City ?? string.Empty, address.State, address.Country ?? string.Empty, null, decimal.Zero, decimal.Zero));
                 var addEmailAddress = address.Email == null ? null : new AddEmailAddress(personID, new EmailAddressInfo(AggregateID<BC.Person.EmailAddressInfo>.Create(), EmailAddressKind.Private, address.Email));
 

@@ -22,7 +22,7 @@ public record ContactInfo(string FirstName, string LastName, string Company, str
 	}
 
 	/// <summary>A contact of which only name, e-mail and phone are known.</summary>
-	public static ContactInfo FromLimitedInfo(string firstName, string lastName, string eMail, string phone, Languages language)
+	public static ContactInfo FromLimitedInfo(string firstName, string lastName, string eMail = null, string phone = null, Languages language = default)
 		=> Default(language) with { FirstName = firstName, LastName = lastName, EMail = eMail, Phone1 = phone };
 
 	/// <summary>This contact as an order's contact; <paramref name="optOutOfSms"/>: no text messages to it.</summary>

@@ -85,12 +85,16 @@ public record ModifyableValueInfo : BaseValueInfo
 	public PriceInfo OriginalAmount { get; init; }
 	public AlterationItem[] Modifiers { get; init; }
 
+	[Newtonsoft.Json.JsonConstructor]
 	public ModifyableValueInfo(PriceInfo originalAmount, AlterationItem[] modifiers, bool isManuallyPriced = false)
 	{
 		OriginalAmount = originalAmount ?? PriceInfo.Zero;
 		Modifiers = modifiers ?? [];
 		IsManuallyPriced = isManuallyPriced;
 	}
+
+	/// <summary>The sum of <paramref name="subAmounts"/>, changed by <paramref name="modifiers"/>.</summary>
+	public ModifyableValueInfo(PriceItem[] subAmounts, AlterationItem[] modifiers) : this(subAmounts.Select(s => s.PriceInfo).Sum(), modifiers) => SubAmounts = subAmounts;
 
 	/// <summary>The original amount with every fee added and every discount taken off, never below zero; the tax rate stays.</summary>
 	public override PriceInfo Amount

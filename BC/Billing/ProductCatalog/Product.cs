@@ -9,7 +9,7 @@ using BC.Products;
 namespace BC.Billing.ProductCatalog
 {
 	/// <summary>Whether the net or the gross amount of a price is the one that was set; the other follows from the tax rate.</summary>
-	public enum ProductPriceDefinition { Net, Gross }
+	public enum ProductPriceDefinition { Net, Gross, Tax_Inclusive = Gross }
 
 	/// <summary>
 	/// How a price is read: as it was defined, or with the net (or the gross) amount held fixed whatever the definition says.
@@ -163,6 +163,6 @@ namespace BC.Products
 	/// <summary>Several tandem jumps sold together ("two for one").</summary>
 	public record MultipleJumpsProductInfo(ProductInfo ProductInfo, string ProductIdentity, ProductPrice OverrideTotalAmount, decimal DepositAmount,
 		RecordMemberArray<AggregateID<Location.Location>> Locations, ExpirationDates ExpirationDates, VoucherType OverrideVoucherType, RecordMemberArray<SubTandemProduct> SubProducts,
-		Altitude? OverrideAltitude, RecordMemberArray<IRestriction> Restrictions)
+		Altitude? OverrideAltitude, RecordMemberArray<IRestriction> Restrictions = null)
 		: Product(ProductInfo), IIdentityProduct, IDepositProduct;
 }
