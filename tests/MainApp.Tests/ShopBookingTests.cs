@@ -117,6 +117,21 @@ public class ShopBookingTests
 			Goto = (string?)o["goto"] ?? Goto;
 		}
 
+		/// <summary>Pays by card online, accepts the terms, gives Anna Berg's contact with <paramref name="eMail"/> and goes to the checkout.</summary>
+		public async Task CheckOut(string eMail)
+		{
+			await Check("Kreditkarte (online)");
+			await Check("Ich habe die AGB gelesen und akzeptiere sie");
+			await Type("Vorname", "Anna");
+			await Type("Nachname", "Berg");
+			await Type("E-Mail", eMail);
+			await Type("Telefonnummer", "+49 170 1234567");
+			await Click("Zur Kasse");
+		}
+
+		/// <summary>The payment whose pay page the checkout went to.</summary>
+		public string PaymentID => Regex.Match(Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+
 		public bool Shows(string text) => WebUtility.HtmlDecode(Regex.Replace(Html, "<[^>]*>", " ")).Contains(text);
 
 		public void Dispose()
@@ -138,20 +153,14 @@ public class ShopBookingTests
 		await shop.Open("?booking");
 		await shop.Click(shop.Day.Day.ToString("00"));
 		await shop.Click("10:00");
-		await shop.Check("Kreditkarte (online)");
-		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
 		await shop.Type("Vorname des Empfängers", "Anna");
 		await shop.Type("Nachname des Empfängers", "Berg");
-		await shop.Type("Vorname", "Anna");
-		await shop.Type("Nachname", "Berg");
-		await shop.Type("E-Mail", "no mail");
-		await shop.Click("Zur Kasse");
+		await shop.CheckOut("no mail");
 		Assert.Null(shop.Goto); // refused: the e-mail address is wrong
 		await shop.Type("E-Mail", "anna@example.org");
-		await shop.Type("Telefonnummer", "+49 170 1234567");
 		await shop.Click("Zur Kasse");
 
-		var idPayment = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		var idPayment = shop.PaymentID;
 		var payment = PaymentProjection.Instance[idPayment]!;
 		var order = OrderProjection.Instance[payment.PaymentInfo.OrderID]!;
 		Assert.Equal(("Anna", 348m, PaymentState.Registered), (order.Order.Contact.FirstName, payment.PaymentInfo.Amount, payment.State));
@@ -169,15 +178,9 @@ public class ShopBookingTests
 		using var shop = new Shop("AlvaTro");
 		await shop.Open("?voucherbooking");
 		await shop.Click("Gutschein hinzufügen");
-		await shop.Check("Kreditkarte (online)");
-		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
-		await shop.Type("Vorname", "Anna");
-		await shop.Type("Nachname", "Berg");
-		await shop.Type("E-Mail", "anna@example.org");
-		await shop.Type("Telefonnummer", "+49 170 1234567");
-		await shop.Click("Zur Kasse");
+		await shop.CheckOut("anna@example.org");
 
-		var idPayment = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		var idPayment = shop.PaymentID;
 		var order = OrderProjection.Instance[PaymentProjection.Instance[idPayment]!.PaymentInfo.OrderID]!;
 		Assert.IsType<BC.OrderItems.TandemVoucherOrderItem>(Assert.Single(order.OrderItems).OrderItem);
 		PaymentEngine::Payment.Engine.ReportState(idPayment, PaymentEngine::Payment.TransactionInfo.States.Failed);
@@ -186,7 +189,7 @@ public class ShopBookingTests
 		await shop.Open("?idpayment=" + idPayment);
 		Assert.True(shop.Shows(Translation.ThePaymentHasFailed.GetText(Languages.D)));
 		await shop.Click(Translation.RestartPayment.GetText(Languages.D));
-		var again = Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;
+		var again = shop.PaymentID;
 		Assert.NotEqual(idPayment, again);
 		Assert.Equal((order.OrderID, PaymentState.Registered), (PaymentProjection.Instance[again]!.PaymentInfo.OrderID, PaymentProjection.Instance[again]!.State));
 	}
@@ -198,15 +201,9 @@ public class ShopBookingTests
 		await shop.Open("?moneyvoucherbooking");
 		await shop.Click("Gutschein hinzufügen");
 		await shop.ClickOn("100.00 EUR");
-		await shop.Check("Kreditkarte (online)");
-		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
-		await shop.Type("Vorname", "Anna");
-		await shop.Type("Nachname", "Berg");
-		await shop.Type("E-Mail", "anna@example.org");
-		await shop.Type("Telefonnummer", "+49 170 1234567");
-		await shop.Click("Zur Kasse");
+		await shop.CheckOut("anna@example.org");
 
-		var payment = PaymentProjection.Instance[Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value]!;
+		var payment = PaymentProjection.Instance[shop.PaymentID]!;
 		var item = Assert.Single(OrderProjection.Instance[payment.PaymentInfo.OrderID]!.OrderItems).OrderItem;
 		Assert.Equal((100m, 100m), (((BC.Billing.Order.IValueOrderItem)item).ValueInfo.Amount.GrossAmount, payment.PaymentInfo.Amount));
 	}

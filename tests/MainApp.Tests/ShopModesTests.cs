@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using ACL.ES;
 using ACL.Sys;
 using BC.Billing.Order;
@@ -15,7 +14,7 @@ public class ShopModesTests
 {
 	static OrderEntry PaidOrder(ShopBookingTests.Shop shop, out PaymentProjection.PaymentEntry payment)
 	{
-		payment = PaymentProjection.Instance[Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value]!;
+		payment = PaymentProjection.Instance[shop.PaymentID]!;
 		return OrderProjection.Instance[payment.PaymentInfo.OrderID]!;
 	}
 
@@ -30,13 +29,7 @@ public class ShopModesTests
 		await shop.Type("Vorname", "Anna");
 		await shop.Type("Nachname", "Berg");
 		await shop.Click("Weiter");
-		await shop.Check("Kreditkarte (online)");
-		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
-		await shop.Type("Vorname", "Anna");
-		await shop.Type("Nachname", "Berg");
-		await shop.Type("E-Mail", "no mail");
-		await shop.Type("Telefonnummer", "+49 170 1234567");
-		await shop.Click("Zur Kasse");
+		await shop.CheckOut("no mail");
 		Assert.Null(shop.Goto); // refused: the e-mail address is wrong
 		await shop.Type("E-Mail", "anna@example.org");
 		await shop.Click("Zur Kasse");
@@ -57,13 +50,7 @@ public class ShopModesTests
 		await shop.Open("?multiplejumpsbooking&product=two");
 		await shop.Click(shop.Day.Day.ToString("00"));
 		await shop.Click("10:00");
-		await shop.Check("Kreditkarte (online)");
-		await shop.Check("Ich habe die AGB gelesen und akzeptiere sie");
-		await shop.Type("Vorname", "Anna");
-		await shop.Type("Nachname", "Berg");
-		await shop.Type("E-Mail", "anna@example.org");
-		await shop.Type("Telefonnummer", "+49 170 1234567");
-		await shop.Click("Zur Kasse");
+		await shop.CheckOut("anna@example.org");
 
 		var order = PaidOrder(shop, out var payment);
 		Assert.Equal(("Anna", 2, order.OrderItems.Sum(i => ((IValueOrderItem)i.OrderItem).ValueInfo.Amount.GrossAmount)),

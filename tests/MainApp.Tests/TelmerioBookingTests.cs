@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using BC.Billing.Order;
 using BC.Billing.Payment;
 using BC.OrderItems;
@@ -23,7 +22,7 @@ public class TelmerioBookingTests
 		await shop.Type("Phone number", "+49 170 1234567");
 		await shop.Click("Checkout");
 
-		var payment = PaymentProjection.Instance[Regex.Match(shop.Goto!, "/payment/pay/(\\w+)$").Groups[1].Value]!;
+		var payment = PaymentProjection.Instance[shop.PaymentID]!;
 		var order = OrderProjection.Instance[payment.PaymentInfo.OrderID]!;
 		var fee = Assert.Single(order.OrderItems, i => i.OrderItem is ServiceFeeItem).OrderItem;
 		Assert.Equal((2m, 350m, 350m), (((IValueOrderItem)fee).ValueInfo.Amount.GrossAmount, order.OrderItems.Sum(i => ((IValueOrderItem)i.OrderItem).ValueInfo.Amount.GrossAmount), payment.PaymentInfo.Amount));
