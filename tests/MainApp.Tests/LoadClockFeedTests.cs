@@ -35,10 +35,7 @@ public class LoadClockFeedTests
 		Open("8", now.Add(TimeSpan.FromMinutes(60)));
 
 		var bodies = new ConcurrentQueue<(string Secret, string Body)>();
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-		probe.Stop();
+		var url = $"http://127.0.0.1:{Ui.FreePort()}/";
 		using var listener = new HttpListener();
 		listener.Prefixes.Add(url);
 		listener.Start();

@@ -132,11 +132,7 @@ public class OutsideServiceClientTests
 	/// <summary>An HTTP server on 127.0.0.1 (free port) that records each request and answers it with <paramref name="answer"/>.</summary>
 	static HttpListener Serve(ConcurrentQueue<Request> requests, Func<Request, (int Status, string Body)> answer, out string url)
 	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		url = $"http://127.0.0.1:{port}";
+		url = $"http://127.0.0.1:{Ui.FreePort()}";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(url + "/");
 		listener.Start();

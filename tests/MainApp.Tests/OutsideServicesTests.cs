@@ -135,11 +135,8 @@ public class OutsideServicesTests
 	/// <summary>A web server on 127.0.0.1 (a free port) that answers <paramref name="prefix"/> with <paramref name="handler"/>, as the program's AddHandler does.</summary>
 	static LocalServer Serve(string prefix, Func<HttpHandlerArgs, bool> handler)
 	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		var listener = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+		var url = $"http://127.0.0.1:{Ui.FreePort()}/";
+		var listener = new HttpListener { Prefixes = { url } };
 		listener.Start();
 		_ = Task.Run(async () =>
 		{
@@ -158,7 +155,7 @@ public class OutsideServicesTests
 				context.Response.Close();
 			}
 		});
-		return new LocalServer(listener, $"http://127.0.0.1:{port}/");
+		return new LocalServer(listener, url);
 	}
 
 	sealed record LocalServer(HttpListener Listener, string Url) : IDisposable

@@ -28,8 +28,8 @@ public class ProgramHandlersTests
 		var jrdata = Path.Combine(folder, "Customers.gz");
 		File.WriteAllBytes(jrdata, CustomerFile(1042, "Ann"));
 		var waiverID = AggregateID<SchoolTandem>.Create();
-		using var waiverServer = ServeWaivers(FreePort(), waiverID, out var waiverUrl);
-		var app = new Application(["--port", FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/", "--jrdata", jrdata, "--waiverUrl", waiverUrl]);
+		using var waiverServer = ServeWaivers(Ui.FreePort(), waiverID, out var waiverUrl);
+		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/", "--jrdata", jrdata, "--waiverUrl", waiverUrl]);
 		try
 		{
 			Assert.True(app.Start());
@@ -99,12 +99,4 @@ public class ProgramHandlersTests
 		return condition();
 	}
 
-	static int FreePort()
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
 }

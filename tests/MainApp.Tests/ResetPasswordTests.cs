@@ -17,7 +17,7 @@ public class ResetPasswordTests
 	public void ResetLink_ChangesThePasswordOnce_ShortPasswordRefused_AfterRestart()
 	{
 		using var store = new TestStore();
-		var bus = OpenWithUsers(store);
+		var bus = store.OpenWithUsers();
 		var userID = AggregateID<User>.Create();
 		bus.Send(new RegisterUser(userID, "anna", "oldsecret", "oldsecret", []));
 		var personID = AggregateID<Person>.Create();
@@ -38,16 +38,9 @@ public class ResetPasswordTests
 		Type(render, "Repeat password", "newsecret1");
 		Click(render, "Change password");
 		Assert.False(Shows(render(), "Change password"));
-		OpenWithUsers(store);
+		store.OpenWithUsers();
 		Assert.True(UserProjection.Instance.CheckPassword(userID, "newsecret1"));
 		Assert.Throws<CommandRejectedException>(() => ACL.UI.Manager.Application.Bus.Send(new ChangeOwnUserPasswordWithToken(userID, "another12", "another12", token, TimeSpan.FromHours(1))));
 	}
 
-	/// <summary>The store opened as the program opens it, users and their logins included.</summary>
-	static ACL.MQ.IMessageBus OpenWithUsers(TestStore store)
-	{
-		var (bus, _, _) = InfrastructureFactory.Init(Path.Combine(store.Folder, "manifest"));
-		ACL.UI.Manager.Application.Bus = bus;
-		return bus;
-	}
 }

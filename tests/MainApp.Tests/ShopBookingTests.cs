@@ -47,11 +47,7 @@ public class ShopBookingTests
 		{
 			Environment.CurrentDirectory = Folder;
 			StoreHelper.DataFolder = Path.Combine(Folder, "data"); // the store of this start only
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			App = new Application(["--port", port.ToString(), "--customer", customer, "--RootUrl", "http://127.0.0.1/"]);
+			App = new Application(["--port", Ui.FreePort().ToString(), "--customer", customer, "--RootUrl", "http://127.0.0.1/"]);
 			Assert.True(App.Start());
 			Url = App.GetRunningWebServer().PrimaryListener.Url;
 			var bus = ACL.UI.Manager.Application.Bus;

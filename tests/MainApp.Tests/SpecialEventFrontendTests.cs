@@ -28,7 +28,7 @@ public class SpecialEventFrontendTests
 	public void EventBooking_ByALoggedInJumper_OrdersFeeAndIncludedProduct_OnlyWithTheTermsAccepted()
 	{
 		using var store = new TestStore();
-		var bus = OpenWithUsers(store);
+		var bus = store.OpenWithUsers();
 		var catalogID = AggregateID<ProductCatalog>.Create();
 		var productID = AggregateID<Product>.Create();
 		bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", default, default)));
@@ -62,18 +62,11 @@ public class SpecialEventFrontendTests
 
 		Type(render, "I have read and accept the terms and conditions", "true");
 		Click(render, "Checkout");
-		OpenWithUsers(store);
+		store.OpenWithUsers();
 		var order = Assert.Single(OrderProjection.Instance);
 		Assert.Equal(2, order.OrderItems.Length);
 		Assert.Contains(order.OrderItems, i => i.OrderItem is SpecialEventOrderItem);
 		Assert.Equal(120m, Assert.Single(PaymentProjection.Instance).PaymentInfo.Amount);
 	}
 
-	/// <summary>The store opened as the program opens it, users and their logins included.</summary>
-	static ACL.MQ.IMessageBus OpenWithUsers(TestStore store)
-	{
-		var (bus, _, _) = InfrastructureFactory.Init(Path.Combine(store.Folder, "manifest"));
-		ACL.UI.Manager.Application.Bus = bus;
-		return bus;
-	}
 }

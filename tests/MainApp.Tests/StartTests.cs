@@ -11,7 +11,7 @@ public class StartTests
 		var folder = Directory.CreateTempSubdirectory("mainapp-start").FullName;
 		var workingFolder = Environment.CurrentDirectory;
 		Environment.CurrentDirectory = folder;
-		var app = new Application(["--port", FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/"]);
+		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/"]);
 		try
 		{
 			Assert.True(app.Start());
@@ -29,12 +29,4 @@ public class StartTests
 		}
 	}
 
-	static int FreePort()
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
 }

@@ -24,7 +24,7 @@ public class TicketFrontendTests
 	public void AffCourseTicket_BoughtByALoggedInJumper_IsOrdered_AfterRestart()
 	{
 		using var store = new TestStore();
-		var bus = OpenWithUsers(store);
+		var bus = store.OpenWithUsers();
 		var catalogID = AggregateID<ProductCatalog>.Create();
 		bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", Time.Today, Time.Today.AddYears(1))));
 		var price = new ProductPrice(ProductPriceDefinition.Gross, default, 1500, 1500);
@@ -53,17 +53,10 @@ public class TicketFrontendTests
 		var order = Assert.Single(OrderProjection.Instance);
 		Assert.Equal((1500m, PaymentState.Registered), Assert.Single(PaymentProjection.Instance, p => p.PaymentInfo.OrderID == order.OrderID) is var p ? (p.PaymentInfo.Amount, p.State) : default);
 		Assert.NotNull(session.TakeGotoUrl());
-		OpenWithUsers(store);
+		store.OpenWithUsers();
 		order = Assert.Single(OrderProjection.Instance);
 		var item = Assert.IsType<AffJumpOrderItem>(Assert.Single(order.OrderItems).OrderItem);
 		Assert.Equal(personID, item.PersonID);
 	}
 
-	/// <summary>The store opened as the program opens it, users and their logins included.</summary>
-	static ACL.MQ.IMessageBus OpenWithUsers(TestStore store)
-	{
-		var (bus, _, _) = InfrastructureFactory.Init(Path.Combine(store.Folder, "manifest"));
-		ACL.UI.Manager.Application.Bus = bus;
-		return bus;
-	}
 }

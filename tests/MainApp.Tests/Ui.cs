@@ -23,6 +23,16 @@ static class Ui
 	public static void Type(Func<VNode> render, string label, string text, int index = 0) => Field(render(), label, index).Change!(text);
 
 	public static bool Shows(VNode root, string text) => root.InnerText.Contains(text);
+
+	/// <summary>A port on 127.0.0.1 that nothing listens on now, for a started program or a small local server.</summary>
+	public static int FreePort()
+	{
+		var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
 }
 
 /// <summary>A store in a temporary folder, joined as the program joins it: store, bus, subscriptions over BC's and MainApp's types.</summary>
@@ -45,6 +55,14 @@ sealed class TestStore : IDisposable
 		Bus = new MessageBus();
 		new SubscriptionManager(new Repository(store), Bus).Run(store, types);
 		ACL.UI.Manager.Application.Bus = Bus;
+	}
+
+	/// <summary>Opens the store as the program does (with the framework's users and roles), for screens that log a jumper in.</summary>
+	public IMessageBus OpenWithUsers()
+	{
+		var (bus, _, _) = InfrastructureFactory.Init(Path.Combine(Folder, "manifest"));
+		ACL.UI.Manager.Application.Bus = bus;
+		return bus;
 	}
 
 	public void Dispose() => Directory.Delete(Folder, true);
