@@ -87,6 +87,17 @@ namespace BC.Manifest.Ticket
 						yield return Jump(jump, person, new DailyGearRentalTicket(person)) with { IsJump = false };
 				}
 
+				// each student of a training jump needs his ticket (unless he rides down) and his rental
+				IEnumerable<Need> Students(IJump jump, Manifest.LoadSheet.TrainingStudentsInfo students, Func<AggregateID<PersonAggregate>, TicketInfo> ticket)
+				{
+					foreach (var student in students.Students.Where(p => p.PersonID != default))
+					{
+						if (student.RideDownType != JumpRideDownType.Normal)
+							yield return Jump(jump, student.PersonID, ticket(student.PersonID));
+						foreach (var need in Rental(jump, student.PersonID, student.Rental)) yield return need;
+					}
+				}
+
 				foreach (var scheduled in load.ScheduledJumps.OrderBy(j => j.Slot))
 				{
 					var needs = new List<Need>();
@@ -107,20 +118,10 @@ namespace BC.Manifest.Ticket
 							needs.AddRange(Rental(s, s.Jumper.PersonID, s.Jumper.Rental));
 							break;
 						case AffJumpInfo a:
-							foreach (var student in a.StudentInfo.Students.Where(p => p.PersonID != default))
-							{
-								if (student.RideDownType != JumpRideDownType.Normal)
-									needs.Add(Jump(a, student.PersonID, new AffTicket(student.PersonID, a.FullName)));
-								needs.AddRange(Rental(a, student.PersonID, student.Rental));
-							}
+							needs.AddRange(Students(a, a.StudentInfo, student => new AffTicket(student, a.FullName)));
 							break;
 						case TandemInstructorTrainingJumpInfo c:
-							foreach (var student in c.StudentInfo.Students.Where(p => p.PersonID != default))
-							{
-								if (student.RideDownType != JumpRideDownType.Normal)
-									needs.Add(Jump(c, student.PersonID, new TandemInstructorTrainingTicket(student.PersonID, c.FullName)));
-								needs.AddRange(Rental(c, student.PersonID, student.Rental));
-							}
+							needs.AddRange(Students(c, c.StudentInfo, student => new TandemInstructorTrainingTicket(student, c.FullName)));
 							break;
 						case TeamJumpInfo t:
 							var members = t.TeamMembers.Where(m => !m.FreeSlot && m.PersonID != default).ToArray();
