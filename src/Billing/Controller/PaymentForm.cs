@@ -69,7 +69,7 @@ namespace MainApp.Billing.Controller
                 CheckoutEnvironment.TipForm.Render(),
                 DividerRow(),
                 PriceRowRender(T.Total, TotalPayableAmount.ToCurrencyString()),
-                Row(BasicStyles.FlexWrap, GetAddPaymentButtons()),
+                Row(FlexWrap, GetAddPaymentButtons()),
                 Fragment(Payments.Select(p => Row(AlignItemsBaseline, p.Render(), IconButton(DOM.IconButtonType.Delete, () => Payments.Remove(p))))),
                 changeForm == null ? null : PriceRowRender(T.Change_Money, changeForm.Change.ToCurrencyString()),
                 RenderButtons()
