@@ -71,4 +71,34 @@ public class ShopModesTests
 		Assert.Contains("value=\"Anna\"", shop.Html);
 		Assert.Matches("checked=\"\"[^>]*>\\s*<span[^>]*>Kartenzahlung", shop.Html);
 	}
+
+	[Fact]
+	public async Task HurricaneBooking_TwoTunnelVouchersByLetter_AreOrderedAndPaid_BankTransferEndsOnThankYou()
+	{
+		using var shop = new ShopBookingTests.Shop("Hurricane");
+		ACL.UI.Manager.Application.Bus.Send(new AddProduct(shop.catalogID, AggregateID<Product>.Create(), new TunnelProductInfo(
+			new ProductInfo(LocalizableString.T("Tunnel"), null, [], default, default, false), "tunnel", 2, TimeSpan.FromMinutes(2), [],
+			[new TunnelTypePrice(TunnelMinuteType.OffPeak, ShopBookingTests.Shop.Price(60))])));
+		await shop.Open("?booking");
+		await shop.Click("Gutschein hinzufügen");
+		await shop.Click("Weiter zur Kasse");
+		await shop.Click("+");
+		await shop.Type("First name", "Anna");
+		await shop.Type("Last name", "Berg");
+		await shop.Type("E-Mail", "anna@example.org");
+		await shop.Type("Phone number", "+49 170 1234567");
+		await shop.Check("Gutschein per Post 3.00€");
+		await shop.Check("Kartenzahlung");
+		await shop.Click("Bestellen");
+		var order = PaidOrder(shop, out var payment);
+		Assert.Equal(("Anna", 123m, 3, 1), (order.Order.Contact.FirstName, payment.PaymentInfo.Amount, order.OrderItemCount, order.OrderItems.Count(i => i.OrderItem is ShippingOrderItem)));
+
+		shop.Goto = null;
+		await shop.Click("Gutschein hinzufügen");
+		await shop.Click("Weiter zur Kasse");
+		await shop.Check("Überweisung");
+		await shop.Click("Bestellen");
+		Assert.Null(shop.Goto);
+		Assert.True(shop.Shows("Vielen Dank für Ihre Bestellung"));
+	}
 }

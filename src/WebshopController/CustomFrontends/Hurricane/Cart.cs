@@ -5,6 +5,9 @@ using ACL.MUI;
 using ACL.MUI.Form;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
+using BC.Billing.Payment;
+using BC.OrderItems;
+using BC.Products;
 using BC.Billing.ProductCatalog;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static MainApp.Webshop.Controller.CustomFrontends.Hurricane.HurricaneStyles;
@@ -19,6 +22,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.Hurricane;
  {
     Cart,
     Checkout,
+    Ordered,
  }
 
  enum PaymentMethod
@@ -43,7 +47,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.Hurricane;
      public decimal         VatPercent => Price.VatPercent * 100;
  }
 
-class Cart(Session session)
+class Cart(Session session) : Form(false), IApplicable
 {
     public List<CartItem> CartItems { get; } = [];
     public CartMode       Mode      { get; set; } = CartMode.Cart;
@@ -59,6 +63,7 @@ class Cart(Session session)
     {
         CartMode.Cart     => RenderCart(),
         CartMode.Checkout => RenderCheckout(),
+        CartMode.Ordered  => Text(BC.Webshop.Config.ConfigProjection.Instance.FrontEndTextConfig[BC.Webshop.Config.FrontEndTextType.PaymentThankYou], TitleText),
         _                 => null!
     };
 
@@ -71,6 +76,7 @@ class Cart(Session session)
 
         return Div(OrderEntries,
             Fragment(CartItems.Select(RenderCartItem)),
+            Fragment(Instance.GetAllValidProducts(ACL.Sys.Time.Today).SelectMany(RenderProducts)),
             Text(HT.ProceedToCheckout, NormalBtn, () => Mode = CartMode.Checkout)
         );
     }
@@ -87,6 +93,20 @@ class Cart(Session session)
             Text(item.Subtotal.GrossAmount.ToString(), OrderSubtotal)
         );
     }
+
+    private IEnumerable<VNode> RenderProducts(ProductEntry entry)
+        => entry.Product is TunnelProductInfo tunnel ? tunnel.Prices.Where(p => p.Price.Gross > 0).Select(price => RenderProduct(new CartItem(NewTunnelItem(entry.ProductID, tunnel, price)))) : [];
+
+    private VNode RenderProduct(CartItem item)
+        => Row(OrderContainer,
+            item.OrderItem.Text.Text(OrderTitleText),
+            Text(item.Price.GrossAmount.ToString(), OrderSinglePrice),
+            Text(BC.Webshop.Translation.AddVoucher, NormalBtn, () => CartItems.Add(item)));
+
+    private static TunnelOrderItem NewTunnelItem(ACL.ES.AggregateID<Product> productID, TunnelProductInfo tunnel, TunnelTypePrice price)
+        => new(default, tunnel.ProductInfo.Title.AppendText($" ({price.Type})"), productID, new ValueInfo(price.Price.GetCurrentPrice()),
+            new IntegerQuantityInfo(1, price.Price.GetCurrentPrice()), [], new SimpleTunnelDuration { FlightDuration = tunnel.RoundDuration, NumberOfFligths = tunnel.NumberOfRounds },
+            price.Type, SpecialTunnelType.None, null);
 
     private static readonly Random Random = new();
 
@@ -120,15 +140,18 @@ class Cart(Session session)
     {
         var vatAmount   = CartItems.Sum(s => s.Subtotal.VatAmount);
         var itemsAmount = CartItems.Sum(s => s.Subtotal.GrossAmount);
-        var shipping    = DeliveryMethod == DeliveryMethod.Letter ? PriceInfo.FromGross(3, decimal.Zero) : PriceInfo.FromGross(0, 0);
+        var shipping    = Shipping;
         
         return Div(Div(TitleText, Text(HT.YourOrder)),
             Fragment(CartItems.Select(RenderOrder)),
             Row(CartMoneyContainer, HT.Subtotal.Text(CartMoneyText), $"{itemsAmount:N2}€".Text(CartMoneyAmount)),
             Row(CartMoneyContainer, HT.Shipping.Text(CartMoneyText), $"{shipping.GrossAmount:N2}€".Text(CartMoneyAmount)),
-            Row(CartMoneyContainer, HT.Total.Text(CartMoneyText),    HT.IncludesTax(itemsAmount + shipping.GrossAmount, vatAmount).Text(CartMoneyAmount))
+            Row(CartMoneyContainer, HT.Total.Text(CartMoneyText),    HT.IncludesTax(itemsAmount + shipping.GrossAmount, vatAmount).Text(CartMoneyAmount)),
+            Text(BC.Webshop.Translation.Order, NormalBtn, () => CommandFactory.Apply(this)?.Execute())
         );
     }
+
+    private PriceInfo Shipping => DeliveryMethod == DeliveryMethod.Letter ? PriceInfo.FromGross(3, decimal.Zero) : PriceInfo.FromGross(0, 0);
 
     private VNode RenderOrder(CartItem item)
         => Row(CheckoutOrderItem,
@@ -141,6 +164,41 @@ class Cart(Session session)
 
     public void RunApp()
     {
+    }
+
+    public ACL.ES.AggregateID<BC.Person.Person> PersonID => default;
+    public EditField<string> Remark { get; } = new(() => null, s => s);
+    public IContactForm Contact => BillingContact;
+    public bool UseDeposit => false;
+    public BaseBooking.ShopType Type => BaseBooking.ShopType.Tunnel;
+    public bool StartEnginePayment => PaymentMethod != PaymentMethod.BankTransfer;
+    public override bool HasErrors => BillingContact.HasErrors || ShipToDifferentAddress.Value && ShippingContact.HasErrors;
+    public FrontendForms.PriceAdjustingItemsForm PriceAdjustingItemsForm { get; } = new();
+
+    public EnginePaymentHandlingType PaymentHandlingType => PaymentMethod switch
+    {
+        PaymentMethod.PayPal => EnginePaymentHandlingType.OnlinePaymentPayPal,
+        PaymentMethod.Card   => EnginePaymentHandlingType.OnlinePaymentCreditCard,
+        _                    => EnginePaymentHandlingType.Invoice
+    };
+
+    public IEnumerable<CartItemBase> GetCartItems() => [];
+
+    // the cart's lines, one order item per piece, and the letter's fee
+    public IEnumerable<OrderItem> GetAdditionalItems()
+        => CartItems.SelectMany(c => Enumerable.Range(0, c.Quantity).Select(_ => c.OrderItem with { OrderItemID = ACL.ES.AggregateID<OrderItem>.Create() }))
+            .Concat(DeliveryMethod == DeliveryMethod.Letter ? [new ShippingOrderItem(ACL.ES.AggregateID<OrderItem>.Create(), HT.Shipping.ToLocalizableString(), default, Shipping, ShippingMethod.Shipping)] : []);
+
+    public decimal GetTotalAmount() => CartItems.Sum(c => c.Subtotal.GrossAmount) + Shipping.GrossAmount;
+
+    public void Refresh()
+    {
+    }
+
+    public void ClearCart()
+    {
+        CartItems.Clear();
+        Mode = StartEnginePayment ? CartMode.Cart : CartMode.Ordered;
     }
 
     internal static int ParseQuantity(string s)
