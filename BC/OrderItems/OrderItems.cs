@@ -52,6 +52,12 @@ namespace BC.OrderItems
 	public record CameraPackageInfo(AggregateID<Package.Package.Package> PackageID, AggregateID<PackageGroup> PackageGroupID, LocalizableString PackageName,
 		PriceInfo Price, PhotoVideoInfo HandCamera, PhotoVideoInfo OutsideCamera)
 	{
+		/// <summary>A package given with what its cameras film first (the shop import's order); the store reads it through this one too.</summary>
+		[Newtonsoft.Json.JsonConstructor]
+		public CameraPackageInfo(PhotoVideoInfo OutsideCamera, PhotoVideoInfo HandCamera, AggregateID<PackageGroup> PackageGroupID,
+			AggregateID<Package.Package.Package> PackageID, LocalizableString PackageName, PriceInfo Price)
+			: this(PackageID, PackageGroupID, PackageName, Price, HandCamera, OutsideCamera) { }
+
 		public static CameraPackageInfo Default => new(default, default, null, PriceInfo.Zero, new PhotoVideoInfo(), new PhotoVideoInfo());
 
 		/// <summary>A package known only by what the cameras film.</summary>

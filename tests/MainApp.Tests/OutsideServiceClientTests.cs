@@ -5,7 +5,18 @@ using System.Text;
 using ACL.ES;
 using ACL.ES.Converters;
 using ACL.Sys;
+using BC;
+using BC.Billing.Order;
+using BC.Billing.ProductCatalog;
 using BC.Billing.TaxRate;
+using BC.Location;
+using BC.OrderItems;
+using BC.Package.Package;
+using BC.Package.Package.Command;
+using BC.Package.PackageGroup;
+using BC.Package.PackageGroup.Command;
+using BC.Products;
+using BC.Webshop.Config;
 using GarreMex.SpacelandClock;
 using GarreMex.Waiver.Api;
 using GarreMex.WooCommerceApi;
@@ -106,6 +117,54 @@ public class OutsideServiceClientTests
 		Assert.Equal((4711, 91, new LocalDateTime(new DateOnly(2026, 12, 10), new TimeOnly(14, 30))), (bookings[0].OrderID, bookings[0].OrderItemID, bookings[0].Start));
 
 		await Assert.ThrowsAsync<HttpRequestException>(() => new WooCommerceApiClient(url, "ck", "wrong").GetOrdersAsync(filter));
+	}
+
+	[Fact]
+	public void WooCommerceImport_TheRunningProgramStoresTheShopsOrdersOnce()
+	{
+		const string orders = """
+			[{ "id": 501, "status": "processing", "date_created": "2026-12-01T10:15:00", "billing": { "first_name": "Tom", "last_name": "Fox", "email": "tom@example.org" },
+			   "line_items": [{ "id": 91, "name": "First Jump: Tandem Skydive Bookings", "quantity": 1, "total": "378.00",
+			                    "meta_data": [{ "key": "Jumper Name", "value": "Tim Fox" }, { "key": "Video", "value": "PRO video by videographer: $179+tax" }] }] },
+			 { "id": 502, "status": "pending", "date_created": "2026-12-02T09:00:00", "billing": { "first_name": "Ann", "last_name": "Lee" },
+			   "line_items": [{ "id": 92, "name": "First Tandem Skydive Gift Certificate - No video/photos", "quantity": 1, "total": "249.00" }] }]
+			""";
+		using var store = new TestStore();
+		var (none, pro) = (AggregateID<Package>.Create(), AggregateID<Package>.Create());
+		store.Bus.Send(new CreatePackage(none, new PackageInfo(LocalizableString.T("None"), null, new PhotoVideoInfo(), new PhotoVideoInfo(), "N")));
+		store.Bus.Send(new CreatePackage(pro, new PackageInfo(LocalizableString.T("Pro"), null, new PhotoVideoInfo(), new PhotoVideoInfo(true, true), "P")));
+		store.Bus.Send(new CreatePackageGroup(AggregateID<PackageGroup>.Create(), new PackageGroupInfo(LocalizableString.T("Standard"),
+			[new PackagePrice(none, new ProductPrice(ProductPriceDefinition.Gross, default, 0, 0)), new PackagePrice(pro, new ProductPrice(ProductPriceDefinition.Gross, default, 179, 179))])));
+		var requests = new ConcurrentQueue<Request>();
+		using var server = Serve(requests, r => (200, !r.PathAndQuery.Contains("&page=1") ? "[]" : r.PathAndQuery.Contains("/orders") ? orders
+			: """[{ "id": 7, "order_id": 501, "order_item_id": 91, "date_created": 1796120400, "start": 1797760800 }]"""), out var url);
+		var (dataFolder, language) = (StoreHelper.DataFolder, Local.DefaultLanguage);
+		StoreHelper.DataFolder = store.Folder;
+		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "TakeOff", "--RootUrl", "http://127.0.0.1/", "--woocUrl", url, "--woocUser", "ck", "--woocPass", "cs"]);
+		try
+		{
+			Assert.True(app.Start());
+			var tandem = SpinWait.SpinUntil(() => LocationProjection.Instance.GetScheduledOrderItems(Location.DefaultLocation, new DateOnly(2026, 12, 20)).Any(), 20000)
+				? LocationProjection.Instance.GetScheduledOrderItems(Location.DefaultLocation, new DateOnly(2026, 12, 20)).Single() : null;
+			Assert.Equal(new TimeOnly(10, 0), tandem?.Info.Appointment.Time);
+			var paid = OrderProjection.Instance.Single(o => o.Order.ExternalReference == "501");
+			var unpaid = OrderProjection.Instance.Single(o => o.Order.ExternalReference == "502");
+			Assert.Equal((paid.OrderID, new LocalDateTime(new DateOnly(2026, 12, 1), new TimeOnly(10, 15)).ToOffset()), (tandem!.Info.OrderID, paid.Submitted));
+			var ticket = Assert.IsType<TandemTicketOrderItem>(Assert.Single(paid.OrderItems).OrderItem);
+			Assert.Equal(("Tom", "Tim", "Pro", 378m, 378m), (paid.Order.Contact.FirstName, ticket.Contact.FirstName, (string)ticket.TandemInfo.CameraPackage.PackageName, paid.TotalAmount.GrossAmount, paid.PaidAmount));
+			Assert.IsType<TandemVoucherOrderItem>(Assert.Single(unpaid.OrderItems).OrderItem);
+			Assert.Equal(("Ann", 249m, 0m), (unpaid.Order.Contact.FirstName, unpaid.UnpaidAmount, unpaid.PaidAmount));
+
+			var events = File.ReadAllLines(Path.Combine(store.Folder, "manifest.events")).Length;
+			new MainApp.Webshop.WooCommerceWorker(ConfigProjection.Instance, OrderProjection.Instance, VoucherCodeProvider.Instance).ImportFromWooCommerce(Time.Today.AddMonths(-1));
+			Assert.Equal(events, File.ReadAllLines(Path.Combine(store.Folder, "manifest.events")).Length);
+		}
+		finally
+		{
+			app.Stop();
+			_ = new Application(["--RootUrl", "http://localhost/"]); // the program object as the other tests find it: no customer
+			(StoreHelper.DataFolder, Local.DefaultLanguage) = (dataFolder, language);
+		}
 	}
 
 	[Fact]

@@ -34,6 +34,10 @@ namespace BC.Billing.Order
 		PrePaypal,
 	}
 
+	/// <summary>The state an order is taken over in from an outside shop: reserved (held until it is paid here, a reservation), or paid
+	/// there (a normal order; its payment is registered on its own).</summary>
+	public enum OrderState { Reserved, Paid }
+
 	public record OrderInfo(OrderContactInfo Contact, IExtraOrderInfo ExtraInfo = null)
 	{
 		public string ExternalReference { get; init; }
@@ -129,7 +133,7 @@ namespace BC.Billing.Order
 			Check(Enum.IsDefined(c.PaymentMethod), Tr.OrderPaymentMethodUnknown);
 			Check(Enum.IsDefined(c.Source) && Enum.IsDefined(c.StockHandling), Tr.OrderSourceUnknown);
 			var items = c.OrderItems.Select(i => GiveCode(i, c.VoucherCodeProvider)).ToArray();
-			yield return new OrderSubmitted(c.ID, c.Info, items) { PaymentMethod = c.PaymentMethod, Source = c.Source, StockHandling = c.StockHandling };
+			yield return new OrderSubmitted(c.ID, c.Info, items) { PaymentMethod = c.PaymentMethod, Source = c.Source, StockHandling = c.StockHandling, Timestamp = c.Timestamp };
 		}
 
 		IEnumerable<IAggregateMessage> Handle(ChangeOrderInfo c)
@@ -284,8 +288,14 @@ namespace BC.Billing.Order.Command
 		public SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, StockOperationHandlingType StockHandling, VoucherCodeProvider VoucherCodeProvider)
 			: this(ID, Info, OrderItems, 0, VoucherCodeProvider) => this.StockHandling = StockHandling;
 
+		/// <summary>An order taken over from an outside shop in <paramref name="State"/>: a reserved one is a reservation, a paid one a normal order.</summary>
+		public SubmitOrder(AggregateID<Order> ID, OrderInfo Info, OrderItem[] OrderItems, OrderState State, VoucherCodeProvider VoucherCodeProvider)
+			: this(ID, Info with { OrderType = State == OrderState.Reserved ? OrderType.Reservation : OrderType.Normal }, OrderItems, 0, VoucherCodeProvider) { }
+
 		public OrderSource Source { get; init; }
 		public StockOperationHandlingType StockHandling { get; init; }
+		/// <summary>The order's own time (e.g. when an outside shop took it), the time of the stored order; none: now.</summary>
+		public DateTimeOffset Timestamp { get; init; }
 	}
 	public record ChangeOrderInfo(AggregateID<Order> ID, OrderInfo Info) : AggregateCommand<Order>(ID);
 	public record AddOrderItem(AggregateID<Order> ID, OrderItem OrderItem, int VoucherRedemptionDeposit, VoucherCodeProvider VoucherCodeProvider)
