@@ -42,4 +42,24 @@ public class PrintableDayViewTests
 		Click(render, "Next day");
 		Assert.False(Shows(render(), "555-0199"));
 	}
+
+	[Fact]
+	public void TwoTandemLocations_TheTandemShowsAtTheLocationItIsBookedAt()
+	{
+		using var store = new TestStore();
+		var (main, north) = (Location.DefaultLocation, AggregateID<Location>.Create());
+		store.Bus.Send(new OpenLocation(main, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
+		store.Bus.Send(new OpenLocation(north, new LocationInfo("Flugplatz Nord", "FN"), ScheduleType.Main));
+		var date = new DateOnly(2027, 5, 3);
+		store.Bus.Send(new ScheduleDay(north, new DayPlanInfo(new LocalDateTime(date, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
+			[new TandemSlot(new TimeOnly(11, 0), default, null, false, false, 2)])));
+		var orderID = AggregateID<Order>.Create();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with { OrderItemID = AggregateID<OrderItem>.Create() };
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { FirstName = "Eva", LastName = "Nord", Phone1 = "555-0123" }),
+			[tandem], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleOrderItems(north, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(date, new TimeOnly(11, 0)), SchedulingType.Time, north)]));
+
+		var view = new PrintableDayView(MainApp.Webshop.Controller.Backend.Orchestrator.Type.Tandem, date);
+		Assert.Contains("11:00EvaNord555-0123", ACL.MUI.DOM.Div(view.RenderHeader(), view.Render()).InnerText);
+	}
 }

@@ -10,8 +10,10 @@ namespace BC.Webshop
 	{
 		public static TandemBookingView Instance { get; } = new();
 
-		/// <summary>The day at <paramref name="locationID"/> on <paramref name="date"/>; without slots when nothing is planned.</summary>
-		public TandemBookingDay this[DateOnly date, AggregateID<Location.Location> locationID] => new(date, GetSlots(date, locationID).ToArray());
+		/// <summary>The day at <paramref name="locationID"/> on <paramref name="date"/> (none given: at every tandem location); without slots when nothing is planned.</summary>
+		public TandemBookingDay this[DateOnly date, AggregateID<Location.Location> locationID] => locationID == default
+			? this[date, LocationProjection.Instance[ScheduleType.Tandem].OfType<TandemLocationEntry>()]
+			: new(date, GetSlots(date, locationID).ToArray());
 
 		/// <summary>The day at all <paramref name="locations"/>, their slots by time.</summary>
 		public TandemBookingDay this[DateOnly date, IEnumerable<TandemLocationEntry> locations]
