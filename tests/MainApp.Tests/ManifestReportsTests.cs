@@ -49,6 +49,16 @@ public class ManifestReportsTests
 	}
 
 	[Fact]
+	public void WorkSummary_OverTheWholePeriod_CountsTheInstructorsTandem()
+	{
+		using var store = LandedLoad();
+		var filter = new DateFilter(DateFilter.RangeMode.Year);
+		Click(filter.Render, BC.Tr.AllTime);
+		var carl = Download(new WorkReport(filter)).First(r => r[0] == "Carl");
+		Assert.Equal("1", carl[2]);
+	}
+
+	[Fact]
 	public void WeeklyJumps_CountsTheLoadOfTheWeek()
 	{
 		using var store = LandedLoad();

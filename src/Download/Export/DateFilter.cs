@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using MainApp.Billing.Controller;
+using ACL.ES;
 using ACL.MUI;
 using ACL.MUI.Form;
 using ACL.Sys;
 using ACL.UI.React;
 using BC;
+using BC.Billing.Order;
+using BC.Manifest.LoadSheet;
 
 namespace MainApp.Manifest.Export;
 
@@ -190,6 +193,15 @@ internal class DateFilter : IDateFilter
     {
         var from = FilterFrom.Value;
         var to = FilterTo.Value;
+
+        // an open end (a default date, as IsInRange takes it) reaches to the first or last day of the load sheets and orders
+        if (from == default || to == default)
+        {
+            var days = Projection<LoadSheetProjection>.Instance.Select(l => l.Info.Date)
+                .Concat(Projection<OrderProjection>.Instance.SelectMany(o => o.AllOrderItems).Select(i => i.Submitted.ToTimeZoneDate())).DefaultIfEmpty().ToArray();
+            from = from == default ? days.Min() : from;
+            to = to == default ? days.Max() : to;
+        }
         
         if (from > to)
             yield break;
