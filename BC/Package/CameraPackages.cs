@@ -19,8 +19,7 @@ namespace BC.Package.Package
 				if (original != null && original.PackageID == packageID && original.PackageGroupID == packageGroupID) return original;
 				var package = PackageProjection.Instance[packageID];
 				if (package == null) return CameraPackageInfo.Default;
-				var price = (PackageGroupProjection.Instance[packageGroupID]?.Info as PackageGroupInfo)?.PackagePrices
-					.FirstOrDefault(p => p.PackageID == packageID)?.Price;
+				var price = PackageGroupProjection.Instance[packageGroupID]?.GetPriceForID(packageID)?.Price;
 				return new CameraPackageInfo(packageID, packageGroupID, package.PackageInfo.Name, PriceInfo.FromProductPrice(price),
 					package.PackageInfo.HandCam, package.PackageInfo.OutsideCam);
 			}

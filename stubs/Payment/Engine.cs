@@ -1,6 +1,6 @@
 // Stand-in for the payment provider's client library (namespace Payment: a Hobex-style engine for card, PayPal and voucher payments).
 // No provider can be reached here, so StartPayment sends the browser to a pay page of this stand-in (under HandlerPrefix) that shows
-// the amount and leads back to the shop; coming back reports the transaction as cancelled. Nothing here reports a payment as paid:
+// the amount and leads back to the shop; coming back reports the transaction as failed (no money was collected). Nothing here reports a payment as paid:
 // only a test may, through its own call of Engine.ReportState.
 using System.Net;
 using ACL.Net;
@@ -76,7 +76,7 @@ public static class Engine
 	}
 
 	/// <summary>The test's entry point: reports <paramref name="state"/> for the transaction <paramref name="id"/> (an IDPayment) as the provider would.
-	/// The stand-in itself only ever reports <see cref="TransactionInfo.States.Cancelled"/>.</summary>
+	/// The stand-in itself only ever reports <see cref="TransactionInfo.States.Failed"/>.</summary>
 	public static void ReportState(string id, TransactionInfo.States state)
 	{
 		Transaction transaction;
@@ -86,7 +86,7 @@ public static class Engine
 		Callback?.Invoke(new TransactionInfo { ID = transaction.ID, TransactionID = transaction.TransactionID, State = state, Timestamp = DateTimeOffset.Now });
 	}
 
-	/// <summary>Serves <c>pay/{id}</c> (the pay page) and <c>back/{id}</c> (cancels the transaction unless already reported, then leads back to the shop).</summary>
+	/// <summary>Serves <c>pay/{id}</c> (the pay page) and <c>back/{id}</c> (fails the transaction unless already reported, then leads back to the shop).</summary>
 	public static bool Handler(HttpHandlerArgs args)
 	{
 		var parts = args.SubPath.Split('/');
@@ -106,13 +106,13 @@ public static class Engine
 					<p>{Html(info.Description)}</p>
 					<p>{Html($"{info.FirstName} {info.LastName}")}</p>
 					<p style="font-size:2em">{info.Amount:0.00}</p>
-					<p>No money is collected here: going back reports this payment as cancelled.</p>
+					<p>No money is collected here: going back reports this payment as failed.</p>
 					<a href="../back/{transaction.ID}"><button>Back to the shop</button></a>
 					""");
 				return true;
 			case "back":
-				if (transaction.Reported == null) ReportState(transaction.ID, TransactionInfo.States.Cancelled);
-				args.Response = Page("Payment cancelled", $"""
+				if (transaction.Reported == null) ReportState(transaction.ID, TransactionInfo.States.Failed);
+				args.Response = Page("Payment failed", $"""
 					<p><a href="{Html(transaction.ReturnUrl)}">Back to the shop</a></p>
 					<script>location.replace({System.Text.Json.JsonSerializer.Serialize(transaction.ReturnUrl)})</script>
 					""");

@@ -32,8 +32,8 @@ public class OutsideServicesTests
 
 		var back = Regex.Match(page, "href=\"([^\"]+)\"").Groups[1].Value;
 		Assert.Contains($"shop?IDPayment={id}", Http.GetStringAsync(new Uri(new Uri(payPage!), back)).Result);
-		var cancelled = Assert.Single(reported);
-		Assert.Equal((id, TransactionInfo.States.Cancelled, false), (cancelled.ID, cancelled.State, cancelled.Paid));
+		var failed = Assert.Single(reported);
+		Assert.Equal((id, TransactionInfo.States.Failed, false), (failed.ID, failed.State, failed.Paid));
 
 		Engine.ReportState(id!, TransactionInfo.States.Paid);
 		Assert.True(reported.Last().Paid);

@@ -169,7 +169,7 @@ public class ShopBookingTests
 	}
 
 	[Fact]
-	public async Task EvtaroVoucherBooking_PaymentFailed_ReturnPageOffersToPayAgain()
+	public async Task EvtaroVoucherBooking_BackFromTheProvider_ReturnPageOffersToPayAgain()
 	{
 		using var shop = new Shop("AlvaTro");
 		await shop.Open("?voucherbooking");
@@ -179,7 +179,7 @@ public class ShopBookingTests
 		var idPayment = shop.PaymentID;
 		var order = OrderProjection.Instance[PaymentProjection.Instance[idPayment]!.PaymentInfo.OrderID]!;
 		Assert.IsType<BC.OrderItems.TandemVoucherOrderItem>(Assert.Single(order.OrderItems).OrderItem);
-		PaymentEngine::Payment.Engine.ReportState(idPayment, PaymentEngine::Payment.TransactionInfo.States.Failed);
+		await shop.Open("payment/back/" + idPayment); // the pay page's way back to the shop, no money collected
 		Assert.Equal(PaymentState.Failed, PaymentProjection.Instance[idPayment]!.State);
 
 		await shop.Open("?idpayment=" + idPayment);
@@ -202,5 +202,47 @@ public class ShopBookingTests
 		var payment = PaymentProjection.Instance[shop.PaymentID]!;
 		var item = Assert.Single(OrderProjection.Instance[payment.PaymentInfo.OrderID]!.OrderItems).OrderItem;
 		Assert.Equal((100m, 100m), (((BC.Billing.Order.IValueOrderItem)item).ValueInfo.Amount.GrossAmount, payment.PaymentInfo.Amount));
+	}
+
+	[Fact]
+	public async Task TakeOffBooking_TwoTandemsWithCameraOptions_AskForTheOptionsToo()
+	{
+		using var shop = new Shop("TakeOff");
+		var bus = ACL.UI.Manager.Application.Bus;
+		bus.Send(new DisablePackageGroup(PackageGroupProjection.Instance.WebshopDefault()!.PackageGroupID)); // the camera options in its place
+		bus.Send(new CreatePackage(AggregateID<Package>.Create(), new PackageInfo(LocalizableString.T("Foto+Video"), null, new PhotoVideoInfo(true, true), new PhotoVideoInfo(), "F")));
+		bus.Send(new CreatePackageGroup(AggregateID<PackageGroup>.Create(), new CameraOptionGroupInfo(LocalizableString.T("Kamera"),
+			new CameraPriceInfo(new CameraPrice(ProductPrice.Zero, Shop.Price(79), Shop.Price(139)), CameraPrice.Zero, ProductPrice.Zero))));
+		await shop.Open("?booking");
+		await shop.Click("2");
+		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.Click("10:00");
+		await shop.Click("Foto + Video"); // the second tandem; the first keeps the hand camera's video
+		await shop.CheckOut("anna@example.org");
+		Assert.Equal(716m, PaymentProjection.Instance[shop.PaymentID]!.PaymentInfo.Amount);
+	}
+
+	[Fact]
+	public async Task DaltaTraVoucherBooking_AddedVoucher_ShowsWithItsPrice()
+	{
+		using var shop = new Shop("DaltaTra");
+		await shop.Open("?voucherbooking");
+		await shop.Click("Add voucher");
+		Assert.True(shop.Shows("348.00 EUR")); // the tandem of 249 with the package of 99
+	}
+
+	[Fact]
+	public async Task TakeOffBooking_DiscountFromLinkAndCode_ReadAsDiscounts()
+	{
+		using var shop = new Shop("TakeOff");
+		foreach (var (code, alteration) in new (string, BC.Billing.Modification.Alteration)[] { ("TEN", new BC.Billing.Modification.RelativeAlteration(0.1m, default)), ("EUR20", new BC.Billing.Modification.AbsoluteAlteration(20, default)) })
+			ACL.UI.Manager.Application.Bus.Send(new BC.Billing.Modification.Command.OpenModification(AggregateID<BC.Billing.Modification.Modification>.Create(),
+				BC.Billing.Modification.DiscountModificationInfo.Default with { Title = LocalizableString.T(code), Alteration = alteration, CouponInfo = new(code, default) }));
+		await shop.Open("?booking&discount=TEN");
+		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.Click("10:00");
+		await shop.Type("Rabatt oder Geldgutschein", "EUR20");
+		await shop.Click("Übernehmen");
+		Assert.True(shop.Shows("-10 %") && shop.Shows("-20.00 EUR"));
 	}
 }

@@ -24,6 +24,10 @@ namespace BC.Billing.Modification
 			var gross = Invoice.PriceInfo.MoneyRounding(Math.Max(price.GrossAmount + (ModificationType == ModificationType.Fee ? change : -change), 0));
 			return Invoice.PriceInfo.FromGross(gross, price.VatPercent);
 		}
+
+		/// <summary>The change as a customer reads it: "-10 %" off, "+25.00 EUR" on top.</summary>
+		public sealed override string ToString() => (ModificationType == ModificationType.Fee ? "+" : "-")
+			+ (this is RelativeAlteration ? $"{AlterationValue * 100:0.##} %" : Webshop.Config.ConfigProjection.Instance.GeneralConfig.ToCurrencyString(AlterationValue));
 	}
 
 	/// <summary>A fixed amount of money off or on top.</summary>

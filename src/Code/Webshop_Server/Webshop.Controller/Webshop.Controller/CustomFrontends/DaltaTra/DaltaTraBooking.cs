@@ -30,7 +30,7 @@ public class DaltaTraBooking : BaseBooking
     {
         return Type switch
         {
-            ShopType.TallaLor => new DaltaTraTandemCartItem(
+            ShopType.Tandem or ShopType.TallaLor => new DaltaTraTandemCartItem(
                 PriceAdjustingItemsForm, dateTime, s => Tickets.Remove(s), SelectedLocation.Value, TicketType,
                 TicketType.GetFrontendConfig()),
             _ => throw new System.NotImplementedException()
