@@ -5,6 +5,7 @@ using BC.Billing.Payment;
 using BC.Billing.ProductCatalog;
 using BC.Billing.ProductCatalog.Command;
 using BC.Location;
+using BC.Location.Command;
 using BC.Products;
 
 namespace MainApp.Tests;
@@ -17,6 +18,11 @@ public class ShopModesTests
 		payment = PaymentProjection.Instance[shop.PaymentID]!;
 		return OrderProjection.Instance[payment.PaymentInfo.OrderID]!;
 	}
+
+	/// <summary>The 2-for-1 product "two": two tandems of the shop for 399, as <paramref name="type"/> (None: as the shop sells them).</summary>
+	static void AddTwoForOne(ShopBookingTests.Shop shop, VoucherType type) => ACL.UI.Manager.Application.Bus.Send(new AddProduct(shop.catalogID, AggregateID<Product>.Create(),
+		new MultipleJumpsProductInfo(new ProductInfo(LocalizableString.T("Two for one"), null, [], default, default, false), "two", ShopBookingTests.Shop.Price(399), 0, [shop.LocationID],
+			new ExpirationDates(), type, [new SubTandemProduct(shop.TandemID, 2, default, default, null, new ExpirationDates())], null, [])));
 
 	[Fact]
 	public async Task SolbenoBooking_TandemFromStartPage_ThroughCart_IsOrdered()
@@ -35,16 +41,43 @@ public class ShopModesTests
 		await shop.Click("Zur Kasse");
 
 		var order = PaidOrder(shop, out var payment);
-		Assert.Equal(("Anna", 348m, 1), (order.Order.Contact.FirstName, payment.PaymentInfo.Amount, order.OrderItemCount));
+		Assert.Equal(("Anna", 348m, 1, EnginePaymentHandlingType.OnlinePaymentCreditCard),
+			(order.Order.Contact.FirstName, payment.PaymentInfo.Amount, order.OrderItemCount, ((EnginePaymentInfo)payment.PaymentInfo).PaymentHandlingType));
+	}
+
+	[Fact]
+	public async Task SolbenoBooking_AffCourse_CartShowsTheCoursePrice()
+	{
+		using var shop = new ShopBookingTests.Shop("Solbeno");
+		var affID = AggregateID<Product>.Create();
+		ACL.UI.Manager.Application.Bus.Send(new AddProduct(shop.catalogID, affID, new AffJumpProduct([new(1, "Stufe 1", TrainingLevelType.Level, ShopBookingTests.Shop.Price(390)),
+			new(6, "Stufe 2-7", TrainingLevelType.Level, ShopBookingTests.Shop.Price(180))], null, "aff", 0, [VoucherType.Ticket], new ExpirationDates(), [])
+			{ ProductInfo = new ProductInfo(LocalizableString.T("AFF"), null, [], default, default, false) }));
+		ACL.UI.Manager.Application.Bus.Send(new ChangeLocation(shop.LocationID, new LocationInfo("Drop zone", "DZ", DefaultProducts: [shop.TandemID, affID])));
+		await shop.Open("?booking");
+		await shop.ClickOn("Ausbildung");
+		await shop.ClickOn("AFF");
+		Assert.True(shop.Shows($"{1470m:N2}€")); // 390 + 6 × 180
+	}
+
+	[Fact]
+	public async Task SysaviaMultipleJumpsVoucherBooking_TwoVouchers_AreOrdered()
+	{
+		using var shop = new ShopBookingTests.Shop("Sysavia");
+		AddTwoForOne(shop, VoucherType.None);
+		await shop.Open("?multiplejumpsvoucherbooking&product=two");
+		await shop.Click("Gutschein hinzufügen");
+		await shop.CheckOut("anna@example.org");
+
+		var order = PaidOrder(shop, out var payment);
+		Assert.Equal((2, 597m), (order.OrderItems.Count(i => i.OrderItem is BC.OrderItems.TandemVoucherOrderItem), payment.PaymentInfo.Amount)); // 399 and the two packages
 	}
 
 	[Fact]
 	public async Task SysaviaMultipleJumpsBooking_TwoJumpsOnASlot_AreOrdered()
 	{
 		using var shop = new ShopBookingTests.Shop("Sysavia");
-		ACL.UI.Manager.Application.Bus.Send(new AddProduct(shop.catalogID, AggregateID<Product>.Create(), new MultipleJumpsProductInfo(
-			new ProductInfo(LocalizableString.T("Two for one"), null, [], default, default, false), "two", ShopBookingTests.Shop.Price(399), 0, [shop.LocationID],
-			new ExpirationDates(), VoucherType.Appointment, [new SubTandemProduct(shop.TandemID, 2, default, default, null, new ExpirationDates())], null, [])));
+		AddTwoForOne(shop, VoucherType.Appointment);
 		await shop.Open("?multiplejumpsbooking");
 		Assert.False(shop.Shows("Datum")); // no ?product=: nothing to book
 		await shop.Open("?multiplejumpsbooking&product=two");

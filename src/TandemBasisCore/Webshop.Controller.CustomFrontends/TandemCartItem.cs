@@ -212,7 +212,7 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         DateOnly paymentDueDate = OrderItemForm.GetDueDate(Date, DateOnly.MinValue, false);
 
         BaseTandemOrderItem result = VoucherType switch {
-            VoucherType.Code => new TandemVoucherOrderItem(
+            VoucherType.Code or VoucherType.Voucher => new TandemVoucherOrderItem(
                 OrderItemID,
                 multipleJumps.ProductInfo?.Title ?? Title,
                 productID,

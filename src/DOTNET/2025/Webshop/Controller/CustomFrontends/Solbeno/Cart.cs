@@ -37,7 +37,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.Solbeno
         public PaymentSelectionForm PaymentSelectionForm { get; }
         public EditField<string> Remark { get; } = new EditField<string>(() => null, s => s);
         public ContactOrAccountForm ContactOrAccountForm { get; }
-        public EnginePaymentHandlingType PaymentHandlingType { get; private set; } = EnginePaymentHandlingType.Voucher;
+        public EnginePaymentHandlingType PaymentHandlingType => this.PaymentSelectionForm.PaymentHandling.Value;
         public FormList<CartItemBase> CartItems { get; } = new FormList<CartItemBase>(() => null);
         public PriceAdjustingItemsForm PriceAdjustingItemsForm { get; } = new();
         protected readonly TosForm TosForm = new();

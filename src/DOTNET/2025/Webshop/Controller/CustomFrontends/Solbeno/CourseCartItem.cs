@@ -54,7 +54,7 @@ public class CourseCartItem : CartItemBase
 
     public override VNode Render(System.Action<CartItemBase> removeCartItem, int index = 0, Func<OrderItem> getOrderItem = null)
     {
-        var price = this.Info.ReducedPrice?.Gross ?? this.Info.JumpPrices.Sum(j => j.Price.Gross);
+        var price = this.Info.ReducedPrice?.Gross ?? this.Info.JumpPrices.Sum(j => j.Quantity * j.Price.Gross);
         return Row(SolbenoStyles.CartItemRow & SolbenoStyles.BoxWithShadow & Styles.ItemsBaseline,
             DOM.Text(this.Info.ProductInfo?.Title, SolbenoStyles.CartItemText),
             DOM.Text($"{price:N2}€", SolbenoStyles.CartItemPrice),
