@@ -72,7 +72,7 @@ namespace MainApp.Controller.ProductView.Webshop
                     Altitude.Render(Translation.Altitude, ProductStyles.AltitudeWidth),
                     DOM.Row(BasicStyles.AlignItemsBaseline, //==================== TypeSelection
                         DOM.H4(Translation.OverrideType, ProductStyles.ExpirationDatesText & BasicStyles.W15C),
-                        DropdownPickerComponent<VoucherType>.Use(VoucherType.Value == BC.Products.VoucherType.None ? Translation.NoSelection : VoucherType.Value.ToString(), Enum.GetValues<VoucherType>(), vt => DOM.Text(vt.ToString()), vt => VoucherType.Value = vt)
+                        DropdownPickerComponent<VoucherType>.Use(VoucherType.Value == BC.Products.VoucherType.None ? Translation.NoSelection : VoucherType.Value.ToString(), Enum.GetValues<VoucherType>().Distinct(), vt => DOM.Text(vt.ToString()), vt => VoucherType.Value = vt)
                     ),//===================================================== TypeSelection
                     ExpirationDates.Render(Translation.OverrideVoucherExpiration, Translation.OverrideTicketExpiration, BasicStyles.W15C),
                     RestrictionHelper.RenderRestrictions(Restrictions)

@@ -10,7 +10,7 @@ namespace MainApp.Webshop.Controller.Backend;
 public class VoucherTypeModule
 {
     public static BC.Products.VoucherType[] Values =>
-        Enum.GetValues<BC.Products.VoucherType>().Where(w => w != BC.Products.VoucherType.None).ToArray();
+        Enum.GetValues<BC.Products.VoucherType>().Distinct().Where(w => w != BC.Products.VoucherType.None).ToArray();
 
     private readonly List<BC.Products.VoucherType> Selection = new();
 
@@ -37,6 +37,6 @@ public class VoucherTypeModule
     {
         BC.Products.VoucherType.Voucher => Translation.Voucher,
         BC.Products.VoucherType.Ticket => "Ticket",
-        _ => null
+        _ => type.ToString()
     };
 }

@@ -72,7 +72,7 @@ internal class SubTandemProductForm : Form<SubTandemProduct>
                               DOM.H4(WebshopTranslation.OverrideType, ProductStyles.ExpirationDatesText & BasicStyles.W15C),
                               DropdownPickerComponent<VoucherType>.Use(VoucherType.Value == 0 
                                 ? WebshopTranslation.NoSelection : VoucherType.Value.ToString(),
-                                Enum.GetValues<VoucherType>(), vt => DOM.Text(vt.ToString()),
+                                Enum.GetValues<VoucherType>().Distinct(), vt => DOM.Text(vt.ToString()),
                                 vt => VoucherType.Value = vt)),
                         ExpirationDatesForm.Render(WebshopTranslation.OverrideVoucherExpiration,
                         WebshopTranslation.OverrideTicketExpiration, BasicStyles.W15C))),
