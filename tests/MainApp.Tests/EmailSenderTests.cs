@@ -24,15 +24,9 @@ public class EmailSenderTests
 		Mailer.Settings = _ => null;
 		try
 		{
-			// a manual template with its header and footer, as the Email & SMS screen saves them, for the mail builder
-			var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
-			store.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
-			var templateID = AggregateID<ManualTemplate>.Create();
-			store.Bus.Send(new SaveTemplate(templateID, default, new EmailTemplate(headerFooterID, LocalizableString.T("Your booking"), LocalizableString.T("Hello"), LocalizableString.T("Hello"), false)));
-
 			var orderID = AggregateID<Order>.Create();
 			var emailID = AggregateID<Email>.Create();
-			store.Bus.Send(new SendEmail(emailID, new ManualEmail(templateID, "jane@example.com", orderID, [], Languages.E)));
+			store.Bus.Send(new SendEmail(emailID, new ManualEmail(Template(store), "jane@example.com", orderID, [], Languages.E)));
 			Assert.False(EmailProjection.Instance[emailID]!.HasFailed);
 
 			for (var waited = 0; waited < 200 && EmailProjection.Instance[emailID]!.HasFailed == false; waited++) Thread.Sleep(100);
@@ -44,5 +38,29 @@ public class EmailSenderTests
 			Assert.True(Assert.Single(EmailProjection.Instance[orderID]).HasFailed);
 		}
 		finally { Mailer.Settings = settings; }
+	}
+
+	[Fact]
+	public void SmtpSettingsOnTheCommandLine_SendTheMail()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Application(["--RootUrl", "http://localhost/", "--smtpHost=127.0.0.1", $"--smtpPort={sink.Port}", "--smtpFrom=office@example.com"]);
+		try
+		{
+			store.Bus.Send(new SendEmail(AggregateID<Email>.Create(), new ManualEmail(Template(store), "jane@example.com", AggregateID<Order>.Create(), [], Languages.E)));
+			Assert.Contains("RCPT TO:<jane@example.com>", sink.Next());
+		}
+		finally { _ = new Application(["--RootUrl", "http://localhost/"]); } // the program object as the other tests find it
+	}
+
+	/// <summary>A manual template with its header and footer, as the Email &amp; SMS screen saves them, for the mail builder.</summary>
+	static AggregateID<ManualTemplate> Template(TestStore store)
+	{
+		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
+		store.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
+		var templateID = AggregateID<ManualTemplate>.Create();
+		store.Bus.Send(new SaveTemplate(templateID, default, new EmailTemplate(headerFooterID, LocalizableString.T("Your booking"), LocalizableString.T("Hello"), LocalizableString.T("Hello"), false)));
+		return templateID;
 	}
 }

@@ -67,3 +67,41 @@ sealed class TestStore : IDisposable
 
 	public void Dispose() => Directory.Delete(Folder, true);
 }
+
+/// <summary>A small mail server on 127.0.0.1 (give the program <c>--smtpHost=127.0.0.1 --smtpPort=Port</c>): it takes every mail and keeps
+/// its SMTP dialogue (recipients, headers and text) as one string.</summary>
+sealed class MailSink : IDisposable
+{
+	readonly System.Net.Sockets.TcpListener Listener = new(System.Net.IPAddress.Loopback, 0);
+	public System.Collections.Concurrent.BlockingCollection<string> Mails { get; } = new();
+	public int Port => ((System.Net.IPEndPoint)Listener.LocalEndpoint).Port;
+
+	public MailSink()
+	{
+		Listener.Start();
+		_ = Task.Run(async () =>
+		{
+			while (true)
+			{
+				using var client = await Listener.AcceptTcpClientAsync();
+				using var stream = client.GetStream();
+				var (reader, writer, mail) = (new StreamReader(stream), new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" }, new System.Text.StringBuilder());
+				await writer.WriteLineAsync("220 sink");
+				for (string? line; (line = await reader.ReadLineAsync()) is not (null or "QUIT"); await writer.WriteLineAsync("250 ok"))
+				{
+					mail.AppendLine(line);
+					if (line != "DATA") continue;
+					await writer.WriteLineAsync("354 go on");
+					while ((line = await reader.ReadLineAsync()) is not (null or ".")) mail.AppendLine(line);
+				}
+				await writer.WriteLineAsync("221 bye");
+				Mails.Add(mail.ToString());
+			}
+		});
+	}
+
+	/// <summary>The next mail taken (waits up to 20 s: the program sends 5 s after it records a mail), or null.</summary>
+	public string? Next() => Mails.TryTake(out var mail, 20000) ? mail : null;
+
+	public void Dispose() => Listener.Stop();
+}

@@ -9,8 +9,8 @@ namespace ACL.EMailEngine;
 
 public static class Mailer
 {
-	/// <summary>Reads a setting (smtpHost, smtpPort, smtpUser, smtpPassword, smtpFrom); the app may point it at its own settings.</summary>
-	public static Func<string, string?> Settings { get; set; } = Environment.GetEnvironmentVariable;
+	/// <summary>Reads a setting (smtpHost, smtpPort, smtpUser, smtpPassword, smtpFrom) from the command line, else the environment; the app may point it at its own settings.</summary>
+	public static Func<string, string?> Settings { get; set; } = ACL.UI.Manager.Application.ArgumentOrSetting;
 
 	/// <summary>Sends <paramref name="body"/> (HTML if marked up) and gives the server's answer; throws if no server is set. <paramref name="replyTo"/>: Reply-To address, or HTML part if HTML (as EmailSender passes it).</summary>
 	public static string Send(MailboxAddress to, string subject, string body, string? replyTo = null, IEnumerable<IMimeContent>? attachments = null, MailboxAddress[]? bccAddresses = null)
