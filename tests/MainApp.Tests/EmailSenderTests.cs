@@ -45,13 +45,8 @@ public class EmailSenderTests
 	{
 		using var store = new TestStore();
 		using var sink = new MailSink();
-		_ = new Application(["--RootUrl", "http://localhost/", "--smtpHost=127.0.0.1", $"--smtpPort={sink.Port}", "--smtpFrom=office@example.com"]);
-		try
-		{
-			store.Bus.Send(new SendEmail(AggregateID<Email>.Create(), new ManualEmail(Template(store), "jane@example.com", AggregateID<Order>.Create(), [], Languages.E)));
-			Assert.Contains("RCPT TO:<jane@example.com>", sink.Next());
-		}
-		finally { _ = new Application(["--RootUrl", "http://localhost/"]); } // the program object as the other tests find it
+		store.Bus.Send(new SendEmail(AggregateID<Email>.Create(), new ManualEmail(Template(store), "jane@example.com", AggregateID<Order>.Create(), [], Languages.E)));
+		Assert.Contains("RCPT TO:<jane@example.com>", sink.Next());
 	}
 
 	/// <summary>A manual template with its header and footer, as the Email &amp; SMS screen saves them, for the mail builder.</summary>

@@ -11,6 +11,10 @@ using BC.Location.Command;
 using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
+using BC.Message.HeaderFooter;
+using BC.Message.HeaderFooter.Command;
+using BC.Message.Template;
+using BC.Message.Template.Command;
 using BC.OrderItems;
 using BC.Webshop;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
@@ -80,5 +84,30 @@ public class OrchestratorTests
 
 		store.Open();
 		Assert.Equal(1, LoadSheetProjection.Instance.GetLoadSheetCount(today));
+	}
+
+	[Fact]
+	public void OrderMail_ToAnOverrideAddress_GoesThere()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		var headerFooter = AggregateID<EmailHeaderFooter>.Create();
+		store.Bus.Send(new CreateEmailHeaderFooter(headerFooter, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
+		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.OrderConfirmation, [],
+			new EmailMessage(headerFooter, LocalizableString.T("Your order"), LocalizableString.T("<p>Thanks</p>"), [], [], new TriggerOptions(), false, false),
+			new SmsMessage(LocalizableString.T(""), new TriggerOptions()), TimeSpan.Zero)));
+		var money = MoneyVoucherOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Voucher"), Amount = 100 };
+		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.com" }),
+			[money], 10, VoucherCodeProvider.Instance));
+
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		All(Render()).First(n => n.Tag == "input" && n.Change != null).Change!("lee@");
+		Click(Render, "Lee");
+		All(Render()).First(n => n.Attributes.GetValueOrDefault("title") == "E-mails").Click!();
+		Type(Render, "Override e-mail", "desk@example.com");
+		Click(Render, "Send e-mail");
+		Assert.Contains("RCPT TO:<desk@example.com>", sink.Next());
 	}
 }

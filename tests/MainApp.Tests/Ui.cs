@@ -68,8 +68,8 @@ sealed class TestStore : IDisposable
 	public void Dispose() => Directory.Delete(Folder, true);
 }
 
-/// <summary>A small mail server on 127.0.0.1 (give the program <c>--smtpHost=127.0.0.1 --smtpPort=Port</c>): it takes every mail and keeps
-/// its SMTP dialogue (recipients, headers and text) as one string.</summary>
+/// <summary>A small mail server on 127.0.0.1 that the program object is started with (<c>--smtpHost=127.0.0.1 --smtpPort=… --smtpFrom=…</c> on
+/// its command line, until disposed): it takes every mail and keeps its SMTP dialogue (recipients, headers and text) as one string.</summary>
 sealed class MailSink : IDisposable
 {
 	readonly System.Net.Sockets.TcpListener Listener = new(System.Net.IPAddress.Loopback, 0);
@@ -79,6 +79,7 @@ sealed class MailSink : IDisposable
 	public MailSink()
 	{
 		Listener.Start();
+		_ = new Application(["--RootUrl", "http://localhost/", "--smtpHost=127.0.0.1", $"--smtpPort={Port}", "--smtpFrom=office@example.com"]);
 		_ = Task.Run(async () =>
 		{
 			while (true)
@@ -103,5 +104,9 @@ sealed class MailSink : IDisposable
 	/// <summary>The next mail taken (waits up to 20 s: the program sends 5 s after it records a mail), or null.</summary>
 	public string? Next() => Mails.TryTake(out var mail, 20000) ? mail : null;
 
-	public void Dispose() => Listener.Stop();
+	public void Dispose()
+	{
+		Listener.Stop();
+		_ = new Application(["--RootUrl", "http://localhost/"]); // the program object as the other tests find it
+	}
 }

@@ -11,7 +11,7 @@ namespace BC.Webshop.Email
 	/// <summary>An e-mail to a customer about an order (and some of its items), built from its template when it is sent.</summary>
 	public abstract record EmailBase(string EmailAddress, AggregateID<Order> OrderID, AggregateID<OrderItem>[] OrderItemIDs, Languages Language);
 
-	/// <summary>An e-mail of a message template (the automatic messages); <paramref name="OverrideEmail"/>: the address it goes to instead, if any.</summary>
+	/// <summary>An e-mail of a message template (the automatic messages); <paramref name="OverrideEmail"/>: the address it goes to instead, if any (then its <see cref="EmailBase.EmailAddress"/>).</summary>
 	public record AutomaticEmail(
 		AggregateID<MessageTemplate> TemplateID,
 		MessageKind MessageKind,
@@ -20,7 +20,7 @@ namespace BC.Webshop.Email
 		AggregateID<OrderItem>[] OrderItemIDs,
 		Languages Language,
 		string? OverrideEmail,
-		ResetPasswordInfo? AdditionalInfo = null) : EmailBase(EmailAddress, OrderID, OrderItemIDs, Language);
+		ResetPasswordInfo? AdditionalInfo = null) : EmailBase(OverrideEmail ?? EmailAddress, OrderID, OrderItemIDs, Language);
 
 	/// <summary>An e-mail of a hand-written (manual) template.</summary>
 	public record ManualEmail(
