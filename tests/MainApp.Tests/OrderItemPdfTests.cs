@@ -3,21 +3,24 @@ using ACL.Sys;
 using ACL.UI.React;
 using BC.Billing.Order;
 using BC.Billing.Order.Command;
+using BC.Billing.Order.Event;
 using BC.Message.Attachment.PdfTemplate;
 using BC.Message.Attachment.PdfTemplate.Command;
 using BC.Message.Template;
 using BC.Message.Template.Command;
 using BC.OrderItems;
+using BC.Webshop.History;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
-/// <summary>The PDF of an order item (OrderItemForm.SaveAsPDF): a money voucher's "PDF" button gives the voucher rendered from its PDF template.</summary>
+/// <summary>The PDF of an order item (OrderItemForm.SaveAsPDF): a money voucher's "PDF" button gives the voucher rendered from its PDF template,
+/// and the print is recorded (the item's "Printed" date, a line in the order's history).</summary>
 public class OrderItemPdfTests
 {
 	[Fact]
-	public void MoneyVoucher_PdfButton_DownloadsTheVoucherPdf()
+	public void MoneyVoucher_PdfButton_DownloadsTheVoucherPdf_AndRecordsThePrint()
 	{
 		using var store = new TestStore();
 		var session = new Session(new ACL.UI.Manager.SessionStartupInfo());
@@ -37,5 +40,7 @@ public class OrderItemPdfTests
 		var download = session.GetDownload(url!.Split('/').Last())!;
 		Assert.Equal("voucher.pdf", download.FileName);
 		Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(download.Body, 0, 4));
+		Assert.True(Shows(new OrderForm(OrderProjection.Instance[orderID], new OrchestratorState(false)).Render(), $"Printed: {Time.Today.ToShortDateString()}"));
+		Assert.IsType<OrderItemPrinted>(OrderHistoryProjection.Instance[orderID]!.HistoricalEvents.Last());
 	}
 }

@@ -77,9 +77,11 @@ namespace ACL.UI.React
 		}
 
 		public VNode With(params object?[] content) => Add(content);
-		/// <summary>A click offers the content as a download.</summary>
-		public VNode WithContent(Func<IMimeContent?>? content) => WithOnClick(content == null ? null : () =>
+		/// <summary>A click offers the content as a download, after the click action that the node has (a print that is recorded).</summary>
+		public VNode WithContent(Func<IMimeContent?>? content) => WithDownload(Click, content);
+		VNode WithDownload(Action? click, Func<IMimeContent?>? content) => WithOnClick(content == null ? click : () =>
 		{
+			click?.Invoke();
 			if (content() is not { } c) return;
 			using var stream = new MemoryStream();
 			c.WriteTo(stream);
