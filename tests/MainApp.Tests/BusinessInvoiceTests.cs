@@ -7,11 +7,11 @@ using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
-/// <summary>Business (BusinessInvoiceController): an order of free invoice lines, entered on the screen, gets its invoice.</summary>
+/// <summary>Business (BusinessInvoiceController): an order of free invoice lines, entered on the screen, gets its invoice with the lines as entered.</summary>
 public class BusinessInvoiceTests
 {
 	[Fact]
-	public void NewBusinessOrder_CreatesItsInvoice_QuantityZeroRefused()
+	public void NewBusinessOrder_CreatesItsInvoiceWithTheLinesAsEntered_QuantityZeroRefused()
 	{
 		using var store = new TestStore();
 		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
@@ -39,6 +39,8 @@ public class BusinessInvoiceTests
 		Assert.Equal((PointOfSale.BusinessInvoice, "Acme"), (order.Order.PointOfSale, order.Order.Contact.LastName));
 		Assert.Equal(238m, order.TotalAmount.GrossAmount);
 		var invoice = InvoiceProjection.Instance[order.OrderID]!.LatestEntry;
+		var line = Assert.Single(invoice.Info.Items); // as entered: 2 pieces at 100 net each
+		Assert.Equal((2m, 100m, 200m, UnitType.Pieces), (line.Quantity, line.SingleAmount.NetAmount, line.TotalAmount.NetAmount, line.UnitType));
 
 		store.Open();
 		Assert.Equal(238m, Assert.Single(OrderProjection.Instance).TotalAmount.GrossAmount);

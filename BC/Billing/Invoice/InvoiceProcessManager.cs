@@ -43,12 +43,15 @@ public class InvoiceProcessManager : BaseInvoiceProcessManager
 			bus.Send(new IssueInvoice(AggregateID<Invoice>.Create(), new InvoiceInfo(e.ID, today, lines), StaticNumberProvider));
 	}
 
-	/// <summary>The line of an item with a value: its quantity and single price where it has pieces, the day it is scheduled for.</summary>
+	/// <summary>The line of an item with a value: its quantity and single price where it has pieces, the day it is scheduled for; a business
+	/// invoice line as it was entered (a quantity that may be a fraction, its unit, the day of service).</summary>
 	static InvoiceItem? GetInvoiceItem(OrderItemEntry entry)
 	{
 		if (entry.OrderItem is not IValueOrderItem value) return null;
 		var quantity = (entry.OrderItem as IIntegerQuantityOrderItem)?.QuantityInfo;
 		var dateOfService = Location.LocationProjection.Instance[entry.OrderItemID]?.Info.Appointment.Date ?? default;
+		if (entry.OrderItem is BusinessInvoiceOrderItem line)
+			return new InvoiceItem(line.Text, line.OrderItemID, line.QuantityInfo.SingleItemAmount, line.QuantityInfo.Quantity, value.ValueInfo.Amount, line.UnitType, line.DateOfService);
 		return quantity is { Quantity: > 0 }
 			? new InvoiceItem(entry.OrderItem.Text, entry.OrderItemID, quantity.SingleItemAmount, quantity.Quantity, value.ValueInfo.Amount, UnitType.Pieces, dateOfService)
 			: new InvoiceItem(entry.OrderItem.Text, entry.OrderItemID, value.ValueInfo.Amount, 1, value.ValueInfo.Amount, UnitType.None, dateOfService);
