@@ -33,11 +33,7 @@ public class OrchestratorTests
 		var orchestrator = new Orchestrator();
 		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
 
-		Click(Render, "New order");
-		All(Render()).First(n => n.Tag == "select" && n.InnerText.Contains("Money voucher")).Change!(nameof(OrderForm.OrderItemType.MoneyVoucher));
-		Click(Render, "Add");
-		Type(Render, "Last name", "Lee");
-		Type(Render, "Price", "100");
+		NewMoneyVoucherOrder(Render);
 		Assert.True(Shows(Render(), "Must not be empty")); // the e-mail address
 		Assert.Throws<InvalidOperationException>(() => Click(Render, "Save"));
 		Type(Render, "E-mail", "lee@example.com");
@@ -53,6 +49,16 @@ public class OrchestratorTests
 		Assert.False(Shows(Render(), "Lee"));
 		search.Change!("lee@");
 		Assert.True(Shows(Render(), "Lee"));
+	}
+
+	/// <summary>A new order on the booking screen with a money voucher of 100 for Lee (not saved yet).</summary>
+	internal static void NewMoneyVoucherOrder(Func<VNode> render)
+	{
+		Click(render, "New order");
+		All(render()).First(n => n.Tag == "select" && n.InnerText.Contains("Money voucher")).Change!(nameof(OrderForm.OrderItemType.MoneyVoucher));
+		Click(render, "Add");
+		Type(render, "Last name", "Lee");
+		Type(render, "Price", "100");
 	}
 
 	[Fact]

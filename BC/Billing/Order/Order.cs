@@ -9,13 +9,15 @@ using BC.OrderItems;
 namespace BC.Billing.Order
 {
 	/// <summary>Where an order or a change of it was made.</summary>
-	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE, SelfServicePortal, Backoffice,
+	public enum PointOfSale { Uninitialized, Backend, Webshop, FrontendWebshop, BookingPage, WebshopSelfScheduling, BusinessInvoice, Manifest, Kiosk, External, Disaster, JumpRun, JumpOperator, WOOCOMMERCE,
 		/// <summary>Sold through a trader (a reseller), not by the drop zone itself.</summary>
 		Trader,
 		/// <summary>Not a place of sale: the colour the booking screen gives orders that have no invoice yet.</summary>
 		Reservation_Package,
 		/// <summary>The webshop as the front ends name it.</summary>
 		Web = Webshop, WebShop = Webshop, OnlineShop = Webshop,
+		/// <summary>The backend (booking) and the customers' front ends as the statistic names them.</summary>
+		Backoffice = Backend, SelfServicePortal = FrontendWebshop,
 		/// <summary>The customers' own front ends (the booking pages), as opposed to the backend.</summary>
 		Frontend = FrontendWebshop }
 
