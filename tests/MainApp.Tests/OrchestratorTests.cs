@@ -98,11 +98,7 @@ public class OrchestratorTests
 		using var store = new TestStore();
 		using var sink = new MailSink();
 		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
-		var headerFooter = AggregateID<EmailHeaderFooter>.Create();
-		store.Bus.Send(new CreateEmailHeaderFooter(headerFooter, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
-		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.OrderConfirmation, [],
-			new EmailMessage(headerFooter, LocalizableString.T("Your order"), LocalizableString.T("<p>Thanks</p>"), [], [], new TriggerOptions(), false, false),
-			new SmsMessage(LocalizableString.T(""), new TriggerOptions()), TimeSpan.Zero)));
+		ConfirmationTemplate(store, new TriggerOptions());
 		var money = MoneyVoucherOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Voucher"), Amount = 100 };
 		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.com" }),
 			[money], 10, VoucherCodeProvider.Instance));
@@ -115,5 +111,33 @@ public class OrchestratorTests
 		Type(Render, "Override e-mail", "desk@example.com");
 		Click(Render, "Send e-mail");
 		Assert.Contains("RCPT TO:<desk@example.com>", sink.Next());
+	}
+
+	[Fact]
+	public void NewOrder_GetsItsConfirmationMail_WhenTheSettingsSendItOnOrder()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		Assert.Equal(BC.Webshop.Config.OrderConfirmationSendingType.OnOrder, BC.Webshop.Config.ConfigProjection.Instance.EmailConfig.OrderConfirmationSendingType); // the default
+		ConfirmationTemplate(store, new TriggerOptions(false, true, false));
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		NewMoneyVoucherOrder(Render);
+		Type(Render, "E-mail", "lee@example.com");
+		Click(Render, "Save");
+		var mail = sink.Next();
+		Assert.Contains("RCPT TO:<lee@example.com>", mail);
+		Assert.Contains("Subject: Your order", mail);
+	}
+
+	/// <summary>The order confirmation's message template for every location, with its header and footer, e-mail sent as <paramref name="triggers"/> say.</summary>
+	static void ConfirmationTemplate(TestStore store, TriggerOptions triggers)
+	{
+		var headerFooter = AggregateID<EmailHeaderFooter>.Create();
+		store.Bus.Send(new CreateEmailHeaderFooter(headerFooter, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
+		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.OrderConfirmation, [],
+			new EmailMessage(headerFooter, LocalizableString.T("Your order"), LocalizableString.T("<p>Thanks</p>"), [], [], triggers, false, false),
+			new SmsMessage(LocalizableString.T(""), new TriggerOptions()), TimeSpan.Zero)));
 	}
 }
