@@ -11,6 +11,10 @@ using BC.Location.Command;
 using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
+using BC.Message.HeaderFooter;
+using BC.Message.HeaderFooter.Command;
+using BC.Message.Template;
+using BC.Message.Template.Command;
 using BC.OrderItems;
 using BC.Webshop;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
@@ -29,11 +33,7 @@ public class OrchestratorTests
 		var orchestrator = new Orchestrator();
 		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
 
-		Click(Render, "New order");
-		All(Render()).First(n => n.Tag == "select" && n.InnerText.Contains("Money voucher")).Change!(nameof(OrderForm.OrderItemType.MoneyVoucher));
-		Click(Render, "Add");
-		Type(Render, "Last name", "Lee");
-		Type(Render, "Price", "100");
+		NewMoneyVoucherOrder(Render);
 		Assert.True(Shows(Render(), "Must not be empty")); // the e-mail address
 		Assert.Throws<InvalidOperationException>(() => Click(Render, "Save"));
 		Type(Render, "E-mail", "lee@example.com");
@@ -49,6 +49,16 @@ public class OrchestratorTests
 		Assert.False(Shows(Render(), "Lee"));
 		search.Change!("lee@");
 		Assert.True(Shows(Render(), "Lee"));
+	}
+
+	/// <summary>A new order on the booking screen with a money voucher of 100 for Lee (not saved yet).</summary>
+	internal static void NewMoneyVoucherOrder(Func<VNode> render)
+	{
+		Click(render, "New order");
+		All(render()).First(n => n.Tag == "select" && n.InnerText.Contains("Money voucher")).Change!(nameof(OrderForm.OrderItemType.MoneyVoucher));
+		Click(render, "Add");
+		Type(render, "Last name", "Lee");
+		Type(render, "Price", "100");
 	}
 
 	[Fact]
@@ -80,5 +90,54 @@ public class OrchestratorTests
 
 		store.Open();
 		Assert.Equal(1, LoadSheetProjection.Instance.GetLoadSheetCount(today));
+	}
+
+	[Fact]
+	public void OrderMail_ToAnOverrideAddress_GoesThere()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		ConfirmationTemplate(store, new TriggerOptions());
+		var money = MoneyVoucherOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Voucher"), Amount = 100 };
+		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.com" }),
+			[money], 10, VoucherCodeProvider.Instance));
+
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		All(Render()).First(n => n.Tag == "input" && n.Change != null).Change!("lee@");
+		Click(Render, "Lee");
+		All(Render()).First(n => n.Attributes.GetValueOrDefault("title") == "E-mails").Click!();
+		Type(Render, "Override e-mail", "desk@example.com");
+		Click(Render, "Send e-mail");
+		Assert.Contains("RCPT TO:<desk@example.com>", sink.Next());
+	}
+
+	[Fact]
+	public void NewOrder_GetsItsConfirmationMail_WhenTheSettingsSendItOnOrder()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		Assert.Equal(BC.Webshop.Config.OrderConfirmationSendingType.OnOrder, BC.Webshop.Config.ConfigProjection.Instance.EmailConfig.OrderConfirmationSendingType); // the default
+		ConfirmationTemplate(store, new TriggerOptions(false, true, false));
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		NewMoneyVoucherOrder(Render);
+		Type(Render, "E-mail", "lee@example.com");
+		Click(Render, "Save");
+		var mail = sink.Next();
+		Assert.Contains("RCPT TO:<lee@example.com>", mail);
+		Assert.Contains("Subject: Your order", mail);
+	}
+
+	/// <summary>The order confirmation's message template for every location, with its header and footer, e-mail sent as <paramref name="triggers"/> say.</summary>
+	static void ConfirmationTemplate(TestStore store, TriggerOptions triggers)
+	{
+		var headerFooter = AggregateID<EmailHeaderFooter>.Create();
+		store.Bus.Send(new CreateEmailHeaderFooter(headerFooter, new EmailHeaderFooterInfo("Default", LocalizableString.T("<p>Hi</p>"), LocalizableString.T("<p>Bye</p>"))));
+		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.OrderConfirmation, [],
+			new EmailMessage(headerFooter, LocalizableString.T("Your order"), LocalizableString.T("<p>Thanks</p>"), [], [], triggers, false, false),
+			new SmsMessage(LocalizableString.T(""), new TriggerOptions()), TimeSpan.Zero)));
 	}
 }
