@@ -71,4 +71,13 @@ public class AttendanceTests
 			new ChangeAttendanceStatus(PersonAttendanceProjection.Instance[staff].PersonAttendanceID, AttendanceChange.ClockedOut)));
 		Assert.Equal(BC.Tr.NotClockedIn, refused.Message);
 	}
+
+	[Fact]
+	public void CameraPermitHolder_ClocksIn()
+	{
+		using var store = new TestStore();
+		var camera = Register(store, "Cara", "Camera", PermitType.Camera);
+		Click(new AttendanceController().Render, "Clock in");
+		Assert.True(Today(camera).IsClockedIn);
+	}
 }

@@ -160,7 +160,7 @@ internal class AttendanceController
         private static bool HasAttendanceType(PermitProjection.PermitPersonEntry? entry, AttendanceType attendanceType)
         {
             return entry?.CurrentPermits
-                        .Any(p => p.PermitInfo.Type.GetAttendanceType() == attendanceType) is true;
+                        .Any(p => p.PermitInfo.Type.GetAttendanceType() is var type && (type == attendanceType || type == AttendanceType.Both)) is true;
         }
 
         public bool CheckedIn  => Controller.ShowJumpers && AttendanceDay?.IsCheckedIn is true;
