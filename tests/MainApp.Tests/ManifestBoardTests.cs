@@ -34,18 +34,25 @@ public class ManifestBoardTests
 		Click(render, pick);
 	}
 
-	[Fact]
-	public void LoadSheetAddedJumperPutOnCalledFlownAndLanded_SurvivesRestart()
+	/// <summary>The default location with one aircraft (4 slots), and the board with the window to add a load sheet open.</summary>
+	static Func<VNode> OpenBoard(TestStore store)
 	{
-		using var store = new TestStore();
-		var anna = Register(store, "Anna", "Adler");
-		store.Bus.Send(new BC.Manifest.Gear.Command.RegisterGear(AggregateID<BC.Manifest.Gear.Gear>.Create(), new BC.Manifest.Gear.RentalInfo(BC.Manifest.Gear.GearRentalPaymentType.PerJump), anna));
 		store.Bus.Send(new BC.Location.Command.OpenLocation(BC.Location.Location.DefaultLocation, new BC.Location.LocationInfo("Field", "FD"), BC.Location.ScheduleType.Main));
 		store.Bus.Send(new BC.Manifest.Aircraft.Command.RegisterAircraft(AggregateID<BC.Manifest.Aircraft.Aircraft>.Create(), new("Caravan", "C", "N123", "C208", "#000000", "#FFFFFF", 4, 1,
 			new ACL.Units.Weight(1000), new ACL.Units.Weight(2000), TimeSpan.FromMinutes(-20), TimeSpan.FromMinutes(-10), TimeSpan.FromMinutes(25), null)));
 		var board = new ManifestController();
 		Func<VNode> render = () => ACL.MUI.DOM.Div(board.RenderHeader(), board.Render());
 		Click(render, "Add Load sheet");
+		return render;
+	}
+
+	[Fact]
+	public void LoadSheetAddedJumperPutOnCalledFlownAndLanded_SurvivesRestart()
+	{
+		using var store = new TestStore();
+		var anna = Register(store, "Anna", "Adler");
+		store.Bus.Send(new BC.Manifest.Gear.Command.RegisterGear(AggregateID<BC.Manifest.Gear.Gear>.Create(), new BC.Manifest.Gear.RentalInfo(BC.Manifest.Gear.GearRentalPaymentType.PerJump), anna));
+		var render = OpenBoard(store);
 		Type(render, "Cycle time (min)", "0");
 		Click(render, "Add Load sheet");
 		var load = Assert.Single(LoadSheetProjection.Instance.GetLoadSheetsForDay(Time.Today));
@@ -107,5 +114,25 @@ public class ManifestBoardTests
 		Click(render, "Remove");
 		store.Open();
 		Assert.Equal(new[] { bert }, LoadSheetProjection.Instance[load]!.GetJumpers());
+	}
+
+	/// <summary>"Another jump" twice: three jumpers added one after the other form one group.</summary>
+	[Fact]
+	public void AnotherJumpTwice_ThreeJumpersInOneGroup()
+	{
+		using var store = new TestStore();
+		foreach (var name in new[] { "Vera", "Jan", "Iris" }) Register(store, name, "Sky");
+		var render = OpenBoard(store);
+		Click(render, "Add Load sheet");
+		Click(render, "+");
+		Pick(render, "Skydiver", "vera", "Vera");
+		Click(render, "Another jump");
+		Pick(render, "Skydiver", "jan", "Jan");
+		Click(render, "Another jump");
+		Pick(render, "Skydiver", "iris", "Iris");
+		Click(render, "Apply");
+		var jumps = LoadSheetProjection.Instance.GetLoadSheetsForDay(Time.Today).Single().ScheduledJumps;
+		Assert.Equal(3, jumps.Length);
+		Assert.NotEqual(default, Assert.Single(jumps.Select(j => j.GroupID).Distinct()));
 	}
 }

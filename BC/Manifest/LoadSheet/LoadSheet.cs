@@ -140,7 +140,10 @@ namespace BC.Manifest.LoadSheet
 		{
 			CheckOpen();
 			Check(c.JumpIDs is { Length: > 1 } && c.JumpIDs.All(Jumps.ContainsKey), Tr.JumpGroupNeedsTwoJumps);
-			yield return new JumpsGrouped(c.ID, AggregateID<JumpGroup>.Create(), c.JumpIDs, c.IsManual);
+			var scheduled = Projection<LoadSheetProjection>.Instance[c.ID].ScheduledJumps;
+			var groupIDs = scheduled.Where(j => j.GroupID != default && c.JumpIDs.Contains(j.Jump.JumpID)).Select(j => j.GroupID).ToArray();
+			var jumpIDs = c.JumpIDs.Union(scheduled.Where(j => groupIDs.Contains(j.GroupID)).Select(j => j.Jump.JumpID)).ToArray();
+			yield return new JumpsGrouped(c.ID, groupIDs.FirstOrDefault(AggregateID<JumpGroup>.Create()), jumpIDs, c.IsManual);
 		}
 
 		IEnumerable<IAggregateMessage> Handle(RemoveJumpsFromGroup c)
