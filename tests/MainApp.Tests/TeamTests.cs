@@ -3,6 +3,7 @@ using ACL.Units;
 using BC.Team;
 using BC.Team.Command;
 using Person = BC.Person.Person;
+using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
@@ -64,5 +65,19 @@ public class TeamTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterTeam(id, new TeamInfo("Falcons", 2, [Member(default, false)], TicketPaymentMethod.PayAsTeam, null))));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RegisterTeam(id, new TeamInfo(" ", 2, [], TicketPaymentMethod.PayAsTeam, null))));
 		Assert.Empty(TeamProjection.Instance);
+	}
+
+	[Fact]
+	public void MemberUnticked_Saves()
+	{
+		using var store = new TestStore();
+		var anna = AggregateID<Person>.Create();
+		var falcons = AggregateID<Team>.Create();
+		store.Bus.Send(new RegisterTeam(falcons, new TeamInfo("Falcons", 2, [Member(anna, true)], TicketPaymentMethod.PayAsTeam, null)));
+		var render = new MainApp.Manifest.Controller.Backend.TeamController().Render;
+		Click(render, "Falcons");
+		Type(render, "Active", "false");
+		Click(render, "Save");
+		Assert.False(Assert.Single(TeamProjection.Instance[falcons]!.Info.TeamMembers).IsActive);
 	}
 }

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Reflection;
 using ACL.Sys;
 using ACL.UI.React;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ACL.MUI.Form;
 
@@ -143,6 +145,13 @@ public abstract class Form<T> : Form
 
 	/// <summary>The entry as the fields now have it.</summary>
 	protected virtual T GetCurrentEntry() => Entry;
+
+	/// <summary>A part changed, or the entry the form would save differs in its data from the one it began with (e.g. through a plain
+	/// list of sub-forms).</summary>
+	public override bool HasChanged => base.HasChanged || Entry is not null && GetCurrentEntry() is var current && !Equals(current, Entry)
+		&& !(current is not null && JToken.DeepEquals(JToken.FromObject(current, JsonSerializer.Create(DataSettings)), JToken.FromObject(Entry, JsonSerializer.Create(DataSettings))));
+
+	static readonly JsonSerializerSettings DataSettings = ACL.ES.Json.CreateSettings();
 }
 
 /// <summary>A list of forms that the user can add to and remove from.</summary>
