@@ -47,7 +47,7 @@ public class CheckoutTests
 		Assert.Equal(50m, AccountProjection.Instance[new PersonAccountOwner(carl)]!.Balance);
 	}
 
-	/// <summary>A sport-jump ticket (set up in the catalog and on the checkout's main grid) sold to Carl and paid in cash settles his unpaid sport jump.</summary>
+	/// <summary>A sport-jump ticket (set up in the catalog without a premium row, and on the checkout's main grid) sold to Carl and paid in cash settles his unpaid sport jump.</summary>
 	[Fact]
 	public void SportJumpTicketSold_SettlesTheUnpaidJump()
 	{
@@ -56,7 +56,7 @@ public class CheckoutTests
 		var (catalog, product, grid) = (AggregateID<ProductCatalog>.Create(), AggregateID<Product>.Create(), AggregateID<ProductGrid>.Create());
 		store.Bus.Send(new AddProductCatalog(catalog, new ProductCatalogInfo("Manifest", Time.Today.AddDays(-1), Time.Today.AddYears(1))));
 		store.Bus.Send(new AddProduct(catalog, product, new SportJumpProduct([new AltitudePrice(new ACL.Units.Altitude(4000), new ProductPrice(ProductPriceDefinition.Gross, default, 30, 30))],
-			[new PremiumPrice(null, new ProductPrice(ProductPriceDefinition.Gross, default, 0, 0))], 1, "sport") { ProductInfo = new ProductInfo(LocalizableString.T("Sport jump"), null, [], default, default, false) }));
+			[], 1, "sport") { ProductInfo = new ProductInfo(LocalizableString.T("Sport jump"), null, [], default, default, false) }));
 		store.Bus.Send(new OpenProductGrid(grid, new GridInfo(2, 2, "Main")));
 		store.Bus.Send(new AddTileProduct(grid, AggregateID<Tile>.Create(), new TileInfo(0, 0, 1, 1, "Sport ticket", null), product));
 		ExecutionContext.Run(ExecutionContext.Capture()!, _ => { _ = new Session(new ACL.UI.Manager.SessionStartupInfo()); _ = RootController.CashRegisterSelection; }, null);

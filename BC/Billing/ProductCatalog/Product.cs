@@ -101,7 +101,11 @@ namespace BC.Products
 	using BC.Billing.ExpirationDate;
 
 	/// <summary>A premium (e.g. a camera or a coach) with its price, on top of a jump ticket.</summary>
-	public readonly record struct PremiumPrice(string Premium, ProductPrice Price);
+	public readonly record struct PremiumPrice(string Premium, ProductPrice Price)
+	{
+		/// <summary>The premiums of a ticket product; one saved without any is sold without a premium (none, at no price).</summary>
+		public static RecordMemberArray<PremiumPrice> OrNone(RecordMemberArray<PremiumPrice> prices) => prices is { Length: > 0 } ? prices : [new(null, ProductPrice.Zero)];
+	}
 
 	/// <summary>The kind of a training level; <see cref="A"/> is the ticket front end's name for the course (category A, where the training starts).</summary>
 	public enum TrainingLevelType { Level, Freestyle, Course, AffKnowledgeTicket, AffTeaching, AffExam, A = Course }
@@ -125,7 +129,10 @@ namespace BC.Products
 	/// <summary>A product that gives the buyer jump tickets of the manifest (blocks of jumps, observer rides).</summary>
 	public abstract record TicketProduct : Product;
 
-	public abstract record BlockTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct;
+	public abstract record BlockTicketProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct
+	{
+		public RecordMemberArray<PremiumPrice> PremiumPrices { get; init; } = PremiumPrice.OrNone(PremiumPrices);
+	}
 
 	public record SportJumpProduct(RecordMemberArray<AltitudePrice> AltitudePrices, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity, string ProductIdentity)
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity), IIdentityProduct;
@@ -141,7 +148,10 @@ namespace BC.Products
 		: BlockTicketProduct(AltitudePrices, PremiumPrices, Quantity);
 
 	/// <summary>A seat for an observer riding along, of a configured observer type.</summary>
-	public record ObserverProduct(string ObserverType, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct;
+	public record ObserverProduct(string ObserverType, RecordMemberArray<PremiumPrice> PremiumPrices, int Quantity) : TicketProduct
+	{
+		public RecordMemberArray<PremiumPrice> PremiumPrices { get; init; } = PremiumPrice.OrNone(PremiumPrices);
+	}
 
 	/// <summary>A product sold at one fixed price.</summary>
 	public abstract record FixedPriceProduct(ProductPrice Price) : Product;
