@@ -7,6 +7,12 @@ using BC.Person;
 using BC.Manifest;
 using BC.Manifest.Gear;
 using ACL.Units;
+using ACL.UI.React;
+using BC.Manifest.Config;
+using BC.Permit;
+using BC.Permit.Command;
+using BC.Person.Command;
+using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
@@ -58,5 +64,35 @@ public class JumpRequestTests
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new RequestGroup(id, default, new([twice, twice], default, default, null))));
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new ChangeRequestedGroup(id, new([twice], default, default, null))));
 		Assert.Empty(JumpRequestProjection.Instance);
+	}
+
+	/// <summary>Anna (an AFF student with a login) requests an AFF jump on her Jump requests screen: level, instructor and herself as student.</summary>
+	[Fact]
+	public void AffJumpRequested_OnTheScreen()
+	{
+		using var store = new TestStore();
+		var (user, anna, ian) = (AggregateID<User>.Create(), AggregateID<Person>.Create(), AggregateID<Person>.Create());
+		foreach (var (id, first, permit) in new[] { (anna, "Anna", PermitType.JumpAff), (ian, "Ian", PermitType.AFFInstructor) })
+		{
+			store.Bus.Send(new RegisterPerson(id, new PersonInfo(null, null, first, null, "Sky", null, null, Gender.Unknown, default, null, null), false));
+			store.Bus.Send(new GivePermit(AggregateID<Permit>.Create(), id, new PermitInfo(permit, default, null)));
+		}
+		store.Bus.Send(new AssignLogin(anna, user));
+		UserProjection.CurrentUser = new UserProjection.UserEntry(user, "anna", []);
+		var screen = new MainApp.Manifest.Controller.Frontend.JumpRequestController();
+		Func<VNode> render = () => screen.Render(user);
+		Click(render, "New request");
+		Click(render, "Add AFF jump");
+		var level = ConfigProjection.Instance.CustomJumpTypesConfig.AffDefinitions[0];
+		Click(render, level.FullName);
+		foreach (var (label, name) in new[] { ("AFF instructor", "Ian Sky"), ("AFF student", "Anna Sky") })
+		{
+			All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") as string == label).Change!(name[..3]);
+			Click(render, name);
+		}
+		Click(render, "Apply");
+		var jump = Assert.IsType<AffJumpInfo>(Assert.Single(Assert.Single(JumpRequestProjection.Instance[user]).Request.Jumps));
+		Assert.Equal((level, ian, anna), (jump.GetDefinition(), jump.InstructorInfo.Instructors.Single().PersonID, jump.StudentInfo.Students.Single().PersonID));
+		UserProjection.CurrentUser = null;
 	}
 }

@@ -301,7 +301,15 @@ internal class JumpRequestController
 
 		public override VNode Render()
 		{
-			return ACL.MUI.DOM.Fragment();
+			return ACL.MUI.DOM.Col(
+				ACL.MUI.Components.DropdownPickerComponent<AffDefinition>.Use(AffDefinition.Value?.FullName ?? Tr.SelectAnAffLevel,
+					Projection<ConfigProjection>.Instance.CustomJumpTypesConfig.AffDefinitions, a => ACL.MUI.DOM.Text(a.FullName), a => AffDefinition.Value = a),
+				RenderPersons(Tr.AffInstructor, Instructors, p => Instructors.Add(new(() => p.PersonID)), PermitType.AFFInstructor),
+				RenderPersons(Tr.AffStudent, Students, p => Students.Add(new(() => p.PersonID)), PermitType.JumpAff));
+
+			VNode RenderPersons(string label, ACL.MUI.Form.EditFieldList<ACL.MUI.Form.EditField<AggregateID<BC.Person.Person>>> persons, Action<PersonProjection.PersonEntry> add, PermitType permit) => ACL.MUI.DOM.Fragment(
+				ACL.MUI.DOM.Fragment(persons.Select(f => ACL.MUI.DOM.Row(RenderPersonResult(Projection<PersonProjection>.Instance[f.Value]), ACL.UI.React.DOM.Text("[X]", () => persons.Remove(f))))),
+				RenderPersonSearch(label, add, permit));
 		}
 
 		public override IJump? GetJump(Altitude altitude, SportjumperType sportjumperType)
