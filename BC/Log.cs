@@ -12,10 +12,14 @@ public static class Log
 	public static T Error<T>(string message, T fallback) => ACL.Sys.Log.Error(message, fallback);
 	public static T Error<T>(string message) => ACL.Sys.Log.Error<T>(message);
 
-	/// <summary>Logs that a value has no translation (at the caller) and gives a placeholder text.</summary>
+	/// <summary>Logs that a value has no translation (at the caller, once per place) and gives an empty text, which callers also take as
+	/// "no further text" (an account movement without extra info).</summary>
 	public static InternationalString MissingTranslation([CallerMemberName] string member = "", [CallerFilePath] string file = "", [CallerLineNumber] int line = 0)
 	{
-		ACL.Sys.Log.Error($"missing translation in {member} ({Path.GetFileName(file)}:{line})");
-		return InternationalString.T("(missing translation)", "(fehlende Übersetzung)");
+		var place = $"{member} ({Path.GetFileName(file)}:{line})";
+		if (Logged.TryAdd(place, true)) ACL.Sys.Log.Error("missing translation in " + place);
+		return InternationalString.T("", "");
 	}
+
+	static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> Logged = new();
 }

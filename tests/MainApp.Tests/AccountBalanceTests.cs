@@ -32,6 +32,7 @@ public class AccountBalanceTests
 			Assert.Contains("50.00 EUR", render().InnerText);
 			Assert.Contains("Deposit", render().InnerText);
 			Assert.Contains("counter", render().InnerText);
+			Assert.DoesNotContain("(missing translation)", render().InnerText);
 
 			store.Open();
 			Assert.Contains("50.00 EUR", render().InnerText);

@@ -62,4 +62,13 @@ public class PersonPermitTests
 		Click(render, "Issue");
 		Assert.Null(PermitProjection.Instance[id]);
 	}
+
+	/// <summary>Every permit's tile on the permits tab has its name (among them the one a ground-school instructor needs).</summary>
+	[Fact]
+	public void PermitTiles_HaveTheirNames()
+	{
+		using var store = new TestStore();
+		var tiles = All(new PermitForm(Register(store)).Render(false)).Where(n => n.Click != null).Select(n => n.InnerText).ToHashSet();
+		Assert.Subset(tiles, new HashSet<string> { "Instructor", "License", "Basic syllabus", "IPage", "IO", "Professional" });
+	}
 }

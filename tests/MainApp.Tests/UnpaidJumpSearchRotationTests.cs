@@ -41,4 +41,18 @@ public class UnpaidJumpSearchRotationTests
 		store.Open();
 		Check();
 	}
+
+	/// <summary>The jump search's type filters name every jump type and jumper type (none reads as a missing translation).</summary>
+	[Fact]
+	public void TypeFilters_NameEveryType()
+	{
+		using var store = new TestStore();
+		Func<VNode> render = new JumpSearchController().RenderHeader;
+		VNode Picker(string option) => All(render()).First(n => n.Tag == "select" && n.InnerText.Contains(option));
+		Picker("No type filter").Change!("JumpType");
+		Assert.Contains("Without rental", Picker("Team jump").InnerText);
+		Picker("No type filter").Change!("JumperType");
+		Assert.Contains("Exit planning", Picker("Team jump").InnerText);
+		Assert.Contains("IPage", Picker("Team jump").InnerText);
+	}
 }

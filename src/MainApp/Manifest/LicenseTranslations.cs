@@ -55,6 +55,12 @@ internal static class PermitTypeTranslation
 		PermitType.ManifestOwnRequest => InternationalString.T("Manifest own jump requests", "Eigene Sprunganfragen manifestieren"),
 		PermitType.SpacelandMember => InternationalString.T("Spaceland member", "Spaceland-Mitglied"),
 		PermitType.UspaCurrency => InternationalString.T("USPA currency", "USPA-Sprungpraxis"),
+		PermitType.Instructor => InternationalString.T("Instructor", "Lehrer"),
+		PermitType.License => InternationalString.T("License", "Lizenz"),
+		PermitType.SyllabusBasic => InternationalString.T("Basic syllabus", "Grundausbildung"),
+		PermitType.IPage => InternationalString.T("IPage", "IPage"),
+		PermitType.IO => InternationalString.T("IO", "IO"),
+		PermitType.Professional => InternationalString.T("Professional", "Profi"),
 		_ => Log.MissingTranslation()
 	};
 }

@@ -22,6 +22,18 @@ internal static partial class JumperTypeTranslation
 		JumperType.TandemInstructorTrainingInstructor => Tr.TandemInstructorTrainingInstructor,
 		JumperType.TandemInstructorTrainingStudent => Tr.TandemInstructorTrainingStudent,
 		JumperType.Team => Tr.TeamJump,
+		JumperType.Solo => InternationalString.T("Solo", "Solo"),
+		JumperType.Companion => InternationalString.T("Companion", "Begleiter"),
+		JumperType.Students => InternationalString.T("Students", "Schüler"),
+		JumperType.Outplaning => InternationalString.T("Exit planning", "Ausstiegsplanung"),
+		JumperType.Rigger => InternationalString.T("Rigger", "Fallschirmtechniker"),
+		JumperType.JumperLicense => InternationalString.T("Jumper on a licence ticket", "Springer mit Lizenzticket"),
+		JumperType.JumperReservation => InternationalString.T("Jumper on a reservation", "Springer mit Reservierung"),
+		JumperType.DoubleTicket => InternationalString.T("Double ticket", "Doppelticket"),
+		JumperType.Service => InternationalString.T("Service", "Service"),
+		JumperType.Altitude => InternationalString.T("Altitude", "Höhe"),
+		JumperType.IPage => InternationalString.T("IPage", "IPage"),
+		JumperType.IO => InternationalString.T("IO", "IO"),
 		_ => Log.MissingTranslation(),
 	};
 

@@ -19,6 +19,7 @@ internal static class JumpTypeTranslation
 			LoadSheet.JumpType.Speciality => Tr.SpecialtyJump,
 			LoadSheet.JumpType.Tandem     => Tr.TandemJump,
 			LoadSheet.JumpType.Team       => Tr.TeamJump,
+			LoadSheet.JumpType.NoRental   => InternationalString.T("Without rental", "Ohne Leihausrüstung"),
 			_                             => Log.MissingTranslation()
 		};
 	}
