@@ -94,14 +94,14 @@ internal class Application : Application<Application>
 	}
 
 	public bool IsTandemCustomer => TandemCustomers.Contains(Customer);
-	public static readonly Customers[] TandemCustomers = [Customers.TakeOff, Customers.Telmerio, Customers.Solbeno, Customers.TandemSkyDive, Customers.Spaceland,Customers.DaltaTra];
+	public static readonly Customers[] TandemCustomers = [Customers.TakeOff, Customers.Telmerio, Customers.Solbeno, Customers.AlvaTro, Customers.Sysavia,Customers.DaltaTra];
 	public bool IsCourseCustomer => CourseCustomers.Contains(Customer);
-	public static readonly Customers[] CourseCustomers = [Customers.TakeOff, Customers.Solbeno, Customers.Hurricane, Customers.Spaceland];
+	public static readonly Customers[] CourseCustomers = [Customers.TakeOff, Customers.Solbeno, Customers.Hurricane, Customers.Sysavia];
 	public bool IsTunnelCustomer => TunnelCustomers.Contains(Customer);
 	public static readonly Customers[] TunnelCustomers = [Customers.Hurricane];
 	public bool IsEventCustomer => EventCustomers.Contains(Customer);
 	public static readonly Customers[] CustomersPrintingVouchers = [Customers.TakeOff];
-	public static readonly Customers[] EventCustomers = [Customers.Spaceland];
+	public static readonly Customers[] EventCustomers = [Customers.Sysavia];
 
 	public bool IsPrintingVoucherCustomer => CustomersPrintingVouchers.Contains(Customer);
 
@@ -112,7 +112,7 @@ internal class Application : Application<Application>
 
 		CustomerExitOrder = Customer switch
 		{
-			Customers.Spaceland => new SpacelandExitOrderCalculation(),
+			Customers.Sysavia => new SpacelandExitOrderCalculation(),
 			Customers.TakeOff => new TakeOffExitOrderCalculation(),
 			_ => new SpacelandExitOrderCalculation()
 		};
@@ -125,7 +125,7 @@ internal class Application : Application<Application>
 		var (messageBus, store, pathStore) = InfrastructureFactory.Init();
 		 
 		Bus                     = messageBus;
-		InvoiceProcessManager.StaticNumberProvider = (Customer == Customers.TandemSkyDive)? Projection<EvtaroInvoiceNumberRangeProvider>.Instance :Projection<MonthInvoiceNumberRangeProvider>.Instance;
+		InvoiceProcessManager.StaticNumberProvider = (Customer == Customers.AlvaTro)? Projection<EvtaroInvoiceNumberRangeProvider>.Instance :Projection<MonthInvoiceNumberRangeProvider>.Instance;
 
 		var attachmentsFolder = Path.Combine(Path.GetDirectoryName(pathStore), "attachments");
 		AttachmentFile.AttachmentsFolder = attachmentsFolder;
@@ -294,11 +294,11 @@ internal class Application : Application<Application>
 	public Languages DefaultLanguage => Customer switch
 	{
 		Customers.Solbeno            => Languages.D,
-		Customers.TandemSkyDive    => Languages.D,
+		Customers.AlvaTro          => Languages.D,
 		Customers.TakeOff          => Languages.D,
 		Customers.Hurricane        => Languages.D,
 		Customers.Telmerio           => Languages.E,
-		Customers.Spaceland        => Languages.E,
+		Customers.Sysavia          => Languages.E,
 		Customers.DaltaTra  => Languages.E,
 		_                          => Languages.D
 	};

@@ -29,7 +29,7 @@ public class ProgramHandlersTests
 		File.WriteAllBytes(jrdata, CustomerFile(1042, "Ann"));
 		var waiverID = AggregateID<SchoolTandem>.Create();
 		using var waiverServer = ServeWaivers(Ui.FreePort(), waiverID, out var waiverUrl);
-		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/", "--jrdata", jrdata, "--waiverUrl", waiverUrl]);
+		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Sysavia", "--RootUrl", "http://127.0.0.1/", "--jrdata", jrdata, "--waiverUrl", waiverUrl]);
 		try
 		{
 			Assert.True(app.Start());

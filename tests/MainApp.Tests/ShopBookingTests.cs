@@ -116,14 +116,17 @@ public class ShopBookingTests
 		/// <summary>Pays by card online, accepts the terms, gives Anna Berg's contact with <paramref name="eMail"/> and goes to the checkout.</summary>
 		public async Task CheckOut(string eMail)
 		{
-			await Check("Kreditkarte (online)");
-			await Check("Ich habe die AGB gelesen und akzeptiere sie");
-			await Type("Vorname", "Anna");
-			await Type("Nachname", "Berg");
-			await Type("E-Mail", eMail);
-			await Type("Telefonnummer", "+49 170 1234567");
-			await Click("Zur Kasse");
+			await Check(Say("Credit card (online)", "Kreditkarte (online)"));
+			await Check(Say("I have read and accept the terms and conditions", "Ich habe die AGB gelesen und akzeptiere sie"));
+			await Type(Say("First name", "Vorname"), "Anna");
+			await Type(Say("Last name", "Nachname"), "Berg");
+			await Type(Say("E-mail", "E-Mail"), eMail);
+			await Type(Say("Phone number", "Telefonnummer"), "+49 170 1234567");
+			await Click(Say("Checkout", "Zur Kasse"));
 		}
+
+		/// <summary>A text as the shop shows it in the drop zone's language.</summary>
+		public static string Say(string english, string german) => InternationalString.T(english, german).GetText(Local.DefaultLanguage);
 
 		/// <summary>The payment whose pay page the checkout went to.</summary>
 		public string PaymentID => Regex.Match(Goto!, "/payment/pay/(\\w+)$").Groups[1].Value;

@@ -46,7 +46,7 @@ public class ShopModesTests
 			new ProductInfo(LocalizableString.T("Two for one"), null, [], default, default, false), "two", ShopBookingTests.Shop.Price(399), 0, [shop.LocationID],
 			new ExpirationDates(), VoucherType.Appointment, [new SubTandemProduct(shop.TandemID, 2, default, default, null, new ExpirationDates())], null, [])));
 		await shop.Open("?multiplejumpsbooking");
-		Assert.False(shop.Shows("Datum")); // no ?product=: nothing to book
+		Assert.False(shop.Shows(ShopBookingTests.Shop.Say("Date", "Datum"))); // no ?product=: nothing to book
 		await shop.Open("?multiplejumpsbooking&product=two");
 		await shop.Click(shop.Day.Day.ToString("00"));
 		await shop.Click("10:00");

@@ -11,7 +11,7 @@ public class StartTests
 		var folder = Directory.CreateTempSubdirectory("mainapp-start").FullName;
 		var workingFolder = Environment.CurrentDirectory;
 		Environment.CurrentDirectory = folder;
-		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Spaceland", "--RootUrl", "http://127.0.0.1/"]);
+		var app = new Application(["--port", Ui.FreePort().ToString(), "--customer", "Sysavia", "--RootUrl", "http://127.0.0.1/"]);
 		try
 		{
 			Assert.True(app.Start());
@@ -29,4 +29,15 @@ public class StartTests
 		}
 	}
 
+	[Theory]
+	[InlineData("Sysavia")]
+	[InlineData("AlvaTro")]
+	public async Task DropZoneStartedByItsName_SetsUpTandemProducts(string customer)
+	{
+		using var shop = new ShopBookingTests.Shop(customer);
+		await shop.Open("?backend");
+		await shop.Click("Setup");
+		await shop.Click(ShopBookingTests.Shop.Say("Products", "Produkte"));
+		Assert.True(shop.Shows(ShopBookingTests.Shop.Say("Tandem product", "Tandemprodukt")));
+	}
 }

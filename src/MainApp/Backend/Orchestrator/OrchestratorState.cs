@@ -95,7 +95,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             StartDate = new DateEditField(() => start, null);
             EndDate = new DateEditField(() => start.AddDays(6), null);
 
-            if (ACL.UI.Manager.Application<MainApp.Application>.Instance.Customer == Customers.TandemSkyDive)
+            if (ACL.UI.Manager.Application<MainApp.Application>.Instance.Customer == Customers.AlvaTro)
             {
                 RenderState = RenderState.Search;
             }

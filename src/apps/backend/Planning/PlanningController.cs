@@ -40,7 +40,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning {
 
         VNode? RenderUtilization()
         {
-            if (Application.Instance.Customer != Customers.TandemSkyDive)
+            if (Application.Instance.Customer != Customers.AlvaTro)
                 return null;
 
             var today = Time.Today;

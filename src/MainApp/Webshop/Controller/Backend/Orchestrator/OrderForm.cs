@@ -538,7 +538,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
 
     private VNode RenderButtons() {
       return ReSchedulingActive || OrderItems.Items.Any(a => a.IsSelected.GetValueOrDefault()) ? null
-        : Div(IsCanceled ? null : Application.Instance.Customer == Customers.TandemSkyDive ? RenderEvtaroAddButton() : RenderAddButton());
+        : Div(IsCanceled ? null : Application.Instance.Customer == Customers.AlvaTro ? RenderEvtaroAddButton() : RenderAddButton());
     }
 
     #region EnableDisable

@@ -46,7 +46,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             Customers.AlvaTro => CartStyles.EvtaroMarker,
             Customers.TakeOff => CartStyles.TakeOffMarker,
             Customers.Hurricane => CartStyles.HurricaneMarker,
-            Customers.Spaceland => CartStyles.SpacelandMarker,
+            Customers.Sysavia => CartStyles.SpacelandMarker,
             Customers.DaltaTra => CartStyles.TallaLorMarker,
             Customers.Telmerio => CartStyles.TelmerioMarker,
             _ => null

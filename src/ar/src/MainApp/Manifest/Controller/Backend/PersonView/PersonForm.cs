@@ -158,7 +158,7 @@ internal partial class PersonForm : Form<PersonEntry>
         yield return new TabComponent.TabItem(Tr.Work, RenderWork);
         yield return new TabComponent.TabItem(Tr.Gear, RenderGear);
 
-        if (Application.Instance.Customer == Customers.Spaceland &&
+        if (Application.Instance.Customer == Customers.Sysavia &&
             Projection<PermitProjection>.Instance[Entry.PersonID]?
             .HasPermit(PermitType.SpacelandMember, true) == true)
         {
