@@ -5,6 +5,7 @@ using BC.Location;
 using BC.Location.Command;
 using MainApp.Webshop.Controller.Backend.Planning;
 using MainApp.Webshop.Controller.Backend.Planning.Tandem;
+using MainApp.Webshop.Controller.Backend.Planning.Tunnel;
 using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
@@ -42,5 +43,20 @@ public class ScheduleScreenTests
 		store.Open();
 		foreach (var date in new[] { monday, monday.AddDays(7) })
 			Assert.Equal([(10, 2), (12, 3)], LocationProjection.Instance[location]!.GetSlotsByDate(date).Select(s => (s.StartTime.Hour, s.Capacity)));
+	}
+
+	[Fact]
+	public void TunnelPlanning_PlannedDay_OpensWithItsPlan()
+	{
+		using var store = new TestStore();
+		var tunnel = AggregateID<Location>.Create();
+		store.Bus.Send(new OpenLocation(tunnel, new LocationInfo("Tunnel", "WT"), ScheduleType.Tunnel));
+		var day = new DateOnly(Time.Today.Year, Time.Today.Month, 15);
+		store.Bus.Send(new ScheduleDay(tunnel, new DayPlanInfo(new LocalDateTime(day, new TimeOnly(10, 0)), TimeSpan.FromHours(8), 0, TimeSpan.FromMinutes(30))));
+		var planning = new TunnelController();
+
+		Click(planning.Render, "15");
+		Assert.Equal("10:00", Field(planning.Render(), "Day start").Attributes.GetValueOrDefault("value"));
+		Assert.True(Shows(planning.Render(), "First timers from"));
 	}
 }

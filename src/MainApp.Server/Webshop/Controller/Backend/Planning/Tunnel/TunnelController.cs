@@ -24,7 +24,7 @@ public class TunnelController : PlanningController<TunnelDayForm>
     protected override TunnelDayForm CreateDayForm(System.DateOnly date)
     {
         var info = this.Locations.SingleLocationOrDefault?[date];
-        return new TunnelDayForm(default, null);
+        return new TunnelDayForm(this.Locations.SingleLocationIDOrDefault, info?.Info ?? new DayPlanInfo(new LocalDateTime(date, default), default, 0, default));
     }
 
     protected override VNode? RenderCalendarDayContent(System.DateOnly date)
