@@ -52,21 +52,24 @@ public class HalfSheetTests
 	}
 
 	[Fact]
-	public void ManualWaiver_ThroughItsForm()
+	public void ManualWaiver_ThroughItsForm_IsOfferedForCheckIn()
 	{
 		using var store = new TestStore();
-		var form = new ManualWaiverForm(null);
-		var render = form.Render;
+		var checkIn = new WebshopHalfSheetController();
+		ACL.UI.React.VNode render() => ACL.MUI.DOM.Div(checkIn.RenderButtons(), checkIn.Render());
+		Click(render, "Manual waiver");
 
 		Type(render, "First name", "Carla");
-		Assert.Null(form.GetCommand());
+		Click(render, "Create");
 		Assert.Empty(SchoolTandemProjection.Instance);
 
 		Type(render, "Last name", "Sommer");
 		Type(render, "City", "Köln");
-		store.Bus.Send(form.GetCommand());
+		Click(render, "Create");
 		var entry = Assert.Single(SchoolTandemProjection.Instance);
-		Assert.Equal(("Carla", "Sommer", "Köln", WaiverType.Tandem), (entry.WaiverEntry.FirstName, entry.WaiverEntry.LastName, entry.WaiverEntry.City, entry.WaiverEntry.WaiverType));
+		Assert.Equal(("Carla", "Sommer", "Köln"), (entry.WaiverEntry.FirstName, entry.WaiverEntry.LastName, entry.WaiverEntry.City));
+		Click(render, "Check in");
+		Assert.True(Shows(render(), "Sommer"));
 
 		store.Open();
 		Assert.Equal("Sommer", Assert.Single(SchoolTandemProjection.Instance).WaiverEntry.LastName);

@@ -93,7 +93,7 @@ internal class ManualWaiverForm : Form<WaiverEntry<AggregateID<SchoolTandem>>>
 	{
 		return new(
 			Entry?.ID ?? AggregateID<SchoolTandem>.Create(),
-			Entry?.WaiverType ?? WaiverType.Tandem,
+			Entry?.WaiverType ?? WaiverType.FirstJump,
 			Entry?.Created ?? DateTimeOffset.UtcNow,
 			Entry?.Status ?? WaiverStatus.Valid,
 			Entry?.Printed ?? default,
