@@ -63,6 +63,28 @@ public class PersonControllerTests
 		Assert.Empty(PersonProjection.Instance);
 	}
 
+	[Fact]
+	public void NewPhoneNumberAndEmail_SavedOnTheDataTab()
+	{
+		using var store = new TestStore();
+		UseCashRegisterSelectionOfASession();
+		var controller = new PersonController();
+		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
+		Click(render, "Add");
+		Type(controller.Render, "Last name", "Adler");
+		Click(render, "Add");
+
+		Click(render, "Add Phone number");
+		Type(controller.Render, "Phone number", "+49 170 1234567");
+		PersonTests.Save(controller.Render);
+		Click(render, "Add E-mail address");
+		Type(controller.Render, "E-mail", "lena@example.org");
+		PersonTests.Save(controller.Render);
+		var person = Assert.Single(PersonProjection.Instance);
+		Assert.Equal(("+49 170 1234567", "lena@example.org"), (person.PhoneNumber, person.EmailAddress));
+		Assert.Contains(All(render()), n => n.Attributes.GetValueOrDefault("value") as string == "lena@example.org");
+	}
+
 	/// <summary>The person form asks for the cash register chosen in the browser session (kept per thread): it is taken once inside a
 	/// session, which is built on another thread so that it does not stay the current one (the tabs keep their state outside sessions).</summary>
 	private static void UseCashRegisterSelectionOfASession()

@@ -25,7 +25,7 @@ public class PersonTests
 	}
 
 	/// <summary>Clicks the form's save button (an icon without text).</summary>
-	static void Save(Func<VNode> render) =>
+	internal static void Save(Func<VNode> render) =>
 		All(render()).Last(n => n.Click != null && All(n).Any(c => c.Styles.Any(s => s.ClassNames.Contains("fa-save")))).Click!();
 
 	[Fact]

@@ -33,6 +33,18 @@ public class WorkCompensationTests
 		All(render()).First(n => n.Tag == "select" && n.InnerText.Contains("Single person")).Change!(value);
 
 	[Fact]
+	public void PersonSearchCard_ShowsNicknameThenLastName()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new RegisterPerson(AggregateID<Person>.Create(), new PersonInfo(null, null, "Tom", null, "Rider", null, "TR", Gender.Unknown, default, null, null), false));
+		var render = Screen(new WorkCompensationController());
+
+		Click(render, "Add Group");
+		Pick(render, "Add Person", "tom", "TRRider");
+		Assert.DoesNotContain("TRTR", render().InnerText);
+	}
+
+	[Fact]
 	public void PayRulesAndGroup_SurviveRestart()
 	{
 		using var store = new TestStore();

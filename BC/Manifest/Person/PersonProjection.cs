@@ -14,6 +14,8 @@ namespace BC.Manifest.Person
 	/// <summary>Someone on a load: a registered person, or a student known only by his waiver.</summary>
 	public abstract record SkydivingPerson(AggregateID<PersonAggregate> PersonID, PersonInfo Info)
 	{
+		public PersonInfo Info { get; set; } = Info;
+
 		/// <summary>The weight he had on <paramref name="date"/>; null if not known.</summary>
 		public abstract PersonWeight GetWeightAt(DateOnly date);
 
@@ -23,8 +25,8 @@ namespace BC.Manifest.Person
 		public string FirstNameLastNameOrganization => string.IsNullOrWhiteSpace(Info?.Organization) ? FirstNameLastName : $"{FirstNameLastName} ({Info.Organization})";
 		/// <summary>The first name, or the nickname if no first name is known.</summary>
 		public string FirstNameOrNick => string.IsNullOrWhiteSpace(Info?.FirstName) && HasNick ? Info.Nickname : Info?.FirstName;
-		/// <summary>The last name, or the nickname in its place if he has one.</summary>
-		public string LastNameForNick => HasNick ? Info.Nickname : Info?.LastName;
+		/// <summary>The last name, shown beside the nickname or the first name.</summary>
+		public string LastNameForNick => Info?.LastName;
 		/// <summary>"Nick Lastname" if he has a nickname, else first and last name.</summary>
 		public string NickLastName => HasNick ? Join(Info.Nickname, Info.LastName) : FirstNameLastName;
 		public string NickLastNameOrganization => string.IsNullOrWhiteSpace(Info?.Organization) ? NickLastName : $"{NickLastName} ({Info.Organization})";
@@ -51,19 +53,20 @@ namespace BC.Manifest.Person
 		public record EmergencyContactEntry(AggregateID<PersonAggregate> PersonID, AggregateID<EmergencyContactInfo> ID, EmergencyContactInfo Info = null)
 			: DataEntry<AggregateID<EmergencyContactInfo>>(PersonID, ID);
 
+		/// <summary>A person as he is now: the entry stays the same object while his events come in, so that a screen holding it sees them.</summary>
 		public record PersonEntry(AggregateID<PersonAggregate> PersonID, PersonInfo Info, DateTimeOffset CreatedAt)
 			: SkydivingPerson(PersonID, Info), ISearchable
 		{
-			public bool IsEnabled { get; init; } = true;
-			public PersonFlagInfo FlagInfo { get; init; }
-			public AggregateID<User> UserID { get; init; }
-			public AddressEntry[] Addresses { get; init; } = [];
-			public PhoneNumberEntry[] PhoneNumbers { get; init; } = [];
-			public EmailAddressEntry[] EmailAddresses { get; init; } = [];
-			public EmergencyContactEntry[] EmergencyContacts { get; init; } = [];
-			public PersonWeight[] Weights { get; init; } = [];
-			public DateOnly ManualLastJumpDate { get; init; }
-			public DateOnly ManualLastTandemInstructorDate { get; init; }
+			public bool IsEnabled { get; set; } = true;
+			public PersonFlagInfo FlagInfo { get; set; }
+			public AggregateID<User> UserID { get; set; }
+			public AddressEntry[] Addresses { get; set; } = [];
+			public PhoneNumberEntry[] PhoneNumbers { get; set; } = [];
+			public EmailAddressEntry[] EmailAddresses { get; set; } = [];
+			public EmergencyContactEntry[] EmergencyContacts { get; set; } = [];
+			public PersonWeight[] Weights { get; set; } = [];
+			public DateOnly ManualLastJumpDate { get; set; }
+			public DateOnly ManualLastTandemInstructorDate { get; set; }
 
 			public string EmailAddress => EmailAddresses.FirstOrDefault()?.Info?.Address;
 			public string PhoneNumber => PhoneNumbers.FirstOrDefault()?.Info?.Number;
@@ -109,9 +112,9 @@ namespace BC.Manifest.Person
 		/// <summary>The enabled persons that match <paramref name="query"/>, by name.</summary>
 		public IEnumerable<PersonEntry> Search(SearchQuery query) => GetEnabledPersons().Where(e => e.Matches(query ?? SearchQuery.Empty));
 
-		void Update(AggregateID<PersonAggregate> id, Func<PersonEntry, PersonEntry> change)
+		void Update(AggregateID<PersonAggregate> id, Action<PersonEntry> change)
 		{
-			if (Entries.TryGetValue(id, out var entry)) Entries[id] = change(entry);
+			if (Entries.TryGetValue(id, out var entry)) change(entry);
 		}
 
 		static T[] Replace<T, TID>(T[] items, T item) where T : DataEntry<TID> =>
@@ -122,9 +125,9 @@ namespace BC.Manifest.Person
 			Entries[e.ID] = new(e.ID, e.Info, e.Timestamp);
 			Order.Add(e.ID);
 		}
-		void On(PersonChanged e) => Update(e.ID, p => p with { Info = e.Info });
-		void On(PersonDisabled e) => Update(e.ID, p => p with { IsEnabled = false });
-		void On(PersonEnabled e) => Update(e.ID, p => p with { IsEnabled = true });
+		void On(PersonChanged e) => Update(e.ID, p => p.Info = e.Info);
+		void On(PersonDisabled e) => Update(e.ID, p => p.IsEnabled = false);
+		void On(PersonEnabled e) => Update(e.ID, p => p.IsEnabled = true);
 		void On(PersonDeleted e)
 		{
 			Entries.Remove(e.ID);
@@ -135,42 +138,42 @@ namespace BC.Manifest.Person
 		void On(PersonMerged e)
 		{
 			if (!Entries.TryGetValue(e.MergedPersonID, out var merged)) return;
-			Update(e.ID, p => p with
+			Update(e.ID, p =>
 			{
-				Addresses = p.Addresses.Concat(merged.Addresses.Where(a => p.Addresses.All(o => o.Info != a.Info)).Select(a => a with { PersonID = e.ID })).ToArray(),
-				PhoneNumbers = p.PhoneNumbers.Concat(merged.PhoneNumbers.Where(a => p.PhoneNumbers.All(o => o.Info?.Number != a.Info?.Number)).Select(a => a with { PersonID = e.ID })).ToArray(),
-				EmailAddresses = p.EmailAddresses.Concat(merged.EmailAddresses.Where(a => p.EmailAddresses.All(o => !string.Equals(o.Info?.Address, a.Info?.Address, StringComparison.OrdinalIgnoreCase))).Select(a => a with { PersonID = e.ID })).ToArray(),
-				EmergencyContacts = p.EmergencyContacts.Concat(merged.EmergencyContacts.Where(a => p.EmergencyContacts.All(o => o.Info != a.Info)).Select(a => a with { PersonID = e.ID })).ToArray(),
-				Weights = p.Weights.Concat(merged.Weights).OrderBy(w => w.Date).ToArray(),
-				FlagInfo = p.FlagInfo ?? merged.FlagInfo,
-				UserID = p.UserID == default ? merged.UserID : p.UserID,
-				ManualLastJumpDate = p.ManualLastJumpDate > merged.ManualLastJumpDate ? p.ManualLastJumpDate : merged.ManualLastJumpDate,
-				ManualLastTandemInstructorDate = p.ManualLastTandemInstructorDate > merged.ManualLastTandemInstructorDate ? p.ManualLastTandemInstructorDate : merged.ManualLastTandemInstructorDate,
+				p.Addresses = p.Addresses.Concat(merged.Addresses.Where(a => p.Addresses.All(o => o.Info != a.Info)).Select(a => a with { PersonID = e.ID })).ToArray();
+				p.PhoneNumbers = p.PhoneNumbers.Concat(merged.PhoneNumbers.Where(a => p.PhoneNumbers.All(o => o.Info?.Number != a.Info?.Number)).Select(a => a with { PersonID = e.ID })).ToArray();
+				p.EmailAddresses = p.EmailAddresses.Concat(merged.EmailAddresses.Where(a => p.EmailAddresses.All(o => !string.Equals(o.Info?.Address, a.Info?.Address, StringComparison.OrdinalIgnoreCase))).Select(a => a with { PersonID = e.ID })).ToArray();
+				p.EmergencyContacts = p.EmergencyContacts.Concat(merged.EmergencyContacts.Where(a => p.EmergencyContacts.All(o => o.Info != a.Info)).Select(a => a with { PersonID = e.ID })).ToArray();
+				p.Weights = p.Weights.Concat(merged.Weights).OrderBy(w => w.Date).ToArray();
+				p.FlagInfo = p.FlagInfo ?? merged.FlagInfo;
+				p.UserID = p.UserID == default ? merged.UserID : p.UserID;
+				p.ManualLastJumpDate = p.ManualLastJumpDate > merged.ManualLastJumpDate ? p.ManualLastJumpDate : merged.ManualLastJumpDate;
+				p.ManualLastTandemInstructorDate = p.ManualLastTandemInstructorDate > merged.ManualLastTandemInstructorDate ? p.ManualLastTandemInstructorDate : merged.ManualLastTandemInstructorDate;
 			});
 		}
 
-		void On(AddressAdded e) => Update(e.ID, p => p with { Addresses = [.. p.Addresses, new(e.ID, e.Info.AddressID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }] });
-		void On(AddressChanged e) => Update(e.ID, p => p with { Addresses = Replace<AddressEntry, AggregateID<AddressInfo>>(p.Addresses, new(e.ID, e.Info.AddressID, e.Info) { LastChanged = e.Timestamp }) });
-		void On(AddressRemoved e) => Update(e.ID, p => p with { Addresses = p.Addresses.Where(a => a.ID != e.AddressID).ToArray() });
+		void On(AddressAdded e) => Update(e.ID, p => p.Addresses = [.. p.Addresses, new(e.ID, e.Info.AddressID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }]);
+		void On(AddressChanged e) => Update(e.ID, p => p.Addresses = Replace<AddressEntry, AggregateID<AddressInfo>>(p.Addresses, new(e.ID, e.Info.AddressID, e.Info) { LastChanged = e.Timestamp }));
+		void On(AddressRemoved e) => Update(e.ID, p => p.Addresses = p.Addresses.Where(a => a.ID != e.AddressID).ToArray());
 
-		void On(PhoneNumberAdded e) => Update(e.ID, p => p with { PhoneNumbers = [.. p.PhoneNumbers, new(e.ID, e.Info.PhoneNumberID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }] });
-		void On(PhoneNumberChanged e) => Update(e.ID, p => p with { PhoneNumbers = Replace<PhoneNumberEntry, AggregateID<PhoneNumberInfo>>(p.PhoneNumbers, new(e.ID, e.Info.PhoneNumberID, e.Info) { LastChanged = e.Timestamp }) });
-		void On(PhoneNumberRemoved e) => Update(e.ID, p => p with { PhoneNumbers = p.PhoneNumbers.Where(a => a.ID != e.PhoneNumberID).ToArray() });
+		void On(PhoneNumberAdded e) => Update(e.ID, p => p.PhoneNumbers = [.. p.PhoneNumbers, new(e.ID, e.Info.PhoneNumberID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }]);
+		void On(PhoneNumberChanged e) => Update(e.ID, p => p.PhoneNumbers = Replace<PhoneNumberEntry, AggregateID<PhoneNumberInfo>>(p.PhoneNumbers, new(e.ID, e.Info.PhoneNumberID, e.Info) { LastChanged = e.Timestamp }));
+		void On(PhoneNumberRemoved e) => Update(e.ID, p => p.PhoneNumbers = p.PhoneNumbers.Where(a => a.ID != e.PhoneNumberID).ToArray());
 
-		void On(EmailAddressAdded e) => Update(e.ID, p => p with { EmailAddresses = [.. p.EmailAddresses, new(e.ID, e.Info.EmailAddressID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }] });
-		void On(EmailAddressChanged e) => Update(e.ID, p => p with { EmailAddresses = Replace<EmailAddressEntry, AggregateID<EmailAddressInfo>>(p.EmailAddresses, new(e.ID, e.Info.EmailAddressID, e.Info) { LastChanged = e.Timestamp }) });
-		void On(EmailAddressRemoved e) => Update(e.ID, p => p with { EmailAddresses = p.EmailAddresses.Where(a => a.ID != e.EmailAddressID).ToArray() });
+		void On(EmailAddressAdded e) => Update(e.ID, p => p.EmailAddresses = [.. p.EmailAddresses, new(e.ID, e.Info.EmailAddressID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }]);
+		void On(EmailAddressChanged e) => Update(e.ID, p => p.EmailAddresses = Replace<EmailAddressEntry, AggregateID<EmailAddressInfo>>(p.EmailAddresses, new(e.ID, e.Info.EmailAddressID, e.Info) { LastChanged = e.Timestamp }));
+		void On(EmailAddressRemoved e) => Update(e.ID, p => p.EmailAddresses = p.EmailAddresses.Where(a => a.ID != e.EmailAddressID).ToArray());
 
-		void On(EmergencyContactAdded e) => Update(e.ID, p => p with { EmergencyContacts = [.. p.EmergencyContacts, new(e.ID, e.Info.EmergencyContactID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }] });
-		void On(EmergencyContactChanged e) => Update(e.ID, p => p with { EmergencyContacts = Replace<EmergencyContactEntry, AggregateID<EmergencyContactInfo>>(p.EmergencyContacts, new(e.ID, e.Info.EmergencyContactID, e.Info) { LastChanged = e.Timestamp }) });
-		void On(EmergencyContactRemoved e) => Update(e.ID, p => p with { EmergencyContacts = p.EmergencyContacts.Where(a => a.ID != e.EmergencyContactID).ToArray() });
+		void On(EmergencyContactAdded e) => Update(e.ID, p => p.EmergencyContacts = [.. p.EmergencyContacts, new(e.ID, e.Info.EmergencyContactID, e.Info) { Created = e.Timestamp, LastChanged = e.Timestamp }]);
+		void On(EmergencyContactChanged e) => Update(e.ID, p => p.EmergencyContacts = Replace<EmergencyContactEntry, AggregateID<EmergencyContactInfo>>(p.EmergencyContacts, new(e.ID, e.Info.EmergencyContactID, e.Info) { LastChanged = e.Timestamp }));
+		void On(EmergencyContactRemoved e) => Update(e.ID, p => p.EmergencyContacts = p.EmergencyContacts.Where(a => a.ID != e.EmergencyContactID).ToArray());
 
-		void On(PersonWeighed e) => Update(e.ID, p => p with { Weights = [.. p.Weights, new(e.Weight, Time.ToTimeZoneDate(e.Timestamp))] });
-		void On(PersonFlagged e) => Update(e.ID, p => p with { FlagInfo = e.Info });
-		void On(PersonFlagRemoved e) => Update(e.ID, p => p with { FlagInfo = null });
-		void On(PersonLastJumpDateSet e) => Update(e.ID, p => p with { ManualLastJumpDate = e.Date });
-		void On(PersonLastTandemInstructorDateSet e) => Update(e.ID, p => p with { ManualLastTandemInstructorDate = e.Date });
-		void On(LoginAssigned e) => Update(e.ID, p => p with { UserID = e.UserID });
+		void On(PersonWeighed e) => Update(e.ID, p => p.Weights = [.. p.Weights, new(e.Weight, Time.ToTimeZoneDate(e.Timestamp))]);
+		void On(PersonFlagged e) => Update(e.ID, p => p.FlagInfo = e.Info);
+		void On(PersonFlagRemoved e) => Update(e.ID, p => p.FlagInfo = null);
+		void On(PersonLastJumpDateSet e) => Update(e.ID, p => p.ManualLastJumpDate = e.Date);
+		void On(PersonLastTandemInstructorDateSet e) => Update(e.ID, p => p.ManualLastTandemInstructorDate = e.Date);
+		void On(LoginAssigned e) => Update(e.ID, p => p.UserID = e.UserID);
 
 		/// <summary>The persons named come first, in the order given; the others keep theirs behind them.</summary>
 		void On(PersonOrderSet e) =>
