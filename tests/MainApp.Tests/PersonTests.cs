@@ -1,8 +1,18 @@
 using ACL.ES;
+using ACL.Sys;
 using ACL.UI.React;
+using ACL.Units;
+using BC.Billing.Account;
+using BC.Billing.Account.Command;
+using BC.Billing.Invoice;
+using BC.Billing.Order;
+using BC.Billing.Order.Command;
 using BC.License;
 using BC.License.Command;
 using BC.Manifest.Person;
+using BC.Manifest.Ticket;
+using BC.Manifest.Ticket.Command;
+using BC.OrderItems;
 using BC.Permit;
 using BC.Permit.Command;
 using BC.Person;
@@ -140,5 +150,34 @@ public class PersonTests
 		Assert.Equal("A-123", LicenseProjection.Instance[target]!.GetLicense(LicenseType.LicenseA)!.LicenseInfo.LicenseNumber);
 		Assert.Null(PersonProjection.Instance[duplicate]);
 		Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new MergePerson(target, target)));
+	}
+
+	[Fact]
+	public void MergePersons_MovesTicketsBalanceOrdersAndJumps()
+	{
+		using var store = new TestStore();
+		var (_, carl, _) = JumperSelfServiceTests.FlyLoad(store); // Carl's sport jump on load 7
+		var kept = Register(store, "Carl", "Cole");
+		store.Bus.Send(new AddEmailAddress(kept, new EmailAddressInfo(AggregateID<EmailAddressInfo>.Create(), EmailAddressKind.Private, "carl@example.org")));
+		store.Bus.Send(new SellTicket(AggregateID<Ticket>.Create(), new SportTicket(carl, new Altitude(4000)), new TicketAdditionalInfo(null, PriceInfo.FromGross(30), Time.Today)));
+		store.Bus.Send(new ChangeAccountBalance(AccountProjection.Instance[new PersonAccountOwner(carl)]!.AccountID, new DebitInfo(DebitType.Deposit, 50m, null)));
+		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en), RegisteredPersonExtraOrderInfo.FromPersonID(carl)),
+			[SimpleOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create() }], 0, VoucherCodeProvider.Instance));
+
+		var render = new PersonMergeController().Render;
+		foreach (var search in All(render()).Where(n => n.Attributes.GetValueOrDefault("placeholder") == "Search").ToArray()) search.Change!("cole");
+		All(render()).First(n => n.Click != null && n.InnerText == "CarlCole").Click!();
+		All(render()).Last(n => n.Click != null && n.InnerText.Contains("carl@example.org")).Click!();
+		Click(render, "Merge");
+
+		void IsKeptPersons()
+		{
+			Assert.True(Assert.Single(TicketProjection.Instance.GetJumpTicketEntry(kept)!.ServiceUsages).IsPaid); // his jump, paid by his ticket
+			Assert.Equal(50m, AccountProjection.Instance[new PersonAccountOwner(kept)]!.Balance);
+			Assert.Equal(kept, ((RegisteredPersonExtraOrderInfo)Assert.Single(OrderProjection.Instance).Order.ExtraInfo).Customer);
+		}
+		IsKeptPersons();
+		store.Open();
+		IsKeptPersons();
 	}
 }

@@ -2,6 +2,8 @@ using ACL.ES;
 using BC.Billing.Account.Event;
 using BC.Manifest.Transfer;
 using BC.Manifest.Transfer.Event;
+using BC.Person;
+using BC.Person.Event;
 
 namespace BC.Billing.Account
 {
@@ -32,6 +34,14 @@ namespace BC.Billing.Account
 					.Reverse();
 
 			internal void Add(BalanceEntry change) => Changes.Add(change);
+
+			/// <summary>Takes the movements of <paramref name="other"/> in, in the order they happened.</summary>
+			internal void Take(AccountEntry other)
+			{
+				var all = Changes.Concat(other.Changes).OrderBy(c => c.Timestamp).ToArray();
+				Changes.Clear();
+				Changes.AddRange(all);
+			}
 		}
 
 		readonly Dictionary<AggregateID<Transfer>, MoneyTransferInfo> RequestedMoneyTransfers = new();
@@ -55,6 +65,14 @@ namespace BC.Billing.Account
 			if (!RequestedMoneyTransfers.Remove(e.ID, out var money) || e.FinishType != TransferFinishType.Completed) return;
 			AddChange(money.Sender, new(e.Timestamp, new CreditInfo(CreditType.Transfer, money.Amount, this[money.Recipient]?.Code)));
 			AddChange(money.Recipient, new(e.Timestamp, new DebitInfo(DebitType.Transfer, money.Amount, this[money.Sender]?.Code)));
+		}
+
+		/// <summary>The merged person's movements go to the account of the person he was merged into.</summary>
+		void On(PersonMerged e)
+		{
+			if (this[new PersonAccountOwner(e.MergedPersonID)] is not { } merged || this[new PersonAccountOwner(e.ID)] is not { } kept) return;
+			kept.Take(merged);
+			Entries.Remove(merged.AccountID);
 		}
 
 		void AddChange(AggregateID<Account> id, BalanceEntry change) => this[id]?.Add(change);

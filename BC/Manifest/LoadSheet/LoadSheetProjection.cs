@@ -243,6 +243,27 @@ namespace BC.Manifest.LoadSheet
 		{
 			ScheduledJumps = l.ScheduledJumps.Select(j => e.JumpIDs.Contains(j.Jump.JumpID) ? j with { GroupID = e.GroupID } : j).ToArray()
 		});
+		/// <summary>The merged person's jumps become those of the person he was merged into.</summary>
+		void On(BC.Person.Event.PersonMerged e)
+		{
+			AggregateID<PersonAggregate> P(AggregateID<PersonAggregate> p) => p == e.MergedPersonID ? e.ID : p;
+			JumperInfo J(JumperInfo j) => j with { PersonID = P(j.PersonID) };
+			StaffMemberInfo S(StaffMemberInfo s) => s with { PersonID = P(s.PersonID) };
+			IJump Of(IJump jump) => jump switch
+			{
+				SportJumpInfo s => s with { Jumper = J(s.Jumper), PayableBy = P(s.PayableBy) },
+				AffJumpInfo a => a with { InstructorInfo = new(a.InstructorInfo.Instructors.Select(S).ToArray()), StudentInfo = new(a.StudentInfo.Students.Select(J).ToArray()) },
+				TandemInstructorTrainingJumpInfo t => t with { InstructorInfo = new(t.InstructorInfo.Instructors.Select(S).ToArray()), StudentInfo = new(t.StudentInfo.Students.Select(J).ToArray()) },
+				TandemJumpInfo t => t with { Instructor = S(t.Instructor), Videographer = S(t.Videographer) },
+				ObserverInfo o => o with { Observer = new(P(o.Observer.PersonID)) },
+				SpecialtyJumpInfo s => s with { Jumper = J(s.Jumper) },
+				TeamJumpInfo t => t with { TeamMembers = t.TeamMembers.Select(m => m with { PersonID = P(m.PersonID) }).ToArray() },
+				_ => jump
+			};
+			foreach (var load in Entries.Values.ToArray())
+				Update(load.LoadSheetID, l => l with { ScheduledJumps = l.ScheduledJumps.Select(j => j with { Jump = Of(j.Jump) }).ToArray() });
+		}
+
 		void On(JumpsRemovedFromGroup e) => Update(e.ID, l => l with
 		{
 			ScheduledJumps = l.ScheduledJumps.Select(j => e.JumpIDs.Contains(j.Jump.JumpID) ? j with { GroupID = default } : j).ToArray()

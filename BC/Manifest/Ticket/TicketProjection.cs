@@ -253,6 +253,13 @@ namespace BC.Manifest.Ticket
 			LastPriceChangeReason = e.Reason
 		});
 
+		/// <summary>The merged person's tickets go to the person he was merged into.</summary>
+		void On(PersonMerged e)
+		{
+			foreach (var t in this.OfType<PersonTicketEntry>().Where(t => t.Info.PersonID == e.MergedPersonID).ToArray())
+				Update(t.TicketID, _ => t with { Info = t.Info with { PersonID = e.ID } });
+		}
+
 		void On(TicketConverted e) => Update(e.ID, t => t is PersonTicketEntry p ? p with { Info = e.NewInfo } : t);
 
 		void On(TicketTransferred e) => MoveTo(e.ID, e.PreviousOwner, e.NewOwner, e.Timestamp);
