@@ -17,7 +17,8 @@ namespace BC.Permit
 		IspTandemInstructor,
 		FasNonIaTi,
 		AffInstructor,
-		AFFInstructor,
+		/// <summary>The AFF instructor, as AFF check-in writes it.</summary>
+		AFFInstructor = AffInstructor,
 		CourseInstructor,
 		Camera,
 		Videographer,

@@ -46,4 +46,23 @@ public class AffCheckInTests
 			PersonAttendanceProjection.Instance[student].PersonAttendanceID, new AffStudentCheckInInfo(0, false, default))));
 		Assert.Equal(BC.Tr.NotCheckedIn, refused.Message);
 	}
+
+	[Fact]
+	public void AffInstructorPermitHolder_IsOfferedAsRequestedInstructor()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new BC.Config.Command.SetConfig(BC.Manifest.Config.ProgramFunctionsConfigInfo.Default with { AffCheckIn = new(true, true, false) }));
+		var (student, instructor) = (AggregateID<Person>.Create(), AggregateID<Person>.Create());
+		store.Bus.Send(new RegisterPerson(student, new PersonInfo(null, null, "Stu", null, "Dent", null, null, Gender.Unknown, default, null, null), false));
+		store.Bus.Send(new RegisterPerson(instructor, new PersonInfo(null, null, "Ida", null, "Lehr", null, null, Gender.Unknown, default, null, null), false));
+		store.Bus.Send(new GivePermit(AggregateID<Permit>.Create(), student, new PermitInfo(PermitType.Student, default, null)));
+		store.Bus.Send(new GivePermit(AggregateID<Permit>.Create(), instructor, new PermitInfo(PermitType.AffInstructor, default, new AffInstructorInfo(default, default))));
+		var controller = new AffCheckInController();
+		Func<VNode> render = () => DOM.Div(controller.RenderTopBar(), controller.Render());
+
+		Click(render, "Check in");
+		Click(render, "Check in");
+		All(render()).First(n => n.FocusIn != null && All(n).Any(c => c.Attributes.GetValueOrDefault("placeholder") == "AFF instructor")).FocusIn!();
+		Assert.True(Shows(render(), "Ida Lehr"));
+	}
 }
