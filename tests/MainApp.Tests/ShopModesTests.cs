@@ -79,7 +79,7 @@ public class ShopModesTests
 		using var shop = new ShopBookingTests.Shop("Sysavia");
 		AddTwoForOne(shop, VoucherType.Appointment);
 		await shop.Open("?multiplejumpsbooking");
-		Assert.False(shop.Shows("Datum")); // no ?product=: nothing to book
+		Assert.False(shop.Shows(ShopBookingTests.Shop.Say("Date", "Datum"))); // no ?product=: nothing to book
 		await shop.Open("?multiplejumpsbooking&product=two");
 		await shop.Click(shop.Day.Day.ToString("00"));
 		await shop.Click("10:00");
