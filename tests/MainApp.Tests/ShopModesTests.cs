@@ -66,7 +66,7 @@ public class ShopModesTests
 		using var shop = new ShopBookingTests.Shop("Sysavia");
 		AddTwoForOne(shop, VoucherType.None);
 		await shop.Open("?multiplejumpsvoucherbooking&product=two");
-		await shop.Click("Gutschein hinzufügen");
+		await shop.Click(ShopBookingTests.Shop.Say("Add voucher", "Gutschein hinzufügen"));
 		await shop.CheckOut("anna@example.org");
 
 		var order = PaidOrder(shop, out var payment);
