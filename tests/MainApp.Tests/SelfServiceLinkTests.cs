@@ -103,4 +103,18 @@ public class SelfServiceLinkTests
 		Assert.False(Shows(render(), "Redeem Voucher"));
 		Assert.True(Shows(render(), "Your vouchers"));
 	}
+
+	[Fact]
+	public void RedeemVoucherPage_OpensWithTheOneRedeemVoucherRowOfTheSettingsOn()
+	{
+		using var store = new TestStore();
+		var form = new MainApp.Webshop.Controller.Backend.Config.SelfSchedulingConfigForm(() => ConfigProjection.Instance.SelfSchedulingConfig);
+		var render = () => ACL.MUI.DOM.Div(form.Render(), form.RenderButtons());
+
+		Assert.Single(All(render()), n => n.Text == "Redeem voucher");
+		Type(render, "Allowed", "true", (int)SchedulePermitType.RedeemVoucher);
+		Click(render, "Apply");
+		var session = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?redeemvoucher") }));
+		Assert.Contains("Voucher code", session.RenderBody());
+	}
 }

@@ -6,7 +6,7 @@ namespace BC.Webshop.Config
 	/// <summary>What a customer may do on his own through the self-scheduling links (the names of each frontend's version).</summary>
 	public enum SchedulePermitType
 	{
-		Schedule, Change, Cancel, Redeem, RedeemVoucher, VoucherRedeem,
+		Schedule, Change, Cancel, Redeem, RedeemVoucher,
 		Scheduling, RescheduleAndLocationChange, Cancellation, GiftVoucherGeneration, SchedulingWithoutCredit
 	}
 
@@ -42,7 +42,7 @@ namespace BC.Webshop.Config
 			SchedulePermitType.RescheduleAndLocationChange => InternationalString.T("Change appointment and location", "Termin und Ort ändern"),
 			SchedulePermitType.Cancel or SchedulePermitType.Cancellation => InternationalString.T("Cancel", "Stornieren"),
 			SchedulePermitType.Redeem => InternationalString.T("Redeem", "Einlösen"),
-			SchedulePermitType.RedeemVoucher or SchedulePermitType.VoucherRedeem => InternationalString.T("Redeem voucher", "Gutschein einlösen"),
+			SchedulePermitType.RedeemVoucher => InternationalString.T("Redeem voucher", "Gutschein einlösen"),
 			SchedulePermitType.GiftVoucherGeneration => InternationalString.T("Turn into a gift voucher", "In Geschenkgutschein umwandeln"),
 			SchedulePermitType.SchedulingWithoutCredit => InternationalString.T("Schedule without credit", "Ohne Guthaben terminieren"),
 			_ => type.ToString()
@@ -53,7 +53,7 @@ namespace BC.Webshop.Config
 		{
 			SchedulePermitType.Change => InternationalString.T("Change appointments", "Termine ändern"),
 			SchedulePermitType.RescheduleAndLocationChange => InternationalString.T("Change appointments and location", "Termine und Ort ändern"),
-			SchedulePermitType.RedeemVoucher or SchedulePermitType.VoucherRedeem => InternationalString.T("Redeem vouchers", "Gutscheine einlösen"),
+			SchedulePermitType.RedeemVoucher => InternationalString.T("Redeem vouchers", "Gutscheine einlösen"),
 			_ => T(type)
 		};
 	}

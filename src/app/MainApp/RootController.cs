@@ -172,7 +172,7 @@ namespace MainApp
                 else SelfPayment.RunApp();
             }
 
-            if (Mode == RootMode.RedeemVoucher && ConfigProjection.Instance.SelfSchedulingConfig.IsAllowed(SchedulePermitType.VoucherRedeem))
+            if (Mode == RootMode.RedeemVoucher && ConfigProjection.Instance.SelfSchedulingConfig.IsAllowed(SchedulePermitType.RedeemVoucher))
             {
                 if (RedeemVoucherController == null)
                     RedeemVoucherController = new RedeemVoucherController();
