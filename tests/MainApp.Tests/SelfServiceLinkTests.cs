@@ -9,9 +9,15 @@ using BC.Billing.Order.Command;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
 using BC.Config.Command;
+using BC.Message.HeaderFooter;
+using BC.Message.HeaderFooter.Command;
+using BC.Message.Template;
+using BC.Message.Template.Command;
 using BC.OrderItems;
 using BC.Webshop.Config;
+using BC.Webshop.Email;
 using BC.Webshop.SelfBooking;
+using MainApp.Webshop.CustomEmailAndPDF;
 using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using static MainApp.Tests.Ui;
 
@@ -29,8 +35,13 @@ public class SelfServiceLinkTests
 		{
 			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
 		};
-		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
 		var code = OrderProjection.Instance[tandem.OrderItemID]!.OrderItem.GetCode();
+		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
+		store.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T(""), LocalizableString.T(""))));
+		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.SchedulingLink, [],
+			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T("<p>${LinkAddress}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
 		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?requestlink") }));
 		var page = new RequestLinkController();
 		var render = () => page.Render();
@@ -46,6 +57,9 @@ public class SelfServiceLinkTests
 		store.Open();
 		var link = Assert.Single(SelfBookingProjection.Instance[tandem.OrderItemID]);
 		Assert.False(link.IsExpired);
+		var mail = EmailPdfBuilder.BuildMail(Assert.Single(EmailProjection.Instance[orderID]).Info, false)!;
+		Assert.Equal("lee@example.org", mail.Recipient);
+		Assert.Contains(link.GetBookingLink(), mail.TextBody);
 	}
 
 	[Fact]

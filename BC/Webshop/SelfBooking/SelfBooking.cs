@@ -2,6 +2,10 @@ using System.Security.Cryptography;
 using ACL.ES;
 using ACL.Sys;
 using BC.Billing.Order;
+using BC.Location;
+using BC.Message.Template;
+using BC.Webshop.Email;
+using BC.Webshop.Email.Command;
 using BC.Webshop.SelfBooking.Command;
 using BC.Webshop.SelfBooking.Event;
 using Newtonsoft.Json;
@@ -97,6 +101,19 @@ namespace BC.Webshop.SelfBooking
 		void On(MessageLinkGenerated e) => Add(new(e.ID, e.Info, e.Hash));
 
 		void Add(SelfBookingEntry entry) => Entries[entry.SelfBookingID] = ByHash[entry.Hash] = entry;
+	}
+
+	/// <summary>Mails a scheduling link made on its own (a customer asked for it with his ticket code) to the order's contact, with the scheduling-link template.</summary>
+	class SelfBookingLinkMailer : Listener
+	{
+		static void On(LinkGenerated e)
+		{
+			var order = OrderProjection.Instance[e.Info.OrderItemID]?.GetOrderEntry();
+			var template = MessageTemplateProjection.Instance.GetLocationTemplate(MessageKind.SchedulingLink, LocationProjection.Instance.GetMostRecentLocation(e.Info.OrderItemID));
+			if (e.Info.LinkType != LinkType.SchedulingLink || order == null || template == null || template.Info.Email.Triggers.IsDisabled) return;
+			ACL.UI.Manager.Application.Bus.Send(new SendEmail(AggregateID<Email.Email>.Create(), new AutomaticEmail(template.MessageTemplateID, MessageKind.SchedulingLink,
+				order.Order.Contact.EMail, order.OrderID, [e.Info.OrderItemID], order.Order.Contact.Language, null)));
+		}
 	}
 }
 
