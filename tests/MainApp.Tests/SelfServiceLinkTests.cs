@@ -38,10 +38,7 @@ public class SelfServiceLinkTests
 		var orderID = AggregateID<Order>.Create();
 		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
 		var code = OrderProjection.Instance[tandem.OrderItemID]!.OrderItem.GetCode();
-		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
-		store.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T(""), LocalizableString.T(""))));
-		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.SchedulingLink, [],
-			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T("<p>${LinkAddress}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
+		LinkTemplate(MessageKind.SchedulingLink);
 		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?requestlink") }));
 		var page = new RequestLinkController();
 		var render = () => page.Render();
@@ -130,5 +127,14 @@ public class SelfServiceLinkTests
 		Click(render, "Apply");
 		var session = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?redeemvoucher") }));
 		Assert.Contains("Voucher code", session.RenderBody());
+	}
+
+	/// <summary>The message template of <paramref name="kind"/> whose mail carries only the link (<c>LinkAddress</c>), as the e-mail settings save it.</summary>
+	internal static void LinkTemplate(MessageKind kind)
+	{
+		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
+		ACL.UI.Manager.Application.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T(""), LocalizableString.T(""))));
+		ACL.UI.Manager.Application.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(kind, [],
+			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T("<p>${LinkAddress}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
 	}
 }

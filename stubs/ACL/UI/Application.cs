@@ -195,7 +195,7 @@ namespace ACL.UI.Manager
 				return parts.Length == 3 && FindSession(parts[1])?.GetDownload(parts[2]) is { } file ? file : new HttpResponse("not found") { StatusCode = 404 };
 			}
 
-			if (path == "")
+			if (path.All(char.IsLetter))
 			{
 				var session = CreateSession(SessionStartupInfo.FromRequest(request));
 				lock (Sessions) Sessions[session.ID] = session;

@@ -17,7 +17,7 @@ namespace ACL.UI.Manager
 
 		public static SessionStartupInfo FromRequest(HttpRequest request) => new()
 		{
-			Arguments = request.Arguments,
+			Arguments = request.Path.Trim('/') is { Length: > 0 } page ? new Arguments(page + "&" + request.Arguments) : request.Arguments, // a page path names the screen: /resetPassword?id=x is /?resetpassword&id=x
 			AppContainerArguments = new Arguments(request.Arguments["app"]),
 			Request = request
 		};
