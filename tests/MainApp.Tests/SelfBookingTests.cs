@@ -107,5 +107,5 @@ public class SelfBookingTests
 		return (location, day, tandemID);
 	}
 
-	static void ClickExactly(Func<VNode> render, string text) => All(render()).Last(n => n.Click != null && n.InnerText.Trim() == text).Click!();
+	internal static void ClickExactly(Func<VNode> render, string text) => All(render()).Last(n => n.Click != null && n.InnerText.Trim() == text).Click!();
 }

@@ -5,6 +5,11 @@ using ACL.Sys;
 using ACL.UI.Manager;
 using ACL.ContextComponents.UserManagement.BC.User.Command;
 using BC.Billing.Order;
+using BC.Config.Command;
+using BC.Manifest.Config;
+using BC.Webshop.Course;
+using BC.Webshop.Course.Command;
+using MainApp.Controller.ProductView.Manifest;
 using BC.Billing.Payment;
 using BC.Billing.ProductCatalog;
 using BC.Billing.ProductCatalog.Command;
@@ -59,4 +64,30 @@ public class TicketFrontendTests
 		Assert.Equal(personID, item.PersonID);
 	}
 
+	[Fact]
+	public void AffProductWithItsCourseRow_OpensInTheShop_AndPutsACourseSlotInTheCart()
+	{
+		using var store = new TestStore();
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.CustomJumpTypesConfig with { CourseTypeDefinitions = [new CourseTypeDefinition("AFF course", "AFF")] }));
+		var catalogID = AggregateID<ProductCatalog>.Create();
+		store.Bus.Send(new AddProductCatalog(catalogID, new ProductCatalogInfo("Shop", Time.Today, Time.Today.AddYears(1))));
+		var form = new AffJumpProductForm(catalogID);
+		var product = () => form.Render(() => { });
+		Type(product, "Title", "AFF");
+		Type(product, "Product ID on the website", "aff");
+		Click(product, "Add Course");
+		Click(product, "AFF course");
+		Type(product, "Title", "Level 1", 1);
+		Type(product, "Gross", "1500", 1);
+		Click(product, "Apply");
+		var day = Time.Today.AddDays(7);
+		store.Bus.Send(new OpenCourse(AggregateID<Course>.Create(), new CourseInfo("AFF weekend", day, [new LocalDateTime(day, new TimeOnly(9, 0))], 4, 0, new CourseTypeDefinition("AFF course", "AFF"))));
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?ticketbooking&product=aff&appointment") }));
+		var shop = new TicketFrontend();
+		var render = () => shop.Render()!;
+
+		SelfBookingTests.ClickExactly(render, day.Day.ToString());
+		SelfBookingTests.ClickExactly(render, "09:00");
+		Assert.True(Shows(render(), "Checkout"));
+	}
 }

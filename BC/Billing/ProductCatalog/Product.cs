@@ -103,8 +103,8 @@ namespace BC.Products
 	/// <summary>A premium (e.g. a camera or a coach) with its price, on top of a jump ticket.</summary>
 	public readonly record struct PremiumPrice(string Premium, ProductPrice Price);
 
-	/// <summary>The kind of a training level; <see cref="A"/> is the ticket front end's name for the course (category A, where the training starts).</summary>
-	public enum TrainingLevelType { Level, Freestyle, Course, AffKnowledgeTicket, AffTeaching, AffExam, A = Course }
+	/// <summary>The kind of a training level; <see cref="A"/> (the ticket front end) and <see cref="AffExam"/> (the AFF product form) name the course row.</summary>
+	public enum TrainingLevelType { Level, Freestyle, Course, AffKnowledgeTicket, AffTeaching, AffExam = Course, A = Course }
 
 	/// <summary>The price of <see cref="Quantity"/> jumps of a training level (or a free text or a course).</summary>
 	public record TrainingJumpPrice(int Quantity, string FullName, TrainingLevelType TrainingLevelType, ProductPrice Price);
