@@ -11,7 +11,7 @@ namespace BC.Webshop.Email
 	{
 		static void On(PasswordResetRequested e)
 		{
-			var template = MessageTemplateProjection.Instance.GetLocationTemplate(MessageKind.ForgotPassword, default);
+			var template = MessageTemplateProjection.Instance[MessageKind.ForgotPassword].FirstOrDefault();
 			if (template == null || template.Info.Email.Triggers.IsDisabled || string.IsNullOrWhiteSpace(e.Email)) return;
 			ACL.UI.Manager.Application.Bus.Send(new SendEmail(AggregateID<Email>.Create(),
 				new AutomaticEmail(template.MessageTemplateID, MessageKind.ForgotPassword, e.Email, default, [], Local.CurrentLanguage, null, new ResetPasswordInfo(e.Email))));

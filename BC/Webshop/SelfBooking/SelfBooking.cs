@@ -109,7 +109,8 @@ namespace BC.Webshop.SelfBooking
 		static void On(LinkGenerated e)
 		{
 			var order = OrderProjection.Instance[e.Info.OrderItemID]?.GetOrderEntry();
-			var template = MessageTemplateProjection.Instance.GetLocationTemplate(MessageKind.SchedulingLink, LocationProjection.Instance.GetMostRecentLocation(e.Info.OrderItemID));
+			var location = LocationProjection.Instance.GetMostRecentLocation(e.Info.OrderItemID);
+			var template = MessageTemplateProjection.Instance.GetLocationTemplate(MessageKind.SchedulingLink, location == default ? LocationProjection.Instance.FirstOrDefault()?.LocationID ?? default : location);
 			if (e.Info.LinkType != LinkType.SchedulingLink || order == null || template == null || template.Info.Email.Triggers.IsDisabled) return;
 			ACL.UI.Manager.Application.Bus.Send(new SendEmail(AggregateID<Email.Email>.Create(), new AutomaticEmail(template.MessageTemplateID, MessageKind.SchedulingLink,
 				order.Order.Contact.EMail, order.OrderID, [e.Info.OrderItemID], order.Order.Contact.Language, null)));
