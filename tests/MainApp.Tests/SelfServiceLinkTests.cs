@@ -9,9 +9,15 @@ using BC.Billing.Order.Command;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
 using BC.Config.Command;
+using BC.Message.HeaderFooter;
+using BC.Message.HeaderFooter.Command;
+using BC.Message.Template;
+using BC.Message.Template.Command;
 using BC.OrderItems;
 using BC.Webshop.Config;
+using BC.Webshop.Email;
 using BC.Webshop.SelfBooking;
+using MainApp.Webshop.CustomEmailAndPDF;
 using MainApp.Webshop.Controller.CustomFrontends.SelfScheduling;
 using static MainApp.Tests.Ui;
 
@@ -29,8 +35,10 @@ public class SelfServiceLinkTests
 		{
 			OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(250m, 0.19m))
 		};
-		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		var orderID = AggregateID<Order>.Create();
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
 		var code = OrderProjection.Instance[tandem.OrderItemID]!.OrderItem.GetCode();
+		LinkTemplate(MessageKind.SchedulingLink);
 		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?requestlink") }));
 		var page = new RequestLinkController();
 		var render = () => page.Render();
@@ -46,6 +54,9 @@ public class SelfServiceLinkTests
 		store.Open();
 		var link = Assert.Single(SelfBookingProjection.Instance[tandem.OrderItemID]);
 		Assert.False(link.IsExpired);
+		var mail = EmailPdfBuilder.BuildMail(Assert.Single(EmailProjection.Instance[orderID]).Info, false)!;
+		Assert.Equal("lee@example.org", mail.Recipient);
+		Assert.Contains(link.GetBookingLink(), mail.TextBody);
 	}
 
 	[Fact]
@@ -102,5 +113,28 @@ public class SelfServiceLinkTests
 		Click(render, "Redeem Voucher");
 		Assert.False(Shows(render(), "Redeem Voucher"));
 		Assert.True(Shows(render(), "Your vouchers"));
+	}
+
+	[Fact]
+	public void RedeemVoucherPage_OpensWithTheOneRedeemVoucherRowOfTheSettingsOn()
+	{
+		using var store = new TestStore();
+		var form = new MainApp.Webshop.Controller.Backend.Config.SelfSchedulingConfigForm(() => ConfigProjection.Instance.SelfSchedulingConfig);
+		var render = () => ACL.MUI.DOM.Div(form.Render(), form.RenderButtons());
+
+		Assert.Single(All(render()), n => n.Text == "Redeem voucher");
+		Type(render, "Allowed", "true", (int)SchedulePermitType.RedeemVoucher);
+		Click(render, "Apply");
+		var session = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?redeemvoucher") }));
+		Assert.Contains("Voucher code", session.RenderBody());
+	}
+
+	/// <summary>The message template of <paramref name="kind"/> whose mail carries only the link (<c>LinkAddress</c>), as the e-mail settings save it.</summary>
+	internal static void LinkTemplate(MessageKind kind)
+	{
+		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
+		ACL.UI.Manager.Application.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T(""), LocalizableString.T(""))));
+		ACL.UI.Manager.Application.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(kind, [],
+			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T("<p>${LinkAddress}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
 	}
 }
