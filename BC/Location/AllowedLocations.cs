@@ -66,9 +66,12 @@ namespace BC.Location.Command
 	public record AllowLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs)
 		: AggregateCommand<Order>(OrderProjection.Instance[OrderItemID]?.OrderID ?? default);
 
-	/// <summary>Sets the locations where an order item may be scheduled.</summary>
-	public record SetAllowedLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs)
-		: AggregateCommand<Order>(OrderProjection.Instance[OrderItemID]?.OrderID ?? default);
+	/// <summary>Sets the locations where an order item may be scheduled (its order is looked up when sent: it may be submitted in the same batch).</summary>
+	public record SetAllowedLocations(AggregateID<OrderItem> OrderItemID, AggregateID<Location>[] LocationIDs) : AggregateCommand<Order>(default(AggregateID<Order>)), IAggregateCommand
+	{
+		public new AggregateID<Order> ID => OrderProjection.Instance[OrderItemID]?.OrderID ?? default;
+		IAggregateID IAggregateCommand.AggregateID => ID;
+	}
 }
 
 namespace BC.Location.Event

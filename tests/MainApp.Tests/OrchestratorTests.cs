@@ -12,6 +12,13 @@ using BC.Manifest.Aircraft;
 using BC.Manifest.Config;
 using BC.Manifest.LoadSheet;
 using BC.OrderItems;
+using BC;
+using BC.Package.Package;
+using BC.Package.Package.Command;
+using BC.Package.PackageGroup;
+using BC.Package.PackageGroup.Command;
+using BC.Billing.ProductCatalog;
+using BC.Billing.ProductCatalog.Command;
 using BC.Webshop;
 using MainApp.Webshop.Controller.Backend.Orchestrator;
 using static MainApp.Tests.Ui;
@@ -80,5 +87,54 @@ public class OrchestratorTests
 
 		store.Open();
 		Assert.Equal(1, LoadSheetProjection.Instance.GetLoadSheetCount(today));
+	}
+
+	/// <summary>A new order with a tandem ticket on a product that offers a camera package saves with its invoice (the ticket's allowed locations are set once the order exists).</summary>
+	[Fact]
+	public void NewOrderWithTandemTicket_IsSaved_WithItsInvoice()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		var (package, group) = (AggregateID<Package>.Create(), AggregateID<PackageGroup>.Create());
+		store.Bus.Send(new CreatePackage(package, new PackageInfo(LocalizableString.T("Video"), null, new PhotoVideoInfo(false, true), new PhotoVideoInfo(), "V")));
+		store.Bus.Send(new CreatePackageGroup(group, new PackageGroupInfo(LocalizableString.T("Standard"), [new PackagePrice(package, new ProductPrice(ProductPriceDefinition.Gross, default, 99, 99))])));
+		AddTandemProduct(store, group);
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance; // as the program chooses at start
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+
+		Click(Render, "New order");
+		Click(Render, "Add ticket");
+		Type(Render, "Last name", "Lee");
+		Type(Render, "E-mail", "lee@example.com");
+		Click(Render, "Save");
+		var order = Assert.Single(OrderProjection.Instance);
+		Assert.Equal(package, Assert.IsType<TandemTicketOrderItem>(Assert.Single(order.OrderItems).OrderItem).TandemInfo.CameraPackage.PackageID);
+		Assert.Equal(348m, InvoiceProjection.Instance[order.OrderID]!.LatestEntry.Info.Items.Sum(i => i.TotalAmount.GrossAmount));
+	}
+
+	/// <summary>A tandem ticket added before a tandem product fits, and one on a product while no camera package group is set up (a new drop zone): the order form shows them.</summary>
+	[Fact]
+	public void TandemTicket_BeforeProductAndPackageGroup_IsShown()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+
+		Click(Render, "New order");
+		Click(Render, "Add ticket");
+		AddTandemProduct(store, default);
+		Click(Render, "Add ticket");
+		Assert.True(Shows(Render(), "249.00"));
+	}
+
+	/// <summary>A tandem product at the drop zone's only location (which the booking screen picks for new items).</summary>
+	static void AddTandemProduct(TestStore store, AggregateID<PackageGroup> group)
+	{
+		store.Bus.Send(new OpenLocation(Location.DefaultLocation, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
+		var catalog = AggregateID<ProductCatalog>.Create();
+		store.Bus.Send(new AddProductCatalog(catalog, new ProductCatalogInfo("Tandems", DateOnly.MinValue, DateOnly.MaxValue)));
+		store.Bus.Send(new AddProduct(catalog, AggregateID<Product>.Create(), TandemPriceTests.Tandem(group, 249, 199) with { Locations = [Location.DefaultLocation] }));
 	}
 }

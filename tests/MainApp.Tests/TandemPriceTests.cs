@@ -23,7 +23,7 @@ public class TandemPriceTests
 {
 	static ProductPrice Gross(decimal amount) => new(ProductPriceDefinition.Gross, default, amount, amount);
 
-	static JumpProductInfo Tandem(AggregateID<PackageGroup> groupID, decimal price4000, decimal price3000) => new(
+	internal static JumpProductInfo Tandem(AggregateID<PackageGroup> groupID, decimal price4000, decimal price3000) => new(
 		new ProductInfo(LocalizableString.T("Tandem"), null, [], default, default, false), "tandem",
 		[new AltitudePrice(new Altitude(4000), Gross(price4000)), new AltitudePrice(new Altitude(3000), Gross(price3000))],
 		groupID, 0, [], [VoucherType.Ticket], new ExpirationDates(), TandemLevel.NotVerified, []);

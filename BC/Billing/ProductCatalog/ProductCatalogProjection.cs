@@ -75,9 +75,6 @@ namespace BC.Billing.ProductCatalog
 
 		public IEnumerable<string?> GetPropertyStrings() => [GetTitle(), ProductCatalog?.Info.Name];
 
-		/// <summary>The level a tandem instructor needs for this product (tandem products only).</summary>
-		public TandemLevel GetTandemLevel() => Product is JumpProductInfo jump ? jump.TandemLevel : default;
-
 		public bool IsValid(out InvalidReason reason) => IsValid(Time.Today, out reason);
 
 		/// <summary>Whether the product can be sold on <paramref name="date"/>: enabled, in its days, in an enabled catalog in its days.</summary>
@@ -129,6 +126,12 @@ namespace BC.Billing.ProductCatalog
 			if (!Entries.TryGetValue(catalogID, out var catalog)) return;
 			catalog.ProductsByID[productID] = Products[productID] = new ProductEntry(productID, product, catalog, isDisabled);
 		}
+	}
+
+	public static class ProductEntryExtensions
+	{
+		/// <summary>The level a tandem instructor needs for this product (tandem products only; none while no product is picked).</summary>
+		public static TandemLevel GetTandemLevel(this ProductEntry? entry) => entry?.Product is JumpProductInfo jump ? jump.TandemLevel : default;
 	}
 
 	/// <summary>Whether a website identity is given to another product already.</summary>

@@ -55,7 +55,7 @@ public abstract class TandemCartItem : CartItemBase, ISchedulableCartItem
         ProductID = productID;
         PackageSelection =
             new PackageSelection(Projection<PackageGroupProjection>.Instance.WebshopDefault(GetProductID())
-                .PackageGroupID);
+                ?.PackageGroupID ?? default);
         UseDepositIfAvailable = useDepositIfAvailable || BaseBooking.GetArg("deposit") != null;
         Config = Projection<ConfigProjection>.Instance.UiFrontendConfig.Ticket;
         RegisterForms(new Form[] {this.PackageSelection});

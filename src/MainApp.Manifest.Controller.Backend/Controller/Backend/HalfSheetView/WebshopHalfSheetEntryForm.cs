@@ -57,7 +57,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
     public WebshopHalfSheetEntryForm(SchoolTandemEntry waiver) : base(waiver)
     {
         NewOrderID = AggregateID<Order>.Create();
-        PackageSelection = new(Projection<PackageGroupProjection>.Instance.WebshopDefault().PackageGroupID);
+        PackageSelection = new(Projection<PackageGroupProjection>.Instance.WebshopDefault()?.PackageGroupID ?? default);
         OriginalProductID = GetProductIDs(ACL.Sys.Time.NowLocal).FirstOrDefault();
         SelectedProductID = new(() => OriginalProductID);
         SetChangedHandlers();

@@ -208,7 +208,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
                 Level = new EditField<TandemLevel>(() => info?.TandemLevel ?? TandemLevel.Level1);
 
-                PackageSelection = info == null ? new(Projection<PackageGroupProjection>.Instance.WebshopDefault().PackageGroupID) : new(info.CameraPackageInfo);
+                PackageSelection = info == null ? new(Projection<PackageGroupProjection>.Instance.WebshopDefault()?.PackageGroupID ?? default) : new(info.CameraPackageInfo);
                 Videographer = new EditWindowWithPersons.StaffMemberSelectionForm(info?.Videographer ?? new());
 
                 RegisterForms(Instructor, Videographer);

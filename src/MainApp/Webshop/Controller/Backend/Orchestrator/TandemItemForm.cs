@@ -43,7 +43,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
         protected override void OnProductSet()
         {
             this.PackageSelection.Changed -= OnPackageSelectionChanged;
-            this.PackageSelection.SetPackageGroup(Projection<BC.Package.PackageGroup.PackageGroupProjection>.Instance.WebshopDefault(ValueInfoForm.ProductID.Value).PackageGroupID);
+            this.PackageSelection.SetPackageGroup(Projection<BC.Package.PackageGroup.PackageGroupProjection>.Instance.WebshopDefault(ValueInfoForm.ProductID.Value)?.PackageGroupID ?? default);
             this.PackageSelection.Changed += OnPackageSelectionChanged;
 
             if (IsNewItem) Expiry.UpdateDefaultExpiration();
