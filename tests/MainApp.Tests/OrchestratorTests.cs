@@ -129,6 +129,27 @@ public class OrchestratorTests
 		Assert.True(Shows(Render(), "249.00"));
 	}
 
+	/// <summary>An order's T-shirts changed from 2 to 3 and saved are stored and invoiced anew (the form asks for no transfer to another system).</summary>
+	[Fact]
+	public void QuantityChanged_IsSaved()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		var orderID = AggregateID<Order>.Create();
+		var shirt = new SimpleOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("T-shirt"), default, new CharacteristicsInfo(),
+			new ValueInfo(PriceInfo.FromGross(50m, 0.19m)), new IntegerQuantityInfo(2, PriceInfo.FromGross(25m, 0.19m)));
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.com" }), [shirt], 10, VoucherCodeProvider.Instance));
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance;
+		store.Bus.Send(new RequestInvoice(orderID));
+
+		var form = new OrderForm(OrderProjection.Instance[orderID], new OrchestratorState(false));
+		Click(form.Render, "✎");
+		Type(form.Render, "Quantity", "3");
+		Click(form.Render, "Save");
+		Assert.Equal(3, Assert.IsType<SimpleOrderItem>(OrderProjection.Instance[shirt.OrderItemID]!.OrderItem).QuantityInfo.Quantity);
+		Assert.Equal(3, InvoiceProjection.Instance[orderID]!.LatestEntry.Info.Items.Single().Quantity);
+	}
+
 	/// <summary>A tandem product at the drop zone's only location (which the booking screen picks for new items).</summary>
 	static void AddTandemProduct(TestStore store, AggregateID<PackageGroup> group)
 	{

@@ -177,11 +177,13 @@ namespace BC.Billing.Order
 			if (IsCanceled) yield return new CanceledOrderRestored(c.ID);
 		}
 
+		/// <summary>An order item goes to another system; without one (as the order form sends for each item it saves) nothing is transferred.</summary>
 		IEnumerable<IAggregateMessage> Handle(TransferOrderItemToOtherSystem c)
 		{
+			if (c.OtherSystemID == default) yield break;
 			Check(Exists, Tr.OrderUnknown);
 			Check(Items.ContainsKey(c.OrderItemID) && !Cancelled.Contains(c.OrderItemID), Tr.OrderItemUnknown);
-			Check(c.OtherSystemID != default && BC.TransferSystem.TransferSystemProjection.Instance[c.OtherSystemID] != null, Tr.TransferSystemUnknown);
+			Check(BC.TransferSystem.TransferSystemProjection.Instance[c.OtherSystemID] != null, Tr.TransferSystemUnknown);
 			Check(!Transferred.Contains(c.OrderItemID), Tr.OrderItemTransferredAlready);
 			yield return new OrderItemTransferredToOtherSystem(c.ID, c.OrderItemID, c.OtherSystemID);
 		}
