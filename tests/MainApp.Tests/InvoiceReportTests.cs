@@ -4,10 +4,6 @@ using ACL.Sys;
 using BC.Billing.Invoice;
 using BC.Billing.Invoice.Command;
 using BC.Billing.Order;
-using BC.Message.Attachment.PdfTemplate;
-using BC.Message.Attachment.PdfTemplate.Command;
-using BC.Message.Template;
-using BC.Message.Template.Command;
 using MainApp.Webshop.Invoice;
 using MainApp.Webshop.Reports;
 using static MainApp.Tests.Ui;
@@ -21,12 +17,7 @@ public class InvoiceReportTests
 	public void CreateInvoices_ZipsTheStoredPdfOfTheMonthsInvoice()
 	{
 		using var store = new TestStore();
-		var template = AggregateID<PdfTemplate>.Create();
-		store.Bus.Send(new CreatePdfTemplate(template, new InvoiceTemplateInfo("Invoice", "invoice",
-			LocalizableString.T("<html><body><h1>${Invoice.InvoiceType} ${Invoice.InvoiceNumber}</h1></body></html>"), default, [])));
-		store.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(MessageKind.Email, [],
-			new EmailMessage(default, LocalizableString.T("Invoice"), LocalizableString.T("<p></p>"), [], [template], new TriggerOptions(), false, false),
-			new SmsMessage(LocalizableString.T(""), new TriggerOptions()), TimeSpan.Zero)));
+		InvoiceSaverTests.AddInvoiceTemplate(store);
 		var invoice = AggregateID<Invoice>.Create();
 		var price = PriceInfo.FromGross(119m, 0.19m);
 		store.Bus.Send(new IssueInvoice(invoice, new InvoiceInfo(AggregateID<Order>.Create(), Time.Today,

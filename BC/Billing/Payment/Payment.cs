@@ -51,6 +51,9 @@ namespace BC.Billing.Payment
 	public abstract record PaymentInfo(AggregateID<Order.Order> OrderID, decimal Amount, decimal Deposit = 0, PriceInfo Tip = null, PriceInfo Fee = null,
 		RecordMemberArray<AggregateID<OrderItem>> OrderItems = null, AggregateID<CashRegister.CashRegister> CashRegisterID = default)
 	{
+		/// <summary>No tip or fee is a zero price.</summary>
+		public PriceInfo Tip { get; init; } = Tip ?? PriceInfo.Zero;
+		public PriceInfo Fee { get; init; } = Fee ?? PriceInfo.Zero;
 		public abstract PaymentMethod PaymentMethod { get; }
 	}
 
