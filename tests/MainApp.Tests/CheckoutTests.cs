@@ -2,6 +2,7 @@ using ACL.UI.React;
 using ACL.ES;
 using ACL.Sys;
 using BC.Billing.Account;
+using BC.Billing.Account.Command;
 using BC.Billing.ProductCatalog;
 using BC.Billing.ProductCatalog.Command;
 using BC.Billing.ProductGrid;
@@ -53,6 +54,42 @@ public class CheckoutTests
 	{
 		using var store = new TestStore();
 		var (_, carl, _) = JumperSelfServiceTests.FlyLoad(store);
+		var render = SportTicketCheckoutForCole(store);
+		Assert.Contains("Unpaid jumps1xSport4000 m", render().InnerText);
+		Click(render, "Sport ticket");
+		All(render()).First(n => n.Click != null && n.InnerText == "Cash").Click!();
+		All(render()).Last(n => n.Change != null && n.Attributes.GetValueOrDefault("value") as string == "0.00").Change!("30");
+		Click(render, "Submit");
+
+		// the checkout starts over; Carl, picked again from the last selected, owes only the gear rental
+		Click(render, "Cole");
+		Assert.Contains("Unpaid jumps1xGear rental per jump", render().InnerText);
+		store.Open();
+		Assert.Contains("Unpaid jumps1xGear rental per jump", render().InnerText);
+		Assert.DoesNotContain("Sport4000 m", render().InnerText);
+	}
+
+	/// <summary>A sport-jump ticket paid from Carl's account balance (500) takes its price (30) from the balance.</summary>
+	[Fact]
+	public void SportJumpTicketPaidFromTheBalance_LowersIt()
+	{
+		using var store = new TestStore();
+		var (_, carl, _) = JumperSelfServiceTests.FlyLoad(store);
+		var account = AccountProjection.Instance[new PersonAccountOwner(carl)]!;
+		store.Bus.Send(new ChangeAccountBalance(account.AccountID, new DebitInfo(DebitType.Deposit, 500m, "counter")));
+		var render = SportTicketCheckoutForCole(store);
+		Click(render, "Sport ticket");
+		All(render()).First(n => n.Click != null && n.InnerText == "Account balance").Click!(); // the payment takes the total (30)
+		Click(render, "Submit");
+
+		Assert.Equal(470m, account.Balance);
+		store.Open();
+		Assert.Equal(470m, AccountProjection.Instance[new PersonAccountOwner(carl)]!.Balance);
+	}
+
+	/// <summary>A sport-jump ticket of 30 in the catalog, on the checkout's main grid as the tile "Sport ticket"; the checkout with Carl Cole picked.</summary>
+	static Func<VNode> SportTicketCheckoutForCole(TestStore store)
+	{
 		var (catalog, product, grid) = (AggregateID<ProductCatalog>.Create(), AggregateID<Product>.Create(), AggregateID<ProductGrid>.Create());
 		store.Bus.Send(new AddProductCatalog(catalog, new ProductCatalogInfo("Manifest", Time.Today.AddDays(-1), Time.Today.AddYears(1))));
 		store.Bus.Send(new AddProduct(catalog, product, new SportJumpProduct([new AltitudePrice(new ACL.Units.Altitude(4000), new ProductPrice(ProductPriceDefinition.Gross, default, 30, 30))],
@@ -67,17 +104,6 @@ public class CheckoutTests
 		All(render()).First(n => n.FocusIn != null && All(n).Any(IsSearch)).FocusIn!();
 		All(render()).First(IsSearch).Change!("cole");
 		Click(render, "Cole");
-		Assert.Contains("Unpaid jumps1xSport4000 m", render().InnerText);
-		Click(render, "Sport ticket");
-		All(render()).First(n => n.Click != null && n.InnerText == "Cash").Click!();
-		All(render()).Last(n => n.Change != null && n.Attributes.GetValueOrDefault("value") as string == "0.00").Change!("30");
-		Click(render, "Submit");
-
-		// the checkout starts over; Carl, picked again from the last selected, owes only the gear rental
-		Click(render, "Cole");
-		Assert.Contains("Unpaid jumps1xGear rental per jump", render().InnerText);
-		store.Open();
-		Assert.Contains("Unpaid jumps1xGear rental per jump", render().InnerText);
-		Assert.DoesNotContain("Sport4000 m", render().InnerText);
+		return render;
 	}
 }

@@ -2,10 +2,15 @@ using ACL.ES;
 using BC.Billing.Account.Command;
 using BC.Billing.Order;
 using BC.Billing.Order.Event;
+using BC.Billing.Payment;
+using BC.Billing.Payment.Event;
 
 namespace BC.Billing.Account
 {
-	/// <summary>Puts the money of an account deposit (<see cref="AccountDepositOrderItem"/>, sold at the manifest's checkout) on its account when its order is placed, as tickets are sold then.</summary>
+	/// <summary>
+	/// Puts the money of an account deposit (<see cref="AccountDepositOrderItem"/>, sold at the manifest's checkout) on its account when its order is placed,
+	/// as tickets are sold then; charges an account with what is paid from it (<see cref="AccountBalancePaymentInfo"/>) when the payment is registered.
+	/// </summary>
 	class AccountDepositBooker : Listener
 	{
 		static void On(OrderSubmitted e)
@@ -14,6 +19,12 @@ namespace BC.Billing.Account
 		}
 
 		static void On(OrderItemAdded e) => Book(e.OrderItem as AccountDepositOrderItem);
+
+		static void On(PaymentRegistered e)
+		{
+			if (e.Payment is AccountBalancePaymentInfo { Amount: > 0 } payment && payment.AccountID != default)
+				ACL.UI.Manager.Application.Bus.Send(new ChangeAccountBalance(payment.AccountID, new CreditInfo(CreditType.Charge, payment.Amount, null)));
+		}
 
 		static void Book(AccountDepositOrderItem item)
 		{
