@@ -52,11 +52,16 @@ public class ScheduleScreenTests
 		var tunnel = AggregateID<Location>.Create();
 		store.Bus.Send(new OpenLocation(tunnel, new LocationInfo("Tunnel", "WT"), ScheduleType.Tunnel));
 		var day = new DateOnly(Time.Today.Year, Time.Today.Month, 15);
-		store.Bus.Send(new ScheduleDay(tunnel, new DayPlanInfo(new LocalDateTime(day, new TimeOnly(10, 0)), TimeSpan.FromHours(8), 0, TimeSpan.FromMinutes(30))));
 		var planning = new TunnelController();
 
 		Click(planning.Render, "15");
-		Assert.Equal("10:00", Field(planning.Render(), "Day start").Attributes.GetValueOrDefault("value"));
-		Assert.True(Shows(planning.Render(), "First timers from"));
+		foreach (var (label, time) in new[] { ("Day start", "10:00"), ("Day end", "18:00"), ("Slot duration (hh:mm)", "00:30"), ("First timers from", "10:00"), ("First timers until", "12:00"), ("Proflyers from", "12:00"), ("Proflyers until", "14:00") })
+			Type(planning.Render, label, time);
+		Click(planning.Render, "Apply");
+		Assert.Equal([(10, 2.0), (12, 2.0)], LocationProjection.Instance[tunnel]![day]!.Info.Slots.Select(s => (s.StartTime.Hour, s.Duration.TotalHours)));
+		Assert.True(Shows(planning.Render(), "10:00 - 18:00"));
+
+		Click(planning.Render, "15");
+		Assert.Equal("12:00", Field(planning.Render(), "Proflyers from").Attributes.GetValueOrDefault("value"));
 	}
 }

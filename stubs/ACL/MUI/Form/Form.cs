@@ -89,7 +89,7 @@ public abstract class Form : FormTexts, IFormPart
 				var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 				for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
+						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !IsUntouchedNewRow(t, p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
 				foreach (var p in Registered)
 					if (!(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
 			}
@@ -106,6 +106,11 @@ public abstract class Form : FormTexts, IFormPart
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FormList<>)) return false;
 		return true;
 	}
+
+	/// <summary>A new row, a member form of the kind the form keeps a list of (it joins the list once the user fills it in), is no part while
+	/// untouched: its empty values do not block the form.</summary>
+	static bool IsUntouchedNewRow(Type form, IFormPart p) => p is Form && form.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+		.Any(f => typeof(IEnumerable<>).MakeGenericType(p.GetType()).IsAssignableFrom(f.FieldType)) && !p.HasChanged;
 
 	/// <summary>Ties a field to the form: it reports its changes and shows its error at once where the form asks so.</summary>
 	IFormPart Hook(IFormPart p)

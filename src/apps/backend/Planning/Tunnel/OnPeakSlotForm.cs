@@ -18,6 +18,8 @@ public class OnPeakSlotForm : Form<OnPeakSlot>
         End = new(() => TimeOnly.FromTimeSpan(entry.Duration), end => end > Start.Value ? ErroneousState.False : ErroneousState.True);
     }
 
+    public OnPeakSlot GetSlot() => new(Start.Value, End.Value.ToTimeSpan());
+
     public VNode Render()
     {
         return Row(

@@ -42,6 +42,8 @@ public class ProflyerSlotForm : Form<ProflyerSlot>
         ConstrainMaxTime = new BoolEditField(() => this.Entry.MaxProFlyerTime.HasValue, null);
     }
 
+    public ProflyerSlot GetSlot() => Entry with { StartTime = Start.Value, Duration = End.Value - Start.Value, MaxProFlyerTime = ConstrainMaxTime.Value ? MaxProflyerTime.Value.ToTimeSpan() : null };
+
     public VNode Render() => DOM.Row(new VNode[]
     {
             Start.Render(Translation.ProFlyerStart, TunnelStyles.TimeInput, null, null, false),

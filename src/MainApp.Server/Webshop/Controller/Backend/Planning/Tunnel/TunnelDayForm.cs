@@ -87,6 +87,9 @@ public class TunnelDayForm : ScheduleBaseDayForm
         if(slot is OnPeakSlotForm onPeakForm) OnPeakSlots.Remove(onPeakForm);
     } 
 
+    protected override DayPlanInfo GetCurrentEntry() => new(new ACL.Sys.LocalDateTime(OriginalStart.Date, DayStart.Value), DayEnd.Value - DayStart.Value, Entry.DeadlineDays, DefaultSlotDuration.Value,
+        [.. FirstTimerEnd.Value == default ? [] : new Slot[] { new FirstTimerSlot(FirstTimerStart.Value, FirstTimerEnd.Value - FirstTimerStart.Value) }, .. ProflyerSlots.Select(s => s.GetSlot()), .. OnPeakSlots.Select(s => s.GetSlot())]);
+
     protected override void OnDayCleared()
     {
         ProflyerSlots.Clear();
