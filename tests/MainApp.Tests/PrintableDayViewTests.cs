@@ -23,16 +23,8 @@ public class PrintableDayViewTests
 		var location = Location.DefaultLocation;
 		store.Bus.Send(new OpenLocation(location, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
 		var date = new DateOnly(2027, 5, 3);
-		store.Bus.Send(new ScheduleDay(location, new DayPlanInfo(new LocalDateTime(date, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
-			[new TandemSlot(new TimeOnly(10, 0), default, null, false, false, 2)])));
-		var orderID = AggregateID<Order>.Create();
-		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with
-		{
-			OrderItemID = AggregateID<OrderItem>.Create(), Contact = ContactInfo.Default() with { FirstName = "Ann", LastName = "Lee" }
-		};
-		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { FirstName = "Bob", LastName = "Lee", Phone1 = "555-0199" }),
-			[tandem], 10, VoucherCodeProvider.Instance));
-		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(date, new TimeOnly(10, 0)), SchedulingType.Time, location)]));
+		BookTandem(store, location, new LocalDateTime(date, new TimeOnly(10, 0)), ContactInfo.Default() with { FirstName = "Ann", LastName = "Lee" },
+			OrderContactInfo.Default(Languages.en) with { FirstName = "Bob", LastName = "Lee", Phone1 = "555-0199" });
 
 		store.Open();
 		var view = new PrintableDayView(MainApp.Webshop.Controller.Backend.Orchestrator.Type.Tandem);
@@ -51,15 +43,22 @@ public class PrintableDayViewTests
 		store.Bus.Send(new OpenLocation(main, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
 		store.Bus.Send(new OpenLocation(north, new LocationInfo("Flugplatz Nord", "FN"), ScheduleType.Main));
 		var date = new DateOnly(2027, 5, 3);
-		store.Bus.Send(new ScheduleDay(north, new DayPlanInfo(new LocalDateTime(date, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
-			[new TandemSlot(new TimeOnly(11, 0), default, null, false, false, 2)])));
-		var orderID = AggregateID<Order>.Create();
-		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with { OrderItemID = AggregateID<OrderItem>.Create() };
-		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { FirstName = "Eva", LastName = "Nord", Phone1 = "555-0123" }),
-			[tandem], 10, VoucherCodeProvider.Instance));
-		store.Bus.Send(new ScheduleOrderItems(north, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(date, new TimeOnly(11, 0)), SchedulingType.Time, north)]));
+		BookTandem(store, north, new LocalDateTime(date, new TimeOnly(11, 0)), ContactInfo.Default(),
+			OrderContactInfo.Default(Languages.en) with { FirstName = "Eva", LastName = "Nord", Phone1 = "555-0123" });
 
 		var view = new PrintableDayView(MainApp.Webshop.Controller.Backend.Orchestrator.Type.Tandem, date);
 		Assert.Contains("11:00EvaNord555-0123", ACL.MUI.DOM.Div(view.RenderHeader(), view.Render()).InnerText);
+	}
+
+	/// <summary>A day planned at <paramref name="location"/> with a tandem slot at <paramref name="time"/>, and a tandem ticket ordered by
+	/// <paramref name="orderContact"/> and booked on it.</summary>
+	static void BookTandem(TestStore store, AggregateID<Location> location, LocalDateTime time, ContactInfo jumper, OrderContactInfo orderContact)
+	{
+		store.Bus.Send(new ScheduleDay(location, new DayPlanInfo(new LocalDateTime(time.Date, new TimeOnly(9, 0)), TimeSpan.FromHours(8), 1, TimeSpan.FromMinutes(30),
+			[new TandemSlot(time.Time, default, null, false, false, 2)])));
+		var orderID = AggregateID<Order>.Create();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with { OrderItemID = AggregateID<OrderItem>.Create(), Contact = jumper };
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(orderContact), [tandem], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, time, SchedulingType.Time, location)]));
 	}
 }
