@@ -9,6 +9,9 @@ using BC.Billing.Order;
 using BC.Billing.Order.Command;
 using BC.License;
 using BC.License.Command;
+using BC.Manifest.Config;
+using BC.Manifest.GroundSchoolClass;
+using BC.Manifest.GroundSchoolClass.Command;
 using BC.Manifest.Person;
 using BC.Manifest.Ticket;
 using BC.Manifest.Ticket.Command;
@@ -162,7 +165,10 @@ public class PersonTests
 		store.Bus.Send(new SellTicket(AggregateID<Ticket>.Create(), new SportTicket(carl, new Altitude(4000)), new TicketAdditionalInfo(null, PriceInfo.FromGross(30), Time.Today)));
 		store.Bus.Send(new ChangeAccountBalance(AccountProjection.Instance[new PersonAccountOwner(carl)]!.AccountID, new DebitInfo(DebitType.Deposit, 50m, null)));
 		store.Bus.Send(new SubmitOrder(AggregateID<Order>.Create(), new OrderInfo(OrderContactInfo.Default(Languages.en), RegisteredPersonExtraOrderInfo.FromPersonID(carl)),
-			[SimpleOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create() }], 0, VoucherCodeProvider.Instance));
+			[SportJumpOrderItem.Default with { OrderItemID = AggregateID<OrderItem>.Create(), PersonID = carl }], 0, VoucherCodeProvider.Instance));
+		var gsc = AggregateID<GroundSchoolClass>.Create();
+		store.Bus.Send(new OpenGroundSchoolClass(gsc, Time.Today));
+		store.Bus.Send(new SetGroundSchoolClassInfo(gsc, new(new CourseTypeDefinition("Canopy course", "CC"), default, [carl])));
 
 		var render = new PersonMergeController().Render;
 		foreach (var search in All(render()).Where(n => n.Attributes.GetValueOrDefault("placeholder") == "Search").ToArray()) search.Change!("cole");
@@ -174,7 +180,9 @@ public class PersonTests
 		{
 			Assert.True(Assert.Single(TicketProjection.Instance.GetJumpTicketEntry(kept)!.ServiceUsages).IsPaid); // his jump, paid by his ticket
 			Assert.Equal(50m, AccountProjection.Instance[new PersonAccountOwner(kept)]!.Balance);
-			Assert.Equal(kept, ((RegisteredPersonExtraOrderInfo)Assert.Single(OrderProjection.Instance).Order.ExtraInfo).Customer);
+			var order = Assert.Single(OrderProjection.Instance);
+			Assert.Equal((kept, kept), (((RegisteredPersonExtraOrderInfo)order.Order.ExtraInfo).Customer, ((PersonTicketOrderItem)order.OrderItems[0].OrderItem).PersonID));
+			Assert.Equal([kept], GroundSchoolClassProjection.Instance[gsc]!.Info.Students); // his class: its card, and his unpaid course in his Tickets tab and the checkout
 		}
 		IsKeptPersons();
 		store.Open();

@@ -217,11 +217,13 @@ namespace BC.Billing.Order
 			if (Comments.TryGetValue(e.ID, out var comments)) comments.RemoveAll(c => c.CommentID == e.CommentID);
 		}
 
-		/// <summary>The merged person's orders become those of the person he was merged into.</summary>
+		/// <summary>The merged person's orders, and the ticket items of any order that name him, become those of the person he was merged into.</summary>
 		void On(BC.Person.Event.PersonMerged e)
 		{
 			foreach (var order in this.Where(o => o.Order.ExtraInfo is RegisteredPersonExtraOrderInfo r && r.Customer == e.MergedPersonID).ToArray())
 				Update(order.OrderID, o => o with { Order = o.Order with { ExtraInfo = new RegisteredPersonExtraOrderInfo(e.ID) } });
+			foreach (var order in Entries.Values.ToArray())
+				Update(order.OrderID, o => o with { AllOrderItems = o.AllOrderItems.Select(i => i.OrderItem is PersonTicketOrderItem p && p.PersonID == e.MergedPersonID ? i with { OrderItem = p with { PersonID = e.ID } } : i).ToArray() });
 		}
 
 		void On(OrderCanceled e) => Update(e.ID, o => o with { IsCanceled = true, ReversionDate = DateOnly.FromDateTime(e.Timestamp.LocalDateTime), ReasonForCancellation = e.Reason });

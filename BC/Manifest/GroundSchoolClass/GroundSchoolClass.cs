@@ -80,6 +80,14 @@ namespace BC.Manifest.GroundSchoolClass
 		void On(GroundSchoolClassInfoSet e) => Update(e.ID, entry => entry with { Info = e.Info });
 		void On(GroundSchoolClassFinished e) => Update(e.ID, entry => entry with { IsFinished = true, CreatedOrFinished = e.Timestamp });
 		void On(GroundSchoolClassRemoved e) => Entries.Remove(e.ID);
+
+		/// <summary>The merged person's classes, as student or instructor, become those of the person he was merged into.</summary>
+		void On(BC.Person.Event.PersonMerged e)
+		{
+			AggregateID<BC.Person.Person> P(AggregateID<BC.Person.Person> p) => p == e.MergedPersonID ? e.ID : p;
+			foreach (var c in Entries.Values.ToArray())
+				Update(c.GroundSchoolClassID, entry => entry with { Info = entry.Info with { Instructor = P(entry.Info.Instructor), Students = entry.Info.Students.Select(P).Distinct().ToArray() } });
+		}
 	}
 }
 
