@@ -76,7 +76,7 @@ public class ProductTests
 		var after = Assert.Single(ProductCatalogProjection.Instance.GetAllEnabledProducts());
 		Assert.Equal((product.ProductID, catalog.ProductCatalogID, "Summer"), (after.ProductID, after.ProductCatalogID, after.ProductCatalog.Info.Name));
 		Assert.Equal(rental, after.Product);
-		Assert.Equal(new BC.Billing.Invoice.PriceInfo(20.00m, 23.80m), after.Product is PerJumpGearRentalProduct p ? p.Price.GetCurrentPrice() : null);
+		Assert.Equal(new BC.Billing.Invoice.PriceInfo(20.00m, 23.80m, 0.19m), after.Product is PerJumpGearRentalProduct p ? p.Price.GetCurrentPrice() : null);
 	}
 
 	[Fact]

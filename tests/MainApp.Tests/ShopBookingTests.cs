@@ -212,15 +212,18 @@ public class ShopBookingTests
 	{
 		using var shop = new Shop("TakeOff");
 		var bus = ACL.UI.Manager.Application.Bus;
+		var vat = AggregateID<BC.Billing.TaxRate.TaxRate>.Create();
+		bus.Send(new BC.Billing.TaxRate.Command.RegisterTaxRate(vat, new("VAT", [new("VAT", 0.19m)], 0.19m)));
 		bus.Send(new DisablePackageGroup(PackageGroupProjection.Instance.WebshopDefault()!.PackageGroupID)); // the camera options in its place
 		bus.Send(new CreatePackage(AggregateID<Package>.Create(), new PackageInfo(LocalizableString.T("Foto+Video"), null, new PhotoVideoInfo(true, true), new PhotoVideoInfo(), "F")));
 		bus.Send(new CreatePackageGroup(AggregateID<PackageGroup>.Create(), new CameraOptionGroupInfo(LocalizableString.T("Kamera"),
-			new CameraPriceInfo(new CameraPrice(ProductPrice.Zero, Shop.Price(79), Shop.Price(139)), CameraPrice.Zero, ProductPrice.Zero))));
+			new CameraPriceInfo(new CameraPrice(ProductPrice.Zero, Shop.Price(79) with { TaxRateID = vat }, Shop.Price(139) with { TaxRateID = vat }), CameraPrice.Zero, ProductPrice.Zero))));
 		await shop.Open("?booking");
 		await shop.Click("2");
 		await shop.Click(shop.Day.Day.ToString("00"));
 		await shop.Click("10:00");
 		await shop.Click("Foto + Video"); // the second tandem; the first keeps the hand camera's video
+		Assert.True(shop.Shows("19.00%") && !shop.Shows("18.99%")); // the cart's tax rows: both options at their rate of 19 %
 		await shop.CheckOut("anna@example.org");
 		Assert.Equal(716m, PaymentProjection.Instance[shop.PaymentID]!.PaymentInfo.Amount);
 	}

@@ -120,8 +120,7 @@ public record ModifyableValueInfo : BaseValueInfo
 			gross += alteration.ModificationType == ModificationType.Fee ? change : -change;
 		}
 		gross = PriceInfo.MoneyRounding(Math.Max(gross, 0));
-		var rate = original.NetAmount == 0 ? 0 : original.GrossAmount / original.NetAmount - 1;
-		return PriceInfo.FromGross(gross, rate);
+		return PriceInfo.FromGross(gross, original.VatPercent);
 	}
 }
 

@@ -45,8 +45,8 @@ namespace BC.Billing.ProductCatalog
 				_ => ProductPriceDefinition
 			};
 			return definition == ProductPriceDefinition.Net
-				? new PriceInfo(NetAmount, PriceInfo.MoneyRounding(NetAmount * (1 + rate)))
-				: new PriceInfo(PriceInfo.MoneyRounding(GrossAmount / (1 + rate)), GrossAmount);
+				? PriceInfo.FromNet(NetAmount, rate)
+				: PriceInfo.FromGross(GrossAmount, rate);
 		}
 	}
 
