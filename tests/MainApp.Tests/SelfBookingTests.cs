@@ -76,6 +76,7 @@ public class SelfBookingTests
 
 		Type(render, "Voucher code", OrderProjection.Instance[voucher.OrderItemID]!.OrderItem.GetCode());
 		Click(render, "Redeem Voucher");
+		Assert.Equal(["Schedule"], All(render()).Where(n => n.Tag == "button" && !n.Attributes.ContainsKey("disabled")).Select(n => n.InnerText.Trim()));
 		Click(render, SchedulePermitType.Schedule.T(false));
 		ClickExactly(render, day.Day.ToString());
 		ClickExactly(render, "14:00");

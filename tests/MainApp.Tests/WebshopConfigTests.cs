@@ -21,6 +21,7 @@ public class WebshopConfigTests
 		using var store = new TestStore();
 		var render = Screen(new SelfSchedulingConfigForm(() => ConfigProjection.Instance.SelfSchedulingConfig));
 
+		Assert.Equal(7, All(render()).Count(n => n.Text == "Allowed")); // one row per action (Schedule, Change, Cancel have a second name each)
 		Type(render, "Terms of service", "https://dz.example/tos");
 		Type(render, "Validity of e-mail links", "2.00:00");
 		Type(render, "Allowed", "true", (int)SchedulePermitType.Change);

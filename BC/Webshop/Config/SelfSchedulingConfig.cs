@@ -6,8 +6,8 @@ namespace BC.Webshop.Config
 	/// <summary>What a customer may do on his own through the self-scheduling links (the names of each frontend's version).</summary>
 	public enum SchedulePermitType
 	{
-		Schedule, Change, Cancel, Redeem, RedeemVoucher,
-		Scheduling, RescheduleAndLocationChange, Cancellation, GiftVoucherGeneration, SchedulingWithoutCredit
+		Schedule, Change, Cancel, Redeem, RedeemVoucher, GiftVoucherGeneration, SchedulingWithoutCredit,
+		Scheduling = Schedule, RescheduleAndLocationChange = Change, Cancellation = Cancel
 	}
 
 	/// <summary>Whether a price difference after rescheduling is requested online or received at the drop zone.</summary>
@@ -39,7 +39,6 @@ namespace BC.Webshop.Config
 		{
 			SchedulePermitType.Schedule or SchedulePermitType.Scheduling => InternationalString.T("Schedule", "Terminieren"),
 			SchedulePermitType.Change => InternationalString.T("Change appointment", "Termin ändern"),
-			SchedulePermitType.RescheduleAndLocationChange => InternationalString.T("Change appointment and location", "Termin und Ort ändern"),
 			SchedulePermitType.Cancel or SchedulePermitType.Cancellation => InternationalString.T("Cancel", "Stornieren"),
 			SchedulePermitType.Redeem => InternationalString.T("Redeem", "Einlösen"),
 			SchedulePermitType.RedeemVoucher => InternationalString.T("Redeem voucher", "Gutschein einlösen"),
@@ -52,7 +51,6 @@ namespace BC.Webshop.Config
 		public static string T(this SchedulePermitType type, bool plural) => !plural ? T(type) : type switch
 		{
 			SchedulePermitType.Change => InternationalString.T("Change appointments", "Termine ändern"),
-			SchedulePermitType.RescheduleAndLocationChange => InternationalString.T("Change appointments and location", "Termine und Ort ändern"),
 			SchedulePermitType.RedeemVoucher => InternationalString.T("Redeem vouchers", "Gutscheine einlösen"),
 			_ => T(type)
 		};

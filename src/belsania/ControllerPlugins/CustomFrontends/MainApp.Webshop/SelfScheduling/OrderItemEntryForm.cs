@@ -165,7 +165,7 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
     {
         return permit switch
         {
-            SchedulePermitType.Scheduling or SchedulePermitType.RescheduleAndLocationChange or SchedulePermitType.Change => Date.Value != default,
+            SchedulePermitType.RescheduleAndLocationChange or SchedulePermitType.Change => Date.Value != default,
             SchedulePermitType.Schedule => true,
             SchedulePermitType.Cancellation or SchedulePermitType.Cancel => Date.Value == default,
             _ => false

@@ -50,7 +50,7 @@ class SelfSchedulingConfigForm : ConfigForm<SelfSchedulingConfigInfo>
 
     IEnumerable<SelfSchedulingPermitForm> GetSelfSchedulingPermits()
     {
-        foreach (var enumValue in Enum.GetValues<SchedulePermitType>())
+        foreach (var enumValue in Enum.GetValues<SchedulePermitType>().Distinct())
         {
             yield return new SelfSchedulingPermitForm(GetConfig().Permits.FirstOrDefault(p => p.Type == enumValue) ?? new(enumValue));
         }
