@@ -36,6 +36,7 @@ public class ManifestConfigTests
 		Click(manifest, "Apply");
 		Type(customJumps, "Full name", "AFF Level One");
 		Click(customJumps, "Apply");
+		Assert.Single(All(loadView()), n => n.Text == "Sport jump"); // once, not once per alias (Sport, DashTwo, Skydiver)
 		Type(loadView, "Number of upcoming loads", "6");
 		Click(loadView, "Apply");
 		Type(programFunctions, "Disable weight", "true");

@@ -53,7 +53,7 @@ namespace MainApp.Manifest.Controller.Backend.ConfigView
 			GearUpTime = new LoadViewDisplayOptionsForm(() => GetConfig().GearUpTime);
 			Altitude = new LoadViewDisplayOptionsForm(() => GetConfig().Altitude);
 			PersonNameDisplay = new FormList<PersonNameDisplayForm>(() =>
-				from t in Enum.GetValues<JumperType>()
+				from t in Enum.GetValues<JumperType>().Distinct()
 				select new PersonNameDisplayForm(t, () =>GetConfig().PersonNameDisplay?.GetValueOrDefault(t)));
 
 			RegisterForms(OffsetColors, GearUpTime, Altitude, PersonNameDisplay);
