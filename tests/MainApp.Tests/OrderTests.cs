@@ -1,5 +1,6 @@
 using ACL.ES;
 using ACL.Sys;
+using BC.Billing.Account;
 using BC.Billing.Invoice;
 using BC.Billing.Modification;
 using BC.Billing.Order;
@@ -7,6 +8,10 @@ using BC.Billing.Order.Command;
 using BC.Billing.Payment;
 using BC.Billing.Payment.Command;
 using BC.OrderItems;
+using BC.Person;
+using BC.Person.Command;
+using MainApp.Webshop.Controller.Backend.Orchestrator;
+using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
@@ -93,5 +98,29 @@ public class OrderTests
 		store.Bus.Send(new RequestOrderCancellation(orderID, "weather"));
 		store.Bus.Send(new RequestRefund(AggregateID<Payment>.Create(), new RefundInfo(orderID, new CashRefund(default))));
 		Assert.Equal(0m, OrderProjection.Instance[orderID]!.PaidAmount);
+	}
+
+	/// <summary>The booking screen: the cap removed from Carl's paid order, refunded to his account balance, raises the balance by its price.</summary>
+	[Fact]
+	public void ItemRemoved_RefundedToTheAccountBalance_RaisesIt()
+	{
+		using var store = new TestStore();
+		var carl = AggregateID<Person>.Create();
+		store.Bus.Send(new RegisterPerson(carl, new PersonInfo(null, null, "Carl", null, "Cole", null, null, Gender.Unknown, default, null, null), false));
+		var orderID = AggregateID<Order>.Create();
+		var shirt = new SimpleOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("Shirt"), default, new CharacteristicsInfo(),
+			new ValueInfo(PriceInfo.FromGross(29.90m, 0.19m)), new IntegerQuantityInfo(1, PriceInfo.FromGross(29.90m, 0.19m)));
+		var cap = shirt with { OrderItemID = AggregateID<OrderItem>.Create(), Text = LocalizableString.T("Cap") };
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Cole", EMail = "carl@example.org" }, RegisteredPersonExtraOrderInfo.FromPersonID(carl)),
+			[shirt, cap], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new RegisterPayment(AggregateID<Payment>.Create(), new CashPaymentInfo(orderID, 59.80m, 59.80m, 0)));
+
+		var form = new OrderForm(OrderProjection.Instance[orderID], new OrchestratorState(false));
+		All(form.Render()).Last(n => n.Attributes.GetValueOrDefault("type") as string == "checkbox").Change!("true"); // the cap's
+		Click(form.Render, "Remove");
+		Type(form.Render, "Account balance", "true");
+		Click(form.Render, "Save");
+		Click(form.Render, "Do you really want to delete the selected items?");
+		Assert.Equal(29.90m, AccountProjection.Instance[new PersonAccountOwner(carl)]!.Balance);
 	}
 }

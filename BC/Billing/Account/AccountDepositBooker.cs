@@ -9,7 +9,8 @@ namespace BC.Billing.Account
 {
 	/// <summary>
 	/// Puts the money of an account deposit (<see cref="AccountDepositOrderItem"/>, sold at the manifest's checkout) on its account when its order is placed,
-	/// as tickets are sold then; charges an account with what is paid from it (<see cref="AccountBalancePaymentInfo"/>) when the payment is registered.
+	/// as tickets are sold then; charges an account with what is paid from it (<see cref="AccountBalancePaymentInfo"/>) when the payment is registered;
+	/// credits an account with a refund paid out to it (<see cref="AccountRefund"/>).
 	/// </summary>
 	class AccountDepositBooker : Listener
 	{
@@ -24,6 +25,12 @@ namespace BC.Billing.Account
 		{
 			if (e.Payment is AccountBalancePaymentInfo { Amount: > 0 } payment && payment.AccountID != default)
 				ACL.UI.Manager.Application.Bus.Send(new ChangeAccountBalance(payment.AccountID, new CreditInfo(CreditType.Charge, payment.Amount, null)));
+		}
+
+		static void On(RefundRequested e)
+		{
+			if (e.Refund.RefundSpecifics is AccountRefund refund && refund.AccountID != default)
+				ACL.UI.Manager.Application.Bus.Send(new ChangeAccountBalance(refund.AccountID, new DebitInfo(DebitType.Deposit, e.Refund.RefundAmount, Tr.Refund)));
 		}
 
 		static void Book(AccountDepositOrderItem item)
