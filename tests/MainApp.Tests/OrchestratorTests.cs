@@ -138,6 +138,24 @@ public class OrchestratorTests
 		Assert.Contains("Subject: Your order", mail);
 	}
 
+	/// <summary>"Send link and save" on a new order mails the payment link (?selfpayment) to the order's contact with the payment request template.</summary>
+	[Fact]
+	public void SendLinkAndSave_MailsThePaymentLink()
+	{
+		using var store = new TestStore();
+		using var sink = new MailSink();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		SelfServiceLinkTests.LinkTemplate(MessageKind.MakePayment, "GetPaymentLink()");
+		var orchestrator = new Orchestrator();
+		VNode Render() => ACL.MUI.DOM.Div(orchestrator.RenderTopBar(), orchestrator.Render());
+		NewMoneyVoucherOrder(Render);
+		Type(Render, "E-mail", "lee@example.com");
+		Click(Render, "Send link and save");
+		var mail = sink.Next();
+		Assert.Contains("RCPT TO:<lee@example.com>", mail);
+		Assert.Contains("/?selfpayment&", mail);
+	}
+
 	/// <summary>The order confirmation's message template for every location, with its header and footer, e-mail sent as <paramref name="triggers"/> say.</summary>
 	static void ConfirmationTemplate(TestStore store, TriggerOptions triggers)
 	{

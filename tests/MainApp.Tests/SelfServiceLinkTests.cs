@@ -129,12 +129,12 @@ public class SelfServiceLinkTests
 		Assert.Contains("Voucher code", session.RenderBody());
 	}
 
-	/// <summary>The message template of <paramref name="kind"/> whose mail carries only the link (<c>LinkAddress</c>), as the e-mail settings save it.</summary>
-	internal static void LinkTemplate(MessageKind kind)
+	/// <summary>The message template of <paramref name="kind"/> whose mail carries only the link (<c>LinkAddress</c>, or <paramref name="link"/>), as the e-mail settings save it.</summary>
+	internal static void LinkTemplate(MessageKind kind, string link = "LinkAddress")
 	{
 		var headerFooterID = AggregateID<EmailHeaderFooter>.Create();
 		ACL.UI.Manager.Application.Bus.Send(new CreateEmailHeaderFooter(headerFooterID, new EmailHeaderFooterInfo("Default", LocalizableString.T(""), LocalizableString.T(""))));
 		ACL.UI.Manager.Application.Bus.Send(new CreateMessageTemplate(AggregateID<MessageTemplate>.Create(), new MessageTemplateInfo(kind, [],
-			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T("<p>${LinkAddress}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
+			new EmailMessage(headerFooterID, LocalizableString.T("Your link"), LocalizableString.T($"<p>${{{link}}}</p>"), [], [], default, false, false), new SmsMessage(LocalizableString.T(""), default), default)));
 	}
 }

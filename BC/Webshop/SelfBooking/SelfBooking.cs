@@ -103,16 +103,20 @@ namespace BC.Webshop.SelfBooking
 		void Add(SelfBookingEntry entry) => Entries[entry.SelfBookingID] = ByHash[entry.Hash] = entry;
 	}
 
-	/// <summary>Mails a scheduling link made on its own (a customer asked for it with his ticket code) to the order's contact, with the scheduling-link template.</summary>
+	/// <summary>
+	/// Mails a link made on its own to the order's contact: a scheduling link (a customer asked for it with his ticket code) with the scheduling-link template,
+	/// a payment link (sent from the order screen) with the payment request template.
+	/// </summary>
 	class SelfBookingLinkMailer : Listener
 	{
 		static void On(LinkGenerated e)
 		{
 			var order = OrderProjection.Instance[e.Info.OrderItemID]?.GetOrderEntry();
 			var location = LocationProjection.Instance.GetMostRecentLocation(e.Info.OrderItemID);
-			var template = MessageTemplateProjection.Instance.GetLocationTemplate(MessageKind.SchedulingLink, location == default ? LocationProjection.Instance.FirstOrDefault()?.LocationID ?? default : location);
-			if (e.Info.LinkType != LinkType.SchedulingLink || order == null || template == null || template.Info.Email.Triggers.IsDisabled) return;
-			ACL.UI.Manager.Application.Bus.Send(new SendEmail(AggregateID<Email.Email>.Create(), new AutomaticEmail(template.MessageTemplateID, MessageKind.SchedulingLink,
+			var kind = e.Info.LinkType == LinkType.PaymentLink ? MessageKind.MakePayment : MessageKind.SchedulingLink;
+			var template = MessageTemplateProjection.Instance.GetLocationTemplate(kind, location == default ? LocationProjection.Instance.FirstOrDefault()?.LocationID ?? default : location);
+			if (order == null || template == null || template.Info.Email.Triggers.IsDisabled) return;
+			ACL.UI.Manager.Application.Bus.Send(new SendEmail(AggregateID<Email.Email>.Create(), new AutomaticEmail(template.MessageTemplateID, kind,
 				order.Order.Contact.EMail, order.OrderID, [e.Info.OrderItemID], order.Order.Contact.Language, null)));
 		}
 	}
