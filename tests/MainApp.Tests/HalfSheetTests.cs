@@ -1,6 +1,10 @@
 using ACL.ES;
 using ACL.Sys;
 using ACL.Units;
+using BC.Billing.ProductCatalog;
+using BC.Billing.ProductCatalog.Command;
+using BC.Location;
+using BC.Location.Command;
 using BC.Manifest.HalfSheet;
 using BC.Manifest.HalfSheet.Command;
 using BC.Manifest.SchoolTandem;
@@ -105,5 +109,24 @@ public class HalfSheetTests
 		Assert.Equal((group, 1), (together.GroupID, together.GroupNumber));
 		Assert.Equal([doras, emils], together.Entries.Select(e => e.HalfSheetID));
 		Assert.False(together.Entries[0].WentToClass);
+	}
+
+	/// <summary>A half-sheet without an order opens, and takes a product, while no camera package group is set up (a new drop zone).</summary>
+	[Fact]
+	public void HalfSheetWithoutOrder_NoPackageGroup_OpensAndTakesAProduct()
+	{
+		using var store = new TestStore();
+		var dora = AggregateID<SchoolTandem>.Create();
+		store.Bus.Send(new ImportWaiver(dora, Waiver(dora, "Dora", "Lind", null)));
+		store.Bus.Send(new OpenHalfSheet(AggregateID<HalfSheet>.Create(), Sheet(dora, AggregateID<HalfsheetInfo>.Create())));
+		store.Bus.Send(new OpenLocation(Location.DefaultLocation, new LocationInfo("Drop zone", "DZ"), ScheduleType.Main));
+		var catalog = AggregateID<ProductCatalog>.Create();
+		store.Bus.Send(new AddProductCatalog(catalog, new ProductCatalogInfo("Tandems", DateOnly.MinValue, DateOnly.MaxValue)));
+		store.Bus.Send(new AddProduct(catalog, AggregateID<Product>.Create(), TandemPriceTests.Tandem(default, 249, 199) with { VoucherTypes = [], TandemLevel = BC.TandemLevel.Normal }));
+		var checkIn = new WebshopHalfSheetController();
+
+		Click(checkIn.Render, "Dora Lind");
+		Click(checkIn.Render, "Tandem");
+		Assert.True(Shows(checkIn.Render(), "Tandem ▾"));
 	}
 }

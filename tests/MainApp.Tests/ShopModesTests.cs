@@ -45,6 +45,17 @@ public class ShopModesTests
 			(order.Order.Contact.FirstName, payment.PaymentInfo.Amount, order.OrderItemCount, ((EnginePaymentInfo)payment.PaymentInfo).PaymentHandlingType));
 	}
 
+	/// <summary>Without a camera package group (a new drop zone) the tandem is offered at its own price.</summary>
+	[Fact]
+	public async Task SolbenoBooking_NoPackageGroup_OffersTheTandem()
+	{
+		using var shop = new ShopBookingTests.Shop("Solbeno");
+		ACL.UI.Manager.Application.Bus.Send(new BC.Package.PackageGroup.Command.DisablePackageGroup(BC.Package.PackageGroup.PackageGroupProjection.Instance.WebshopDefault()!.PackageGroupID));
+		await shop.Open("?booking");
+		await shop.ClickOn("Tandem");
+		Assert.True(shop.Shows("Tandem: 249€"));
+	}
+
 	[Fact]
 	public async Task SolbenoBooking_AffCourse_CartShowsTheCoursePrice()
 	{

@@ -46,7 +46,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
         InitialBooking = _Booking;
         var baseTandemOrderItem = InitialBooking?.OrderItem as BaseTandemOrderItem;
         PackageSelection = baseTandemOrderItem == null
-            ? new(Projection<PackageGroupProjection>.Instance.WebshopDefault().PackageGroupID)
+            ? new(Projection<PackageGroupProjection>.Instance.WebshopDefault()?.PackageGroupID ?? default)
             : new(baseTandemOrderItem.TandemInfo.CameraPackage);
         OriginalProductID = InitialBooking?.OrderItem.ProductID ?? default;
         SelectedProductID = new(() => OriginalProductID);
@@ -285,7 +285,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
     private void SetChangedHandlers()
     {
         Level.ValueChanged += (_, _) => UpdateSelectedProductID();
-        SelectedProductID.ValueChanged += (_, e) => PackageSelection.SetPackageGroup(Projection<PackageGroupProjection>.Instance.WebshopDefault(e.NewValue).PackageGroupID);
+        SelectedProductID.ValueChanged += (_, e) => PackageSelection.SetPackageGroup(Projection<PackageGroupProjection>.Instance.WebshopDefault(e.NewValue)?.PackageGroupID ?? default);
     }
 
     private void UpdateSelectedProductID()

@@ -41,7 +41,7 @@ public class Tandem : CartItemBase
 		DateTime = dateTime;
 		
 		PackageSelection = new PackageSelection(Projection<PackageGroupProjection>.Instance
-			                                        .WebshopDefault(productID).PackageGroupID);
+			                                        .WebshopDefault(productID)?.PackageGroupID ?? default);
 	}
 
 	private string GetTitleString()
