@@ -24,7 +24,7 @@ public class TunnelController : PlanningController<TunnelDayForm>
     protected override TunnelDayForm CreateDayForm(System.DateOnly date)
     {
         var info = this.Locations.SingleLocationOrDefault?[date];
-        return new TunnelDayForm(this.Locations.SingleLocationIDOrDefault, info?.Info ?? new DayPlanInfo(new LocalDateTime(date, default), default, 0, default));
+        return new TunnelDayForm(this.Locations.SingleLocationIDOrDefault, info?.Info ?? new DayPlanInfo(new LocalDateTime(date, default), default, 0, ACL.ES.Projection<BC.Webshop.Config.ConfigProjection>.Instance.GeneralConfig.DefaultTandemSlotDuration));
     }
 
     protected override VNode? RenderCalendarDayContent(System.DateOnly date)
