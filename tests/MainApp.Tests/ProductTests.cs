@@ -137,4 +137,17 @@ public class ProductTests
 		var types = All(All(render()).First(n => n.Children.Count == 2 && n.Children[0].InnerText == "Type").Children[1]).Where(n => n.Click != null).Select(n => n.InnerText);
 		Assert.Equal(["Voucher", "Ticket", "VoucherCourse", "ServiceVoucher", "AFF", "Code", "Print", "Donation", "Jump", "TandemVideo"], types);
 	}
+
+	[Fact]
+	public void NewSportJump_Untouched_ShowsClose()
+	{
+		using var store = new TestStore();
+		var controller = new MainApp.Controller.ProductView.ProductController();
+		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
+		Click(render, "Add Product catalog");
+		Type(render, "Name", "Summer");
+		Click(render, "Apply");
+		Click(render, "Sport jump");
+		Assert.True(Shows(render(), "Close"));
+	}
 }

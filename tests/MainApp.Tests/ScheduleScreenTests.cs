@@ -55,8 +55,10 @@ public class ScheduleScreenTests
 		var planning = new TunnelController();
 
 		Click(planning.Render, "15");
-		foreach (var (label, time) in new[] { ("Day start", "10:00"), ("Day end", "18:00"), ("First timers from", "10:00"), ("First timers until", "12:00"), ("Proflyers from", "12:00"), ("Proflyers until", "14:00") })
+		foreach (var (label, time) in new[] { ("Day start", "10:00"), ("Day end", "18:00"), ("First timers from", "10:00"), ("First timers until", "12:00"), ("Proflyers from", "12:00"), ("Proflyers until", "11:00") })
 			Type(planning.Render, label, time);
+		Assert.Throws<InvalidOperationException>(() => Click(planning.Render, "Apply")); // the proflyers end before they start
+		Type(planning.Render, "Proflyers until", "14:00");
 		Click(planning.Render, "Apply"); // the slot duration as configured (30 minutes)
 		Assert.Equal([(10, 2.0), (12, 2.0)], LocationProjection.Instance[tunnel]![day]!.Info.Slots.Select(s => (s.StartTime.Hour, s.Duration.TotalHours)));
 		Assert.True(Shows(planning.Render(), "10:00 - 18:00"));

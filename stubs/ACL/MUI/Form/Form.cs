@@ -77,7 +77,7 @@ public abstract class Form : FormTexts, IFormPart
 	/// e-mail panel its order) does not count the parent as its part.</summary>
 	[ThreadStatic] static HashSet<Form>? Walking;
 
-	/// <summary>The fields, lists and forms held by this form's members or registered with it.</summary>
+	/// <summary>The fields, lists and forms held by this form's members (also the rows of a plain list or array) or registered with it.</summary>
 	protected virtual IEnumerable<IFormPart> Parts
 	{
 		get
@@ -90,6 +90,9 @@ public abstract class Form : FormTexts, IFormPart
 				for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !IsUntouchedNewRow(t, p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
+						else if (f.GetValue(this) is IList and IEnumerable<IFormPart> rows) // a plain list or array of rows: each row is a part
+							foreach (var row in rows)
+								if (!(row is Form owner && walking.Contains(owner)) && seen.Add(row)) yield return Hook(row);
 				foreach (var p in Registered)
 					if (!(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
 			}
@@ -152,10 +155,23 @@ public abstract class Form<T> : Form
 	protected virtual T GetCurrentEntry() => Entry;
 
 	/// <summary>A part changed, or the entry the form would save differs in its data from the one it began with (e.g. through a plain
-	/// list of sub-forms).</summary>
-	public override bool HasChanged => base.HasChanged || Entry is not null && GetCurrentEntry() is var current && !Equals(current, Entry)
-		&& !(current is not null && JToken.DeepEquals(JToken.FromObject(current, JsonSerializer.Create(DataSettings)), JToken.FromObject(Entry, JsonSerializer.Create(DataSettings))));
+	/// list of sub-forms) and from the one the untouched form gave when first asked (a new form's own defaults are no change).</summary>
+	public override bool HasChanged
+	{
+		get
+		{
+			if (Entry is null) return base.HasChanged;
+			Untouched ??= Data(GetCurrentEntry());
+			if (base.HasChanged) return true;
+			var current = GetCurrentEntry();
+			if (Equals(current, Entry)) return false;
+			var data = Data(current);
+			return !JToken.DeepEquals(data, Data(Entry)) && !JToken.DeepEquals(data, Untouched);
+		}
+	}
+	JToken? Untouched;
 
+	static JToken Data(T? entry) => entry is null ? JValue.CreateNull() : JToken.FromObject(entry, JsonSerializer.Create(DataSettings));
 	static readonly JsonSerializerSettings DataSettings = ACL.ES.Json.CreateSettings();
 }
 
