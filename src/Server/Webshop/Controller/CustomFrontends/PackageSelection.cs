@@ -62,8 +62,8 @@ public class PackageSelection : Form
 	{
 		var groupInfo = Projection<PackageGroupProjection>.Instance.WebshopDefault();
 
-		PackageID.Value = OriginalPackageID = camInfo?.PackageID ?? groupInfo.PackageGroupInfo.PackagePrices.First().PackageID;
-		PackageGroupID.Value = OriginalPackageGroupID = camInfo?.PackageGroupID ?? groupInfo.PackageGroupID;
+		PackageID.Value = OriginalPackageID = camInfo?.PackageID ?? groupInfo?.PackageGroupInfo.PackagePrices.First().PackageID ?? default;
+		PackageGroupID.Value = OriginalPackageGroupID = camInfo?.PackageGroupID ?? groupInfo?.PackageGroupID ?? default;
 
 		InitPackagePrices(Projection<PackageGroupProjection>.Instance[OriginalPackageGroupID]);
 
