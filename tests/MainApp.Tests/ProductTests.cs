@@ -139,7 +139,7 @@ public class ProductTests
 	}
 
 	[Fact]
-	public void NewSportJump_Untouched_ShowsClose()
+	public void NewProducts_Untouched_ShowClose()
 	{
 		using var store = new TestStore();
 		var controller = new MainApp.Controller.ProductView.ProductController();
@@ -147,7 +147,11 @@ public class ProductTests
 		Click(render, "Add Product catalog");
 		Type(render, "Name", "Summer");
 		Click(render, "Apply");
-		Click(render, "Sport jump");
-		Assert.True(Shows(render(), "Close"));
+		foreach (var type in new[] { "Sport jump", "AFF jump" }) // the AFF jump's form adds its restriction rows while it is built
+		{
+			Click(render, type);
+			Assert.True(Shows(render(), "Close"), type);
+			Click(render, "Close");
+		}
 	}
 }

@@ -180,7 +180,8 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 {
 	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
-	bool Modified;
+	/// <summary>Rows added before the list was first asked whether it changed (its form adds them while it is built) are its start, no change.</summary>
+	bool Modified, Asked;
 	public new event EventHandler? Changed;
 
 	public FormList(Func<IEnumerable<T>?> getItems)
@@ -223,10 +224,10 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 			i >= 0 && i < List.Count - 1 ? DOM.IconButton(DOM.IconButtonType.Right, () => Move(item, 1)) : null);
 	}
 
-	void OnChanged() { Modified = true; Changed?.Invoke(this, EventArgs.Empty); }
+	void OnChanged() { Modified |= Asked; Changed?.Invoke(this, EventArgs.Empty); }
 
 	protected override IEnumerable<IFormPart> Parts => List.Cast<IFormPart>();
-	public override bool HasChanged => Modified || List.Any(i => i.HasChanged);
+	public override bool HasChanged { get { Asked = true; return Modified || List.Any(i => i.HasChanged); } }
 	public override bool HasErrors => List.Any(i => i.HasErrors);
 	public override IEnumerable<string> Errors => List.SelectMany(i => i.Errors);
 	public override int NumberOfChanges => (Modified ? 1 : 0) + List.Sum(i => i.NumberOfChanges);
