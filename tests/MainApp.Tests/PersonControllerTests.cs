@@ -32,10 +32,10 @@ public class PersonControllerTests
 		Click(render, "Licenses");
 		Click(render, "A license");
 		Type(form, "License number", "A-4711");
-		Type(form, "Expiration date", "2099-12-31");
+		Type(form, "Expiration date", $"{ACL.Sys.Time.Today.Year + 5}-12-31");
 		Click(render, "Issue");
 		var license = LicenseProjection.Instance[person.PersonID]!.GetLicense(LicenseType.LicenseA)!;
-		Assert.Equal(("A-4711", new DateOnly(2099, 12, 31)), (license.LicenseInfo.LicenseNumber, license.LicenseInfo.ExpirationDate));
+		Assert.Equal(("A-4711", new DateOnly(ACL.Sys.Time.Today.Year + 5, 12, 31)), (license.LicenseInfo.LicenseNumber, license.LicenseInfo.ExpirationDate));
 
 		Click(render, "✕"); // closes the person's window, whose title names him
 		var search = All(render()).First(n => n.Attributes.GetValueOrDefault("placeholder") == "Search");

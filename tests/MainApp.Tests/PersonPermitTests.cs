@@ -27,24 +27,24 @@ public class PersonPermitTests
 		Func<VNode> render = () => form.Render(false);
 
 		Click(render, "Tandem instructor");
-		Type(render, "Expiration date", "2099-12-31");
+		Type(render, "Expiration date", $"{ACL.Sys.Time.Today.Year + 5}-12-31");
 		Type(render, "Handycam certified", "true");
 		Click(render, "Issue");
 		var permit = PermitProjection.Instance[id]!.GetPermit(PermitType.TandemInstructor)!;
-		Assert.Equal(new DateOnly(2099, 12, 31), permit.PermitInfo.Expiration);
+		Assert.Equal(new DateOnly(ACL.Sys.Time.Today.Year + 5, 12, 31), permit.PermitInfo.Expiration);
 		Assert.True(Assert.IsType<TandemInstructorInfo>(permit.PermitInfo.AdditionalInfo).HandycamCertified);
 
 		Click(render, "Edit");
-		Type(render, "Expiration date", "2098-06-30");
+		Type(render, "Expiration date", $"{ACL.Sys.Time.Today.Year + 4}-06-30");
 		Click(render, "Change");
 		var permits = PermitProjection.Instance[id]!.Permits.Values;
 		Assert.Equal(2, permits.Count);
 		Assert.Single(permits, p => p.IsVoided);
-		Assert.Equal(new DateOnly(2098, 6, 30), PermitProjection.Instance[id]!.GetPermit(PermitType.TandemInstructor)!.PermitInfo.Expiration);
+		Assert.Equal(new DateOnly(ACL.Sys.Time.Today.Year + 4, 6, 30), PermitProjection.Instance[id]!.GetPermit(PermitType.TandemInstructor)!.PermitInfo.Expiration);
 
 		store.Open();
 		Assert.True(PermitProjection.Instance[id]!.HasPermit(PermitType.TandemInstructor));
-		Assert.Equal(new DateOnly(2098, 6, 30), PermitProjection.Instance[id]!.GetPermit(PermitType.TandemInstructor)!.PermitInfo.Expiration);
+		Assert.Equal(new DateOnly(ACL.Sys.Time.Today.Year + 4, 6, 30), PermitProjection.Instance[id]!.GetPermit(PermitType.TandemInstructor)!.PermitInfo.Expiration);
 		Assert.True(PermitProjection.Instance[id]!.HasWorkPermit);
 	}
 

@@ -36,7 +36,7 @@ public class ShopBookingTests
 		readonly string DataFolder = StoreHelper.DataFolder;
 		readonly HttpClient Http = new();
 		public readonly string Url;
-		public readonly DateOnly Day = Time.Today.AddDays(10);
+		public readonly DateOnly Day; // ten days after the program's today, once its start has read StartDay
 		public readonly AggregateID<Location> LocationID = AggregateID<Location>.Create();
 		public readonly AggregateID<Product> TandemID = AggregateID<Product>.Create();
 		public readonly AggregateID<ProductCatalog> catalogID = AggregateID<ProductCatalog>.Create();
@@ -49,6 +49,7 @@ public class ShopBookingTests
 			StoreHelper.DataFolder = Path.Combine(Folder, "data"); // the store of this start only
 			App = new Application(["--port", Ui.FreePort().ToString(), "--customer", customer, "--RootUrl", "http://127.0.0.1/"]);
 			Assert.True(App.Start());
+			Day = Time.Today.AddDays(10);
 			Url = App.GetRunningWebServer().PrimaryListener.Url;
 			var bus = ACL.UI.Manager.Application.Bus;
 			var packageID = AggregateID<Package>.Create();
@@ -80,6 +81,9 @@ public class ShopBookingTests
 			Assert.True(button != null, $"no button {text} on: {Html[Math.Max(0, Html.IndexOf("<body"))..]}");
 			return Post(button.Groups[2].Value, null);
 		}
+
+		/// <summary>Clicks <see cref="Day"/> in the shop's calendar, by the text the calendar shows for it ("8" or, as TakeOff's, "08").</summary>
+		public Task ClickDay() => Click(Regex.Matches(Html, "CalendarDay[^>]*>(\\d+)<").Select(m => m.Groups[1].Value).LastOrDefault(day => int.Parse(day) == Day.Day) ?? Day.Day.ToString());
 
 		/// <summary>Clicks the element that shows <paramref name="text"/> inside (the nearest clickable before it).</summary>
 		public Task ClickOn(string text)
@@ -150,7 +154,7 @@ public class ShopBookingTests
 	{
 		using var shop = new Shop("TakeOff");
 		await shop.Open("?booking");
-		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.ClickDay();
 		await shop.Click("10:00");
 		await shop.Type("Vorname des Empfängers", "Anna");
 		await shop.Type("Nachname des Empfängers", "Berg");
@@ -218,7 +222,7 @@ public class ShopBookingTests
 			new CameraPriceInfo(new CameraPrice(ProductPrice.Zero, Shop.Price(79), Shop.Price(139)), CameraPrice.Zero, ProductPrice.Zero))));
 		await shop.Open("?booking");
 		await shop.Click("2");
-		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.ClickDay();
 		await shop.Click("10:00");
 		await shop.Click("Foto + Video"); // the second tandem; the first keeps the hand camera's video
 		await shop.CheckOut("anna@example.org");
@@ -242,7 +246,7 @@ public class ShopBookingTests
 			ACL.UI.Manager.Application.Bus.Send(new BC.Billing.Modification.Command.OpenModification(AggregateID<BC.Billing.Modification.Modification>.Create(),
 				BC.Billing.Modification.DiscountModificationInfo.Default with { Title = LocalizableString.T(code), Alteration = alteration, CouponInfo = new(code, default) }));
 		await shop.Open("?booking&discount=TEN");
-		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.ClickDay();
 		await shop.Click("10:00");
 		await shop.Type("Rabatt oder Geldgutschein", "EUR20");
 		await shop.Click("Übernehmen");

@@ -81,7 +81,7 @@ public class ShopModesTests
 		await shop.Open("?multiplejumpsbooking");
 		Assert.False(shop.Shows(ShopBookingTests.Shop.Say("Date", "Datum"))); // no ?product=: nothing to book
 		await shop.Open("?multiplejumpsbooking&product=two");
-		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.ClickDay();
 		await shop.Click("10:00");
 		await shop.CheckOut("anna@example.org");
 

@@ -12,7 +12,7 @@ public class TelmerioBookingTests
 	{
 		using var shop = new ShopBookingTests.Shop("Telmerio");
 		await shop.Open("?booking");
-		await shop.Click(shop.Day.Day.ToString("00"));
+		await shop.ClickDay();
 		await shop.Click("10:00");
 		await shop.Check("Credit card (online)");
 		await shop.Check("I have read and accept the terms and conditions");

@@ -76,7 +76,7 @@ public class WorkCompensationTests
 		Type(render, "Payment", "30");
 		Click(render, "Apply");
 		Assert.Equal(2, WorkProjection.Instance.PaymentEntriesCount);
-		var today = DateOnly.FromDateTime(DateTime.Today);
+		var today = ACL.Sys.Time.Today;
 		Assert.Equal(("Seniors rate", 30m), (WorkProjection.Instance.GetEffectivePayment(anna, today)!.Info.Name,
 			WorkProjection.Instance.GetEffectivePayment(anna, today)!.Info.Payment.Pilot.Payment));
 		Assert.Equal("Standard", WorkProjection.Instance.GetEffectivePayment(ben, today)!.Info.Name);
