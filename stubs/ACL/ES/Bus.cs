@@ -32,7 +32,7 @@ namespace ACL.MQ
 				var aggregate = Repository!.Get(id.AggregateType, id.ID);
 				foreach (var @event in aggregate.Execute(command))
 				{
-					if (@event.Timestamp == default) @event.Timestamp = DateTimeOffset.Now; // an event keeps a time its aggregate gave it
+					if (@event.Timestamp == default) @event.Timestamp = ACL.Sys.Time.Now; // an event keeps a time its aggregate gave it
 					Repository.Store.Append(@event);
 					Repository.Apply(@event);
 					Deliver(@event, false);

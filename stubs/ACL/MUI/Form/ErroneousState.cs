@@ -18,7 +18,7 @@ public record ErroneousState(bool IsErroneous, string? ErrorText = null)
 	public static ErroneousState NoInvalidEmail(string? s) =>
 		string.IsNullOrWhiteSpace(s) || !System.Net.Mail.MailAddress.TryCreate(s.Trim(), out _) ? new(true, T.InvalidEmail) : False;
 	/// <summary>Named after what the date must be, as the callers use them: a date of birth in the past (today allowed) ...</summary>
-	public static ErroneousState DateInPast(DateOnly d) => d > DateOnly.FromDateTime(DateTime.Today) ? new(true, T.DateInPast) : False;
+	public static ErroneousState DateInPast(DateOnly d) => d > Sys.Time.Today ? new(true, T.DateInPast) : False;
 	/// <summary>... and an expiration date in the future (today allowed).</summary>
-	public static ErroneousState DateInFuture(DateOnly d) => d < DateOnly.FromDateTime(DateTime.Today) ? new(true, T.DateInFuture) : False;
+	public static ErroneousState DateInFuture(DateOnly d) => d < Sys.Time.Today ? new(true, T.DateInFuture) : False;
 }
