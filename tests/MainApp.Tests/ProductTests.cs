@@ -124,7 +124,7 @@ public class ProductTests
 	}
 
 	[Fact]
-	public void AffProductType_OffersEachTypeOnceWithItsLabel()
+	public void NewProducts_Untouched_ShowClose_AffProductTypeOffersEachTypeOnceWithItsLabel()
 	{
 		using var store = new TestStore();
 		var controller = new MainApp.Controller.ProductView.ProductController();
@@ -132,26 +132,13 @@ public class ProductTests
 		Click(render, "Add Product catalog");
 		Type(render, "Name", "Summer");
 		Click(render, "Apply");
+		Click(render, "Sport jump");
+		Assert.True(Shows(render(), "Close")); // an untouched new form is unchanged
+		Click(render, "Close");
 		Click(render, "AFF jump");
+		Assert.True(Shows(render(), "Close")); // also where the form adds its restriction rows while it is built
 
 		var types = All(All(render()).First(n => n.Children.Count == 2 && n.Children[0].InnerText == "Type").Children[1]).Where(n => n.Click != null).Select(n => n.InnerText);
 		Assert.Equal(["Voucher", "Ticket", "VoucherCourse", "ServiceVoucher", "AFF", "Code", "Print", "Donation", "Jump", "TandemVideo"], types);
-	}
-
-	[Fact]
-	public void NewProducts_Untouched_ShowClose()
-	{
-		using var store = new TestStore();
-		var controller = new MainApp.Controller.ProductView.ProductController();
-		Func<VNode> render = () => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
-		Click(render, "Add Product catalog");
-		Type(render, "Name", "Summer");
-		Click(render, "Apply");
-		foreach (var type in new[] { "Sport jump", "AFF jump" }) // the AFF jump's form adds its restriction rows while it is built
-		{
-			Click(render, type);
-			Assert.True(Shows(render(), "Close"), type);
-			Click(render, "Close");
-		}
 	}
 }
