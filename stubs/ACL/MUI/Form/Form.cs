@@ -88,9 +88,9 @@ public abstract class Form : FormTexts, IFormPart
 			{
 				var seen = new HashSet<IFormPart>(ReferenceEqualityComparer.Instance);
 				for (var t = GetType(); t != null && t != typeof(Form); t = t.BaseType)
-					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (f.GetValue(this) is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !IsUntouchedNewRow(t, p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
-						else if (f.GetValue(this) is IList and IEnumerable<IFormPart> rows) // a plain list or array of rows: each row is a part
+					foreach (var value in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Select(f => f.GetValue(this)))
+						if (value is IFormPart p && !ReferenceEquals(p, this) && !IsUnregisteredSubForm(p) && !IsUntouchedNewRow(t, p) && !(p is Form parent && walking.Contains(parent)) && seen.Add(p)) yield return Hook(p);
+						else if (value is IList and IEnumerable<IFormPart> rows) // a plain list or array of rows: each row is a part
 							foreach (var row in rows)
 								if (!(row is Form owner && walking.Contains(owner)) && seen.Add(row)) yield return Hook(row);
 				foreach (var p in Registered)
