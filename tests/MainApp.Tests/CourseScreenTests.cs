@@ -3,6 +3,7 @@ using ACL.Sys;
 using BC.Config.Command;
 using BC.Manifest.Config;
 using BC.Webshop.Course;
+using BC.Webshop.Course.Command;
 using MainApp.Webshop.Controller.Backend.Planning.Course;
 using static MainApp.Tests.Ui;
 
@@ -37,6 +38,26 @@ public class CourseScreenTests
 		store.Open();
 		entry = Assert.Single(CourseProjection.Instance[start]);
 		Assert.Equal((form.ID, 2, 6), (entry.CourseID, entry.CourseInfo.DateTimes.Length, entry.CourseInfo.Capacity));
+	}
+
+	/// <summary>Planung › C: a day with two courses copied and pasted onto another day saves both there (the pasted courses are a change of the day).</summary>
+	[Fact]
+	public void CourseDay_CopiedAndPasted_SavesItsCoursesOnTheOtherDay()
+	{
+		using var store = new TestStore();
+		var type = new CourseTypeDefinition("AFF course", "AFF");
+		store.Bus.Send(new SetConfig(ConfigProjection.Instance.CustomJumpTypesConfig with { CourseTypeDefinitions = new[] { type } }));
+		var (day, other) = (new DateOnly(Time.Today.Year, Time.Today.Month, 15), new DateOnly(Time.Today.Year, Time.Today.Month, 17));
+		foreach (var (title, hour) in new[] { ("Morning", 9), ("Afternoon", 13) })
+			store.Bus.Send(new OpenCourse(AggregateID<Course>.Create(), new CourseInfo(title, day, [new LocalDateTime(day, new TimeOnly(hour, 0))], 4, 0, type)));
+		var planning = new CourseController();
+
+		Click(planning.Render, "15");
+		Click(planning.Render, "Copy");
+		Click(planning.Render, "17");
+		Click(planning.Render, "Paste");
+		Click(planning.Render, "Apply");
+		Assert.Equal([("Afternoon", 13), ("Morning", 9)], CourseProjection.Instance[other].Select(c => (c.CourseInfo.Title, c.CourseInfo.DateTimes.Single().Time.Hour)).Order());
 	}
 
 	[Fact]

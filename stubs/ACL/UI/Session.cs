@@ -1,6 +1,7 @@
 // Stand-in for the maker's web host (ACL.UI.Manager): a browser session that renders its tree as HTML.
 using System.Drawing;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using ACL.Net;
 using ACL.NUI;
 using ACL.UI.React;
@@ -67,6 +68,11 @@ namespace ACL.UI.Manager
 	{
 		internal static readonly AsyncLocal<ISimpleSession?> current = new();
 		public static ISimpleSession? Instance => current.Value;
+
+		/// <summary>How many times the user acted (clicked, typed, uploaded, pressed a key) in the current session, or on this thread outside one:
+		/// what a form holds until the user acts after it was built is its start.</summary>
+		internal static StrongBox<int> UserActions => Actions.GetValue(Instance ?? (object)Thread.CurrentThread, _ => new());
+		static readonly ConditionalWeakTable<object, StrongBox<int>> Actions = new();
 	}
 
 	/// <summary>A session: its tree is rendered anew after each event that the page posts back.</summary>

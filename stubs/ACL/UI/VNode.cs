@@ -14,15 +14,23 @@ namespace ACL.UI.React
 		public Dictionary<string, string?> Attributes { get; } = new();
 		public string? CustomStyle { get; private set; }
 		public string? Key { get; private set; }
-		public Action? Click { get; private set; }
-		public Action<string>? Change { get; internal set; }
-		public Action<byte[], string>? Upload { get; internal set; }
+		public Action? Click { get => Acted(click); private set => click = value; }
+		public Action<string>? Change { get => Acted(change); internal set => change = value; }
+		public Action<byte[], string>? Upload { get => Acted(upload); internal set => upload = value; }
 		public Action? FocusIn { get; private set; }
 		public Action? FocusOut { get; private set; }
 		/// <summary>Keys pressed in this element (the page posts those its <see cref="KeyFilter"/> lets through), and a click that wants the modifier keys.</summary>
-		public Action<KeyInfo>? KeyDown { get; private set; }
+		public Action<KeyInfo>? KeyDown { get => Acted(keyDown); private set => keyDown = value; }
 		public JSFunc? KeyFilter { get; private set; }
-		public Action<KeyInfo>? ExtendedClick { get; private set; }
+		public Action<KeyInfo>? ExtendedClick { get => Acted(extendedClick); private set => extendedClick = value; }
+		Action? click;
+		Action<string>? change;
+		Action<byte[], string>? upload;
+		Action<KeyInfo>? keyDown, extendedClick;
+		/// <summary>A handler as the page calls it: the user acts (<see cref="Manager.CurrentSession.UserActions"/>), then it runs.</summary>
+		static Action? Acted(Action? a) => a == null ? null : () => { Manager.CurrentSession.UserActions.Value++; a(); };
+		static Action<T>? Acted<T>(Action<T>? a) => a == null ? null : v => { Manager.CurrentSession.UserActions.Value++; a(v); };
+		static Action<T1, T2>? Acted<T1, T2>(Action<T1, T2>? a) => a == null ? null : (x, y) => { Manager.CurrentSession.UserActions.Value++; a(x, y); };
 		/// <summary>Markup written as it is (RawCode, SVG icons).</summary>
 		public string? RawHtml { get; private set; }
 

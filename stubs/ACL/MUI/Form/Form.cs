@@ -61,6 +61,9 @@ public abstract class Form : FormTexts, IFormPart
 	protected Form(bool editMode, params ushort[] _) : this() => EditMode = editMode;
 	/// <summary>Whether the form was opened to edit an existing entry.</summary>
 	protected bool EditMode { get; }
+	/// <summary>The user acted since the form was built: what it holds now is no longer its start.</summary>
+	private protected bool UserActed => UI.Manager.CurrentSession.UserActions.Value != Built;
+	readonly int Built = UI.Manager.CurrentSession.UserActions.Value;
 
 	public void RegisterForms(params IFormPart?[] parts) => Registered.AddRange(parts.Where(p => p != null)!);
 
@@ -155,13 +158,13 @@ public abstract class Form<T> : Form
 	protected virtual T GetCurrentEntry() => Entry;
 
 	/// <summary>A part changed, or the entry the form would save differs in its data from the one it began with (e.g. through a plain
-	/// list of sub-forms) and from the one the untouched form gave when first asked (a new form's own defaults are no change).</summary>
+	/// list of sub-forms) and from the one the untouched form gave when first asked before the user acted (a new form's own defaults are no change).</summary>
 	public override bool HasChanged
 	{
 		get
 		{
 			if (Entry is null) return base.HasChanged;
-			Untouched ??= Data(GetCurrentEntry());
+			if (!UserActed) Untouched ??= Data(GetCurrentEntry());
 			if (base.HasChanged) return true;
 			var current = GetCurrentEntry();
 			if (Equals(current, Entry)) return false;
@@ -180,7 +183,8 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 {
 	readonly Func<IEnumerable<T>?> GetItems;
 	readonly List<T> List = new();
-	/// <summary>Rows added before the list was first asked whether it changed (its form adds them while it is built) are its start, no change.</summary>
+	/// <summary>Rows added before the list was first asked whether it changed and before the user acted (its form adds them while it is built)
+	/// are its start, no change.</summary>
 	bool Modified, Asked;
 	public new event EventHandler? Changed;
 
@@ -224,7 +228,7 @@ public class FormList<T> : Form, IEnumerable<T> where T : IFormPart
 			i >= 0 && i < List.Count - 1 ? DOM.IconButton(DOM.IconButtonType.Right, () => Move(item, 1)) : null);
 	}
 
-	void OnChanged() { Modified |= Asked; Changed?.Invoke(this, EventArgs.Empty); }
+	void OnChanged() { Modified |= Asked || UserActed; Changed?.Invoke(this, EventArgs.Empty); }
 
 	protected override IEnumerable<IFormPart> Parts => List.Cast<IFormPart>();
 	public override bool HasChanged { get { Asked = true; return Modified || List.Any(i => i.HasChanged); } }
