@@ -212,19 +212,40 @@ public class OrchestratorTests
 	{
 		using var store = new TestStore();
 		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		var (orderID, shirt, form) = ShirtOrder(store);
+		Click(form.Render, "✎");
+		Type(form.Render, "Quantity", "3");
+		Click(form.Render, "Save");
+		Assert.Equal(3, Assert.IsType<SimpleOrderItem>(OrderProjection.Instance[shirt.OrderItemID]!.OrderItem).QuantityInfo.Quantity);
+		Assert.Equal(3, InvoiceProjection.Instance[orderID]!.LatestEntry.Info.Items.Single().Quantity);
+	}
+
+	/// <summary>Verlauf: an invoice reversed and made again stands; saving the unchanged order issues no other (the reversed lines keep their tax rate).</summary>
+	[Fact]
+	public void InvoiceReversedAndMadeAgain_UnchangedOrderSaved_IssuesNoOther()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		store.Bus.Send(new SetConfig(BC.Webshop.Config.ConfigProjection.Instance.GeneralConfig with { CanRevertInvoice = true }));
+		var (orderID, _, form) = ShirtOrder(store);
+		VNode Render() => ACL.MUI.DOM.Div(form.Render(), form.Sidebar?.Render()); // the order and its open side panel, as the booking screen shows them
+		All(Render()).Last(n => n.Attributes.GetValueOrDefault("title") == BC.Webshop.Translation.History).Click!();
+		Click(Render, "Reverse invoice");
+		Click(Render, "Create invoice");
+		Click(Render, "Save");
+		Assert.Equal([false, true, false], InvoiceProjection.Instance[orderID]!.Invoices.Select(i => i.IsReversion));
+	}
+
+	/// <summary>An order of two T-shirts at 25.00 (19 % tax) with its invoice, and its form on the booking screen.</summary>
+	static (AggregateID<Order> OrderID, SimpleOrderItem Shirt, OrderForm Form) ShirtOrder(TestStore store)
+	{
 		var orderID = AggregateID<Order>.Create();
 		var shirt = new SimpleOrderItem(AggregateID<OrderItem>.Create(), LocalizableString.T("T-shirt"), default, new CharacteristicsInfo(),
 			new ValueInfo(PriceInfo.FromGross(50m, 0.19m)), new IntegerQuantityInfo(2, PriceInfo.FromGross(25m, 0.19m)));
 		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.com" }), [shirt], 10, VoucherCodeProvider.Instance));
 		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance;
 		store.Bus.Send(new RequestInvoice(orderID));
-
-		var form = new OrderForm(OrderProjection.Instance[orderID], new OrchestratorState(false));
-		Click(form.Render, "✎");
-		Type(form.Render, "Quantity", "3");
-		Click(form.Render, "Save");
-		Assert.Equal(3, Assert.IsType<SimpleOrderItem>(OrderProjection.Instance[shirt.OrderItemID]!.OrderItem).QuantityInfo.Quantity);
-		Assert.Equal(3, InvoiceProjection.Instance[orderID]!.LatestEntry.Info.Items.Single().Quantity);
+		return (orderID, shirt, new OrderForm(OrderProjection.Instance[orderID], new OrchestratorState(false)));
 	}
 
 	/// <summary>A tandem product at the drop zone's only location (which the booking screen picks for new items).</summary>

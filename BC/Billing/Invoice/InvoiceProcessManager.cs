@@ -9,11 +9,11 @@ namespace BC.Billing.Invoice;
 /// <summary>What issuing and reversing invoices share: the lines of a reversal.</summary>
 public abstract class BaseInvoiceProcessManager : Listener
 {
-	/// <summary>The line that cancels <paramref name="item"/>: the same line with negated quantity and total; none for an empty line.</summary>
+	/// <summary>The line that cancels <paramref name="item"/>: the same line with negated quantity and total (at its tax rate); none for an empty line.</summary>
 	public static InvoiceItem? GetReverseItem(InvoiceItem? item) =>
 		item is null || item.Quantity == 0 && item.TotalAmount.GrossAmount == 0 && item.TotalAmount.NetAmount == 0
 			? null
-			: item with { Quantity = -item.Quantity, TotalAmount = new(-item.TotalAmount.NetAmount, -item.TotalAmount.GrossAmount) };
+			: item with { Quantity = -item.Quantity, TotalAmount = item.TotalAmount with { NetAmount = -item.TotalAmount.NetAmount, GrossAmount = -item.TotalAmount.GrossAmount } };
 }
 
 /// <summary>
