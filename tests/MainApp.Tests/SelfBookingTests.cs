@@ -32,17 +32,7 @@ public class SelfBookingTests
 	{
 		using var store = new TestStore();
 		var (location, day, tandemID) = DropZone(store, SchedulePermitType.Change);
-		var orderID = AggregateID<Order>.Create();
-		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with
-		{
-			OrderItemID = AggregateID<OrderItem>.Create(), ProductID = tandemID, Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(249m, 0.19m))
-		};
-		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
-		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(day, new TimeOnly(10, 0)), SchedulingType.CurrentlyActive, location)]));
-		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?selfbooking&id=x") }));
-		var page = new SelfSchedulingController(tandem.OrderItemID, SelfSchedulingType.ChangeAppointment);
-		var render = () => page.Render();
-		PaymentEngine::Payment.Engine.Init(_ => { }, simulate: true);
+		var (orderID, tandem, render) = BookedTandem(store, location, day, tandemID);
 
 		Click(render, SchedulePermitType.Change.T(false));
 		ClickExactly(render, day.Day.ToString());
@@ -88,6 +78,38 @@ public class SelfBookingTests
 		store.Open();
 		var ticket = Assert.Single(LocationProjection.Instance.GetScheduledOrderItems(location, day)).Info;
 		Assert.Equal((new TimeOnly(14, 0), ticket.OrderItemID), (ticket.Appointment.Time, ((ServiceVoucherOrderItemEntry)OrderProjection.Instance[voucher.OrderItemID]!).ResultingTicket));
+	}
+
+	/// <summary>"Cancel" is offered for a booked tandem and, saved, takes its appointment away (the slot is free again); an item without one is not offered it.</summary>
+	[Fact]
+	public void Customer_CancelsHisAppointment_TheSlotIsFreeAgain()
+	{
+		using var store = new TestStore();
+		var (location, day, tandemID) = DropZone(store, SchedulePermitType.Cancel);
+		var (_, tandem, render) = BookedTandem(store, location, day, tandemID);
+
+		ClickExactly(render, SchedulePermitType.Cancel.T(false));
+		Assert.DoesNotContain(All(render()), n => n.Click != null && n.InnerText.Trim() == SchedulePermitType.Cancel.T(false));
+		Type(render, "I have read and accept the terms and conditions", "true");
+		Click(render, "Confirm changes");
+		Assert.Equal(default, LocationProjection.Instance[tandem.OrderItemID]!.Info.Appointment);
+		Assert.Empty(LocationProjection.Instance.GetScheduledOrderItems(location, day));
+	}
+
+	/// <summary>An order of a tandem ticket with its appointment at 10:00 on <paramref name="day"/>, and the customer's self-booking page of it.</summary>
+	static (AggregateID<Order> OrderID, TandemTicketOrderItem Tandem, Func<VNode> Render) BookedTandem(TestStore store, AggregateID<Location> location, DateOnly day, AggregateID<Product> tandemID)
+	{
+		var orderID = AggregateID<Order>.Create();
+		var tandem = TandemTicketOrderItem.Default(new TandemInfo(CameraPackageInfo.Default, new Altitude(4000))) with
+		{
+			OrderItemID = AggregateID<OrderItem>.Create(), ProductID = tandemID, Text = LocalizableString.T("Tandem"), ValueInfo = new ValueInfo(PriceInfo.FromGross(249m, 0.19m))
+		};
+		store.Bus.Send(new SubmitOrder(orderID, new OrderInfo(OrderContactInfo.Default(Languages.en) with { LastName = "Lee", EMail = "lee@example.org" }), [tandem], 10, VoucherCodeProvider.Instance));
+		store.Bus.Send(new ScheduleOrderItems(location, [new ScheduledOrderItem(tandem.OrderItemID, orderID, new LocalDateTime(day, new TimeOnly(10, 0)), SchedulingType.CurrentlyActive, location)]));
+		_ = new Session(SessionStartupInfo.FromRequest(new HttpRequest { Path = "/", Arguments = new Arguments("?selfbooking&id=x") }));
+		var page = new SelfSchedulingController(tandem.OrderItemID, SelfSchedulingType.ChangeAppointment);
+		PaymentEngine::Payment.Engine.Init(_ => { }, simulate: true);
+		return (orderID, tandem, () => page.Render());
 	}
 
 	/// <summary>A drop zone whose tandem has two free slots (10:00, 14:00) on a day ten days ahead; self-scheduling allows <paramref name="permit"/>.</summary>

@@ -167,7 +167,7 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
         {
             SchedulePermitType.RescheduleAndLocationChange or SchedulePermitType.Change => Date.Value != default,
             SchedulePermitType.Schedule => true,
-            SchedulePermitType.Cancellation or SchedulePermitType.Cancel => Date.Value == default,
+            SchedulePermitType.Cancellation or SchedulePermitType.Cancel => Date.Value != default,
             _ => false
         };
     }
