@@ -228,8 +228,12 @@ public class ShopBookingTests
 		await shop.Click("10:00");
 		await shop.Click("Foto + Video"); // the second tandem; the first keeps the hand camera's video
 		Assert.True(shop.Shows("19.00%") && !shop.Shows("18.99%")); // the cart's tax rows: both options at their rate of 19 %
+		Discount("TEN", new BC.Billing.Modification.RelativeAlteration(0.1m, default));
+		await shop.Type("Rabatt oder Geldgutschein", "TEN");
+		await shop.Click("Übernehmen");
+		Assert.True(shop.Shows("11.35 EUR") && shop.Shows("19.98 EUR") && !shop.Shows("34.80 EUR")); // the tax of what each tandem costs (295.20, 349.20), not of its undiscounted options
 		await shop.CheckOut("anna@example.org");
-		Assert.Equal(716m, PaymentProjection.Instance[shop.PaymentID]!.PaymentInfo.Amount);
+		Assert.Equal(644.40m, PaymentProjection.Instance[shop.PaymentID]!.PaymentInfo.Amount);
 	}
 
 	[Fact]
@@ -241,13 +245,17 @@ public class ShopBookingTests
 		Assert.True(shop.Shows("348.00 EUR")); // the tandem of 249 with the package of 99
 	}
 
+	/// <summary>A discount code <paramref name="code"/> of <paramref name="alteration"/> on everything, as Setup › Discount opens it.</summary>
+	static void Discount(string code, BC.Billing.Modification.Alteration alteration) =>
+		ACL.UI.Manager.Application.Bus.Send(new BC.Billing.Modification.Command.OpenModification(AggregateID<BC.Billing.Modification.Modification>.Create(),
+			BC.Billing.Modification.DiscountModificationInfo.Default with { Title = LocalizableString.T(code), Alteration = alteration, CouponInfo = new(code, default) }));
+
 	[Fact]
 	public async Task TakeOffBooking_DiscountFromLinkAndCode_ReadAsDiscounts()
 	{
 		using var shop = new Shop("TakeOff");
-		foreach (var (code, alteration) in new (string, BC.Billing.Modification.Alteration)[] { ("TEN", new BC.Billing.Modification.RelativeAlteration(0.1m, default)), ("EUR20", new BC.Billing.Modification.AbsoluteAlteration(20, default)) })
-			ACL.UI.Manager.Application.Bus.Send(new BC.Billing.Modification.Command.OpenModification(AggregateID<BC.Billing.Modification.Modification>.Create(),
-				BC.Billing.Modification.DiscountModificationInfo.Default with { Title = LocalizableString.T(code), Alteration = alteration, CouponInfo = new(code, default) }));
+		Discount("TEN", new BC.Billing.Modification.RelativeAlteration(0.1m, default));
+		Discount("EUR20", new BC.Billing.Modification.AbsoluteAlteration(20, default));
 		await shop.Open("?booking&discount=TEN");
 		await shop.ClickDay();
 		await shop.Click("10:00");

@@ -208,7 +208,7 @@ public class FrontendForms
     {
         if (item is not IValueOrderItem valueOrderItem) return Enumerable.Empty<(decimal, decimal, string)>();
 
-        if (valueOrderItem.ValueInfo.SubAmounts?.Length < 1)
+        if (valueOrderItem.ValueInfo.SubAmounts?.Length < 1 || valueOrderItem.ValueInfo is ModifyableValueInfo { SubAmounts: not null }) // a discounted value's parts keep their prices: its tax is that of what is charged
         {
             var amount = valueOrderItem.ValueInfo.Amount;
             if (amount.VatAmount == 0) return Enumerable.Empty<(decimal, decimal, string)>();
