@@ -120,6 +120,7 @@ namespace BC.Billing.Order
 		bool Exists;
 		bool IsCanceled;
 		bool IsReservation;
+		bool IsReservationConfirmed;
 		readonly Dictionary<AggregateID<OrderItem>, OrderItem> Items = new();
 		readonly HashSet<AggregateID<OrderItem>> Cancelled = new();
 		readonly HashSet<AggregateID<OrderItem>> Transferred = new();
@@ -268,8 +269,12 @@ namespace BC.Billing.Order
 		void On(OrderCommentRemoved e) => Comments.Remove(e.CommentID);
 		void On(OrderCanceled e) => IsCanceled = true;
 		void On(CanceledOrderRestored e) => IsCanceled = false;
-		void On(OrderInfoChanged e) => IsReservation = e.Order.OrderType == OrderType.Reservation;
-		void On(ReservationConfirmed e) => IsReservation = false;
+		void On(OrderInfoChanged e) => IsReservation = !IsReservationConfirmed && e.Order.OrderType == OrderType.Reservation;
+		void On(ReservationConfirmed e)
+		{
+			IsReservation = false;
+			IsReservationConfirmed = true;
+		}
 	}
 }
 
