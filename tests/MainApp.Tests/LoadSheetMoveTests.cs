@@ -100,4 +100,24 @@ public class LoadSheetMoveTests
 		store.Bus.Send(new RemoveJumps(load, [jump.JumpID]));
 		Assert.False(HalfSheetProjection.Instance[halfSheet]!.IsManifested);
 	}
+
+	/// <summary>A jump moved onto a slot that an earlier tandem covers goes behind the tandem; jumps from another load go only where they fit.</summary>
+	[Fact]
+	public void MovedJumps_ShareNoSlot_AndStayWithinTheLoad()
+	{
+		using var store = new TestStore();
+		var (first, second) = (Open(store, "L1", 6), Open(store, "L2", 6));
+		var tandem = TandemJumpInfo.Default with { JumpID = AggregateID<IJump>.Create() };
+		var anna = Sport(AggregateID<Person>.Create());
+		store.Bus.Send(new ScheduleJump(first, 0, tandem, Settings));
+		store.Bus.Send(new ScheduleJump(first, 2, anna, Settings));
+
+		store.Bus.Send(new MoveJumpsInSameLoad(first, 1, anna.JumpID));
+		Assert.Equal([(tandem.JumpID, 0), (anna.JumpID, 2)], LoadSheetProjection.Instance[first]!.ScheduledJumps.OrderBy(j => j.Slot).Select(j => (j.Jump.JumpID, j.Slot)));
+
+		var other = TandemJumpInfo.Default with { JumpID = AggregateID<IJump>.Create() };
+		store.Bus.Send(new ScheduleJump(second, 0, other, Settings));
+		var beyond = Assert.Throws<CommandRejectedException>(() => store.Bus.Send(new MoveJumps(first, 5, second, [new JumpGroup(default, [other])], Settings)));
+		Assert.Equal(BC.Tr.JumpSlotInvalid, beyond.Message);
+	}
 }

@@ -59,7 +59,7 @@ namespace BC.Manifest.LoadSheet
 			Check(from != null && from.ManualState is not (LoadSheetState.Landed or LoadSheetState.Closed), Tr.LoadSheetLanded);
 			var jumps = (groups ?? []).SelectMany(g => g.Jumps ?? []).ToArray();
 			Check(jumps.Length > 0 && jumps.All(j => j != null && from[j.JumpID] != null), Tr.JumpNotOnLoad);
-			Check(slot >= 0, Tr.JumpSlotInvalid);
+			Check(slot >= 0 && slot + jumps.Sum(j => j.GetNeededSlots()) <= Info.Capacity, Tr.JumpSlotInvalid);
 			CheckRoomFor(jumps, settings);
 			return jumps;
 		}
@@ -125,7 +125,7 @@ namespace BC.Manifest.LoadSheet
 			var before = others.Where(j => j.Slot < e.Slot);
 			var after = others.Where(j => j.Slot >= e.Slot);
 			var result = new List<ScheduledJump>(before);
-			var next = e.Slot;
+			var next = before.Select(j => j.Slot + j.Jump.GetNeededSlots()).Append(e.Slot).Max();
 			foreach (var j in after.Prepend(moved with { Slot = e.Slot }))
 			{
 				var slot = Math.Max(j.Slot, next);
