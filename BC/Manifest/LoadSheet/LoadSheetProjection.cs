@@ -201,7 +201,7 @@ namespace BC.Manifest.LoadSheet
 			return GetLoadSheetsForDay(load.Info.Date).Any(l => l.LoadSheetID != loadSheetID
 				&& l.ManualState is not (LoadSheetState.Landed or LoadSheetState.Closed)
 				&& l.GetJumpers().Contains(personID)
-				&& Math.Abs((l.ProjectedStartTime - load.ProjectedStartTime).TotalMinutes) < Math.Max(load.Info.CycleTime.TotalMinutes, l.Info.CycleTime.TotalMinutes));
+				&& Math.Abs((l.ProjectedStartTime.ToTimeSpan() - load.ProjectedStartTime.ToTimeSpan()).TotalMinutes) < Math.Max(load.Info.CycleTime.TotalMinutes, l.Info.CycleTime.TotalMinutes));
 		}
 
 		/// <summary>The loads a person was on, with their slots.</summary>
