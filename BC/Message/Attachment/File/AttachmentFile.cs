@@ -58,7 +58,7 @@ namespace BC.Message.Attachment.File
 		}
 
 		/// <summary>The file type as the templates compare it: the extension without dot, in lower case ("pdf").</summary>
-		static string FileTypeOf(string? fileType) => (fileType ?? "").TrimStart('.').ToLowerInvariant();
+		static string FileTypeOf(string? fileType) => (Path.GetFileName(fileType) ?? "").TrimStart('.').ToLowerInvariant();
 
 		/// <summary>Writes the upload and gives its path relative to <see cref="AttachmentsFolder"/>.</summary>
 		static string Save(AggregateID<AttachmentFile> id, int upload, string? fileType, byte[] bytes)
