@@ -71,7 +71,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                                 .SelectMany(l => l.Jumps.OfType<AffJumpInfo>().Where(j => j.StudentInfo.Students.Any(s => s.PersonID == a.Entry.PersonID)))
                                 .Select(j => AffLevels.WithIndex().FirstOrDefault(t => t.Item1.FullName == j.FullName).Item2 + 1).DefaultIfEmpty().Max();
                         var nextLevelIdx = Math.Max(a.AffStudentCheckInInfo?.NextAffJumpIndex ?? 0, level);
-                        var nextLevel = Projection<ConfigProjection>.Instance.CustomJumpTypesConfig.AffDefinitions[nextLevelIdx];
+                        var nextLevel = Projection<ConfigProjection>.Instance.CustomJumpTypesConfig.AffDefinitions[Math.Min(nextLevelIdx, AffLevels.Count() - 1)];
 
                         var requiresPermit = !nextLevel.PossibleWithoutPermit && permit is null;
                         var canClick = (result?.IsManifestable ?? true) && !requiresPermit;

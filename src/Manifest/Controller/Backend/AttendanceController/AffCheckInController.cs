@@ -135,7 +135,7 @@ internal class AffCheckInController
                     DOM.Fragment(RenderPermitWarning(attendanceDay.Entry.PersonID)),
                     DOM.Row(Styles.GapX2,
                         DOM.Text(attendanceDay.CheckedInAt.ToShortTimeString()),
-                        DOM.Text(jumpIndex != null ? AffLevels[jumpIndex.Value].FullName : "---", BackendStyles.Caption),
+                        DOM.Text(jumpIndex < AffLevels.Length ? AffLevels[jumpIndex.Value].FullName : "---", BackendStyles.Caption),
                         DOM.Text(Projection<PersonProjection>.Instance[attendanceDay.AffStudentCheckInInfo?.RequestedInstructor ?? new()]?.NickLastName ?? "---", BackendStyles.Caption)
                     )
                 );
