@@ -173,7 +173,7 @@ internal static class LoadTimeline
         TimeSpan visibleEndTS = visibleEnd.ToTimeSpan();
         double actualStart = (visibleEndTS.TotalHours - startHour) * factor;
 
-        TimeSpan delayTime = loadSheet.NoPlannedStart ? TimeSpan.Zero : loadSheet.ProjectedStartTime - loadSheet.NonDelayedStartTime;
+        TimeSpan delayTime = loadSheet.NoPlannedStart ? TimeSpan.Zero : loadSheet.ProjectedStartTime.ToTimeSpan() - loadSheet.NonDelayedStartTime.ToTimeSpan();
 
         helper.LastLoadEnd = visibleEnd.Add(delayTime).Add(loadSheet.Info.CycleTime);
 
