@@ -400,7 +400,7 @@ public class PackageController
 
 		private CommandAction? Apply(Action close)
 		{
-			if (!HasChanged)
+			if (!HasChanged || HasErrors)
 				return null;
 			var info = new PackageInfo(Name.Value, Description.Value, HandCam.GetNewValue(), OutsideCam.GetNewValue(), UiDisplayLetter.Value);
 			if (Entry.PackageID == default(AggregateID<Package>))
