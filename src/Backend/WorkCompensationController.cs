@@ -210,6 +210,10 @@ internal partial class WorkCompensationController
             Div(BasicStyles.Section,
                H3(Tr.AffInstructor),
                Aff.Render()
+         ),
+            Div(BasicStyles.Section,
+               H3("Tandem instructor training".T("Tandem-Instructor-Ausbildung")),
+               Tit.Render()
          )),
          Col(
             Div(BasicStyles.Section,
