@@ -140,7 +140,7 @@ public abstract class BaseSpecialEventController
                             H2(T.EventManagers, NUI.Styles.ML2),
                             SearchInput(T.Search, Query.Query, s => Query = s, BasicStyles.W10C),
                             IconButton(IconButtonType.AddBlankPage, () => EventManagers.Add(new EventManagerForm(new EventManager(default, default, default, default, default), true)))),
-                        Col(!Query.IsEmpty ? Fragment(Projection<SpecialEventProjection>.Instance.GetEventManagers().Where(em => Query.Matches(em) && !EventManagers.Any(m => m.GetNewEntry().EmailAddress.Equals(em.EmailAddress, StringComparison.OrdinalIgnoreCase))).Select(RenderEventManagerOverview)) : null),
+                        Col(!Query.IsEmpty ? Fragment(Projection<SpecialEventProjection>.Instance.GetEventManagers().Where(em => Query.Matches(em) && !EventManagers.Any(m => m.GetNewEntry().EmailAddress?.Equals(em.EmailAddress, StringComparison.OrdinalIgnoreCase) == true)).Select(RenderEventManagerOverview)) : null),
                         Row(NUI.Styles.FlexWrap & NUI.Styles.ML2,
                             Fragment(EventManagers.Select(ev => ev.Render(EventManagers.Remove))))),
 
