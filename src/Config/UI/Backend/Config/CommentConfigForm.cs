@@ -32,7 +32,7 @@ namespace MainApp.Webshop.Controller.Backend.Config
             }
 
         private ErroneousState GetErroneousState(LocalizableString value) => this.GetErroneousState(value is not null
-            ? value.FirstOrDefault(f => !string.IsNullOrEmpty(f.Value)).ToString()
+            ? value.Select(f => f.Value).FirstOrDefault(v => !string.IsNullOrEmpty(v))
             : null);
 
         private ErroneousState GetErroneousState(string value)
