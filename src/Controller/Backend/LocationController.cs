@@ -44,6 +44,7 @@ namespace MainApp.Webshop.Controller.Backend
                 ResetCurrentForm = resetCurrentForm;
                 Type = new(() => Entry.ScheduleType);
                 AvailableTypes = GetAvailableTypes().ToArray();
+                if (Entry.LocationID == default && AvailableTypes.Length == 1) Type.Value = AvailableTypes[0];
                 Abbreviation = new(() => Entry.Info.Abbreviation, s => s, GetAbbreviationErroneousState);
                 Color = new(() => Entry.Info.Color);
                 DefaultProducts = new EditFieldList<EditField<AggregateID<Product>>>(() => Entry.Info.DefaultProducts?.Select(id => new EditField<AggregateID<Product>>(() => id, null)));
