@@ -81,7 +81,7 @@ namespace MainApp.Webshop.Controller.Backend
 
         private IEnumerable<AggregateID<Location>> GetCurrentSelections()
         {
-            foreach (var locationID in SelectedLocationIDs)
+            foreach (var locationID in SelectedLocationIDs.ToList())
             {
                 if (!EnabledLocations.Select(entry => entry.LocationID).Contains(locationID))
                     // location not enabled anymore => remove location, cleanup
