@@ -486,7 +486,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                         priceDifference,
                         contact,
                         Paymentmethod.Value,
-                        Projection<InvoiceProjection>.Instance[State.OrderID]?.LatestEntry.Info.Number);
+                        Projection<InvoiceProjection>.Instance[orderID]?.LatestEntry.Info.Number);
                     additionalOnSuccess();
                 });
         }
