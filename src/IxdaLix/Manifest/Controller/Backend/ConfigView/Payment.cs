@@ -49,6 +49,7 @@ namespace MainApp.Manifest.Controller.Backend.ConfigView
 					DOM.Button(T.Add2(T.Fee), onClick: () => PaymentFees.Add(new PaymentFeeConfigForm(SelectedNewPaymentType)))
 				),
 				DOM.Fragment(ManualTypes.Select(t => t.IsEnabled.Render(PaymentHandlingTypeTranslations.T(t.Type)))),
+				DOM.Fragment(EngineTypes.Select(t => t.IsEnabled.Render(PaymentHandlingTypeTranslations.T(t.Type)))),
 				TipTax.Render($"{T.TipTax} %", format: "N2"),
 				PaymentFeeTax.Render($"{T.PaymentFeeTax} %", format: "N2")
 			);
