@@ -150,10 +150,12 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
         {
             if (Date.Value == default) return null;
             LocalDateTime nowLocal = ACL.Sys.Time.NowLocal;
+            HolidayCalendarEntry holidayCalendar = Projection<HolidayCalendarProjection>.Instance[ScheduleEntry?.Info.HolidayCalendarID ?? new AggregateID<HolidayCalendar>()];
             var slots = ScheduleEntry?[Date.Value]                                  //Gehe in den ScheduleEntry der aktuellen Location und nimm das was unter aktuellem Datum liegt
                 ?.PlannedTimeSlots.Where(t => t.IsEnabled                               //Wähle alle PlannedTimeSlots aus und filtere anschließend
                                               && t.HasSpace(state.Selection.Count())                                            //- ist TimeSlot akzeptabel (genug Platz)
-                                              && nowLocal < t.StartDateTime)                                                      //- Startzeit nach jetztiger Zeit
+                                              && nowLocal < t.StartDateTime                                                       //- Startzeit nach jetztiger Zeit
+                                              && state.Selection.Select(v => v.Entry.OrderItem).OfType<IRestrictable>().All(restrictable => restrictable.IsValid(t.StartDateTime, holidayCalendar))) //- Einschränkungen der Elemente erfüllt
                                           .OrderBy(t => t.StartTime);                                                             //- anschließend nach StartZeit ordnen
             return DOM.Div(DOM.H3(Translation.SelectTime, CartStyles.Headline & MarkerStyle),
                            DOM.WrappingRow(CartStyles.QuantityTimeRowSingleSlot, 
