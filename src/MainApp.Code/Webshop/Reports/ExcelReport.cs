@@ -15,7 +15,7 @@ internal abstract class ExcelReport : Report {
         if (book == null) return null;
         for (int si = 0; si < book.NumberOfSheets; si++) {
             ISheet sheet = book.GetSheetAt(si);
-            short cells = sheet.GetRow(0).LastCellNum;
+            short cells = sheet.GetRow(0)?.LastCellNum ?? 0;
             for (int i = 0; i < cells; i++) sheet.SetColumnWidth(i, 6000);
         }
 
