@@ -259,6 +259,7 @@ public class TandemCheckoutButtonController
     {
         return filter switch
         {
+            null => true,
             AndFilter andFilter => andFilter.Filters.All(f => Matches(orderItem, f)),
             OrFilter orFilter => orFilter.Filters.Any(f => Matches(orderItem, f)),
             NegateFilter negateFilter => !Matches(orderItem, negateFilter.Filter),
