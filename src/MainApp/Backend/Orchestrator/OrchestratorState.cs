@@ -192,7 +192,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 
         internal void SetDate(DateOnly date)
         {
-            var indexInDay = StartDate.Value.DayOfWeek.GetDayIndexInWeek(Projection<ConfigProjection>.Instance.UiConfig.FirstDayInWeek).Item1;
+            var indexInDay = date.DayOfWeek.GetDayIndexInWeek(Projection<ConfigProjection>.Instance.UiConfig.FirstDayInWeek).Item1;
             StartDate.Value = date.AddDays(-indexInDay);
             EndDate.Value = StartDate.Value.AddDays(6);
         }
