@@ -346,7 +346,7 @@ internal class ManifestControllerState
                 .Select(id => Projection<SchoolTandemProjection>.Instance[id])
                 .WhereNotNull();
 
-            var neededSlots = selections.Sum(t => !t.WaiverEntry.OutsideVideo && !t.WaiverEntry.OutsidePhoto ? 1 : 2);
+            var neededSlots = selections.Sum(t => !t.WaiverEntry.OutsideVideo && !t.WaiverEntry.OutsidePhoto ? 2 : 3);
             if (neededSlots > target.RemainingSlots) return false;
 
             return true;
