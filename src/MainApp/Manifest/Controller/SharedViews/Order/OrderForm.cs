@@ -36,7 +36,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
                 anyItemSelected ? null
                     : Row(Styles.ItemsBaseline,
                     H3($"{BC.Tr.Refund}:", Styles.ML12),
-                    Fragment(Payouts.Select(p => CheckBox(p.Caption, () => SelectedPayout == p,
+                    Fragment(Payouts.Where(p => p.CanBeSelected).Select(p => CheckBox(p.Caption, () => SelectedPayout == p,
                                                             _ => SelectedPayout = p))))
             ),
             anyItemSelected ? null : SelectedPayout?.Render());
