@@ -51,11 +51,11 @@ internal class OrderView
 			{
 				if (e.Order.ExtraInfo is RegisteredPersonExtraOrderInfo extraInfo && extraInfo.Customer == PersonID)
 				{
-					total += e.TotalAmount;
+					total = total is null ? e.TotalAmount : total + e.TotalAmount;
 					return RenderOwnOrder(e, () => CurrentOrderForm = new OrderForm(e));
 				}
 				return RenderSomeoneElsesOrder(e, () => CurrentOrderForm = new OrderForm(e));
-			}))
+			}).ToArray())
 		), DOM.Row(Styles.MT4,
 			DOM.H3(Tr.Total),
 			DOM.H3(total?.GrossAmount.ToCurrencyString(), Styles.ML8)
