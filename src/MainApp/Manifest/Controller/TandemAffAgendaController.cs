@@ -21,10 +21,7 @@ namespace MainApp.Manifest.Controller
         {
             var day = Time.Today;
 
-            var affs = Projection<PersonAttendanceProjection>.Instance.GetCheckedIns(day)
-                .Where(p => Projection<BC.Permit.PermitProjection>.Instance[p]?.HasPermit(BC.Permit.PermitType.Instructor, false) == true)
-                .Select(p => Projection<PersonAttendanceProjection>.Instance[p]?[day])
-                .WhereNotNull()
+            var affs = Projection<PersonAttendanceProjection>.Instance.GetCheckedInAFFs(day)
                 .Select(a => new Wrapper(day, a.CheckedInAt, null, a));
 
             var lastGroup = default(AggregateID<HalfsheetInfo>);
