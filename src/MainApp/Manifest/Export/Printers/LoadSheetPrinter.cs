@@ -113,9 +113,9 @@ public class LoadSheetPrinter : HtmlPrinter<LoadSheetEntry>
                     Br(),
                     DOM.Text($"{Tr.Fuel}:"),
                     Br(),
-                    DOM.Text($"{AircraftWeightDefinition.MaximumTotalWeight.I()}:"),
+                    DOM.Text($"{AircraftWeightDefinition.MaximumTotalWeight.I()}: {RenderWeight(aircraftInfo?.MaximumTotalWeight, weightUnit)}"),
                     Br(),
-                    DOM.Text($"{AircraftWeightDefinition.MaximumLandingWeight.I()}: {RenderWeight(aircraftInfo?.MaximumTotalWeight, weightUnit)}"))
+                    DOM.Text($"{AircraftWeightDefinition.MaximumLandingWeight.I()}:"))
                 : null
         );
     }
