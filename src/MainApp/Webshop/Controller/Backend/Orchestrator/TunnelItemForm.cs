@@ -160,7 +160,7 @@ public class TunnelItemForm : SchedulableOrderItemForm
         if (IsProflyer.Value)
             item = new ProTunnelOrderItem(OrderItemID, title, ValueInfoForm.ProductID.Value, ValueInfoForm.GetNewValueInfo(), new IntegerQuantityInfo(1, ValueInfoForm.GetNewValueInfo().Amount), contacts, duration, default(TunnelMinuteType), default(SpecialTunnelType), accountID, null);
         else
-            item = new TunnelOrderItem(OrderItemID, title, default(AggregateID<Product>), ValueInfoForm.GetNewValueInfo(), new IntegerQuantityInfo(1, ValueInfoForm.GetNewValueInfo().Amount), contacts, duration, default(TunnelMinuteType), default(SpecialTunnelType), null);
+            item = new TunnelOrderItem(OrderItemID, title, ValueInfoForm.ProductID.Value, ValueInfoForm.GetNewValueInfo(), new IntegerQuantityInfo(1, ValueInfoForm.GetNewValueInfo().Amount), contacts, duration, default(TunnelMinuteType), default(SpecialTunnelType), null);
 
 		return item with { Remarks = Text.Value };
     }
