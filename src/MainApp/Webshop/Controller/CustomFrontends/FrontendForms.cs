@@ -87,7 +87,7 @@ public class FrontendForms
                 yield return RenderAmount(subAmount.Title, GetAmount(subAmount.PriceInfo));
 
         // 1. Block: Duration
-        if (!showSplitPrices || subAmounts.Length == 0)
+        if (!showSplitPrices || subAmounts.Length <= 1)
         {
             if (item is BaseTandemOrderItem && subAmounts.Length > 1)
                 itemText = $"{subAmounts[0].Title} {subAmounts[1].Title}";
@@ -208,7 +208,7 @@ public class FrontendForms
     {
         if (item is not IValueOrderItem valueOrderItem) return Enumerable.Empty<(decimal, decimal, string)>();
 
-        if (valueOrderItem.ValueInfo.SubAmounts?.Length < 1 || valueOrderItem.ValueInfo is ModifyableValueInfo { SubAmounts: not null }) // a discounted value's parts keep their prices: its tax is that of what is charged
+        if ((valueOrderItem.ValueInfo.SubAmounts?.Length ?? 0) < 1 || valueOrderItem.ValueInfo is ModifyableValueInfo { SubAmounts: not null }) // a discounted value's parts keep their prices: its tax is that of what is charged
         {
             var amount = valueOrderItem.ValueInfo.Amount;
             if (amount.VatAmount == 0) return Enumerable.Empty<(decimal, decimal, string)>();
