@@ -29,7 +29,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
             }
 
             var tzi = ACL.UI.Manager.Application.ArgumentOrSetting(nameof(Arguments.timeZone));
-            var offset = Appointment.ToOffset().Offset.Hours;
+            var offset = Appointment.ToOffset().Offset;
             var now = DateTime.Now;
             StringBuilder sb = new();
             sb.AppendLine("BEGIN:VCALENDAR");
@@ -40,8 +40,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
             sb.AppendLine("BEGIN:VTIMEZONE");
             sb.AppendLine($"TZID:{tzi}");
             sb.AppendLine("BEGIN:STANDARD");
-            sb.AppendLine($"TZOFFSETTO:{(offset < 0 ? "-" : "+")}{Math.Abs(offset):00}00");
-            sb.AppendLine($"TZOFFSETFROM:{(offset < 0 ? "-" : "+")}{Math.Abs(offset):00}00");
+            sb.AppendLine($"TZOFFSETTO:{(offset < TimeSpan.Zero ? "-" : "+")}{offset.Duration():hhmm}");
+            sb.AppendLine($"TZOFFSETFROM:{(offset < TimeSpan.Zero ? "-" : "+")}{offset.Duration():hhmm}");
             sb.AppendLine("END:STANDARD");
             sb.AppendLine("END:VTIMEZONE");
             sb.AppendLine("BEGIN:VEVENT");
