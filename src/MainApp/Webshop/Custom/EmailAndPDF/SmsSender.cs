@@ -12,7 +12,17 @@ public class SmsSender : Listener
 {
     static void On(SmsSent @event)
     {
-        ThreadPool.QueueUserWorkItem(new WaitCallback((obj) => Send(@event.ID, @event.Info)));
+        ThreadPool.QueueUserWorkItem(new WaitCallback((obj) =>
+        {
+            try
+            {
+                Send(@event.ID, @event.Info);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, $"error sending SMS {@event.ID}");
+            }
+        }));
     }
     static void Send(AggregateID<Sms> smsID, SmsBase info)
     {
