@@ -57,6 +57,10 @@ namespace MainApp.Webshop
             /// True is the first run was once finished
             /// </summary>
             public bool IsFirstRunDone { get; set; }
+            /// <summary>
+            /// 1 while an import is in progress, otherwise 0
+            /// </summary>
+            public int Running;
         }
 
         private void ImportFromWooCommerce(object? state)
@@ -65,6 +69,9 @@ namespace MainApp.Webshop
                 return;
             
             if (!timerState.IsFirstRun && !timerState.IsFirstRunDone)
+                return;
+
+            if (Interlocked.Exchange(ref timerState.Running, 1) == 1)
                 return;
 
             var startDate = (timerState.IsFirstRun ? Time.Today.AddMonths(-1) : Time.Today.AddDays(-1));
@@ -80,6 +87,7 @@ namespace MainApp.Webshop
             }
 
             timerState.IsFirstRunDone = true;
+            Interlocked.Exchange(ref timerState.Running, 0);
         }
 
         public void ImportFromWooCommerce(DateOnly startDate)
