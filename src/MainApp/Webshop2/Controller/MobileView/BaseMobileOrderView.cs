@@ -31,7 +31,9 @@ internal class BaseMobileOrderView
     private VNode RenderOverview()
     {
         return DOM.Div(MobileViewStyles.OuterContainer, DOM.Fragment(
-            from entry in Projection<OrderProjection>.Instance.OrderByDescending(entry => entry.Submitted)
+            from entry in Projection<OrderProjection>.Instance
+                .Where(entry => SearchQuery.Matches(entry))
+                .OrderByDescending(entry => entry.Submitted)
                 .Take(displayedQuantity)
             select RenderEntry(entry)));
     }
