@@ -82,7 +82,7 @@ abstract class JumpEditWindow : EditWindowWithPersons
     {
         return Row(AlignItemsBaseline, Button(T.Apply, ButtonType.Apply, () => Apply(), !Form.HasErrors),
             Button(T.Cancel, ButtonType.Reset, Cancel),
-            GetAnotherEditWindow() == null ? null : Button(AnotherJump, ButtonType.Apply, () => Apply(true)),
+            GetAnotherEditWindow() == null ? null : Button(AnotherJump, ButtonType.Apply, () => Apply(true), !Form.HasErrors),
             Div(Fragment(Form.Errors.Select(e => Text(e, DangerText))), Text(CommandError, DangerText)));
     }
 
