@@ -233,12 +233,12 @@ internal class AttendanceController
                 AttendanceController.RenderPerson(dp.Person, Controller.PersonController), 
                 isStaff ? RenderAsNeededCheckbox(dp) : null, 
                 isJumper
-                    ? DOM.Button(Tr.CheckIn, ButtonType.Positive, () => new CommandAction(new ChangeAttendanceStatus(dp.Attendance.PersonAttendanceID, AttendanceChange.CheckedIn)),
+                    ? DOM.Button(Tr.CheckIn, ButtonType.Positive, () => new CommandAction(new ChangeAttendanceStatus(dp.Attendance?.PersonAttendanceID ?? default, AttendanceChange.CheckedIn)),
                                  true, Size.Small)
                     : null,
                 isStaff
                     ? DOM.Button(Tr.ClockIn, ButtonType.Primary, () =>
-                                     new CommandAction((new ChangeAttendanceStatus(dp.Attendance.PersonAttendanceID, AttendanceChange.ClockedIn))),
+                                     new CommandAction((new ChangeAttendanceStatus(dp.Attendance?.PersonAttendanceID ?? default, AttendanceChange.ClockedIn))),
                                  true, Size.Small)
                     : null
             );
