@@ -7,7 +7,8 @@ using static MainApp.Tests.Ui;
 
 namespace MainApp.Tests;
 
-/// <summary>Business (BusinessInvoiceController): an order of free invoice lines, entered on the screen, gets its invoice with the lines as entered.</summary>
+/// <summary>Business (BusinessInvoiceController): an order of free invoice lines, entered on the screen, gets its invoice with the lines as entered;
+/// a line taken off a saved order is cancelled with the next invoice.</summary>
 public class BusinessInvoiceTests
 {
 	[Fact]
@@ -46,5 +47,33 @@ public class BusinessInvoiceTests
 		Assert.Equal(238m, Assert.Single(OrderProjection.Instance).TotalAmount.GrossAmount);
 		Assert.Equal(invoice.InvoiceID, InvoiceProjection.Instance[order.OrderID]!.LatestEntry.InvoiceID);
 		Assert.True(Shows(Render(), "Acme"));
+	}
+
+	[Fact]
+	public void SavedOrder_LineRemoved_IsCancelledAndLeftOffTheNewInvoice()
+	{
+		using var store = new TestStore();
+		_ = new Session(new ACL.UI.Manager.SessionStartupInfo());
+		InvoiceProcessManager.StaticNumberProvider = MonthInvoiceNumberRangeProvider.Instance;
+		var controller = new BusinessInvoiceController();
+		VNode Render() => ACL.MUI.DOM.Div(controller.RenderHeader(), controller.Render());
+		Click(Render, "New order");
+		Type(Render, "Last name", "Acme");
+		Type(Render, "E-mail", "office@acme.example");
+		foreach (var (line, name, price) in new[] { (0, "Consulting", "100"), (1, "Training", "50") })
+		{
+			Click(Render, "Add");
+			Type(Render, "Name", name, line);
+			Type(Render, "Single price - Net", price, line);
+		}
+		Click(Render, "Create invoice");
+		Assert.Equal(150m, Assert.Single(OrderProjection.Instance).TotalAmount.GrossAmount);
+
+		Click(Render, "Acme");
+		Click(Render, "✕"); // the last line's
+		Click(Render, "Create invoice");
+		var order = Assert.Single(OrderProjection.Instance);
+		Assert.Equal(100m, order.TotalAmount.GrossAmount);
+		Assert.Equal("Consulting", Assert.Single(InvoiceProjection.Instance[order.OrderID]!.LatestEntry.Info.Items).Text.ToString());
 	}
 }

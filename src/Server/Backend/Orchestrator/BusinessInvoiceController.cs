@@ -96,8 +96,8 @@ public class BusinessInvoiceController : Form
                 RenderIconRow(),
                 ContactSearchFlyout.RenderSelectOldCustomer(Contact, SetContact, true),
                 Contact.Render(false, false),
-                DOM.Fragment(OrderItems.Select(o => o.Render(OrderItems.Remove))),
-                !OrderItems.Any() ? null : DOM.H2(OrderItems.Sum(b => b.TotalAmountNet).ToCurrencyString(), Styles.MLAuto),
+                DOM.Fragment(OrderItems.Where(o => !o.IsDeleted.Value).Select(o => o.Render(RemoveItem))),
+                !OrderItems.Any() ? null : DOM.H2(OrderItems.Where(b => !b.IsDeleted.Value).Sum(b => b.TotalAmountNet).ToCurrencyString(), Styles.MLAuto),
                 DOM.Row(
                     IsCanceled ? null : DOM.Fragment(
                             DOM.Button(BC.Webshop.Translation.Add, () => OrderItems.Add(new BusinessInvoiceOrderItemForm(
@@ -112,7 +112,7 @@ public class BusinessInvoiceController : Form
                             OrderItems.Any(a => a.IsSelected.Value) ? DOM.Button(BC.Webshop.Translation.Delete, () =>
                                 {
                                     foreach (var s in OrderItems.ToArray())
-                                        if (s.IsSelected.Value) OrderItems.Remove(s);
+                                        if (s.IsSelected.Value) RemoveItem(s);
                                 }) : null),
                     IsNewOrder ? null :
                     !IsCanceled ? DeletionConfirmationComponent.Use(
@@ -169,6 +169,16 @@ public class BusinessInvoiceController : Form
             }
         }
         VNode? RenderSidebarButton(Orchestrator.ISidebarContent content) => DOM.IconButton(content.IconString, () => Sidebar = content, styleAbsolute: true);
+
+        private void RemoveItem(BusinessInvoiceController.BusinessInvoiceOrderItemForm item)
+        {
+            if (!IsNewOrder && Order.OrderItems.Any(e => e.OrderItem.OrderItemID == item.OrderItemID))
+            {
+                item.IsSelected.Value = false;
+                item.IsDeleted.Value = true;
+            }
+            else OrderItems.Remove(item);
+        }
     }
 
     private class BusinessInvoiceOrderItemForm : Form<BusinessInvoiceOrderItem>
