@@ -36,7 +36,7 @@ public class PackageSelection : Form
 	{
 		var group = Projection<PackageGroupProjection>.Instance[packageGroupID];
 
-		OriginalPackageID = group?.PackageGroupInfo.PackagePrices.First().PackageID ?? default;
+		OriginalPackageID = group?.PackageGroupInfo.PackagePrices.FirstOrDefault()?.PackageID ?? default;
 		OriginalPackageGroupID = group?.PackageGroupID ?? default;
 
 		PackageID = new(() => OriginalPackageID);
@@ -62,7 +62,7 @@ public class PackageSelection : Form
 	{
 		var groupInfo = Projection<PackageGroupProjection>.Instance.WebshopDefault();
 
-		PackageID.Value = OriginalPackageID = camInfo?.PackageID ?? groupInfo?.PackageGroupInfo.PackagePrices.First().PackageID ?? default;
+		PackageID.Value = OriginalPackageID = camInfo?.PackageID ?? groupInfo?.PackageGroupInfo.PackagePrices.FirstOrDefault()?.PackageID ?? default;
 		PackageGroupID.Value = OriginalPackageGroupID = camInfo?.PackageGroupID ?? groupInfo?.PackageGroupID ?? default;
 
 		InitPackagePrices(Projection<PackageGroupProjection>.Instance[OriginalPackageGroupID]);
@@ -87,7 +87,7 @@ public class PackageSelection : Form
 
 			InitPackagePrices(Projection<PackageGroupProjection>.Instance[packageGroupID]);
 			if (!PackagePrices.Any(pp => pp.PackageID == PackageID.Value))
-				PackageID.Value = PackagePrices.First().PackageID;
+				PackageID.Value = PackagePrices.FirstOrDefault()?.PackageID ?? default;
 		}
 
 		PackageGroupID.Value = packageGroupID;
