@@ -78,7 +78,7 @@ class JumpSearchController
 			}),
 			this.JumpFilter.Value != JumpFilterMode.JumpType ? null : DOM.EnumPicker(this.CurrentJumpTypeFilter, f => MainApp.Manifest.TranslationExtensions.JumpTypeTranslation.T(f)),
 			this.JumpFilter.Value != JumpFilterMode.JumperType ? null : DOM.EnumPicker(this.CurrentJumperTypeFilter, f => MainApp.Manifest.TranslationExtensions.JumperTypeTranslation.T(f)),
-			!this.SportJumperTypeFilterActive ? null : DOM.EnumPicker(this.CurrentSportJumperTypeFilter, f => MainApp.Manifest.TranslationExtensions.JumperTypeTranslation.T(f), enabledValues: Projection<ConfigProjection>.Instance.ManifestConfig.DisabledSportTypes)
+			!this.SportJumperTypeFilterActive ? null : DOM.EnumPicker(this.CurrentSportJumperTypeFilter, f => MainApp.Manifest.TranslationExtensions.JumperTypeTranslation.T(f), enabledValues: Projection<ConfigProjection>.Instance.ManifestConfig.GetEnabledSportjumperTypes())
 		);
 	}
 
