@@ -104,7 +104,7 @@ class WebshopHalfSheetForm : HalfSheetForm
 
 				if (walkInOrderID is null)
 				{
-					yield break;
+					continue;
 				}
 
 				yield return GetWalkInCommand(
