@@ -49,6 +49,8 @@ internal class InvoiceReport : Report
 		ACL.Sys.Languages language = ACL.UI.Manager.BaseSession<Session>.Instance.Language;
 		System.Threading.ThreadPool.QueueUserWorkItem(delegate
 		{
+			try
+			{
 			BC.Billing.Invoice.InvoiceProjection.InvoiceEntry[] invoices = ACL.ES.Projection<BC.Billing.Invoice.InvoiceProjection>.Instance.GetInvoiceForDateRange(dateRange.Start.Value, dateRange.End.Value).ToArray();
 			TotalCount = invoices.Length;
 			using System.IO.MemoryStream stream = new System.IO.MemoryStream();
@@ -71,7 +73,15 @@ internal class InvoiceReport : Report
 				}
 			}
 			Result = stream.ToArray();
-			IsWorking = false;
+			}
+			catch (System.Exception)
+			{
+				Result = null;
+			}
+			finally
+			{
+				IsWorking = false;
+			}
 		});
 	}
 
