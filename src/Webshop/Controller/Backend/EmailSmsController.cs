@@ -279,6 +279,7 @@ public class EmailSmsController
                         .ToArray(QuantityDisplayed, out var mayContainMoreItems);
 
         var orderItemIDs = orders
+                            .Where(entry => entry.OrderEntry.Order.PointOfSale != PointOfSale.External)
                             .SelectMany(entry => entry.OrderItemIDs);
 
         return Col(EmailSmsStyles.TandemDayColumn, [
@@ -542,7 +543,7 @@ public class EmailSmsController
                     if (UnscheduleSelectedOrderItems.Value && getCurrentRenderMode.Invoke() == RenderMode.Appointment)
                         yield return new ScheduleOrderItems(locationID, scheduledOrderItems);
 
-                    foreach (var id in group)
+                    foreach (var id in locationGroup)
                     {
                         if (AllowOtherLocations)
                             yield return new AllowLocations(id, [.. Locations.GetSelectedLocations(), locationGroup.Key]);
