@@ -58,7 +58,7 @@ public class HeaderController
             var day = start.Value < end.Value ? start.Value : end.Value;
             var (startOffset, daysInWeek) = Tools.GetDayIndexInWeek(day.DayOfWeek,
                 Projection<ConfigProjection>.Instance.UiConfig.FirstDayInWeek);
-            var offset = startOffset > 0 ? -startOffset : (daysInWeek * direction) - startOffset;
+            var offset = startOffset > 0 && direction < 0 ? -startOffset : (daysInWeek * direction) - startOffset;
             start.Value = day.AddDays(offset);
             end.Value = start.Value.AddDays(daysInWeek - 1);
         }
