@@ -46,7 +46,7 @@ public class RefundForm : Form {
       return Col(
          Row(Styles.ItemsCenter & Styles.MB4,
             H3($"{Tr.Refund}:", Styles.ML2),
-            Fragment(Payouts.Select(p => CheckBox(p.Caption, () => SelectedPayout.Value == p, _ => SelectedPayout.Value = p)))
+            Fragment(Payouts.Where(p => p.CanBeSelected).Select(p => CheckBox(p.Caption, () => SelectedPayout.Value == p, _ => SelectedPayout.Value = p)))
          ),
          HideErrors ? null : Text(text, Styles.RedText & Styles.ML2)
       );
