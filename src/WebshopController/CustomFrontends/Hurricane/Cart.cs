@@ -202,5 +202,5 @@ class Cart(Session session) : Form(false), IApplicable
     }
 
     internal static int ParseQuantity(string s)
-        => int.TryParse(s, out int value) ? value : 0;
+        => int.TryParse(s, out int value) && value > 1 ? value : 1;
 }
