@@ -124,7 +124,11 @@ class SelfschedulingModule : Form
     {
         if (!ValidOrderItems.Any()) yield break;
         
-        if (OrderItems.Count == 1) yield return ValidOrderItems.First();
+        if (OrderItems.Count == 1)
+        {
+            yield return ValidOrderItems.First();
+            yield break;
+        }
         foreach (var form in ValidOrderItems.Where(form => form.IsSelected).ToArray()) yield return form;
     }
 }
