@@ -229,7 +229,8 @@ namespace MainApp.Webshop
             var packageID = default(AggregateID<BC.Billing.ProductCatalog.Product>);
             var productID = default(AggregateID<BC.Billing.ProductCatalog.Product>);
 
-            var productEntries = productCatalogEntry.Products.Values.Where(entry => string.Equals((string)entry.Product.ProductInfo?.Title, item.Name));
+            var decodedItemName = ACL.Sys.HTMLEncoding.HTML2String(item.Name);
+            var productEntries = productCatalogEntry.Products.Values.Where(entry => string.Equals((string)entry.Product.ProductInfo?.Title, decodedItemName));
 
             ProductEntry? productEntry = null;
 
