@@ -225,7 +225,7 @@ namespace MainApp
                     Customers.TakeOff => TakeOffAppointmentBooking.Render().WithStyle(Styles.ShopContainer),
                     Customers.Hurricane => HurricaneShopController.Render(),
                     Customers.AlvaTro => EvtaroAppointmentBooking.Render().WithStyle(Styles.ShopContainer),
-                    Customers.Solbeno => BookingPage!.Render(),
+                    Customers.Solbeno => SolbenoShopController.Render(),
                     Customers.Sysavia => SysaviaAppointmentBooking.Render().WithStyle(Styles.ShopContainer),
                     Customers.DaltaTra => DaltaTraAppointmentBooking.Render().WithStyle(Styles.ShopContainer),
                     _ => BC.Log.Error($"RootMode {Mode} not implemented for Customer {CurrentCustomer}", default(VNode)!),
@@ -291,6 +291,7 @@ namespace MainApp
         protected void ResetLoggedInStates()
         {
             BackendController = BackendController.Reset();
+            MobileBackendController = MobileBackendController.Reset();
             FrontendController = FrontendController.Reset();
         }
 
