@@ -126,7 +126,7 @@ namespace MainApp.Webshop.Controller.Backend.Planning {
 
             IEnumerable<DateOnly> GetDaysInMonth()
             {
-                for (var day = firstDayInMonth.AddDays(-indexInWeek); day < lastDayInMonth || day.DayOfWeek != FirstDayOfWeek; day = day.AddDays(1))
+                for (var day = firstDayInMonth.AddDays(-indexInWeek); day <= lastDayInMonth || day.DayOfWeek != FirstDayOfWeek; day = day.AddDays(1))
                     yield return day;
             }
 
