@@ -30,15 +30,6 @@ namespace MainApp.Webshop.Controller.Backend.Planning
 
         public VNode RenderHeader()
         {
-            VNode? renderPlanning = Type switch
-            {
-                PlanningType.Tandem => TandemPlanning.RenderHeader(),
-                PlanningType.Course => CoursePlanning.RenderHeader(),
-                PlanningType.Event => SpecialEventPlanning.RenderHeader(),
-                PlanningType.Tunnel => TunnelPlanning.RenderHeader(),
-                _ => null
-            };
-
             var planningTypes = Enumerable.Empty<PlanningType>();
             if (Application.Instance.IsTandemCustomer)
                 planningTypes = planningTypes.Append(PlanningType.Tandem);
@@ -48,6 +39,18 @@ namespace MainApp.Webshop.Controller.Backend.Planning
                 planningTypes = planningTypes.Append(PlanningType.Course);
             if (Application.Instance.IsTunnelCustomer)
                 planningTypes = planningTypes.Append(PlanningType.Tunnel);
+
+            if (planningTypes.Any() && !planningTypes.Contains(Type))
+                Type = planningTypes.First();
+
+            VNode? renderPlanning = Type switch
+            {
+                PlanningType.Tandem => TandemPlanning.RenderHeader(),
+                PlanningType.Course => CoursePlanning.RenderHeader(),
+                PlanningType.Event => SpecialEventPlanning.RenderHeader(),
+                PlanningType.Tunnel => TunnelPlanning.RenderHeader(),
+                _ => null
+            };
 
             VNode Render(PlanningType t, int index, int count)
             {
