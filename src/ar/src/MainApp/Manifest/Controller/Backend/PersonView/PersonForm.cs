@@ -353,6 +353,10 @@ internal partial class PersonForm : Form<PersonEntry>
                     if (waiver.WaiverEntry.Weight.Value != 0m)
                         WeightForm.SetWeight(waiver.WaiverEntry.Weight);
 
+                    EmailFromWaiver = HomePhoneFromWaiver = WorkPhoneFromWaiver = null;
+                    AddressFromWaiver = null;
+                    EmergencyContactFromWaiver = null;
+
                     if (!string.IsNullOrWhiteSpace(waiver.WaiverEntry.EMail))
                         EmailFromWaiver = waiver.WaiverEntry.EMail;
 
