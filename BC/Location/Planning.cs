@@ -125,7 +125,7 @@ namespace BC.Location
 			.Select(d => d.Date).DefaultIfEmpty().Min() == date;
 	}
 
-	// Days are planned at a location (issue 13): slots may not start twice nor outside the day, each takes at least one,
+	// Days are planned at a location: slots may not start twice nor outside the day, each takes at least one,
 	// and a new plan may not give a slot less capacity than it has bookings. A plan (a day or a block of days) is copied to other days.
 	public partial class Location
 	{

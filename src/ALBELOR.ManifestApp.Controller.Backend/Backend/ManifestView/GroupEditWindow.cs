@@ -8,7 +8,6 @@ using BC.Manifest.Person;
 using BC;
 using BC.Manifest.LoadSheet;
 using LoadSheet = BC.Manifest.LoadSheet.LoadSheet;
-using ALBELOR = ACL;
 using System.Linq;
 using static ACL.MUI.DOM;
 
@@ -38,7 +37,7 @@ class GroupEditWindow(AggregateID<LoadSheet> loadSheetID, AggregateID<JumpGroup>
                DeletionConfirmationComponent.Use(_ => new BatchCommand(
                   new RemoveJumpsFromGroup(loadSheetID, SelectedJumps.ToArray()), new RemoveJumps(loadSheet.LoadSheetID, SelectedJumps.ToArray())), Tr.RemoveFromLoad, CloseWindow)
             ),
-            DOM.Button(ALBELOR.MUI.T.Cancel, ButtonType.Neutral, CloseWindow)
+            DOM.Button(ACL.MUI.T.Cancel, ButtonType.Neutral, CloseWindow)
          )
       );
 

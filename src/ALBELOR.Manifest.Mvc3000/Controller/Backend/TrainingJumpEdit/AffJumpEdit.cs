@@ -17,7 +17,6 @@ using BC.Permit;
 using static MainApp.Manifest.Controller.Backend.ManifestView.EditWindowWithPersons;
 using static MainApp.Manifest.Controller.Backend.ManifestView.JumpEditWindow;
 using ACL.Units;
-using ALBELOR = ACL;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
 {
@@ -75,7 +74,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
                         var requiresPermit = !nextLevel.PossibleWithoutPermit && permit is null;
                         var canClick = (result?.IsManifestable ?? true) && !requiresPermit;
-                        var style = (canClick ? Styles.Clickable : ALBELOR.NUI.Styles.CursorNotAllowed) & ALBELOR.NUI.Styles.PX2 & ALBELOR.NUI.Styles.PY1;
+                        var style = (canClick ? Styles.Clickable : ACL.NUI.Styles.CursorNotAllowed) & ACL.NUI.Styles.PX2 & ACL.NUI.Styles.PY1;
 
                         return DOM.Div(
                         style,
@@ -97,15 +96,15 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
                             ShowStudentSelection = false;
                         },
-                            DOM.Row(ALBELOR.NUI.Styles.GapX2,
+                            DOM.Row(ACL.NUI.Styles.GapX2,
                                 DOM.Text(person?.NickLastNameOrganization),
-                                DOM.Text(nextLevel.FullName, ALBELOR.NUI.Styles.FontBold),
+                                DOM.Text(nextLevel.FullName, ACL.NUI.Styles.FontBold),
                                 DOM.Text(Projection<PersonProjection>.Instance[a.AffStudentCheckInInfo?.RequestedInstructor ?? default]?.NickLastNameOrganization)
                             ),
-                            DOM.Row(DOM.Text(requiresPermit ? Tr.DoesNotHavePermit : result?.AttentionText, ALBELOR.MUI.BasicStyles.DangerText))
+                            DOM.Row(DOM.Text(requiresPermit ? Tr.DoesNotHavePermit : result?.AttentionText, ACL.MUI.BasicStyles.DangerText))
                         );
                     })),
-                    DOM.Text(Tr.ContinueWithoutSelection, ALBELOR.NUI.Styles.PX2 & ALBELOR.NUI.Styles.PY1 & Styles.Clickable, () => ShowStudentSelection = false)
+                    DOM.Text(Tr.ContinueWithoutSelection, ACL.NUI.Styles.PX2 & ACL.NUI.Styles.PY1 & Styles.Clickable, () => ShowStudentSelection = false)
 
                 );
             }
@@ -203,7 +202,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                     Form.AffDefinition.Value = null;
                 }
 
-                return DOM.Row(ALBELOR.MUI.BasicStyles.AlignItemsBaseline,
+                return DOM.Row(ACL.MUI.BasicStyles.AlignItemsBaseline,
                                Click,
                                ManifestController.RenderJumperIcon(jumperType, affDefinition.Abbreviation, null, null, false, false, false, false),
                                DOM.Text(affDefinition.FullName, ManifestStyles.JumpTypeSelectionText)
