@@ -19,4 +19,10 @@ public static partial class Tr
 	public static string ProductCatalog => InternationalString.T("Product catalog", "Produktkatalog");
 	public static string Expired => InternationalString.T("Expired", "Abgelaufen");
 	public static string Gear => InternationalString.T("Gear", "Ausrüstung");
+	public static string VoucherCreditExceeded(decimal remaining) => InternationalString.T(
+		$"The voucher has only {remaining:0.00} left", $"Der Gutschein hat nur noch {remaining:0.00} Guthaben");
+
+	public static string Code => InternationalString.T("Code", "Code");
+	public static string TunnelNeedsFlightTime => InternationalString.T("A tunnel booking needs at least one flight of some duration", "Eine Tunnelbuchung braucht mindestens einen Flug mit einer Dauer");
+	public static string SelectDiscount => InternationalString.T("Select discount", "Rabatt auswählen");
 }
