@@ -78,7 +78,7 @@ namespace MainApp.Manifest.Controller
 		AggregateID<User> LoggedInUser => UserProjection.CurrentUser?.UserID ?? default;
 		PersonProjection.PersonEntry LoggedInPerson => Projection<PersonProjection>.Instance[this.LoggedInUser];
 
-		AggregateID<Person> LoggedInPersonID => ((SkydivingPerson)this.LoggedInPerson)?.PersonID ?? default;
+		AggregateID<Person> LoggedInPersonID => this.LoggedInPerson?.PersonID ?? default;
 
 		VNode RenderTickets()
 		{

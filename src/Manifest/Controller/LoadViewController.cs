@@ -179,7 +179,7 @@ namespace MainApp.Manifest.Controller
       static JumperWrapper BuildTandemJumpFromHalfsheetEntry(HalfSheetEntry entry, HalfSheetGroupEntry group)
         => entry.HalfSheet switch
         {
-          HalfsheetInfo info => BuildTandemJump(Projection<SchoolTandemProjection>.Instance[info.WaiverID], ((BaseHalfSheetInfo)info).Altitude, info.TandemLevel, info.PackageInfo, new AggregateID<JumpGroup>(group.GroupID.ID), 0),
+          HalfsheetInfo info => BuildTandemJump(Projection<SchoolTandemProjection>.Instance[info.WaiverID], info.Altitude, info.TandemLevel, info.PackageInfo, new AggregateID<JumpGroup>(group.GroupID.ID), 0),
           SportJumpingCompanionHalfsheetInfo companion => new JumperWrapper(companion.GetJumperEntry(), null, 0),
           _ => throw ThrowHelper.UnknownHalfSheetInfoType(entry.HalfSheet)
         };
@@ -231,12 +231,12 @@ namespace MainApp.Manifest.Controller
     /// <returns>Die graphische Repräsentation des Ladezettels.</returns>
     private VNode RenderLoadHeader(LoadSheetEntry load)
     {
-      String nBottles;
+      String slotsText;
       Boolean showGearupTime = Projection<ConfigProjection>.Instance.LoadViewerConfig.GearUpTime.Show(IsDefaultView, IsTandemView);
       Boolean showAltitude = Projection<ConfigProjection>.Instance.LoadViewerConfig.Altitude.Show(IsDefaultView, IsTandemView) || (IsDefaultView is false && IsTandemView is false);
       WeightInfo? weight = load.GetTotalWeight();
 
-      Style rule = ManifestStyles.LoadSheetHeader & ManifestStyles.LoadSheetHeaderRow & (IsPilotView ? null : LoadViewStyles.LoadViewHeader) & Styles.MultiTextRow;
+      Style headerRowStyle = ManifestStyles.LoadSheetHeader & ManifestStyles.LoadSheetHeaderRow & (IsPilotView ? null : LoadViewStyles.LoadViewHeader) & Styles.MultiTextRow;
 
       VNode loadCode = DOM.Text(load.EffectiveCode),
             aircraftName = DOM.Text(load.Info.Aircraft.GetName());
@@ -247,20 +247,20 @@ namespace MainApp.Manifest.Controller
         LoadSheetState.Landed or LoadSheetState.Closed => DOM.Text(Tr.Landed),
         _ => DOM.Text(GetDisplayStartTime(load).ToShortTimeString())
       };
-      VNode firstRow = DOM.Div(rule, loadCode, aircraftName, departTime);
+      VNode firstRow = DOM.Div(headerRowStyle, loadCode, aircraftName, departTime);
 
       Style gearupStyle = LoadViewStyles.GearUpLine;
-      nBottles = Projection<ConfigProjection>.Instance.LoadViewerConfig.UsedSlotDisplayMode switch
+      slotsText = Projection<ConfigProjection>.Instance.LoadViewerConfig.UsedSlotDisplayMode switch
       {
         UsedSlotDisplayMode.ShowUsedSlots => load.UsedSlots.ToString(),
         UsedSlotDisplayMode.ShowFreeSlots => (load.Info.Capacity - load.UsedSlots).ToString(),
         UsedSlotDisplayMode.ShowUsedAndTotalSlots => $"{load.UsedSlots} / {load.Info.Capacity}",
         UsedSlotDisplayMode.ShowFreeAndTotalSlots => $"{(load.Info.Capacity - load.UsedSlots)} / {load.Info.Capacity}"
       };
-      VNode photos = DOM.Text(nBottles);
+      VNode slotsNode = DOM.Text(slotsText);
       VNode weightRow = IsPilotView && weight is not null ? DOM.Text(FormatWeight(weight.TotalWeight)) : null;
       VNode altitude = showAltitude ? DOM.Text(load.LargestAltitude.ToString(DefaultAltitudeUnit) + DefaultAltitudeUnit.I()) : null;
-      VNode lastRow = DOM.Div(gearupStyle, photos, weightRow, altitude,
+      VNode lastRow = DOM.Div(gearupStyle, slotsNode, weightRow, altitude,
         !showGearupTime || load.EffectiveState > LoadSheetState.Boarding ? null : DOM.Row(DOM.Text($"{Tr.GearUpTime}:", LoadViewStyles.GearUpText), DOM.Text(GetDisplayStartTime(load).Add(-load.FirstCallOffset).ToShortTimeString() ?? "")));
 
       return DOM.Div(firstRow, lastRow);
@@ -422,19 +422,16 @@ namespace MainApp.Manifest.Controller
     /// <returns>Der Tarif.</returns>
     public static ThresholdOverweightCharge? GetOverweightCharge(JumperWrapper wrapper, JumperType typeRestriction)
     {
-      TandemJumpInfo? tandemJump;
       if (wrapper.Jumper is not { } jumper || jumper.JumperType != typeRestriction || jumper.Jump is not TandemJumpInfo { } tj)
         return null;
-      tandemJump = tj;
 
-      if (tandemJump.Instructor == default)
+      if (tj.Instructor == default)
         return null;
-      WorkPaymentEntry? payment = Projection<WorkProjection>.Instance.GetEffectivePayment(tandemJump.Instructor.PersonID, wrapper.LoadSheet.Info.Date);
+      WorkPaymentEntry? payment = Projection<WorkProjection>.Instance.GetEffectivePayment(tj.Instructor.PersonID, wrapper.LoadSheet.Info.Date);
       IOverweightCharge[]? charges = payment?.Info.Payment.TandemInstructor.OverweightCharges;
-      ThresholdOverweightCharge? charge = charges?.OfType<ThresholdOverweightCharge>()
+      return charges?.OfType<ThresholdOverweightCharge>()
                                          .OrderByDescending(c => c.Threshold)
-                                         .FirstOrDefault(c => tandemJump.Student?.Weight > c.Threshold);
-      return charge;
+                                         .FirstOrDefault(c => tj.Student?.Weight > c.Threshold);
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace MainApp.Manifest.Controller
 
             var lastGroup = default(AggregateID<HalfsheetInfo>);
             var groupNumber = -1;
-            var tandems = Projection<HalfSheetProjection>.Instance.UnmanifestedGroups.SelectMany(g => g.UnmanifestedEntries.Select(t => new Wrapper(t.CheckedInAt.Date, t.CheckedInAt.Time, g.UnmanifestedEntries.Count() > 1 ? groupology(g.GroupID) : null, t)));
+            var tandems = Projection<HalfSheetProjection>.Instance.UnmanifestedGroups.SelectMany(g => g.UnmanifestedEntries.Select(t => new Wrapper(t.CheckedInAt.Date, t.CheckedInAt.Time, g.UnmanifestedEntries.Count() > 1 ? GetGroupLetter(g.GroupID) : null, t)));
 
             var items = affs.Concat(tandems)
                 .OrderBy(w => w.Date)
@@ -37,25 +37,24 @@ namespace MainApp.Manifest.Controller
 
             return DOM.Div(items);
 
-            string groupology(AggregateID<HalfsheetInfo> id)
+            string GetGroupLetter(AggregateID<HalfsheetInfo> id)
             {
                 if (lastGroup != id)
                     groupNumber++;
                 lastGroup = id;
 
                 var a = groupNumber / 26;
-                var str = (a != 0 ? (char?)('A' + (a - 1)) : null) + "" + (char)('A' + groupNumber % 26);
-                return str;
+                return (a != 0 ? (char?)('A' + (a - 1)) : null) + "" + (char)('A' + groupNumber % 26);
             }
         }
-        private record struct Wrapper(DateOnly Date, TimeOnly Time, string GroupID, object AffOrTandem);
+        private record struct Wrapper(DateOnly Date, TimeOnly Time, string GroupLetter, object AffOrTandem);
 
         VNode RenderWrapper(Wrapper w)
         {
             var style = GoldenRodAlternating;
             var date = DOM.Text(w.Date.ToShortDateString(), style: W6C);
             var time = DOM.Text(w.Time.ToShortTimeString(), style: W5C);
-            var num = DOM.Text(w.GroupID, style: W4C);
+            var num = DOM.Text(w.GroupLetter, style: W4C);
 
             VNode tandemOrAff = w.AffOrTandem switch
             {
@@ -88,7 +87,7 @@ namespace MainApp.Manifest.Controller
             {
                 HalfsheetInfo h => DOM.Row(
                     DOM.Text(waiver?.FirstName + " " + waiver?.LastName, style: W15C),
-                    DOM.Text((string)TranslationExtensions.JumperTypeTranslation.I(h.TandemLevel), style: W2C),
+                    DOM.Text(TranslationExtensions.JumperTypeTranslation.I(h.TandemLevel), style: W2C),
                     DOM.Text($"{(h.PackageInfo.HandCamera.HasAny() ? "H" : null)} {(h.PackageInfo.OutsideCamera.HasAny() ? "E" : null)}", style: W3C),
                     DOM.Text(GetPersonName(h.RequestedInstructor), style: W15C),
                     DOM.Text(GetPersonName(h.RequestedVideographer), style: W15C)),
@@ -97,6 +96,6 @@ namespace MainApp.Manifest.Controller
             };
         }
         static string GetPersonName(AggregateID<BC.Person.Person> personID)
-            => ((SkydivingPerson)Projection<PersonProjection>.Instance[personID])?.NickLastNameOrganization;
+            => Projection<PersonProjection>.Instance[personID]?.NickLastNameOrganization;
     }
 }

@@ -230,8 +230,8 @@ internal class DateFilter : IDateFilter
         return DOM.Row(
             BasicStyles.AlignItemsBaseline,
             isRange ? DOM.IconButton(DOM.IconButtonType.IconGoLeft, Previous) : null,
-            FilterFrom.Render((string)$"{T.Filter} {T.From}"),
-            FilterTo.Render((string)$"{T.Filter} {T.To_TIME}"),
+            FilterFrom.Render($"{T.Filter} {T.From}"),
+            FilterTo.Render($"{T.Filter} {T.To_TIME}"),
             isRange ? DOM.IconButton(DOM.IconButtonType.IconGoRight, Next) : null
         );
     }

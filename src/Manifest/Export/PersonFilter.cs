@@ -7,18 +7,17 @@ using static ACL.MUI.DOM;
 using MainApp.Components;
 using ACL.MUI.Components;
 using ACL.UI.React;
-using Projection = BC.Manifest.Person.PersonProjection;
 
 namespace MainApp.Manifest.Export;
 
 internal class PersonFilter
 {
-    public Projection.PersonEntry? Person { get; private set; }
+    public PersonProjection.PersonEntry? Person { get; private set; }
 
     public VNode Render()
     {
         return Div(
-            DropdownSearchComponent<Projection.PersonEntry?>.Use(
+            DropdownSearchComponent<PersonProjection.PersonEntry?>.Use(
                 BC.Tr.SelectPerson,
                 Projection<PersonProjection>.Instance,
                 e => Person = e,

@@ -20,10 +20,10 @@ class GpsCountries
     
     public static void Init()
     {
-        var features = Manager.Application.GetApplicationRelativePaths("ne_10m_admin_0_countries.shp");
+        var candidatePaths = Manager.Application.GetApplicationRelativePaths("ne_10m_admin_0_countries.shp");
         
         string? shpFilePath = null;
-        foreach (var file in features)
+        foreach (var file in candidatePaths)
             if(File.Exists(file))
                 shpFilePath = file;
                     

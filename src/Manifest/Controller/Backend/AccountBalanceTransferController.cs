@@ -55,14 +55,13 @@ class AccountBalanceTransferController
         {
             if (acc.Value != default)
             {
-                var acco=DOM.Row(
+                return DOM.Row(
                                 ManifestView.ManifestStyles.PersonFieldContainer & BasicStyles.AlignItemsBaseline,
                                 DOM.Text(label, BasicStyles.W10C),
                                 DOM.Text(RenderAccountOwner(acc.Value), BasicStyles.TextOverflowEllipsis & BasicStyles.W15C),
                                 DOM.Text($"{BC.Tr.AccountBalance}:", Styles.MR2),
                                 DOM.Text(ACL.ES.Projection<AccountProjection>.Instance[acc.Value]?.Balance.ToCurrencyString(), BasicStyles.W5C).WithCustomStyle("text-align: end;") ,
                                 DOM.IconButton(DOM.IconButtonType.Cancel, () => acc.Value = default));
-                return acco;
             }
             return DropdownSearchComponent<PersonProjection.PersonEntry>.Use(label,
                 s => ACL.ES.Projection<PersonProjection>.Instance.Search(s),

@@ -65,8 +65,7 @@ internal class AffCheckInController
         {
             BC.Manifest.Ticket.TicketProjection.PersonEntry? jumpTicket = Projection<BC.Manifest.Ticket.TicketProjection>.Instance.GetJumpTicketEntry(personID);
             int[]? previousJumps = jumpTicket?.ServiceUsages.Select(e => e.Jump).OfType<BC.Manifest.LoadSheet.AffJumpInfo>().Select(a => GetIndex(a.FullName)).OrderByDescending(i => i).ToArray();
-            int jumpIndex = Math.Min(AffLevels.Length - 1, previousJumps != null && previousJumps.Length > 0 ? previousJumps[0] + 1 : 0);
-            return jumpIndex;
+            return Math.Min(AffLevels.Length - 1, previousJumps != null && previousJumps.Length > 0 ? previousJumps[0] + 1 : 0);
         }
 
         public VNode Render(System.Action closeForm)
@@ -74,9 +73,9 @@ internal class AffCheckInController
             return DOM.Div(BackendStyles.StpCardEdit,
                 DOM.Row(Styles.GapX4 & Styles.ItemsBaseline, RenderPerson(DayEntry.Entry.PersonID), PersonController.RenderOnlyModalOpenButton(DayEntry.Entry.PersonID), DOM.Text(DayEntry.CheckedInAt.ToShortTimeString(), Styles.MLAuto)),
                 DOM.Div(Styles.PL2, RenderPermitWarning(DayEntry.Entry.PersonID)),
-                DOM.IDSelection((string)Tr.AffLevel, NextAffJumpIndex, AffLevels, i => AffLevels[i], l => l.FullName, l => Math.Max(0, GetIndex(l.FullName)), false, BackendStyles.IdSelectionCaption, Placement.TopStart),
-                !Projection<ConfigProjection>.Instance.ProgramConfig.AffCheckIn.EnableRequests ? null : GroundSchoolController.RenderInstructorSelection((string)Tr.AffInstructor, RequestedInstructor, PermitType.AFFInstructor, Styles.W72),
-                WantsMultipleJumps.Render((string)Tr.MultipleJumps, null, BackendStyles.Caption),
+                DOM.IDSelection(Tr.AffLevel, NextAffJumpIndex, AffLevels, i => AffLevels[i], l => l.FullName, l => Math.Max(0, GetIndex(l.FullName)), false, BackendStyles.IdSelectionCaption, Placement.TopStart),
+                !Projection<ConfigProjection>.Instance.ProgramConfig.AffCheckIn.EnableRequests ? null : GroundSchoolController.RenderInstructorSelection(Tr.AffInstructor, RequestedInstructor, PermitType.AFFInstructor, Styles.W72),
+                WantsMultipleJumps.Render(Tr.MultipleJumps, null, BackendStyles.Caption),
                 DOM.Button(T.Cancel, ButtonType.Cancel, closeForm),
                 DOM.Button(Tr.CheckOut, ButtonType.OrangeFilled, () => GetCheckOutCommand(DayEntry)),
                 DOM.Button(T.ApplyChanges, ButtonType.Primary, () => new CommandAction(GetCommand(), onSuccess: closeForm)));
@@ -92,7 +91,7 @@ internal class AffCheckInController
     {
         return DOM.Row(
             IsCheckInMode ? DOM.Button(T.Cancel, ButtonType.Cancel, () => IsCheckInMode = false) : DOM.Button(Tr.CheckIn, ButtonType.Outlined, () => IsCheckInMode = true),
-            !IsCheckInMode ? null : DOM.SearchInput((string)Tr.Search, Search.Query, s => Search = s).WithNotify()
+            !IsCheckInMode ? null : DOM.SearchInput(Tr.Search, Search.Query, s => Search = s).WithNotify()
         );
     }
 
@@ -180,7 +179,7 @@ internal class AffCheckInController
     {
         return DOM.Row(AttendanceController.AtStyles.Row,
             AttendanceController.RenderPerson(person, PersonController),
-            DOM.Button((string)Tr.CheckIn, ButtonType.Primary, () => new CommandAction(new ChangeAttendanceStatus(Projection<PersonAttendanceProjection>.Instance[person.PersonID]?.PersonAttendanceID ?? new(), AttendanceChange.CheckIn), onSuccess: () =>
+            DOM.Button(Tr.CheckIn, ButtonType.Primary, () => new CommandAction(new ChangeAttendanceStatus(Projection<PersonAttendanceProjection>.Instance[person.PersonID]?.PersonAttendanceID ?? new(), AttendanceChange.CheckIn), onSuccess: () =>
             {
                 IsCheckInMode = false;
                 PersonAttendanceProjection.PersonAttendanceDay? attendanceDay = Projection<PersonAttendanceProjection>.Instance[person.PersonID]?[today];

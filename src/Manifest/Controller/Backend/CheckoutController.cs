@@ -74,7 +74,7 @@ internal partial class CheckoutController : BaseCheckoutController
 
    protected override VNode RenderExtraSelections()
    {
-      var pticketEntries = Projection<TicketProjection>.Instance
+      var serviceUserEntries = Projection<TicketProjection>.Instance
                                                        .GetPersonEntries(PersonID).OfType<TicketProjection.IServiceUserEntry>()
                                                        .Concat(Projection<TicketProjection>.Instance.GetTeamEntries(TeamID));
 
@@ -85,11 +85,11 @@ internal partial class CheckoutController : BaseCheckoutController
                           Col.W1_3(
                                 Row.ItemsCenter(DropdownSearchComponent<PersonProjection.PersonEntry>
                                                    .Use(Tr.SelectPerson, Projection<PersonProjection>.Instance.GetEnabledPersonsUnordered(),
-                                                        e => PersonID = ((SkydivingPerson?)e)?.PersonID ?? default,
+                                                        e => PersonID = e?.PersonID ?? default,
                                                         () =>
                                                         {
                                                            var entry = Projection<PersonProjection>.Instance[PersonID];
-                                                           return entry != null ? Text(((SkydivingPerson)entry).NickLastNameOrganization, Styles.FontBold) : null;
+                                                           return entry != null ? Text(entry.NickLastNameOrganization, Styles.FontBold) : null;
                                                         }, RenderHelper.RenderPersonSearchCard,
                                                         Placement.Right,
                                                         Styles.W1.Grow),
@@ -124,7 +124,7 @@ internal partial class CheckoutController : BaseCheckoutController
                                ),
                           // unpaid jumps
                           Col.W1_3(Div.CardSubChild(H2(Tr.UnpaidJumps),
-                                                    Fragment(pticketEntries.SelectMany(e => e.UnpaidServiceUsages).GroupBy(j => (j.NeededTicket, j.IsRepeatService))
+                                                    Fragment(serviceUserEntries.SelectMany(e => e.UnpaidServiceUsages).GroupBy(j => (j.NeededTicket, j.IsRepeatService))
                                                                            .Select(PersonUnpaidJumpsController.RenderJumpEntry)))),
 
                           // most recent people
@@ -132,7 +132,7 @@ internal partial class CheckoutController : BaseCheckoutController
                              ? null
                              : Col.W1_3(Div.Section(H4(Tr.LastSelected),
                                                     Fragment(MostRecentPeople.OrderByDescending(kvp => kvp.Value).Take(10)
-                                                                             .Select(kvp => Text(((SkydivingPerson?)Projection<PersonProjection>.Instance[kvp.Key])?.NickLastNameOrganization,
+                                                                             .Select(kvp => Text(Projection<PersonProjection>.Instance[kvp.Key]?.NickLastNameOrganization,
                                                                                                  Styles.Clickable, () => PersonID = kvp.Key)))))));
    }
 
@@ -199,7 +199,7 @@ internal partial class CheckoutController : BaseCheckoutController
       public AccountDepositCartItem(AggregateID<BC.Billing.Account.Account> accountID) : base(AccountDepositOrderItem.AccountDepositProductID)
       {
          this.accountID   = accountID;
-         // mended: an order item id carries no arguments; the deposit's product id goes to the base constructor above
+         // an order item id carries no arguments; the deposit's product id goes to the base constructor above
          // OrderItemID.Args = new[] { (nameof(ProductID), AccountDepositOrderItem.AccountDepositProductID.ToString()) };
       }
 
@@ -499,10 +499,10 @@ internal partial class CheckoutController : BaseCheckoutController
 
       public static VNode Render(BlockTicketProduct product, EditField<AltitudePrice> altitude, EditField<PremiumPrice> premium)
       {
-         var configAltitude = Projection<ConfigProjection>.Instance.ManifestConfig.DefaultAltitudeUnit;
-         string AltTranslation(Altitude altitude) => $"{altitude.ToString(configAltitude)} {UnitTranslations.I(configAltitude)}";
+         var altitudeUnit = Projection<ConfigProjection>.Instance.ManifestConfig.DefaultAltitudeUnit;
+         string FormatAltitude(Altitude altitude) => $"{altitude.ToString(altitudeUnit)} {UnitTranslations.I(altitudeUnit)}";
          return Fragment(product.AltitudePrices.Length > 1
-                            ? Row(product.AltitudePrices.Select(a => CheckBox(AltTranslation(a.Altitude), () => altitude.Value.Equals(a),
+                            ? Row(product.AltitudePrices.Select(a => CheckBox(FormatAltitude(a.Altitude), () => altitude.Value.Equals(a),
                                                                               b => altitude.Value = a)))
                             : null,
                          product.PremiumPrices.Length > 1

@@ -26,7 +26,7 @@ namespace MainApp.Manifest.Controller.Backend {
 	class GroundSchoolController {
 		private readonly List<ClassForm> Forms = new();
 
-		internal static string cfn(AggregateID<Person> id) => Projection<PersonProjection>.Instance[id]?.NickLastNameOrganization;
+		internal static string GetPersonName(AggregateID<Person> id) => Projection<PersonProjection>.Instance[id]?.NickLastNameOrganization;
 
 		public UI.React.VNode RenderHeader() => DOM.Button(
 			Tr.NewClass,
@@ -60,19 +60,19 @@ namespace MainApp.Manifest.Controller.Backend {
 		}
 
 		UI.React.VNode RenderClass(GroundSchoolClassEntry @class) {
-			var cl = MUI.BasicStyles.CardChild & NUI.Styles.WFull & NUI.Styles.MaxWLg & NUI.Styles.P4 & NUI.Styles.Relative;
+			var cardStyle = MUI.BasicStyles.CardChild & NUI.Styles.WFull & NUI.Styles.MaxWLg & NUI.Styles.P4 & NUI.Styles.Relative;
 			
 			return DOM.Div(
-				cl,
+				cardStyle,
 				RenderTimeOrDate( @class.CreatedOrFinished ),
 				@class.Info.CourseType == null ? null : DOM.Text(@class.Info.CourseType.FullName, NUI.Styles.TextSm & NUI.Styles.Absolute & NUI.Styles.Top0 & NUI.Styles.Left0),
-				DOM.Text($"{Tr.Instructor}: {cfn(@class.Info.Instructor)}", NUI.Styles.TextXl & NUI.Styles.FontBold),
+				DOM.Text($"{Tr.Instructor}: {GetPersonName(@class.Info.Instructor)}", NUI.Styles.TextXl & NUI.Styles.FontBold),
 				ShowAccountWarning(@class.Info.Instructor),
 				DOM.Div(
 					NUI.Styles.MT4,
 					@class.Info.Students.Select((id, index) => DOM.Row(
 						DOM.Text((index + 1).ToString(), NUI.Styles.W8 & NUI.Styles.PR2 & NUI.Styles.TextRight),
-						DOM.Text(cfn(id))
+						DOM.Text(GetPersonName(id))
 					))
 				),
 				@class.IsFinished ? null : DOM.Div(
@@ -221,14 +221,14 @@ namespace MainApp.Manifest.Controller.Backend {
 			                                                       customResultRender = null,
 		                                                       Func<PermitProjection.PermitEntry, bool>
 			                                                       additionalPermitCheck = null) {
-			var perms = Projection<PermitProjection>.Instance.GetPermittedPersons(permit)
+			var instructors = Projection<PermitProjection>.Instance.GetPermittedPersons(permit)
 				.ConditionalWhere(additionalPermitCheck != null, additionalPermitCheck)
 				.Select(e => Projection<PersonProjection>.Instance[e.PersonID])
 				.WhereNotNull()
 				.OrderBy(e => e.NickLastName);
 
 			return DropdownSearchComponent<PersonProjection.PersonEntry>.Use( label,
-				perms,
+				instructors,
 				e => field.Value = e?.PersonID ?? default,
 				() => {
 					var e = Projection<PersonProjection>.Instance[field.Value];

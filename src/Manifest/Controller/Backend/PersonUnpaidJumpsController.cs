@@ -32,19 +32,18 @@ class PersonUnpaidJumpsController
 
     public VNode Render()
     {
-        var dishPersonEntries = Projection<TicketProjection>.Instance.GetPersonEntries()
+        var personEntries = Projection<TicketProjection>.Instance.GetPersonEntries()
             .Select(g => (PersonEntry: Projection<BC.Manifest.Person.PersonProjection>.Instance[g.Key]!, Usages: g))
             .Where(t => t.PersonEntry?.Matches(FilterName) ?? true)
-            .OrderBy(t => (t.PersonEntry as BC.Manifest.Person.SkydivingPerson)?.Info.LastName)
+            .OrderBy(t => t.PersonEntry?.Info.LastName)
             .Select(t =>
             {
-                var arr = t.Usages.ToArray<TicketProjection.IServiceUserEntry>();
-                return RenderEntity(arr);
+                return RenderEntity(t.Usages.ToArray<TicketProjection.IServiceUserEntry>());
             });
         var teamEntries = Projection<TicketProjection>.Instance.GetTeamEntries()
             .Select(te => RenderEntity(te));
 
-        var result = dishPersonEntries.Concat(teamEntries).WhereNotNull().ToArray(DisplayCount, out var hasNext);
+        var result = personEntries.Concat(teamEntries).WhereNotNull().ToArray(DisplayCount, out var hasNext);
 
         return DOM.Div(
             DOM.Fragment(result),

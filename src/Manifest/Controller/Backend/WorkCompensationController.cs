@@ -661,7 +661,7 @@ internal partial class WorkCompensationController
             DropdownSearchComponent<BC.Manifest.Person.PersonProjection.PersonEntry>.Use(
                T.Add2(Tr.Person),
                Projection<BC.Manifest.Person.PersonProjection>.Instance.GetEnabledPersonsUnordered()
-                  .ExceptBy(Members.Select(f => (AggregateID<Person>)f.Value), p => p.PersonID),
+                  .ExceptBy(Members.Select(f => f.Value), p => p.PersonID),
                e =>
                {
                   var id = e?.PersonID ?? default;

@@ -131,7 +131,7 @@ class WorkRotationOverviewController
         var personInCollection     = new Dictionary<AggregateID<Person>, PersonEntry>();
         foreach (var loadSheetEntry in sortedLoadSheetEntries)
         {
-            var subsheet = 0;
+            var staffJumpCount = 0;
             foreach (var jumper in loadSheetEntry.GetSortedJumpers())
             {
                 if (TryGetJumpEntry(jumper, out var jumpEntry))
@@ -144,14 +144,14 @@ class WorkRotationOverviewController
                         pE.ApplyJumpEntryNumbers(jumpEntry);
                     }
 
-                    ++subsheet;
+                    ++staffJumpCount;
                     loadSheetWork.ApplyJumpEntryNumbers(jumpEntry);
                 }
             }
 
-            if (subsheet > 0)
+            if (staffJumpCount > 0)
             {
-                loadSheetWork.LoadSheetWork[loadSheetEntryOffset] = subsheet;
+                loadSheetWork.LoadSheetWork[loadSheetEntryOffset] = staffJumpCount;
                 loadSheetEntryOffset++;
                 loadSheetWork.LoadCodes.Add(loadSheetEntry.EffectiveCode);
             }

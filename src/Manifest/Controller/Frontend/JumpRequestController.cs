@@ -132,7 +132,7 @@ internal class JumpRequestController
 			var entry = Projection<JumpRequestProjection>.Instance[requestID];
 			var firstJump = entry?.Request.Jumps.OfType<SportJumpInfo>().FirstOrDefault();
 			Comment = new ACL.MUI.Form.EditField<string>(() => entry?.Request.Comment, s => s);
-			Altitude = new ACL.MUI.Form.AltitudeEditField(() => (firstJump as Jump)?.JumpAltitude ?? Config.DefaultAltitude, Config.DefaultAltitudeUnit);
+			Altitude = new ACL.MUI.Form.AltitudeEditField(() => firstJump?.JumpAltitude ?? Config.DefaultAltitude, Config.DefaultAltitudeUnit);
 			SportJumpType = new ACL.MUI.Form.EditField<SportjumperType>(() => firstJump?.Type ?? Config.GetEnabledSportjumperTypes().FirstOrDefault());
 			Jumps = new ACL.MUI.Form.FormList<BaseRequestForm>(() => entry?.Request.Jumps.Select(Transform).WhereNotNull());
 			EarliestStartOffset = new ACL.MUI.Form.TimeSpanEditField(() => entry?.Request.EarliestTakeOffOffset ?? default);
@@ -152,15 +152,15 @@ internal class JumpRequestController
 
 		public VNode Render(Action close)
 		{
-			var hasWaiverSystem = false;
+			var mayRequestSportJumps = false;
 			var hasAFF = false;
 			var person = Projection<PersonProjection>.Instance[UserID];
 			if (person is not null && person.IsEnabled)
 			{
-				var permits = Projection<PermitProjection>.Instance[(person as SkydivingPerson)?.PersonID ?? default];
+				var permits = Projection<PermitProjection>.Instance[person?.PersonID ?? default];
 				if (permits is not null) // Don't explode for users without person
 				{
-					hasWaiverSystem = permits.HasPermit(PermitType.ManifestOwnRequest);
+					mayRequestSportJumps = permits.HasPermit(PermitType.ManifestOwnRequest);
 					hasAFF = permits.HasPermit(PermitType.JumpAff);
 				}
 			}
@@ -182,7 +182,7 @@ internal class JumpRequestController
 				Altitude.Render(ACL.MUI.T.JumpAltitude),
 				ACL.MUI.DOM.EnumPicker(SportJumpType, t => t.T(), Config.DisabledSportTypes.EmptyIfNull().Append(SportjumperType.AFF), ACL.MUI.Components.PopperComponent.Placement.Bottom),
 				ACL.MUI.DOM.Fragment(Jumps.Select(f => f.Render())),
-				!hasWaiverSystem ? null : ACL.MUI.DOM.Button(
+				!mayRequestSportJumps ? null : ACL.MUI.DOM.Button(
 					InternationalString.T("Add 1 more skydiver", "Einen weiteren Springer hinzufügen"),
 					ACL.MUI.DOM.ButtonType.Primary,
 					() => Jumps.Add(new SportRequestForm(null))),
@@ -191,7 +191,7 @@ internal class JumpRequestController
 					ACL.MUI.DOM.ButtonType.Primary,
 					() => Jumps.Add(new AffRequestForm(null))),
 				Comment.RenderTextArea(Tr.Comment),
-				(hasWaiverSystem || hasAFF) ? null : ACL.MUI.DOM.DangerText(InternationalString.T("No permits for person", "Person hat Keine Erlaubnisse")),
+				(mayRequestSportJumps || hasAFF) ? null : ACL.MUI.DOM.DangerText(InternationalString.T("No permits for person", "Person hat Keine Erlaubnisse")),
 				ACL.MUI.DOM.Div(BasicStyles.Section,
 					ACL.MUI.DOM.Row(
 						ACL.MUI.DOM.Button(T.Apply, ACL.MUI.DOM.ButtonType.Primary, () => new CommandAction(Apply(), e => Error = e.Message, close)),

@@ -150,7 +150,7 @@ class TransferController
             return Row(
                 Styles.MultiTextRow & AlignItemsBaseline,
                 Text($"{To_PERSON}:"),
-                Text(((BC.Manifest.Person.SkydivingPerson?)BC.ProjectionStore.Persons[ticketTransferInfo.Recipient])?.FirstNameLastName),
+                Text(BC.ProjectionStore.Persons[ticketTransferInfo.Recipient]?.FirstNameLastName),
                 TicketController.RenderTicketInfo(ticketEntry),
                 cancelButton);
         }
@@ -184,7 +184,7 @@ class TransferController
             return Row(
                 Styles.MultiTextRow & AlignItemsBaseline,
                 Text($"{From}:"),
-                Text(((BC.Manifest.Person.SkydivingPerson?)BC.ProjectionStore.Persons[ticketTransferInfo.Sender])?.FirstNameLastName),
+                Text(BC.ProjectionStore.Persons[ticketTransferInfo.Sender]?.FirstNameLastName),
                 TicketController.RenderTicketInfo(ticketEntry),
                 finishButtons);
         }
@@ -198,5 +198,5 @@ class TransferController
         => GetAccountOwner(Accounts[accountID]);
 
     private static string? GetAccountOwnerName(AggregateID<Account> accountID)
-        => ((BC.Manifest.Person.SkydivingPerson?)BC.ProjectionStore.Persons[GetAccountOwner(accountID)])?.FirstNameLastName;
+        => BC.ProjectionStore.Persons[GetAccountOwner(accountID)]?.FirstNameLastName;
 }

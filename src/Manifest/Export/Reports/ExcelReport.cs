@@ -12,8 +12,7 @@ abstract class ExcelReport : IExport {
         var fileName = FileName.ToLower().Replace(' ', '_') + ".xlsx";
         var mimeType = MimeTypeMapper.GetMimeType(fileName);
         var bytes = GetBytes();
-        var content = new MimeContent(bytes, mimeType, fileName);
-        return content;
+        return new MimeContent(bytes, mimeType, fileName);
     }
 
     private byte[]? GetBytes() {

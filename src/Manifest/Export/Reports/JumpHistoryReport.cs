@@ -14,21 +14,21 @@ namespace MainApp.Manifest.Export.Reports;
 
 class JumpHistoryReport : ExcelReport {
     private readonly DateFilter _dateRange;
-    private readonly PersonFilter Person;
+    private readonly PersonFilter PersonFilter;
 
     public JumpHistoryReport(DateFilter dateRange) {
         _dateRange = dateRange;
-        Person = new PersonFilter();
+        PersonFilter = new PersonFilter();
     }
 
-    protected override string FileName => "jump history " + (Person.Person as SkydivingPerson)?.FirstNameLastName;
-    public override bool HasValidParameters => Person.Person != null;
+    protected override string FileName => "jump history " + PersonFilter.Person?.FirstNameLastName;
+    public override bool HasValidParameters => PersonFilter.Person != null;
 
     protected override IWorkbook? CreateWorkbook() {
         var jumps = _dateRange.GetDatesInRange()
             .SelectMany(d => Projection<LoadSheetProjection>.Instance.GetLoadSheetsForDay(d))
             .Select(l => l.GetSortedJumpers().FirstOrDefault(w =>
-                w.Jumper?.Person?.PersonID == (Person.Person as SkydivingPerson)?.PersonID))
+                w.Jumper?.Person?.PersonID == PersonFilter.Person?.PersonID))
             .WhereNotNull();
 
         var altitudeUnit = Projection<ConfigProjection>.Instance.ManifestConfig.DefaultAltitudeUnit;
@@ -47,7 +47,7 @@ class JumpHistoryReport : ExcelReport {
 
     public VNode RenderFilter() {
         return DOM.Fragment(
-            Person.Render()
+            PersonFilter.Render()
         );
     }
 }

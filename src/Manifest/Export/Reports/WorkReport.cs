@@ -31,7 +31,7 @@ internal class WorkReport(DateFilter dateRange) : ExcelReport
             if (summary.Any) workList.Add(summary);
         }
 
-        var boldStyle = new Style(null, wb =>
+        var groupStartStyle = new Style(null, wb =>
         {
             var cs = wb.CreateCellStyle();
             cs.BorderLeft = BorderStyle.Thick;
@@ -43,7 +43,7 @@ internal class WorkReport(DateFilter dateRange) : ExcelReport
         var jumpTypesConfig = Projection<ConfigProjection>.Instance.CustomJumpTypesConfig;
 
         var excelGenerator = new ExcelGenerator();
-        var sheet = excelGenerator.AddSheet("work report", workList.OrderBy(w => ((SkydivingPerson)w.Person)?.Info.LastName).ThenBy(w => ((SkydivingPerson)w.Person)?.Info.FirstName), configureSheet: (sheet, table) =>
+        var sheet = excelGenerator.AddSheet("work report", workList.OrderBy(w => w.Person?.Info.LastName).ThenBy(w => w.Person?.Info.FirstName), configureSheet: (sheet, table) =>
         {
             var col = table.ColumnOffset + 2 + (ShowNickname ? 1 : 0);
             var row = table.RowOffset + 2 + table.RowCount;
@@ -63,17 +63,17 @@ internal class WorkReport(DateFilter dateRange) : ExcelReport
         if (ShowNickname) sheet.AddColumn(Tr.NickName, w => w.PInfo == null ? "[removed]" : w.PInfo.Nickname);
         if (ShowPilot) sheet.AddColumn(Tr.Pilot, w => w.PilotWorkCount);
 
-        sheet.AddColumn("T", w => w.TandemInstructor.None, boldStyle);
+        sheet.AddColumn("T", w => w.TandemInstructor.None, groupStartStyle);
         sheet.AddColumn($"HC {photo}", w => w.TandemInstructor.Photo);
         sheet.AddColumn($"HC {video}", w => w.TandemInstructor.Video);
         sheet.AddColumn($"HC {photo}+{video}", w => w.TandemInstructor.Both);
 
-        sheet.AddColumn("Ext (Sum)", w => w.ExternalVideo.None, boldStyle);
+        sheet.AddColumn("Ext (Sum)", w => w.ExternalVideo.None, groupStartStyle);
         sheet.AddColumn($"{photo}", w => w.ExternalVideo.Photo);
         sheet.AddColumn($"{video}", w => w.ExternalVideo.Video);
         sheet.AddColumn($"{photo}+{video}", w => w.ExternalVideo.Both);
 
-        sheet.AddColumn($"{Tr.Aff} (Sum)", w => w.AffLevels.Values.Sum(), boldStyle);
+        sheet.AddColumn($"{Tr.Aff} (Sum)", w => w.AffLevels.Values.Sum(), groupStartStyle);
         foreach (var affLevel in jumpTypesConfig.AffDefinitions)
             AddSummaryColumn(affLevel.Abbreviation,
                 w => w.AffLevels.GetValueOrDefault(affLevel.FullName), null);
@@ -82,7 +82,7 @@ internal class WorkReport(DateFilter dateRange) : ExcelReport
         foreach (var titLevel in jumpTypesConfig.TandemInstructorTrainingDefinitions.EmptyIfNull())
         {
             AddSummaryColumn(titLevel.Abbreviation,
-                w => w.TitLevels.GetValueOrDefault(titLevel.FullName), first ? boldStyle : null);
+                w => w.TitLevels.GetValueOrDefault(titLevel.FullName), first ? groupStartStyle : null);
             first = false;
         }
 
@@ -98,7 +98,7 @@ internal class WorkReport(DateFilter dateRange) : ExcelReport
     {
         public AggregateID<BC.Person.Person> PersonID { get; } = personID;
         public PersonProjection.PersonEntry Person { get; } = Projection<PersonProjection>.Instance[personID];
-        public PersonInfo? PInfo => ((SkydivingPerson)Person)?.Info;
+        public PersonInfo? PInfo => Person?.Info;
 
         public decimal Total { get; private set; }
         public int PilotWorkCount { get; private set; }

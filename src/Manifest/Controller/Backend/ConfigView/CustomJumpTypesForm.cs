@@ -59,27 +59,27 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
                        DOM.Div(BasicStyles.ChildContainer,
                                DOM.H4(Tr.Observer.ToString(), Styles.HeaderStyle),
                                RenderForms(ObserverDefinitions),
-                               DOM.Button(T.Add.ToString(), onClick: () => ObserverDefinitions.Add(new ObserverDefinitionForm(ObserverDefinition.Default)))),
+                               DOM.Button(T.Add, onClick: () => ObserverDefinitions.Add(new ObserverDefinitionForm(ObserverDefinition.Default)))),
 
                        DOM.Div(BasicStyles.ChildContainer,
-                               DOM.H4(Tr.SpecialtyJumps.ToString(), Styles.HeaderStyle),
+                               DOM.H4(Tr.SpecialtyJumps, Styles.HeaderStyle),
                                RenderForms(SpecialtyJumpDefinitions),
-                               DOM.Button(T.Add.ToString(), onClick: () => SpecialtyJumpDefinitions.Add(new SpecialtyJumpDefinitionForm(SpecialtyJumpDefinition.Default)))),
+                               DOM.Button(T.Add, onClick: () => SpecialtyJumpDefinitions.Add(new SpecialtyJumpDefinitionForm(SpecialtyJumpDefinition.Default)))),
 
                        DOM.Div(BasicStyles.ChildContainer,
-                               DOM.H4(Tr.AffLevels.ToString(), Styles.HeaderStyle),
+                               DOM.H4(Tr.AffLevels, Styles.HeaderStyle),
                                RenderForms(AffDefinitions),
-                               DOM.Button(T.Add.ToString(), onClick: () => AffDefinitions.Add(new AffDefinitionForm(AffDefinition.Default)))),
+                               DOM.Button(T.Add, onClick: () => AffDefinitions.Add(new AffDefinitionForm(AffDefinition.Default)))),
 
                        DOM.Div(BasicStyles.ChildContainer,
-                               DOM.H4(Tr.Course.ToString(), Styles.HeaderStyle),
+                               DOM.H4(Tr.Course, Styles.HeaderStyle),
                                RenderForms(TandemInstructorTrainingDefinitions),
-                               DOM.Button(T.Add.ToString(), onClick: () => TandemInstructorTrainingDefinitions.Add(new TandemInstructorTrainingDefinitionForm(TandemInstructorTrainingDefinition.Default)))),
+                               DOM.Button(T.Add, onClick: () => TandemInstructorTrainingDefinitions.Add(new TandemInstructorTrainingDefinitionForm(TandemInstructorTrainingDefinition.Default)))),
 
                        DOM.Div(BasicStyles.ChildContainer,
-                               DOM.H4(Tr.CourseType.ToString(), Styles.HeaderStyle),
+                               DOM.H4(Tr.CourseType, Styles.HeaderStyle),
                                RenderForms(CourseTypeDefinitions),
-                               DOM.Button(T.Add.ToString(), onClick: () => CourseTypeDefinitions.Add(new CourseTypeDefinitionForm(CourseTypeDefinition.Default)))));
+                               DOM.Button(T.Add, onClick: () => CourseTypeDefinitions.Add(new CourseTypeDefinitionForm(CourseTypeDefinition.Default)))));
     }
 
     private static Altitude? GetConfigValue(AltitudeEditField field)
@@ -111,9 +111,9 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
 
         public VNode Render()
         {
-            return DOM.Row(FullName.Render(Tr.FullName.ToString()),
-                           Abbreviation.Render(Tr.Abbreviation.ToString(), BasicStyles.W10C),
-                           NoTicketNeeded.Render(Tr.NoTicketNeeded.ToString()));
+            return DOM.Row(FullName.Render(Tr.FullName),
+                           Abbreviation.Render(Tr.Abbreviation, BasicStyles.W10C),
+                           NoTicketNeeded.Render(Tr.NoTicketNeeded));
         }
 
         public ObserverDefinition GetInfo() => new ObserverDefinition(FullName.Value, Abbreviation.Value, NoTicketNeeded.Value);
@@ -140,8 +140,8 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
 
         public VNode Render()
         {
-            return DOM.Row(FullName.Render(Tr.FullName.ToString()),
-                           Abbreviation.Render(Tr.Abbreviation.ToString(), BasicStyles.W10C));
+            return DOM.Row(FullName.Render(Tr.FullName),
+                           Abbreviation.Render(Tr.Abbreviation, BasicStyles.W10C));
         }
 
         public CourseTypeDefinition GetInfo() => new CourseTypeDefinition(FullName.Value, Abbreviation.Value);
@@ -178,10 +178,10 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
 
         public VNode Render()
         {
-            return DOM.Row(FullName.Render(Tr.FullName.ToString()),
-                           Abbreviation.Render(Tr.Abbreviation.ToString(), BasicStyles.W10C),
-                           NoTicketNeeded.Render(Tr.NoTicketNeeded.ToString()),
-                           DefaultAltitude.Render(Tr.DefaultAltitude.ToString(), BasicStyles.W8C));
+            return DOM.Row(FullName.Render(Tr.FullName),
+                           Abbreviation.Render(Tr.Abbreviation, BasicStyles.W10C),
+                           NoTicketNeeded.Render(Tr.NoTicketNeeded),
+                           DefaultAltitude.Render(Tr.DefaultAltitude, BasicStyles.W8C));
         }
 
         public SpecialtyJumpDefinition GetInfo() => new SpecialtyJumpDefinition(FullName.Value, Abbreviation.Value, NoTicketNeeded.Value, GetConfigValue(DefaultAltitude));
@@ -240,13 +240,13 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
 
         public VNode RenderParts()
         {
-            return DOM.Fragment(FullName.Render(Tr.FullName.ToString()),
-                                Abbreviation.Render(Tr.Abbreviation.ToString(), BasicStyles.W10C),
-                                MinInstructors.Render(Tr.MinInstructors.ToString(), BasicStyles.W10C),
-                                MaxInstructors.Render(Tr.MaxInstructors.ToString(), BasicStyles.W10C),
-                                MinStudents.Render(Tr.MinStudents.ToString(), BasicStyles.W10C),
-                                MaxStudents.Render(Tr.MaxStudents.ToString(), BasicStyles.W10C),
-                                DefaultAltitude.Render(Tr.DefaultAltitude.ToString(), BasicStyles.W8C));
+            return DOM.Fragment(FullName.Render(Tr.FullName),
+                                Abbreviation.Render(Tr.Abbreviation, BasicStyles.W10C),
+                                MinInstructors.Render(Tr.MinInstructors, BasicStyles.W10C),
+                                MaxInstructors.Render(Tr.MaxInstructors, BasicStyles.W10C),
+                                MinStudents.Render(Tr.MinStudents, BasicStyles.W10C),
+                                MaxStudents.Render(Tr.MaxStudents, BasicStyles.W10C),
+                                DefaultAltitude.Render(Tr.DefaultAltitude, BasicStyles.W8C));
         }
     }
 
@@ -277,11 +277,11 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
         public VNode Render()
         {
             return DOM.Div(DOM.Row(RenderParts(),
-                                   TicketGroup.Render(Tr.TicketGroup.ToString(), BasicStyles.W12C)),
+                                   TicketGroup.Render(Tr.TicketGroup, BasicStyles.W12C)),
                            DOM.Row(BasicStyles.H2C & BasicStyles.AlignItemsCenter,
-                                   PossibleWithCoachPermit.Render(Tr.PossibleWithCoachPermit.ToString()),
-                                   PossibleWithoutStudentPermit.Render(Tr.PossibleWithoutStudentPermit.ToString()),
-                                   CanBeConvertedTo.Render(Tr.CanBeConvertedTo.ToString())));
+                                   PossibleWithCoachPermit.Render(Tr.PossibleWithCoachPermit),
+                                   PossibleWithoutStudentPermit.Render(Tr.PossibleWithoutStudentPermit),
+                                   CanBeConvertedTo.Render(Tr.CanBeConvertedTo)));
         }
 
         public AffDefinition GetInfo() => new AffDefinition(MinInstructors.Value, MaxInstructors.Value,
@@ -307,8 +307,8 @@ internal partial class CustomJumpTypesForm : ConfigForm<CustomJumpTypesConfigInf
         public VNode Render()
         {
             return DOM.Div(DOM.Row(RenderParts()),
-                           DOM.Row(UsesTandemParachute.Render(Tr.TandemParachute.ToString()),
-                                   IsNoWorkJump.Render(Tr.IsNotAWorkJump.ToString())));
+                           DOM.Row(UsesTandemParachute.Render(Tr.TandemParachute),
+                                   IsNoWorkJump.Render(Tr.IsNotAWorkJump)));
         }
 
         public TandemInstructorTrainingDefinition GetInfo() => new TandemInstructorTrainingDefinition(MinInstructors.Value, MaxInstructors.Value,

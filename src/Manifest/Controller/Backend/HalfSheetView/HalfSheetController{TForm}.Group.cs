@@ -7,7 +7,7 @@ using static ACL.NUI.Styles;
 
 namespace MainApp.Manifest.Controller.Backend.HalfSheetView;
 
-// The part of HalfSheetController<TForm> that the first commit misses: one group of the open half-sheets, under its number.
+// The part of HalfSheetController<TForm> that renders one group of the open half-sheets, under its number.
 abstract partial class HalfSheetController<TForm>
 {
     private VNode RenderHalfSheetGroup(HalfSheetGroupEntry group)

@@ -73,8 +73,8 @@ class SportJumpingCompanionHalfSheetEntryForm : BaseHalfSheetEntryForm
     {
         return DropdownSearchComponent<PersonProjection.PersonEntry>.Use(Tr.SelectPerson,
             s => Projection<PersonProjection>.Instance.Search(s),
-            p => DOM.Text(((SkydivingPerson)p).NickLastName),
-            p => PersonID.Value = ((SkydivingPerson)p).PersonID,
+            p => DOM.Text(p.NickLastName),
+            p => PersonID.Value = p.PersonID,
             Placement.Right
         );
     }
@@ -83,7 +83,7 @@ class SportJumpingCompanionHalfSheetEntryForm : BaseHalfSheetEntryForm
     {
         var person = Projection<PersonProjection>.Instance[personID];
         return DOM.Row(BasicStyles.CardSubChild,
-            DOM.Text(((SkydivingPerson)person)?.NickLastName),
+            DOM.Text(person?.NickLastName),
             PersonController.RenderOnlyModalOpenButton(person),
             DOM.IconButton(IconButtonType.Delete, () => PersonID.Value = default)
         );

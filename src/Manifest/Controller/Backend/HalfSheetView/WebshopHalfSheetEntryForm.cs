@@ -176,7 +176,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
             GetTandemInfo(),
             alterationItems,
             OrderItemID);
-        var newOrderItem = new TandemTicketOrderItem(
+        return new TandemTicketOrderItem(
             OrderItemID,
             title,
             productID,
@@ -191,7 +191,6 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
         {
             PointOfSaleForLastChange = PointOfSale.Webshop
         };
-        return newOrderItem;
     }
 
     private TandemInfo GetTandemInfo()
@@ -226,7 +225,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
                 DOM.Row(BasicStyles.AlignItemsBaseline,
                     Booking == null ? null : DOM.H3(Tr.Booking),
                     bookingSelection.WithStyle(Booking == null ? null : Styles.FloatRight)),
-                RenderCheckboxInfo());
+                RenderBookingContact());
     }
 
     protected override VNode RenderCreditCardCheck()
@@ -325,7 +324,7 @@ internal class WebshopHalfSheetEntryForm : HalfSheetEntryForm
         };
     }
 
-    private VNode RenderCheckboxInfo()
+    private VNode RenderBookingContact()
     {
         if (CreatingWalkIn)
             return DOM.H3(Tr.CreatingWalkIn, BasicStyles.DangerText);

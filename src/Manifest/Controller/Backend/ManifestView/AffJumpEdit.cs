@@ -277,7 +277,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                 var studentWeights = jumpEdit.Form.Students
                     .Select(s => Projection<PersonProjection>.Instance[s.PersonID.Value])
                     .WhereNotNull()
-                    .Select(p => ((SkydivingPerson)p).GetWeightAt(jumpEdit.Date)?.Weight ?? default)
+                    .Select(p => p.GetWeightAt(jumpEdit.Date)?.Weight ?? default)
                     .Where(w => w.Value > 0)
                     .ToArray();
 
@@ -299,8 +299,8 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
         private class AffStudentPermitChecker : IPermitChecker
         {
-            private readonly AffJumpEdit form;
-            public AffStudentPermitChecker(AffJumpEdit form) => this.form = form;
+            private readonly AffJumpEdit window;
+            public AffStudentPermitChecker(AffJumpEdit window) => this.window = window;
 
             public PermitCheckResult CheckPermit(PersonProjection.PersonEntry person, PermitProjection.PermitEntry permit)
             {
@@ -308,7 +308,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                 if (person is null || daysForAffStudentCurrency == 0)
                     return PermitCheckResult.Default;
 
-                int? days = person.GetDaysSinceLastJump(Projection<LoadSheetProjection>.Instance, form.Date);
+                int? days = person.GetDaysSinceLastJump(Projection<LoadSheetProjection>.Instance, window.Date);
                 if (days is null)
                     return new(false, true, Tr.NoLastJumpDate, true);
 

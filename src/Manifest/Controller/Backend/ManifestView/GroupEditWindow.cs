@@ -41,7 +41,7 @@ class GroupEditWindow(AggregateID<LoadSheet> loadSheetID, AggregateID<JumpGroup>
          )
       );
 
-      IEnumerable<VNode> Names(IEnumerable<AggregateID<IJump>> jumpGroupIDs) => jumpGroupIDs.SelectMany(jid => loadSheet.GetJumpersOfJump(jid).Select(j => Jumper.RenderJumperSlot(j).WithOnClick(() =>
+      IEnumerable<VNode> Names(IEnumerable<AggregateID<IJump>> jumpIDs) => jumpIDs.SelectMany(jid => loadSheet.GetJumpersOfJump(jid).Select(j => Jumper.RenderJumperSlot(j).WithOnClick(() =>
          ToggleJump(j.Jump.JumpID))));
 
       void ToggleJump(AggregateID<IJump> jumpID) { if (!SelectedJumps.Add(jumpID)) SelectedJumps.Remove(jumpID); }

@@ -105,17 +105,17 @@ internal static class LoadTimeline
                 Div(ManifestStyles.ShadowOfPassedTime).WithCustomStyle(FormattableString.Invariant($"width: {Math.Max(0, (hoursOfCurrentTime - startHour) * 100 / numberOfHours)}%;")),
 
                 // Custom time bars
-                Fragment(customBars?.Select(b => jpx(ManifestStyles.SunTimeBar, GetHoursForTimeBar(b), "background-color: " + b.Color + ";"))),
+                Fragment(customBars?.Select(b => RenderTimeBar(ManifestStyles.SunTimeBar, GetHoursForTimeBar(b), "background-color: " + b.Color + ";"))),
 
                 // Sun bars
-                sunrise == default ? null : jpx(ManifestStyles.SunTimeBar, sunrise.TimeOfDay.TotalHours),
-                sunset == default ? null : jpx(ManifestStyles.SunTimeBar, sunset.TimeOfDay.TotalHours),
-                jpx(ManifestStyles.CurrentTimeBar, hoursOfCurrentTime)
+                sunrise == default ? null : RenderTimeBar(ManifestStyles.SunTimeBar, sunrise.TimeOfDay.TotalHours),
+                sunset == default ? null : RenderTimeBar(ManifestStyles.SunTimeBar, sunset.TimeOfDay.TotalHours),
+                RenderTimeBar(ManifestStyles.CurrentTimeBar, hoursOfCurrentTime)
             ])
             ]);
 
 
-        VNode jpx(Style style, double hours, string? colorOverride = null)
+        VNode RenderTimeBar(Style style, double hours, string? colorOverride = null)
             => Div(style).WithCustomStyle(FormattableString.Invariant($"left: {(hours - startHour) * 100 / numberOfHours}%; {colorOverride}"));
 
         double GetHoursForTimeBar(CustomTimeBar bar)

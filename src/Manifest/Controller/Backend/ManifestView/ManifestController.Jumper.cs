@@ -27,7 +27,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             JumperType.DoubleTicket,
             JumperType.Service,
         };
-        public static VNode Render(ManifestControllerState state, JumperWrapper jumperWrapper, bool isMoveTarget, AggregateID<Person>[] surroundingLoadSheets)
+        public static VNode Render(ManifestControllerState state, JumperWrapper jumperWrapper, bool isMoveTarget, AggregateID<Person>[] surroundingPersons)
         {
             var jumper = jumperWrapper.Jumper;
             bool isGroupSelected = jumper != null
@@ -37,17 +37,17 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
             var isSelected = false;
 
-            if (state.EditWindow is JumpEditWindow jewin)
+            if (state.EditWindow is JumpEditWindow jumpEditWindow)
             {
                 var id = jumper?.Jump.JumpID;
-                isSelected = jewin.JumpID == id
-                    || (jewin.LoadSheetID == jumperWrapper.LoadSheet.LoadSheetID
-                        && jewin.Slot == jumperWrapper.Slot);
+                isSelected = jumpEditWindow.JumpID == id
+                    || (jumpEditWindow.LoadSheetID == jumperWrapper.LoadSheet.LoadSheetID
+                        && jumpEditWindow.Slot == jumperWrapper.Slot);
             }
 
             VNode vnode = jumper is null
                 ? RenderEmptySlot(state, jumperWrapper, isSelected, isMoveTarget)
-                : RenderOccupiedSlot(state, jumperWrapper, isSelected, isGroupSelected, surroundingLoadSheets);
+                : RenderOccupiedSlot(state, jumperWrapper, isSelected, isGroupSelected, surroundingPersons);
 
             if (vnode.OnClick is null && !isSelected && (state.SelectedJumpers?.Count ?? 0) == 0)
                 vnode.OnClick = state.SetEditWindow(() => MakeEditWindow(state, jumperWrapper));
@@ -68,14 +68,14 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
             return vnode;
         }
-        private static VNode RenderOccupiedSlot(ManifestControllerState state, JumperWrapper jumperWrapper, bool isSelected, bool isGroupSelected, AggregateID<Person>[] surroundingLoadSheets)
+        private static VNode RenderOccupiedSlot(ManifestControllerState state, JumperWrapper jumperWrapper, bool isSelected, bool isGroupSelected, AggregateID<Person>[] surroundingPersons)
         {
             var jumper = jumperWrapper.Jumper;
             if (jumper is null)
                 return BC.Log.Error("jumper should never be null here", Div());
 
             AttentionType attention = AttentionType.None;
-            if (jumper.Person is not null && surroundingLoadSheets.Contains(jumper.Person.PersonID))
+            if (jumper.Person is not null && surroundingPersons.Contains(jumper.Person.PersonID))
                 attention = AttentionType.Attention;
 
             if (jumper?.Person is PersonEntry pe && pe.FlagInfo != null)
@@ -127,25 +127,25 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             jtVNode.OnClick = jumperTypeIconOnClick;
 
             // Altitude or group number
-            var chtConfig = Projection<ConfigProjection>.Instance.ManifestConfig;
-            int digitAmount = chtConfig.GetDefaultAltitudeWithDefaultUnit().Value.GetDigitCount();
-            string chtString = default;
+            var config = Projection<ConfigProjection>.Instance.ManifestConfig;
+            int digitAmount = config.GetDefaultAltitudeWithDefaultUnit().Value.GetDigitCount();
+            string altitudeOrGroupText = default;
             if (groupNumber != -1)
-                chtString = groupNumber.ToString("00");
+                altitudeOrGroupText = groupNumber.ToString("00");
 
-            if (chtString is null)
+            if (altitudeOrGroupText is null)
             {
-                chtString = jumper.Jump.JumpAltitude.ConvertUnit(chtConfig.DefaultAltitudeUnit).Value.GetTrimmedDigits(digitAmount, 2);
+                altitudeOrGroupText = jumper.Jump.JumpAltitude.ConvertUnit(config.DefaultAltitudeUnit).Value.GetTrimmedDigits(digitAmount, 2);
             }
 
-            VNode chtVNode = ManifestController.RenderJumperIcon(default, chtString);
-            chtVNode.OnClick = personIconOnClick;
+            VNode altitudeOrGroupNode = ManifestController.RenderJumperIcon(default, altitudeOrGroupText);
+            altitudeOrGroupNode.OnClick = personIconOnClick;
 
             // Name
             var nameVNode = ManifestController.RenderPerson(jumper.Person);
-            if (jumper.IsTeamJump && chtConfig.DisplayTeamNames)
+            if (jumper.IsTeamJump && config.DisplayTeamNames)
                 nameVNode = ManifestController.WrapPerson(
-                    (chtConfig.DisplayTeamNamesInAllSlots || jumper.IsFirstInJump) ? Text(jumper.TeamName) : null
+                    (config.DisplayTeamNamesInAllSlots || jumper.IsFirstInJump) ? Text(jumper.TeamName) : null
                 );
 
             if (highlightColor is not null || TryGetHighlightColor(jumper, out highlightColor))
@@ -161,7 +161,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             return Row(
                 rowStyle,
                 jtVNode,
-                chtVNode,
+                altitudeOrGroupNode,
                 nameVNode,
                 Div(
                     ManifestStyles.LoadSheetRowIconCol,

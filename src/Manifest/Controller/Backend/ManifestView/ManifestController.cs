@@ -290,12 +290,12 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                 if (e.HalfSheet is HalfsheetInfo w)
                 {
                     if (w.RequestedInstructor != default)
-                        yield return (ConvertTypeTranslation(JumperType.Observer, Projection<PersonProjection>.Instance[w.RequestedInstructor]), null);
+                        yield return (CreateJumperEntry(JumperType.Observer, Projection<PersonProjection>.Instance[w.RequestedInstructor]), null);
 
                     yield return (GetJumper(e), e);
 
                     if (w.RequestedVideographer != default && w.PackageInfo.OutsideCamera.HasAny())
-                        yield return (ConvertTypeTranslation(JumperType.Videographer, Projection<PersonProjection>.Instance[w.RequestedVideographer]), null);
+                        yield return (CreateJumperEntry(JumperType.Videographer, Projection<PersonProjection>.Instance[w.RequestedVideographer]), null);
                 }
                 else
                 {
@@ -345,7 +345,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             return new Action(() => Session.Instance.BackendController.GoToTandemBooking(link.OrderID, link.OrderItemID));
         }
 
-        static JumperEntry ConvertTypeTranslation(JumperType type, PersonProjection.PersonEntry person) =>
+        static JumperEntry CreateJumperEntry(JumperType type, PersonProjection.PersonEntry person) =>
             new JumperEntry(null, type, person, JumpRideDownType.Normal, false, default, true, true);
 
         VNode[] RenderJumpRequests(PersonCounter counter)

@@ -365,18 +365,18 @@ internal class ManifestControllerState
                     var entry = Projection<SchoolTandemProjection>.Instance[id];
                     if (entry == null) continue;
 
-                    var waiv = entry.WaiverEntry;
+                    var waiver = entry.WaiverEntry;
 
                     commands.Add(new ScheduleJump(jumperWrapper.LoadSheet.LoadSheetID, jumperWrapper.Slot,
                         new TandemJumpInfo(
                             JumpID: AggregateID<IJump>.Create(),
-                            new TandemStudentInfo(waiv.Weight, waiv.FirstName, waiv.LastName, waiv.EMail, null, waiv.DateOfBirth, null),
+                            new TandemStudentInfo(waiver.Weight, waiver.FirstName, waiver.LastName, waiver.EMail, null, waiver.DateOfBirth, null),
                             default,
                             default,
                             new WaiverLink(entry.SchoolTandemID),
                             AltitudeInFeet: Projection<ConfigProjection>.Instance.ManifestConfig.DefaultAltitude,
                             TandemLevel.Unknown,
-                            CameraPackageInfo.FromPhotoVideoInfo(waiv.HandcamPhoto, waiv.HandcamVideo, waiv.OutsidePhoto, waiv.OutsideVideo),
+                            CameraPackageInfo.FromPhotoVideoInfo(waiver.HandcamPhoto, waiver.HandcamVideo, waiver.OutsidePhoto, waiver.OutsideVideo),
                             false,
                             JumpRideDownType.PayingJump),
                         GetSettings()));
@@ -455,18 +455,18 @@ internal class ManifestControllerState
 
         private static TandemJumpInfo? GetHalfSheetJump(AggregateID<HalfSheet> halfSheetID, HalfsheetInfo halfSheet)
         {
-            var waiv = Projection<SchoolTandemProjection>.Instance[halfSheet.WaiverID];
-            if (waiv == null) return null;
+            var schoolTandem = Projection<SchoolTandemProjection>.Instance[halfSheet.WaiverID];
+            if (schoolTandem == null) return null;
 
             return new TandemJumpInfo(
                 JumpID: AggregateID<IJump>.Create(),
                 new TandemStudentInfo(
                     halfSheet.Weight,
-                    waiv.WaiverEntry.FirstName,
-                    waiv.WaiverEntry.LastName,
-                    waiv.WaiverEntry.EMail,
+                    schoolTandem.WaiverEntry.FirstName,
+                    schoolTandem.WaiverEntry.LastName,
+                    schoolTandem.WaiverEntry.EMail,
                     null,
-                    waiv.WaiverEntry.DateOfBirth,
+                    schoolTandem.WaiverEntry.DateOfBirth,
                     halfSheet.Remark),
                 halfSheet.RequestedInstructor == default ? default :
                     new StaffMemberInfo(halfSheet.RequestedInstructor, default, PayAsPackage: true),

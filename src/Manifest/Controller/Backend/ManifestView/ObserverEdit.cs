@@ -9,7 +9,7 @@ using ACL.UI.React;
 using MainApp.Manifest.Controller.Backend.ManifestView;
 using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;
-using T = BC.Tr;
+using Tr = BC.Tr;
 
 internal class ObserverEdit(DateOnly date, JumperWrapper jumperWrapper) : JumpEditWindow(date, jumperWrapper)
 {
@@ -20,7 +20,7 @@ internal class ObserverEdit(DateOnly date, JumperWrapper jumperWrapper) : JumpEd
 
         public ObserverForm(ObserverInfo? info) : base(info)
         {
-            JumpDefinition = new(GetOriginalDefinition, validationRule: p => p is null ? new(true, T.SelectALevel) : ErroneousState.False);
+            JumpDefinition = new(GetOriginalDefinition, validationRule: p => p is null ? new(true, Tr.SelectALevel) : ErroneousState.False);
 
             Observer = new(info?.Observer.PersonID ?? default);
 
@@ -47,9 +47,9 @@ internal class ObserverEdit(DateOnly date, JumperWrapper jumperWrapper) : JumpEd
     protected override VNode RenderEditContent()
     {
         return Div(
-            H3(T.Observer),
+            H3(Tr.Observer),
             RenderJumpSelection(),
-            RenderPersonField(Form.Observer, T.Observer, BC.Permit.PermitType.License, SkydiverChecker),
+            RenderPersonField(Form.Observer, Tr.Observer, BC.Permit.PermitType.License, SkydiverChecker),
             RenderButtons()
         );
     }

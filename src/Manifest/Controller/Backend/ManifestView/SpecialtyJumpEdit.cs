@@ -9,7 +9,7 @@ using ACL.UI.React;
 using MainApp.Manifest.Controller.Backend.ManifestView;
 using static ACL.MUI.DOM;
 using static ACL.MUI.BasicStyles;
-using T = BC.Tr;
+using Tr = BC.Tr;
 
 internal class SpecialtyJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : JumpEditWindow(date, jumperWrapper)
 {
@@ -28,7 +28,7 @@ internal class SpecialtyJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : J
         public SpecialtyJumpForm(SpecialtyJumpInfo? info) : base(info)
         {
             Altitude = new(() => info?.JumpAltitude ?? Config.DefaultAltitude, Config.DefaultAltitudeUnit);
-            JumpDefinition = new(GetOriginalDefinition, validationRule: p => p is null ? new(true, T.SelectALevel) : ErroneousState.False);
+            JumpDefinition = new(GetOriginalDefinition, validationRule: p => p is null ? new(true, Tr.SelectALevel) : ErroneousState.False);
 
             Jumper = new(info?.Jumper ?? new());
 
@@ -55,10 +55,10 @@ internal class SpecialtyJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : J
     protected override VNode RenderEditContent()
     {
         return Div(
-            H3(T.SpecialtyJump),
+            H3(Tr.SpecialtyJump),
             RenderAltitudeSelection(Form.Altitude),
             RenderJumpSelection(),
-            RenderPersonField(Form.Jumper, T.Skydiver, BC.Permit.PermitType.SyllabusBasic, SkydiverChecker),
+            RenderPersonField(Form.Jumper, Tr.Skydiver, BC.Permit.PermitType.SyllabusBasic, SkydiverChecker),
             RenderButtons()
         );
     }

@@ -25,15 +25,15 @@ internal class SportJumpEdit : JumpEditWindow
 
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly SportJumpForm cms;
+    private readonly SportJumpForm form;
 
     public override SportJumpForm Form 
-        => cms;
+        => form;
 
     public SportJumpEdit(DateOnly date, JumperWrapper jumperWrapper) 
         : base(date, jumperWrapper)
     {
-        cms = new SportJumpForm(jumperWrapper.Jumper?.Jump as SportJumpInfo);
+        form = new SportJumpForm(jumperWrapper.Jumper?.Jump as SportJumpInfo);
         UIContext.SetFocusTo(Form.Jumper.PersonID);
     }
 
@@ -41,7 +41,7 @@ internal class SportJumpEdit : JumpEditWindow
         AggregateID<IJump> previousJumpIDFromGroup, int slot, SportJumpInfo previousSettings)
         : base(date, loadSheetID, jumpID, previousJumpIDFromGroup, slot)
     {
-        cms = new SportJumpForm(previousSettings);
+        form = new SportJumpForm(previousSettings);
         UIContext.SetFocusTo(Form.Jumper.PersonID);
     }
 

@@ -24,25 +24,24 @@ using ACL.MUI.Components;
 using ACL.NUI;
 
 using static ACL.MUI.DOM;
-using Jump = BC.Manifest.LoadSheet.IJump;
 using static MainApp.Manifest.Controller.Backend.ManifestView.JumpEditWindow;
 
 namespace MainApp.Manifest.Controller.Backend.ManifestView
 {
     internal class TandemJumpEdit : JumpEditWindow
     {
-        private readonly TandemJumpForm cmv;
+        private readonly TandemJumpForm form;
         private readonly EditWindowWithPersons.IPermitChecker InstructorPermitChecker;
         private readonly EditWindowWithPersons.IPermitChecker VideographerPermitChecker;
 
         public TandemJumpEdit(DateOnly date, JumperWrapper jumperWrapper) : base(date, jumperWrapper)
         {
-            cmv = new(jumperWrapper.Jumper?.Jump as TandemJumpInfo);
+            form = new(jumperWrapper.Jumper?.Jump as TandemJumpInfo);
             InstructorPermitChecker = new TandemPermitChecker(this);
             VideographerPermitChecker = new EditWindowWithPersons.SkydiverPermitCurrencyChecker(this);
         }
 
-        public override TandemJumpForm Form => cmv;
+        public override TandemJumpForm Form => form;
 
         private VNode? PermitLine(PermitProjection.PermitEntry permit)
         {
@@ -118,9 +117,9 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             return Tools.Yield(Form.Instructor.PersonID.Value).Append(Form.Videographer.PersonID.Value);
         }
 
-        private class TandemPermitChecker(TandemJumpEdit form) : EditWindowWithPersons.IPermitChecker
+        private class TandemPermitChecker(TandemJumpEdit window) : EditWindowWithPersons.IPermitChecker
         {
-            private readonly TandemJumpEdit Form = form;
+            private readonly TandemJumpEdit Window = window;
 
             public PermitCheckResult CheckPermit(PersonProjection.PersonEntry? person, PermitProjection.PermitEntry permit)
             {
@@ -131,7 +130,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
                     return PermitCheckResult.Default with { IsMismatched = isMismatched };
                 else
                 {
-                    var daysSinceLastInstructorJump = person.GetDaysSinceLastTandemInstructor(Projection<LoadSheetProjection>.Instance, Form.Date);
+                    var daysSinceLastInstructorJump = person.GetDaysSinceLastTandemInstructor(Projection<LoadSheetProjection>.Instance, Window.Date);
                     if (daysSinceLastInstructorJump == null)
                         return new PermitCheckResult(isMismatched, true, Tr.NoLastJumpDate, false);
                     else if (daysSinceLastInstructorJump.Value > minIntervalDays)
@@ -143,7 +142,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
 
             private bool IsPermitMatching(PermitProjection.PermitEntry permit)
             {
-                var dataForm = Form.Form;
+                var dataForm = Window.Form;
                 if (dataForm.StudentWeight.Value.Value == 0 || permit.PermitInfo.AdditionalInfo is not TandemInstructorInfo permitInfo)
                     return true;
                 if (permitInfo.MinStudentWeight.Value != 0 && (permitInfo.MinStudentWeight > dataForm.StudentWeight.Value))
@@ -191,7 +190,7 @@ namespace MainApp.Manifest.Controller.Backend.ManifestView
             {
                 OriginalCameraPackageInfo = info?.CameraPackageInfo;
 
-                Altitude = new AltitudeEditField(() => ((Jump?)info)?.JumpAltitude ?? Config.DefaultAltitude, Config.DefaultAltitudeUnit);
+                Altitude = new AltitudeEditField(() => info?.JumpAltitude ?? Config.DefaultAltitude, Config.DefaultAltitudeUnit);
 
                 StudentFirstName = new EditField<string?>(() => info?.Student?.FirstName, s => s);
                 StudentLastName = new EditField<string?>(() => info?.Student?.LastName, s => s);

@@ -49,11 +49,11 @@ internal class TeamJumpEdit : JumpEditWindow
         var potentialJumpers = team?.Info.TeamMembers.ExceptBy(Form.@Jumpers.Select(f => f.@PersonID.Value), t => t.PersonID).ToArray();
 
         var personNode = potentialJumpers is null or []
-            ? DOM.Text(GetFullName(((SkydivingPerson?)GetPersonEntry(currentPerson.@PersonID.Value))?.@Info), ManifestStyles.PersonText)
+            ? DOM.Text(GetFullName(GetPersonEntry(currentPerson.@PersonID.Value)?.@Info), ManifestStyles.PersonText)
             : DOM.Div(BasicStyles.W15C, DropdownPickerComponent<TeamMemberInfo>.Use(
-                GetFullName(((SkydivingPerson?)GetPersonEntry(currentPerson.@PersonID.Value))?.@Info),
+                GetFullName(GetPersonEntry(currentPerson.@PersonID.Value)?.@Info),
                 potentialJumpers,
-                t => DOM.Text(GetFullName(((SkydivingPerson?)GetPersonEntry(t.PersonID))?.@Info)),
+                t => DOM.Text(GetFullName(GetPersonEntry(t.PersonID)?.@Info)),
                 currentPerson.@SetJumper,
                 PopperComponent.@Placement.@BottomEnd,
                 currentPerson));

@@ -81,7 +81,7 @@ internal abstract class TrainingJumpEdit : JumpEditWindow
                 BasicStyles.AlignItemsBaseline,
                 RenderJumper(labelSingular, f, permitType, canRemove ? () => persons.Remove(f) : null, permitChecker, permitLine),
                 type == ListType.Student
-                    && ((SkydivingPerson)Projection<PersonProjection>.Instance[f.PersonID.Value])?.GetWeightAt(Date)?.Weight
+                    && Projection<PersonProjection>.Instance[f.PersonID.Value]?.GetWeightAt(Date)?.Weight
                         > Projection<ConfigProjection>.Instance.ManifestConfig.JumpEdit.AffJump.WeightLimit
                     ? AttentionText(Tr.AffWeightLimit)
                     : null
@@ -115,8 +115,7 @@ internal abstract class TrainingJumpEdit : JumpEditWindow
             }
         }
 
-        T result = (T)FieldConstructors[t].Invoke();
-        return result;
+        return (T)FieldConstructors[t].Invoke();
     }
 
 

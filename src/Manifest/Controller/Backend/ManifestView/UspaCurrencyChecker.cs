@@ -24,8 +24,8 @@ public static class UspaCurrencyChecker
 
    public static PermitCheckResult Check(PersonProjection.PersonEntry person, DateOnly date)
    {
-      var loadPerson  = Projection<PermitProjection>.Instance[person?.PersonID ?? default];
-      var permit      = loadPerson?.GetPermit(PermitType.UspaCurrency);
+      var permits     = Projection<PermitProjection>.Instance[person?.PersonID ?? default];
+      var permit      = permits?.GetPermit(PermitType.UspaCurrency);
       return Check(person, permit, date);
    }
 

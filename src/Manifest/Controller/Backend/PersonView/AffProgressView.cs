@@ -30,11 +30,11 @@ class AffProgressView
 
     public VNode Render()
     {
-        var groundSchool = Projection<LicenseProjection>.Instance[PersonID];
-        var groundSchoolLicenses = groundSchool?.GetLicenses(LicenseType.GroundSchool, true);
-        var jumpLicenses = groundSchool?.GetLicenses(LicenseType.Jump, true);
-        var tandemLicenses = groundSchool?.GetLicenses(LicenseType.Tandem, true);
-        var packingLicenses = groundSchool?.GetLicenses(LicenseType.Packing, true);
+        var licenses = Projection<LicenseProjection>.Instance[PersonID];
+        var groundSchoolLicenses = licenses?.GetLicenses(LicenseType.GroundSchool, true);
+        var jumpLicenses = licenses?.GetLicenses(LicenseType.Jump, true);
+        var tandemLicenses = licenses?.GetLicenses(LicenseType.Tandem, true);
+        var packingLicenses = licenses?.GetLicenses(LicenseType.Packing, true);
 
         return DOM.Col(
             Styles.GapY4,
@@ -77,13 +77,13 @@ class AffProgressView
     {
         var licenseInfo = licenseEntry.LicenseInfo;
         var additionalInfo = licenseInfo.AdditionalInfo as GroundSchoolLicenseInfo;
-        var iEntry = Projection<PersonProjection>.Instance[additionalInfo?.Instructor ?? default];
+        var instructor = Projection<PersonProjection>.Instance[additionalInfo?.Instructor ?? default];
 
         return DOM.Row(
             Styles.GapX4,
             DOM.Text(licenseInfo.IssuanceDate.ToShortDateString()),
             DOM.Text(additionalInfo?.Location.T()),
-            DOM.Text(iEntry?.NickLastName)
+            DOM.Text(instructor?.NickLastName)
         );
     }
 }

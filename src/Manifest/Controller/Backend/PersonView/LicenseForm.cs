@@ -47,10 +47,10 @@ internal class LicenseForm : ACL.MUI.Form.Form
 
     private void InitArrays()
     {
-        var projection = Projection<LicenseProjection>.Instance[PersonID];
-        if (projection == null) return;
+        var licenses = Projection<LicenseProjection>.Instance[PersonID];
+        if (licenses == null) return;
 
-        WithExpired =  projection.Licenses
+        WithExpired =  licenses.Licenses
             .OrderBy(l => l.LicenseInfo.ExpirationDate)
             .ThenBy(l => l.LicenseInfo.IssuanceDate)
             .ToArray();
@@ -126,7 +126,7 @@ internal class LicenseForm : ACL.MUI.Form.Form
                 GroundSchoolLicenseInfo gs => DOM.Fragment(
                     DOM.Text(gs.Location.T()),
                     OptionalText(Projection<PersonProjection>.Instance[gs.Instructor]?.NickLastName)),
-                PackingClassLicenseInfo gs => DOM.Text(Projection<PersonProjection>.Instance[gs.Instructor]?.NickLastName),
+                PackingClassLicenseInfo packingClass => DOM.Text(Projection<PersonProjection>.Instance[packingClass.Instructor]?.NickLastName),
                 _ => null
             },
             OptionalText(info.LicenseNumber)
@@ -328,8 +328,8 @@ internal class LicenseForm : ACL.MUI.Form.Form
         public PermitCreationForm(AggregateID<Person> personID, Action cleanUp)
         {
             CleanUp = cleanUp;
-            PermitConfigInfo permits = Projection<ConfigProjection>.Instance.PermitConfig;
-            PermitForms = permits.AutoPermits?.Select(a => new PermitForm(a, personID)).ToArray();
+            PermitConfigInfo permitConfig = Projection<ConfigProjection>.Instance.PermitConfig;
+            PermitForms = permitConfig.AutoPermits?.Select(a => new PermitForm(a, personID)).ToArray();
         }
 
         public VNode IssueButton() =>
@@ -368,11 +368,11 @@ internal class LicenseForm : ACL.MUI.Form.Form
                     .OrderBy(l => l)
                     .FirstOrDefault();
                 var today = Time.Today;
-                var shouldExpireInThisYear = new DateOnly(today.Year, 12, 31);
+                var endOfYear = new DateOnly(today.Year, 12, 31);
                 DateOnly expirationDate = autoPermit.ExpirationDefinition switch
                 {
                     AutoPermitExpirationDefinition.LowestLicenseExpirationDate => lowestLicenseExpirationDate,
-                    AutoPermitExpirationDefinition.EndOfCurrentYear => DateOnly.FromDayNumber(Math.Min(lowestLicenseExpirationDate.DayNumber, shouldExpireInThisYear.DayNumber)),
+                    AutoPermitExpirationDefinition.EndOfCurrentYear => DateOnly.FromDayNumber(Math.Min(lowestLicenseExpirationDate.DayNumber, endOfYear.DayNumber)),
                     _ => default
                 };
                 ExpirationDate = new DateEditField(() => expirationDate);
@@ -488,13 +488,13 @@ internal class LicenseForm : ACL.MUI.Form.Form
             
             var we = SelectedWaiver.WaiverEntry;
 
-            var addressInfo = DOM.Div(BasicStyles.W20C,
+            var personAddress = DOM.Div(BasicStyles.W20C,
                 DOM.Text(Person.Addresses.FirstOrDefault()?.Info.StreetAddress),
                 DOM.Row(ACL.NUI.Styles.GapX2,
                     DOM.Text(Person.Addresses.FirstOrDefault()?.Info.ZipCode),
                     DOM.Text(Person.Addresses.FirstOrDefault()?.Info.City)));
             
-            var wvAddress = DOM.Div(BasicStyles.W20C,
+            var waiverAddress = DOM.Div(BasicStyles.W20C,
                 DOM.Text(we.StreetAddress),
                 DOM.Row(ACL.NUI.Styles.GapX2,
                     DOM.Text(we.ZipCode),
@@ -522,7 +522,7 @@ internal class LicenseForm : ACL.MUI.Form.Form
                 UpdateWorkPhone?.Render($"{ACL.MUI.T.PhoneNumber} ({PhonenumberKind.Business})"),
                 DOM.Row(DOM.Text(UpdateWorkPhone?.CanEnable != true ? we.WorkPhoneNumber : Person.PhoneNumbers.FirstOrDefault(p => p.Info.Kind == PhonenumberKind.Business)?.Info.Number, BasicStyles.W20C), DOM.Text(we.WorkPhoneNumber, BasicStyles.W20C)),
                 UpdateAddress?.Render(ACL.MUI.T.Address),
-                DOM.Row(UpdateAddress?.CanEnable != true ? wvAddress : addressInfo, wvAddress),
+                DOM.Row(UpdateAddress?.CanEnable != true ? waiverAddress : personAddress, waiverAddress),
                 UpdateEmergencyContact?.Render(ACL.MUI.T.EmergencyContact),
                 DOM.Row(UpdateEmergencyContact?.CanEnable != true ? emergencyContact : DOM.Div(BasicStyles.W20C, DOM.Text(Person.EmergencyContacts.FirstOrDefault()?.Info.Name), DOM.Text(Person.EmergencyContacts.FirstOrDefault()?.Info.PhoneNumber)), emergencyContact)
                     
@@ -542,8 +542,8 @@ internal class LicenseForm : ACL.MUI.Form.Form
 
             var commands = new List<ICommand>();
             
-            var (dt, exp) = Projection<ConfigProjection>.Instance.LicensesAndPermitsConfig.GetDefaultExpirationDate(LicenseType.Waiver);
-            if (!exp || dt != default) commands.Add(new GiveLicense(AggregateID<License>.Create(), Person.PersonID, new LicenseInfo(LicenseType.Waiver, null, null, Time.Today, !exp, dt, null)));
+            var (defaultDate, expires) = Projection<ConfigProjection>.Instance.LicensesAndPermitsConfig.GetDefaultExpirationDate(LicenseType.Waiver);
+            if (!expires || defaultDate != default) commands.Add(new GiveLicense(AggregateID<License>.Create(), Person.PersonID, new LicenseInfo(LicenseType.Waiver, null, null, Time.Today, !expires, defaultDate, null)));
 
             var we = SelectedWaiver.WaiverEntry;
             var personInfo = Person.Info;

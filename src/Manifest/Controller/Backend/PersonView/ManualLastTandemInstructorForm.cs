@@ -45,7 +45,7 @@ internal class ManualLastTandemInstructorForm : Form
         //if no permission, return null
         if (Projection<ConfigProjection>.Instance.LicensesAndPermitsConfig.GetJumpPermissionCurrency(JumpCurrencyType.TandemJumpsOnly) == 0) return null;
         //no tandem instructor permit, return null
-        if ((Projection<PermitProjection>.Instance[((SkydivingPerson)Person).PersonID]?.HasPermit(PermitType.TandemInstructor, validOnly:false)??false) == false) return null;
+        if ((Projection<PermitProjection>.Instance[Person.PersonID]?.HasPermit(PermitType.TandemInstructor, validOnly:false)??false) == false) return null;
 
         // t: Last Tandem Instructor Date
         var shownDate = LastDate;

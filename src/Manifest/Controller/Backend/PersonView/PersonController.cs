@@ -62,7 +62,7 @@ internal class PersonController
 
 	public VNode RenderHeader()
 	{
-		var r = Row(ItemsCenter,
+		return Row(ItemsCenter,
 			Button(T.Add, ButtonType.Positive, () => CurrentlyEditedPerson = new PersonForm()),
 			SearchInput(T.Search, SearchQuery.Query, s =>
 			{
@@ -86,8 +86,6 @@ internal class PersonController
 			},
 			DOM.EnumPicker(SortBy, EnumTranslations.T),
 			ReverseSortDirection.Render(Tr.ReverseSortDirection));
-			
-		return r;
 	}
 
 	private IEnumerable<string> GetJRProperties(JRImport.Customer c)

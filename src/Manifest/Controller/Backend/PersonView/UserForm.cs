@@ -47,9 +47,9 @@ class UserForm : ACL.MUI.Form.Form
 		var command = Form!.Apply();
 		if (command is BatchCommand batch)
 		{
-			var wrap = batch.Commands.OfType<RegisterUser>().FirstOrDefault();
-			if (wrap != null)
-				command = new BatchCommand(batch.Commands.Append(new AssignLogin(PersonID, UserID = wrap.ID)).ToArray());
+			var registerUser = batch.Commands.OfType<RegisterUser>().FirstOrDefault();
+			if (registerUser != null)
+				command = new BatchCommand(batch.Commands.Append(new AssignLogin(PersonID, UserID = registerUser.ID)).ToArray());
 		}
 		return new CommandAction(command, null, InitForm);
 	}

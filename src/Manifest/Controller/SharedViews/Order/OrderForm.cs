@@ -23,7 +23,7 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
 
     public VNode Render(Action closeForm)
     {
-        var anyItemSelected = !Items.Any(i => i.IsSelected.Value);
+        var noItemSelected = !Items.Any(i => i.IsSelected.Value);
 
         return Col(BasicStyles.CardChild & Styles.Relative & Styles.WFull & Styles.MaxW2Xl,
             IconButton(IconButtonType.EscapeKey, closeForm, Styles.Absolute & Styles.Top0 & Styles.Right0),
@@ -33,13 +33,13 @@ internal class OrderForm : Form<BC.Billing.Order.OrderEntry>
             Row(BasicStyles.AlignItemsBaseline & Styles.MT4,
                 Button(BC.Tr.Refund, ButtonType.Danger, () => DeleteOrderItems(closeForm),
                     SelectedPayout is not null, Size.Mini),
-                anyItemSelected ? null
+                noItemSelected ? null
                     : Row(Styles.ItemsBaseline,
                     H3($"{BC.Tr.Refund}:", Styles.ML12),
                     Fragment(Payouts.Where(p => p.CanBeSelected).Select(p => CheckBox(p.Caption, () => SelectedPayout == p,
                                                             _ => SelectedPayout = p))))
             ),
-            anyItemSelected ? null : SelectedPayout?.Render());
+            noItemSelected ? null : SelectedPayout?.Render());
     }
 
     private CommandAction DeleteOrderItems(Action closeForm)

@@ -90,7 +90,7 @@ internal class OrderView
 		var date = DateOnly.FromDateTime(entry.Submitted.Date).ToShortDateString();
 		var customer = (entry.Order.ExtraInfo as RegisteredPersonExtraOrderInfo)?.Customer;
 		string personName = customer == null ? "" :
-			((SkydivingPerson?)Projection<BC.Manifest.Person.PersonProjection>.Instance[customer.Value])
+			Projection<BC.Manifest.Person.PersonProjection>.Instance[customer.Value]
 				?.NickLastNameOrganization ?? "person not found";
 
 		return DOM.Div(orderStyle, onclick,
@@ -112,7 +112,7 @@ internal class OrderView
 
 		return DOM.Div(BasicStyles.CardSubChild & Styles.WFull,
 			person != null && person.PersonID != PersonID
-				? DOM.Text(((SkydivingPerson?)Projection<BC.Manifest.Person.PersonProjection>.Instance[person.PersonID])
+				? DOM.Text(Projection<BC.Manifest.Person.PersonProjection>.Instance[person.PersonID]
 					?.NickLastNameOrganization ?? "person not found") : null,
 			team != null ? DOM.Text(Projection<TeamProjection>.Instance[team.TeamID]?.NameAndSize ?? "team not found") : null,
 			DOM.Row(

@@ -233,11 +233,11 @@ abstract class BaseTicketView
 			if (isPayer)
 			{
 				transferRow = null;
-				paymentRow = $"{BC.Tr.PaidBy}: {((BC.Manifest.Person.SkydivingPerson)Projection<BC.Manifest.Person.PersonProjection>.Instance[payer.PayableBy])?.NickLastName}";
+				paymentRow = $"{BC.Tr.PaidBy}: {Projection<BC.Manifest.Person.PersonProjection>.Instance[payer.PayableBy]?.NickLastName}";
 				otherPersonPaying = true;
 			}
 			else
-				paymentRow = $"{BC.Tr.PaidFor}: {((BC.Manifest.Person.SkydivingPerson)Projection<BC.Manifest.Person.PersonProjection>.Instance[(j as PersonJumpEntry)?.PersonID ?? default])?.NickLastName}";
+				paymentRow = $"{BC.Tr.PaidFor}: {Projection<BC.Manifest.Person.PersonProjection>.Instance[(j as PersonJumpEntry)?.PersonID ?? default]?.NickLastName}";
 		}
 
 		var loadSheetCode = j is IJumpEntry jumpEntry
@@ -316,8 +316,7 @@ abstract class BaseTicketView
 	{
 		if (tickets.Length == 0)
 			return null;
-		var ticketGroup = RenderTicketInfo(ticketBlueprint, ticketAction, tickets.Length, null, transferInfoLine);
-		return ticketGroup;
+		return RenderTicketInfo(ticketBlueprint, ticketAction, tickets.Length, null, transferInfoLine);
 	}
 
 	protected static AggregateID<BC.Person.Person> GetTransferModePerson(PersonTicketTransferRelation transfer, TicketTransferRenderMode mode)
@@ -346,7 +345,7 @@ abstract class BaseTicketView
 		return Row(Styles.MultiTextRow,
 			Text(transfer.Date.ToShortDateString()),
 			Icon("fas fa-exchange-alt", faSize: true),
-			Text(((BC.Manifest.Person.SkydivingPerson)Projection<BC.Manifest.Person.PersonProjection>.Instance[GetInvertedTransferModePerson(transfer, mode)])?.NickLastName)
+			Text(Projection<BC.Manifest.Person.PersonProjection>.Instance[GetInvertedTransferModePerson(transfer, mode)]?.NickLastName)
 		);
 	}
 
@@ -395,11 +394,10 @@ abstract class BaseTicketView
 		var (characteristic, note) = GetTicketRenderParts(ticket, additionalInfo);
 		var noTicketSelected = ticketID == default;
 		var showErrorMarker = noTicketSelected && !otherPersonPaying && !isForFree;
-		var ticketType = note;
-		var errorA = showErrorMarker ? PvStyles.ErrorTextMarker : null;
+		var errorStyle = showErrorMarker ? PvStyles.ErrorTextMarker : null;
 		var issuanceDate = additionalInfo?.IssuanceDate ?? default;
 		var notUsableBefore = additionalInfo?.NotUsableBefore ?? default;
-		return Row(PvStyles.TicketCard & errorA,
+		return Row(PvStyles.TicketCard & errorStyle,
 			// child 0 - ticket info column
 			Col(BasicStyles.W100,
 				!loadSheetCodeIsSmall ? null : Row(loadSheetCode),
@@ -418,7 +416,7 @@ abstract class BaseTicketView
 				),
 				Text(additionalInfo?.Name),
 				notUsableBefore == default ? null : Text(BC.Tr.NotUsableBefore(notUsableBefore.ToShortDateString())),
-				Row(Styles.MultiTextRow, ticketType),
+				Row(Styles.MultiTextRow, note),
 				Text(comment),
 					transferInfoLine,
 					paymentTransferLine

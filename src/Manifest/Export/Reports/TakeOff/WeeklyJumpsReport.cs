@@ -20,7 +20,7 @@ internal class WeeklyJumpsReport : ExcelReport
 {
     private readonly DateFilter DateRange                           = new(DateFilter.RangeMode.Week);
     protected override       string     FileName                    => $"Weekly Report {DateRange.GetRangeString()}";
-    public override          bool       HasValidParameters          => ((BaseEditField<DateOnly>)DateRange.FilterFrom).Value.AddDays(6) == ((BaseEditField<DateOnly>)DateRange.FilterTo).Value;
+    public override          bool       HasValidParameters          => DateRange.FilterFrom.Value.AddDays(6) == DateRange.FilterTo.Value;
 
     public VNode RenderFilter() => DateRange.RenderInputs();
 
@@ -49,10 +49,10 @@ internal class WeeklyJumpsReport : ExcelReport
         basicInfoSheet.GetOrCreateCell(1, 0).SetCellValue(DateRange.GetWeekInYear(CalendarWeekRule.FirstFourDayWeek));
 
         basicInfoSheet.GetOrCreateCell(2, 0).SetCellValue("vom:");
-        basicInfoSheet.GetOrCreateCell(3, 0).SetCellValue(((BaseEditField<DateOnly>)DateRange.FilterFrom).Value.ToShortDateString());
+        basicInfoSheet.GetOrCreateCell(3, 0).SetCellValue(DateRange.FilterFrom.Value.ToShortDateString());
 
         basicInfoSheet.GetOrCreateCell(4, 0).SetCellValue("bis:");
-        basicInfoSheet.GetOrCreateCell(5, 0).SetCellValue(((BaseEditField<DateOnly>)DateRange.FilterTo).Value.ToShortDateString());
+        basicInfoSheet.GetOrCreateCell(5, 0).SetCellValue(DateRange.FilterTo.Value.ToShortDateString());
 
         int rowIndex = days.Count + 4;
         total ??= new JumpNumbers();

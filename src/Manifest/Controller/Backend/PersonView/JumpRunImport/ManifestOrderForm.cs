@@ -41,7 +41,7 @@ internal partial class ManifestOrderForm
 
 		return Div(Row(SearchInput(Tr.Search, SearchQuery.Query, s => SearchQuery = s),
 						Button(T.Create2(Tr.Person), CreatePerson), string.IsNullOrWhiteSpace(JrCustomer.ManifestFlag) ? null! : Col(CheckBox("_include flag (" + JrCustomer.ManifestFlag + ")", () => DoImportFlag, b => DoImportFlag = b), !DoImportFlag ? null! : CheckBox(Tr.BlockManifesting, () => BlockManifest, b => BlockManifest = b))),
-					Fragment(Projection<PersonProjection>.Instance.Where(p => SearchQuery.Matches(p)).Select(p => PersonController.RenderPersonCard(p, e => CheckoutController = new(this, ((SkydivingPerson)e).PersonID, JrCustomer))).Take(10))
+					Fragment(Projection<PersonProjection>.Instance.Where(p => SearchQuery.Matches(p)).Select(p => PersonController.RenderPersonCard(p, e => CheckoutController = new(this, e.PersonID, JrCustomer))).Take(10))
 				);
 	}
 
@@ -51,7 +51,7 @@ internal partial class ManifestOrderForm
 
 		ICommand Phone(string? phoneNumber) => string.IsNullOrWhiteSpace(phoneNumber) ? null! : new AddPhoneNumber(personID, new(AggregateID<PhoneNumberInfo>.Create(), PhonenumberKind.Default, phoneNumber!));
 
-		var personInfo = new PersonInfo(null, null, JrCustomer.FirstName, JrCustomer.MiddleName, JrCustomer.LastName, null, null, Gender.Unknown, HasValue(JrCustomer.Birthdate, out var dot) ? DateOnly.FromDateTime(dot.Date) : default, null, JrCustomer.Remarks);
+		var personInfo = new PersonInfo(null, null, JrCustomer.FirstName, JrCustomer.MiddleName, JrCustomer.LastName, null, null, Gender.Unknown, HasValue(JrCustomer.Birthdate, out var birthdate) ? DateOnly.FromDateTime(birthdate.Date) : default, null, JrCustomer.Remarks);
 
 		AddressInfo? address = null;
 
@@ -62,9 +62,9 @@ internal partial class ManifestOrderForm
 
 		if (!string.IsNullOrWhiteSpace(JrCustomer.USPANo))
 		{
-			var expired = default(DateOnly);
-			if (HasValue(JrCustomer.USPAExpiration, out var dotd)) expired = DateOnly.FromDateTime(dotd.Date);
-			licenseInfo = new(LicenseType.Tandem, null, JrCustomer.USPANo, Time.Today, expired == default, expired, null);
+			var expiration = default(DateOnly);
+			if (HasValue(JrCustomer.USPAExpiration, out var uspaExpiration)) expiration = DateOnly.FromDateTime(uspaExpiration.Date);
+			licenseInfo = new(LicenseType.Tandem, null, JrCustomer.USPANo, Time.Today, expiration == default, expiration, null);
 		}
 
 		var cmd = new BatchCommand(
@@ -74,7 +74,7 @@ internal partial class ManifestOrderForm
 			Phone(JrCustomer.Phone),
 			Phone(JrCustomer.Phone2),
 			Phone(JrCustomer.Phone3),
-			HasValue(JrCustomer.LastJumpDate, out var dts) ? new SetPersonLastJumpDate(personID, DateOnly.FromDateTime(dts.Date)) : null!,
+			HasValue(JrCustomer.LastJumpDate, out var lastJumpDate) ? new SetPersonLastJumpDate(personID, DateOnly.FromDateTime(lastJumpDate.Date)) : null!,
 			licenseInfo == null! ? null! : new BC.License.Command.GiveLicense(AggregateID<BC.License.License>.Create(), personID, licenseInfo),
 			string.IsNullOrWhiteSpace(JrCustomer.ManifestFlag) || !DoImportFlag ? null! : new FlagPerson(personID, new(BlockManifest, JrCustomer.ManifestFlag!)),
 			string.IsNullOrWhiteSpace(JrCustomer.EmergencyContact) && string.IsNullOrWhiteSpace(JrCustomer.EmergencyPhone) ? null! : new AddEmergencyContact(personID, new(AggregateID<EmergencyContactInfo>.Create(), JrCustomer.EmergencyContact, JrCustomer.EmergencyPhone))

@@ -67,19 +67,19 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
 			birthdate = DateOnly.FromDateTime(JrCustomer.Birthdate.Value.DateTime);
 
 		return new ContactInfo(
-			ckr(JrCustomer.FirstName),
-			ckr(JrCustomer.LastName),
+			TrimToNull(JrCustomer.FirstName),
+			TrimToNull(JrCustomer.LastName),
 			null,
-			ckr(JrCustomer.EMail),
-			ckr(JrCustomer.Phone),
+			TrimToNull(JrCustomer.EMail),
+			TrimToNull(JrCustomer.Phone),
 			null,
-			ckr(JrCustomer.Address),
+			TrimToNull(JrCustomer.Address),
 			null,
 			birthdate,
-			ckr(JrCustomer.ZIP),
-			ckr(JrCustomer.City),
-			ckr(JrCustomer.Country),
-			ckr(JrCustomer.State),
+			TrimToNull(JrCustomer.ZIP),
+			TrimToNull(JrCustomer.City),
+			TrimToNull(JrCustomer.Country),
+			TrimToNull(JrCustomer.State),
 			Local.DefaultLanguage
 		);
 	}
@@ -259,5 +259,5 @@ class WebshopOrderForm : ManifestOrderForm.IJrCheckoutController, ICheckoutEnvir
         );
     }
 
-    internal static string? ckr(string? s){s=s?.Trim(); return string.IsNullOrWhiteSpace(s)?null:s;}
+    internal static string? TrimToNull(string? s){s=s?.Trim(); return string.IsNullOrWhiteSpace(s)?null:s;}
 }
