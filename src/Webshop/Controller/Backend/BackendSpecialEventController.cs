@@ -222,7 +222,7 @@ public abstract class BaseSpecialEventController
         {
             return Div(SpecialEventStyles.FormListWrapperWhite & NUI.Styles.ShadowMd,
                         Row(NUI.Styles.ItemsBaseline,
-                            Components.DropdownPickerComponent<AggregateID<Product>>.Use(Default(ProductID.Value), GetProducts(), id => Text(Default(id)), id => ProductID.Value = id),
+                            Components.DropdownPickerComponent<AggregateID<Product>>.Use(ProductTitle(ProductID.Value), GetProducts(), id => Text(ProductTitle(id)), id => ProductID.Value = id),
                             EnumPicker(IncludeOptionField),
                             Quantity.Render(T.Quantity, BasicStyles.W5C),
                             IconButton(IconButtonType.Delete, remove, NUI.Styles.MLAuto)),
@@ -231,7 +231,7 @@ public abstract class BaseSpecialEventController
                         AlternativeDescription.RenderTextArea(T.AlternativeDescription),
                         Fragment(OrderItemBlueprint.Select(f => f.Render())));
 
-            static string Default(AggregateID<Product> id) => id switch
+            static string ProductTitle(AggregateID<Product> id) => id switch
             {
                 AggregateID<Product> _ when id == default => "Default",
                 AggregateID<Product> pID => (string)Projection<ProductCatalogProjection>.Instance[pID]?.Product.ProductInfo?.Title

@@ -149,8 +149,7 @@ public class BusinessInvoiceController : Form
 
             commands.Add(new RequestInvoice(OrderID));
 
-            ICommand[] cmds = commands.ToArray();
-            return new CommandAction(new BatchCommand(cmds), onSuccess: Close);
+            return new CommandAction(new BatchCommand(commands.ToArray()), onSuccess: Close);
         }
 
         public VNode RenderIconRow() =>

@@ -122,9 +122,9 @@ internal class DateFilter : Form, IDateFilter
     public void SetThisWeek()
     {
 	    var Today = Time.Today;
-	    var (daysBefore, daysAfter) = Tools.GetDayIndexInWeek(Today.DayOfWeek, FirstDayOfWeek);
+	    var (daysBefore, daysInWeek) = Tools.GetDayIndexInWeek(Today.DayOfWeek, FirstDayOfWeek);
 	    FilterFrom.Value = Today.AddDays(-daysBefore);
-	    FilterTo.Value = Today.AddDays(daysAfter - 1 - daysBefore);
+	    FilterTo.Value = Today.AddDays(daysInWeek - 1 - daysBefore);
 	    CurrentRangeMode = RangeMode.Week;
     }
     

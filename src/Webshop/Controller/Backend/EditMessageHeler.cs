@@ -160,10 +160,10 @@ public static class EditMessageHelper
             return null;
 
         DemoMessageWrapper messageWrapper = new DemoMessageWrapper(subject, onlyOneOrderItem);
-        string contentWithAttachment = header + content + footer;
-        string xName = Renderer.RenderEmailFromString(contentWithAttachment, messageWrapper, out _, null, false,
+        string fullContent = header + content + footer;
+        string html = Renderer.RenderEmailFromString(fullContent, messageWrapper, out _, null, false,
             Local.DefaultLanguage);
-        byte[] bytes = Encoding.UTF8.GetBytes(xName);
+        byte[] bytes = Encoding.UTF8.GetBytes(html);
         return Tools.GetMimeContent("test.html", bytes);
     }
 

@@ -97,8 +97,7 @@ namespace MainApp.Webshop.Controller.Backend
 			if (orderItemID == default) return null;
 			var loadSheetId = Projection<TandemTicketProjection>.Instance[orderItemID]?.Ticket.UsedOn?.LoadSheetID;
 			var loadSheet = Projection<LoadSheetProjection>.Instance[loadSheetId ?? default];
-			var match = loadSheet?.Jumps.OfType<TandemJumpInfo>().FirstOrDefault(jump => TandemJumpEdit.GetOrderLink(jump)?.OrderItemID == orderItemID);
-			return match;
+			return loadSheet?.Jumps.OfType<TandemJumpInfo>().FirstOrDefault(jump => TandemJumpEdit.GetOrderLink(jump)?.OrderItemID == orderItemID);
 		}
 	}
 }

@@ -106,11 +106,11 @@ public class PackageController
 
 	private VNode RenderSingleItem(string name, bool isDisabled, ICommand command, Func<IRenderableForm> getForm)
 	{
-		var colorButton = isDisabled ? ButtonType.Primary : ButtonType.Danger;
+		var buttonType = isDisabled ? ButtonType.Primary : ButtonType.Danger;
 		var text = isDisabled ? T.Enable : T.Disable;
 		return DOM.Row(BasicStyles.SelectableCardSubChild & Styles.ItemsCenter & Styles.WFull, () => CurrentEdit = getForm(),
 			DOM.Text(name, Webshop.Controller.CustomFrontends.CartStyles.Text),
-			DOM.Button(text, colorButton, () => new CommandAction(command), styled: Styles.MLAuto)
+			DOM.Button(text, buttonType, () => new CommandAction(command), styled: Styles.MLAuto)
 			);
 	}
 
@@ -242,12 +242,12 @@ public class PackageController
 
 			public VNode Render(string caption) => DOM.Col(
 				DOM.H4(caption),
-				mse(BC.Webshop.Translation.Photo, Photo),
-				mse(BC.Webshop.Translation.Video, Video),
-				mse(BC.Webshop.Translation.PhotoAndVideo, Both)
+				RenderPriceRow(BC.Webshop.Translation.Photo, Photo),
+				RenderPriceRow(BC.Webshop.Translation.Video, Video),
+				RenderPriceRow(BC.Webshop.Translation.PhotoAndVideo, Both)
 			);
 
-			static private VNode mse(string text, MainApp.Billing.Controller.BaseProductController.PriceForm form) =>
+			static private VNode RenderPriceRow(string text, MainApp.Billing.Controller.BaseProductController.PriceForm form) =>
 				DOM.Row(
 					Styles.ItemsBaseline,
 					DOM.Text(text, Styles.W40 & Styles.MRAuto), form.RenderWithoutTax());

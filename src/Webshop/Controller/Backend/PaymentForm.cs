@@ -124,8 +124,8 @@ public class PaymentForm : Form, ICheckoutEnvironment
     private void SelectAll()
     {
         var newValue = !AllSelected;
-        foreach (var order in Items.Where(w => (newValue && !w.MarkedAsPaid) || !newValue))
-            order.IsSelected = newValue;
+        foreach (var item in Items.Where(w => (newValue && !w.MarkedAsPaid) || !newValue))
+            item.IsSelected = newValue;
     }
 
     public VNode Render()

@@ -1,6 +1,6 @@
 namespace MainApp.Webshop.Controller.Backend;
 
-// The tandem part of the special event's product forms (the first commit declares the class partial and leaves it empty):
+// The tandem part of the special event's product forms:
 // the tandem product's altitude is picked; the blueprint is a tandem ticket at that altitude's price.
 public partial class SpecialEventController
 {

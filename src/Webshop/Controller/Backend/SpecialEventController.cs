@@ -37,7 +37,7 @@ public partial class SpecialEventController : BaseSpecialEventController
 		{
 			protected override OrderItemBlueprintForm GetFromBlueprint(BC.Billing.Order.OrderItem blueprint)
 			{
-				OrderItemBlueprintForm formBlueprint = blueprint switch
+				return blueprint switch
 				{
 					BC.OrderItems.TandemTicketOrderItem tandemTicket => new TandemOrderItemBlueprintForm(tandemTicket),
 					BC.OrderItems.SportJumpOrderItem sportJump => new SportJumpOrderItemBlueprintForm(sportJump),
@@ -47,13 +47,12 @@ public partial class SpecialEventController : BaseSpecialEventController
 					BC.OrderItems.BaseSimpleOrderItem noLocation => new BaseSimpleOrderItemBlueprintForm(noLocation),
 					_ => throw new NotImplementedException(blueprint.GetType().FullName! + " blueprint form from blueprint")
 				};
-				return formBlueprint;
 			}
 
 			protected override OrderItemBlueprintForm GetFromProduct(ES.AggregateID<BC.Billing.ProductCatalog.Product> productID)
 			{
 				var product = ES.Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>.Instance[productID];
-				OrderItemBlueprintForm formBlueprint = product?.Product switch
+				return product?.Product switch
 				{
 					BC.Products.JumpProductInfo tandemJump => new TandemOrderItemBlueprintForm(productID, tandemJump),
 					BC.Products.SportJumpProduct sportJump => new SportJumpOrderItemBlueprintForm(productID, sportJump),
@@ -63,7 +62,6 @@ public partial class SpecialEventController : BaseSpecialEventController
 					BC.Products.BaseSimpleProductInfo noLocation => new BaseSimpleOrderItemBlueprintForm(productID, noLocation),
 					_ => throw new NotImplementedException(product?.Product.GetType().FullName! + " blueprint form from product"),
 				};
-				return formBlueprint;
 			}
 
 			private partial class TandemOrderItemBlueprintForm : OrderItemBlueprintForm

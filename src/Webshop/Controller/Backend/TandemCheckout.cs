@@ -23,7 +23,7 @@ namespace MainApp.Webshop.Controller.Backend;
 
 public class TandemCheckout
 {
-    private int MaxCount                  = 10;
+    private int MaxCount                  = CountStep;
     private const int CountStep           = 10;
     private SearchQuery Query             = SearchQuery.Empty;
     private PaymentForm? CurrentPaymentForm;

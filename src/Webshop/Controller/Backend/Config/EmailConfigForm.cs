@@ -918,9 +918,8 @@ class EmailConfigForm : ConfigForm<EmailConfigInfo>
             Array.Empty<AggregateID<PdfTemplate>>(), default, false, true);
         SmsMessage smsMessage = new(null, default);
             
-        MessageTemplateInfo info = new(NewItemDropdowns.NewMessageKind.Value, Array.Empty<AggregateID<BC.Location.Location>>(),
+        return new(NewItemDropdowns.NewMessageKind.Value, Array.Empty<AggregateID<BC.Location.Location>>(),
             emailMessage, smsMessage, default);
-        return info;
     }
         
 }

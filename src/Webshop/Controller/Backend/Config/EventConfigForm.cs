@@ -16,14 +16,14 @@ internal class EventConfigForm : ConfigForm<EventConfigInfo> {
 
     public EventConfigForm(Func<EventConfigInfo> getConfig) : base(getConfig) {
 	AllowedProducts = new(() => GetConfig().AllowedProducts.Select(p => new EditField<AggregateID<Product>>(() => p)));
-	var aprods = Projection<ProductCatalogProjection>.Instance.GetAllProducts()
+	var availableProducts = Projection<ProductCatalogProjection>.Instance.GetAllProducts()
 		.Where(entry => !entry.IsDisabled)
 		.Select(e => e.ProductID);
 
-	var selectedProperties = AllowedProducts.Select(p => p.Value);
+	var selectedProducts = AllowedProducts.Select(p => p.Value);
 	string GetProductName(AggregateID<Product> id) => Projection<ProductCatalogProjection>.Instance[id]?.Product.ProductInfo?.Title;
 	void AddProduct(AggregateID<Product> id) => AllowedProducts.Add(new(() => id));
-	Filter = new(aprods, selectedProperties, GetProductName, AddProduct, id => Projection<ProductCatalogProjection>.Instance[id]?.Product.ProductInfo?.Title?.ToString().Yield() ?? Enumerable.Empty<string>(), [FilterHelper.TandemProductFilter, FilterHelper.SportJumpFilter, FilterHelper.SpecialtyJumpFilter, FilterHelper.AffFilter, FilterHelper.TandemInstructorTrainingFilter, FilterHelper.SimpleProductFilter],[FilterHelper.ProductCatalogFilter]);
+	Filter = new(availableProducts, selectedProducts, GetProductName, AddProduct, id => Projection<ProductCatalogProjection>.Instance[id]?.Product.ProductInfo?.Title?.ToString().Yield() ?? Enumerable.Empty<string>(), [FilterHelper.TandemProductFilter, FilterHelper.SportJumpFilter, FilterHelper.SpecialtyJumpFilter, FilterHelper.AffFilter, FilterHelper.TandemInstructorTrainingFilter, FilterHelper.SimpleProductFilter],[FilterHelper.ProductCatalogFilter]);
 
 	RegisterForms(AllowedProducts);
     }
@@ -39,7 +39,6 @@ internal class EventConfigForm : ConfigForm<EventConfigInfo> {
     }
 
     protected override EventConfigInfo GetNewConfig() {
-	var aprods = AllowedProducts.Select(f => f.Value).ToArray();
-	return new(aprods);
+	return new(AllowedProducts.Select(f => f.Value).ToArray());
     }
 }

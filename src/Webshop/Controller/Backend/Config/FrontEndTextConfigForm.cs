@@ -61,8 +61,8 @@ internal class FrontEndTextConfigForm : ConfigForm<FrontEndTextConfigInfo> {
     protected override void OnReset() => CurrentEdit = null;
     
     public override VNode Render() {
-	var fetss = FrontEndTexts.Select(fet => fet.RenderCard(() => CurrentEdit = fet, CurrentEdit?.Type == fet.Type));
-	return DOM.Row(DOM.Col(Styles.TemplateList, fetss), CurrentEdit?.Render());
+	var cards = FrontEndTexts.Select(fet => fet.RenderCard(() => CurrentEdit = fet, CurrentEdit?.Type == fet.Type));
+	return DOM.Row(DOM.Col(Styles.TemplateList, cards), CurrentEdit?.Render());
     }
 
     protected override FrontEndTextConfigInfo GetNewConfig() => new FrontEndTextConfigInfo(

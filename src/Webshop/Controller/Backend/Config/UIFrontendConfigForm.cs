@@ -204,7 +204,7 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
 
     public VNode Render()
     {
-      Style isVisible = UseInitialsValidation.Value ? null : NUI.Styles.Invisible;
+      Style hiddenStyle = UseInitialsValidation.Value ? null : NUI.Styles.Invisible;
       return Col( CardChild & WFull & PX4 & PY2 & ItemsBaseline,
         Row(
           MaximumTicketQuantity.Render( InternationalString.T( "Maximum ticket quantity", "Maximale Ticketanzahl" ) ),
@@ -212,7 +212,7 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
         ),
         Row( ItemsBaseline,
           UseInitialsValidation.Render( InternationalString.T( "Use initials to validate payments", "Initialen für Validierung benutzen" ) ),
-          DisplayName.Render( I17gDisplayName, isVisible )
+          DisplayName.Render( DisplayNameLabel, hiddenStyle )
         ),
         ShippingFee.Render( Translation.Shipping )
       );
@@ -335,7 +335,7 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
         H4( title ),
         Language.Render(),
         SplitPrices.Render( InternationalString.T( "Use split prices for jumps and packages", "Preise für Sprünge und Pakte aufteilen" ) ),
-        DisplayName.Render( I17gDisplayName ),
+        DisplayName.Render( DisplayNameLabel ),
         AllowCustomerRemark.Render( InternationalString.T( "Allow customers to make a remark while ordering online", "Kunden erlauben einen Kommentar bei der Buchung im Frontend zu hinterlassen" ) ),
         AdditionalContent()
       );
@@ -402,13 +402,13 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
 
     public VNode Render()
     {
-      Style isVisible = ShowGiftMessage.Value ? null : NUI.Styles.Invisible;
+      Style hiddenStyle = ShowGiftMessage.Value ? null : NUI.Styles.Invisible;
 
       return Row( ItemsBaseline,
         ShowGiftMessage.Render( InternationalString.T( "Show gift message to recipient", "Nachricht an Empfänger des Gutscheins anzeigen" ) ),
-        MessageDisplayName.Render( InternationalString.T( "Message display name", "Anzeigename der Nachricht" ), isVisible ),
-        SendCheckboxDisplayName.Render( InternationalString.T( "Display name of checkbox to send the message", "Anzeigename der Checkbox für das Senden der Nachricht" ), isVisible ),
-        EmailAddressDisplayName.Render( InternationalString.T( "Email display name", "Anzeigename der Email" ), isVisible )
+        MessageDisplayName.Render( InternationalString.T( "Message display name", "Anzeigename der Nachricht" ), hiddenStyle ),
+        SendCheckboxDisplayName.Render( InternationalString.T( "Display name of checkbox to send the message", "Anzeigename der Checkbox für das Senden der Nachricht" ), hiddenStyle ),
+        EmailAddressDisplayName.Render( InternationalString.T( "Email display name", "Anzeigename der Email" ), hiddenStyle )
       );
     }
 
@@ -545,12 +545,12 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
 
     public VNode Render( string title )
     {
-      Style isVisible = Show.Value ? null : NUI.Styles.Invisible;
+      Style hiddenStyle = Show.Value ? null : NUI.Styles.Invisible;
       return Row( ItemsCenter,
         H4( title ),
         Show.Render( InternationalString.T( "Show in frontend", "Im Frontend anzeigen" ) ),
-        DisplayName.Render( I17gDisplayName, isVisible ).AndStyle( NUI.Styles.PB8 ),
-        Mandatory.Render( InternationalString.T( "Mandatory field", "Pflichtangabe" ), isVisible )
+        DisplayName.Render( DisplayNameLabel, hiddenStyle ).AndStyle( NUI.Styles.PB8 ),
+        Mandatory.Render( InternationalString.T( "Mandatory field", "Pflichtangabe" ), hiddenStyle )
       );
     }
 
@@ -558,5 +558,5 @@ internal class UIFrontendConfigForm : ConfigForm<UIFrontendConfigInfo>
       => Show.Value ? new( Show.Value, Mandatory.Value, DisplayName.Value ) : default;
   }
 
-  private static InternationalString I17gDisplayName = InternationalString.T( "Display name", "Anzeigename" );
+  private static InternationalString DisplayNameLabel = InternationalString.T( "Display name", "Anzeigename" );
 }

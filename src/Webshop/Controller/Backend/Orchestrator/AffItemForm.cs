@@ -123,10 +123,10 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 	protected override OrderItemCardRenderObject GetCurrentRenderObject()
 	{
 		string background = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(IsVoucher ? OrderItemType.Voucher : OrderItemType.AFF);
-		InternationalString title = Entry.OrderItemID.PaymentTranslation();
+		InternationalString paymentString = Entry.OrderItemID.PaymentTranslation();
 		DateOnly submitted = DateOnly.FromDateTime(OrderItemEntry.Submitted.DateTime);
 		DateOnly expiry = IsUsedVoucher ? default : Expiry.GetExpiry();
-		return new OrderItemCardRenderObject(Contact, ValueInfoForm.ProductID.Value, background, title, null, null, AffOrderItem.Code.Code, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null, null,
+		return new OrderItemCardRenderObject(Contact, ValueInfoForm.ProductID.Value, background, paymentString, null, null, AffOrderItem.Code.Code, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null, null,
 			CurrentDateTime, DateAndTime, DateAndTimeChanged, expiry, submitted, null, Remark.Value);
 	}
 
@@ -158,11 +158,10 @@ public class AffItemForm : SchedulableOrderItemForm, INeedDepositOrderItemForm, 
 			return originalProduct is not null ? [originalProduct] : [];
 		}
 		LocalDateTime dateToCheck = IsVoucher ? Sys.Time.NowLocal : DateAndTime;
-		ProductEntry[] products = Projection<ProductCatalogProjection>.Instance.GetAllProducts()
+		return Projection<ProductCatalogProjection>.Instance.GetAllProducts()
 			.Where(productEntry => productEntry.Product is AffJumpProduct affProduct &&
 				affProduct.VoucherTypes.Contains(VoucherType) && productEntry.IsNotRestrictedAndValid(dateToCheck))
 			.ToArray();
-		return products;
 	}
 
 	protected override OrderItem GetNewOrderItemWithoutMetadata()

@@ -95,12 +95,12 @@ public class BlockTicketOrderItemForm : ValueOrderItemForm, ITicketItemForm
         var valueInf = Manifest.PriceHelper.GetValue(Quantity.Value, altitudePrice, premiumPrice, null, out var q);
         var product = Projection<ProductCatalogProjection>.Instance[ValueInfoForm.ProductID.Value!];
         var title = product?.Product.ProductInfo?.Title;
-        var dropzoneProductService = product?.Product as BlockTicketProduct;
+        var blockTicketProduct = product?.Product as BlockTicketProduct;
         var specialJumpProduct = product?.Product as SpecialtyJumpProduct;
         return product?.Product switch
         {
-            SportJumpProduct => new SportJumpOrderItem(OrderItemID, title, product?.ProductID ?? default, valueInf, q, altitudePrice.Altitude, premiumPrice.Premium, GetPersonID(), dropzoneProductService?.Quantity ?? 1),
-            SpecialtyJumpProduct => new SpecialJumpOrderItem(OrderItemID, title, product?.ProductID ?? default, valueInf, q, specialJumpProduct?.SpecialtyJump, altitudePrice.Altitude, premiumPrice.Premium, GetPersonID(), dropzoneProductService?.Quantity ?? 1),
+            SportJumpProduct => new SportJumpOrderItem(OrderItemID, title, product?.ProductID ?? default, valueInf, q, altitudePrice.Altitude, premiumPrice.Premium, GetPersonID(), blockTicketProduct?.Quantity ?? 1),
+            SpecialtyJumpProduct => new SpecialJumpOrderItem(OrderItemID, title, product?.ProductID ?? default, valueInf, q, specialJumpProduct?.SpecialtyJump, altitudePrice.Altitude, premiumPrice.Premium, GetPersonID(), blockTicketProduct?.Quantity ?? 1),
             _ => throw new NotSupportedException()
         };
     }
@@ -128,8 +128,8 @@ public class BlockTicketOrderItemForm : ValueOrderItemForm, ITicketItemForm
 
         string alterationString = sb.ToString();
         var cardColor = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(GetNewOrderItem());
-        var cardTitle = Entry.OrderItemID.PaymentTranslation();
-        return new(null, ValueInfoForm.ProductID.Value!, cardColor, cardTitle, alterationString, null, null, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null, null, default, default, false, default, default, null, null, (string)AlternateTitleString(), null);
+        var paymentString = Entry.OrderItemID.PaymentTranslation();
+        return new(null, ValueInfoForm.ProductID.Value!, cardColor, paymentString, alterationString, null, null, ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), null, null, default, default, false, default, default, null, null, (string)AlternateTitleString(), null);
     }
 
     protected override BC.Billing.ProductCatalog.ProductEntry[] GetProducts() => Projection<ProductCatalogProjection>.Instance.GetAllValidProducts(Time.Today).Where(entry => entry.Product is SpecialtyJumpProduct or SportJumpProduct).ToArray();

@@ -110,10 +110,10 @@ public class CommentForm : Form, ISidebarContent
 
     if ((SendToCustomer.Value) && config.AllowedSendingNotesToCustomer && !string.IsNullOrWhiteSpace(Comment.Value))
     {
-      var header = new LocalizableString([new() { Language = Application.Instance.DefaultLanguage, Value = Comment.Value }]);
+      var body = new LocalizableString([new() { Language = Application.Instance.DefaultLanguage, Value = Comment.Value }]);
       var templateID = ACL.ES.AggregateID<EmailManualTemplate>.Create();
 
-      yield return new SaveShadowTemplate(templateID, new(HeaderFooterID.Value, config.Title, header, header, false));
+      yield return new SaveShadowTemplate(templateID, new(HeaderFooterID.Value, config.Title, body, body, false));
 
       if (SendAsEmail.Value)
         yield return new SendEmail(ACL.ES.AggregateID<Email>.Create(), new ManualEmail(templateID, toEMail, OrderForm.OrderID, [], Application.Instance.DefaultLanguage));

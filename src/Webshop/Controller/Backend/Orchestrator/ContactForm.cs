@@ -17,7 +17,7 @@ using System.Linq;
 using static ACL.MUI.DOM;
 using static ACL.MUI.Tools;
 using PopperPlacement = ACL.MUI.Components.PopperComponent.Placement;
-using NeoStyles = ACL.NUI.Styles;
+using NUIStyles = ACL.NUI.Styles;
 // ReSharper disable ConvertIfStatementToSwitchStatement
 
 namespace MainApp.Webshop.Controller.Backend.Orchestrator;
@@ -248,7 +248,7 @@ public class ContactForm : Form, IContactForm
 
 	private VNode RenderOverview(bool hideEdit)
 	{
-		bool r = Projection<EmailProjection>.Instance.IsBlockedEmailAddress(EMail.Value);
+		bool isEmailBlocked = Projection<EmailProjection>.Instance.IsBlockedEmailAddress(EMail.Value);
 		return Div(OrderStyles.ContactOverview,
 			Row(Col(OrderStyles.ContactImportant,
 					Row(RenderTextItem(FirstName.Value, OrderStyles.ContactTextLarge),
@@ -258,7 +258,7 @@ public class ContactForm : Form, IContactForm
 					string.IsNullOrEmpty(EMail.Value)
 						? RenderTextItem(Translation.EmailRequired, OrderStyles.ContactTextSmall & OrderStyles.ErrorMessage)
 						: RenderTextItem(EMail.Value, OrderStyles.ContactTextSmall),
-					r ? Text(Translation.ReviewMailDisabled, OrderStyles.ContactTextSmall & OrderStyles.ErrorMessage) : null
+					isEmailBlocked ? Text(Translation.ReviewMailDisabled, OrderStyles.ContactTextSmall & OrderStyles.ErrorMessage) : null
 				),
 				Col(RenderTextItem(Company.Value, OrderStyles.ContactTextSmall),
 					RenderDateItem(Birthday.Value, OrderStyles.ContactTextSmall),
@@ -276,21 +276,21 @@ public class ContactForm : Form, IContactForm
 
 	public VNode? RenderPerson(AggregateID<Person> personID)
 	{
-		bool r = Projection<EmailProjection>.Instance.IsBlockedEmailAddress(EMail.Value);
+		bool isEmailBlocked = Projection<EmailProjection>.Instance.IsBlockedEmailAddress(EMail.Value);
 		PersonProjection.PersonEntry? p = Projection<PersonProjection>.Instance[personID];
 		IEnumerable<PersonProjection.PhoneNumberEntry> phoneNumbers = p?.PhoneNumbers ?? [];
 		IEnumerable<PersonProjection.EmailAddressEntry> emailAddresses = p?.EmailAddresses ?? [];
 		IEnumerable<PersonProjection.AddressEntry> addresses = p?.Addresses ?? [];
 		if (Projection<PersonProjection>.Instance[personID] == null)
 			return null;
-		return Row(NeoStyles.ML2,
+		return Row(NUIStyles.ML2,
 			Col(OrderStyles.ContactImportant,
 				Row(RenderTextItem(FirstName.Value, OrderStyles.ContactTextLarge),
 					RenderTextItem(LastName.Value, OrderStyles.ContactTextLarge)),
 				Row(RenderPersonValue(phoneNumbers, phone => phone.Info.Number, Phone1)
 				),
 				RenderPersonValue(emailAddresses, email => email.Info.Address, EMail),
-				r ? Text(Translation.ReviewMailDisabled, OrderStyles.ContactTextSmall & OrderStyles.ErrorMessage) : null
+				isEmailBlocked ? Text(Translation.ReviewMailDisabled, OrderStyles.ContactTextSmall & OrderStyles.ErrorMessage) : null
 			),
 			Col(RenderTextItem(Company.Value, OrderStyles.ContactTextSmall),
 				RenderDateItem(Birthday.Value, OrderStyles.ContactTextSmall),

@@ -274,12 +274,12 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
             if(slot.BookingState == CourseProjection.BookingState.Empty && state.RenderState != RenderState.Rescheduling) return DOM.Div(CourseBookingStyles.AppointmentSlotDetailed & color, ()=> AddTickets(slot));
 
             var orderEntry = BC.Billing.Order.OrderProjection.Instance[slot.OrderID];
-            var bookedTickets = orderEntry?[slot.OrderItemID]?.OrderInfo?.Contact;
+            var itemContact = orderEntry?[slot.OrderItemID]?.OrderInfo?.Contact;
             var contact = orderEntry?.Order.Contact;
 
-            string? firstName = bookedTickets?.FirstName ?? contact?.FirstName;
-            string? lastName = bookedTickets?.LastName ?? contact?.LastName;
-            string? email = bookedTickets?.EMail ?? contact?.EMail;
+            string? firstName = itemContact?.FirstName ?? contact?.FirstName;
+            string? lastName = itemContact?.LastName ?? contact?.LastName;
+            string? email = itemContact?.EMail ?? contact?.EMail;
 
             var current = state.CurrentOrderForm?.Entry?.OrderID == slot.OrderID ? CourseBookingStyles.Current : null;
 

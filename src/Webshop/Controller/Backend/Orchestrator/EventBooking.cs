@@ -44,8 +44,7 @@ public static class EventBooking
         if (state.EndDate.Value <= state.StartDate.Value)
             state.EndDate.Value = state.StartDate.Value.AddDays(6);
 
-        var dateSpan = state.EndDate.Value.DayNumber - state.StartDate.Value.DayNumber;
-        return dateSpan;
+        return state.EndDate.Value.DayNumber - state.StartDate.Value.DayNumber;
     }
     private static VNode? RenderWeekDay(DateOnly thisDay, SpecialEventEntry[] events, OrchestratorState state)
     {

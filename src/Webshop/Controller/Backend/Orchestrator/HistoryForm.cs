@@ -436,16 +436,15 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 
       Func<CommandAction> pdfCommandAction = () => new CommandAction(canStorno ? new PrintInvoice(entry.InvoiceID) : null);
 
-      VNode buttonArea = DOM.Row(HistoryStyles.InvoiceButtons,
-                           canStorno ? RevertInvoice() : canMakeNewInvoice ? IssueInvoiceProgram() : null,
+      return DOM.Row(HistoryStyles.InvoiceButtons,
+                           canStorno ? RevertInvoice() : canMakeNewInvoice ? CreateInvoice() : null,
                                      SaveInvoiceAsPDF().WithStyle(HistoryStyles.MarginLeftSmall));
-      return buttonArea;
 
       VNode RevertInvoice()
         => DOM.Button(WTr.RevertInvoice,
                       DOM.ButtonType.Destructive,
                       () => stornoCommand);
-      VNode IssueInvoiceProgram()
+      VNode CreateInvoice()
         => DOM.Button(WTr.CreateInvoice,
                       DOM.ButtonType.Destructive,
                       () => issueInvoiceCommand);

@@ -63,7 +63,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
             bool showDiscounts = !Modifications.Any(m => m.Entry.Info is DiscountModificationInfo);
             
             var modificationEntries = Modifications.Select(m => m.Entry);
-            var ungroupedModificationEntries = Projection<ModificationProjection>.Instance.Except(modificationEntries)
+            var availableModificationGroups = Projection<ModificationProjection>.Instance.Except(modificationEntries)
                 .Where(entry => 
                     (showDiscounts || entry.Info is FeeModificationInfo) && // Don't show discounts if a discount is already added
                     !entry.IsDisabled
@@ -86,7 +86,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
                 DOM.ScrollContainer(null, DOM.Col(Styles.BgBlue100 & Styles.MX2 & Styles.Absolute & 
                                                   Styles.Top1 & Styles.Right0 & Styles.Left0 & Styles.Rounded &
                                                   Styles.MaxH80 & Styles.HFit & Styles.OverflowYAuto & Styles.ShadowLg,
-                    DOM.Fragment(ungroupedModificationEntries.Select(group => 
+                    DOM.Fragment(availableModificationGroups.Select(group => 
                         DOM.Col(Styles.P2, 
                             DOM.H4(group.Key), 
                             DOM.Fragment(group.Select(entry =>

@@ -57,8 +57,8 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 		protected override OrderItemCardRenderObject GetCurrentRenderObject()
 		{
 			string orderItemColor = (Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(OrderItemType.MoneyVoucher));
-			decimal num = Projection<PaymentProjection>.Instance.GetVoucherEntry(MoneyVoucherOrderItem?.VoucherInfo.Code.Code)?.RemainingValue ?? ValueInfoForm.GetNewValueInfo().Amount.GrossAmount;
-			string price = num.ToCurrencyString() + " / " + ValueInfoForm.GetNewValueInfo().Amount.GrossAmount.ToCurrencyString();
+			decimal remainingValue = Projection<PaymentProjection>.Instance.GetVoucherEntry(MoneyVoucherOrderItem?.VoucherInfo.Code.Code)?.RemainingValue ?? ValueInfoForm.GetNewValueInfo().Amount.GrossAmount;
+			string price = remainingValue.ToCurrencyString() + " / " + ValueInfoForm.GetNewValueInfo().Amount.GrossAmount.ToCurrencyString();
 			return OrderItemCardRenderObject.FromMoneyVoucherOrderItem(
 					orderItemColor, price, IsNewItem ? null : MoneyVoucherOrderItem?.VoucherInfo.Code.Code,
 					ExternalPaymentForm.Render(IsNewItem))

@@ -448,10 +448,10 @@ public class Orchestrator
 		if (results == null)
 			return null;
 
-		var styleAndRender = Projection<ConfigProjection>.Instance.UiConfig.UiSearchResultType;
+		var resultType = Projection<ConfigProjection>.Instance.UiConfig.UiSearchResultType;
 		VNode resultsVNode = null;
 		var resultsEnumerator = results.GetEnumerator();
-		if (styleAndRender == UiSearchResultType.Col2Row8)
+		if (resultType == UiSearchResultType.Col2Row8)
 		{
 			var rowCount = DisplayedOrderBatchCount;
 			const int colsPerRow = 2;
@@ -482,7 +482,7 @@ public class Orchestrator
 			resultsVNode = Fragment(content);
 		}
 
-		if (styleAndRender is UiSearchResultType.WrappingRow or UiSearchResultType.SingleColumnExpanded)
+		if (resultType is UiSearchResultType.WrappingRow or UiSearchResultType.SingleColumnExpanded)
 		{
 			var numOrders = (DisplayedOrderBatchCount * OrdersPerBatch);
 
@@ -492,9 +492,9 @@ public class Orchestrator
 			while (ordersToShow < numOrders && resultsEnumerator.MoveNext())
 				content[ordersToShow++] = renderResult(resultsEnumerator.Current);
 
-			if (styleAndRender == UiSearchResultType.WrappingRow)
+			if (resultType == UiSearchResultType.WrappingRow)
 				resultsVNode = WrappingRow(SearchController.SearchStyles.SearchResultWrapper, content);
-			else if (styleAndRender == UiSearchResultType.SingleColumnExpanded)
+			else if (resultType == UiSearchResultType.SingleColumnExpanded)
 				resultsVNode = Col(SearchController.SearchStyles.SearchResultWrapper, content);
 		}
 
@@ -672,7 +672,7 @@ public class Orchestrator
 		text = $"{text} {voucher.TandemInfo.CameraPackage.PackageName}".Trim();
 
 		return Row(BasicStyles.AlignItemsBaseline,
-			Fragment(((IEnumerable<AggregateID<Location>>)specifics.AllowedLocations)
+			Fragment(specifics.AllowedLocations
 				.Select(id => id.RenderLocationPill())),
 			Text($"{quantity}x {text}", style));
 	}
@@ -720,7 +720,7 @@ public class Orchestrator
 			var isDeposit = group.Any(a => a.NeededDepositAmount != 0);
 			var dateString = group.Key.Appointment != default(LocalDateTime) ? group.Key.Appointment.ToString("g") : (string)Translation.NoAppointment;
 			var firstAppointmentLocation = Projection<LocationProjection>.Instance[group.Key.FirstAppointmentLocation]?.Info.Title;
-			var nested = group.GroupBy(airfieldGroup => airfieldGroup.TandemInfo.CameraPackage.PackageID);
+			var nested = group.GroupBy(ticket => ticket.TandemInfo.CameraPackage.PackageID);
 			var color = Projection<ConfigProjection>.Instance.UiConfig
 				.GetOrderItemColor(OrderItemType.Ticket);
 			return Div(OrderStyles.TandemGroupingContainer,
@@ -759,15 +759,15 @@ public class Orchestrator
 
 				var color = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(item);
 
-				var isDeposit = false;
+				var isRedeemed = false;
 
 				if (item is IServiceVoucherOrderItem serviceVoucher)
-					isDeposit = serviceVoucher.VoucherInfo.Redemption != default;
+					isRedeemed = serviceVoucher.VoucherInfo.Redemption != default;
 
 				if (transferredTo != default) used = true;
 
 				return Row(OrderStyles.TandemGroupingContainer,
-						Text((string)item.Text ?? "Missing text", isDeposit ? Styles.LineThrough : null),
+						Text((string)item.Text ?? "Missing text", isRedeemed ? Styles.LineThrough : null),
 						RenderTransferLine(transferredTo)
 					)
 					.WithCustomStyle(GetColorString(color, used, item is INeedDeposit { NeededDepositAmount: > 0 }));
@@ -799,7 +799,7 @@ public class Orchestrator
 	}
 
 	public static VNode RenderOrderSingleColumn(OrderEntry order, bool isSelected, Action<OrderEntry> onclick,
-		IEnumerable<OrderItemEntry> getOrderItems = null, bool showLastAppointmentChange = false,
+		IEnumerable<OrderItemEntry> orderItemsToShow = null, bool showLastAppointmentChange = false,
 		bool showFirstAppointmentLocation = false)
 	{
 		var card = new SearchOrderCard(order);
@@ -807,7 +807,7 @@ public class Orchestrator
 			? MarkerStyles.Selected
 			: null;
 		var payment = order.OrderID.PaymentTranslation();
-		var orderItems = getOrderItems ?? card.OrderEntry.OrderItems;
+		var orderItems = orderItemsToShow ?? card.OrderEntry.OrderItems;
 		var today = Time.Today;
 
 		var products = orderItems.Select(entry => entry.OrderItem);
@@ -823,7 +823,7 @@ public class Orchestrator
 
 		var errorEntries = Projection<EmailProjection>.Instance[order.OrderID].Any(e => e.NeedsAttention);
 
-		var pickupValue = order.Order.PointOfSale == PointOfSale.BookingPage && order.IsCanceled
+		var canceledBookingPageStyle = order.Order.PointOfSale == PointOfSale.BookingPage && order.IsCanceled
 			? "background: repeating-linear-gradient(-45deg, #ff6580,#ff6580 35px, gray 5px, gray 40px); border: none;"
 			: null;
 
@@ -853,7 +853,7 @@ public class Orchestrator
 					: null
 			),
 			errorEntries ? Icon("fas fa-exclamation", NUI.Styles.Text4Xl & NUI.Styles.TextRed500) : null
-		).WithCustomStyle(pickupValue ?? $"background-color: {color};");
+		).WithCustomStyle(canceledBookingPageStyle ?? $"background-color: {color};");
 	}
 
 	private static string GetOrderEntryColor(OrderEntry order)

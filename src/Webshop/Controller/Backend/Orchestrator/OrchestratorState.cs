@@ -192,8 +192,8 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
 
         internal void SetDate(DateOnly date)
         {
-            var indexInDay = date.DayOfWeek.GetDayIndexInWeek(Projection<ConfigProjection>.Instance.UiConfig.FirstDayInWeek).Item1;
-            StartDate.Value = date.AddDays(-indexInDay);
+            var dayIndexInWeek = date.DayOfWeek.GetDayIndexInWeek(Projection<ConfigProjection>.Instance.UiConfig.FirstDayInWeek).Item1;
+            StartDate.Value = date.AddDays(-dayIndexInWeek);
             EndDate.Value = StartDate.Value.AddDays(6);
         }
 
@@ -251,7 +251,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                 return;
 
             var value = ValueInfo.Default;
-            var expike = ExpirationDateHelper.GetNewExpiry(VoucherType.Tandem, voucher);
+            var expiry = ExpirationDateHelper.GetNewExpiry(VoucherType.Tandem, voucher);
 
             OrderItem newItem = voucher switch
             {
@@ -261,7 +261,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                     tandem.ProductID,
                     value,
                     CodeInfo.Default,
-                    expike,
+                    expiry,
                     tandem.Contact,
                     decimal.Zero,
                     tandem.TandemInfo,
@@ -281,7 +281,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                     default(AggregateID<BC.Person.Person>),
                     null,
                     CodeInfo.Default,
-                    expike),
+                    expiry),
                 _ => throw new NotImplementedException($"Type {voucher.GetType()} was not handled in voucher redemption"),
             };
 

@@ -32,7 +32,7 @@ public class OrderEmailForm(OrderForm orderForm) : ACL.MUI.Form.Form(false), ISi
   {
     if (OrderForm.ReSchedulingActive) return null;
 
-    var allowedMessageKinds = new HashSet<MessageKind>
+    var excludedMessageKinds = new HashSet<MessageKind>
     {
       MessageKind.RescheduleJump,
       MessageKind.RescheduleJumpPRO,
@@ -40,27 +40,27 @@ public class OrderEmailForm(OrderForm orderForm) : ACL.MUI.Form.Form(false), ISi
     };
     if (OrderForm.Entry?.OrderItems.Any(i =>
           i.OrderItem is IVoucherOrderItem voucherItem && !string.IsNullOrWhiteSpace(voucherItem.VoucherInfo.VoucherMessage)) is false)
-      allowedMessageKinds.Add(MessageKind.VoucherMessage);
+      excludedMessageKinds.Add(MessageKind.VoucherMessage);
 
     if (!OrderForm.OrderItems.Any(form => Projection<LocationProjection>.Instance[form.Entry.OrderItemID]?.HasAppointment == true))
-      allowedMessageKinds.Add(MessageKind.RescheduleVisit);
+      excludedMessageKinds.Add(MessageKind.RescheduleVisit);
     if (!OrderForm.OrderItems.Any(form =>
           form.Entry is TandemTicketOrderItem or AffJumpOrderItem &&
           Projection<LocationProjection>.Instance[form.Entry.OrderItemID]?.HasAppointment != true))
-      allowedMessageKinds.Add(MessageKind.RescheduleVoucher);
+      excludedMessageKinds.Add(MessageKind.RescheduleVoucher);
 
     if (!OrderForm.OrderItems.Any(form => form.Entry is TandemTicketOrderItem))
     {
-      allowedMessageKinds.Add(MessageKind.DisclosureReminderPromotionOrder);
-      allowedMessageKinds.Add(MessageKind.DisclosureReminderPromotionOrderVisit);
+      excludedMessageKinds.Add(MessageKind.DisclosureReminderPromotionOrder);
+      excludedMessageKinds.Add(MessageKind.DisclosureReminderPromotionOrderVisit);
     }
 
-    if (!OrderForm.IsCanceled) allowedMessageKinds.Add(MessageKind.Reminder);
+    if (!OrderForm.IsCanceled) excludedMessageKinds.Add(MessageKind.Reminder);
 
     var messageKinds = Projection<MessageTemplateProjection>.Instance.Where(template => !template.Info.Email.Triggers.IsDisabled)
       .Select(template => template.Info.Kind)
       .Distinct()
-      .Except(allowedMessageKinds)
+      .Except(excludedMessageKinds)
       .OrderBy(kind => kind)
       .ToArray();
 
@@ -75,7 +75,7 @@ public class OrderEmailForm(OrderForm orderForm) : ACL.MUI.Form.Form(false), ISi
 
   protected override void OnReset() => CurrentEmailForm = new EmailForm(default, OrderForm);
 
-  public record SendEmailInfo(string EmailAddress, AggregateID<Order> OrderID, AggregateID<OrderItem>[] OrderItemIDs, Languages Language, string? OverrideEmail, bool AttachInvoice, bool AttackVoucher);
+  public record SendEmailInfo(string EmailAddress, AggregateID<Order> OrderID, AggregateID<OrderItem>[] OrderItemIDs, Languages Language, string? OverrideEmail, bool AttachInvoice, bool AttachVoucher);
 
   public class EmailForm(MessageKind kind, OrderForm orderForm) : ACL.MUI.Form.Form(false)
   {

@@ -129,7 +129,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       History = new HistoryForm(OrderID);
       PersonIdField =
         new EditField<AggregateID<BC.Person.Person>>(() => (Entry?.Order.ExtraInfo as RegisteredPersonExtraOrderInfo)?.Customer ?? AggregateID<BC.Person.Person>.Create());
-      Contact = ContactForm.BackendConstructor(Entry?.Order?.Contact ?? ContactInfo.Default(((BaseSession<Session>)BaseSession<Session>.Instance).Language), IsNewOrder,
+      Contact = ContactForm.BackendConstructor(Entry?.Order?.Contact ?? ContactInfo.Default(Session.Instance.Language), IsNewOrder,
                                                () => NeedsEmailValidation, SetOverrideEmail);
       EmailForm = new OrderEmailForm(this);
       OrderItemButtonTypeForm = new OrderItemButtonTypeForm();
@@ -392,8 +392,8 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       }
     }
     private VNode RenderLastComment() {
-      var align = GetCommentAndSmsCollection(false, false);
-      return Div(align.FirstOrDefault(), !ShowMoreOrderComments ? null : Fragment(align.Skip(1)));
+      var comments = GetCommentAndSmsCollection(false, false);
+      return Div(comments.FirstOrDefault(), !ShowMoreOrderComments ? null : Fragment(comments.Skip(1)));
     }
 
     private static IEnumerable<VNode> CommentIconRender(Comment comment) {
@@ -477,12 +477,12 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
 
     private VNode RenderAddButton() {
       if (!IsEditable) return null;
-      var currentable = OrderItemButtonTypeForm.OrderItemButtonType.Value;
+      var selectedItemType = OrderItemButtonTypeForm.OrderItemButtonType.Value;
       var orderItemTypes = IsNewOrder ? System.Array.Empty<OrderItemType>() : new[] {OrderItemType.Event, OrderItemType.SportJump, OrderItemType.SpecialtyJump};
       return Row(BasicStyles.AlignItemsCenter & BasicStyles.H3C,
         RenderOrderButtonIfVoucherOrMultiple(),
         EnumPicker(OrderItemButtonTypeForm.OrderItemButtonType, type => type.T(), orderItemTypes, PopperComponent.Placement.TopStart),
-        currentable == OrderItemType.TwoForOne
+        selectedItemType == OrderItemType.TwoForOne
           ? Projection<ProductCatalogProjection>.Instance.GetAllProducts().Any(p => p.Product is MultipleJumpsProductInfo)
               ? DropdownPickerComponent<ProductEntry>.Use(
                 MultipleJumpsProductID.Value != default
@@ -555,7 +555,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
                                Projection<EmailProjection>.Instance.IsBlockedEmailAddress(emailAddress)) && Entry?.IsCanceled != true;
         if (!renderCondition) return null;
 
-        InternationalString theme = isDisableReview ? Translation.DisableReviewMail : Translation.EnableReviewMail;
+        InternationalString buttonText = isDisableReview ? Translation.DisableReviewMail : Translation.EnableReviewMail;
         var (orderIDs, orderItemIDs) = GetAffectedOrderItems(emailAddress, isDisableReview);
 
 
@@ -566,7 +566,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
                                                 ? new BlockEmailAddress(AggregateID<Email>.Create(), CreateEmailBlockInfo(reason))
                                                 : new UnblockEmailAddress(AggregateID<Email>.Create(), CreateEmailBlockInfo(reason));
 
-        return DeletionConfirmationComponent.Use(GetCommand, theme, null).WithStyle(OrderStyles.EmailRow);
+        return DeletionConfirmationComponent.Use(GetCommand, buttonText, null).WithStyle(OrderStyles.EmailRow);
       }
 
       private (AggregateID<Order>[] Orders, AggregateID<OrderItem>[] OrderItems) GetAffectedOrderItems(string emailAddress, bool isDisableReview) {
@@ -594,19 +594,19 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       var enableSaveButtonEdit = !IsNewOrder && (HasChanged || save != null) && !HasErrors &&
                                  !OrderItems.Items.OfType<TunnelItemForm>().Any(a => a.HasNoAccountButIsProFlyer);
       var enableCancelButtonEdit = !IsNewOrder && (HasChanged || save != null);
-      var enableSaveButton1 = enableSaveButton || enableSaveButtonEdit || enableCancelButtonEdit;
-      var enableSaveButton2 = (enableSaveButton || enableSaveButtonEdit) && !ReSchedulingActive;
-      var enableSaveButton3 = (enableSaveButton || enableSaveButtonEdit) && !ReSchedulingActive && TotalAmount.GrossAmount > 0;
-      if (enableSaveButton1) {
+      var showSaveButtons = enableSaveButton || enableSaveButtonEdit || enableCancelButtonEdit;
+      var canSave = (enableSaveButton || enableSaveButtonEdit) && !ReSchedulingActive;
+      var canSaveAndSendLink = (enableSaveButton || enableSaveButtonEdit) && !ReSchedulingActive && TotalAmount.GrossAmount > 0;
+      if (showSaveButtons) {
         if (OrderItems.Any(form => form.IsDeleted.Value && !form.IsNewItem)) {
           yield return DeletionConfirmationComponent.Use(_ => save, Translation.DeleteOrderItemsConfirmation, onSave,
-                                                         open => Button(Translation.Save, ButtonType.Primary, open, enableSaveButton2));
+                                                         open => Button(Translation.Save, ButtonType.Primary, open, canSave));
           yield return DeletionConfirmationComponent.Use(_ => saveAndSend, Translation.DeleteOrderItemsConfirmation, onSaveAndSend,
-                                                         open => Button(Translation.SendLinkAndSave, ButtonType.Primary, open, enableSaveButton3));
+                                                         open => Button(Translation.SendLinkAndSave, ButtonType.Primary, open, canSaveAndSendLink));
         } else {
-          yield return Button(Translation.Save, ButtonType.Primary, () => new CommandAction(save, null, onSave), enableSaveButton2);
+          yield return Button(Translation.Save, ButtonType.Primary, () => new CommandAction(save, null, onSave), canSave);
           yield return Button(Translation.SendLinkAndSave, ButtonType.Primary, () => new CommandAction(saveAndSend, null, onSaveAndSend),
-                                                                                     enableSaveButton3);
+                                                                                     canSaveAndSendLink);
         }
         yield return Button(ACL.MUI.T.Cancel, ButtonType.Success, Cancel, enableCancelButtonEdit);
       } else {
@@ -774,7 +774,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
       var payedDeposits = Entry?.Payments.Select(p => p.AdditionalCost).Sum().GrossAmount ?? 0;
       // Add command for new orders
       var commands = new List<ICommand>();
-      var batchSize = 10;
+      var voucherRedemptionDeposit = 10;
       var orderInfo = new BC.Billing.Order.OrderInfo(Contact.GetContact(), RegisteredPersonExtraOrderInfo.FromPersonID(PersonIdField.Value)) {
         ExternalReference = Entry?.Order.ExternalReference,
         Remarks = Entry?.Order.Remarks,
@@ -802,7 +802,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
         var orderItems = OrderItems.Where(w => !w.IsDeleted.Value).Select(s => s.GetNewOrderItem()).ToArray();
         if (Application.Instance.Customer == Customers.Telmerio && ServiceFeePlaceHolder.Quantity.Value != 0)
           orderItems = orderItems.Append(ServiceFeePlaceHolder.GetNewOrderItem()).ToArray();
-        commands.Add(new SubmitOrder(OrderID, orderInfo, orderItems, batchSize, Projection<VoucherCodeProvider>.Instance));
+        commands.Add(new SubmitOrder(OrderID, orderInfo, orderItems, voucherRedemptionDeposit, Projection<VoucherCodeProvider>.Instance));
       }
       else if (HasChanged && !IsNewOrder) {
         if (Contact.HasChanged) commands.Add(new ChangeOrderInfo(OrderID, Entry.Order with {Contact = Contact.GetContact()}));
@@ -923,7 +923,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
           else if (State.Type != ScheduleType.Aff)
             localDateTime = default; }
 
-        OrderItemForm getCurrentOrderItemEntry = OrderItemButtonTypeForm.OrderItemButtonType.Value switch {
+        OrderItemForm newOrderItemForm = OrderItemButtonTypeForm.OrderItemButtonType.Value switch {
           OrderItemType.Tandem => new TandemItemForm(new OrderItemEntry(OrderID, GetNewFittingTandemItem(type, OrderItemButtonTypeForm.OrderItemButtonType.Value)),
                                         this, localDateTime, State, defaultLocation, true),
           OrderItemType.Tunnel => new TunnelItemForm(new OrderItemEntry(OrderID, TunnelOrderItem.Default()), this, localDateTime, () => Contact?.GetNewContactInfo()?.EMail, State),
@@ -939,7 +939,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator {
           _ => null
         };
 
-        if (getCurrentOrderItemEntry is not null) OrderItems.Add(getCurrentOrderItemEntry);
+        if (newOrderItemForm is not null) OrderItems.Add(newOrderItemForm);
         
         if (OrderItemButtonTypeForm.OrderItemButtonType.Value == OrderItemType.TwoForOne) {
           var entry = Projection<ProductCatalogProjection>.Instance[MultipleJumpsProductID.Value];

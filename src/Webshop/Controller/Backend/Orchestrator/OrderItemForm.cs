@@ -205,12 +205,10 @@ public abstract class OrderItemForm : Form<OrderItem>
 		if(IsNewOrder)
 			return null;
 
-		IAggregateCommand command = IsNewItem && !IsDeleted.Value ? new AddOrderItem(orderID, GetNewOrderItem(), 10, Projection<VoucherCodeProvider>.Instance) :
+		return IsNewItem && !IsDeleted.Value ? new AddOrderItem(orderID, GetNewOrderItem(), 10, Projection<VoucherCodeProvider>.Instance) :
 			!IsNewItem && IsDeleted.Value ? new RequestOrderItemCancellation(orderID, OrderItemID) :
 			IsNewItem && IsDeleted.Value ? null : 
 			HasChanged ? new RequestOrderItemChange(orderID, GetNewOrderItem()) : null;
-
-		return command;
 	}
 
     public void ShadowDelete()

@@ -158,9 +158,9 @@ public class PrintableDayView
 
     private static string[] GetRemarks(TandemBookingView.OrderCard? item)
     {
-        var order = item?.Appointments.FirstOrDefault()?.OrderID ?? new AggregateID<Order>();
-        var orderEntry = Projection<OrderProjection>.Instance[order];
-        var comments = Projection<OrderProjection>.Instance.GetOrderedCommentsByID(order)
+        var orderID = item?.Appointments.FirstOrDefault()?.OrderID ?? new AggregateID<Order>();
+        var orderEntry = Projection<OrderProjection>.Instance[orderID];
+        var comments = Projection<OrderProjection>.Instance.GetOrderedCommentsByID(orderID)
             .Select(s => s.Message);
 
         var itemRemarks = GetItemRemarks(item?.Appointments) ?? Enumerable.Empty<string>();

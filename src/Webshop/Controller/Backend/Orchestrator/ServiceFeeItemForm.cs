@@ -29,8 +29,7 @@ public class ServiceFeeItemForm : OrderItemForm
 
     protected override ServiceFeeItem GetNewOrderItemWithoutMetadata()
     {
-        LocalizableString itemTitle = GetTitle();
-        return new ServiceFeeItem(OrderItemID, itemTitle, default, new ValueInfo(ServiceFeeItem.FixedSinglePrice, false).ApplyQuantity(Quantity.Value, out var quantity), quantity);
+        return new ServiceFeeItem(OrderItemID, GetTitle(), default, new ValueInfo(ServiceFeeItem.FixedSinglePrice, false).ApplyQuantity(Quantity.Value, out var quantity), quantity);
     }
 
     private VNode RenderAdditonalContent() => DOM.Fragment(DOM.Text($"quantity: {Quantity.Value}", OrderStyles.OrderItemCardText),

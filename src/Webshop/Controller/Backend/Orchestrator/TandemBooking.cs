@@ -35,7 +35,7 @@ public static class TandemBooking
             state.EndDate.Value = state.StartDate.Value.AddDays(6);
 
         var span = state.EndDate.Value.DayNumber - state.StartDate.Value.DayNumber;
-        return (int)Math.Min(span + 1, 100);
+        return Math.Min(span + 1, 100);
     }
 
     static IEnumerable<(DateOnly thisDay, UITimeSlot[]? slots)> GeDaysWithSlots(OrchestratorState state) {

@@ -154,7 +154,7 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                 sb.Append($"{at.Title} ");
             var alterationsSummary = sb.ToString();
 
-            var product = ValueInfoForm.ProductID.Value;
+            var productID = ValueInfoForm.ProductID.Value;
             var color = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(VoucherType == VoucherType.Voucher
                 ? OrderItemType.Voucher
                 : OrderItemType.Jump);
@@ -168,10 +168,10 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                 ? (TandemOrderItem as TandemVoucherOrderItem)?.VoucherInfo.Redemption ?? default
                 : default;
             var productNameAndPackage = $"{productName} {TandemOrderItem.TandemInfo.CameraPackage.PackageName}";
-            var needsDeposit = !INeedDeposit.Value
+            var depositAmountText = !INeedDeposit.Value
                 ? null
                 : DepositAmount.Value.ToCurrencyString();
-            return new OrderItemCardRenderObject(Contact, product, color, payment, alterationsSummary, GetLocationText(), TandemOrderItem.GetCode(), ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), needsDeposit, Altitude.Value, CurrentDateTime,
+            return new OrderItemCardRenderObject(Contact, productID, color, payment, alterationsSummary, GetLocationText(), TandemOrderItem.GetCode(), ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), depositAmountText, Altitude.Value, CurrentDateTime,
                 DateAndTime, DateAndTimeChanged || LocationID.HasChanged, expiration, redemption, AdditionalOptionsCardRender(), Remark.Value, productNameAndPackage, null);
         }
 

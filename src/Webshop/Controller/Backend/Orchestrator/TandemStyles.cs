@@ -110,7 +110,7 @@ public class TandemStyles
 
   public static readonly Unit OrderFormWidth = Unit.Rem(34);
   public static readonly Unit WeekViewWidth = Unit.Rem(39);
-  public static readonly Unit DayViewWidth = (OrderCardWidth + DayTimeSlotMargin) * 4 + 2 * DayTimeSlotContainerPadding + ScrollbarWidth;
+  public static readonly Unit DayViewWidth = (OrderCardWidth + DayTimeSlotMargin) * DaysPerRow + 2 * DayTimeSlotContainerPadding + ScrollbarWidth;
 
   public static readonly Unit OuterContainerHeight = Unit.Rem(53);
 

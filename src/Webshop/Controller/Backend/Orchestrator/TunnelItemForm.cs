@@ -63,14 +63,14 @@ public class TunnelItemForm : SchedulableOrderItemForm
 	{
 		var color = Projection<ConfigProjection>.Instance.UiConfig.GetOrderItemColor(IsProflyer.Value ? OrderItemType.ProTunnel : OrderItemType.FunTunnel);
 
-		var header = Entry.OrderItemID.PaymentTranslation();
+		var paymentString = Entry.OrderItemID.PaymentTranslation();
 		
 		return new OrderItemCardRenderObject
 		(
 			Contact: Contact,
 			ProductID: ValueInfoForm.ProductID.Value, 
 			Color: color, 
-			PaymentString: header,
+			PaymentString: paymentString,
 			LocationText: null, Code: TunnelOrderItem.Code?.Code, DepositAmountNeeded: null, Expiry: default, Redemption: default, RenderAdditionalContent: null, Comment: Text.Value,
 			DiscountString: null, 
 			Amount: ValueInfoForm.Amount.GrossAmount.ToCurrencyString(), 
@@ -84,7 +84,7 @@ public class TunnelItemForm : SchedulableOrderItemForm
 	private VNode RenderJumpTypeSelection()
 	{
 		var user = string.IsNullOrEmpty(OrderEmailValue()) ? null : Projection<AccountProjection>.Instance[OrderEmailValue()]?.AccountID;
-		var list = Row
+		return Row
 		(
 			Row
 			(
@@ -93,8 +93,6 @@ public class TunnelItemForm : SchedulableOrderItemForm
 				RenderJumpTypeButton(Translations.Pro, () => IsProflyer.Value, OrderStyles.Right)
 			)
 		);
-
-        return list;
 	}
 
 	public bool AccountCreationNeeded()

@@ -43,12 +43,12 @@ namespace MainApp.Webshop.Controller.Backend.Orchestrator
                     break;
 
                 default:
-                    this.TryToSetProduct(productEntries);
+                    this.OpenProductSelection(productEntries);
                     break;
                 }
             }
 
-        private void TryToSetProduct(ProductEntry[] productEntries)
+        private void OpenProductSelection(ProductEntry[] productEntries)
             {
             this.ShowEdit = true;
             this.ShowProductFlyout = true;

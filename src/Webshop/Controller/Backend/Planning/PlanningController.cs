@@ -155,12 +155,11 @@ namespace MainApp.Webshop.Controller.Backend.Planning {
                     return Button(Translation.Copy, ButtonType.Primary, () =>
                     {
                         ActiveDayForm = default;
-                        ICopySource copySource = this switch
+                        ActiveCopySource = this switch
                         {
                             CourseController course => new CourseWeekCopyForm(firstDay),
                             _ => new WeekCopyForm(firstDay, Locations.SingleLocationIDOrDefault)
                         };
-                        ActiveCopySource = copySource;
                     });
                 }
             }

@@ -45,9 +45,8 @@ public abstract class ScheduleBaseDayForm : Form<DayPlanInfo>, IDayForm
 
     public virtual VNode Render(Action close, BaseDayCopySouce dayCopySource, Action<ICopySource> setCopySource)
     {
-        string h = GetTitle();
         return Col(TunnelStyles.ActiveDayEdit
-            , H3(h)
+            , H3(GetTitle())
             , Row(DayStart.Render(Translation.DayStart, TunnelStyles.TimeInput), DayEnd.Render(Translation.DayEnd, TunnelStyles.TimeInput)
                 , DefaultSlotDuration.Render($"{SlotDuration} (hh:mm)", TunnelStyles.TimeInput, null, null, TimeDisplayModes.MinutesFirst))
             , RenderCustomContent(), Row(RenderApplyButton(close), RenderCancelButton(close)

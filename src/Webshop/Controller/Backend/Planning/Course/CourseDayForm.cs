@@ -75,11 +75,11 @@ public class CourseDayForm : Form<CourseDayInfo> , IDayForm
 
 	public VNode? Render(Action close, BaseDayCopySouce? dayCopySource, Action<ICopySource?>setCopySource)
 	{
-		var courses = Projection<BC.Manifest.Config.ConfigProjection>.Instance.CustomJumpTypesConfig.CourseTypeDefinitions;
+		var courseTypes = Projection<BC.Manifest.Config.ConfigProjection>.Instance.CustomJumpTypesConfig.CourseTypeDefinitions;
 
-		var hasCourses = courses?.Length > 0;
+		var hasCourseTypes = courseTypes?.Length > 0;
 
-		if (!hasCourses)
+		if (!hasCourseTypes)
 			return H4(InternationalString.T("Please create at least 1 course type under Settings > Manifest > Custom Jumps", "Bitte erstellen Sie mindestens einen Kurstyp unter Einstellungen > Manifest > Custom Jumps"), Styles.RedText);
 
 

@@ -27,24 +27,24 @@ public class TandemController : PlanningController<TandemDayForm>
 						   .WhereNotNull()
 						   .Where(day => day.PlannedTimeSlots.Any())
 						   .ToArray();
-		var days2 = Locations.SingleLocationOrDefault != null ? new[] { TandemBookingView.Instance[date, Locations.SingleLocationIDOrDefault] } : days.Select(day => TandemBookingView.Instance[day.Date, day.LocationID]).ToArray();
-		if (days2.Length == 0 || !days.SelectMany(sm => sm.PlannedTimeSlots).Any())
+		var bookingDays = Locations.SingleLocationOrDefault != null ? new[] { TandemBookingView.Instance[date, Locations.SingleLocationIDOrDefault] } : days.Select(day => TandemBookingView.Instance[day.Date, day.LocationID]).ToArray();
+		if (bookingDays.Length == 0 || !days.SelectMany(sm => sm.PlannedTimeSlots).Any())
 			return null;
 
-		Style style = days2.Any(td => td.DayIsFilledOverMaxCapacity) ? TandemStyles.RedBar : TandemStyles.OrangeBar;
-		var sum1 = days2.Sum(s => s.UsedCapacity);
-		var sum2 = days2.Sum(s => s.EnabledCapacity);
-		var text = DOM.Text($"{sum1} / {sum2}", TandemStyles.TextInBar);
+		Style style = bookingDays.Any(td => td.DayIsFilledOverMaxCapacity) ? TandemStyles.RedBar : TandemStyles.OrangeBar;
+		var usedCapacity = bookingDays.Sum(s => s.UsedCapacity);
+		var enabledCapacity = bookingDays.Sum(s => s.EnabledCapacity);
+		var text = DOM.Text($"{usedCapacity} / {enabledCapacity}", TandemStyles.TextInBar);
 		var slotOpeningTimes = days.Select(day => GetSlotOpeningTimes(day)).WhereNotNull().ToArray();
 
 		var start = slotOpeningTimes is { Length: > 0 } ? slotOpeningTimes.Min(t => t.start) : TimeOnly.MinValue;
 		var end = slotOpeningTimes is { Length: > 0 } ? slotOpeningTimes.Max(t => t.end) : TimeOnly.MinValue;
 
-		var fillStatus = days2.Sum(td => td.PercentFull) / days2.Length;
+		var fillStatus = bookingDays.Sum(td => td.PercentFull) / bookingDays.Length;
 
 		return DOM.Fragment(
 			DOM.Text(FormatOpeningTimes(start.ToTimeSpan(), end.ToTimeSpan())),
-			days2.Any(td => td.AnyOverbookedSlots)
+			bookingDays.Any(td => td.AnyOverbookedSlots)
 				? DOM.Div(style & TandemStyles.Bar, text)
 				: DOM.Row(TandemStyles.Bar,
 						  DOM.Div(TandemStyles.GreenBar).WithCustomStyle(FormattableString.Invariant($"width: {fillStatus}%")),

@@ -23,17 +23,17 @@ public class TunnelController : PlanningController<TunnelDayForm>
 
     protected override TunnelDayForm CreateDayForm(System.DateOnly date)
     {
-        var info = this.Locations.SingleLocationOrDefault?[date];
-        return new TunnelDayForm(this.Locations.SingleLocationIDOrDefault, info?.Info ?? new DayPlanInfo(new LocalDateTime(date, default), default, 0, ACL.ES.Projection<BC.Webshop.Config.ConfigProjection>.Instance.GeneralConfig.DefaultTandemSlotDuration));
+        var day = this.Locations.SingleLocationOrDefault?[date];
+        return new TunnelDayForm(this.Locations.SingleLocationIDOrDefault, day?.Info ?? new DayPlanInfo(new LocalDateTime(date, default), default, 0, ACL.ES.Projection<BC.Webshop.Config.ConfigProjection>.Instance.GeneralConfig.DefaultTandemSlotDuration));
     }
 
     protected override VNode? RenderCalendarDayContent(System.DateOnly date)
     {
-        var info = this.Locations.SingleLocationOrDefault?[date];
-        return info?.Info == null
+        var day = this.Locations.SingleLocationOrDefault?[date];
+        return day?.Info == null
             ? null
-            : DOM.Fragment(DOM.Text(FormatOpeningTimes(info.Info.Start.Time.ToTimeSpan(), (info.Info.Start.Time.Add(info.Info.Duration)).ToTimeSpan())), DOM.Text(
-                $"F: {GetSlotOpeningTimes<FirstTimerSlot>(info)}"),
-                DOM.Text($"P: {GetSlotOpeningTimes<ProflyerSlot>(info)}"));
+            : DOM.Fragment(DOM.Text(FormatOpeningTimes(day.Info.Start.Time.ToTimeSpan(), (day.Info.Start.Time.Add(day.Info.Duration)).ToTimeSpan())), DOM.Text(
+                $"F: {GetSlotOpeningTimes<FirstTimerSlot>(day)}"),
+                DOM.Text($"P: {GetSlotOpeningTimes<ProflyerSlot>(day)}"));
     }
 }
