@@ -72,9 +72,9 @@ public class EMailSender : Listener
 			    bccAdresses = emailBCCsToAdd.Select(bcc => new MailboxAddress(null, bcc)).ToArray();
 		    }
 		    
-		    var domain = Mailer.Send(new MailboxAddress(null, recipient), subject, body!, replyTo: replyTo,
+		    var serverAnswer = Mailer.Send(new MailboxAddress(null, recipient), subject, body!, replyTo: replyTo,
 			    imageList.Cast<IMimeContent>(), bccAddresses: bccAdresses);
-		    Debug.WriteLine(domain);
+		    Debug.WriteLine(serverAnswer);
 			Debug.WriteLine($"Emailsender Sendwork done {orderID} to {recipient} with {subject}");
 		}
 		catch (Exception e)

@@ -28,9 +28,7 @@ public static class MultipleJumpsHelper
         if (Projection<ProductCatalogProjection>.Instance[subProduct.ProductID]?.Product is not JumpProductInfo jumpProduct)
             return currentVoucherType;
 
-        var voucherType = jumpProduct.VoucherTypes.Contains(currentVoucherType) ? currentVoucherType : jumpProduct.VoucherTypes.First();
-
-        return voucherType;
+        return jumpProduct.VoucherTypes.Contains(currentVoucherType) ? currentVoucherType : jumpProduct.VoucherTypes.First();
     }
 
     public static Altitude GetSubProductAltitude(SubTandemProduct subProduct, MultipleJumpsProductInfo multiple)

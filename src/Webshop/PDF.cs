@@ -36,9 +36,7 @@ public static class PDF
         if (pdfTemplate is null)
             return null;
 
-        var pdfFile = GeneratePDFFromTemplate(data, pdfTemplate.Info.HtmlTemplate!, pdfTemplate.Info.PdfBackground, pdfTemplate.Info.FileName + ".pdf", forceWithoutTemplate);
-
-        return pdfFile;
+        return GeneratePDFFromTemplate(data, pdfTemplate.Info.HtmlTemplate!, pdfTemplate.Info.PdfBackground, pdfTemplate.Info.FileName + ".pdf", forceWithoutTemplate);
     }
 
     static public PDFFile? GeneratePDFFromTemplate(object data, string htmlTemplate, AggregateID<AttachmentFile> pdfBackground, string attachmentName, bool forceWithoutTemplate = false)

@@ -117,67 +117,67 @@ namespace MainApp.Webshop
 
             var contactInfo = ContactInfo.FromLimitedInfo(firstName, lastName);
 
-            var vms = new List<OrderItem>();
+            var newItems = new List<OrderItem>();
 
             for (int i = 1; i <= item.Quantity; i++)
             {
-                OrderItem? vm;
+                OrderItem? newItem;
 
                 switch (type.orderItemType)
                 {
                     case OrderItemType.Ignore:
-                        vm = default;
+                        newItem = default;
                         break;
                     case OrderItemType.TwoForOne:
-                        vm = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, packageID, valueInfo, CodeInfo.Default, default, contactInfo, 0, tandemInfo, productID);
+                        newItem = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, packageID, valueInfo, CodeInfo.Default, default, contactInfo, 0, tandemInfo, productID);
                         break;
                     case OrderItemType.Ticket:
                     case OrderItemType.Donation:
                     case OrderItemType.Referral:
-                        vm = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, CodeInfo.Default, default, contactInfo, 0, tandemInfo);
+                        newItem = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, CodeInfo.Default, default, contactInfo, 0, tandemInfo);
                         break;
                     case OrderItemType.Voucher:
-                        vm = new TandemVoucherOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, new VoucherInfo(CodeInfo.Default, default, default, null, null), contactInfo, 0, tandemInfo);
+                        newItem = new TandemVoucherOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, new VoucherInfo(CodeInfo.Default, default, default, null, null), contactInfo, 0, tandemInfo);
                         break;
                     case OrderItemType.Deposit:
-                        vm = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, CodeInfo.Default, default, contactInfo, valueInfo.Amount.GrossAmount, tandemInfo);
+                        newItem = new TandemTicketOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, productID, valueInfo, CodeInfo.Default, default, contactInfo, valueInfo.Amount.GrossAmount, tandemInfo);
                         break;
                     case OrderItemType.StpAInAWeek:
                     case OrderItemType.StpTicket1To16:
                     case OrderItemType.StpTicket2Pack:
                     case OrderItemType.StpGroundSchool:
-                        vm = default;
+                        newItem = default;
                         break;
                     case OrderItemType.MoneyVoucher:
-                        vm = new MoneyVoucherOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, default, new VoucherInfo(CodeInfo.Default, default, default, null, null), itemPrice.GrossAmount);
+                        newItem = new MoneyVoucherOrderItem(AggregateID<OrderItem>.Create(), orderItemTitle, default, new VoucherInfo(CodeInfo.Default, default, default, null, null), itemPrice.GrossAmount);
                         break;
                     default:
                         throw new NotImplementedException($"{type.orderItemType} was not handled in order item creation");
                 }
 
-                if (vm is null)
+                if (newItem is null)
                 {
                     yield break;
                 }
 
-                vm = vm with { ExtKey = item.ID.ToString(), PointOfSaleForLastChange = BC.Billing.Order.PointOfSale.WOOCOMMERCE };
+                newItem = newItem with { ExtKey = item.ID.ToString(), PointOfSaleForLastChange = BC.Billing.Order.PointOfSale.WOOCOMMERCE };
 
 
-                vms.Add(vm);
+                newItems.Add(newItem);
 
                 if (type.orderItemType == OrderItemType.TwoForOne)
                 {
-                    var subTicket = ((TandemTicketOrderItem)vm) with { OrderItemID = AggregateID<OrderItem>.Create(), TicketCode = BC.Billing.Order.CodeInfo.Default };
+                    var subTicket = ((TandemTicketOrderItem)newItem) with { OrderItemID = AggregateID<OrderItem>.Create(), TicketCode = BC.Billing.Order.CodeInfo.Default };
 
-                    vms.Add(subTicket);
+                    newItems.Add(subTicket);
                 }
 
             }
 
             if (!worker.VisitedOrderItems.ContainsKey(item.ID))
-                worker.VisitedOrderItems.Add(item.ID, vms.Select(orderItem => orderItem.OrderItemID).ToArray());
+                worker.VisitedOrderItems.Add(item.ID, newItems.Select(orderItem => orderItem.OrderItemID).ToArray());
 
-            foreach (var orderItem in vms)
+            foreach (var orderItem in newItems)
                 yield return orderItem;
         }
 
@@ -280,10 +280,9 @@ namespace MainApp.Webshop
 
             var voucherTypes = new[] { VoucherType.Ticket, VoucherType.Donation };
 
-            var productType = isDeposit ? jumpPrice : 0;
+            var depositAmount = isDeposit ? jumpPrice : 0;
 
-            var product = new JumpProductInfo(productInfo, null, altitudePrices, tandemInfo?.CameraPackage.PackageGroupID ?? default, productType, location, voucherTypes, new ExpirationDates(), importInfo?.TandemLevel ?? default, null);
-            return product;
+            return new JumpProductInfo(productInfo, null, altitudePrices, tandemInfo?.CameraPackage.PackageGroupID ?? default, depositAmount, location, voucherTypes, new ExpirationDates(), importInfo?.TandemLevel ?? default, null);
         }
 
         private static MultipleJumpsProductInfo CreateMultipleJumpsProduct(AggregateID<BC.Billing.ProductCatalog.ProductCatalog> productCatalogID, AggregateID<BC.Billing.ProductCatalog.Product> subProductID, BC.Billing.ProductCatalog.ProductInfo productInfo, TandemImportInfo? importInfo, TandemInfo? tandemInfo, decimal jumpPrice)
@@ -293,18 +292,16 @@ namespace MainApp.Webshop
 
             ACL.UI.Manager.Application.Bus.Send(new AddProduct(productCatalogID, subProductID, tandemProductInfo));
 
-            var product = new MultipleJumpsProductInfo(productInfo, null, default, 0, [BC.Location.Location.DefaultLocation], new ExpirationDates(), default, [
+            return new MultipleJumpsProductInfo(productInfo, null, default, 0, [BC.Location.Location.DefaultLocation], new ExpirationDates(), default, [
                 new SubTandemProduct(subProductID, 2, default, default, default, new ExpirationDates())
                 ], default);
-
-            return product;
         }
 
         private static AffJumpProduct CreateAffProduct(OrderItemType type, GarreMex.WooCommerceApi.Model.OrderItem item, AggregateID<BC.Billing.ProductCatalog.ProductCatalog> productCatalogID, decimal jumpPrice, StpImportInfo? importInfo)
         {
             var allProducts = ProjectionBase<ProductCatalogProjection>.Instance.GetAllProducts().Where(entry => entry.Product is AffJumpProduct);
 
-            var matchingProducts = allProducts.FirstOrDefault(entry =>
+            var matchingEntry = allProducts.FirstOrDefault(entry =>
             {
                 var titleToMatch = type switch
                 {
@@ -318,7 +315,7 @@ namespace MainApp.Webshop
                 return entry.Product.ProductInfo?.Title?.ToString().Contains(titleToMatch, StringComparison.OrdinalIgnoreCase) ?? false;
             }
             );
-            var product = matchingProducts?.Product as AffJumpProduct;
+            var product = matchingEntry?.Product as AffJumpProduct;
 
             var correctPrice = importInfo?.OverridePrice ?? type switch
             {
@@ -357,8 +354,7 @@ namespace MainApp.Webshop
 
             var packageInfo = new CameraPackageInfo(tandemImportInfo.OutsideCam, tandemImportInfo.HandCam, packageGroupID, package.PackageID, package.PackageInfo.Name, price);
 
-            var tandemInfo = new TandemInfo(packageInfo, ProjectionBase<ConfigProjection>.Instance.GeneralConfig.DefaultAltitudeWithUnit, tandemImportInfo.TandemLevel);
-            return tandemInfo;
+            return new TandemInfo(packageInfo, ProjectionBase<ConfigProjection>.Instance.GeneralConfig.DefaultAltitudeWithUnit, tandemImportInfo.TandemLevel);
         }
 
         private record StpImportInfo(decimal? OverridePrice) : IImport;
@@ -372,26 +368,26 @@ namespace MainApp.Webshop
 
         private static (OrderItemType orderItemType, IImport? importInfo) GetOrderItemType(GarreMex.WooCommerceApi.Model.OrderItem item)
         {
-            PhotoVideoInfo hisHc, hisOc;
+            PhotoVideoInfo handCam, outsideCam;
             switch (item.MetaData.CamString)
             {
                 case "SELFIE video by instructor: $129+tax":
-                    (hisHc, hisOc) = (new PhotoVideoInfo(false, true), new PhotoVideoInfo(false, false));
+                    (handCam, outsideCam) = (new PhotoVideoInfo(false, true), new PhotoVideoInfo(false, false));
                     break;
                 case "PRO video by videographer: $179+tax":
                 case "Premium (HD 1080p/Flash drive)":
                 case "Standard (480p/DVD)":
                 case "$191.08 pd on 4/21/22":
                 case "High-definition (1080p) video/photos (Flash drive) $179+tax":
-                    (hisHc, hisOc) = (new PhotoVideoInfo(false, false), new PhotoVideoInfo(true, true));
+                    (handCam, outsideCam) = (new PhotoVideoInfo(false, false), new PhotoVideoInfo(true, true));
                     break;
                 case "ULTIMATE video (by instructor AND videographer): $229+tax":
-                    (hisHc, hisOc) = (new PhotoVideoInfo(false, true), new PhotoVideoInfo(true, true));
+                    (handCam, outsideCam) = (new PhotoVideoInfo(false, true), new PhotoVideoInfo(true, true));
                     break;
                 case "No video/photos now (may add later)":
                 case "":
                 case null:
-                    (hisHc, hisOc) = (new PhotoVideoInfo(false, false), new PhotoVideoInfo(false, false));
+                    (handCam, outsideCam) = (new PhotoVideoInfo(false, false), new PhotoVideoInfo(false, false));
                     break;
                 default:
                     throw new NotImplementedException($"{item.MetaData.CamString} not handled");
@@ -399,20 +395,20 @@ namespace MainApp.Webshop
 
             return item.Name switch
             {
-                "First Jump: Tandem Skydive Deposits (individuals or groups)" => (OrderItemType.Deposit, new TandemImportInfo(default, hisHc, hisOc)),
+                "First Jump: Tandem Skydive Deposits (individuals or groups)" => (OrderItemType.Deposit, new TandemImportInfo(default, handCam, outsideCam)),
                 "Tandem Skydive Donation - Skydive with ULTIMATE Video+Photos" => (OrderItemType.Donation, new TandemImportInfo(default, new PhotoVideoInfo(false, true), new PhotoVideoInfo(true, true))),
 
                 "Tandem Skydive Donation" or "Tandem Skydive Donation - No video/photos" or "Donate to the Sysavia Houston drive to support local food pantries"
-                    => (OrderItemType.Donation, new TandemImportInfo(default, hisHc, hisOc)),
+                    => (OrderItemType.Donation, new TandemImportInfo(default, handCam, outsideCam)),
 
                 "Second Jump: Tandem Skydive" or "$99 Special Tandem Reservation" or "$99 Same-Day Second Tandem Special (Returning Customers Only)"
-                    => (OrderItemType.Ticket, new TandemImportInfo(TandemLevel.Category2, hisHc, hisOc)),
+                    => (OrderItemType.Ticket, new TandemImportInfo(TandemLevel.Category2, handCam, outsideCam)),
                 "Back to School Friday Special!" or "Double Dip Tandem Special" or "Double Dare Tandem Thursdays!" or "Tandem 2-Fer/BOGO Tuesdays!" or "Tandem 2-Fer Tuesdays!" or
                     "Valentine's Day 2-Fer Special" or "Valentine’s Day 2-Fer Special - Skydives only" or "Valentine's Day 2-Fer Special - Skydives only"
-                    => (OrderItemType.TwoForOne, new TandemImportInfo(default, hisHc, hisOc)),
+                    => (OrderItemType.TwoForOne, new TandemImportInfo(default, handCam, outsideCam)),
                 "Valentine’s Day 2-Fer Special - Skydives with two HD video+photo packages (+$382.16)" or
                     "Valentine's Day 2-Fer Special - Skydives with two HD video+photo packages (+$382.16)"
-                    => (OrderItemType.TwoForOne, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 191.08m)),
+                    => (OrderItemType.TwoForOne, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: DefaultOutsideCamPrice)),
                 "Valentine's Day 2-Fer Special - Skydives with two HD video+photo packages (+$296.76)"
                     => (OrderItemType.TwoForOne, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 148.38m)),
 
@@ -453,7 +449,7 @@ namespace MainApp.Webshop
                     "Father’s Day Special - Skydive only" or "Mother’s Day Special - No video/photos" or "First Jump: March Special! - Skydive only" or
                     "Father's Day Special - Skydive only (save $40!)" or "Mother's Day Special - Skydive only (save $40!)" or
                     "First Jump: Tandem Skydive Bookings (Houston) (Extra Weekday Times)" or "Father's Day Special - No video/photos" or "Mother's Day Special - No video/photos" or "ADMIN Tandem Reservations"
-                    => (OrderItemType.Ticket, new TandemImportInfo(default, hisHc, hisOc)),
+                    => (OrderItemType.Ticket, new TandemImportInfo(default, handCam, outsideCam)),
                 "Father’s Day Special - Skydive with ULTIMATE Video+Photos"
                     => (OrderItemType.Ticket, new TandemImportInfo(default, new PhotoVideoInfo(false, true), new PhotoVideoInfo(true, true))),
                 "Father’s Day Special - Skydive with Selfie Video"
@@ -464,10 +460,10 @@ namespace MainApp.Webshop
                     "Mother's Day Special - Skydive + high-definition video/photo package (save $60!)"
                     => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true))),
                 "First Jump: March Special! - Skydive with HD video+photo package (+$191.08)"
-                    => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 191.08m)),
+                    => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: DefaultOutsideCamPrice)),
                 "Jump for the Rose Tandem Skydive - High-resolution 1080p video on Flash/USB drive ($179+tax)" or
                     "Father's Day Special - High-resolution 1080p video on Flash/USB drive ($179+tax)"
-                    => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 191.08m)),
+                    => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: DefaultOutsideCamPrice)),
                 "Father's Day Special - Premium 1080p HD on Flash drive ($159+tax)" or
                     "Mother's Day Special - Premium 1080p HD on Flash drive ($159+tax)"
                     => (OrderItemType.Ticket, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 169.73m)),
@@ -477,10 +473,10 @@ namespace MainApp.Webshop
 
 
                 "First Jump: Tandem Skydive Bookings (by referral)" or "Third-Party Tandem Reservations" or "First Jump: Tandem Skydive Bookings by Referral"
-                    => (OrderItemType.Referral, new TandemImportInfo(default, hisHc, hisOc)),
+                    => (OrderItemType.Referral, new TandemImportInfo(default, handCam, outsideCam)),
                 "Black Friday First Skydive Gift Special! - Skydive only ($80 off)" or "First Tandem Skydive Gift - No video/photos" or "First Tandem Skydive Gift Certificate - No video/photos" or
                     "First Tandem Skydive Gift Certificate" or "Black Friday First Skydive Gift Special! - No video/photos"
-                    => (OrderItemType.Voucher, new TandemImportInfo(default, hisHc, hisOc)),
+                    => (OrderItemType.Voucher, new TandemImportInfo(default, handCam, outsideCam)),
                 "First Tandem Skydive Gift - Skydive with Selfie Video"
                     => (OrderItemType.Voucher, new TandemImportInfo(default, HandCam: new PhotoVideoInfo(false, true))),
                 "First Tandem Skydive Gift - Skydive with ULTIMATE Video+Photos"
@@ -492,7 +488,7 @@ namespace MainApp.Webshop
                     or "First Tandem Skydive Gift - Skydive with PRO Video+Photos"
                     or "First Tandem Skydive Gift - With video/photos"
                     or "First Tandem Skydive Gift Certificate - With video/photos"
-                    => (OrderItemType.Voucher, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 191.08m)),
+                    => (OrderItemType.Voucher, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: DefaultOutsideCamPrice)),
                 "First Tandem Skydive Gift Certificate - Standard 480p on DVD ($139+tax)"
                     => (OrderItemType.Voucher, new TandemImportInfo(default, OutsideCam: new PhotoVideoInfo(true, true), OutsidePrice: 148.38m)),
                 "First Tandem Skydive Gift Certificate - Premium 1080p HD on Flash drive ($159+tax)" or

@@ -125,12 +125,12 @@ namespace MainApp.Webshop.Controller {
 				ACL.MUI.DOM.H4($"{BC.Tr.Pricing}:"),
 				ACL.MUI.DOM.Div(
 					SpecialEventStyles.PricingContainer,
-					this.bno(ACL.MUI.T.RegistrationFee, (this.UseNetPrices ? this.SpecialEventEntry?.Info.RegistrationFee?.Net : this.SpecialEventEntry?.Info.RegistrationFee?.Gross) ?? 0, true),
+					this.RenderPriceRow(ACL.MUI.T.RegistrationFee, (this.UseNetPrices ? this.SpecialEventEntry?.Info.RegistrationFee?.Net : this.SpecialEventEntry?.Info.RegistrationFee?.Gross) ?? 0, true),
 					ACL.MUI.DOM.Fragment(selectedForms.Select(ep => ep.RenderPricing(this.ToCurrencyString, this.UseNetPrices))),
 					ACL.MUI.DOM.Div(SpecialEventStyles.DividerSmall),
-					!this.UseNetPrices || vatAmount <= 0 ? null : this.bno($"{ACL.MUI.T.NetAmount}:", netAmount),
-					vatAmount <= 0 ? null : this.bno($"{ACL.MUI.T.VatAmount}:", vatAmount),
-					this.bno($"{ACL.MUI.T.Total}:", grossAmount)
+					!this.UseNetPrices || vatAmount <= 0 ? null : this.RenderPriceRow($"{ACL.MUI.T.NetAmount}:", netAmount),
+					vatAmount <= 0 ? null : this.RenderPriceRow($"{ACL.MUI.T.VatAmount}:", vatAmount),
+					this.RenderPriceRow($"{ACL.MUI.T.Total}:", grossAmount)
 				)
 			);
 		}
@@ -178,7 +178,7 @@ namespace MainApp.Webshop.Controller {
 		protected abstract BaseSpecialEventFrontend.EventProductForm GetProductForm(BC.SpecialEvent.EventProduct eventProduct);
 		protected abstract string ToCurrencyString(decimal value);
 
-		private ACL.UI.React.VNode? bno(string title, decimal amount, bool asHeadLine = false) {
+		private ACL.UI.React.VNode? RenderPriceRow(string title, decimal amount, bool asHeadLine = false) {
 			return ACL.MUI.DOM.Row(
 				SpecialEventStyles.PriceRow,
 				asHeadLine ? ACL.MUI.DOM.H4(title, SpecialEventStyles.PriceRowTitle) : ACL.MUI.DOM.Text(title, SpecialEventStyles.PriceRowTitle),

@@ -76,8 +76,8 @@ public static class EmailPdfBuilder {
         }
         var configInfo = Projection<ConfigProjection>.Instance.ICalConfigInfo;
         if (configInfo.SendICalInvite && (configInfo.EMails?.Contains(wrapper.Kind) ?? false)) {
-            var orders = wrapper.OrderItems.OfType<BaseTandemOrderItem>().GroupBy(g => Projection<LocationProjection>.Instance[g.OrderItemID]?.Info.Appointment ?? new LocalDateTime()).Where(g => g.Key != new LocalDateTime());
-            foreach (var appointment in orders) {
+            var itemsByAppointment = wrapper.OrderItems.OfType<BaseTandemOrderItem>().GroupBy(g => Projection<LocationProjection>.Instance[g.OrderItemID]?.Info.Appointment ?? new LocalDateTime()).Where(g => g.Key != new LocalDateTime());
+            foreach (var appointment in itemsByAppointment) {
                 var iCal = new ICalendar(appointment.Key, appointment.First().OrderItemID);
                 var fileBytes = iCal.GetBytes();
                 AddByteArrayAttachment(fileBytes.file, fileBytes.filename, "ics");
@@ -127,7 +127,7 @@ public static class EmailPdfBuilder {
             return false;
         if (templateInfo == null || printableItem.Item is not BaseTandemOrderItem evtaroOrderItem)
             return true;
-        return !((PdfTemplateInfo)templateInfo).Name.Contains(evtaroOrderItem.TandemInfo.CameraPackage.PackageName, StringComparison.OrdinalIgnoreCase);
+        return !templateInfo.Name.Contains(evtaroOrderItem.TandemInfo.CameraPackage.PackageName, StringComparison.OrdinalIgnoreCase);
     }
 
     public static string? GetSmsContent(SmsBase sms) => sms switch {

@@ -78,7 +78,7 @@ internal class CourseDayView : CustomFormatExcelReport {
         WriteCell(sheet, col - 1, startRow, $"{Translation.CourseInstructor}:", null).Row.HeightInPoints = 30;
 
         foreach (CourseGroup group in course.Groups)
-            foreach ((CourseAppointment processingCourse, int index) in group.Appointments.WithIndex()) {
+            foreach ((CourseAppointment appointment, int index) in group.Appointments.WithIndex()) {
                 GroupPositionType posType = GroupPositionType.Middle;
                 if (group.Appointments.Length == 1)
                     posType = GroupPositionType.SingleBooking;
@@ -88,26 +88,26 @@ internal class CourseDayView : CustomFormatExcelReport {
 
                 col = 0;
                 endRow += 1;
-                bool paid = posType is GroupPositionType.SingleBooking or GroupPositionType.Top;
-                decimal paidAmount = processingCourse.Order.PaidAmount;
-                decimal unpaidAmount = processingCourse.Order.UnpaidAmount;
-                WriteCell(sheet, col++, endRow, processingCourse.Contact.FirstName,
+                bool isFirstOfGroup = posType is GroupPositionType.SingleBooking or GroupPositionType.Top;
+                decimal paidAmount = appointment.Order.PaidAmount;
+                decimal unpaidAmount = appointment.Order.UnpaidAmount;
+                WriteCell(sheet, col++, endRow, appointment.Contact.FirstName,
                     styles.GetBlankCellStyle(posType));
-                WriteCell(sheet, col++, endRow, processingCourse.Contact.LastName,
+                WriteCell(sheet, col++, endRow, appointment.Contact.LastName,
                     styles.GetBlankCellStyle(posType));
                 WriteCell(sheet, col++, endRow,
-                    ((OrderItem?)processingCourse.OrderItem.OrderItem as AffJumpOrderItem)?.Text,
+                    (appointment.OrderItem.OrderItem as AffJumpOrderItem)?.Text,
                     styles.GetBlankCellStyle(posType));
-                WriteCell(sheet, col++, endRow, !paid ? null : processingCourse.Contact.Phone1,
+                WriteCell(sheet, col++, endRow, !isFirstOfGroup ? null : appointment.Contact.Phone1,
                     styles.GetBlankCellStyle(posType));
                 WriteCell(sheet, col++, endRow, null, styles.GetBlankCellStyle(posType));
-                WriteCell(sheet, col++, endRow, !paid || paidAmount <= 0 ? null : paidAmount.ToCurrencyString(),
+                WriteCell(sheet, col++, endRow, !isFirstOfGroup || paidAmount <= 0 ? null : paidAmount.ToCurrencyString(),
                     styles.GetBlankCellStyle(posType));
-                WriteCell(sheet, col++, endRow, !paid || unpaidAmount <= 0 ? null : unpaidAmount.ToCurrencyString(),
+                WriteCell(sheet, col++, endRow, !isFirstOfGroup || unpaidAmount <= 0 ? null : unpaidAmount.ToCurrencyString(),
                     styles.GetBlankCellStyle(posType));
-                ICell cmtRow = WriteCell(sheet, col++, endRow, processingCourse.OrderItem.OrderItem.Remarks,
+                ICell remarksCell = WriteCell(sheet, col++, endRow, appointment.OrderItem.OrderItem.Remarks,
                     styles.GetBlankCellStyle(posType));
-                cmtRow.Row.HeightInPoints = 20;
+                remarksCell.Row.HeightInPoints = 20;
             }
     }
 

@@ -63,10 +63,10 @@ internal class InvoiceReport : Report
 					string fileName = singleInvoicePDF.Item2;
 					if (pdfBytes != null)
 					{
-						System.IO.Compression.ZipArchiveEntry builtInInvoice = archive.CreateEntry(fileName + ".pdf");
-						using (System.IO.Stream builtInStream = builtInInvoice.Open())
+						System.IO.Compression.ZipArchiveEntry zipEntry = archive.CreateEntry(fileName + ".pdf");
+						using (System.IO.Stream zipEntryStream = zipEntry.Open())
 						{
-							builtInStream.Write(pdfBytes, 0, pdfBytes.Length);
+							zipEntryStream.Write(pdfBytes, 0, pdfBytes.Length);
 						}
 						CurrentProgress++;
 					}

@@ -48,9 +48,9 @@ internal class PaymentExcelReport : ExcelReport
 
 	private IEnumerable<Payment> GetPayments()
 	{
-		return ACL.ES.Projection<OrderProjection>.Instance.SelectMany((OrderEntry sm) => from p in sm.Payments
+		return ACL.ES.Projection<OrderProjection>.Instance.SelectMany((OrderEntry orderEntry) => from p in orderEntry.Payments
 			where dateRange.IsInRange(p.DateTimeOffset) && p.State == BC.Billing.Payment.PaymentState.Aktiv
-			select new Payment(sm, p));
+			select new Payment(orderEntry, p));
 	}
 
 	private record Payment(OrderEntry OrderEntry, BC.Billing.Payment.PaymentProjection.PaymentEntry PaymentEntry);

@@ -17,20 +17,19 @@ internal abstract class Report
 		string fileName = FileName.ToLower().Replace(' ', '_') + "." + ResultingFileType;
 		string mimeType = MimeTypeMapper.GetMimeType(fileName);
 		byte[] bytes = GetBytes();
-		IMimeContent mimeContent = new MimeContent(bytes, mimeType, fileName);
-		return mimeContent;
+		return new MimeContent(bytes, mimeType, fileName);
 	}
 
 	protected abstract byte[] GetBytes();
 
 	internal static BC.OrderItems.BaseTandemOrderItem GetRelatedOrderItem(BC.OrderItems.BaseTandemOrderItem tandem)
 	{
-		BC.OrderItems.BaseTandemOrderItem baseTandemOrderItem = ((ACL.ES.Projection<OrderProjection>.Instance.GetServiceVoucherByUsedTicket(((BC.Billing.Order.OrderItem)tandem).OrderItemID) as ServiceVoucherOrderItemEntry)?.OrderItem as BaseTandemOrderItem);
-		BC.OrderItems.BaseTandemOrderItem baseTandemOrderItem2 = ((ACL.ES.Projection<OrderProjection>.Instance[ACL.ES.Projection<OrderProjection>.Instance[((BC.Billing.Order.OrderItem)tandem).OrderItemID] is ServiceVoucherOrderItemEntry serviceVoucherOrderItemEntry ? serviceVoucherOrderItemEntry.ResultingTicket : default(AggregateID<BC.Billing.Order.OrderItem>)] as OrderItemEntry)?.OrderItem as BaseTandemOrderItem);
+		BC.OrderItems.BaseTandemOrderItem voucherOfTicket = ((ACL.ES.Projection<OrderProjection>.Instance.GetServiceVoucherByUsedTicket(tandem.OrderItemID))?.OrderItem as BaseTandemOrderItem);
+		BC.OrderItems.BaseTandemOrderItem resultingTicket = ((ACL.ES.Projection<OrderProjection>.Instance[ACL.ES.Projection<OrderProjection>.Instance[tandem.OrderItemID] is ServiceVoucherOrderItemEntry serviceVoucherOrderItemEntry ? serviceVoucherOrderItemEntry.ResultingTicket : default(AggregateID<BC.Billing.Order.OrderItem>)])?.OrderItem as BaseTandemOrderItem);
 		return tandem switch
 		{
-			TandemTicketOrderItem => baseTandemOrderItem, 
-			TandemVoucherOrderItem => baseTandemOrderItem2, 
+			TandemTicketOrderItem => voucherOfTicket, 
+			TandemVoucherOrderItem => resultingTicket, 
 			_ => null, 
 		};
 	}

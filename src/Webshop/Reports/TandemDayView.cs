@@ -43,11 +43,11 @@ internal class TandemDayView : CustomFormatExcelReport
         IFont font = workbook.CreateFont();
         font.IsBold = true;
         font.FontHeightInPoints = 16;
-        ICellStyle boldCell = workbook.CreateCellStyle();
-        boldCell.SetFont(font);
+        ICellStyle boldStyle = workbook.CreateCellStyle();
+        boldStyle.SetFont(font);
 
 
-        ICell titleCell = WriteCell(sheet, 1, 0, Date.Value.ToShortDateString(), boldCell);
+        ICell titleCell = WriteCell(sheet, 1, 0, Date.Value.ToShortDateString(), boldStyle);
         titleCell.Row.HeightInPoints = 20;
 
 
@@ -96,11 +96,11 @@ internal class TandemDayView : CustomFormatExcelReport
 
                 endRow++;
                 int col = 1;
-                bool isTandem = posType is CustomFormatExcelReport.GroupPositionType.Top or CustomFormatExcelReport.GroupPositionType.SingleBooking;
+                bool isFirstOfGroup = posType is CustomFormatExcelReport.GroupPositionType.Top or CustomFormatExcelReport.GroupPositionType.SingleBooking;
                 decimal unpaid = appointment.Order.UnpaidAmount;
                 PrintRow(appointment.JumperContact.FirstName, col++, endRow, posType);
                 PrintRow(appointment.JumperContact.LastName, col++, endRow, posType);
-                PrintRow(isTandem ? appointment.Contact.Phone1 : null, col++, endRow, posType);
+                PrintRow(isFirstOfGroup ? appointment.Contact.Phone1 : null, col++, endRow, posType);
 
                 Altitude altitude = appointment.Tandem.TandemInfo.Altitude;
                 string? altitudeString = null;
@@ -112,7 +112,7 @@ internal class TandemDayView : CustomFormatExcelReport
                 PrintRow(outsideCam, col++, endRow, posType, highlighted: outsideCam != null);
                 PrintRow(GetCamString(appointment, 'H'), col++, endRow, posType);
                 PrintRow(appointment.Tandem.Remarks, col++, endRow, posType);
-                PrintRow(isTandem && unpaid > decimal.Zero ? unpaid.ToCurrencyString() : null, col++, endRow, posType);
+                PrintRow(isFirstOfGroup && unpaid > decimal.Zero ? unpaid.ToCurrencyString() : null, col++, endRow, posType);
             }
         }
 

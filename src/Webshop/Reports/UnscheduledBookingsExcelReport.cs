@@ -34,30 +34,30 @@ namespace MainApp.Webshop.Reports
         protected override NPOI.SS.UserModel.IWorkbook CreateWorkbook()
         {
             var excelgenerator = new ACL.ExcelGenerator.ExcelGenerator();
-            var workbook = excelgenerator.AddSheet(Translation.BookingsWithoutAppointment, GetBookings());
+            var sheet = excelgenerator.AddSheet(Translation.BookingsWithoutAppointment, GetBookings());
 
-            workbook.AddColumn(Translation.PurchaseDate, b => b.OrderItem.Submitted.DateTime, new ACL.ExcelGenerator.Style(14));
-            workbook.AddColumn(Translation.BookingTime, b => b.OrderItem.Submitted.DateTime, new ACL.ExcelGenerator.Style(20));
-            workbook.AddColumn(Translation.DateOfExpiry, a => EmptyIfDefault((a.OrderItem.OrderItem as BaseTandemOrderItem)?.GetExpiry() ?? default), new ACL.ExcelGenerator.Style(14));
-            workbook.AddColumn(Translation.Product, b => b.Tandem.Text.ToString());
-            workbook.AddColumn(Translation.CameraPackage, a => a.GetCamString());
-            workbook.AddColumn(Translation.PreviousAppointment, b => b.ScheduledOrderItem?.HasPreviousAppointment is true ? b.ScheduledOrderItem.PreviousAppointment.AsDateTime() : "", new ACL.ExcelGenerator.Style(22));
-            workbook.AddColumn(Translation.Name, b => b.Contact.FirstName + " " + b.Contact.LastName);
-            workbook.AddColumn(Translation.ZipCode, b => b.Contact.ZIP);
-            workbook.AddColumn(Translation.Email, b => b.Contact.EMail);
-            workbook.AddColumn(Translation.ReviewMailDisabled, b => b.IsBlockedEmailAddress ? "x" : "");
-            workbook.AddColumn(Translation.PhoneNumber, b => b.Contact.Phone1);
-            workbook.AddColumn(Translation.PaymentState, b => b.PaymentState);
-            workbook.AddColumn(T.PaymentMethod, b => b.Order.Payments.FirstOrDefault()?.PaymentInfo.PaymentMethod.ToString());
-            workbook.AddColumn(Translation.Code, a => a.Tandem.GetCode());
-            workbook.AddColumn(Translation.Gross, b => (double)b.Tandem.ValueInfo.Amount.GrossAmount, new ACL.ExcelGenerator.Style(4));
-            workbook.AddColumn(Translation.Net, b => (double)b.Tandem.ValueInfo.Amount.NetAmount, new ACL.ExcelGenerator.Style(4));
-            workbook.AddColumn(Translation.VoucherPrice, b => (double)((Projection<OrderProjection>.Instance.GetServiceVoucherByUsedTicket(b.ScheduledOrderItem?.Info.OrderItemID ?? default)?.OrderItem as BaseTandemOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0m), new ACL.ExcelGenerator.Style(4));
-            workbook.AddColumn(Translation.IncludedTax, b => (double)b.Tandem.ValueInfo.Amount.VatAmount, new ACL.ExcelGenerator.Style(4));
-            workbook.AddColumn(Translation.TaxRate, b => (double)b.Tandem.ValueInfo.Amount.VatPercent, new ACL.ExcelGenerator.Style(10));
-            workbook.AddColumn("Tags", a => a.GetTags());
-            workbook.AddColumn(Translation.Comment, b => b.GetAllComments());
-            workbook.AddColumn(Translation.Reference, a => a.OrderItem.OrderItem.ExtKey);
+            sheet.AddColumn(Translation.PurchaseDate, b => b.OrderItem.Submitted.DateTime, new ACL.ExcelGenerator.Style(14));
+            sheet.AddColumn(Translation.BookingTime, b => b.OrderItem.Submitted.DateTime, new ACL.ExcelGenerator.Style(20));
+            sheet.AddColumn(Translation.DateOfExpiry, a => EmptyIfDefault((a.OrderItem.OrderItem as BaseTandemOrderItem)?.GetExpiry() ?? default), new ACL.ExcelGenerator.Style(14));
+            sheet.AddColumn(Translation.Product, b => b.Tandem.Text.ToString());
+            sheet.AddColumn(Translation.CameraPackage, a => a.GetCamString());
+            sheet.AddColumn(Translation.PreviousAppointment, b => b.ScheduledOrderItem?.HasPreviousAppointment is true ? b.ScheduledOrderItem.PreviousAppointment.AsDateTime() : "", new ACL.ExcelGenerator.Style(22));
+            sheet.AddColumn(Translation.Name, b => b.Contact.FirstName + " " + b.Contact.LastName);
+            sheet.AddColumn(Translation.ZipCode, b => b.Contact.ZIP);
+            sheet.AddColumn(Translation.Email, b => b.Contact.EMail);
+            sheet.AddColumn(Translation.ReviewMailDisabled, b => b.IsBlockedEmailAddress ? "x" : "");
+            sheet.AddColumn(Translation.PhoneNumber, b => b.Contact.Phone1);
+            sheet.AddColumn(Translation.PaymentState, b => b.PaymentState);
+            sheet.AddColumn(T.PaymentMethod, b => b.Order.Payments.FirstOrDefault()?.PaymentInfo.PaymentMethod.ToString());
+            sheet.AddColumn(Translation.Code, a => a.Tandem.GetCode());
+            sheet.AddColumn(Translation.Gross, b => (double)b.Tandem.ValueInfo.Amount.GrossAmount, new ACL.ExcelGenerator.Style(4));
+            sheet.AddColumn(Translation.Net, b => (double)b.Tandem.ValueInfo.Amount.NetAmount, new ACL.ExcelGenerator.Style(4));
+            sheet.AddColumn(Translation.VoucherPrice, b => (double)((Projection<OrderProjection>.Instance.GetServiceVoucherByUsedTicket(b.ScheduledOrderItem?.Info.OrderItemID ?? default)?.OrderItem as BaseTandemOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0m), new ACL.ExcelGenerator.Style(4));
+            sheet.AddColumn(Translation.IncludedTax, b => (double)b.Tandem.ValueInfo.Amount.VatAmount, new ACL.ExcelGenerator.Style(4));
+            sheet.AddColumn(Translation.TaxRate, b => (double)b.Tandem.ValueInfo.Amount.VatPercent, new ACL.ExcelGenerator.Style(10));
+            sheet.AddColumn("Tags", a => a.GetTags());
+            sheet.AddColumn(Translation.Comment, b => b.GetAllComments());
+            sheet.AddColumn(Translation.Reference, a => a.OrderItem.OrderItem.ExtKey);
 
             return excelgenerator.Generate();
         }

@@ -101,7 +101,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                     totalAmount += (orderItem as IValueOrderItem)?.ValueInfo.Amount.GrossAmount ?? 0;
             }
 
-            int expirationDays = 10;
+            int voucherRedemptionDeposit = 10;
             var orderInfo = new OrderInfo(contact,
                 BC.OrderItems.RegisteredPersonExtraOrderInfo.FromPersonID(applicable.PersonID))
             {
@@ -109,7 +109,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                 Remarks = applicable.Remark.Value
             };
 
-            commands.Add(new SubmitOrder(orderID, orderInfo, orderItems, expirationDays, Projection<VoucherCodeProvider>.Instance));
+            commands.Add(new SubmitOrder(orderID, orderInfo, orderItems, voucherRedemptionDeposit, Projection<VoucherCodeProvider>.Instance));
             var tandemMulti = carts.OfType<MultipleTandemCartItem>();
             if (tandemMulti.Any())
             {
@@ -119,13 +119,13 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 
             var scheduledOrderItems = carts.OfType<ISchedulableCartItem>().Select(ci => ci.GetScheduledOrderItem(orderID, applicable.Type))
                 .WhereNotNull().ToArray();
-            var Array = scheduledOrderItems.OfType<ScheduledOrderItem>().GroupBy(s => s.LocationID)
+            var scheduleCommands = scheduledOrderItems.OfType<ScheduledOrderItem>().GroupBy(s => s.LocationID)
                 .Select(locationGroup => new ScheduleOrderItems(locationGroup.Key, locationGroup.ToArray()));
-            foreach (var item in Array) commands.Add(item);
+            foreach (var item in scheduleCommands) commands.Add(item);
 
-            var course = scheduledOrderItems.OfType<ScheduledCourseItem>().Select(c =>
+            var courseCommands = scheduledOrderItems.OfType<ScheduledCourseItem>().Select(c =>
                 new ScheduleCourseOrderItem(AggregateID<Course>.Create(), c));
-            foreach (var item in course) commands.Add(item);
+            foreach (var item in courseCommands) commands.Add(item);
 
             var additional = applicable.PriceAdjustingItemsForm.GetMoneyVoucherPaymentCommands(totalAmount, orderID);
             foreach (var item in additional) commands.Add(item);

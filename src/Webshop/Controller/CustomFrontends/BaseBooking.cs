@@ -92,18 +92,18 @@ namespace MainApp.Webshop.Controller.CustomFrontends
 			decimal deposit = 0;
 			decimal grossAmount = 0;
 			if(item is null) return null;
-			if(item is IValueOrderItem validOrderItem) grossAmount = validOrderItem.ValueInfo.Amount.GrossAmount;
+			if(item is IValueOrderItem valueItem) grossAmount = valueItem.ValueInfo.Amount.GrossAmount;
 			if(Projection<BC.Billing.ProductCatalog.ProductCatalogProjection>.Instance[item.ProductID]?.Product is BC.Products.IDepositProduct product) deposit = product.DepositAmount;
 			return (grossAmount, deposit);
 		}
 
 		public decimal GetTotalTicketAmount()
 		{
-			var grossArray = Tickets.SelectMany(ticket => ticket.GetOrderItems().Select(GetAmountAndDeposit)).WhereNotNull();
-			decimal sum = grossArray.Sum(tuple => tuple.grossAmount);
+			var amounts = Tickets.SelectMany(ticket => ticket.GetOrderItems().Select(GetAmountAndDeposit)).WhereNotNull();
+			decimal sum = amounts.Sum(tuple => tuple.grossAmount);
 
 			if(UseDeposit)
-				sum = grossArray.Sum(tuple => tuple.deposit > 0 ? tuple.deposit : tuple.grossAmount);
+				sum = amounts.Sum(tuple => tuple.deposit > 0 ? tuple.deposit : tuple.grossAmount);
 
 
 			return sum + GetAdditionalItems().OfType<IValueOrderItem>().Select(v => v.ValueInfo.Amount).Sum().GrossAmount;

@@ -77,9 +77,9 @@ public abstract class CartItemBase : Form
         var locationID = LocationID == default 
             ? Projection<LocationProjection>.Instance.First().LocationID
             : LocationID;
-        var mtmpl = Projection<MessageTemplateProjection>.Instance.GetLocationTemplate(
+        var messageTemplate = Projection<MessageTemplateProjection>.Instance.GetLocationTemplate(
             MessageKind.VoucherMessage, locationID);
-        var triggers = mtmpl?.Info.Email.Triggers;
+        var triggers = messageTemplate?.Info.Email.Triggers;
         if (!SendVoucherMessage.Value ||
             string.IsNullOrWhiteSpace(VoucherRecipientEmail.Value) ||
             triggers is not { IsDisabled: false, TriggerFromFrontend: true })
@@ -87,7 +87,7 @@ public abstract class CartItemBase : Form
 
         return new TriggerEmailToVoucherRecipient(
             AggregateID<Email>.Create(),
-            new VoucherMessageTrigger(mtmpl!.MessageTemplateID, VoucherRecipientEmail.Value, orderID, OrderItemID));
+            new VoucherMessageTrigger(messageTemplate!.MessageTemplateID, VoucherRecipientEmail.Value, orderID, OrderItemID));
     }
 
     protected ErroneousState GetNameErroneousState(string? s, bool mandatory)
@@ -104,7 +104,7 @@ public abstract class CartItemBase : Form
         Func<OrderItem>? getOrderItem = null)
     {
         var orderItem = GetOrderItem();
-        var amount = orderItem is IValueOrderItem newVouchers ? newVouchers.ValueInfo.Amount.GrossAmount.ToString("N2") : null;
+        var amount = orderItem is IValueOrderItem valueItem ? valueItem.ValueInfo.Amount.GrossAmount.ToString("N2") : null;
         if (orderItem == null)
             return null;
 

@@ -7,7 +7,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
     {
         public CartStyles(ACL.MUI.Theme currentTheme)
         {
-            boh = currentTheme;
+            CurrentTheme = currentTheme;
         }
 
         static CartStyles()
@@ -91,8 +91,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                         ACL.CSS.DOM.BorderColor(EvtaroBackgroundChildColor)
                     ),
                     ACL.CSS.DOM.AndDef(TakeOffMarker,
-                        ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
-                        ACL.CSS.DOM.BorderColor(boh.PrimaryColor)
+                        ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
+                        ACL.CSS.DOM.BorderColor(CurrentTheme.PrimaryColor)
                     )
                 ),
                 SelfSchedulingOrderLocation.Def(
@@ -137,7 +137,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                     ACL.CSS.DOM.MaxWidth("31rem"),
                     ACL.NUI.Styles.MLAuto,
                     ACL.NUI.Styles.MRAuto,
-                    ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor + "12"),
+                    ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor + "12"),
                     ACL.CSS.DOM.BoxShadow("rgba(99, 99, 99, 0.2) 0px 2px 8px 0px;")
                 ),
                 InvalidOrderItem.Def(
@@ -178,8 +178,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                     ACL.CSS.DOM.Color("white"),
                     ACL.CSS.DOM.Cursor("pointer"),
                     ACL.CSS.DOM.AndDef(ACL.MUI.MarkerStyles.Selected,
-                        ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
-                        ACL.CSS.DOM.BorderColor(boh.PrimaryColor)
+                        ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
+                        ACL.CSS.DOM.BorderColor(CurrentTheme.PrimaryColor)
                     ),
                     ACL.CSS.DOM.AndDef(ACL.MUI.MarkerStyles.NotInteractable,
                         ACL.CSS.DOM.BackgroundColor("lightgray"),
@@ -224,7 +224,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                     ACL.CSS.DOM.WhiteSpace("pre")
                 ),
                 SmallButton.Def(
-                    ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
+                    ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
                     ACL.CSS.DOM.BorderRadius("0.3rem"),
                     ACL.CSS.DOM.Padding("0.25rem 0.5rem"),
                     ACL.CSS.DOM.TextAlign("center"),
@@ -429,8 +429,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                 ButtonBackground.Def(
                     ACL.CSS.DOM.BackgroundColor("hsl(120, 54%, 21%)"),
                     ACL.CSS.DOM.BorderColor("hsl(120, 54%, 21%)"),
-                    ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
-                    ACL.CSS.DOM.BorderColor(boh.PrimaryColor)
+                    ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
+                    ACL.CSS.DOM.BorderColor(CurrentTheme.PrimaryColor)
                 ),
                 UpgradeButton.Def(
                     ACL.CSS.DOM.MarginLeft("0.5em")
@@ -546,7 +546,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                 CartItemRow.Def(ACL.CSS.DOM.Width("fit-content")),
                 LocationDeleteButton.Def(DeleteButton, ACL.CSS.DOM.Margin("0")),
                 OuterContainer.Def(
-                    ACL.CSS.DOM.BackgroundColor(boh.BackgroundColor),
+                    ACL.CSS.DOM.BackgroundColor(CurrentTheme.BackgroundColor),
                     ACL.CSS.DOM.Width("100%"),
                     ACL.CSS.DOM.Height("100%"),
                     ACL.CSS.DOM.Position("absolute"),
@@ -691,13 +691,13 @@ namespace MainApp.Webshop.Controller.CustomFrontends
                     ACL.CSS.DOM.TextAlign("center"),
                     ACL.NUI.Styles.TextBase,
                     ACL.CSS.DOM.AndDef(ACL.MUI.MarkerStyles.Selected,
-                        ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
-                        ACL.CSS.DOM.BorderColor(boh.PrimaryColor),
+                        ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
+                        ACL.CSS.DOM.BorderColor(CurrentTheme.PrimaryColor),
                         ACL.CSS.DOM.Color("white")
                     ),
                     ACL.CSS.DOM.AndDef(":hover",
-                        ACL.CSS.DOM.BackgroundColor(boh.PrimaryColor),
-                        ACL.CSS.DOM.BorderColor(boh.PrimaryColor),
+                        ACL.CSS.DOM.BackgroundColor(CurrentTheme.PrimaryColor),
+                        ACL.CSS.DOM.BorderColor(CurrentTheme.PrimaryColor),
                         ACL.CSS.DOM.Color("white")
                     ),
                     ACL.CSS.DOM.AndDef(NoHover,
@@ -888,7 +888,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends
         public static ACL.UI.React.Style Left;
         public static ACL.UI.React.Style WithMargin;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private ACL.MUI.Theme boh;
+        private ACL.MUI.Theme CurrentTheme;
         public static ACL.UI.React.Style SolbenoMarker;
         public static ACL.UI.React.Style EvtaroMarker;
         public static ACL.UI.React.Style TakeOffMarker;

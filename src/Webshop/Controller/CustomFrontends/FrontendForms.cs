@@ -290,8 +290,7 @@ public class FrontendForms
             if (hideDiscounts) itemsToRender = Items.Where(i => !(i is ModificationItem));
             else
             {
-                var items = Items;
-                itemsToRender = items;
+                itemsToRender = Items;
             }
 
             return Col(

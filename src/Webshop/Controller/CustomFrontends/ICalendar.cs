@@ -22,9 +22,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends
             var locationList = Projection<LocationProjection>.Instance.Where(w => !w.IsDisabled);
             if(locationList.Count() > 1)
             {
-                var loc = Projection<LocationProjection>.Instance.GetMostRecentLocation(OrderItemID);
-                var proj = Projection<LocationProjection>.Instance[loc];
-                string title = proj?.Info.Title;
+                var locationID = Projection<LocationProjection>.Instance.GetMostRecentLocation(OrderItemID);
+                var locationEntry = Projection<LocationProjection>.Instance[locationID];
+                string title = locationEntry?.Info.Title;
                 location += " " + title;
             }
 

@@ -41,7 +41,7 @@ public class MoneyVoucherCartItem : CartItemBase
 
     public override OrderItem GetOrderItem()
     {
-        var orderItem = new MoneyVoucherOrderItem(
+        return new MoneyVoucherOrderItem(
             AggregateID<OrderItem>.Create(),
             Title,
             default,
@@ -54,7 +54,6 @@ public class MoneyVoucherCartItem : CartItemBase
                 VoucherMessage.Value
             ),
             Amount.Value);
-        return orderItem;
     }
 
     public override int UsedTimeOrQuantity() => 1;
@@ -69,9 +68,9 @@ public class MoneyVoucherCartItem : CartItemBase
             ? MoneyVoucherRenderMode.Selection
             : MoneyVoucherRenderMode.CustomAmount;
 
-        var mtmpl = Projection<MessageTemplateProjection>.Instance.GetLocationTemplate(
+        var messageTemplate = Projection<MessageTemplateProjection>.Instance.GetLocationTemplate(
             MessageKind.VoucherMessage, Projection<BC.Location.LocationProjection>.Instance.First().LocationID);
-        var triggers = mtmpl?.Info.Email.Triggers;
+        var triggers = messageTemplate?.Info.Email.Triggers;
 
         return
             DOM.Row(Styles.ItemsBaseline & BasicStyles.W28C,

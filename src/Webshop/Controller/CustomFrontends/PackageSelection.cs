@@ -114,24 +114,24 @@ public class PackageSelection : Form
 			.Select(p => new { Info = p, Cam = new CamProps(p.PackageInfo) }).ToArray();
 		var currentCam = GetCurrentCam();
 
-		void UpdatePackage(bool photo, bool video, Func<CamProps, bool, bool, CamProps> setStuff, Func<CamProps, bool> getRelevantPhoto, Func<CamProps, bool> getRelevantVideo)
+		void UpdatePackage(bool photo, bool video, Func<CamProps, bool, bool, CamProps> withSelection, Func<CamProps, bool> getRelevantPhoto, Func<CamProps, bool> getRelevantVideo)
 		{
 			var currentCam = GetCurrentCam();
 
 			CamProps desiredCam;
 			if (currentCam.HasAllOptions)
 			{
-				desiredCam = setStuff((photo && video) ? CamProps.NothingSelected : currentCam, photo, video);
+				desiredCam = withSelection((photo && video) ? CamProps.NothingSelected : currentCam, photo, video);
 			}
 			else
 			{
 				if (getRelevantPhoto(currentCam) == photo && getRelevantVideo(currentCam) == video) // Clicking the same button, -> deselect.
-					desiredCam = setStuff(currentCam, false, false);
+					desiredCam = withSelection(currentCam, false, false);
 				else
 				{
-					desiredCam = setStuff(currentCam, photo, video);
+					desiredCam = withSelection(currentCam, photo, video);
 					if (deselectPackageWhenClickingOtherPackage && desiredCam.HasAllOptions)
-						desiredCam = setStuff(CamProps.NothingSelected, photo, video);
+						desiredCam = withSelection(CamProps.NothingSelected, photo, video);
 				}
 			}
 			UpdatePackageFromProps(desiredCam);
@@ -269,9 +269,9 @@ public class PackageSelection : Form
 			_ => null
 		};
 
-		var grow = renderMode is PackageRenderMode.PackageOnly or PackageRenderMode.Description ? Grow : Styles.W7P5C;
+		var widthStyle = renderMode is PackageRenderMode.PackageOnly or PackageRenderMode.Description ? Grow : Styles.W7P5C;
 
-		return Text(displayText, Styles.Package & TextBase & grow & isDisabledStyle & isSelectedStyle & TextCenter).WithCustomStyle(extraStyle);
+		return Text(displayText, Styles.Package & TextBase & widthStyle & isDisabledStyle & isSelectedStyle & TextCenter).WithCustomStyle(extraStyle);
 	}
 
 	private VNode? RenderPackageDescriptionFrontend(PackagePrice packagePrice, PackageRenderMode packageRenderMode)
@@ -282,8 +282,8 @@ public class PackageSelection : Form
 		var displayText = packageRenderMode is PackageRenderMode.PackageOnly or PackageRenderMode.Description ? null : package.PackageInfo.Description;
 		if (string.IsNullOrEmpty(displayText)) return null;
 
-		var rMbRStyle = this.PackageID.Value == packagePrice.PackageID ? Styles.BgPrimaryMuted & RoundedR : null;
-		return Text(displayText, TextBase & P2 & rMbRStyle & Grow);
+		var selectedStyle = this.PackageID.Value == packagePrice.PackageID ? Styles.BgPrimaryMuted & RoundedR : null;
+		return Text(displayText, TextBase & P2 & selectedStyle & Grow);
 	}
 
 	private VNode? RenderPrice(PackagePrice packagePrice, decimal jumpPrice, PackagePriceRenderMode packagePriceRenderMode)

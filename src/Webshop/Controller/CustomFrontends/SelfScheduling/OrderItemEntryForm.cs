@@ -78,12 +78,12 @@ abstract class BaseTandemOrderItemForm : OrderItemEntryForm
 
     protected virtual LocalizableString GetDisplayTitle()
     {
-        var productInfo = Projection<BC.Webshop.Config.ConfigProjection>.Instance.UiFrontendConfig;
+        var frontendConfig = Projection<BC.Webshop.Config.ConfigProjection>.Instance.UiFrontendConfig;
 
         var title = Tandem switch
         {
-            TandemTicketOrderItem => productInfo.Ticket.ProductNameOverride,
-            TandemVoucherOrderItem => productInfo.Voucher.ProductNameOverride,
+            TandemTicketOrderItem => frontendConfig.Ticket.ProductNameOverride,
+            TandemVoucherOrderItem => frontendConfig.Voucher.ProductNameOverride,
             _ => null,
         };
         if (string.IsNullOrWhiteSpace(title))
@@ -182,9 +182,9 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
                 return true;
             default:
                 var deadline = Projection<ConfigProjection>.Instance.SelfSchedulingConfig.Permits.FirstOrDefault(f => f.Type == permit)?.Deadline ?? TimeSpan.Zero;
-                var currentDate = LocationProjection.Instance[Tandem.OrderItemID]?.Info.Appointment ?? default;
+                var appointment = LocationProjection.Instance[Tandem.OrderItemID]?.Info.Appointment ?? default;
                 var now = ACL.Sys.Time.NowLocal;
-                return currentDate == default || (currentDate >= now && currentDate.Add(-deadline) >= now);
+                return appointment == default || (appointment >= now && appointment.Add(-deadline) >= now);
         }
     }
 
@@ -232,8 +232,8 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
 
         var basePrice = Tandem.ValueInfo.Amount;
 
-        var priceChange = Price.HasChanged ? Price.Value?.GrossAmount ?? 0m : 0m;
-        var difference = Price.HasChanged ? priceChange - GetOriginalAmount() : 0m;
+        var newPrice = Price.HasChanged ? Price.Value?.GrossAmount ?? 0m : 0m;
+        var difference = Price.HasChanged ? newPrice - GetOriginalAmount() : 0m;
 
         var info = PriceInfo.FromGross(difference, basePrice.VatPercent);
 
@@ -348,14 +348,13 @@ abstract partial class ValidTandemOrderItemForm : BaseTandemOrderItemForm
         }
         else
         {
-            var contactInfo = Tandem.Contact with
+            return Tandem.Contact with
             {
                 EMail = incomingContact.EMail,
                 FirstName = incomingContact.FirstName,
                 LastName = incomingContact.LastName,
                 Phone1 = incomingContact.Phone1
             };
-            return contactInfo;
         }
     }
 }

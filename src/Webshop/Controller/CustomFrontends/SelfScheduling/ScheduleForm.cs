@@ -112,9 +112,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             if (SelectedLocations == null) return null;
 
             LocationEntry scheduleEntry = Projection<LocationProjection>.Instance[LocationID.Value];
-            DateOnly latestExpirationDate = state.Selection.Select(s => s.Tandem.GetExpiry()).OrderBy(expiry => expiry).FirstOrDefault(expiry => expiry != default);
+            DateOnly earliestExpirationDate = state.Selection.Select(s => s.Tandem.GetExpiry()).OrderBy(expiry => expiry).FirstOrDefault(expiry => expiry != default);
 
-            if (scheduleEntry != null && latestExpirationDate != default && !scheduleEntry.AnyValidTimeSlotsForExpiration(latestExpirationDate, state.Selection.Count())) //Zeige wenn kein Platz verfügbar, und Teil der Produkte/Orderitems ein Expirydatum besitzen.
+            if (scheduleEntry != null && earliestExpirationDate != default && !scheduleEntry.AnyValidTimeSlotsForExpiration(earliestExpirationDate, state.Selection.Count())) //Zeige wenn kein Platz verfügbar, und Teil der Produkte/Orderitems ein Expirydatum besitzen.
             {
                 return DOM.H4(Projection<ConfigProjection>.Instance.FrontEndTextConfig.TextTemplates[FrontEndTextType.NoSpaceForQuantity]?.Text, CartStyles.NoSpaceInSlot);
             }
@@ -181,13 +181,13 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                         form.Date.Value = Date.Value;
                         form.Time.Value = Time.Value;
                         form.LocationID.Value = LocationID.Value;
-                        var sa = SelectedLocations?.FirstOrDefault(sa => sa.OrderItemID == form.Entry.OrderItem.OrderItemID);
+                        var selectable = SelectedLocations?.FirstOrDefault(sa => sa.OrderItemID == form.Entry.OrderItem.OrderItemID);
                         //Diese Kondition wird benötigt, falls man neue Elemente/Produkte eigeben will, um ordering bzw restricted products zu übergehen.
                         //Außerdem wird dadurch das einzige Element welches hinzugefügt werden kann angepasst.
-                        if(sa != null && !sa.IsAllowed && sa.PriceDifference > 0)
+                        if(selectable != null && !selectable.IsAllowed && selectable.PriceDifference > 0)
                         {
-                            form.ProductID.Value = sa.NewProductEntry?.ProductID ?? new AggregateID<Product>();
-                            form.Price.Value = sa.NewPriceInfo;
+                            form.ProductID.Value = selectable.NewProductEntry?.ProductID ?? new AggregateID<Product>();
+                            form.Price.Value = selectable.NewPriceInfo;
                         }
                     }
                     reset();
@@ -221,9 +221,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
         /// </summary>
         internal static bool IsSelecteableDate(BaseTandemOrderItem tandem, DateOnly date)
         {
-            DateOnly now = date;
-            if (tandem is BC.OrderItems.TandemVoucherOrderItem) now = ACL.Sys.Time.Today;
-            return tandem.GetExpiry() == default || tandem.GetExpiry() > now;
+            DateOnly referenceDate = date;
+            if (tandem is BC.OrderItems.TandemVoucherOrderItem) referenceDate = ACL.Sys.Time.Today;
+            return tandem.GetExpiry() == default || tandem.GetExpiry() > referenceDate;
         }
 
         /// <summary>

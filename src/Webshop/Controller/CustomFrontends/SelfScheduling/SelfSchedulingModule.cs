@@ -64,9 +64,7 @@ class SelfschedulingModule : Form
         }
 
         var sum     = OrderItems.Sum(o => o.Entry.OrderItem is INeedDeposit need && need.NeededDepositAmount > decimal.Zero && !ignoreDeposit ? need.NeededDepositAmount : o.Amount);
-        var leftOpen = Math.Max(decimal.Zero, sum - paid);
-
-        return leftOpen;
+        return Math.Max(decimal.Zero, sum - paid);
     }
     
 
@@ -93,13 +91,13 @@ class SelfschedulingModule : Form
 
     public OrderItemEntryForm GetOrderItemForm(OrderItemEntry entry)
     {
-        var order = Projection<OrderProjection>.Instance[OrderItemID]?.OrderItem;
+        var linkedItem = Projection<OrderProjection>.Instance[OrderItemID]?.OrderItem;
         var appt  = Projection<LocationProjection>.Instance[entry.OrderItem.OrderItemID]?.Info.Appointment ?? default;
        
 
         if (entry.OrderItem is BaseTandemOrderItem tandemItem)
         {
-            if (order is TandemVoucherOrderItem)
+            if (linkedItem is TandemVoucherOrderItem)
             {
                 if (tandemItem.GetExpiry() == default || tandemItem.GetExpiry() > Time.Today)
                     return new TandemOrderItemForm(entry, this.SelfSchedulingType);

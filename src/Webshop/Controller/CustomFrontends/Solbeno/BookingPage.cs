@@ -101,7 +101,7 @@ public class BookingPage
 	private VNode RenderMoneyVoucherCreation()
 	{
 		FrontendMoneyVoucherOrderItemInfo config = Projection<ConfigProjection>.Instance.UiFrontendConfig.MoneyVoucher;
-		return Fragment(config.AllowedValues.Select(a => ItemCard(Translation.MoneyVoucherWithValue(a), null, () => bri(a))));
+		return Fragment(config.AllowedValues.Select(a => ItemCard(Translation.MoneyVoucherWithValue(a), null, () => AddMoneyVoucherToCart(a))));
 	}
 
 	private VNode RenderEducation()
@@ -128,7 +128,7 @@ public class BookingPage
 			.Where(p => p.IsValid(Time.Today, out _) && (p.Product as AffJumpProduct is not null));
 	}
 
-	private void bri(decimal amount)
+	private void AddMoneyVoucherToCart(decimal amount)
 	{
 		Cart.CartItems.Add(new MoneyVoucher(amount));
 		CurrentContent = Cart.Render;

@@ -35,7 +35,7 @@ public class CourseCartItem : CartItemBase
     public override OrderItem GetOrderItem()
     {
         var productID = this.ProductEntry.ProductID;
-        var levels = TrainingLevelOrderItemPart.GetLevels((TrainingJumpProduct)this.Info, default, null, null,
+        var levels = TrainingLevelOrderItemPart.GetLevels(this.Info, default, null, null,
             out var valueInfo);
         IntegerQuantityInfo quantityInfo;
 

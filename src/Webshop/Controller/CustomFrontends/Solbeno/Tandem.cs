@@ -10,7 +10,6 @@ using static ACL.Sys.Log;
 using ACL.UI.Manager;
 using ACL.UI.React;
 using ACL.Units;
-using Style = ACL.UI.React.Style;
 using BC.Billing.Invoice;
 using BC.Billing.Order;
 using BC.Billing.ProductCatalog;
@@ -57,10 +56,9 @@ public class Tandem : CartItemBase
 	public override VNode Render(Action<CartItemBase> removeCartItem, int index = 0,
 		Func<OrderItem>  getOrderItem = null)
 	{
-		Style style = SolbenoStyles.CartItemRow & SolbenoStyles.BoxWithShadow & Styles.ItemsBaseline;
 		
 		
-		return DOM.Row(style, DOM.Text(GetTitleString(), SolbenoStyles.CartItemText),
+		return DOM.Row(SolbenoStyles.CartItemRow & SolbenoStyles.BoxWithShadow & Styles.ItemsBaseline, DOM.Text(GetTitleString(), SolbenoStyles.CartItemText),
 			DOM.Text($"{GetPrice().Sum(s => s.PriceInfo.GrossAmount):N2}€", SolbenoStyles.CartItemPrice),
 			DOM.IconButton(IconButtonType.Delete, () => removeCartItem(this), SolbenoStyles.CartItemDelete));
 	}
@@ -103,10 +101,9 @@ public class Tandem : CartItemBase
 	internal VNode RenderEdit()
 	{
 		var config = Projection<ConfigProjection>.Instance.UiFrontendConfig.Voucher;
-		Style  style = SolbenoStyles.EditContainer;
 		
 		
-		return Div(style, DOM.Text($"{GetTitleString()}: {GetPrice(true).Sum(s => s.PriceInfo.GrossAmount):N0}€", SolbenoStyles.SingleAmount),
+		return Div(SolbenoStyles.EditContainer, DOM.Text($"{GetTitleString()}: {GetPrice(true).Sum(s => s.PriceInfo.GrossAmount):N0}€", SolbenoStyles.SingleAmount),
 			Row(
 				config.RecipientFirstName.ShowRender ? FirstName.Render(BC.Webshop.Translation.FirstName, BasicStyles.W10C) : null,
 				config.RecipientLastName.ShowRender ? LastName.Render(BC.Webshop.Translation.LastName, BasicStyles.W10C)  : null
@@ -122,7 +119,7 @@ public class Tandem : CartItemBase
 
 	public PriceItem[] GetPrice(bool getBasePriceOnly = false)
 	{
-		var basePrice = Projection<ProductCatalogProjection>.Instance[ProductID];
+		var productEntry = Projection<ProductCatalogProjection>.Instance[ProductID];
 
 		LocalizableString name = LocalizableString.T(GetTitleString());
 
@@ -130,10 +127,10 @@ public class Tandem : CartItemBase
 		
 		PriceItem[] items = new[] { new PriceItem(name, PriceInfo.Zero) };
 
-		if (basePrice == null)
+		if (productEntry == null)
 			return items;
 
-		PriceHelperBC.TryGetPrices((JumpProductInfo)basePrice.Product, altitude, getBasePriceOnly ? null : PackageSelection.GetNewInfo(null), default, basePrice.ProductID,
+		PriceHelperBC.TryGetPrices((JumpProductInfo)productEntry.Product, altitude, getBasePriceOnly ? null : PackageSelection.GetNewInfo(null), default, productEntry.ProductID,
 			out items);
 
 

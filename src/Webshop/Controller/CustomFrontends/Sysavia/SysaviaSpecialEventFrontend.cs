@@ -44,11 +44,10 @@ internal class SysaviaSpecialEventFrontend : BaseSpecialEventFrontend
 
     private static string GetEventArgument()
     {
-        IArguments arguments1 = BaseSession<Session>.Instance.StartupInfo.AppContainerArguments;
-        IArguments arguments2 = BaseSession<Session>.Instance.StartupInfo.Arguments;
+        IArguments embedArgs = BaseSession<Session>.Instance.StartupInfo.AppContainerArguments;
+        IArguments args = BaseSession<Session>.Instance.StartupInfo.Arguments;
 
-        string result = arguments1["specialevent"] ?? arguments2["specialevent"];
-        return result;
+        return embedArgs["specialevent"] ?? args["specialevent"];
     }
 
     // ------------------------------------------------------------------------------------------------

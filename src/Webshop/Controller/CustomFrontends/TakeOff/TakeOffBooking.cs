@@ -239,11 +239,9 @@ public class TakeOffBooking : BaseBooking
 
         public override VNode RenderDay(DateOnly date, Style appliedMarkerStyles, Action<DateOnly>? onclick)
         {
-            var dayDiv = DOM.Div(
+            return DOM.Div(
             DOM.Text(date.ToString("dd"), appliedMarkerStyles, () => { onclick?.Invoke(date); })
             );
-
-            return dayDiv;
         }
     }
 }

@@ -32,6 +32,6 @@ public class AffCourseCartItem : TrainingJumpCartItem
 
         var deposit = IsDepositBooking ? affJumpProduct.DepositAmount : decimal.Zero;
         var orderItemParts = TrainingLevelOrderItemPart.GetLevels(affJumpProduct, 0, null, null, out var priceInfo);
-        return new AffJumpOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product.ProductID, priceInfo.ApplyQuantity(1, out var applyQuantity), deposit, applyQuantity, orderItemParts, personID, Comment: null, CodeInfo.Default, DateOnly.MinValue);
+        return new AffJumpOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product.ProductID, priceInfo.ApplyQuantity(1, out var quantityInfo), deposit, quantityInfo, orderItemParts, personID, Comment: null, CodeInfo.Default, DateOnly.MinValue);
     }
 }

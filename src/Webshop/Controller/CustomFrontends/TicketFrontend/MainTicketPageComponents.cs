@@ -130,11 +130,9 @@ public abstract class BlockTicketCartItem<T> : TicketBase where T: BlockTicketPr
         PremiumPrice matchingPrice = premiumPrices.FirstOrDefault(p => string.Equals(p.Premium, premium, StringComparison.OrdinalIgnoreCase));
         if (matchingPrice != default)
             matched = matchingPrice;
-        PremiumPrice? selected = matched;
-        if ((premium != null && !selected.HasValue) && !string.Equals(premium, "default", StringComparison.OrdinalIgnoreCase))
+        if ((premium != null && !matched.HasValue) && !string.Equals(premium, "default", StringComparison.OrdinalIgnoreCase))
             return null;
-        PremiumPrice? result = selected;
-        return result.HasValue ? result : premiumPrice;
+        return matched.HasValue ? matched : premiumPrice;
     }
 
     private AltitudePrice? GetInitialAltitudePrice()
@@ -224,9 +222,9 @@ public class UnlimitedSportJumpCartItem : TicketBase, IDepositCartItem
     {
         if (Product == null || Product.Product is not UnlimitedSportJumpsProduct usjp)
             return null;
-        var year = Time.Today;
-        var validFrom = year;
-        var validTo = new DateOnly(year.Year, 12, 31);
+        var today = Time.Today;
+        var validFrom = today;
+        var validTo = new DateOnly(today.Year, 12, 31);
         var value = new ValueInfo(PriceInfo.FromProductPrice(usjp.Price)).ApplyQuantity(Quantity.Value, out var quantity);
         return new UnlimitedSportJumpsOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product.ProductID, value, quantity,
                                                 validFrom, validTo, personID);
@@ -320,8 +318,8 @@ public class TandemInstructorTrainingCartItem : TrainingJumpCartItem
         decimal depositAmount = IsDepositBooking ? tandemProduct.DepositAmount : decimal.Zero;
 
         var levels = TrainingLevelOrderItemPart.GetLevels(tandemProduct, PriceDefinitionOverride.Off, null, null, out var value);
-        var val2 = value.ApplyQuantity(1, out var quantity);
-        return new TandemInstructorTrainingOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product.ProductID, val2, depositAmount, quantity,
+        var valueInfo = value.ApplyQuantity(1, out var quantity);
+        return new TandemInstructorTrainingOrderItem(OrderItemID, Product.Product.ProductInfo?.Title ?? Config.DisplayName, Product.ProductID, valueInfo, depositAmount, quantity,
                                                      levels, personID, TicketComment.Value, CodeInfo.Default, default)
                {
                    Remarks = TicketComment.Value

@@ -133,7 +133,7 @@ public class TicketFrontend : Form
             return null;
         }
 
-        CalendarPartRenderer? courtFrontendCalendarPartRenderer = Application<Application>.Instance.Customer switch
+        CalendarPartRenderer? calendarPartRenderer = Application<Application>.Instance.Customer switch
         {
             Customers.AlvaTro => new TandemSkyDive.EvtaroCalendarPartRenderer(),
             Customers.TakeOff => new TakeOffCalendarPartRenderer(),
@@ -157,7 +157,7 @@ public class TicketFrontend : Form
                         DateSelection.Value = date;
                         UIContext.ScrollTo(SlotsKey, UI.React.FocusFlags.None);
                     },
-                    courtFrontendCalendarPartRenderer,
+                    calendarPartRenderer,
                     firstDate
                 )
                 .WithKey(CalendarKey)

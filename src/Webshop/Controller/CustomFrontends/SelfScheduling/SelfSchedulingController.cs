@@ -56,8 +56,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
         public bool IsTheSameLink(string id)
         {
             AggregateID<OrderItem>? infoOrderItemID = Projection<SelfBookingProjection>.Instance[id]?.Info.OrderItemID;
-            AggregateID<OrderItem> orderItemID = OrderItemID;
-            return infoOrderItemID == orderItemID;
+            return infoOrderItemID == OrderItemID;
         }
 
         private ErroneousState GetTosErroneousState(bool state)
@@ -73,7 +72,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                 return null;
             var selfSchedulingConfigInfo = Projection<ConfigProjection>.Instance.SelfSchedulingConfig;
             string tos = selfSchedulingConfigInfo.Tos;
-            string pdf = selfSchedulingConfigInfo.RightOfWithdrawalLink;
+            string rightOfWithdrawalLink = selfSchedulingConfigInfo.RightOfWithdrawalLink;
             Style tosStyle = ShowErroneousState && !TosAccepted.Value ? Styles.RedText : null;
 
             return DOM.Div(CartStyles.EvtaroSelectionContainer & MarkerStyle,
@@ -82,7 +81,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     DOM.CheckBox(Translation.IReadAndAcceptedTos, () => TosAccepted.Value, state => TosAccepted.Value = state,
                         tosStyle, CartStyles.MarginZero, false),
                     FrontendForms.RenderLink(tos, Translation.ShowTos2, MarkerStyle),
-                    FrontendForms.RenderLink(pdf, Translation.RightOfWithdrawal, MarkerStyle)),
+                    FrontendForms.RenderLink(rightOfWithdrawalLink, Translation.RightOfWithdrawal, MarkerStyle)),
                 DOM.Div(CartStyles.Line));
         }
 
@@ -138,14 +137,12 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 
             decimal priceDifference = GetAmountLeftToPay();
 
-            var node = DOM.Div(CartStyles.SelfSchedulingContainer,
+            return DOM.Div(CartStyles.SelfSchedulingContainer,
                 DOM.H3(frontendLabelText, CartStyles.EntryText),
                 DOM.Fragment(itemRender),
                 RenderPriceChange(),
                 DOM.Button(Translation.Pay, ButtonType.Primary, PaymentApply, priceDifference > 0)
                     .WithStyle(CartStyles.ButtonBackground & MarkerStyle));
-
-            return node;
 
         }
 
@@ -171,13 +168,13 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             commands = commands.Concat(scheduleCommands).ToArray();
 
             decimal priceDifference = GetAmountLeftToPay();
-            decimal amountLeftToPay = State.Order.DepositAmountLeftToPay;
-            decimal amountPaid = PayFullAmount.Value ? decimal.Zero : Math.Min(amountLeftToPay, priceDifference);
+            decimal depositLeftToPay = State.Order.DepositAmountLeftToPay;
+            decimal amountPaid = PayFullAmount.Value ? decimal.Zero : Math.Min(depositLeftToPay, priceDifference);
 
             var paymentID = AggregateID<BC.Billing.Payment.Payment>.Create();
             var orderEntry = Projection<OrderProjection>.Instance[State.OrderID];
-            var amountInfo = new EnginePaymentInfo(State.OrderID, priceDifference, Paymentmethod.Value, amountPaid);
-            var paymentCommand = new RequestPayment(paymentID, amountInfo);
+            var paymentInfo = new EnginePaymentInfo(State.OrderID, priceDifference, Paymentmethod.Value, amountPaid);
+            var paymentCommand = new RequestPayment(paymentID, paymentInfo);
 
             var contact = State.IsRedeemVoucher ?
                 State.Contact.GetNewContactInfo()
@@ -192,9 +189,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     });
 
             return new CommandAction(new BatchCommand(commands.Append(paymentCommand).ToArray()),
-                onSuccess: additionalOnSuccess);
+                onSuccess: StartEnginePayment);
 
-            void additionalOnSuccess()
+            void StartEnginePayment()
             {
                 StartPaymentHelper.StartPayment(paymentID,
                     priceDifference,
@@ -222,7 +219,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     .OrderByDescending(form => form is ValidTandemOrderItemForm)
                     .Select(form => form.Render(State));
 
-            var node = DOM.Div(CartStyles.SelfSchedulingContainer,
+            return DOM.Div(CartStyles.SelfSchedulingContainer,
                 DOM.H3(frontendLabelText, CartStyles.EntryText),
                 State.IsRedeemVoucher ? State.Contact.LimitedFrontendRender() : null,
                 State.IsRedeemVoucher && !State.ValidOrderItems.Any(a => a.HasChanged) ? null : DOM.Fragment(itemRender),
@@ -239,8 +236,6 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     }
                 })
             );
-
-            return node;
         }
 
         private static VNode RenderFaultyLink() =>
@@ -255,7 +250,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             if (Paymentmethod.Value == EnginePaymentHandlingType.None)
                 Paymentmethod.Value = types.First();
 
-            var content = DOM.Div(CartStyles.EvtaroSelectionContainer,
+            return DOM.Div(CartStyles.EvtaroSelectionContainer,
                 DOM.Div(CartStyles.Line),
                 DOM.Row(CartStyles.EvtaroSelectionRow,
                     DOM.Col(CartStyles.EvtaroPaymentSelectionText,
@@ -263,8 +258,6 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     DOM.Col(CartStyles.EvtaroPaymentSelectionMethods,
                         DOM.Fragment(types.Select(PaymentHandling)))),
                 DOM.Div(CartStyles.Line));
-
-            return content;
 
             VNode PaymentHandling(EnginePaymentHandlingType type) => DOM.CheckBox(type.PaymentTranslation(),
                 () => Paymentmethod.Value == type, _ => Paymentmethod.Value = type, null, CartStyles.MarginZero, false);
@@ -296,12 +289,12 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             if (!State.Selection.Any() || State.CurrentScheduleForm != null)
                 return null;
 
-            var permitsOrder = State.IsRedeemVoucher 
+            var excludedPermits = State.IsRedeemVoucher 
                 ? new[] { SchedulePermitType.Cancel, SchedulePermitType.Redeem }
                 : new[] { SchedulePermitType.Redeem };
 
             var content = Enum.GetValues<SchedulePermitType>()
-                .Except(permitsOrder)
+                .Except(excludedPermits)
                 .Select(permit =>
                 {
                     var config = Projection<ConfigProjection>.Instance.SelfSchedulingConfig;
@@ -340,12 +333,10 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                 .WhereNotNull();
 
             string deadlineCrossedMessage = Projection<ConfigProjection>.Instance.SelfSchedulingConfig.MessageDeadlineCrossed;
-            var res = DOM.Div(
+            return DOM.Div(
                 content.Any() ? null : DOM.Text(deadlineCrossedMessage, Styles.RedText),
                 DOM.Row(DOM.Fragment(content))
                 );
-
-            return res;
         }
 
         private VNode RenderRedeemAdditionalVoucher()
@@ -402,7 +393,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             if (State.IsRedeemVoucher)
             {
                 var orderID = AggregateID<Order>.Create();
-                var submit = State.ValidOrderItems
+                var redeemedTickets = State.ValidOrderItems
                     .Select(form => form.GetRedeemedTicket(contactInfo))
                     .ToArray();
 
@@ -412,9 +403,9 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
                     OrderType = OrderType.RedeemVoucher,
                 };
 
-                commands.Add(new SubmitOrder(orderID, orderInfo, submit.Select(tuple => tuple.OrderItem).ToArray(), VoucherRedemptionDeposit: 10, VoucherCodeProvider: Projection<VoucherCodeProvider>.Instance));
+                commands.Add(new SubmitOrder(orderID, orderInfo, redeemedTickets.Select(tuple => tuple.OrderItem).ToArray(), VoucherRedemptionDeposit: 10, VoucherCodeProvider: Projection<VoucherCodeProvider>.Instance));
 
-                var scheduleCommands = submit
+                var scheduleCommands = redeemedTickets
                     .Select(tuple => tuple.Form.GetScheduledOrderItem(orderID, tuple.OrderItem.OrderItemID))
                     .WhereNotNull()
                     .GroupBy(s => s.LocationID)
@@ -422,7 +413,7 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
 
                 commands.AddRange(scheduleCommands);
 
-                foreach ((TandemTicketOrderItem orderItem, ValidTandemOrderItemForm form) in submit)
+                foreach ((TandemTicketOrderItem orderItem, ValidTandemOrderItemForm form) in redeemedTickets)
                     commands.AddRange(form.GetCommands(contactInfo, orderID, orderItem.OrderItemID));
 
                 commands.Add(new RequestInvoice(orderID));
@@ -455,8 +446,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
         private CommandAction GetCommandAction(ICommand[] commands, Action additionalOnSuccess)
         {
             decimal priceDifference = GetAmountLeftToPay();
-            decimal amountLeftToPay = State.Order.DepositAmountLeftToPay;
-            decimal amountPaid = PayFullAmount.Value ? decimal.Zero : Math.Min(amountLeftToPay, priceDifference);
+            decimal depositLeftToPay = State.Order.DepositAmountLeftToPay;
+            decimal amountPaid = PayFullAmount.Value ? decimal.Zero : Math.Min(depositLeftToPay, priceDifference);
             var paymentType = Projection<ConfigProjection>.Instance.SelfSchedulingConfig.SelfSchedulingPaymentType;
 
             var scheduled = State.ValidOrderItems
@@ -467,8 +458,8 @@ namespace MainApp.Webshop.Controller.CustomFrontends.SelfScheduling
             var orderID = State.IsRedeemVoucher
                 ? commands.OfType<SubmitOrder>().First().ID
                 : State.OrderID;
-            var amountInfo = new EnginePaymentInfo(orderID, priceDifference, Paymentmethod.Value, amountPaid, OrderItems: scheduled.ToArray());
-            var paymentCommand = new RequestPayment(paymentID, amountInfo);
+            var paymentInfo = new EnginePaymentInfo(orderID, priceDifference, Paymentmethod.Value, amountPaid, OrderItems: scheduled.ToArray());
+            var paymentCommand = new RequestPayment(paymentID, paymentInfo);
             var contact = State.IsRedeemVoucher ?
                 State.Contact.GetNewContactInfo()
                 : Projection<OrderProjection>.Instance[State.OrderID]?.Order.Contact ?? ContactInfo.Default(Session.Instance.Language);
