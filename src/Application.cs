@@ -211,13 +211,11 @@ internal class Application : Application<Application>
 
 						int.TryParse(load.EffectiveCodeParts.Item2, out int loadNr); 
 						var plane = Projection<AircraftProjection>.Instance[d.Item1];
-						var l = new Load(BackLoad(), loadNr, load.RemainingSlots, today.ToDateTime(load.ProjectedStartTime), plane == null ? null : plane.Info.Name + "-" + plane.Info.Registration);
-
-						loads.Add(l);
+						loads.Add(new Load(LoadState(), loadNr, load.RemainingSlots, today.ToDateTime(load.ProjectedStartTime), plane == null ? null : plane.Info.Name + "-" + plane.Info.Registration));
 							
 						break;
 
-						int BackLoad()
+						int LoadState()
 						{
 							var time = load.ProjectedStartTime;
 

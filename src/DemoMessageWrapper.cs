@@ -154,7 +154,7 @@ public class DemoPaymentWrapper : IPaymentWrapper
 			Deposit = 15.50M.ToCurrencyString();
 			Tip = 0.00M.ToCurrencyString();
 			Fee = 0.00M.ToCurrencyString();
-			PaymentMethod = (string)Translation.MoneyVoucher;
+			PaymentMethod = Translation.MoneyVoucher;
 			ReferenceNumber = "9123456789";
 		}
 	}

@@ -54,7 +54,7 @@ public static class EmailSmsArgumentHelper
 
         foreach (var info in typeof(IMessageWrapper).GetProperties())
         {
-            bld(info, null);
+            BuildProperties(info, null);
         }
 
         return result;
@@ -67,7 +67,7 @@ public static class EmailSmsArgumentHelper
 
         }
 
-        IEnumerable<Property> bld(PropertyInfo info, Property parent)
+        IEnumerable<Property> BuildProperties(PropertyInfo info, Property parent)
         {
 
             var limitedToAttribute = info.GetCustomAttribute<LimitedMessageKindAttribute>();
@@ -99,7 +99,7 @@ public static class EmailSmsArgumentHelper
             var items = new List<Property>();
             foreach (var subInfo in propType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
-                items.AddRange(bld(subInfo, property));
+                items.AddRange(BuildProperties(subInfo, property));
             }
 
             property.Children = items;

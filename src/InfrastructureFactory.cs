@@ -23,11 +23,11 @@ public class InfrastructureFactory
     {
 		var relevantTypes = GetRelevantTypes().Concat(additionalTypes);
         var (filePath, allTypes) = StoreHelper.InitStore(path ?? "manifest", false, deleteExisting, relevantTypes);
-        var bytes = File.Exists(filePath) ? new FileInfo(filePath).Length / 1024 / 1024 : 0;
+        var megabytes = File.Exists(filePath) ? new FileInfo(filePath).Length / 1024 / 1024 : 0;
         var start = DateTimeOffset.UtcNow;
         var store = new JSONFileStore(filePath, allTypes, RecordMemberArrayConverterFactory.GetConverter);
         var dur = (DateTimeOffset.UtcNow - start);
-        Debug.WriteLine($"stored initialized in {dur.TotalSeconds:N1}s with {bytes} MB");
+        Debug.WriteLine($"stored initialized in {dur.TotalSeconds:N1}s with {megabytes} MB");
 
         var bus = new MessageBus();
         var subscriptions = new SubscriptionManager(new Repository(store), bus);

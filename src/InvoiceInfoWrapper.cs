@@ -111,10 +111,10 @@ public class InvoiceInfoWrapper : IInvoiceWrapper
 	private DateOnly GetDueDate()
 	{
 		// the invoice due date
-		PaymentDueDateConfig? InvoiceDueDate = Projection<ConfigProjection>.Instance.GeneralConfig.PaymentDueDate;
-		var paymentDueDate = (InvoiceInfo.Date.AddDays(InvoiceDueDate?.NumberOfDays ?? 14));
+		PaymentDueDateConfig? dueDateConfig = Projection<ConfigProjection>.Instance.GeneralConfig.PaymentDueDate;
+		var paymentDueDate = (InvoiceInfo.Date.AddDays(dueDateConfig?.NumberOfDays ?? 14));
 
-		if (InvoiceDueDate?.CanBeAfterAppointment ?? false)
+		if (dueDateConfig?.CanBeAfterAppointment ?? false)
 		{
 			return paymentDueDate;
 		}

@@ -219,7 +219,7 @@ public class MessageWrapper : IMessageWrapper
 		if((Kind is MessageKind.FlightVoucher or MessageKind.TandemVoucher or MessageKind.ViewYourInvoice or MessageKind.SchedulingLink) && LinkAddress is not null) return LinkAddress;
 		var orderItemID = OrderItems.FirstOrDefault(f => f.OrderItemID != default)?.OrderItemID ?? default;
 		var now = Time.Now;
-		var selfBooking = SelfBooking.GetHash(orderItemID, now, Projection<SelfBookingProjection>.Instance);
+		var hash = SelfBooking.GetHash(orderItemID, now, Projection<SelfBookingProjection>.Instance);
 
 		var linkTimeSpan = linkType switch
 		{
@@ -229,9 +229,9 @@ public class MessageWrapper : IMessageWrapper
 		};
 		var expirationTime = now + linkTimeSpan;
 		var baseUrl = Projection<ConfigProjection>.Instance.GeneralConfig.BaseURL;
-		Application.Bus.Send(new GenerateMessageLink(AggregateID<SelfBooking>.Create(), new SelfBookingInfo(orderItemID, expirationTime, baseUrl, linkType), selfBooking));
+		Application.Bus.Send(new GenerateMessageLink(AggregateID<SelfBooking>.Create(), new SelfBookingInfo(orderItemID, expirationTime, baseUrl, linkType), hash));
 
-		return Projection<SelfBookingProjection>.Instance.GetMessageLink(selfBooking, linkType, baseUrl);
+		return Projection<SelfBookingProjection>.Instance.GetMessageLink(hash, linkType, baseUrl);
 	}
 }
 

@@ -51,6 +51,6 @@ public class PaymentWrapper : IPaymentWrapper
 
 	public bool Is(string typeString)
 	{
-		return Enum.TryParse<BC.Billing.Payment.PaymentMethod>(typeString, true, out var test) && paymentEntry?.PaymentInfo.PaymentMethod == test;
+		return Enum.TryParse<BC.Billing.Payment.PaymentMethod>(typeString, true, out var method) && paymentEntry?.PaymentInfo.PaymentMethod == method;
 	}
 }

@@ -33,9 +33,9 @@ public static class RenderHelper
     public static VNode RenderModificationPrice(ModificationEntry entry)
     {
         var val = entry.Info.Alteration.AlterationValue;
-        var point = entry.Info.Alteration is AbsoluteAlteration ? val : val * 100m;
-        var modific = entry.Info is FeeModificationInfo ? 1 : -1;
-        var txt = entry.Info.Alteration is AbsoluteAlteration ? (point * modific).ToCurrencyString() : $"{(point * modific):N2}%";
+        var displayValue = entry.Info.Alteration is AbsoluteAlteration ? val : val * 100m;
+        var sign = entry.Info is FeeModificationInfo ? 1 : -1;
+        var txt = entry.Info.Alteration is AbsoluteAlteration ? (displayValue * sign).ToCurrencyString() : $"{(displayValue * sign):N2}%";
 
         var style = entry.Info is FeeModificationInfo ? Styles.TextRed600 : Styles.TextGreen600;
 

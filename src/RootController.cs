@@ -279,13 +279,12 @@ namespace MainApp
             if (new RootMode[] { RootMode.LoadView, RootMode.PilotView, RootMode.StaffLoadView, RootMode.TandemLoadView, }.Contains(Mode))
             {
                 var mod = BC.Manifest.Config.ConfigProjection.Instance.LoadViewerConfig.RemPixelModifier;
-                decimal lpixel = rect.Height / mod;
-                System.Diagnostics.Debug.WriteLine($"get rem pixel for loadview {rect} / [mod:{mod}] => {lpixel}");
-                return (float?)lpixel;
+                decimal loadViewRemPixel = rect.Height / mod;
+                System.Diagnostics.Debug.WriteLine($"get rem pixel for loadview {rect} / [mod:{mod}] => {loadViewRemPixel}");
+                return (float?)loadViewRemPixel;
             }
 
-            var pixel = (rect.Width < 640 ? rect.Width : 480) / 32.0f;
-            return pixel;
+            return (rect.Width < 640 ? rect.Width : 480) / 32.0f;
         }
 
         protected void ResetLoggedInStates()
@@ -302,23 +301,23 @@ namespace MainApp
             if (Mode != RootMode.Backend)
             {
                 if (CurrentCustomer == Customers.TakeOff)
-                    theme = "takeoff-shop";
+                    theme = Application.TAKEOFF_SHOP_THEME;
 
                 if (CurrentCustomer == Customers.DaltaTra)
-                    theme = "tallalor-shop";
+                    theme = Application.TALLALOR_SHOP_THEME;
 
                 if (CurrentCustomer == Customers.Telmerio)
-                    theme = "telmerio-shop";
+                    theme = Application.TELMERIO_SHOP_THEME;
             }
 
             if (CurrentCustomer == Customers.AlvaTro)
-                theme = "evtaro-shop";
+                theme = Application.EVTARO_SHOP_THEME;
 
             if (CurrentCustomer == Customers.Sysavia)
                 theme = "sysavia-shop";
 
             if (CurrentCustomer == Customers.Solbeno)
-                theme = "solbeno-shop";
+                theme = Application.SOLBENO_SHOP_THEME;
 
             return theme != null;
         }

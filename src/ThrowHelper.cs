@@ -24,9 +24,9 @@ namespace MainApp
 		/// This is used for a "should never be reached" case.
 		/// Purposefully no "did you mean to handle X" as that doesn't apply to the case where the item is shrouded in some ProductTypeFilter
 		/// </summary>
-		public static NotImplementedException ProductNotHandled<T>(T type) where T : Product
+		public static NotImplementedException ProductNotHandled<T>(T product) where T : Product
 		{
-			return new NotImplementedException($"{type} not handled");
+			return new NotImplementedException($"{product} not handled");
 		}
 
 		public static NotImplementedException ProductFilterNotHandled(IProductFilter filter)

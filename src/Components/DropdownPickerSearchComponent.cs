@@ -32,7 +32,7 @@ namespace MainApp.Components
                 !state.IsExpanded ? null : DOM.Div(Styles.Fixed & Styles.Inset0 & Styles.Z40, () => state.IsExpanded = false)
                 ), key);
     }
-    public static class Foo
+    public static class SearchKeyFilterExtensions
     {
 
         public readonly static JSFunc FilterUpDown = new("function(keyCode, down){\r\n" +
@@ -42,14 +42,14 @@ namespace MainApp.Components
             "}");
 
         [return: NotNullIfNotNull("node")]
-        public static VNode? WithShitOnChildren(this VNode? node)
+        public static VNode? WithUpDownKeyFilterOnSearchInputs(this VNode? node)
         {
             foreach (var child in node?.Children ?? Array.Empty<VNode>())
             {
                 if (child == null) continue;
                 if (child.NodeType == VNodeType.Search)
                     child.WithOnKeyFilter(FilterUpDown);
-                WithShitOnChildren(child);
+                WithUpDownKeyFilterOnSearchInputs(child);
             }
             return node;
         }

@@ -60,7 +60,7 @@ internal class DropdownSearchComponent<T>
                 if (isReadOnly)
                     return Div(
                         Styles.Relative & style,
-                        new VNode((VNodeType)10)
+                        new VNode(VNodeType.Input)
                             .WithCustomAttributes("readonly")
                             .AndStyle(Styles.InputFieldText & Styles.InputFilled & Styles.CursorNotAllowed),
                         Text(label, Styles.InputFieldLabel),
@@ -70,7 +70,7 @@ internal class DropdownSearchComponent<T>
                 return PopperComponent.Use(
                         Div(
                             Styles.Relative & style,
-                            Foo.WithShitOnChildren(
+                            SearchKeyFilterExtensions.WithUpDownKeyFilterOnSearchInputs(
                                 ACL.NUI.DOM.InputField(label, state.Search?.Query, state.SetQuery)
                                    .WithStyle(selected != null ? Styles.InputFilled : null)
                                    .WithOnKey(state.OnKey)

@@ -51,7 +51,7 @@ internal class BackendController : BaseSidebarController
     private readonly CheckoutController CheckoutController = new();
     private readonly ProductController ProductController = new();
     private readonly TaxRateController TaxRateController = new();
-    private readonly UserController UserController = new(new TableComponent<UserProjection.UserEntry>.BaseColumn[] { new TableComponent<UserProjection.UserEntry>.TextColumn(Tr.Person, u => ((SkydivingPerson)Projection<PersonProjection>.Instance[u.UserID])?.NickLastNameOrganization, 30) });
+    private readonly UserController UserController = new(new TableComponent<UserProjection.UserEntry>.BaseColumn[] { new TableComponent<UserProjection.UserEntry>.TextColumn(Tr.Person, u => Projection<PersonProjection>.Instance[u.UserID]?.NickLastNameOrganization, 30) });
     private readonly RoleController<BC.Permission> RoleController = new();
 
     private readonly ProductQuickSelectController ProductQuickSelectController = new();
@@ -92,9 +92,9 @@ internal class BackendController : BaseSidebarController
     private readonly ExpirationDateController ExpirationDateController = new();
     private readonly PaymentOverviewController PaymentOverviewController = new();
     private readonly TagController TagController = new();
-    private readonly MaryController MaryTicketBackend = new(VoucherType.Ticket);
-    private readonly MaryController MaryVoucherBackend = new(VoucherType.Voucher);
-    private readonly BaseMobileOrderView MaryMobileOrders = new();
+    private readonly MaryController MobileTicketBooking = new(VoucherType.Ticket);
+    private readonly MaryController MobileVoucherBooking = new(VoucherType.Voucher);
+    private readonly BaseMobileOrderView MobileOrderView = new();
 
 
     private readonly BackendMode Mode;
@@ -137,14 +137,14 @@ internal class BackendController : BaseSidebarController
 
     public void SellInNewOrder(OrderItemEntry orderItemEntry, AggregateID<BC.Billing.ProductCatalog.Product>[] productIDs)
     {
-        var contact = GetTl2Contact(orderItemEntry);
+        var contact = GetContactForNewOrder(orderItemEntry);
         Orders.State.SetOrderForm(null);
         Orders.State.CurrentOrderForm.SetContact(contact);
         Orders.State.CurrentOrderForm.AddItems(contact, Projection<BC.Location.LocationProjection>.Instance[orderItemEntry.OrderItem.OrderItemID]?.Info.LocationID ?? new(), productIDs, orderItemEntry.OrderItem.OrderItemID);
         SetOrdersAsContent();
     }
 
-    private static ContactInfo GetTl2Contact(OrderItemEntry orderItemEntry)
+    private static ContactInfo GetContactForNewOrder(OrderItemEntry orderItemEntry)
     {
         var orderEntry = orderItemEntry.GetOrderEntry();
         var orderContact = orderEntry?.Order.Contact;
@@ -152,15 +152,15 @@ internal class BackendController : BaseSidebarController
         var contact = ContactInfo.Default(Local.DefaultLanguage);
 
         var halfSheetEntry = Projection<HalfSheetProjection>.Instance[new BC.Manifest.WebshopOrderLink(orderItemEntry.OrderID, orderItemEntry.OrderItem.OrderItemID)];
-        var handsOrder = Projection<SchoolTandemProjection>.Instance[(halfSheetEntry?.HalfSheet as HalfsheetInfo)?.WaiverID ?? default];
+        var schoolTandem = Projection<SchoolTandemProjection>.Instance[(halfSheetEntry?.HalfSheet as HalfsheetInfo)?.WaiverID ?? default];
 
-        var waiverEntry = handsOrder?.WaiverEntry;
+        var waiverEntry = schoolTandem?.WaiverEntry;
         ContactInfo? waiverContact = null;
         if (waiverEntry != null)
             waiverContact = new(waiverEntry.FirstName, waiverEntry.LastName, null, waiverEntry.EMail, waiverEntry.HomePhoneNumber, waiverEntry.WorkPhoneNumber,
                 waiverEntry.StreetAddress, null, waiverEntry.DateOfBirth, waiverEntry.ZipCode, waiverEntry.City, waiverEntry.Country, waiverEntry.State, Local.DefaultLanguage);
 
-        var bindingContact = itemContact != null && !RightsholderEqualsOrderer(itemContact, ref orderContact) && orderEntry?.OrderItemCount != 1 //Fix for WAM2-81, if it is the only item we want to use the contact from the order
+        var bindingContact = itemContact != null && !RightsholderEqualsOrderer(itemContact, ref orderContact) && orderEntry?.OrderItemCount != 1 // if it is the only item, use the contact from the order
             ? waiverContact ?? itemContact
             : !string.IsNullOrWhiteSpace(waiverContact?.EMail)
                 ? waiverContact
@@ -185,8 +185,7 @@ internal class BackendController : BaseSidebarController
 
     protected override SidebarModule CreateSidebar()
     {
-        IEnumerable<IMenuElement> entries = GetMenuEntries();
-        return new(entries, () => Content, newContent => SetContent(newContent));
+        return new(GetMenuEntries(), () => Content, newContent => SetContent(newContent));
     }
 
     private IEnumerable<IMenuElement> GetMenuEntries()

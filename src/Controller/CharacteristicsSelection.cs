@@ -50,13 +50,13 @@ namespace MainApp.Controller
 
             public CharacteristicForm(AggregateID<Product> productID, Characteristic characteristic) : this(false)
             {
-                Characteristic = GetPC(productID, characteristic.ID);
+                Characteristic = GetProductCharacteristic(productID, characteristic.ID);
                 OriginalSelection= characteristic;
             }
 
             public CharacteristicForm(AggregateID<Product> productID, Guid characteristicID) : this(false)
             {
-                Characteristic = GetPC(productID, characteristicID);
+                Characteristic = GetProductCharacteristic(productID, characteristicID);
             }
 
             private CharacteristicForm(bool forceSelection) : base(false)
@@ -64,7 +64,7 @@ namespace MainApp.Controller
                 SelectedSurcharge = new(() => null, null, forceSelection ? surcharge => surcharge == null ? new(true, T.Select2(Characteristic?.Title.ToString() ?? Tr.Characteristic)) : ErroneousState.False : null);
             }
 
-            private ProductCharacteristic? GetPC(AggregateID<Product> productID, Guid characteristicID)
+            private ProductCharacteristic? GetProductCharacteristic(AggregateID<Product> productID, Guid characteristicID)
             {
                 return Projections.ProductCatalog[productID]?.Product is ICharacteristicsProduct characteristicsProduct ? characteristicsProduct.CharacteristicsInfo.Characteristics?.FirstOrDefault(c => c.ID == characteristicID) : null;
             }

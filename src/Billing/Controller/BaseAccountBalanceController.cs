@@ -40,7 +40,7 @@ namespace MainApp.Billing.Controller
         public VNode RenderBackHeader() =>
             DOM.Row(
                 Filter.Render(),
-                DOM.Button((string) Tr.PayOut, DOM.ButtonType.success, () =>
+                DOM.Button(Tr.PayOut, DOM.ButtonType.success, () =>
                     this.CurrentPayOut = new PayOutForm(this, Projection<AccountProjection>.Instance[this.AccountOwner]?.AccountID ?? default, this.CashRegisterModule),
                     outlined: true),
                 RenderTransferButton());
@@ -124,7 +124,7 @@ namespace MainApp.Billing.Controller
             private ErroneousState CheckAmount(decimal amount)
             {
                 if (amount <= decimal.Zero)
-                    return new ErroneousState(true, T.Select2((string) T.Amount));
+                    return new ErroneousState(true, T.Select2(T.Amount));
 
                 var balance = Projection<AccountProjection>.Instance[this.AccountID]?.Balance ?? decimal.Zero;
 
@@ -141,9 +141,9 @@ namespace MainApp.Billing.Controller
 
             public IEnumerable<VNode> RenderButtons(Action closeForm)
             {
-                yield return DOM.Button((string) Tr.Cash, DOM.ButtonType.primary,
+                yield return DOM.Button(Tr.Cash, DOM.ButtonType.primary,
                     () => new CommandAction(this.GetPayOutCommand(), null, closeForm), outlined: true);
-                yield return DOM.Button((string) T.Cancel, DOM.ButtonType.secondary, closeForm, outlined: true);
+                yield return DOM.Button(T.Cancel, DOM.ButtonType.secondary, closeForm, outlined: true);
             }
 
             private ICommand GetPayOutCommand()

@@ -73,8 +73,7 @@ internal abstract class BaseCheckoutController : ICheckoutEnvironment {
             Products.Render(IsProductSelectable ? AddToCart : null)));
 
     private void AddToCart(AggregateID<Product> productID) {
-        BaseCartItem? item = ProductToCartItem(productID);
-        AddToCart(item);
+        AddToCart(ProductToCartItem(productID));
     }
 
     protected void AddToCart(BaseCartItem? item) {
@@ -165,11 +164,11 @@ internal abstract class BaseCheckoutController : ICheckoutEnvironment {
     protected class ManualPriceForm {
         private bool UseManualPrice;
         private readonly BaseProductController.PriceForm ManualSinglePriceField;
-        public PriceInfo? ManualSinglePrice => UseManualPrice ? ManualSinglePriceField.GetNewPrice().GetCurrentPrice(0) : null;
+        public PriceInfo? ManualSinglePrice => UseManualPrice ? ManualSinglePriceField.GetNewPrice().GetCurrentPrice(PriceDefinitionOverride.NoOverride) : null;
 
         public ManualPriceForm()
         {
-            ManualSinglePriceField = new BaseProductController.PriceForm(ProductPrice.Zero, 0);
+            ManualSinglePriceField = new BaseProductController.PriceForm(ProductPrice.Zero, PriceDefinitionOverride.NoOverride);
         }
 
         public VNode Render() {

@@ -69,13 +69,13 @@ namespace MainApp.Billing.Controller
       new BatchCommand(true,
       Payments.Select(p => p.Apply(
         oc.OrderID,
-        cyc(ref tipAmount, p.RegularPaymentAmount),
-        cyc(ref depositAmount, p.RegularPaymentAmount),
+        TakeUpTo(ref tipAmount, p.RegularPaymentAmount),
+        TakeUpTo(ref depositAmount, p.RegularPaymentAmount),
         oc.PayableOrderItems, CheckoutEnvironment.CashRegisterID))
       .Concat(CheckoutEnvironment.TipForm.TipCommands).ToArray()));
     }    
 
-    internal static decimal cyc(ref decimal amount, decimal maxAmount)
+    internal static decimal TakeUpTo(ref decimal amount, decimal maxAmount)
     {
       var payment = Math.Min(amount, maxAmount);
       amount -= payment;

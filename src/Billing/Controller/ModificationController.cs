@@ -814,7 +814,7 @@ public class ModificationController
             DiscountProductCatalogRestriction)
         {
             ProductCatalogs = new(()
-                => ((DiscountProductCatalogRestriction?)Entry)?.ProductCatalogs
+                => Entry?.ProductCatalogs
                 .Select(c => new EditField<AggregateID<ProductCatalog>>(() => c))
             );
             RegisterForms([ProductCatalogs]);
@@ -831,7 +831,7 @@ public class ModificationController
         /// <inheritdoc />
         public override VNode Render()
         {
-            var products = Projection<ProductCatalogProjection>.Instance
+            var catalogs = Projection<ProductCatalogProjection>.Instance
                 .Where(c => !c.IsDisabled)
                 .ExceptBy(ProductCatalogs.Items.Select(sm => sm.Value), c => c.ProductCatalogID)
                 .OrderBy(c => c.Info.Name)
@@ -848,10 +848,10 @@ public class ModificationController
                         )
                     ))
                 ),
-                products.Length > 0 ?
+                catalogs.Length > 0 ?
                     DropdownPickerComponent<ProductCatalogEntry>.Use(
                         Tr.ProductCatalogs,
-                        products,
+                        catalogs,
                         RenderDropDownProductCatalogName,
                         item => ProductCatalogs.Add(
                             new EditField<AggregateID<ProductCatalog>>(() => item.ProductCatalogID)
@@ -911,7 +911,7 @@ public class ModificationController
         public DiscountProductRestrictionForm(IModificationRestriction products) : base(
             products as DiscountProductRestriction)
         {
-            Products = new FormList<BaseProductForm>(() => ((DiscountProductRestriction?)Entry)?.Products
+            Products = new FormList<BaseProductForm>(() => Entry?.Products
                 .Select(FormFactory));
             RegisterForms([Products]);
         }
@@ -925,9 +925,8 @@ public class ModificationController
                 .OrderBy(p => p.Product.ProductInfo?.Title?.ToString())
                 .ToArray();
 
-            var width = WidthFitContent;
             return Div(
-                width,
+                WidthFitContent,
                 Fragment(
                     Products.Select(p => p.Render(Products.Remove))
                 ),

@@ -88,7 +88,7 @@ namespace MainApp.Billing.Controller
         {
             var otherGrids = ProductGridProjection.Instance.Where(w => w.ProductGridID != SelectedEditGridID).OrderBy(g => g.Name);
 
-            var gridTickets = ProductCatalogProjection.Instance.ConditionalWhere(!ShowDisabled.Value, c => c.IsValid(Time.Today, out _)).OrderBy(c => c.Info.Name);
+            var productCatalogs = ProductCatalogProjection.Instance.ConditionalWhere(!ShowDisabled.Value, c => c.IsValid(Time.Today, out _)).OrderBy(c => c.Info.Name);
 
             var searchedTickets = GetSearchResults().OrderBy(p => p.Product.ProductInfo?.Title?.ToString());
 
@@ -111,7 +111,7 @@ namespace MainApp.Billing.Controller
                     ),
                     Row(Styles.ItemsBaseline & BasicStyles.CardChild & Styles.P2 & Styles.WFull & Styles.Shrink0 & Styles.GapX4 & Styles.MT2,
                         H2(Tr.Products),
-                        DropdownSearchComponent<ProductCatalogEntry>.Use(Tr.ProductCatalog, gridTickets,
+                        DropdownSearchComponent<ProductCatalogEntry>.Use(Tr.ProductCatalog, productCatalogs,
                             e => SelectedProductCatalogID = e?.ProductCatalogID ?? default,
                             () => ProductCatalogProjection.Instance[SelectedProductCatalogID]?.Info.Name,
                             entry => Text(entry.Info.Name, Styles.DropdownSearchResult)),

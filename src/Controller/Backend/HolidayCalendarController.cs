@@ -49,8 +49,7 @@ namespace MainApp.Controller.Backend
 
         private ICommand RemoveAll(string reason)
         {
-            var cmds = CurrentYearHolidays.Select(h => new RemoveHoliday(h.CalendarID, h.ID, reason)).ToArray();
-            return new BatchCommand(cmds);
+            return new BatchCommand(CurrentYearHolidays.Select(h => new RemoveHoliday(h.CalendarID, h.ID, reason)).ToArray());
         }
         public VNode Render() => DOM.Row(Styles.HFull,
             DOM.ScrollContainer(null, RenderList()),

@@ -51,14 +51,14 @@ namespace MainApp.Controller.ProductView {
             };
 
         protected override VNode RenderNewProductButtons(AggregateID<ProductCatalog> productCatalogID, Action<IProductForm> setNewProduct) {
-            IEnumerable<ProductFormWrapper> o = Application.Instance switch {
+            IEnumerable<ProductFormWrapper> productFormWrappers = Application.Instance switch {
                 {IsManifestCustomer: true, IsWebshopCustomer: true} => GetManifestProductFormWrappers().Concat(GetWebshopProductFormWrappers()),
                 {IsManifestCustomer: true} => GetManifestProductFormWrappers(),
                 {IsWebshopCustomer: true} => GetWebshopProductFormWrappers(),
                 _ => GetManifestProductFormWrappers().Concat(GetWebshopProductFormWrappers())
             };
 
-            DropdownPickerGroup<ProductFormWrapper>[] groups = o.Concat(GetGeneralProductFormWrappers())
+            DropdownPickerGroup<ProductFormWrapper>[] groups = productFormWrappers.Concat(GetGeneralProductFormWrappers())
                 .GroupBy(w => w.Type)
                 .SortBy(Enum.GetValues<ProductType>(), g => g.Key)
                 .Select(g => new DropdownPickerGroup<ProductFormWrapper>(Translate(g.Key), g.OrderBy(w => w.Title).ToArray()))

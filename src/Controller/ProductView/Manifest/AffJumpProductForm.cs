@@ -100,7 +100,7 @@ class AffJumpProductForm : BaseProductForm<AffJumpProduct>
             ))),
          RenderAddButton(T.Add2(Tr.AffTicket), TrainingLevelType.AffKnowledgeTicket),
          RenderAddButton(T.Add2(Tr.Text), TrainingLevelType.AffTeaching),
-         !TrainingLevelForm.ShowAddButton(AffPrices.Select(a => a.GetAffPrice())) ? null :
+         !TrainingLevelForm.ShowAddButton(AffPrices.Select(a => a.GetTrainingJumpPrice())) ? null :
          RenderAddButton(T.Add2(Translation.Course), TrainingLevelType.AffExam)
       );
    }
@@ -112,7 +112,7 @@ class AffJumpProductForm : BaseProductForm<AffJumpProduct>
 
    protected override AffJumpProduct GetCurrentProduct()
    {
-      return new AffJumpProduct(AffPrices.Select(a => a.GetAffPrice()).ToArray(),
+      return new AffJumpProduct(AffPrices.Select(a => a.GetTrainingJumpPrice()).ToArray(),
                                 HasReducedPrice.Value ? ReducedPrice.GetNewPrice() : null,
                                 ProductIdentity.Value,
                                 DepositAmount.Value,

@@ -24,7 +24,7 @@ internal class AltitudeForm : Form<AltitudePrice>
     {
         Altitude = new AltitudeEditField(() => item.Altitude, item.Altitude.Unit, alt =>
             ErroneousState.NoLower1Number(alt.Value));
-        Price = new PriceForm(item.Price, 0);
+        Price = new PriceForm(item.Price, PriceDefinitionOverride.NoOverride);
         RegisterForms(Price);
     }
 

@@ -13,7 +13,7 @@ namespace MainApp.Controller.ProductView.Manifest
 
         public DailyGearRentalPackingProductForm(AggregateID<Product> productID, AggregateID<ProductCatalog> productCatalogID, DailyGearRentalPackingProduct entry) : base(productID, productCatalogID, entry)
         {
-            Price = new PriceForm(entry.Price, 0);
+            Price = new PriceForm(entry.Price, PriceDefinitionOverride.NoOverride);
         }
 
         public DailyGearRentalPackingProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,

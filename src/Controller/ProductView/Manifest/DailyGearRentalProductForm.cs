@@ -13,7 +13,7 @@ namespace MainApp.Controller.ProductView.Manifest
 
         public DailyGearRentalProductForm(AggregateID<Product> productID, AggregateID<ProductCatalog> productCatalogID, DailyGearRentalProduct entry) : base(productID, productCatalogID, entry)
         {
-            Price = new PriceForm(entry.Price, 0);
+            Price = new PriceForm(entry.Price, PriceDefinitionOverride.NoOverride);
         }
 
         public DailyGearRentalProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,

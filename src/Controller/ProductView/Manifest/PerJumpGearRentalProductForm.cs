@@ -13,7 +13,7 @@ namespace MainApp.Controller.ProductView.Manifest
 
         public PerJumpGearRentalProductForm(AggregateID<Product> productID, AggregateID<ProductCatalog> productCatalogID, PerJumpGearRentalProduct entry) : base(productID, productCatalogID, entry)
         {
-            Price = new PriceForm(entry.Price, 0);
+            Price = new PriceForm(entry.Price, PriceDefinitionOverride.NoOverride);
         }
 
         public PerJumpGearRentalProductForm(AggregateID<ProductCatalog> productCatalogID) : this(default,

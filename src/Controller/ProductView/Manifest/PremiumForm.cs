@@ -23,7 +23,7 @@ namespace MainApp.Controller.ProductView.Manifest
         public PremiumForm(PremiumPrice item) : base(item, false, false)
         {
             Premium = new EditField<string>(() => item.Premium, s => s);
-            Price = new PriceForm(item.Price, 0);
+            Price = new PriceForm(item.Price, PriceDefinitionOverride.NoOverride);
             RegisterForms(Price);
         }
 

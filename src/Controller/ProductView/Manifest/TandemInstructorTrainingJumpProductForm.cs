@@ -53,7 +53,7 @@ class TandemInstructorTrainingJumpProductForm : BaseProductForm<TandemInstructor
 	protected override string TypeTranslation => Tr.CourseJump;
 
 	IEnumerable<string> GetLevels()
-		=> ConfigProjection.Instance.CustomJumpTypesConfig.TandemInstructorTrainingDefinitions.EmptyIfNull().Select(tit => ((TrainingDefinition)tit).FullName);
+		=> ConfigProjection.Instance.CustomJumpTypesConfig.TandemInstructorTrainingDefinitions.EmptyIfNull().Select(tit => tit.FullName);
 	
 	protected override VNode RenderSpecificFields() => Fragment(
 		Row(BasicStyles.AlignItemsBaseline, 
@@ -73,19 +73,19 @@ class TandemInstructorTrainingJumpProductForm : BaseProductForm<TandemInstructor
 			a.Render(), 
 			Button(T.Remove, ButtonType.Red, () => Tickets.Remove(a), true, Size.Small)))),
 		
-		cwd(T.Add2(Tr.Level), TrainingLevelType.Level),
-		cwd(T.Add2(Tr.Text), TrainingLevelType.Freestyle),
-		TrainingLevelForm.ShowAddButton(Tickets.Select(a => a.GetAffPrice())) ? cwd(T.Add2(Translation.Course), TrainingLevelType.Course) : null
+		RenderAddButton(T.Add2(Tr.Level), TrainingLevelType.Level),
+		RenderAddButton(T.Add2(Tr.Text), TrainingLevelType.Freestyle),
+		TrainingLevelForm.ShowAddButton(Tickets.Select(a => a.GetTrainingJumpPrice())) ? RenderAddButton(T.Add2(Translation.Course), TrainingLevelType.Course) : null
 	);
 	
 	protected override TandemInstructorTrainingJumpProduct GetCurrentProduct() => new TandemInstructorTrainingJumpProduct(
-		Tickets.Select(a => a.GetAffPrice()).ToArray(),
+		Tickets.Select(a => a.GetTrainingJumpPrice()).ToArray(),
 		HasReducedPrice.Value ? ReducedPrice.GetNewPrice() : null,
 		ProductIdentity.Value,
 		DepositAmount.Value,
 		Restrictions.Select(r => r.GetNewRestriction()).WhereNotNull().ToArray()
 	);
 	
-	VNode cwd(string label, TrainingLevelType trainingLevelType) => Button(label, default(ButtonType),
+	VNode RenderAddButton(string label, TrainingLevelType trainingLevelType) => Button(label, default(ButtonType),
 		() => Tickets.Add(new TrainingLevelForm(GetLevels, trainingLevelType)), true, Size.Small);
 }

@@ -37,14 +37,14 @@ class TrainingLevelForm : Form<TrainingJumpPrice>
 		Entry.TrainingLevelType==TrainingLevelType.Course ? Div(BasicStyles.W5C) : Quantity.Render(T.Quantity, BasicStyles.W5C),
 		Entry.TrainingLevelType switch
 		{
-			TrainingLevelType.Level => cwg(GetLevels(), Tr.Level),
-			TrainingLevelType.Course => cwg(ConfigProjection.Instance.CustomJumpTypesConfig.CourseTypeDefinitions?.Select(c=>c.FullName)??[], Tr.CourseType),
+			TrainingLevelType.Level => RenderNamePicker(GetLevels(), Tr.Level),
+			TrainingLevelType.Course => RenderNamePicker(ConfigProjection.Instance.CustomJumpTypesConfig.CourseTypeDefinitions?.Select(c=>c.FullName)??[], Tr.CourseType),
 			_ => FullName.Render(T.Title)
 		},
 		Price.Render()
 	);
 
-	public TrainingJumpPrice GetAffPrice() => new TrainingJumpPrice(Quantity.Value, FullName.Value, Entry.TrainingLevelType, Price.GetNewPrice());
+	public TrainingJumpPrice GetTrainingJumpPrice() => new TrainingJumpPrice(Quantity.Value, FullName.Value, Entry.TrainingLevelType, Price.GetNewPrice());
 
 	public static bool ShowAddButton(IEnumerable<TrainingJumpPrice> jumpPrices)
 	{
@@ -52,7 +52,7 @@ class TrainingLevelForm : Form<TrainingJumpPrice>
 			       && !jumpPrices.Any(j => j.TrainingLevelType == TrainingLevelType.Course);
 	}
 
-	VNode cwg(IEnumerable<string> collection, string fallbackName) => Row(BasicStyles.W20C & ACL.NUI.Styles.ItemsBaseline,
+	VNode RenderNamePicker(IEnumerable<string> collection, string fallbackName) => Row(BasicStyles.W20C & ACL.NUI.Styles.ItemsBaseline,
 		Div(DropdownPickerComponent<string>.Use((FullName.Value??fallbackName), collection, s => DOM.Text(s), s => FullName.Value = s, PopperComponent.Placement.BottomStart)),
 		!HideErrors && HasErrors ? Div(Styles.RedText & ACL.NUI.Styles.GapX1 & ACL.NUI.Styles.TextSm, Errors.Select(e => Text(e))) : null
 	);

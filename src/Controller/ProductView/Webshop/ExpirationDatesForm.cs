@@ -41,13 +41,13 @@ namespace MainApp.Controller.ProductView.Webshop
             var expirationDates = Projection<ExpirationDateProjection>.Instance.Prepend(new ExpirationDateProjection.ExpirationDateEntry(new(), new(Translation.None, [])));
             return DOM.Row(MUI.BasicStyles.AlignItemsBaseline,
                 DOM.H4(title, ProductStyles.ExpirationDatesText & additionalTitleStyle),
-                DropdownPickerComponent<ExpirationDateProjection.ExpirationDateEntry>.Use(cur(id.Value), expirationDates, entry => DOM.Text(cur(entry.ExpirationDateID)), entry => id.Value = entry.ExpirationDateID));
+                DropdownPickerComponent<ExpirationDateProjection.ExpirationDateEntry>.Use(GetExpirationTitle(id.Value), expirationDates, entry => DOM.Text(GetExpirationTitle(entry.ExpirationDateID)), entry => id.Value = entry.ExpirationDateID));
         }
 
-        internal static string cur(AggregateID<ExpirationDate> id)
+        internal static string GetExpirationTitle(AggregateID<ExpirationDate> id)
         {
-            var entry = Projection<ExpirationDateProjection>.Instance[id]?.Info.Title;
-            return id == default || string.IsNullOrWhiteSpace(entry) ? Translation.None : entry;
+            var title = Projection<ExpirationDateProjection>.Instance[id]?.Info.Title;
+            return id == default || string.IsNullOrWhiteSpace(title) ? Translation.None : title;
         }
     }
 }

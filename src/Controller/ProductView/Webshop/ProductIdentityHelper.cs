@@ -27,10 +27,10 @@ public static class ProductIdentityHelper
 
         var siteToBeUpdated = Projection<SpecialEventProjection>.Instance[specialEventID];
 
-        var otherWith = Projection<SpecialEventProjection>.Instance.Where(w => w.SpecialEventID != specialEventID
+        var othersWithSameIdentity = Projection<SpecialEventProjection>.Instance.Where(w => w.SpecialEventID != specialEventID
                 && w.Info.SiteIdentity.Equals(value, StringComparison.OrdinalIgnoreCase));
 
-        if (otherWith.Any())
+        if (othersWithSameIdentity.Any())
             return new ErroneousState(true, WebshopTranslation.IdHasBeenUsedBefore);
 
         return ErroneousState.False;

@@ -40,7 +40,7 @@ internal class SubTandemProductForm : Form<SubTandemProduct>
         Altitude = new(() => Entry.OverrideAltitude ?? new(0, Projection<ConfigProjection>.Instance.GeneralConfig.DefaultAltitudeUnit),
             Entry.OverrideAltitude?.Unit ?? Projection<ConfigProjection>.Instance.GeneralConfig.DefaultAltitudeUnit);
         ShowOtherOptions = new(() => Entry.OverrideAltitude.HasValue || Entry.ExpirationDates.HasValues()
-            || Entry.OverrideVoucherType != 0);
+            || Entry.OverrideVoucherType != BC.Products.VoucherType.None);
         OverridePrice = new(() => Entry.OverrideProductPrice is not null);
         RegisterForms(Price, ExpirationDatesForm);
     }
@@ -70,7 +70,7 @@ internal class SubTandemProductForm : Form<SubTandemProduct>
 
                               DOM.Row(BasicStyles.AlignItemsBaseline,
                               DOM.H4(WebshopTranslation.OverrideType, ProductStyles.ExpirationDatesText & BasicStyles.W15C),
-                              DropdownPickerComponent<VoucherType>.Use(VoucherType.Value == 0 
+                              DropdownPickerComponent<VoucherType>.Use(VoucherType.Value == BC.Products.VoucherType.None 
                                 ? WebshopTranslation.NoSelection : VoucherType.Value.ToString(),
                                 Enum.GetValues<VoucherType>().Distinct(), vt => DOM.Text(vt.ToString()),
                                 vt => VoucherType.Value = vt)),

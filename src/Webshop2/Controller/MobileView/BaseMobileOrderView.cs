@@ -65,8 +65,8 @@ internal class BaseMobileOrderView
 
         public virtual VNode? Render(Action close)
         {
-            decimal num = State.OrderItems.Sum(s => s.OriginalAmount);
-            string text = base.Entry.PaidAmount.ToCurrencyString() + " / " + num.ToCurrencyString();
+            decimal originalTotal = State.OrderItems.Sum(s => s.OriginalAmount);
+            string text = base.Entry.PaidAmount.ToCurrencyString() + " / " + originalTotal.ToCurrencyString();
             IEnumerable<OrderItemEntryForm> orderItemEntryForms = from form in State.OrderItems
                 where form.IsSelected
                 select form;
@@ -84,20 +84,20 @@ internal class BaseMobileOrderView
             if (HasErrors) return null;
 
             List<ICommand> list = [];
-            IEnumerable<ICommand> collection = State.ValidOrderItems.SelectMany(vo => vo.GetCommands());
-            list.AddRange(collection);
-            IEnumerable<ScheduleOrderItems> collection2 = from locationGroup in State.ValidOrderItems.Select(item => item.GetScheduledOrderItem()).WhereNotNull()
+            IEnumerable<ICommand> orderItemCommands = State.ValidOrderItems.SelectMany(vo => vo.GetCommands());
+            list.AddRange(orderItemCommands);
+            IEnumerable<ScheduleOrderItems> scheduleCommands = from locationGroup in State.ValidOrderItems.Select(item => item.GetScheduledOrderItem()).WhereNotNull()
                 .GroupBy(s => s.LocationID)
                 
                 select new ScheduleOrderItems(locationGroup.Key, locationGroup.ToArray());
-            list.AddRange(collection2);
+            list.AddRange(scheduleCommands);
             AggregateID<OrderItem>[] orderItemIDs = State.OrderItems.Select(s => s.Entry.OrderItem.OrderItemID).ToArray();
             IEnumerable<OrderItemEntry> entriesToRemove = from item in base.Entry.OrderItems
                                                           where !orderItemIDs.Contains(item.OrderItem.OrderItemID)
                                                           select item;
-            IEnumerable<RequestOrderItemCancellation> collection3 = from item in entriesToRemove
+            IEnumerable<RequestOrderItemCancellation> cancellationCommands = from item in entriesToRemove
                                                                     select new RequestOrderItemCancellation(base.Entry.OrderID, item.OrderItem.OrderItemID);
-            list.AddRange(collection3);
+            list.AddRange(cancellationCommands);
 
             return new CommandAction(new BatchCommand(list.ToArray()));
         }
