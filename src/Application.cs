@@ -274,6 +274,11 @@ internal class Application : Application<Application>
 	private bool JRCustomerUploadData(HttpHandlerArgs args)
 	{
 		var req  = args.Request;
+		if(!MayUploadJRCustomers(req))
+		{
+			args.Response = new HttpResponse("unauthorized") { StatusCode = 401 };
+			return true;
+		}
 		var data = req.ContentBytes;
 		if(data != null)
 		{
@@ -287,6 +292,17 @@ internal class Application : Application<Application>
 
 		args.Response = new HttpResponse("ok");
 		return true;
+	}
+
+	/// <summary>The upload carries the HTTP Basic credentials of a stored user who may manage persons.</summary>
+	static bool MayUploadJRCustomers(HttpRequest req)
+	{
+		var auth   = req.Headers["Authorization"];
+		var buffer = new byte[auth?.Length ?? 0];
+		if(auth == null || !auth.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase) || !Convert.TryFromBase64String(auth[6..], buffer, out var length)) return false;
+		var credentials = System.Text.Encoding.UTF8.GetString(buffer, 0, length).Split(':', 2);
+		return credentials.Length == 2 && UserProjection.Instance.GetUsersByLoginName(credentials[0])
+			.Any(u => u.HasPermission(Permission.ManagePersons) && UserProjection.Instance.CheckPassword(u.UserID, credentials[1]));
 	}
 
 	public Languages DefaultLanguage => Customer switch

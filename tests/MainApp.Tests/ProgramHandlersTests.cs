@@ -2,6 +2,10 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using ACL.ContextComponents.UserManagement.BC.Role;
+using ACL.ContextComponents.UserManagement.BC.Role.Command;
+using ACL.ContextComponents.UserManagement.BC.User;
+using ACL.ContextComponents.UserManagement.BC.User.Command;
 using ACL.ES;
 using ACL.ES.Converters;
 using ACL.Sys;
@@ -23,8 +27,8 @@ public class ProgramHandlersTests
 	{
 		// as StartTests: a drop zone whose texts are English, as the other tests read them
 		var folder = Directory.CreateTempSubdirectory("mainapp-handlers").FullName;
-		var workingFolder = Environment.CurrentDirectory;
-		Environment.CurrentDirectory = folder;
+		var (workingFolder, dataFolder) = (Environment.CurrentDirectory, StoreHelper.DataFolder);
+		(Environment.CurrentDirectory, StoreHelper.DataFolder) = (folder, Path.Combine(folder, "data"));
 		var jrdata = Path.Combine(folder, "Customers.gz");
 		File.WriteAllBytes(jrdata, CustomerFile(1042, "Ann"));
 		var waiverID = AggregateID<SchoolTandem>.Create();
@@ -42,8 +46,19 @@ public class ProgramHandlersTests
 			Assert.Equal([1, 2, 3], await http.GetByteArrayAsync(url + "attachments/photo.png"));
 			Assert.False((await http.GetAsync(url + "attachments/missing.png")).IsSuccessStatusCode);
 
-			// jrcustomer: the upload replaces the customer file, which is read again
+			// jrcustomer: the upload of a user who may manage persons replaces the customer file, which is read again; no one else's
 			Assert.Equal("Ann", Assert.Single(JRImport.Customer.List!).FirstName);
+			var role = AggregateID<Role>.Create();
+			Application.Bus.Send(new CreateRole(role, new RoleInfo("Office", [BC.Permission.ManagePersons])));
+			Application.Bus.Send(new RegisterUser(AggregateID<User>.Create(), "office", "secret12", "secret12", [role]));
+			Application.Bus.Send(new RegisterUser(AggregateID<User>.Create(), "guest", "secret12", "secret12", []));
+			foreach (var login in new[] { null, "guest:secret12", "office:wrong" })
+			{
+				http.DefaultRequestHeaders.Authorization = login == null ? null : new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(login)));
+				Assert.Equal(HttpStatusCode.Unauthorized, (await http.PostAsync(url + "jrcustomer", new ByteArrayContent(CustomerFile(2077, "Ben")))).StatusCode);
+			}
+			Assert.Equal(CustomerFile(1042, "Ann"), File.ReadAllBytes(jrdata));
+			http.DefaultRequestHeaders.Authorization = new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("office:secret12")));
 			var upload = await http.PostAsync(url + "jrcustomer", new ByteArrayContent(CustomerFile(2077, "Ben")));
 			Assert.Equal("ok", await upload.Content.ReadAsStringAsync());
 			Assert.True(await Eventually(() => JRImport.Customer.List is [{ FirstName: "Ben", JumpRunNo: 2077 }]));
@@ -56,7 +71,7 @@ public class ProgramHandlersTests
 		{
 			app.Stop();
 			JRImport.Customer.List = null;
-			Environment.CurrentDirectory = workingFolder;
+			(Environment.CurrentDirectory, StoreHelper.DataFolder) = (workingFolder, dataFolder);
 			try { Directory.Delete(folder, true); } catch (IOException) { }
 		}
 	}
