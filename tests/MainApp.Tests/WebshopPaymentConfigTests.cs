@@ -27,6 +27,23 @@ public class WebshopPaymentConfigTests
 		Assert.False(Field(Screen(new PaymentConfigForm(() => ConfigProjection.Instance.PaymentConfig))(), "Cash").Attributes.ContainsKey("checked"));
 	}
 
+	[Fact]
+	public void OnlineTypeMovedFirst_KeepsItsPlace_AlsoAfterRestart()
+	{
+		using var store = new TestStore();
+		var render = Screen(new PaymentConfigForm(() => ConfigProjection.Instance.PaymentConfig));
+		VNode PayPalRow() => All(render()).Last(n => n.InnerText.Contains("PayPal (online)") && All(n).Any(c => c.Click != null && c.InnerText == "◀"));
+
+		Clickable(PayPalRow(), "◀").Click!();
+		Clickable(PayPalRow(), "◀").Click!();
+		Click(render, "Apply");
+
+		store.Open();
+		Assert.Equal([EnginePaymentHandlingType.OnlinePaymentPayPal, EnginePaymentHandlingType.PaymentEngine], ConfigProjection.Instance.PaymentConfig.GetEnabledEnginePaymentHandlingTypes().Take(2));
+		var online = Screen(new PaymentConfigForm(() => ConfigProjection.Instance.PaymentConfig))().InnerText.Split("Online payment types")[1];
+		Assert.True(online.IndexOf("PayPal (online)") < online.IndexOf("Online payment"));
+	}
+
 	static void Check()
 	{
 		var config = ConfigProjection.Instance.PaymentConfig;

@@ -64,7 +64,7 @@ namespace MainApp.Manifest.Controller.Backend.ConfigView
 		};
 
 		protected override PaymentConfigInfo GetNewConfig()
-			=> new(PaymentFees.Select(f => f.GetInfo()).ToArray(), GetNullIfEmpty(ManualTypes), GetNullIfEmpty(EngineTypes), Array.Empty<EnginePaymentHandlingType>(), TipTax.Value / 100, PaymentFeeTax.Value / 100);
+			=> new(PaymentFees.Select(f => f.GetInfo()).ToArray(), GetNullIfEmpty(ManualTypes), GetNullIfEmpty(EngineTypes), Array.Empty<EnginePaymentHandlingType>(), TipTax.Value / 100, PaymentFeeTax.Value / 100, GetConfig().EngineTypeOrder, GetConfig().EngineTypeOrderForBusinessInvoices);
 
 		private static T[]? GetNullIfEmpty<T>(IEnumerable<TypeForm<T>> forms)
 		{

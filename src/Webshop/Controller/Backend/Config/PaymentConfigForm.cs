@@ -38,12 +38,12 @@ internal class PaymentConfigForm : ConfigForm<PaymentConfigInfo>
                     GetConfig().DisabledManualTypes?.Contains(t) != true)));
 
         EngineTypes = new FormList<TypeForm<EnginePaymentHandlingType>>(() =>
-            EnginePaymentHandlingType.None.GetValuesWithoutDefault()
+            PaymentConfigInfo.InOrder(GetConfig().EngineTypeOrder)
                 .Select(t => new TypeForm<EnginePaymentHandlingType>(t,
                     GetConfig().DisabledEngineTypes?.Contains(t) != true)));
         
         EngineTypesForBusinessInvoices = new FormList<TypeForm<EnginePaymentHandlingType>>(() =>
-            EnginePaymentHandlingType.None.GetValuesWithoutDefault()
+            PaymentConfigInfo.InOrder(GetConfig().EngineTypeOrderForBusinessInvoices)
                 .Select(t => new TypeForm<EnginePaymentHandlingType>(t,
                     GetConfig().DisabledEngineTypesForBusinessInvoices?.Contains(t) != true)));
 
@@ -118,7 +118,9 @@ internal class PaymentConfigForm : ConfigForm<PaymentConfigInfo>
             GetDisabledTypes(EngineTypes),
             GetDisabledTypes(EngineTypesForBusinessInvoices),
             TipTax.Value / 100,
-            PaymentFeeTax.Value / 100);
+            PaymentFeeTax.Value / 100,
+            EngineTypes.Select(t => t.Type).ToArray(),
+            EngineTypesForBusinessInvoices.Select(t => t.Type).ToArray());
     }
 
     private class TypeForm<T> : Form
