@@ -25,12 +25,12 @@ public class CourseDayForm : Form<CourseDayInfo> , IDayForm
 	public CourseDayForm(DateOnly startDate) : this(new CourseDayInfo(Enumerable.Empty<CourseDayEntry>()))
 	{
 		OriginalStart = new LocalDateTime(startDate, default);
-		RegisterForms(new[] { Courses });
 	}
 
 	public CourseDayForm(CourseDayInfo entry) : base(entry)
 	{
 		Courses = new FormList<CourseForm>(() => entry.Courses.Select(a => new CourseForm(a.Info, a.ID)));
+		RegisterForms(new[] { Courses });
 		if (OriginalStart == default)
 			OriginalStart = GetOriginalStart();
 	}
