@@ -77,7 +77,7 @@ namespace MainApp.Webshop.Controller.Backend
                 Description.RenderTextArea(T.Description),
                 IsEnabled.Render(T.Enabled));
 
-            public AggregateCommand<Client> Apply()
+            public ICommand Apply()
             {
                 if (NumberOfErrors > 0) throw new Exception(string.Join(", ", Errors));
 
@@ -87,8 +87,8 @@ namespace MainApp.Webshop.Controller.Backend
                 {
                     var info = new ClientInfo(Name.Value, Description.Value);
 
-                    if (clientID == default!) return new OpenClient(clientID = AggregateID<Client>.Create(), info);
-                    else return new ChangeClient(clientID, info);
+                    if (clientID == default!) return new BatchCommand(new OpenClient(clientID = AggregateID<Client>.Create(), info), IsEnabled.Value ? null : new DisableClient(clientID));
+                    else return new BatchCommand(new ChangeClient(clientID, info), IsEnabled.Value ? new EnableClient(clientID) : new DisableClient(clientID));
                 }
                 else return null!;
             }
