@@ -67,6 +67,7 @@ public class HeaderController
             DateOnly date = new(start.Value.Year, start.Value.Month, 1);
             if (start.Value.Day == 1) start.Value = start.Value.AddMonths(direction);
             else start.Value = direction < 0 ? date : date.AddMonths(direction);
+            if (end != null) end.Value = start.Value.AddMonths(1).AddDays(-1);
         }
     }
 }
