@@ -82,7 +82,7 @@ namespace MainApp.Webshop
             var camPrice = tandemInfo?.CameraPackage.Price.GrossAmount ?? 0m;
             var categoryMultiplier = type.orderItemType == OrderItemType.TwoForOne ? 2 : 1;
 
-            var amount = decimal.Parse(item.Total, NumberStyles.Any, CultureInfo.InvariantCulture);
+            var amount = decimal.Parse(item.Subtotal, NumberStyles.Any, CultureInfo.InvariantCulture);
 
             AlterationItem? alterationItem = null;
             if (type.orderItemType == OrderItemType.Ticket && item.Name.Contains("Military, Police, Fire, EMS", StringComparison.OrdinalIgnoreCase))

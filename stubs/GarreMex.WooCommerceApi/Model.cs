@@ -45,12 +45,12 @@ public record OrderFee
 	[JsonProperty("total")] public string Total { get; init; } = "0";
 }
 
-/// <summary>A line item; <see cref="Total"/> is the line's decimal string for all of its <see cref="Quantity"/>.</summary>
+/// <summary>A line item; <see cref="Subtotal"/> is the line's decimal string for all of its <see cref="Quantity"/>, before the order's coupons.</summary>
 public record OrderItem
 {
 	[JsonProperty("id")] public int ID { get; init; }
 	[JsonProperty("name")] public string Name { get; init; } = "";
-	[JsonProperty("total")] public string Total { get; init; } = "0";
+	[JsonProperty("subtotal")] public string Subtotal { get; init; } = "0";
 	[JsonProperty("quantity")] public int Quantity { get; init; }
 	[JsonProperty("meta_data"), JsonConverter(typeof(MetaDataConverter))] public OrderItemMetaData MetaData { get; init; } = new(null, null);
 }

@@ -84,7 +84,7 @@ public class OutsideServiceClientTests
 		const string order = """
 			{ "id": 4711, "status": "processing", "date_created": "2026-12-01T10:15:00", "discount_total": "5.00",
 			  "billing": { "first_name": "Tom", "last_name": "Fox", "email": "tom@example.org", "phone": "555-1234", "address_1": "Main St 1", "postcode": "77001", "city": "Houston", "country": "US", "state": "TX" },
-			  "line_items": [{ "id": 91, "name": "Tandem Skydive Donation", "quantity": 2, "total": "398.00",
+			  "line_items": [{ "id": 91, "name": "Tandem Skydive Donation", "quantity": 2, "subtotal": "398.00", "total": "393.00",
 			                   "meta_data": [{ "id": 1, "key": "_reduced_stock", "value": "2" }, { "id": 2, "key": "Jumper Name", "value": "Tom Fox" }, { "id": 3, "key": "Video & Photos", "value": "No video/photos now (may add later)" }] }],
 			  "fee_lines": [{ "id": 5, "name": "Service", "total": "-3.50" }] }
 			""";
@@ -111,7 +111,7 @@ public class OutsideServiceClientTests
 		Assert.Equal((4711, OrderStatus.Paid, "Tom", "Houston", "5.00"), (o.ID, o.Status, o.Billing.FirstName, o.Billing.City, o.DiscountTotal));
 		Assert.Equal(new DateTimeOffset(2026, 12, 1, 10, 15, 0, TimeSpan.Zero), o.CreatedAt.ToOffset(TimeZoneInfo.Utc));
 		var item = Assert.Single(o.OrderItems);
-		Assert.Equal((91, 2, "398.00", "Tom Fox", "No video/photos now (may add later)"), (item.ID, item.Quantity, item.Total, item.MetaData.JumperName, item.MetaData.CamString));
+		Assert.Equal((91, 2, "398.00", "Tom Fox", "No video/photos now (may add later)"), (item.ID, item.Quantity, item.Subtotal, item.MetaData.JumperName, item.MetaData.CamString));
 		Assert.Equal(("Service", "-3.50"), (o.Fees[0].Name, o.Fees[0].Total));
 		Assert.Equal(new[] { 1, 2 }, bookings.Select(b => b.ID));
 		Assert.Equal((4711, 91, new LocalDateTime(new DateOnly(2026, 12, 10), new TimeOnly(14, 30))), (bookings[0].OrderID, bookings[0].OrderItemID, bookings[0].Start));
@@ -123,11 +123,11 @@ public class OutsideServiceClientTests
 	public void WooCommerceImport_TheRunningProgramStoresTheShopsOrdersOnce()
 	{
 		const string orders = """
-			[{ "id": 501, "status": "processing", "date_created": "2026-12-01T10:15:00", "billing": { "first_name": "Tom", "last_name": "Fox", "email": "tom@example.org" },
-			   "line_items": [{ "id": 91, "name": "First Jump: Tandem Skydive Bookings", "quantity": 1, "total": "378.00",
+			[{ "id": 501, "status": "processing", "date_created": "2026-12-01T10:15:00", "discount_total": "20.00", "billing": { "first_name": "Tom", "last_name": "Fox", "email": "tom@example.org" },
+			   "line_items": [{ "id": 91, "name": "First Jump: Tandem Skydive Bookings", "quantity": 1, "subtotal": "398.00", "total": "378.00",
 			                    "meta_data": [{ "key": "Jumper Name", "value": "Tim Fox" }, { "key": "Video", "value": "PRO video by videographer: $179+tax" }] }] },
 			 { "id": 502, "status": "pending", "date_created": "2026-12-02T09:00:00", "billing": { "first_name": "Ann", "last_name": "Lee" },
-			   "line_items": [{ "id": 92, "name": "First Tandem Skydive Gift Certificate - No video/photos", "quantity": 1, "total": "249.00" }] }]
+			   "line_items": [{ "id": 92, "name": "First Tandem Skydive Gift Certificate - No video/photos", "quantity": 1, "subtotal": "249.00", "total": "249.00" }] }]
 			""";
 		using var store = new TestStore();
 		var (none, pro) = (AggregateID<Package>.Create(), AggregateID<Package>.Create());
@@ -150,7 +150,7 @@ public class OutsideServiceClientTests
 			var paid = OrderProjection.Instance.Single(o => o.Order.ExternalReference == "501");
 			var unpaid = OrderProjection.Instance.Single(o => o.Order.ExternalReference == "502");
 			Assert.Equal((paid.OrderID, new LocalDateTime(new DateOnly(2026, 12, 1), new TimeOnly(10, 15)).ToOffset()), (tandem!.Info.OrderID, paid.Submitted));
-			var ticket = Assert.IsType<TandemTicketOrderItem>(Assert.Single(paid.OrderItems).OrderItem);
+			var ticket = Assert.Single(paid.OrderItems.Select(i => i.OrderItem).OfType<TandemTicketOrderItem>()); // and the coupon's discount line
 			Assert.Equal(("Tom", "Tim", "Pro", 378m, 378m), (paid.Order.Contact.FirstName, ticket.Contact.FirstName, (string)ticket.TandemInfo.CameraPackage.PackageName, paid.TotalAmount.GrossAmount, paid.PaidAmount));
 			Assert.IsType<TandemVoucherOrderItem>(Assert.Single(unpaid.OrderItems).OrderItem);
 			Assert.Equal(("Ann", 249m, 0m), (unpaid.Order.Contact.FirstName, unpaid.UnpaidAmount, unpaid.PaidAmount));

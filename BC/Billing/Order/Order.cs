@@ -235,7 +235,7 @@ namespace BC.Billing.Order
 		static void Validate(OrderItem item)
 		{
 			Check(item != null && item.OrderItemID != default, Tr.OrderItemNeedsID);
-			Check(item is not IValueOrderItem v || v.ValueInfo?.Amount is { GrossAmount: >= 0 }, Tr.OrderItemAmountNegative);
+			Check(item is SimpleOrderItem || item is not IValueOrderItem v || v.ValueInfo?.Amount is { GrossAmount: >= 0 }, Tr.OrderItemAmountNegative); // a plain line may be a discount or a fee
 			Check(item is not IIntegerQuantityOrderItem q || q.QuantityInfo is null || q.QuantityInfo.Quantity >= 0, Tr.OrderItemAmountNegative);
 			Check(item is not MoneyVoucherOrderItem m || m.Amount > 0, Tr.MoneyVoucherNeedsAmount);
 			Check(item is not TunnelOrderItem t || t.Duration?.GetFullDuration() > TimeSpan.Zero, Tr.TunnelNeedsFlightTime);
